@@ -1,0 +1,48 @@
+using MEC;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Playables;
+
+public class SkipByClickBehaviour : PlayableBehaviour
+{
+    private PlayableDirector _director;
+    private bool _init;
+
+    public override void OnPlayableCreate(Playable playable)
+    {
+        base.OnPlayableCreate(playable);
+        _director = playable.GetGraph().GetResolver() as PlayableDirector;
+    }
+
+    public override void ProcessFrame(Playable playable, FrameData info, object playerData)
+    {
+        if (!_init)
+        {
+            Timing.RunCoroutine(PauseUntilClick(playable));
+            _init = true;
+        }
+
+        base.ProcessFrame(playable, info, playerData);
+    }
+
+    private IEnumerator<float> PauseUntilClick(Playable playable)
+    {
+        _director.Pause();
+
+        double initTime = _director.time;
+        double duration = playable.GetDuration();
+
+        while (_director.gameObject.activeInHierarchy && _director.time - initTime < duration)
+        {
+            if (Input.GetMouseButtonUp(0))
+            {
+                _director.time += duration - playable.GetTime();
+                break;
+            }
+
+            yield return float.NegativeInfinity;
+        }
+
+        _director.Resume();
+    }
+}

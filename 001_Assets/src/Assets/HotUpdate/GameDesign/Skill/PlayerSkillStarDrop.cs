@@ -1,0 +1,7 @@
+using PathologicalGames;
+using UnityEngine;
+
+public class PlayerSkillStarDrop : PlayerSkillPlaceSkill
+{
+    public int extraMagicCircleActivateTimes;
+}

@@ -1,0 +1,9 @@
+using Framework.UIKit;
+
+namespace UI
+{
+    public class UIDailyRewardInteractable : UIInteractable
+    {
+    
+    }
+}

@@ -1,0 +1,4 @@
+public enum ECommonTask
+{
+    Questionnaire = 0,
+}

@@ -1,0 +1,5 @@
+public enum EMaxAdvanceLv
+{
+    Encounter,
+    Infinity,
+}

@@ -1,0 +1,36 @@
+public enum EPortraitId
+{
+    none = -1,
+    assisitNormal = 0,
+    assisitSad = 1,
+    assisitPoint = 2,
+    assisitAnger = 3,
+    assisitSmile = 4,
+    assisitTear = 5,
+    assisitWink = 6,
+    assisitSleepy = 7,
+    assisitPeep = 8,
+    drillmasterNormal = 9,
+    engineerNormal = 10,
+    pirateNormal = 11,
+    chestFishNormal = 12,
+    assistAstounded = 13,
+    drStephenNormal = 14,
+    decoratorNormal = 15,
+    licaiNormal = 16,
+
+    assisitSurprise = 20,
+    sheepQueenNormal = 21,
+    sheepSculptorNormal = 22,
+    sheepKillerNormal = 23,
+    assistAstounded2 = 24,
+
+    assisitThinking = 25,
+    drStephenSmile = 26,
+    drStephenLaugh = 27,
+    chestFishAstounded = 28,
+    chestFishCry = 29,
+
+    babySharkNormal = 30,
+    walrusNormal = 31,
+}

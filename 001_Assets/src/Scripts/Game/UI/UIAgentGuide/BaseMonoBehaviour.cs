@@ -1,0 +1,6 @@
+using UnityEngine;
+using Sirenix.OdinInspector;
+
+public abstract class BaseMonoBehaviour : SerializedMonoBehaviour
+{
+}

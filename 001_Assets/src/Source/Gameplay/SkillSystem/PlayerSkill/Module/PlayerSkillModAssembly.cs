@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class PlayerSkillModAssembly : PlayerSkillPlaceSkill
+{
+    public override void BeginSkill()
+    {
+        base.BeginSkill();
+    }
+}

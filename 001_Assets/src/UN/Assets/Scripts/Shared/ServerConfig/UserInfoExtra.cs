@@ -1,0 +1,7 @@
+public static class ECommonTaskConfig
+{
+    public static System.Collections.Generic.Dictionary<ECommonTask, int> configs = new System.Collections.Generic.Dictionary<ECommonTask, int>()
+    {
+        {ECommonTask.Questionnaire,100}
+    };
+}

@@ -1,0 +1,7 @@
+public class RequireAdvanceProloguePassed : InteractEventRequirement
+{
+    public override bool IsSatisfied(InteractEventInfo interactEvent)
+    {
+        return MissionStoryManager.IsProloguePassed();
+    }
+}

@@ -1,0 +1,7 @@
+public class RequireGroupAUser : InteractEventRequirement
+{
+    public override bool IsSatisfied(InteractEventInfo interactEvent)
+    {
+        return SdkManager.isUserGroupA;
+    }
+}

@@ -1,0 +1,7 @@
+public class RequireGroupBUser : InteractEventRequirement
+{
+    public override bool IsSatisfied(InteractEventInfo interactEvent)
+    {
+        return !SdkManager.isUserGroupA;
+    }
+}

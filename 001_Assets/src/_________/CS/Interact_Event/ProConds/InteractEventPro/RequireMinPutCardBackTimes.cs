@@ -1,0 +1,9 @@
+public class RequireMinPutCardBackTimes : InteractEventRequirement
+{
+    public int minTimes;
+    
+    public override bool IsSatisfied(InteractEventInfo interactEvent)
+    {
+        return UIBuildPanel.cancelBuildOnPanelTimes > minTimes;
+    }
+}

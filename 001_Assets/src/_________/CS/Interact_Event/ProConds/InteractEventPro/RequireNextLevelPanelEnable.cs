@@ -1,0 +1,7 @@
+public class RequireNextLevelPanelEnable : InteractEventRequirement
+{
+    public override bool IsSatisfied(InteractEventInfo interactEvent)
+    {
+        return UIManager.Instance.UINextLevelPanel.bActive;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreKit.Agent
+{
+    public class PrePayExtraInfo
+    {
+        public string ProductId;
+    }
+}

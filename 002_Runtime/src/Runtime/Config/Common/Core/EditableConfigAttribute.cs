@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreKit.Config
+{
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
+    public class EditableConfigAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,5 @@
+namespace CoreKit.Config {
+    public interface IGetDeclareCode {
+        string GetDeclareCode();
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Linq;
+using System.Text;
+
+namespace CoreKit.Config
+{
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
+    public class ManifestValueAttribute : Attribute, IGetDeclareCode
+    {
+        public string[] keys;
+
+        public ManifestValueAttribute(params string[] keys)
+        {
+            this.keys = keys;
+        }
+
+        public string GetDeclareCode()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append("io.github.chillyrlib.builder,");
+            sb.Append("com.android.manifestmerger,");
+            for (var index = 0; index < keys.Length; index++)
+            {
+                string item = keys[index];
+                if (index != 0) sb.Append("|");
+                sb.Append(item);
+            }
+
+            return sb.ToString();
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace BraroNia.Services.Core
+{
+    public class ExchangeGiftCodeResult: Result<GiftInfo, ExchangeGiftCodeError>
+    {
+    }
+}

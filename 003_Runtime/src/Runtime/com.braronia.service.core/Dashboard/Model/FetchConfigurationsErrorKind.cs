@@ -1,0 +1,10 @@
+namespace BraroNia.Services.Core
+{
+    public enum FetchConfigurationsErrorKind
+    {
+        InternalError = 1,
+        NetworkNotReachable,
+        JsonSerializationError,
+        UnknownError
+    }
+}

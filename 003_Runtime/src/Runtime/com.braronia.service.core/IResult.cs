@@ -1,0 +1,18 @@
+using System;
+
+namespace BraroNia.Services.Core
+{
+    public interface IResult<T, TE>
+    {
+        bool IsOk();
+
+        T Data { get; set; }
+        TE Error { get; set; }
+
+        T UnwrapOr(T defaultValue);
+
+        T Unwrap();
+
+        IResult<TR, TE> Map<TR>(Func<T, TR> func);
+    }
+}

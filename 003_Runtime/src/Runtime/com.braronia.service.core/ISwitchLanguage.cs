@@ -1,0 +1,7 @@
+namespace BraroNia.Services.Core
+{
+    public interface ISwitchLanguage
+    {
+        void SwitchLanguage(UnityEngine.SystemLanguage language);
+    }
+}

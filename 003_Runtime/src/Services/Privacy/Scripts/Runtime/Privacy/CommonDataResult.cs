@@ -1,0 +1,8 @@
+namespace BraroNia.Privacy
+{
+    public struct CommonDataResult
+    {
+        public bool isOK;
+        public string extra;
+    }
+}

@@ -1,0 +1,8 @@
+namespace BraroNia.Privacy
+{
+    public struct PrivacyResult
+    {
+        public bool isOK;
+        public string extra;
+    }
+}

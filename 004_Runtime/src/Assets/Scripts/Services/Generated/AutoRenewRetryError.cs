@@ -1,0 +1,5 @@
+namespace BraroNia.Services.Accounts {
+    using System;
+
+    internal class AutoRenewRetryError : Exception {}
+}

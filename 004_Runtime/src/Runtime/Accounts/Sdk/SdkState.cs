@@ -1,0 +1,20 @@
+using CoreKit.Config;
+
+namespace BraroNia.Services.Accounts.Sdk
+{
+    public class SdkState
+    {
+        public string UniqueId;
+
+        public LoginStatus Status;
+
+
+        public UniversalSdkType CurrentLoginType;
+
+        public User User;
+
+        public Session Session;
+
+        public SdkLoginView View;
+    }
+}

@@ -1,0 +1,22 @@
+namespace BraroNia.MailService.V1 {
+    using System = global::System;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("NJsonSchema", "13.15.10.0 (NJsonSchema v10.6.10.0 (Newtonsoft.Json v13.0.0.0))")]
+    [UnityEngine.Scripting.PreserveAttribute]
+    public partial class UnTagMailsRequest {
+        
+        private System.Collections.Generic.List<System.Guid> _mailBoxIds;
+        
+        [Newtonsoft.Json.JsonPropertyAttribute("mailBoxIds", Required=Newtonsoft.Json.Required.Default, NullValueHandling=Newtonsoft.Json.NullValueHandling.Ignore)]
+        [UnityEngine.Scripting.PreserveAttribute]
+        public System.Collections.Generic.List<System.Guid> MailBoxIds {
+            get {
+                return this._mailBoxIds;
+            }
+            set {
+                this._mailBoxIds = value;
+            }
+        }
+    }
+}
