@@ -3,7 +3,6 @@ using MEC;
 using UnityEngine;
 using UnityEngine.UI;
 
-using EventId = EventManager.EventId;
 using System;
 using System.Collections.Generic;
 using System.Linq;

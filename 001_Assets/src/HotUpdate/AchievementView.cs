@@ -266,7 +266,7 @@ public class Achievement : UITableViewCell
         infoTxt.DOKill(false);
         DOTween.Sequence().SetDelay(5).Append(infoTxt.Visible(false))
                 .AppendCallback(() => { ChangeInfo(); })
-                .Append(infoTxt.Visible())
+                .Append(infoTxt.Visible(true))
                 .SetTarget(infoTxt);
     }
 

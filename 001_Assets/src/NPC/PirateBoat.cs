@@ -150,7 +150,7 @@ public class PirateBoat : Interactable
                 GameManager.Instance.Spawn(confirmVfx, confirmPoint.position + confirmPoint.right * 0.5f);
             Transform iconT =
                 GameManager.Instance.Spawn(confirmIcon, confirmPoint.position + confirmPoint.right * 0.5f);
-            iconT.GetComponent<Animation>().Play();
+            iconT.GetComponent<UnityEngine.Animation>().Play();
             UpdateEx.DelayRun(1.2f, () =>
             {
                 GameManager.Instance.Despawn(vfxT);
@@ -167,7 +167,7 @@ public class PirateBoat : Interactable
                 GameManager.Instance.Spawn(denyVfx, confirmPoint.position + confirmPoint.right * 0.5f);
             Transform iconT =
                 GameManager.Instance.Spawn(denyIcon, confirmPoint.position + confirmPoint.right * 0.5f);
-            iconT.GetComponent<Animation>().Play();
+            iconT.GetComponent<UnityEngine.Animation>().Play();
             UpdateEx.DelayRun(1, () => { canInteract = true; });
             UpdateEx.DelayRun(1.2f, () =>
             {

@@ -440,7 +440,7 @@ namespace BraroNia.Services.Accounts.Features
                     {
                         ClientSystem = "iOS",
                         Extra = r.Extra,
-                        OrderId = r.OrderId,
+                        OrderId = long.Parse(r.OrderId),
                         PaymentChannel = "AppleIPA",
                         PaymentTime = r.Created_at.ToTimestamp(),
                         Status = OrderStatus.Paid,

@@ -8,7 +8,7 @@ using BraroNia.Infra.Http;
 using Builtin.Log;
 using BraroNia.Services.Core;
 using Builtin.Runtime.Functional;
-using MQTTnet.Client;
+using MQTTnet;
 using BraroNia.Services.Accounts.Features;
 using BraroNia.Services.JobSimulator;
 using BraroNia.BirdCamp.Common.API.V1;

@@ -60,7 +60,7 @@ public class SlotMachine : InteractiveMachine
             if(Random.value < possibility)
             {
                 var totalNum = bonusPool;
-                ItemManager.Instance.SpawnItem(EPropId.misc_coin, FindDeepChild(transform, "coins").position, Vector3.up,totalNum, 720 / totalNum,1);
+                ItemManager.Instance.SpawnItem(EPropId.misc_coin, transform.FindDeepChild("coins").position, Vector3.up,totalNum, 720 / totalNum,1);
                 skeleAnim.AnimationState.SetAnimation(0, successAnim, false);
                 SlotMachineData data = (SlotMachineData)CraftManager.Instance.InstallationDatasDict[thisBuilding.id];
                 bonusPool = data.bonusPool;

@@ -1,7 +1,6 @@
 using I2.Loc;
 using System.Collections.Generic;
 using System.Linq;
-using TaskManager = TaskManager;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -9,6 +9,7 @@ namespace CoreKit.Config
     [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
     public enum UnityAccountAgent
     {
+        Unspecified = -1,
         // 没有中括号代表所有包类型都可选
         AndroidAccountAgent,
         

@@ -107,5 +107,12 @@ namespace CoreKit.Config
         
         [RequirePay(UnityPayAgent.VvAgent)]
         Vv = 1002,
+
+        // grant and pay kinds of the distro config (see ConfigSchemaHelper.RuleNameConverter)
+        NativeAccount = 2000,
+        PasswordAccount = 2001,
+        NoAccount = 2002,
+        NativePay = 2003,
+        NoPay = 2004,
     }
 }

@@ -76,13 +76,13 @@ namespace CoreKit.Module
             {
                 switch (payType)
                 {
-                    case SkuPayType.GooglePlayPayAgent:
+                    case SkuPayType.GooglePlay:
                         container.Find("GooglePayPs").gameObject.SetActive(true);
                         break;
-                    case SkuPayType.VvAgent:
+                    case SkuPayType.Vv:
                         container.Find("VvPays").gameObject.SetActive(true);
                         break;
-                    case SkuPayType.PayerMaxPayAgent:
+                    case SkuPayType.PayerMax:
                         container.Find("PayerMaxPays").gameObject.SetActive(true);
                         break;
                 }

@@ -9,10 +9,15 @@ namespace BraroNia.Services.Core
         T Data { get; set; }
         TE Error { get; set; }
 
+        bool HasValue { get; }
+        T Value { get; }
+
         T UnwrapOr(T defaultValue);
 
         T Unwrap();
 
         IResult<TR, TE> Map<TR>(Func<T, TR> func);
+
+        TR Match<TR>(Func<T, TR> ok, Func<TE, TR> err);
     }
 }

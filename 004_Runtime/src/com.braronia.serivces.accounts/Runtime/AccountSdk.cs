@@ -420,7 +420,9 @@ namespace BraroNia.Services.Accounts
             /// <summary>
             /// 注销账号中
             /// </summary>
-            AccountDeactivating
+            AccountDeactivating,
+            InvalidToken, InvalidAccountOrPassword, SwitchServerBusy, InvalidTokenOrExpired, BetaCodeInvalid, Unknown,
+            LoginTypeNotSupport, ServerClose, VersionDiscard, InternalRateUnknown, InternalRateNotSupport
         }
 
         public class NativeClientException : Exception

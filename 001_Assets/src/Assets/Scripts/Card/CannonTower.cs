@@ -88,7 +88,7 @@ public class Cannon : MonoBehaviour {
                 }
                 else {
                     Vector3 dir = aiCtrl.GetAtkBound().RandomPointInside() - aiCtrl.aiInfo.firePoint.position;
-                    healCcn.SetupAllProp(aiCtrl.transform, healParam, buffDirection: dir);
+                    healCcn.SetupAllProp(aiCtrl.transform, healParam, targetDir: dir);
                 }
             }
         }

@@ -570,7 +570,7 @@ public class TeamManager : LogoutCallbackMono
 
         for (int retryLeft = 0; output.Count < count && retryLeft < count * 3; retryLeft++)
         {
-            var newCard = GetCardsByWeight(1, rarityWeight, new() { teamId })[0];
+            var newCard = GetCardsByWeight(1, rarityWeight, new List<ETeamId> { teamId })[0];
             bool duplicated = false;
             foreach (var card in output)
                 if (PropManager.IsSameKind(newCard.id, card.id))

@@ -20,13 +20,6 @@ using UnityEngine.Rendering.PostProcessing;
 using BraroNia.BirdCamp.Common.API.V1;
 using Random = UnityEngine.Random;
 
-public enum EMissionType
-{
-    encounter,
-    infinity,
-    simulateTraining
-}
-
 public class SceneManagerTowerDefense : GameSceneManager, IMissionChooseConfig
 {
     public EMissionType MissionType => missionType;
@@ -2411,7 +2404,7 @@ public class SceneManagerTowerDefense : GameSceneManager, IMissionChooseConfig
             WaveManager.Instance.ClearedWaveCount + 1)
         : 1;
 
-    private bool CheckChallengeRewardConfigValid(ServerConfig config, int end)
+    private bool CheckChallengeRewardConfigValid(Cfg.ServerConfig config, int end)
     {
         var start = GameManager.Instance.SceneManager_TD.currentMission.advance * 10;
         return config.trigger.key >= start && config.trigger.key <= end;
@@ -2424,7 +2417,7 @@ public class SceneManagerTowerDefense : GameSceneManager, IMissionChooseConfig
         List<FPropNum> result = new List<FPropNum>();
         var configs = ServerDataTable.GetConfigs("ChallengeReward");
         var rewards = new Dictionary<EPropId, int>();
-        foreach (ServerConfig config in configs)
+        foreach (Cfg.ServerConfig config in configs)
         {
             var adv = GameManager.Instance.SceneManager_TD.currentMission.advance;
             if (config == null || !CheckChallengeRewardConfigValid(config, adv * 10 + clearWaveNum))

@@ -1274,7 +1274,7 @@ public static class SdkManager
         
         return SdkManager.payment?.Purchase(sku.Id, quantity, (double)sku
                 .Price)
-            .SwitchWithSameError(nameof(Purchase), timeoutSeconds: 130f);
+            .SwitchWithSameError(nameof(Purchase), timeout: 130f);
     }
 
     public static void ConfirmOrder(Order order)
@@ -1302,7 +1302,7 @@ public static class SdkManager
     {
         if (BlockPayment()) return Observable.Empty<IResult<Payment.RestoreOrdersResult, Err>>();
         return SdkManager.payment?.RestoreOrders()
-            .Switch(nameof(RestoreOrders), timeoutSeconds: 240);
+            .Switch(nameof(RestoreOrders), timeout: 240);
     }
 
     public static IObservable<NotifyPaidItemsResponse> NotifyPaidItems(int maxRetryCount = 5, float intervalTime = 1f,
@@ -1546,7 +1546,7 @@ public static class SdkManager
                 var newPlayer = result.Unwrap();
 
                 if (defaultPlayer.localUpdateAt > newPlayer.localUpdateAt &&
-                    newPlayer is { isNewPlayer: false, localUpdateAt: not default } &&
+                    newPlayer is { isNewPlayer: false } && newPlayer.localUpdateAt != default &&
                     defaultPlayer.localUpdateAt != DateTime.MinValue)
                 {
                     Log.Debugger.Warning(

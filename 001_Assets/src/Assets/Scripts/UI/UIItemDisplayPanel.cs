@@ -5,7 +5,7 @@ using System.Linq;
 using Builtin.Common.Framework;
 using Configs;
 using Coffee.UIExtensions;
-using Events;
+using static Events;
 using Framework.Factory;
 using Proto.Enums;
 using TEngine;
@@ -148,7 +148,7 @@ public class UIItemDisplayPanel : UIPanel
         {
 
             var finalId = GetRandomTreasure();
-            item.SetData(finalId, (EPropId)finalId == EPropId.misc_ticket ? 5 :  1, EPropId.misc_treasureFrag, number, delay:1f, delayIndex:0.2f, hasText:true);
+            item.SetData(finalId, (EPropId)finalId == EPropId.misc_ticket ? 5 :  1, EPropId.misc_treasureFrag, number, 1f, 0.2f, true);
             _activateTime += 2 * 0.7f;
         }
         else

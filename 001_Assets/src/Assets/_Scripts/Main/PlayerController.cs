@@ -667,14 +667,14 @@ public partial class PlayerController : SerializedMonoBehaviour
     }
 
     //建造放置的物体
-    public void CreateBuilding(Vector3? mousePos) {
+    public void CreateBuilding(Vector3? mousePos = null) {
         if (bm.newBuildingId == EPropId.none || !bm.newBuilding) return;
         
         bool outNewGrid = (placingTargetPosPivot - placingPosPivot).sqrMagnitude >= 4f;
         if (outNewGrid) bPosAvail = bm.IsAvailBuildPos(bm.newBuilding.GetComponent<Building>(), placingTargetPosPivot);
         if (bPosAvail) {
             bm.newBuilding.position = outNewGrid ? placingTargetPosPivot : placingPosPivot;
-            bm.ConfirmBuild(bm.newBuilding, showVFX: true);
+            bm.ConfirmBuild(bm.newBuilding, bShowEffect: true);
             bPosAvail = false;
         }
         else {
@@ -915,7 +915,7 @@ public partial class PlayerController : SerializedMonoBehaviour
         }
     }
 
-    public void Interact(Interactable newInteractObj) {
+    public void Interact(Interactable newInteractObj = null) {
         //需求：关掉之前打开的Panel并打开新Panel；连续调用BeginInteract()和EndInteract()；
 
         if (lastInteractObj != null) {

@@ -4,6 +4,7 @@ using UniRx;
 using Exception = System.Exception;
 using Builtin;
 using Builtin.Log;
+using Log = Builtin.Log;
 using JetBrains.Annotations;
 using UnityEngine;
 

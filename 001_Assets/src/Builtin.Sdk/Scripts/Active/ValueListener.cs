@@ -220,6 +220,11 @@ public static class ValueListener
         var enableDebug = ValueDebug.monoDictSyncDebug;
     }
 
+    public static void OnValueChanged<T>(string id, T value, T oldValue)
+    {
+        if (ValueDebug.monoSyncDebug) Debug.Log($"[{id}] : {oldValue} -> {value}");
+    }
+
     /// <summary>
     /// 计算建筑数量
     /// </summary>

@@ -26,6 +26,7 @@ public class DualKawaseBlurCommandBuffer : MonoBehaviour
     
     private static DualKawaseBlurCommandBuffer _instance;
     private CommandBuffer _commandBuffer;
+    private struct Level { public int down; public int up; }
     private Level[] _pyramid;
     
     public Material material;

@@ -1,4 +1,4 @@
-using Builtin.Common.Framework.Language;
+using Framework.Language;
 
 public static class ETeamIdExtension
 {
@@ -12,7 +12,7 @@ public static class ETeamSkinExtension
 
     public static string ToSkinString(this ETeamSkin skin)
     {
-        return (int)skin % 100 switch
+        return ((int)skin % 100) switch
         {
             0 => "i",
             1 => "ii",

@@ -19,7 +19,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Rendering;
 using Debugger = Builtin.Log.Debugger;
-using Tween = Framework.Tween;
 
 public class Building : Prop
 {

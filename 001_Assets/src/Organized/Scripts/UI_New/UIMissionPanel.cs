@@ -1977,7 +1977,7 @@ public class UIMissionPanel : UIInteractivePanel {
             confirmBtn.interactable = true;
         }
         else {
-            confirmBtn.image.EasyGray();
+            confirmBtn.image.EasyGray(true);
             confirmBtn.transform.EasyDown();
             teamRequireText.transform.EasyDown();
             confirmBtn.interactable = false;

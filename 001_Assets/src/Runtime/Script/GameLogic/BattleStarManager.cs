@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Events;
+using static Events;
 using GameLogic;
 using I2.Loc;
 using UnityEngine;

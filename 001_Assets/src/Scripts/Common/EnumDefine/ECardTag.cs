@@ -21,4 +21,5 @@ public enum ECardTag
     trap = 18,// 陷阱
     doveTeam = 19,// 信鸽小队
     all = 20,// 所有
+    chasm = 21,
 }

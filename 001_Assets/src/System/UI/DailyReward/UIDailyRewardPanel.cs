@@ -1,3 +1,4 @@
+using Cfg;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -44,7 +44,7 @@ public class CardGiving : InteractiveMachine
     {
         base.OnInteract(btn);
         FCardInfo newBuildCard = new FCardInfo(availCardList[btn.parent.GetSiblingIndex()]);
-        GameManager.Instance.SceneManager_TD.AddCardToDeck(newBuildCard, num: 1, default_base_num: newBuildCard.GetMaxNum() - 1); // 给予是强制，锁定最大值-1
+        GameManager.Instance.SceneManager_TD.AddCardToDeck(newBuildCard, 1, newBuildCard.GetMaxNum() - 1); // 给予是强制，锁定最大值-1
         if (BuildManager.Instance.GetCardTypeInfo(newBuildCard.id, out FCardTypeInfo buildCardTypeInfo) && buildCardTypeInfo.getCount <= 1)
         {
             // 获取加成数据

@@ -475,7 +475,7 @@ namespace BraroNia.Privacy
         bool CheckNetWork()
         {
             //检查在外网有连接时，返回是否连接
-            UnityEngine.Ping p = new UnityEngine.Ping("203.0.113.10");
+            UnityEngine.Ping p = new UnityEngine.Ping(PingHost);
             float startTime = Time.realtimeSinceStartup;
 
 
@@ -562,7 +562,7 @@ namespace BraroNia.Privacy
 
         async Task<bool> CheckInternetConnection()
         {
-            var request = "http://connectivitycheck.gstatic.com/generate_204";
+            var request = ConnectivityCheckUrl;
 
             bool check = CoreKit.Asset.AssetKit.Instance.QueryIntSetting("Misc.Privacy.check_connection.enabled") != 0;
             if (check)

@@ -2,7 +2,7 @@ using CoreKit.Config;
 
 namespace BraroNia.Services.Accounts.Sdk
 {
-    public class SdkState
+    public partial class SdkState
     {
         public string UniqueId;
 

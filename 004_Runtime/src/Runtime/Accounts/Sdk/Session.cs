@@ -5,7 +5,7 @@ using UnityEngine.Scripting;
 namespace BraroNia.Services.Accounts.Sdk
 {
     [Preserve]
-    public class Session
+    public partial class Session
     {
         [Preserve]
         public string Token;

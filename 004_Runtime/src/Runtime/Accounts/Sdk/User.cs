@@ -5,7 +5,7 @@ using UnityEngine.Scripting;
 namespace BraroNia.Services.Accounts.Sdk
 {
     [Preserve]
-    public class User
+    public partial class User
     {
         [Preserve]
         public long Id;

@@ -83,7 +83,7 @@ public class CrossbowTower : MonoBehaviour
             };
             SetupAtkProp(parallelAtkProp);
 
-            parallelAtkProp.SetupAllProp(aiCtrl.transform, atkAction.AtkPrm, atkTarget: null, ownerForward);
+            parallelAtkProp.SetupAllProp(aiCtrl.transform, atkAction.AtkPrm, trgt: null, ownerForward);
         }
     }
 

@@ -69,7 +69,7 @@ public class Crossbower : MonoBehaviour
             initDir *= -1;
 
             var childProp = GameManager.Instance.Spawn(atkAction.AtkProp, newPos);
-            childProp.GetComponent<AttackProp>().SetupAllProp(aiCtrl.transform, atkAction.AtkPrm, atkTarget: null, shotDir);
+            childProp.GetComponent<AttackProp>().SetupAllProp(aiCtrl.transform, atkAction.AtkPrm, trgt: null, shotDir);
         }
     }
 }

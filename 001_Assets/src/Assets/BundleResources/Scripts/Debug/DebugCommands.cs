@@ -9,7 +9,6 @@ using MEC;
 
 using Proxima;
 
-using ServerDataTable;
 
 using System.Collections.Generic;
 using System.Linq;
@@ -340,7 +339,7 @@ public class DebugCommands
     public static void SetAllTeamItem(int amount = 0)
     {
         var opRequest = new ItemOperateRequest("debug");
-        foreach (var team in ServerDataTable.ServerDataTable.GetConfigs("TeamProp"))
+        foreach (var team in ServerDataTable.GetConfigs("TeamProp"))
         {
             foreach (var item in team.rewards)
             {
@@ -365,7 +364,7 @@ public class DebugCommands
     public static void LockAllTeamItem()
     {
         var opRequest = new ItemOperateRequest("debug");
-        foreach (var team in ServerDataTable.ServerDataTable.GetConfigs("TeamProp"))
+        foreach (var team in ServerDataTable.GetConfigs("TeamProp"))
         {
             foreach (var item in team.rewards)
             {
@@ -392,7 +391,7 @@ public class DebugCommands
     {
         var opRequest = new ItemOperateRequest("debug");
 
-        foreach (var team in ServerDataTable.ServerDataTable.GetConfigs("TeamProp"))
+        foreach (var team in ServerDataTable.GetConfigs("TeamProp"))
         {
             foreach (var item in team.rewards)
             {
@@ -464,7 +463,7 @@ public class DebugCommands
     {
         ItemOperateRequest operateRequest = new ItemOperateRequest("debug");
 
-        operateRequest.Operate(ServerBridge.ToServerItem(id), amount);
+        operateRequest.Operate(ServerBridge.ToServerItem(id), amount, OperateType.Add);
 
         SdkManager.DebugOperateItem(operateRequest, nameof(SdkManager.DebugOperateItem)).Subscribe();
     }
@@ -474,7 +473,7 @@ public class DebugCommands
     {
         ItemOperateRequest operateRequest = new ItemOperateRequest("debug");
 
-        foreach (var card in ServerDataTable.ServerDataTable.GetConfigs("TeamProp"))
+        foreach (var card in ServerDataTable.GetConfigs("TeamProp"))
         {
             operateRequest.Set(card.trigger.e, 3);
             foreach (var item in card.rewards)
@@ -491,7 +490,7 @@ public class DebugCommands
     {
         ItemOperateRequest operateRequest = new ItemOperateRequest("debug");
 
-        foreach (var card in ServerDataTable.ServerDataTable.GetConfigs("TeamProp"))
+        foreach (var card in ServerDataTable.GetConfigs("TeamProp"))
         {
             operateRequest.Set(card.trigger.e, 3);
             foreach (var item in card.rewards)

@@ -32,7 +32,7 @@ public class PlayerSkillTrapDrawer : PlayerSkill
             FCardInfo info = new FCardInfo(randomBag.RemoveRandom());
             info.bSingleUse = true;
             info.priceOffset -= info.GetCardPrice();
-            GameManager.Instance.SceneManager_TD.AddCardToDeck(info);
+            GameManager.Instance.SceneManager_TD.AddCardToDeck(info, 1, 0);
         }
 
         base.BeginSkill();

@@ -20,7 +20,7 @@ public class PropManager : SerializedMonoBehaviour {
     public static Dictionary<EPropId, PropInfo> propInfos {
         get {
             if (!autoReimport)
-                return _propInfos;
+                return _propInfos ??= AssetsLoader.LoadAssetSync<LubanPropAsset>("Assets/Public/Data/PropInfo.asset").GetPropInfoAll();
             return AssetsLoader.LoadAsset<LubanPropAsset>("Assets/Public/Data/PropInfo.asset").GetPropInfoAll();
         }
     }

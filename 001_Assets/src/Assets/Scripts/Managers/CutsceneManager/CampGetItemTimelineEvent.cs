@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Events;
+using static Events;
 using Framework.UIKit;
 using MEC;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Events;
+using static Events;
 using MEC;
 using UnityEngine;
 using UnityEngine.Playables;

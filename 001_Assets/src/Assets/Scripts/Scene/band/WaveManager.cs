@@ -418,10 +418,10 @@ public class WaveManager : SerializedMonoBehaviour
             mission.waveSelectSquadDict[enemySetWave] = squads;
             foreach (var squadPreset in mission.waveSelectSquadDict[enemySetWave])
             {
-                FSpawnInfo spawnInfo = preset.GenerateOneWave(squadPreset, enemySetWave);
+                FSpawnInfo squadSpawnInfo = preset.GenerateOneWave(squadPreset, enemySetWave);
 
                 mission.waveEnemyDataDict.AddOrDiscard(squadPreset, new Dictionary<int, FSpawnInfo>());
-                mission.waveEnemyDataDict[squadPreset].AddOrDiscard(enemySetWave, spawnInfo);
+                mission.waveEnemyDataDict[squadPreset].AddOrDiscard(enemySetWave, squadSpawnInfo);
             }
         }
         else if (mission.waveData.Count < (WaveCount + 1) && enemySetWave <= WaveCount)
@@ -719,11 +719,11 @@ public class WaveManager : SerializedMonoBehaviour
             
             for (int idx = 0; idx < enmWave.Value.Count; idx++)
             {
-                List<FSpawnInfo> spawnInfos = enmWave.Value[idx];
+                List<FSpawnInfo> waveSpawnInfos = enmWave.Value[idx];
                 mission.waveEnemyDataDict.AddOrDiscard(enmWave.Key, new Dictionary<int, FSpawnInfo>());
 
-                if(spawnInfos.Count > 0) mission.waveEnemyDataDict[enmWave.Key]
-                    .AddOrEdit(idx + 1, spawnInfos.RandomItem());
+                if(waveSpawnInfos.Count > 0) mission.waveEnemyDataDict[enmWave.Key]
+                    .AddOrEdit(idx + 1, waveSpawnInfos.RandomItem());
             }
         }
 
@@ -1113,7 +1113,7 @@ public class WaveManager : SerializedMonoBehaviour
         }
         else
         {
-            AudioManager.Instance.PlaySFX(AudioManager.AudioType.sfx_enemy_spawn, maxDist: 128);
+            AudioManager.Instance.PlaySFX(AudioManager.AudioType.sfx_enemy_spawn, priority: 128);
         }
 
         return enemy;

@@ -31,7 +31,7 @@ public class UISkillUgPanel : UIInteractivePanel {
 
     protected override void OnDeactivateComplete() {
         base.OnDeactivateComplete();
-        GameManager.Instance.GameResume(delay: false, type: "indiePanel");
+        GameManager.Instance.GameResume(false, "indiePanel");
         Timing.KillCoroutines(gameObject);
 
         UIManager.Instance.UICoinPanel?.SetActive(false);
@@ -81,7 +81,7 @@ public class UISkillUgPanel : UIInteractivePanel {
                 SetActive(false);
             }
 
-            BuildManager.Instance.RemoveBuild(skillShopp.transform, disappear: false);
+            BuildManager.Instance.RemoveBuild(skillShopp.transform, false);
 
             return;
         }
@@ -138,7 +138,7 @@ public class UISkillUgPanel : UIInteractivePanel {
         if (isSelected) return;
         if (skillShopp) {
             skillShopp.EndInteract();
-            BuildManager.Instance.RemoveBuild(skillShopp.transform, disappear: false);
+            BuildManager.Instance.RemoveBuild(skillShopp.transform, false);
         }
     }
 

@@ -1,3 +1,4 @@
+using Cfg;
 using Cysharp.Threading.Tasks;
 using MEC;
 using System.Collections.Generic;
@@ -55,7 +56,7 @@ public class UIChallengePanel : MonoBehaviour
                 //刷新列表
                 _rewardDataList = new List<ChallengeRewardData>();
 
-                foreach (var config in ServerDataTable.GetConfigs("ChallengeReward"))
+                foreach (ServerConfig config in ServerDataTable.GetConfigs("ChallengeReward"))
                 {
                     int currentMissionWave = GameManager.Instance.SceneManager_TD.currentMission.advance;
 
@@ -354,7 +355,7 @@ public class UIChallengePanel : MonoBehaviour
     {
         _rewardDataList = new List<ChallengeRewardData>();
 
-        foreach (var config in ServerDataTable.GetConfigs("ChallengeReward"))
+        foreach (ServerConfig config in ServerDataTable.GetConfigs("ChallengeReward"))
         {
             if (config != null && CheckChallengeRewardConfigValid(config, advance * 10  + 9, advance))
             {

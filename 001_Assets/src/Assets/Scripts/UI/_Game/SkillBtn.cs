@@ -221,7 +221,7 @@ public class SkillBtn : PropBtn, IDragHandler
             }
             else
             {
-                bdm.BeginBuild(lastSkill.itemId);
+                bdm.BeginBuild(lastSkill.itemId, -1);
                 if (gm.PlaceModeIsClick())
                 {
                     Vector3 startPos = LandManager.Instance.SnapToGridPos(Camera.main.transform.position) + Vector3.down * 0.5f;

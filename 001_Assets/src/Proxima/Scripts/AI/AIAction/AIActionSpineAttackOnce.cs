@@ -1,6 +1,5 @@
 using Spine;
 using UnityEngine;
-using static Framework.Physics.SpineExtension;
 
 /// <summary>
 /// 单次攻击Spine类--会销毁自身

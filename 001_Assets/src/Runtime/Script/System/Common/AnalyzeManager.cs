@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Events;
+using static Events;
 using GameLogic;
 using ThinkingData.Analytics;
 using UnityEngine;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using Events;
+using static Events;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Assertions;
@@ -63,6 +63,7 @@ public class AudioManager : SerializedMonoBehaviour {
         sfx_storm = 27, // 沙漠天气音效
         sfx_open_chestS = 28, //开小箱子
         sfx_open_chestL = 29, //开大箱子
+        OpenChest = 30, OpenChestTeam = 31, PanelOpen = 32, PanelClose = 33, PanelWin = 34, PanelDefeat = 35,
     }
 
     public Dictionary<AudioType, AudioClip> defaultAudioClipDict = new Dictionary<AudioType, AudioClip>();

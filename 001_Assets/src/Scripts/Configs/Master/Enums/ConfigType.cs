@@ -59,7 +59,7 @@ public enum CutsceneFlagId {
 }
 public enum DetailInfoStyle
 {
-    Detail=0, TrainDetail=1
+    Detail=0, TrainDetail=1, CardDetail=2
 }
 public static class CronConst
 {

@@ -167,7 +167,7 @@ public class SceneManagerTutorial : SceneManagerTowerDefense
 		}
 
 		//homebase chat
-		BlackScreenPanel blackPanel = um.UIBlackScreenPanel;
+		UIBlackScreenPanel blackPanel = um.UIBlackScreenPanel;
 		blackPanel.transform.SetSiblingIndex(0);
 		um.UIBlackScreenPanel.SetActive(true);
 		info.GetComponent<CanvasGroup>().alpha = 1f;
@@ -616,7 +616,7 @@ public class SceneManagerTutorial : SceneManagerTowerDefense
 		if (pauseDelay >= 0f)
 		{
 			GameManager.Instance.MultiplyTimeEffect(1f);
-			GameManager.Instance.GameResume(byPauseMenu: false, pauseId: "dialog");
+			GameManager.Instance.GameResume(false, "dialog");
 		}
 	}
 

@@ -5,6 +5,9 @@ namespace CoreKit.Agent
 {
     public class TapTapSpecialAgent : AndroidSpecialAgent
     {
+        /// <summary>Sku name mapping sent with a DLC query (none configured).</summary>
+        public static string SKUReflect = string.Empty;
+
         public override void callQueryDLC(System.Collections.ArrayList skuList)
         {
             queryDLCAction?.Invoke(null, TapTapSpecialAgent.SKUReflect);

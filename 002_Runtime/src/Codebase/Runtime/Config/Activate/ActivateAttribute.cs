@@ -9,7 +9,7 @@ namespace CoreKit.Config
     /// <summary>
     /// 在游戏开始时，执行相关的操作
     /// </summary>
-    [AttributeUsage(AttributeTargets.Method, AllowMultiple = false, Inherited = false)]
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Field, AllowMultiple = false, Inherited = false)]
     public class ActivateAttribute : Attribute
     {
     }

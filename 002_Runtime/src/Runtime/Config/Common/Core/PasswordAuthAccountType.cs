@@ -18,6 +18,8 @@ namespace CoreKit.Config
         /// <summary>
         /// 手机号或邮箱
         /// </summary>
-        PhoneAndEmail
+        PhoneAndEmail,
+
+        All
     }
 }

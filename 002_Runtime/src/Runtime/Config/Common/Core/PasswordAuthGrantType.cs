@@ -35,7 +35,7 @@ namespace CoreKit.Config
         /// </summary>
         [Preserve]
         [JsonProperty("allowRegister")]
-        public AllowRegister AllowRegister { get; set; } = AllowRegister.Phone | AllowRegister.Email;
+        public AllowRegister AllowRegister { get; set; } = new AllowRegister { AccountType = PasswordAuthAccountType.PhoneAndEmail };
 
         /// <summary>
         /// SDK 登录中心 - 登录时是否启用融合注册账号功能开关

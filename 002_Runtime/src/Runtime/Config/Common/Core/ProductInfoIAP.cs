@@ -31,6 +31,17 @@ namespace CoreKit.Config
         //iso货币类型代码，如：USD美元，CNY人民币
         public string isoCurrencyCode;
 
+        // names the store agents use for the same fields
+        public string productId { get => id; set => id = value; }
+        public string ProductId { get => id; set => id = value; }
+        public string ChannelID { get => channelId; set => channelId = value; }
+        public string ProductName { get => displayName; set => displayName = value; }
+        public string ProductDesc;
+        public float Price { get => price / 100f; set => price = (int)Math.Round(value * 100); }
+        public string PriceLocaleStr { get => localizedPrice; set => localizedPrice = value; }
+        public string IsoCurrencyCode { get => isoCurrencyCode; set => isoCurrencyCode = value; }
+        public bool isInvalid;
+
         public bool Consumable
         {
             get { return (consumeType == BasePayAgent.ConsumeType.Consumable); }

@@ -17,7 +17,7 @@ namespace BraroNia.Common.Utils
     /// <summary>
     /// 游戏多语言单例
     /// </summary>
-    public class LocalizeManager
+    public partial class LocalizeManager
     {
         private readonly Dictionary<int, TextNode> m_content;
 

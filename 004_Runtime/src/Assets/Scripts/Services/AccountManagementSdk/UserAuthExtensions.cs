@@ -3,6 +3,7 @@ namespace BraroNia.Services.Accounts
     using System;
     using System.Collections.Generic;
     using System.Runtime.InteropServices;
+    using Core;
     using Core.Errors;
     using Core.Keychain;
     using Core.Tools;
@@ -13,7 +14,7 @@ namespace BraroNia.Services.Accounts
     using Sdk;
     using UniRx;
     using UserAuthService;
-    using AccountSdk;
+    using static AccountSdk;
 
     public static partial class UserAuthExtensions
     {
@@ -77,7 +78,7 @@ namespace BraroNia.Services.Accounts
                     user.HandleBanInfo(x.Details);
                     return user.ReactiveGetInternalRateReply();
                 }).Switch()
-                .Select(x => x switch
+                .Select<object, IResult<SdkState, Core.Failure<LoginErrorCode>>>(x => x switch
                 {
                     Success<InternalRateReply> {Value: var v} => new Success<SdkState,
                         Core.Failure<

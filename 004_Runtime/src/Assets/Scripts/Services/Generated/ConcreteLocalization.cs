@@ -4,7 +4,7 @@ namespace BraroNia.Services.Accounts {
     using BraroNia.Services.Core.Yaml;
     using BraroNia.Services.Core.Factory;
     using BraroNia.Services.Core.ConfigLoader;
-    using AccountSdk;
+    using static AccountSdk;
     using Sdk;
     using Core;
     using Localize;

@@ -4,7 +4,7 @@ namespace BraroNia.Services.Accounts {
     using CoreKit.Config;
     using UniRx;
     using UserAuthService;
-    using AccountSdk;
+    using static AccountSdk;
 
     /// <summary>
     /// 错误类型为 AccountSdk.LoginErrorCode，对它进行本地化

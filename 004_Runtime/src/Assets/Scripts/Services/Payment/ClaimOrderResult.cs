@@ -14,10 +14,12 @@ namespace BraroNia.Services.Accounts.Features {
 		OrderNotFound,      // 订单没找到
 		OrderNotClaimable,  // 订单未发完
 		OrderClosed,        // 订单关闭
+		UnknowError = UnknownError,
+		NotOwnByThisAccount,
 	}
 	
 	/// <summary>
 	/// 领取订单的返回响应
 	/// </summary>
-	public class ClaimOrderResult : Result<Payment.V1.Order, Failure<ClaimOrderErrorKind>> { }
+	public class ClaimOrderResult : Result<global::BraroNia.Payment.V1.Order, Failure<ClaimOrderErrorKind>> { }
 }

@@ -73,7 +73,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
 
             }, _ =>
             {
-                _.Extra.With(x =>
+                _.Error.With(x =>
                     {
                         if (x.ErrorScopeType is ErrorScopeType.Account)
                         {

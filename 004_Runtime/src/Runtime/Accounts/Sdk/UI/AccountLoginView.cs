@@ -237,7 +237,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
 
                 PasswordInputField.text = null;
             }
-            EventSystem.current.SetSelectedGameObject(null);
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
         }
 
         public void AddUsedAccounts(string account)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Builtin;
+using Log = Builtin.Log;
 using Builtin.Common.Framework;
 using BraroNia.MailService.V1;
 using BraroNia.Services.Core;
@@ -436,10 +437,10 @@ public class UIMailPanel : UIInteractivePanel, UIKit.IUITableViewDataSource, UIK
     {
         switch (errCode)
         {
-            case MailErrCode.Succeed:
+            case MailErrCode.Ok:
                 Log.Debugger.Info(message + " 成功");
                 break;
-            case MailErrCode.PartialSucceed:
+            case MailErrCode.PartialOk:
                 Log.Debugger.Warning(message + " 仅部分成功");
                 break;
             case MailErrCode.Failed:

@@ -281,6 +281,8 @@ namespace Framework.Resource
             return AddAsset(keyPath, cacheObj);
         }
 
+        public static T LoadAsset<T>(string keyPath, string packageName = kDefaultPackageName) where T : Object => LoadAssetSync<T>(keyPath, packageName);
+
         public static T LoadSubAssetsSync<T>(string keyPath, string name, string packageName = kDefaultPackageName)
             where T : Object
         {

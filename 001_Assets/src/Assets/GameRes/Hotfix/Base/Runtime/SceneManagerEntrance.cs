@@ -12,7 +12,7 @@ using Cinemachine;
 using CoreKit.Agent;
 using DG.Tweening;
 using ThinkingData.Analytics;
-using Events;
+using static Events;
 using Framework.Camp;
 using Framework.Language;
 using Framework.Misc.SerializeBlueprints;
@@ -37,7 +37,7 @@ using UnityEngine.Video;
 
 using BraroNia.RealName.Model;
 using BraroNia.RealName.Utils;
-using BraroNia.Services.Accounts.AccountSdk;
+using static BraroNia.Services.Accounts.AccountSdk;
 using BraroNia.Services.Accounts.Sdk.UI;
 using Proxima;
 using TEngine;

@@ -71,7 +71,7 @@ public class Spray : Prop
 
         passager.rotation = Quaternion.identity;
 
-        passager.position = LandManager.Instance.GetClosestAvailLandPos(passager.position, isExcludeProps: true);
+        passager.position = LandManager.Instance.GetClosestAvailLandPos(passager.position, bTotalEmpty: true);
         passager.SetParent(transform.parent);
         passager = null;
         hit = new();

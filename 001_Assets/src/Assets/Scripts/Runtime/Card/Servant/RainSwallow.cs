@@ -1,5 +1,6 @@
 using Sirenix.OdinInspector;
 using Framework.Physics;
+using MEC;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -373,7 +373,7 @@ public class HomeBaseController : CraftBarrack
     }
 
     [HideInInspector]
-    public UIInteractPanel InteractUIPanel;
+    public UIInteractivePanel InteractUIPanel;
 
     public void ShowAdsDialog()
     {
@@ -408,7 +408,7 @@ public class HomeBaseController : CraftBarrack
                 else
                 {
                     UIManager.Instance.ShowInfo(Lang.T("UI/AdReady", "Ads are preparing"));
-                    UpdateEx.DelayRun(0.5f, ShowAdsDialog, useUnscaled: true);
+                    UpdateEx.DelayRun(0.5f, ShowAdsDialog, timeType: UpdateEx.TimeType.Unscaled);
                 }
             }, () =>
             {
@@ -416,7 +416,7 @@ public class HomeBaseController : CraftBarrack
                 UIManager.Instance.UINextWavePanel?.SetActive(false);
                 Timing.KillCoroutines();
                 Timing.RunCoroutine(GameManager.Instance.SceneManager_TD.GameOver(false).CancelWith(gameObject));
-            }, reduceFalseOperationProbabilityCount: 100);
+            });
     }
 
     public void PssbleRcvHeart(int wave)

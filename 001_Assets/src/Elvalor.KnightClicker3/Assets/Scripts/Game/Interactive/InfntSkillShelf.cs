@@ -274,7 +274,7 @@ public class InfntSkillShelf : RewardShop
                 ESkillId id = upgrade.id;
                 int index = upgrade.upgradeIndex;
                 dict.AddOrDiscard(id, new());
-                dict[id].AddOrDiscard(index);
+                dict[id].AddOrDiscard(index, Vector2Int.zero);
                 dict[id][index] = new Vector2Int(dict[id][index].x + (siblingIndex == i ? 1 : 0), dict[id][index].y + 1);
             }
         }

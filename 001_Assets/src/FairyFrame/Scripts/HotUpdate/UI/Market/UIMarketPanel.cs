@@ -1,3 +1,4 @@
+using Cfg;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -5,7 +6,7 @@ using BraroNia.Infra.Extensions;
 using BraroNia.Infra.Tools;
 using BraroNia.Payment.V1;
 using BraroNia.Services.Accounts.Features;
-using BraroNia.Services.Accounts.Features.Payment;
+using static BraroNia.Services.Accounts.Features.Payment;
 using BraroNia.Services.Core;
 using DG.Tweening;
 using Extensions;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Builtin.Common.Framework;
+using Language = Framework.Language;
 
 /// <summary>
 /// 游戏内用到的所有枚举类型 PlayerObject 数据监听模块

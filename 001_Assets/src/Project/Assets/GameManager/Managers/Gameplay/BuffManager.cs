@@ -114,6 +114,7 @@ public class BuffManager : SerializedMonoBehaviour
         public int index;
         public List<SlotConfig> slots;
         public bool selected;
+        public TreasureSet GetSet() => Instance.TreasureSets.FirstOrDefault(set => set.contains.Count > 0 && set.contains.All(id => slots.Any(s => s.buffId == id)));
     }
     [System.Serializable]
     public class SlotConfig {
@@ -983,7 +984,7 @@ public class BuffManager : SerializedMonoBehaviour
     }
     private void ServantReviveInvincible(Servant sv) {
         if(sv && sv.transform && BuffDict.TryGetValue(EBuffId.tcbf_asmblyReviveInvincible, out FBuff buff)) {
-            var newBuff = sv.GetComponent<BuffComponent>()?.AddBuff(EBuffId.bf_invincible, duration: 999);
+            var newBuff = sv.GetComponent<BuffComponent>()?.AddBuff(EBuffId.bf_invincible, ovrdDuration: 999);
             if(newBuff != null) {
                 newBuff.countDuration = (int)buff.val;
             }

@@ -329,8 +329,8 @@ public class CutsceneManager : SerializedMonoBehaviour
 
     public void MoveObject(FrameData frameData, EzEvent ezEvent, Object go, Vector2 endPos, float duration, Ease easeType)
     {
-        float factor = ezEvent.LinkedEzClip.LinkedTimelineClip.ToLocalTime(ezEvent.LinkedPlayableDirector.time) /
-                       ezEvent.LinkedEzClip.LinkedTimelineClip.duration;
+        float factor = (float)(ezEvent.LinkedEzClip.LinkedTimelineClip.ToLocalTime(ezEvent.LinkedPlayableDirector.time) /
+                       ezEvent.LinkedEzClip.LinkedTimelineClip.duration);
         //Movement
         (go as GameObject).GetComponent<RectTransform>().DOAnchorPos(endPos, duration).SetEase(easeType);
     }

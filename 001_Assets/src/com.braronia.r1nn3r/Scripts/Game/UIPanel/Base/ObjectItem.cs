@@ -125,7 +125,7 @@ public class ObjectItem : BaseMonoBehaviour
         SetDirty(0);
     }
     
-    public ObjectItem SetData(Enum value, int num, bool showLabel = false)
+    public ObjectItem SetData(Enum value, int num = 1, bool showLabel = false)
     {
         this.target = value;
         SetDirty(num);

@@ -49,8 +49,8 @@ public class InputManager : SingletonClass<InputManager>, ISingleton
                     return;
 
                 DialogController.instance.ShowDialog(Lang.T("UI/Tip/ExitTitle", "退出确认"), Lang.T("UI/Tip/ExitContent", "是否退出游戏？"), Lang.T("Common/Exit", "退出"),
-                    Lang.T("Common/Cancel", "取消"), rightAction: () => { },
-                    leftAction: () =>
+                    Lang.T("Common/Cancel", "取消"), cancelAction: () => { },
+                    confirmAction: () =>
                     {
                         Application.Quit();
                     });

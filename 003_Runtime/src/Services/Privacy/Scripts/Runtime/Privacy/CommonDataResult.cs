@@ -1,8 +1,9 @@
 namespace BraroNia.Privacy
 {
-    public struct CommonDataResult
+    public class CommonDataResult
     {
         public bool isOK;
         public string extra;
+        public bool HasNetwork() => isOK;
     }
 }

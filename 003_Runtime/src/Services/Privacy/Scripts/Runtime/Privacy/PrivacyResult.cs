@@ -4,5 +4,7 @@ namespace BraroNia.Privacy
     {
         public bool isOK;
         public string extra;
+        public bool IsSucceeded { get => isOK; set => isOK = value; }
+        public PrivacyErrorKind ErrorKind { get; set; }
     }
 }

@@ -9,5 +9,9 @@ namespace BraroNia.MailService.V1 {
         PartialOk = 1,
         
         Failed = 2,
+
+        Succeed = Ok,
+
+        PartialSucceed = PartialOk,
     }
 }

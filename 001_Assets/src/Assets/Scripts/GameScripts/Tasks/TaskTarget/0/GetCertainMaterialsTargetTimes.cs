@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Builtin.Common.Framework;
-using Events;
+using static Events;
 
 public class GetCertainMaterialsTargetTimes : TaskTarget
 {

@@ -26,7 +26,7 @@ public class MachineGunTower : MonoBehaviour
             buffComp.OnRemoveBuff += OnRemoveBuff;
         }
         aiCtrl = GetComponent<AIController>();
-        atkAction = aiCtrl.GetAtkAction() as AIActionSpineAttack;
+        atkAction = aiCtrl.GetAtkAction(false) as AIActionSpineAttack;
         spAtkAction = aiCtrl.GetAtkAction(true) as AIActionSpineAttack;
         atkAction.OnSpawnAtkProp += OnSpawnAtkProp;
         spAtkAction.OnSpawnAtkProp += OnSpawnSpAtkProp;

@@ -4,7 +4,6 @@ using System.Linq;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using static BuildManager;
-using static Helper;
 using I2.Loc;
 using ArchieveHelper;
 
@@ -40,7 +39,8 @@ public class FBuff
         discardSelf,      // 丢弃自己的
         addDuration,    // 增加持续时间
         keepBiggerVal,  // 保持较大的值 
-        keepSmallerVal  // 保持较小值
+        keepSmallerVal,  // 保持较小值
+        keepLonger,
     }
 
     public enum SubValModType
@@ -101,7 +101,8 @@ public class FBuff
     [ES3NonSerializable]
     public StackType stackType = StackType.independent;
     [ES3NonSerializable]
-    public Tag stackByTag = Tag.none;
+    public EStackByTag stackByTag = EStackByTag.none;
+    public enum EStackByTag { none, slow, control, displacement, debuff, bossImmune, torchModeDbf }
     [ES3NonSerializable]
     public bool distinguishSender = false;
     [ES3NonSerializable]
@@ -124,7 +125,7 @@ public class FBuff
     [NonSerialized]
     [HideInInspector]
     [ES3NonSerializable]
-    public FHitInfo hitInfo = null;
+    public FHitInfo hitInfo;
     [ES3NonSerializable]
     public bool bExistAfterDie;
 

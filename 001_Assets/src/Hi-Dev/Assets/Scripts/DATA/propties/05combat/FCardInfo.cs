@@ -1,7 +1,6 @@
 using System.Linq;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using static Helper;
 
 public class FCardInfo
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 namespace BraroNia.Services.Accounts.Utils.UI
 {
-	public class BaseUIView : MonoBehaviour, IView
+	public partial class BaseUIView : MonoBehaviour, IView
 	{
 		private bool _active = false;
 

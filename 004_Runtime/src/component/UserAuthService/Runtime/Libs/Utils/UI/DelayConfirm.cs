@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using BraroNia.Common.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;

@@ -8,7 +8,7 @@ using UnityEngine.Events;
 namespace BraroNia.Services.Accounts.Utils.UI
 {
     [RequireComponent(typeof(Button))]
-    public class LongTouch : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
+    public partial class LongTouch : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
     {
         
         public Action<bool> onLongTouch;

@@ -1,4 +1,5 @@
 using System.Collections;
+using BraroNia.Common.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,6 @@
 using BraroNia.Services.Accounts.Utils;
 using System;
+using BraroNia.Common.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

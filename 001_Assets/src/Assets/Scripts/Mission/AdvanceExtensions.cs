@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// 遭遇进度的编码：x 为遭遇序号、y 为其中的阶段，存成 x * 10 + y（同 AdvanceManager.maxEncounterAdvanceLv）
+public static class AdvanceExtensions
+{
+    public static Vector2Int ToAdv(this int value) => new Vector2Int(value / 10, value % 10);
+
+    public static int ToAdv(this Vector2Int advance) => advance.x * 10 + advance.y;
+
+    /// 达到该进度需要通关的遭遇：进度 (x, 0) 在通关遭遇 x - 1 时解锁
+    public static int ToUnlockAdv(this int value)
+    {
+        var advance = value.ToAdv();
+        return advance.y == 0 ? advance.x - 1 : advance.x;
+    }
+}

@@ -1,0 +1,27 @@
+// Player skills (keys of SkillManager.SkillDict): ps_ = player skill, crs_ = curse/card skill, its_ = item skill.
+public enum ESkillId
+{
+    none = 0,
+    crs_plsFreeze,
+    ps_plsFireColumn,
+    ps_plsThunder,
+    crs_orbLightning,
+    crs_vapor,
+    crs_hurricane,
+    ps_setRallyFlag,
+    ps_setRallyFlagNPC,
+    ps_lightningRod,
+    ps_windShield,
+    ps_torch,
+    its_rocketBomb,
+    crs_increaseSpdRange,
+    crs_fearlessSuicide,
+    ps_roadBlock,
+    crs_foggyCover,
+    crs_increaseAtkRng,
+    ps_plsStarDrop,
+    crs_trapDrawer,
+    ps_rcvHp,
+    crs_reinforcement,
+    ps_summonGolem,
+}

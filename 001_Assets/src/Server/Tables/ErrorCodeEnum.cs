@@ -1,0 +1,13 @@
+/// 服务器错误码（提示文字见 ErrorCodeMsg）
+public enum ErrorCode
+{
+    COMMON_INVALID_ARGUMENT = 1,
+    COMMON_NOT_FOUND = 2,
+    COMMON_ALREADY_EXISTS = 3,
+    COMMON_INTERNAL_ERROR = 4,
+    CDN_FETCH_ERROR = 5,
+    ITEM_NOT_ENOUGH = 101,
+    ITEM_NOT_LESS_THEN_ZERO = 102,
+    OPERATE_TYPE_INVALID = 103,
+    PLAYER_NOT_FOUND = 201,
+}

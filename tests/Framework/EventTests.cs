@@ -1,0 +1,59 @@
+using Builtin.Common.Framework;
+using UnityEngine;
+using Xunit;
+
+// M30 game-wide events: typed messages (EventMessage / AsyncResultMessage) reaching the game's listeners.
+[Collection("Engine")]
+public class EventTests
+{
+    [Fact]
+    public void AchievementTaskCountsClaimMessagesUntilItsDelegatesAreRemoved()
+    {
+        var target = new AchievementAchievedTargetTimes { targetValue = 1 };
+        var achieved = 0;
+        target.OnTargetAchieve += () => achieved++;
+        target.AddDelegate();
+
+        Events.AchievementRewardClaimed.Send();
+        Assert.Equal(1, target.TargetProgress);
+        Assert.Equal(1, achieved);
+
+        target.RemoveDelegate();
+        Events.AchievementRewardClaimed.Send();
+        Assert.Equal(1, target.TargetProgress);
+    }
+
+    [Fact]
+    public void PostReachesListenersOnTheNextFrameAndDisposedGroupsHearNothing()
+    {
+        var heard = 0;
+        var group = new EventGroup();
+        group.AddListener<Events.SyncPlayerDone>(_ => heard++);
+
+        EventMessage<Events.SyncPlayerDone>.Post(null);
+        Assert.Equal(0, heard);
+        Engine.Step();
+        Assert.Equal(1, heard);
+
+        group.Dispose();
+        EventMessage<Events.SyncPlayerDone>.Send(null);
+        Assert.Equal(1, heard);
+    }
+
+    [Fact]
+    public void ResultRequestAnswersOnlyWhenSomeoneListensAndAfterTheyReply()
+    {
+        Assert.False(AsyncResultMessage<Events.BeforeReturnTitle, bool>.Request(_ => { }));
+
+        Events.BeforeReturnTitle pending = null;
+        var group = new EventGroup();
+        group.AddListener<Events.BeforeReturnTitle>(m => pending = m);
+        bool? answer = null;
+
+        Assert.True(AsyncResultMessage<Events.BeforeReturnTitle, bool>.Request(r => answer = r));
+        Assert.Null(answer);
+        pending.SetResult(true);
+        Assert.True(answer);
+        group.Dispose();
+    }
+}
