@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -6,7 +7,8 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// The start: does Unity's part and no more. It registers the scenes the boot chain loads by path (their objects are
 /// made from the game's real classes, start.md §5), creates the boot object with the real NoHotfixEntry, steps frames
-/// and prints every scene load and every error Unity would log. From there the game's own code runs:
+/// and prints every scene load and every error Unity would log. It starts the BraroNia server stand-in on loopback
+/// first and points the game's server settings at it. From there the game's own code runs:
 /// NoHotfixEntry → AssetsLoader.InitializeThenPatch → PatchManager → Title → Entrance → ...
 /// Usage: dotnet run --project host [-- --frames N]
 /// </summary>
@@ -18,15 +20,21 @@ public static class Program
         for (var i = 0; i + 1 < args.Length; i++)
             if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
 
-        var errors = 0;
+        // Unity's console already shows every log line (the stand-in echoes them); the host collects the errors
+        // through Application.logMessageReceived, as a crash reporter would, and lists them at the end.
+        var errors = new List<string>();
         Application.logMessageReceived += (message, stack, type) =>
         {
-            if (type == LogType.Log) return;
-            if (type != LogType.Warning) errors++;
-            Console.WriteLine($"[{type}] {message}");
-            if (type == LogType.Exception && !string.IsNullOrEmpty(stack)) Console.WriteLine(stack);
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+                errors.Add($"[{type}] {message}");
         };
         SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine($"scene loaded: {scene.name} ({mode})");
+
+        // The BraroNia backend stand-in on loopback; the game's settings point at it.
+        using var server = new BraroNiaServer.Server();
+        Environment.SetEnvironmentVariable("BRARONIA_SERVER_URL", server.Url);
+        Environment.SetEnvironmentVariable("BRARONIA_MSG_URL", server.MqttUrl);
+        Console.WriteLine($"server stand-in at {server.Url}");
 
         Scenes.Register();
 
@@ -38,6 +46,7 @@ public static class Program
         for (var frame = 0; frame < frames; frame++)
         {
             Engine.Step();
+            Scenes.PressStartWhenShown();
             var milestone = Scenes.Milestone();
             if (milestone != reached)
             {
@@ -46,7 +55,9 @@ public static class Program
             }
         }
 
-        Console.WriteLine($"stopped after {frames} frames at: {reached}; active scene: {SceneManager.GetActiveScene().name}; errors logged: {errors}");
+        Console.WriteLine($"stopped after {frames} frames at: {reached}; active scene: {SceneManager.GetActiveScene().name}; errors logged: {errors.Count}");
+        foreach (var group in errors.GroupBy(e => e))
+            Console.WriteLine($"  {group.Count()}x {group.Key}");
         return 0;
     }
 }

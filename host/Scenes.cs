@@ -15,6 +15,7 @@ public static class Scenes
 {
     public const string Title = "Assets/Scenes/Main/Title.unity";
     public const string Entrance = "Assets/Scenes/Main/Entrance.unity";
+    public const string Camp = "Assets/Scenes/Main/camp_default.unity";
 
     private static readonly Assembly Game = AppDomain.CurrentDomain.GetAssemblies()
         .FirstOrDefault(a => a.GetName().Name == "Assembly-CSharp") ?? Assembly.Load("Assembly-CSharp");
@@ -25,6 +26,7 @@ public static class Scenes
     {
         Engine.RegisterScene(Title, BuildTitle);
         Engine.RegisterScene(Entrance, BuildEntrance);
+        Engine.RegisterScene(Camp, BuildCamp);
 
         // Loading pop-up, shown under the Overlay canvas from GameManager's first FixedUpdate on.
         var loading = Engine.Prefab("Loading");
@@ -63,6 +65,10 @@ public static class Scenes
         bool Flag(string type, string field) =>
             Game.GetType(type)?.GetField(field, BindingFlags.Public | BindingFlags.Static)?.GetValue(null) is true;
 
+        var gm = Game.GetType("GameManager")?.GetField("Instance", BindingFlags.Public | BindingFlags.Static)?.GetValue(null);
+        var camp = gm?.GetType().GetField("SceneManager_CMP")?.GetValue(gm);
+        if (camp is UnityEngine.Object o && o) return "camp registered in GameManager";
+        if (gm is UnityEngine.Object g && g) return "persistent managers created (GameManager up)";
         if (Flag("SceneManagerTitle", "isLoadComplete")) return "title done (logo faded), entrance running";
         if (Flag("SceneManagerTitle", "isSdkInit")) return "title: SDK initialised";
         var scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
@@ -98,28 +104,105 @@ public static class Scenes
         var guestLogin = new GameObject("GuestLogin", typeof(RectTransform), typeof(Button));
         guestLogin.transform.SetParent(loginCanvas.transform, false);
 
+        var startBtn = Ui("GameStartBtn", typeof(Button));
+        new GameObject("Text", typeof(RectTransform), typeof(Text)).transform.SetParent(startBtn.transform, false);
+        var announcement = Ui("Announcement");
+        Add(announcement, "UIPanel");
+        var info = new GameObject("info", typeof(RectTransform), typeof(Text));
+        info.transform.SetParent(announcement.transform, false);
+        new GameObject("Button", typeof(RectTransform), typeof(Button)).transform.SetParent(announcement.transform, false);
+        var notice = Ui("NoticePanel");
+        var cadpa = Ui("CadpaInfo");
+
         var manager = new GameObject("SceneManagerEntrance");
         var transit = new GameObject("UITransitPanel", typeof(RectTransform));
         transit.transform.SetParent(manager.transform, false);
         Add(transit, "UITransitPanel");
-        Add(manager, "SceneManagerEntrance",
+        var entrance = Add(manager, "SceneManagerEntrance",
             ("backgroundFull", Ui("BackgroundFull").transform),
             ("background", Ui("Background").transform),
-            ("storyboard", Ui("Storyboard", typeof(CanvasGroup)).transform),
-            ("gameStartBtn", Ui("GameStartBtn", typeof(Button)).transform),
+            ("storyboard", Ui("Storyboard", typeof(CanvasGroup), typeof(UnityEngine.Video.VideoPlayer)).transform),
+            ("gameStartBtn", startBtn.transform),
             ("capdaBtn", Ui("CadpaBtn", typeof(Button)).transform),
+            ("cadpaInfo", Add(cadpa, "UIPanel")),
+            ("announcement", announcement.GetComponent(Game.GetType("UIPanel") ?? typeof(Transform))),
+            ("noticePanel", Add(notice, "UINoticePanel")),
             ("serviceTip", Ui("ServiceTip", typeof(Text)).GetComponent<Text>()),
             ("sdkLogin", sdkLogin.GetComponent<Button>()),
             ("guestLogin", guestLogin.GetComponent<Button>()));
+
+        // The scene file's persistent listener: Start → SceneManagerEntrance.GameStart(its own transform).
+        var gameStart = entrance?.GetType().GetMethod("GameStart");
+        if (gameStart != null)
+            startBtn.GetComponent<Button>().onClick.AddListener(() => gameStart.Invoke(entrance, new object[] { startBtn.transform }));
 
         var persistence = new GameObject("PersistenceObjectManager");
         Add(persistence, "PersistenceObjectManager", ("persistenceObjs", PersistentTemplates()));
     }
 
+    /// <summary>
+    /// Camp (start.md §5): main camera with CinemachineBrain and UI camera child, LandManager with its named children,
+    /// grid and path graph, UI canvases, PlayerController, BuildManager and SceneManagerCamp with its transit panel.
+    /// </summary>
+    private static void BuildCamp()
+    {
+        var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+        Add(camera, "Cinemachine.CinemachineBrain");
+        new GameObject("UICamera", typeof(Camera)).transform.SetParent(camera.transform, false);
+
+        var land = new GameObject("LandManager");
+        GameObject Child(GameObject parent, string name, params string[] components)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            foreach (var c in components) Add(go, c);
+            return go;
+        }
+
+        Child(land, "Wall", "UnityEngine.Tilemaps.Tilemap", "UnityEngine.Tilemaps.TilemapCollider2D");
+        Child(land, "Bound");
+        var bg = Child(land, "BG");
+        bg.AddComponent<SpriteRenderer>();
+        Child(land, "Buildings");
+        Child(land, "NPCs");
+        Add(land, "LandManager");
+
+        Add(new GameObject("TerrainGridSystem"), "TGS.TerrainGridSystem");
+        Add(new GameObject("AstarPath"), "AstarPath");
+
+        var ui = new GameObject("UIManager");
+        var window = new GameObject("UIWindowCanvas", typeof(RectTransform), typeof(Canvas));
+        var world = new GameObject("UIWorldCanvas_UI", typeof(RectTransform), typeof(Canvas));
+        Add(ui, "UIManager", ("WindowUICanvas", window.transform), ("WorldUICanvas", world.transform));
+        Add(window, "WindowCanvasRegister");
+
+        Add(new GameObject("PlayerController"), "PlayerController");
+        Add(new GameObject("BuildManager"), "BuildManager");
+
+        var manager = new GameObject("SceneManagerCamp");
+        var transit = new GameObject("UITransitPanel", typeof(RectTransform));
+        transit.transform.SetParent(manager.transform, false);
+        Add(transit, "UITransitPanel");
+        Add(manager, "SceneManagerCamp");
+    }
+
+    /// <summary>Presses the Entrance's Start button once it shows, as a player would.</summary>
+    public static void PressStartWhenShown()
+    {
+        if (_pressed) return;
+        var start = GameObject.Find("GameStartBtn");
+        if (start == null || !start.activeInHierarchy) return;
+        _pressed = true;
+        Console.WriteLine("host: pressing Start");
+        start.GetComponent<Button>().onClick.Invoke();
+    }
+
+    private static bool _pressed;
+
     /// <summary>Adds the game component named typeName and sets its inspector fields.</summary>
     public static Component Add(GameObject go, string typeName, params (string field, object value)[] fields)
     {
-        var type = Game.GetType(typeName);
+        var type = Game.GetType(typeName) ?? typeof(Engine).Assembly.GetType(typeName);
         if (type == null)
         {
             if (Reported.Add(typeName)) Console.WriteLine($"host: {typeName} is not in the build; {go.name} goes without it");

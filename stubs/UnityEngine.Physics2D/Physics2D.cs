@@ -112,12 +112,9 @@ namespace UnityEngine
             return Shape2D.Polygon(pts);
         }
 
-        private static Shape2D Area(Vector2 a, Vector2 b) => Shape2D.BoundsOf(new List<Vector2> { a, b });
-
         // ---- overlap queries ----
         public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) => First(Overlapping(Shape2D.Circle(point, 0f), layerMask));
         public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers) => Overlapping(Shape2D.Circle(point, 0f), layerMask).ToArray();
-        public static int OverlapPointNonAlloc(Vector2 point, Collider2D[] results, int layerMask = DefaultRaycastLayers) => Fill(Overlapping(Shape2D.Circle(point, 0f), layerMask), results);
 
         public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers) => First(Overlapping(Shape2D.Circle(point, radius), layerMask));
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers) => Overlapping(Shape2D.Circle(point, radius), layerMask).ToArray();
@@ -127,9 +124,6 @@ namespace UnityEngine
         public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers) => Overlapping(Box(point, size, angle), layerMask).ToArray();
         public static int OverlapBoxNonAlloc(Vector2 point, Vector2 size, float angle, Collider2D[] results, int layerMask = DefaultRaycastLayers) => Fill(Overlapping(Box(point, size, angle), layerMask), results);
 
-        public static Collider2D OverlapArea(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers) => First(Overlapping(Area(pointA, pointB), layerMask));
-        public static Collider2D[] OverlapAreaAll(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers) => Overlapping(Area(pointA, pointB), layerMask).ToArray();
-        public static int OverlapAreaNonAlloc(Vector2 pointA, Vector2 pointB, Collider2D[] results, int layerMask = DefaultRaycastLayers) => Fill(Overlapping(Area(pointA, pointB), layerMask), results);
 
         public static bool IsTouchingLayers(Collider2D collider, int layerMask = AllLayers)
         {
@@ -170,15 +164,6 @@ namespace UnityEngine
         {
             var hits = Cast(origin, direction, distance, layerMask);
             return hits.Count > 0 ? hits[0] : default;
-        }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-            => Cast(origin, direction, distance, layerMask).ToArray();
-        public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            var hits = Cast(origin, direction, distance, layerMask);
-            int n = Math.Min(hits.Count, results.Length);
-            for (int i = 0; i < n; i++) results[i] = hits[i];
-            return n;
         }
 
         public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers)

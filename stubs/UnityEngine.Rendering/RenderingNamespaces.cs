@@ -5,14 +5,14 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering
 {
-    public enum CameraEvent { BeforeDepthTexture = 0, BeforeForwardOpaque = 4, AfterForwardAlpha = 11, BeforeImageEffects = 18, AfterEverything = 20 }
+    public enum CameraEvent { BeforeForwardOpaque = 4, AfterForwardAlpha = 11, BeforeImageEffects = 18 }
     public enum BuiltinRenderTextureType { CurrentActive = 1, CameraTarget = 2, None = 0 }
 
     public struct RenderTargetIdentifier
     {
-        public BuiltinRenderTextureType type;
-        public int nameID;
-        public Texture texture;
+        private BuiltinRenderTextureType type;
+        private int nameID;
+        private Texture texture;
         public RenderTargetIdentifier(BuiltinRenderTextureType type) { this.type = type; nameID = -1; texture = null; }
         public RenderTargetIdentifier(int nameID) { type = BuiltinRenderTextureType.None; this.nameID = nameID; texture = null; }
         public RenderTargetIdentifier(Texture tex) { type = BuiltinRenderTextureType.None; nameID = -1; texture = tex; }
@@ -22,15 +22,12 @@ namespace UnityEngine.Rendering
     }
 
     // records its commands by name only; nothing executes them
-    public class CommandBuffer : System.IDisposable
+    public class CommandBuffer
     {
         private readonly List<string> m_Commands = new List<string>();
         public string name { get; set; }
-        public int sizeInBytes => m_Commands.Count;
 
         public void Clear() => m_Commands.Clear();
-        public void Dispose() => Clear();
-        public void Release() => Clear();
         public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer = 0, FilterMode filter = FilterMode.Point, RenderTextureFormat format = RenderTextureFormat.Default) => m_Commands.Add("GetTemporaryRT");
         public void ReleaseTemporaryRT(int nameID) => m_Commands.Add("ReleaseTemporaryRT");
         public void SetRenderTarget(RenderTargetIdentifier rt) => m_Commands.Add("SetRenderTarget");
@@ -48,14 +45,13 @@ namespace UnityEngine.Rendering
     {
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
     }
 }
 
 namespace UnityEngine.Experimental.Rendering
 {
-    public enum GraphicsFormat { None = 0, R8G8B8A8_UNorm = 8, R16G16B16A16_SFloat = 48 }
-    [System.Flags] public enum FormatUsage { Sample = 0, Linear = 1, Render = 3, Blend = 4 }
+    public enum GraphicsFormat { None = 0, R16G16B16A16_SFloat = 48 }
+    public enum FormatUsage { Blend = 4 }
 }
 
 namespace UnityEngine.Rendering.Universal
@@ -64,8 +60,6 @@ namespace UnityEngine.Rendering.Universal
     {
         // the light's shape mesh; no light mesh is generated without a renderer
         public Mesh lightMesh { get; set; }
-        public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
     }
 }
 

@@ -240,7 +240,7 @@ namespace UnityEngine.Playables
         public PlayableAsset playableAsset { get => m_PlayableAsset; set { if (m_PlayableAsset != value) { DestroyGraph(); m_PlayableAsset = value; } } }
         public double time { get; set; }
         public double initialTime { get; set; }
-        public DirectorWrapMode extrapolationMode { get; set; } = DirectorWrapMode.Hold;
+        public DirectorWrapMode extrapolationMode { get; set; } = DirectorWrapMode.None;
         public bool playOnAwake { get; set; } = true;
         public PlayState state { get; private set; } = PlayState.Paused;
         public double duration => m_PlayableAsset != null ? m_PlayableAsset.duration : 0.0;

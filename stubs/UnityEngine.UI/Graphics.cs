@@ -1,10 +1,11 @@
 // Stands in for uGUI's graphics (UnityEngine.UI): Graphic, MaskableGraphic, Image, RawImage, Text,
-// VertexHelper and the mesh effects Shadow and Outline. They hold their state; nothing is drawn.
+// VertexHelper. They hold their state; nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : UIBehaviour
     {
         private Color m_Color = Color.white;
@@ -114,14 +115,4 @@ namespace UnityEngine.UI
         public void AddVert(Vector3 position, Color32 color, Vector2 uv0) { m_Positions.Add(position); m_Colors.Add(color); m_Uv0S.Add(uv0); }
         public void AddTriangle(int idx0, int idx1, int idx2) { m_Indices.Add(idx0); m_Indices.Add(idx1); m_Indices.Add(idx2); }
     }
-
-    public class Shadow : UIBehaviour
-    {
-        private Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
-        private Vector2 m_EffectDistance = new Vector2(1f, -1f);
-        public Color effectColor { get => m_EffectColor; set => m_EffectColor = value; }
-        public Vector2 effectDistance { get => m_EffectDistance; set => m_EffectDistance = value; }
-    }
-
-    public class Outline : Shadow { }
 }

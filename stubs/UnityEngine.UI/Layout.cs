@@ -16,6 +16,7 @@ namespace UnityEngine.UI
 {
     public interface ILayoutController { void SetLayoutHorizontal(); void SetLayoutVertical(); }
 
+    [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour, ILayoutController
     {
         protected RectOffset m_Padding = new RectOffset();
@@ -41,12 +42,14 @@ namespace UnityEngine.UI
         public int constraintCount { get; set; } = 2;
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : UIBehaviour
     {
         public float minHeight { get; set; } = -1;
         public float preferredHeight { get; set; } = -1;
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour, ILayoutController
     {
         public virtual void SetLayoutHorizontal() { }

@@ -19,7 +19,7 @@
 //   Reset()                       destroys every object and scene (for tests); Resetting is raised first.
 //   QuitRequested, OpenedUrls     what Application.Quit / OpenURL recorded.
 // Component fields copied by Instantiate follow Unity's rule (public or [SerializeField], not [NonSerialized], of a
-// serializable type); in stand-in classes (this assembly) every non-readonly field not marked [NonSerialized] is copied.
+// serializable type); in stand-in classes (this assembly) private fields of a serializable type are copied too.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -89,7 +89,7 @@ namespace UnityEngine
             }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && go.GetComponent(t) == null) AddComponent(go, t);
+                    if (t != null && !t.IsAbstract && go.GetComponent(t) == null) AddComponent(go, t);
             var c = CreateComponent(go, type);
             if (s_Defer > 0) Defer(go);
             else SyncOne(c, go.activeInHierarchy);
@@ -123,8 +123,7 @@ namespace UnityEngine
         // ---------------------------------------------------------------- lifecycle
         internal sealed class Messages
         {
-            public MethodInfo Awake, OnEnable, Start, Update, FixedUpdate, LateUpdate, OnDisable, OnDestroy,
-                OnApplicationQuit, OnApplicationPause, OnApplicationFocus;
+            public MethodInfo Awake, OnEnable, Start, Update, FixedUpdate, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit;
             public bool InLoop => Start != null || Update != null || FixedUpdate != null || LateUpdate != null;
             static readonly ConcurrentDictionary<Type, Messages> s_Cache = new ConcurrentDictionary<Type, Messages>();
             public static Messages Of(Type t) => s_Cache.GetOrAdd(t, type => new Messages
@@ -133,8 +132,6 @@ namespace UnityEngine
                 Update = Find(type, "Update"), FixedUpdate = Find(type, "FixedUpdate"), LateUpdate = Find(type, "LateUpdate"),
                 OnDisable = Find(type, "OnDisable"), OnDestroy = Find(type, "OnDestroy"),
                 OnApplicationQuit = Find(type, "OnApplicationQuit"),
-                OnApplicationPause = Find(type, "OnApplicationPause", typeof(bool)),
-                OnApplicationFocus = Find(type, "OnApplicationFocus", typeof(bool)),
             });
             internal static MethodInfo Find(Type type, string name, params Type[] args)
             {
@@ -261,15 +258,14 @@ namespace UnityEngine
             }
         }
 
-        internal static void SendApplicationMessage(string name, params object[] args)
+        internal static void SendApplicationQuit()
         {
             foreach (var go in LiveGameObjects().ToArray())
                 if (go.activeInHierarchy)
                     foreach (var c in go.m_Components.ToArray())
                     {
-                        var msg = Messages.Of(c.GetType());
-                        var m = name == "OnApplicationQuit" ? msg.OnApplicationQuit : name == "OnApplicationPause" ? msg.OnApplicationPause : msg.OnApplicationFocus;
-                        if (m != null && c.IsEnabledFlag) Call(c, m, args);
+                        var m = Messages.Of(c.GetType()).OnApplicationQuit;
+                        if (m != null && c.IsEnabledFlag) Call(c, m);
                     }
         }
 
@@ -529,7 +525,7 @@ namespace UnityEngine
                 {
                     if (f.IsNotSerialized || f.IsInitOnly) continue;
                     if (!stub && !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
-                    if (!stub && !IsSerializable(f.FieldType)) continue;
+                    if (!IsSerializable(f.FieldType)) continue;
                     list.Add(f);
                 }
             }
@@ -848,6 +844,7 @@ namespace UnityEngine
             Compact();
             QuitRequested = false;
             OpenedUrls.Clear();
+            Time.s_TimeScale = 1f;
         }
 
         // ---------------------------------------------------------------- scenes

@@ -143,7 +143,7 @@ namespace UnityEngine
         {
             if (Engine.QuitRequested) return;
             Engine.QuitRequested = true;
-            Engine.SendApplicationMessage("OnApplicationQuit");
+            Engine.SendApplicationQuit();
         }
         public static void OpenURL(string url) => Engine.OpenedUrls.Add(url);
     }

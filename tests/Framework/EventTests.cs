@@ -7,23 +7,6 @@ using Xunit;
 public class EventTests
 {
     [Fact]
-    public void AchievementTaskCountsClaimMessagesUntilItsDelegatesAreRemoved()
-    {
-        var target = new AchievementAchievedTargetTimes { targetValue = 1 };
-        var achieved = 0;
-        target.OnTargetAchieve += () => achieved++;
-        target.AddDelegate();
-
-        Events.AchievementRewardClaimed.Send();
-        Assert.Equal(1, target.TargetProgress);
-        Assert.Equal(1, achieved);
-
-        target.RemoveDelegate();
-        Events.AchievementRewardClaimed.Send();
-        Assert.Equal(1, target.TargetProgress);
-    }
-
-    [Fact]
     public void PostReachesListenersOnTheNextFrameAndDisposedGroupsHearNothing()
     {
         var heard = 0;

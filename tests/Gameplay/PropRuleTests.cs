@@ -5,6 +5,22 @@ using Xunit;
 [Collection("Engine")]
 public class PropRuleTests
 {
+    // ids and teams are saved, localized and parsed back by name: range markers must not steal a real id's name
+    [Fact]
+    public void EveryRealIdKeepsItsOwnName()
+    {
+        foreach (var name in System.Enum.GetNames(typeof(EPropId)))
+        {
+            var isMarker = name.EndsWith("Begin") || name.EndsWith("End") || name.EndsWith("_start") || name.EndsWith("_end")
+                           || name is "mt_soil" or "nenemy001" or "nene184" or "nnpc1" or "nnpc21";
+            if (!isMarker)
+                Assert.Equal(name, ((EPropId)System.Enum.Parse(typeof(EPropId), name)).ToString());
+        }
+        Assert.Equal("warMaster", ETeamId.warMaster.ToString());
+        Assert.Equal(ETeamId.warMaster, ETeamSkin.warMaster_iii.ToTeamId());
+        Assert.Equal("iii", ETeamSkin.warMaster_iii.ToSkinString());
+    }
+
     [Fact]
     public void KindRangesComeFromTheIdAndFlagsFromThePropInfoTable()
     {

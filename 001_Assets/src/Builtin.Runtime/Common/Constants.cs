@@ -77,7 +77,7 @@ namespace Builtin.Common
         }
 
         private const string kLoopbackUrl = "http://127.0.0.1:5080";
-        private const string kLoopbackMsgUrl = "127.0.0.1:1883";
+        private const string kLoopbackMsgUrl = "mqtt://127.0.0.1:1883";
 
         public static int resHotfixMode = (int)HotfixMode.Offline;
 
@@ -157,16 +157,5 @@ namespace Builtin.Common
 
     public interface ISdk
     {
-    }
-
-    /// <summary>
-    /// 本地设置 (PlayerPrefs)
-    /// </summary>
-    public static class PersistentStorage
-    {
-        public static string GetSetting_String(string key, string defaultValue)
-        {
-            return PlayerPrefs.GetString(key, defaultValue);
-        }
     }
 }

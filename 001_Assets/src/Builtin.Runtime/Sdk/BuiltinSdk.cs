@@ -18,7 +18,7 @@ namespace CoreKit.Config
         private static GameConfig Load()
         {
             var asset = Resources.Load<TextAsset>("CoreKit/GameConfig");
-            var config = asset != null ? JsonConvert.DeserializeObject<GameConfig>(asset.text) : new GameConfig();
+            var config = (asset != null ? JsonConvert.DeserializeObject<GameConfig>(asset.text) : null) ?? new GameConfig();
             config.Id ??= "1";
             config.Version ??= Application.version;
             config.Distro ??= new DistroInfo { Id = "default", Name = "default" };
@@ -60,7 +60,7 @@ namespace Builtin.Sdk
             {
                 if (_settings != null) return _settings;
                 var asset = Resources.Load<TextAsset>("CoreKit/BuiltinSdk");
-                _settings = asset != null ? JsonConvert.DeserializeObject<Settings>(asset.text) : new Settings();
+                _settings = (asset != null ? JsonConvert.DeserializeObject<Settings>(asset.text) : null) ?? new Settings();
                 return _settings;
             }
         }

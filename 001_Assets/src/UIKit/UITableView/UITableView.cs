@@ -47,7 +47,9 @@ namespace UIKit
         /// 重新向数据源取数量、长度并重新加载可视单元格
         public void ReloadData()
         {
-            foreach (var index in new List<int>(_loadedCells.Keys))
+            var loaded = new List<int>(_loadedCells.Keys);
+            loaded.Sort();
+            foreach (var index in loaded)
                 UnloadCell(index, true);
             _holders.Clear();
             _columnCounts.Clear();

@@ -14,5 +14,5 @@ public enum ETeamId
     count = 10,
     housekeeper = 11,
     teamEnd = 12,
-    TEAM_ONE = warMaster,
+    TEAM_ONE = warMaster, // the market counts teams from here; declared after warMaster so ToString(1) stays "warMaster"
 }

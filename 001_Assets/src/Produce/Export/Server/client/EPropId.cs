@@ -1233,10 +1233,10 @@ public enum EPropId
   mat_snowfieldStone = 90026,
   materialEnd = 90027,
   cardEssence, cardCrystal, installationEssence, installationCrystal,
-  // range markers used by PropManager and the encyclopedia
+  // range markers used by PropManager and the encyclopedia (aliases of markers only: an alias of a real id would change its ToString)
   bd_start = buildingBegin, bd_end = buildingEnd, sv_start = servantBegin, sv_end = servantEnd,
   ip_start = interactableBegin, ip_end = interactableEnd, pt_start = plantBegin, pt_end = plantEnd,
   en_start = enemyBegin, en_end = enemyEnd, mt_start = monsterBegin, mt_end = monsterEnd,
   np_start = npcBegin, np_end = npcEnd, cn_start = constructionBegin, cn_end = constructionEnd,
-  mt_soil = itemEnd, nenemy001 = enemyBegin + 1, nene184 = enemyEnd - 1, nnpc1 = npcBegin + 1, nnpc21 = npcEnd,
+  mt_soil = itemEnd, nenemy001 = enemyBegin, nene184 = enemyEnd, nnpc1 = npcBegin, nnpc21 = npcEnd,
 }
