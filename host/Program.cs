@@ -42,9 +42,14 @@ public static class Program
         var boot = new GameObject("BuiltinEntry");
         Scenes.Add(boot, "NoHotfixEntry");
 
+        // Frames run at Unity's pace (one Engine.FrameTime of wall time each): the game awaits Task.Delay, which
+        // counts real time, while the engine's clock counts frames.
         var reached = "";
+        var clock = System.Diagnostics.Stopwatch.StartNew();
         for (var frame = 0; frame < frames; frame++)
         {
+            var wait = (frame + 1) * Engine.FrameTime * 1000 - clock.Elapsed.TotalMilliseconds;
+            if (wait > 0) System.Threading.Thread.Sleep((int)wait);
             Engine.Step();
             Scenes.PressStartWhenShown();
             var milestone = Scenes.Milestone();

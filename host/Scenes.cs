@@ -106,6 +106,7 @@ public static class Scenes
 
         var startBtn = Ui("GameStartBtn", typeof(Button));
         new GameObject("Text", typeof(RectTransform), typeof(Text)).transform.SetParent(startBtn.transform, false);
+        startBtn.SetActive(false); // shown by the entrance once the cloud save is loaded
         var announcement = Ui("Announcement");
         Add(announcement, "UIPanel");
         var info = new GameObject("info", typeof(RectTransform), typeof(Text));
@@ -134,7 +135,11 @@ public static class Scenes
         // The scene file's persistent listener: Start → SceneManagerEntrance.GameStart(its own transform).
         var gameStart = entrance?.GetType().GetMethod("GameStart");
         if (gameStart != null)
-            startBtn.GetComponent<Button>().onClick.AddListener(() => gameStart.Invoke(entrance, new object[] { startBtn.transform }));
+            startBtn.GetComponent<Button>().onClick.AddListener(() =>
+            {
+                try { gameStart.Invoke(entrance, new object[] { startBtn.transform }); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            });
 
         var persistence = new GameObject("PersistenceObjectManager");
         Add(persistence, "PersistenceObjectManager", ("persistenceObjs", PersistentTemplates()));

@@ -279,6 +279,10 @@ namespace UniRx
         public static IObservable<TR> SelectMany<T, TC, TR>(this IObservable<T> source, Func<T, IObservable<TC>> collection, Func<T, TC, TR> result)
             => RxLinq.SelectMany(source, collection, result);
         public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, Func<T, Task<TR>> selector) => RxLinq.SelectMany(source, selector);
+        public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, Func<T, int, IObservable<TR>> selector) => RxLinq.SelectMany(source, selector);
+        public static IObservable<T> Take<T>(this IObservable<T> source, int count) => RxLinq.Take(source, count);
+        public static IObservable<T> Switch<T>(this IObservable<IObservable<T>> sources) => RxLinq.Switch(sources);
+        public static IObservable<T> Share<T>(this IObservable<T> source) => RxLinq.RefCount(RxLinq.Publish(source));
         public static IObservable<TR> ContinueWith<T, TR>(this IObservable<T> source, Func<T, IObservable<TR>> selector)
             => RxLinq.SelectMany(RxLinq.LastAsync(source), selector);
         public static IObservable<TR> ContinueWith<T, TR>(this IObservable<T> source, IObservable<TR> other)
@@ -393,4 +397,19 @@ namespace UniRx
         public static IDisposable SubscribeToText<T>(this IObservable<T> source, UnityEngine.UI.Text text)
             => source.Subscribe(x => text.text = x == null ? "" : x.ToString());
     }
+}
+
+/// <summary>UniRx's Subscribe overloads. Declared in the global namespace rather than in UniRx: the game also sees
+/// System.Reactive's System.ObservableExtensions, and a file importing both System and UniRx would find the two
+/// identical sets ambiguous; global-namespace extensions are looked up first, so these are taken everywhere.</summary>
+public static class ObservableExtensions
+{
+    public static IDisposable Subscribe<T>(this IObservable<T> source) => System.ObservableExtensions.Subscribe(source);
+    public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => System.ObservableExtensions.Subscribe(source, onNext);
+    public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError)
+        => System.ObservableExtensions.Subscribe(source, onNext, onError);
+    public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action onCompleted)
+        => System.ObservableExtensions.Subscribe(source, onNext, onCompleted);
+    public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted)
+        => System.ObservableExtensions.Subscribe(source, onNext, onError, onCompleted);
 }

@@ -1,14 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using BraroNia.BirdCamp.Common.API.V1;
 using BraroNia.Infra.Messaging;
-using BraroNia.RealName.Client;
+using BraroNia.Services.Accounts;
 using BraroNia.Services.Accounts.Features;
+using BraroNia.Services.Accounts.Sdk;
 using BraroNia.Services.UserAuthService;
-using PassportError = BraroNia.Services.UserAuthService.ApiException<BraroNia.Services.UserAuthService.ErrorResponse>;
+using Builtin.Common;
+using Builtin.Sdk;
 using CoreKit.Agent;
 using CoreKit.Config;
 using CoreKit.Platform;
@@ -17,10 +20,11 @@ using Generated.BraroNiaSdkClient;
 using Newtonsoft.Json.Linq;
 using UniRx;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
-// K jobs of the SDK core against the BraroNia server stand-in: the project's own service container, clients,
-// agents and feature services, signed in as an account the stand-in holds.
+// K jobs of the SDK core (K1, K6-K13, K15-K22) against the BraroNia server stand-in, through the game's own entries:
+// the title's integration chain, SdkManager, Payment, Mail, AgentHub and the BraroNiaService core.
 [Collection("Engine")]
 public class SdkServiceTests : IDisposable
 {
@@ -34,10 +38,15 @@ public class SdkServiceTests : IDisposable
         Engine.Reset();
         Environment.SetEnvironmentVariable("BRARONIA_SERVER_URL", _server.Url);
         Environment.SetEnvironmentVariable("BRARONIA_MSG_URL", _server.MqttUrl);
+        ForgetStatics(typeof(SdkManager), "_mail", "_kvSave", "_payment", "_accountSdk", "_messaging", "_realName",
+            "_antiAddiction", "_debugClient", "_leaderBoardClient", "_data", "_player");
+        ForgetStatics(typeof(SdkEvents), "LoginResultAction", "LogoutAction", "OnAccountChange");
         _sdk = new BraroNiaService(new GameConfig
         {
-            Id = "7", Version = "1.0.0", Distro = new DistroInfo { Id = "pc", Name = "pc", DeliveryPlatform = "pc" }
+            Id = "7", Version = "1.0.0", Distro = new DistroInfo { Id = "pc", Name = "pc", DeliveryPlatform = "pc", AdditionalRules = new AdditionalRules() }
         });
+        SdkManager.service = _sdk;
+        RegisterPrefabs();
         _userId = _server.AddAccount("alice@example.com", "secret");
         var login = Run(new UserAuthClient(_server.Url, _sdk.httpClient)
             .LoginByPasswordAsync(UniversalSdkType.Email, "alice@example.com", "secret", new RequestContext()));
@@ -49,7 +58,29 @@ public class SdkServiceTests : IDisposable
     {
         Environment.SetEnvironmentVariable("BRARONIA_SERVER_URL", null);
         Environment.SetEnvironmentVariable("BRARONIA_MSG_URL", null);
+        ForgetStatics(typeof(SdkEvents), "LoginResultAction", "LogoutAction", "OnAccountChange");
+        SdkManager.service = null;
+        Global.sdk = null;
         _server.Dispose();
+    }
+
+    /// <summary>The loading pop-ups a request shows: the game's (Loading) and the account SDK's.</summary>
+    private static void RegisterPrefabs()
+    {
+        var loading = Engine.Prefab("Loading");
+        loading.AddComponent<Loading>();
+        Engine.RegisterAsset("Assets/Prefabs/Others/Loading.prefab", loading);
+        var accountLoading = Engine.Prefab("ui_loading");
+        accountLoading.AddComponent<RectTransform>();
+        accountLoading.AddComponent<BraroNia.Services.Accounts.ExtendGameCanvas.UI.UIWindowLoading>();
+        Engine.RegisterAsset("Assets/Resources/AccountSdkPrefabs/ui_loading.prefab", accountLoading);
+    }
+
+    /// <summary>The game's statics hold the clients of an earlier service: a new run starts without them.</summary>
+    private static void ForgetStatics(Type type, params string[] names)
+    {
+        foreach (var name in names)
+            type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)?.SetValue(null, null);
     }
 
     /// <summary>Wait for a task while the game loop runs (continuations may come back on the main thread).</summary>
@@ -61,104 +92,85 @@ public class SdkServiceTests : IDisposable
             Thread.Sleep(5);
         }
 
+        Assert.True(task.IsCompleted, "the SDK call did not finish");
         return task.Result;
     }
 
-    [Fact]
-    public void SignInAcceptsTheHeldAccountAndRefusesAWrongPassword()
+    private static void WaitFor(Func<bool> condition)
     {
-        Assert.False(string.IsNullOrEmpty(_token));
-        var wrong = Assert.Throws<AggregateException>(() => Run(new UserAuthClient(_server.Url, _sdk.httpClient)
-            .LoginByPasswordAsync(UniversalSdkType.Email, "alice@example.com", "nope", new RequestContext())));
-        var error = Assert.IsType<PassportError>(wrong.InnerException);
-        Assert.Equal("InvalidArgument", error.Response.Error);
+        for (var i = 0; i < 500 && !condition(); i++)
+        {
+            Engine.Step();
+            Thread.Sleep(10);
+        }
+
+        Assert.True(condition());
     }
 
     [Fact]
-    public void CoreAnswersServerTimeDynamicConfigAndQuestionnaire()
+    public void K1_TitleRegistersTheIntegrationsOnTheServiceContainer()
     {
-        var now = Run(_sdk.core.GetUtcDateTimeFromRemoteServer().ToTask());
-        Assert.True(Math.Abs((now - DateTimeOffset.UtcNow).TotalSeconds) < 30);
+        Global.sdk = null;
+        SdkManager.service = null;
+        Engine.RegisterScene("Assets/Scenes/Main/Entrance.unity", () => new GameObject("EntranceMarker"));
+        var canvas = new GameObject("TitleCanvas", typeof(RectTransform), typeof(Canvas));
+        var logo = new GameObject("CompanyLogo", typeof(RectTransform), typeof(CanvasGroup));
+        logo.transform.SetParent(canvas.transform, false);
+        var health = new GameObject("HealthText", typeof(RectTransform), typeof(Text));
+        health.transform.SetParent(canvas.transform, false);
+        var holder = new GameObject("SceneManagerTitle");
+        holder.SetActive(false);
+        var title = holder.AddComponent<SceneManagerTitle>();
+        title.companyLogo = logo.transform;
+        title.healthText = health.transform;
+        holder.SetActive(true);
 
-        _server.DynamicConfig = "{\"Dynamic\":{\"disableGiftCode\":true}}";
-        var config = Run(_sdk.core.FetchServerDynamicConfig<Dictionary<string, JObject>>());
-        Assert.True(config.IsOk());
-        Assert.True((bool)config.Data["Dynamic"]["disableGiftCode"]);
+        WaitFor(() => SceneManagerTitle.isSdkInit);
 
-        Assert.False(Run(_sdk.core.IsAnswered("https://survey/1")));
-        _server.AnsweredQuestionnaires.Add("https://survey/1");
-        Assert.True(Run(_sdk.core.IsAnswered("https://survey/1")));
+        Assert.Same(SdkManager.service, BraroNiaService.GetSdk());
+        Assert.Equal(new[] { "Account", "AntiAddiction", "InternalDebug", "KVSave", "LeaderBoard", "Mail", "Messaging", "Payment", "PlayerData", "RealName" },
+            SdkManager.service.integrations.Keys.OrderBy(k => k, StringComparer.Ordinal));
+        Assert.Equal(new Uri(_server.Url), SdkManager.service.httpClient.BaseAddress);
     }
 
     [Fact]
-    public void GiftCodeExchangesOnceAndUnknownCodesAreRefused()
+    public void K6_CloudSaveIsWrittenAndReadBackThroughSdkManager()
     {
-        _server.GiftCodes["WELCOME"] = "gems";
-        var first = Run(_sdk.core.ExchangeAsync("WELCOME").ToTask());
-        Assert.True(first.IsOk());
-        Assert.Equal("gems", first.Data.PayLoad);
-
-        var again = Run(_sdk.core.ExchangeAsync("WELCOME").ToTask());
-        Assert.False(again.IsOk());
-        Assert.Equal(409, again.Error.StatusCode);
-        Assert.Equal(404, Run(_sdk.core.ExchangeAsync("NOPE").ToTask()).Error.StatusCode);
+        _sdk.AddSaveIntegration(_server.Url);
+        Assert.False(Run(SdkManager.HasKey("Save").ToTask()).Unwrap());
+        Assert.True(Run(SdkManager.SetString("Save", "{\"level\":3}").ToTask()).IsOk());
+        Assert.True(Run(SdkManager.HasKey("Save").ToTask()).Unwrap());
+        Assert.Equal("{\"level\":3}", Run(SdkManager.GetStringOrDefault("Save").ToTask()).Unwrap());
+        Assert.Equal("{\"level\":3}", _server.AccountOf(_userId).Save["Save"]);
     }
 
     [Fact]
-    public void LanguageSwitchSetsTheRequestHeader()
+    public void K7_ItemOperationsChangeTheServerHeldItemsAndARefusalComesBackAsAnError()
     {
-        _sdk.SwitchCoreLanguage(SystemLanguage.English);
-        Run(_sdk.core.IsAnswered("x"));
-        Assert.Equal("en_us", _server.Requests.Last(r => r.route == "questionnaire/answered").headers["X-Language"]);
-    }
-
-    [Fact]
-    public void CloudSavePlayerDataAndLeaderboardGoThroughTheIntegrations()
-    {
-        _sdk.AddSaveIntegration(_server.Url).AddPlayerDataIntegration(_server.Url).AddLeaderBoardIntegration(_server.Url);
-        var kv = _sdk.GetIntegration<KVSaveClient>("KVSave");
-        Assert.False(Run(kv.HasKeyAsync(new QueryStringArgs { Key = "Save" })).Value);
-        Run(kv.SetStringAsync(new SetStringArgs { Key = "Save", Value = "{\"level\":3}" }).ContinueWith(_ => 0));
-        Assert.Equal("{\"level\":3}", Run(kv.GetStringAsync(new QueryStringArgs { Key = "Save" })).Value);
-
-        var data = _sdk.GetIntegration<PlayerDataClient>("PlayerData");
-        var player = Run(data.FetchAsync());
-        Assert.Equal(_userId, player.playerId);
-        Assert.True(player.isNewPlayer);
+        _sdk.AddPlayerDataIntegration(_server.Url);
         var buy = new ItemOperateRequest("buy").Operate(new ServerItem { Tid = 3, Key = 1 }, 5, OperateType.Add);
-        var bought = Run(data.MarketBuyAsync(buy));
-        Assert.Equal(5, bought.items.Single().Cnt);
-        Assert.Equal(5, Run(data.FetchAsync()).items.Single(i => i.Tid == 3).Cnt);
+        var bought = Run(SdkManager.SendRemoteRequest("MarketBuy", buy).ToTask());
+        Assert.Equal(5, bought.Unwrap().items.Single().Cnt);
 
-        var board = _sdk.GetIntegration<LeaderBoardClient>("LeaderBoard");
-        Run(board.ReportScoreAsync(new ReportRequest { Scene = "s1", Score = 42 }).ContinueWith(_ => 0));
-        Assert.Equal(42, Run(board.GetLeaderBoardAsync(new SceneRequest { Scene = "s1" })).Top100.Single().Score);
+        var spend = new ItemOperateRequest("spend").Operate(new ServerItem { Tid = 3, Key = 1 }, 9, OperateType.Remove);
+        var refused = Run(SdkManager.SendRemoteRequest("MarketBuy", spend).ToTask());
+        Assert.False(refused.IsOk());
+        Assert.Equal(BraroNia.Services.Core.RequestErrorKind.Custom, refused.Error.Error);
+        Assert.Equal(5, (int)_server.AccountOf(_userId).Items[(3, 1)]["Cnt"]);
     }
 
     [Fact]
-    public void MailIsListedReadClaimedWithAPushAndDeleted()
+    public void K8_ReportedScoreIsOnTheBoardThroughSdkManager()
     {
-        var mailId = _server.AddMail(_userId, "gift", ("3:1", 2));
-        var messaging = new MessagingClient(7, _server.MqttUrl);
-        Run(messaging.ConnectAsUser(_userId, _token).ContinueWith(_ => 0));
-        var pushed = new ManualResetEventSlim();
-        messaging.OpenSubscribingConnection($"bird-camp/mailbox-attachments/{_userId}").OnReceiveStringMessage += (m, mime) => pushed.Set();
-        for (var i = 0; i < 100 && _server.Broker.SubscriberCount($"bird-camp/mailbox-attachments/{_userId}") == 0; i++) Thread.Sleep(10);
-
-        _sdk.AddMailIntegration();
-        var mail = _sdk.GetIntegration<Mail>("Mail");
-        Assert.Equal(mailId, Run(mail.GetMailsAsync(new Dictionary<string, string>())).Mails.Single().MailBox.MailBoxId);
-        Run(mail.ReadMailsAsync(new List<Guid> { mailId }));
-        Assert.Equal(BraroNia.MailService.V1.MailErrCode.Ok, Run(mail.AcceptAttachmentsAsync(new List<Guid> { mailId })).ErrCode);
-        Assert.True(pushed.Wait(5000));
-        Assert.Equal(BraroNia.MailService.V1.MailErrCode.Failed, Run(mail.AcceptAttachmentsAsync(new List<Guid> { mailId })).ErrCode);
-        Run(mail.DeleteMailsAsync(new List<Guid> { mailId }));
-        Assert.Empty(Run(mail.GetMailsAsync(new Dictionary<string, string>())).Mails);
-        messaging.Disconnect();
+        _sdk.AddLeaderBoardIntegration(_server.Url);
+        Assert.True(Run(SdkManager.ReportScore(new ReportRequest { Scene = "s1", Score = 42 }).ToTask()).IsOk());
+        var board = Run(SdkManager.GetLeaderBoard(new SceneRequest { Scene = "s1" }).ToTask()).Unwrap();
+        Assert.Equal(42, board.Top100.Single().Score);
+        Assert.Equal(_userId, board.Top100.Single().PlayerId);
     }
 
     [Fact]
-    public void PurchaseEndsUnpaidAndIsClaimedOnlyAfterTheOrderIsPaid()
+    public void K9_PurchaseEndsUnpaidAndIsClaimedOnlyAfterTheOrderIsPaid()
     {
         var payment = new Payment(_sdk.httpClient);
         var sku = _server.Skus[0].id;
@@ -176,27 +188,168 @@ public class SdkServiceTests : IDisposable
     }
 
     [Fact]
-    public void AnnouncementsAdsAndRealNameOnThisDevice()
+    public void K10_MailIsListedReadClaimedOnceAndDeletedThroughSdkManager()
+    {
+        var mailId = _server.AddMail(_userId, "gift", ("3:1", 2));
+        _sdk.AddMailIntegration();
+        var ids = new List<Guid> { mailId };
+        Assert.Equal(mailId, Run(SdkManager.GetMails(null).ToTask()).Unwrap().Mails.Single().MailBox.MailBoxId);
+        Run(SdkManager.ReadMails(ids).ToTask());
+        Assert.Equal(BraroNia.MailService.V1.MailErrCode.Ok, Run(SdkManager.AcceptAttachments(ids).ToTask()).Unwrap().ErrCode);
+        Assert.Equal(BraroNia.MailService.V1.MailErrCode.Failed, Run(SdkManager.AcceptAttachments(ids).ToTask()).Unwrap().ErrCode);
+        Run(SdkManager.DeleteMails(ids).ToTask());
+        Assert.Empty(Run(SdkManager.GetMails(null).ToTask()).Unwrap().Mails);
+    }
+
+    [Fact]
+    public void K11_PushesReachTheGameAfterSignInAndASecondSignInTakesTheSessionOver()
+    {
+        _sdk.AddAccountsIntegration().AddMessagingIntegration();
+        var gifts = new List<string>();
+        MessagingReceiver.ReceivedStringMessageDelegate onGift = (m, mime) => { lock (gifts) gifts.Add(m); };
+        BraroNiaServiceExtension.onGiftCodeClaimAttachmentsCallback += onGift;
+        try
+        {
+            var state = Run(_sdk.GetIntegration<AccountSdk>("Account").Login(UniversalSdkType.Guest).ToTask()).Unwrap();
+            var topic = $"bird-camp/gift-code/{state.User.Id}";
+            WaitFor(() => _server.Broker.SubscriberCount(topic) == 1);
+
+            _server.Broker.Publish(topic, "gems");
+            WaitFor(() => { lock (gifts) return gifts.Count >= 1; });
+            Thread.Sleep(200);                                   // a push reaches the game once
+            Assert.Equal(new[] { "gems" }, gifts);
+
+            MQTTnet.MqttClientDisconnectReason? reason = null;
+            _sdk.GetIntegration<MessagingClient>("Messaging").OnDisConnect += (r, wasConnected) => reason = r;
+            var elsewhere = new MessagingClient(7, _server.MqttUrl);
+            Run(elsewhere.ConnectAsUser(state.User.Id, state.Session.Token).ContinueWith(_ => 0));
+            WaitFor(() => reason != null);
+            Assert.Equal(MQTTnet.MqttClientDisconnectReason.SessionTakenOver, reason);
+            elsewhere.Disconnect();
+        }
+        finally
+        {
+            BraroNiaServiceExtension.onGiftCodeClaimAttachmentsCallback -= onGift;
+        }
+    }
+
+    [Fact]
+    public void K12_AnnouncementsAreFetchedThroughSdkManager()
     {
         _server.Announcements.Add(new JObject
         {
             ["id"] = Guid.NewGuid(), ["announcementKind"] = 1, ["availableSince"] = DateTimeOffset.UtcNow,
             ["announcementMultiLangKind"] = 0, ["title"] = "hello", ["payload"] = "world"
         });
-        var fetched = new TaskCompletionSource<int>();
-        AgentHub.Instance.Announcement.OpenAPI.FetchAnnouncements(r => fetched.TrySetResult(r.Data.Count));
-        Assert.Equal(1, Run(fetched.Task));
+        var list = Run(SdkManager.FetchAnnouncements().ToTask());
+        Assert.Equal("hello", list.Single().Title);
+    }
 
-        Assert.False(AgentHub.Instance.Ad.callIsAdReady("RewardVideo"));
+    [Fact]
+    public void K13_GiftCodeExchangesOnceAndUnknownCodesAreRefused()
+    {
+        _server.GiftCodes["WELCOME"] = "gems";
+        var first = Run(SdkManager.ExchangeGiftCode("WELCOME").ToTask());
+        Assert.True(first.IsOk());
+        Assert.Equal("gems", first.Data.PayLoad);
+
+        Assert.Equal(409, Run(SdkManager.ExchangeGiftCode("WELCOME").ToTask()).Error.StatusCode);
+        Assert.Equal(404, Run(SdkManager.ExchangeGiftCode("NOPE").ToTask()).Error.StatusCode);
+    }
+
+    [Fact]
+    public void K15_QuestionnaireIsAnsweredOnlyOnceTheServerHasTheAnswer()
+    {
+        Assert.False(Run(_sdk.core.IsAnswered("https://survey/1")));
+        _server.AnsweredQuestionnaires.Add("https://survey/1");
+        Assert.True(Run(_sdk.core.IsAnswered("https://survey/1")));
+    }
+
+    [Fact]
+    public void K16_ServerTimeComesFromTheServer()
+    {
+        var now = Run(_sdk.core.GetUtcDateTimeFromRemoteServer().ToTask());
+        Assert.True(Math.Abs((now - DateTimeOffset.UtcNow).TotalSeconds) < 30);
+    }
+
+    [Fact]
+    public void K17_DynamicConfigIsReadFromTheServer()
+    {
+        _server.DynamicConfig = "{\"Dynamic\":{\"disableGiftCode\":true}}";
+        var config = Run(SdkManager.service.core.FetchServerDynamicConfig<Dictionary<string, JObject>>());
+        Assert.True(config.IsOk());
+        Assert.True((bool)config.Data["Dynamic"]["disableGiftCode"]);
+    }
+
+    [Fact]
+    public void K18_NoAdIsReadyOnThisDeviceSoShowingOneFails()
+    {
+        Assert.False(SdkManager.agentHub.Ad.callIsAdReady("RewardVideo"));
         var failed = false;
-        AgentHub.Instance.Ad.callShowAd("RewardVideo", () => { }, () => failed = true, () => { });
+        SdkManager.LoadAd("RewardVideo", () => { }, () => failed = true);
         Assert.True(failed);
+    }
 
-        var realName = new RealNameClient(_sdk.httpClient, "https://aas.example");
-        Assert.True(Run(realName.CheckStatus(DateTimeOffset.UtcNow)).IsOk());
+    [Fact]
+    public void K19_RealNameAndAntiAddictionFollowTheServer()
+    {
+        _sdk.AddRealNameIntegration();
+        Assert.True(Run(SdkManager.realName.CheckStatus(DateTimeOffset.UtcNow)).IsOk());
+        Assert.True(Run(SdkManager.antiAddiction.CheckStatus(DateTimeOffset.UtcNow)).IsOk());
         _server.RealNameVerified = false;
-        var refused = Run(realName.CheckStatus(DateTimeOffset.UtcNow));
+        var refused = Run(SdkManager.realName.CheckStatus(DateTimeOffset.UtcNow));
         Assert.False(refused.IsOk());
         Assert.False(string.IsNullOrEmpty(refused.Error.LocalizationMessage));
+    }
+
+    [Fact]
+    public void K20_SpecialFunctionsLeaveTheGamesOwnPromptsInChargeOnThisDevice()
+    {
+        var panel = new GameObject("UIEvaluatePanel");
+        panel.SetActive(false);
+        var evaluate = panel.AddComponent<UIEvaluatePanel>();
+        evaluate.Startup();                                   // no store to review in: the rate prompt stays hidden
+        Assert.False(panel.activeSelf);
+        Assert.False(AgentHub.Instance.callCanShowExitDialog()); // the game shows its own exit dialog
+        AgentHub.Instance.Special.callReview();
+        AgentHub.Instance.Special.callCheckUpdate();
+        Assert.Empty(Engine.OpenedUrls);
+    }
+
+    [Fact]
+    public void K21_ChannelConfigurationIsReadFromTheResources()
+    {
+        ForgetStatics(typeof(SdkConfigManager), "_gameConfig");
+        ForgetStatics(typeof(BuiltinSdkManager), "_settings");
+        Engine.RegisterAsset("Assets/Resources/CoreKit/GameConfig.json",
+            new TextAsset("{\"id\":\"7\",\"version\":\"1.0.0\",\"distro\":{\"id\":\"bt\",\"name\":\"b_test\",\"deliveryPlatform\":\"GooglePlay\"}}"));
+        Engine.RegisterAsset("Assets/Resources/CoreKit/BuiltinSdk.json",
+            new TextAsset("{\"tags\":[\"International\"],\"params\":{\"isConsole\":\"true\"}}"));
+        try
+        {
+            Assert.True(SdkManager.IsBTest());
+            Assert.False(SdkManager.IsGooglePlay());           // a GooglePlay distro, but not on Android
+            Assert.Equal(UniversalSdkType.NoAccount, SdkManager.GetLoginType());
+            Assert.False(SdkManager.ShowMainlandCompliance());
+            Assert.True(SdkManager.TryGetParams("isConsole", out var console));
+            Assert.Equal("true", console);
+        }
+        finally
+        {
+            Engine.RegisterAsset("Assets/Resources/CoreKit/GameConfig.json", null);
+            Engine.RegisterAsset("Assets/Resources/CoreKit/BuiltinSdk.json", null);
+            ForgetStatics(typeof(SdkConfigManager), "_gameConfig");
+            ForgetStatics(typeof(BuiltinSdkManager), "_settings");
+        }
+    }
+
+    [Fact]
+    public void K22_LanguageAndDeviceGoIntoTheRequestHeaders()
+    {
+        _sdk.SwitchCoreLanguage(SystemLanguage.English);
+        Run(_sdk.core.IsAnswered("x"));
+        var headers = _server.Requests.Last(r => r.route == "questionnaire/answered").headers;
+        Assert.Equal("en_us", headers["X-Language"]);
+        Assert.Equal(_sdk.core.Context.UniqueId, headers["X-Device-Id"]);
     }
 }

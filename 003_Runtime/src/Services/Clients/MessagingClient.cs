@@ -75,7 +75,9 @@ namespace BraroNia.Infra.Messaging
             _client = client;
             try
             {
-                await client.ConnectAsync(options);
+                var result = await client.ConnectAsync(options);
+                if (result.ResultCode != MqttClientConnectResultCode.Success)
+                    Debug.LogWarning($"[Messaging] cannot connect to {_broker}: {result.ResultCode}");
             }
             catch (Exception e)
             {
@@ -83,11 +85,16 @@ namespace BraroNia.Infra.Messaging
             }
         }
 
-        /// <summary>Listen to a topic; messages published to it reach the returned receiver.</summary>
+        /// <summary>Listen to a topic; messages published to it reach the returned receiver (it replaces an earlier one of the topic).</summary>
         public MessagingReceiver OpenSubscribingConnection(string topic)
         {
             var receiver = new MessagingReceiver(topic);
-            lock (_lock) _receivers.Add(receiver);
+            lock (_lock)
+            {
+                _receivers.RemoveAll(r => r.Topic == topic);
+                _receivers.Add(receiver);
+            }
+
             if (IsConnected) _ = SubscribeAsync(topic);
             return receiver;
         }
