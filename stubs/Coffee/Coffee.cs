@@ -1,8 +1,8 @@
 // Stand-in for mob-sakai's UIParticle (Coffee.UIExtensions) and SoftMaskForUGUI (Coffee.UISoftMask):
-// components that keep their playing state; nothing is drawn. Coffee.UIEffects is imported and never used.
+// UI graphics (rectTransform, as the real UIParticle is a MaskableGraphic) that keep their playing state; nothing is drawn. Coffee.UIEffects is imported and never used.
 namespace Coffee.UIExtensions
 {
-    public class UIParticle : UnityEngine.MonoBehaviour
+    public class UIParticle : UnityEngine.UI.MaskableGraphic
     {
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = true; }

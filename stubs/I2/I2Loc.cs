@@ -265,6 +265,12 @@ namespace I2.Loc
     }
 
     /// <summary>Writes its term's translation into the Text on its GameObject.</summary>
+    /// <summary>I2's settings store, kept in PlayerPrefs (the current language is "I2 Language").</summary>
+    public static class PersistentStorage
+    {
+        public static string GetSetting_String(string key, string defaultValue) => PlayerPrefs.GetString(key, defaultValue);
+    }
+
     public class Localize : MonoBehaviour
     {
         [SerializeField] string mTerm = "";

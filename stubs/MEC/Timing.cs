@@ -294,4 +294,14 @@ namespace MEC
 
         public static float WaitUntilDone(this IEnumerator<float> newCoroutine) => Timing.WaitUntilDone(newCoroutine);
     }
+
+    public static class MECExtensionMethods2
+    {
+        /// <summary>Ends the coroutine once the condition returns false.</summary>
+        public static IEnumerator<float> CancelWith(this IEnumerator<float> coroutine, Func<bool> condition)
+        {
+            while (condition() && coroutine.MoveNext())
+                yield return coroutine.Current;
+        }
+    }
 }

@@ -133,7 +133,9 @@ namespace UnityEngine
         public void SetVectorArray(int nameID, Vector4[] values) => m_Props.Set(nameID, values);
         public void SetVectorArray(string name, Vector4[] values) => SetVectorArray(Shader.PropertyToID(name), values);
         public void SetVectorArray(string name, List<Vector4> values) => SetVectorArray(name, values.ToArray());
+        public void SetVectorArray(int nameID, List<Vector4> values) => SetVectorArray(nameID, values.ToArray());
         public void SetTextureScale(string name, Vector2 value) => m_Props.Set(Shader.PropertyToID(name + "_ST_scale"), value);
+        public void SetTextureScale(int nameID, Vector2 value) => m_Props.Set(nameID, value);
     }
 
     public sealed class MaterialPropertyBlock

@@ -9,6 +9,7 @@ using BraroNia.Infra.Messaging;
 using BraroNia.Services.Accounts;
 using BraroNia.Services.Accounts.Features;
 using BraroNia.Services.Accounts.Sdk;
+using BraroNia.Services.Accounts.Utils.UI;
 using BraroNia.Services.UserAuthService;
 using Builtin.Common;
 using Builtin.Sdk;
@@ -74,6 +75,20 @@ public class SdkServiceTests : IDisposable
         accountLoading.AddComponent<RectTransform>();
         accountLoading.AddComponent<BraroNia.Services.Accounts.ExtendGameCanvas.UI.UIWindowLoading>();
         Engine.RegisterAsset("Assets/Resources/AccountSdkPrefabs/ui_loading.prefab", accountLoading);
+        var dialog = Engine.Prefab("UIWindowDialog");
+        dialog.AddComponent<RectTransform>();
+        var window = dialog.AddComponent<UIWindowDialog>();
+        window.contentText = Child<Text>(dialog, "Content");
+        window.AgreeBtn = Child<Button>(dialog, "Agree");
+        window.DisAgreeBtn = Child<Button>(dialog, "DisAgree");
+        Engine.RegisterAsset("Assets/Resources/AccountSdkPrefabs/UIWindowDialog.prefab", dialog);
+    }
+
+    private static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        var child = new GameObject(name, typeof(RectTransform));
+        child.transform.SetParent(parent.transform, false);
+        return child.AddComponent<T>();
     }
 
     /// <summary>The game's statics hold the clients of an earlier service: a new run starts without them.</summary>
@@ -225,6 +240,9 @@ public class SdkServiceTests : IDisposable
             Run(elsewhere.ConnectAsUser(state.User.Id, state.Session.Token).ContinueWith(_ => 0));
             WaitFor(() => reason != null);
             Assert.Equal(MQTTnet.MqttClientDisconnectReason.SessionTakenOver, reason);
+            WaitFor(() => UnityEngine.Object.FindObjectOfType<UIWindowDialog>() != null);   // "signed in elsewhere"
+            UnityEngine.Object.FindObjectOfType<UIWindowDialog>().AgreeBtn.onClick.Invoke();
+            Assert.True(Engine.QuitRequested);                   // its one button quits the game
             elsewhere.Disconnect();
         }
         finally

@@ -1,18 +1,17 @@
 using System;
-using UnityEngine;
+using BraroNia.Services.Accounts;
+using BraroNia.Services.Accounts.Utils;
 
 namespace BraroNia.Common.UI
 {
     /// <summary>The SDK's common system windows.</summary>
     public static class CommonUIUtils
     {
-        /// <summary>
-        /// Show a notice with one button. This host has no SDK canvas, so the notice goes to the log and its
-        /// button is never pressed.
-        /// </summary>
+        /// <summary>Show a notice with one button on the SDK canvas (the SDK's dialog window, cancel hidden).</summary>
         public static void ShowWindowOneButton(string title, string message, string button, Action onConfirm)
         {
-            Debug.LogWarning($"[SDK] {title}: {message} [{button}]");
+            CommonUiUtil.ShowDialogWindow<object>(AccountSdkController.ShowLoadingTransformParent, title, message,
+                (button, onConfirm), (null, null));
         }
     }
 }
