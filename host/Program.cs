@@ -51,7 +51,7 @@ public static class Program
             var wait = (frame + 1) * Engine.FrameTime * 1000 - clock.Elapsed.TotalMilliseconds;
             if (wait > 0) System.Threading.Thread.Sleep((int)wait);
             Engine.Step();
-            Scenes.PressStartWhenShown();
+            Scenes.PlayEntrance();
             var milestone = Scenes.Milestone();
             if (milestone != reached)
             {

@@ -32,6 +32,17 @@ public static class Scenes
         var loading = Engine.Prefab("Loading");
         Add(loading, "Loading");
         Engine.RegisterAsset("Assets/Prefabs/Others/Loading.prefab", loading);
+
+        // The account SDK's own prefabs under Resources: the loading spinner and the sliding message.
+        var sdkLoading = Engine.Prefab("ui_loading");
+        Add(sdkLoading, "BraroNia.Services.Accounts.ExtendGameCanvas.UI.UIWindowLoading");
+        Engine.RegisterAsset("Assets/Resources/AccountSdkPrefabs/ui_loading.prefab", sdkLoading);
+        var message = Engine.Prefab("temp_message");
+        message.AddComponent<RectTransform>();
+        var messageText = new GameObject("Text", typeof(RectTransform), typeof(Text));
+        messageText.transform.SetParent(message.transform, false);
+        Add(message, "BraroNia.Services.Accounts.Utils.UI.UITempMsg", ("text", messageText.GetComponent<Text>()));
+        Engine.RegisterAsset("Assets/Resources/AccountSdkPrefabs/temp_message.prefab", message);
     }
 
     /// <summary>
@@ -103,6 +114,14 @@ public static class Scenes
         sdkLogin.transform.SetParent(loginCanvas.transform, false);
         var guestLogin = new GameObject("GuestLogin", typeof(RectTransform), typeof(Button));
         guestLogin.transform.SetParent(loginCanvas.transform, false);
+        // The privacy consent line (a root object: it keeps itself across scenes): its hyperlinked text and the "I agree" toggle.
+        var consent = new GameObject("StealthConsent", typeof(RectTransform));
+        var consentText = new GameObject("Content", typeof(RectTransform));
+        consentText.transform.SetParent(consent.transform, false);
+        var consentToggle = new GameObject("ConsentToggle", typeof(RectTransform), typeof(Toggle));
+        consentToggle.transform.SetParent(consent.transform, false);
+        Add(consent, "StealthConsent", ("ContentText", Add(consentText, "BraroNiaHyperlinkText")),
+            ("Toggle", consentToggle.GetComponent<Toggle>()));
 
         var startBtn = Ui("GameStartBtn", typeof(Button));
         new GameObject("Text", typeof(RectTransform), typeof(Text)).transform.SetParent(startBtn.transform, false);
@@ -191,17 +210,25 @@ public static class Scenes
         Add(manager, "SceneManagerCamp");
     }
 
-    /// <summary>Presses the Entrance's Start button once it shows, as a player would.</summary>
-    public static void PressStartWhenShown()
+    /// <summary>
+    /// Acts as the player on the Entrance: presses "sign in" once the login option shows, then Start once it shows.
+    /// </summary>
+    public static void PlayEntrance()
     {
-        if (_pressed) return;
-        var start = GameObject.Find("GameStartBtn");
-        if (start == null || !start.activeInHierarchy) return;
-        _pressed = true;
-        Console.WriteLine("host: pressing Start");
-        start.GetComponent<Button>().onClick.Invoke();
+        if (!_signInPressed && Press("SdkLogin")) _signInPressed = true;
+        if (!_pressed && Press("GameStartBtn")) _pressed = true;
     }
 
+    private static bool Press(string name)
+    {
+        var go = GameObject.Find(name);
+        if (go == null || !go.activeInHierarchy) return false;
+        Console.WriteLine($"host: pressing {name}");
+        go.GetComponent<Button>().onClick.Invoke();
+        return true;
+    }
+
+    private static bool _signInPressed;
     private static bool _pressed;
 
     /// <summary>Adds the game component named typeName and sets its inspector fields.</summary>

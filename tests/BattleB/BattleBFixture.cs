@@ -1,0 +1,52 @@
+using UnityEngine;
+
+// Shared setup for the BattleB tests: a clean engine with the managers a battle scene holds (built from the real
+// classes as the persistent prefabs would hold them), and props made as their prefabs would be (fields set before Awake).
+public static class BattleBFixture
+{
+    public static GameManager Managers()
+    {
+        Engine.Reset();
+        var gm = new GameObject("GameManager").AddComponent<GameManager>();
+        new GameObject("CutsceneManager").AddComponent<CutsceneManager>();
+        new GameObject("PlayerController").AddComponent<PlayerController>();
+        new GameObject("UIManager").AddComponent<UIManager>();     // no world canvas: no bars or buff icons
+        return gm;
+    }
+
+    /// <summary>An inactive object: add components, set their inspector fields, then SetActive(true).</summary>
+    public static GameObject Prefab(string name, Vector3 pos = default)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.position = pos;
+        return go;
+    }
+
+    /// <summary>The BuffManager prefab: its buff table (normally Odin data) given here, card buffs non-empty so no asset load.</summary>
+    public static BuffManager Buffs(params FBuff[] table)
+    {
+        var go = Prefab("BuffManager");
+        var bm = go.AddComponent<BuffManager>();
+        bm.CardBuffsDict.Add(EPropId.none, new());
+        bm.BuffDict = new();
+        foreach (var b in table) bm.BuffDict[b.id] = b;
+        go.SetActive(true);
+        return bm;
+    }
+
+    /// <summary>A unit with HP and buffs (the components every battle prop carries).</summary>
+    public static HPComponent Unit(string name, float maxHp, Vector3 pos = default)
+    {
+        var go = Prefab(name, pos);
+        var hp = go.AddComponent<HPComponent>();
+        hp.MaxHP = maxHp;
+        hp.bHideSlider = true;
+        go.AddComponent<BuffComponent>();
+        go.SetActive(true);
+        return hp;
+    }
+
+    public static FHitInfo Hit(float dmg, Transform to, float mDmg = 0) =>
+        new FHitInfo { atkParam = new FAtkParam { Damage = dmg, MDamage = mDmg }, reciever = to };
+}
