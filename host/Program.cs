@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -7,16 +8,16 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// The start: does Unity's part and no more. It registers the scenes the boot chain loads by path (their objects are
 /// made from the game's real classes, start.md §5), creates the boot object with the real NoHotfixEntry, steps frames
-/// and prints every scene load and every error Unity would log. It starts the BraroNia server stand-in on loopback
-/// first and points the game's server settings at it. From there the game's own code runs:
-/// NoHotfixEntry → AssetsLoader.InitializeThenPatch → PatchManager → Title → Entrance → ...
+/// and prints every scene load, the signed-in account and every error Unity would log. It starts the BraroNia server
+/// stand-in on loopback first and points the game's server settings at it. From there the game's own code runs:
+/// NoHotfixEntry → AssetsLoader.InitializeThenPatch → PatchManager → Title → Entrance → Start → camp.
 /// Usage: dotnet run --project host [-- --frames N]
 /// </summary>
 public static class Program
 {
     public static int Main(string[] args)
     {
-        var frames = 1800;
+        var frames = 600;
         for (var i = 0; i + 1 < args.Length; i++)
             if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
 
@@ -30,28 +31,23 @@ public static class Program
         };
         SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine($"scene loaded: {scene.name} ({mode})");
 
-        // The BraroNia backend stand-in on loopback; the game's settings point at it.
         using var server = new BraroNiaServer.Server();
-        Environment.SetEnvironmentVariable("BRARONIA_SERVER_URL", server.Url);
-        Environment.SetEnvironmentVariable("BRARONIA_MSG_URL", server.MqttUrl);
         Console.WriteLine($"server stand-in at {server.Url}");
+        Start(server);
 
-        Scenes.Register();
-
-        // The boot scene: Unity would load it first and Awake its objects.
-        var boot = new GameObject("BuiltinEntry");
-        Scenes.Add(boot, "NoHotfixEntry");
-
-        // Frames run at Unity's pace (one Engine.FrameTime of wall time each): the game awaits Task.Delay, which
-        // counts real time, while the engine's clock counts frames.
         var reached = "";
-        var clock = System.Diagnostics.Stopwatch.StartNew();
+        var signedIn = false;
+        var clock = Stopwatch.StartNew();
         for (var frame = 0; frame < frames; frame++)
         {
-            var wait = (frame + 1) * Engine.FrameTime * 1000 - clock.Elapsed.TotalMilliseconds;
-            if (wait > 0) System.Threading.Thread.Sleep((int)wait);
-            Engine.Step();
-            Scenes.PlayEntrance();
+            Frame(frame, clock);
+            var user = SdkManager.userState?.User;
+            if (!signedIn && user != null)
+            {
+                signedIn = true;
+                Console.WriteLine($"frame {frame}: signed in as {user.AccountName} (user {user.Id})");
+            }
+
             var milestone = Scenes.Milestone();
             if (milestone != reached)
             {
@@ -64,5 +60,52 @@ public static class Program
         foreach (var group in errors.GroupBy(e => e))
             Console.WriteLine($"  {group.Count()}x {group.Key}");
         return 0;
+    }
+
+    /// <summary>
+    /// Unity's part before the first frame: the game's server settings point at the stand-in, the scenes and
+    /// prefabs are registered, and the boot scene's object (the real NoHotfixEntry) is created and awakened.
+    /// </summary>
+    public static void Start(BraroNiaServer.Server server)
+    {
+        Environment.SetEnvironmentVariable("BRARONIA_SERVER_URL", server.Url);
+        Environment.SetEnvironmentVariable("BRARONIA_MSG_URL", server.MqttUrl);
+        HoldReturningPlayer(server);
+        Scenes.Register();
+        Scenes.Add(new GameObject("BuiltinEntry"), "NoHotfixEntry");
+    }
+
+    /// <summary>
+    /// One frame at Unity's pace (one Engine.FrameTime of wall time each: the game awaits Task.Delay, which counts
+    /// real time, while the engine's clock counts frames), then the player's part on the entrance.
+    /// </summary>
+    public static void Frame(int frame, Stopwatch clock)
+    {
+        var wait = (frame + 1) * Engine.FrameTime * 1000 - clock.Elapsed.TotalMilliseconds;
+        if (wait > 0) System.Threading.Thread.Sleep((int)wait);
+        Engine.Step();
+        Scenes.PlayEntrance();
+    }
+
+    /// <summary>
+    /// The server holds this device's player as a returning one who has cleared the first encounter (the entrance
+    /// sends a first-time player into the story video and the first battle instead of the camp). The device's guest
+    /// account is made the way the SDK's guest sign-in makes it (the credential is the device id).
+    /// </summary>
+    private static void HoldReturningPlayer(BraroNiaServer.Server server)
+    {
+        using var http = new System.Net.Http.HttpClient();
+        var request = Newtonsoft.Json.JsonConvert.SerializeObject(new
+        {
+            type = (int)SdkManager.GetLoginType(),
+            credential = new BraroNia.Services.Core.NativeAdapter().DeviceId
+        });
+        var reply = http.PostAsync(server.Url + "auth/login/credential",
+            new System.Net.Http.StringContent(request, System.Text.Encoding.UTF8, "application/json")).Result;
+        var userId = (long)Newtonsoft.Json.Linq.JObject.Parse(reply.Content.ReadAsStringAsync().Result)["user"]["userId"];
+        var player = server.AccountOf(userId);
+        int tid = ClientExtension.GetServerTid<EMaxAdvanceLv>(), key = (int)EMaxAdvanceLv.Encounter;
+        player.Items[(tid, key)] = new Newtonsoft.Json.Linq.JObject { ["Tid"] = tid, ["Key"] = key, ["Cnt"] = 1 };
+        player.IsNewPlayer = false;
     }
 }

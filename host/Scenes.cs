@@ -33,6 +33,34 @@ public static class Scenes
         Add(loading, "Loading");
         Engine.RegisterAsset("Assets/Prefabs/Others/Loading.prefab", loading);
 
+        // The "syncing" tip shown on the Top canvas while requests are in flight.
+        var syncTips = Engine.Prefab("SyncTips");
+        Add(syncTips, "SyncTips");
+        Engine.RegisterAsset("Assets/Prefabs/Others/SyncTips.prefab", syncTips);
+
+        // BuffManager's card buff table (a ScriptableObject; no card has a buff until a job adds one).
+        var cardBuffs = Game.GetType("CardBuffDatas");
+        if (cardBuffs != null)
+            Engine.RegisterAsset("Assets/Prefabs/Res/ScriptableObject/CardData/CardBuffDatas.asset",
+                ScriptableObject.CreateInstance(cardBuffs));
+
+        // The level announcement banner the camp and battles create on arrival (UIManager.CreatePanel).
+        var announce = Engine.Prefab("UIAnnouncePanel");
+        announce.AddComponent<RectTransform>();
+        announce.AddComponent<CanvasGroup>();
+        announce.AddComponent<DG.Tweening.DOTweenSequence>();
+        GameObject Part(string name, params Type[] types)
+        {
+            var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(types).ToArray());
+            go.transform.SetParent(announce.transform, false);
+            return go;
+        }
+        Add(announce, "UIAnnouncePanel", ("bg", Part("bg", typeof(Image)).GetComponent<Image>()),
+            ("level", Part("level", typeof(Text)).GetComponent<Text>()), ("desc", Part("desc", typeof(Text)).GetComponent<Text>()),
+            ("graphic", Part("graphic", typeof(Spine.Unity.SkeletonGraphic)).GetComponent<Spine.Unity.SkeletonGraphic>()),
+            ("canvasGroup", announce.GetComponent<CanvasGroup>()));
+        Engine.RegisterAsset("Assets/Prefabs/UI/UIAnnouncePanel.prefab", announce);
+
         // The account SDK's own prefabs under Resources: the loading spinner and the sliding message.
         var sdkLoading = Engine.Prefab("ui_loading");
         Add(sdkLoading, "BraroNia.Services.Accounts.ExtendGameCanvas.UI.UIWindowLoading");
@@ -67,23 +95,51 @@ public static class Scenes
             templates.Add(prefab);
         }
 
+        // What the managers' prefabs hold besides the component: TaskManager's task levels (none authored here),
+        // CutsceneManager's cutscene camera and target group, InteractEventManager's world canvas, AudioManager's mixer.
+        GameObject Template(string name) => templates.First(t => t.name == name);
+        var tasks = Template("TaskManager").GetComponent(Game.GetType("TaskManager") ?? typeof(Transform));
+        foreach (var field in new[] { "allTasks", "mainTaskProgress" })
+        {
+            var info = tasks?.GetType().GetField(field);
+            info?.SetValue(tasks, Array.CreateInstance(info.FieldType.GetElementType(), 0));
+        }
+        ChildOf(Template("CutsceneManager"), "CutsceneCamera", "Cinemachine.CinemachineVirtualCamera");
+        ChildOf(Template("CutsceneManager"), "TargetGroup", "Cinemachine.CinemachineTargetGroup");
+        ChildOf(Template("InteractEventManager"), "EventCanvas").AddComponent<Canvas>();
+        var audio = Template("AudioManager").GetComponent(Game.GetType("AudioManager") ?? typeof(Transform));
+        audio?.GetType().GetField("mixer")?.SetValue(audio, new UnityEngine.Audio.AudioMixer());
+
         return templates;
+    }
+
+    private static GameObject ChildOf(GameObject parent, string name, params string[] components)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        foreach (var c in components) Add(go, c);
+        return go;
     }
 
     /// <summary>What the chain has reached, for the progress print.</summary>
     public static string Milestone()
     {
-        bool Flag(string type, string field) =>
-            Game.GetType(type)?.GetField(field, BindingFlags.Public | BindingFlags.Static)?.GetValue(null) is true;
-
-        var gm = Game.GetType("GameManager")?.GetField("Instance", BindingFlags.Public | BindingFlags.Static)?.GetValue(null);
-        var camp = gm?.GetType().GetField("SceneManager_CMP")?.GetValue(gm);
-        if (camp is UnityEngine.Object o && o) return "camp registered in GameManager";
-        if (gm is UnityEngine.Object g && g) return "persistent managers created (GameManager up)";
-        if (Flag("SceneManagerTitle", "isLoadComplete")) return "title done (logo faded), entrance running";
-        if (Flag("SceneManagerTitle", "isSdkInit")) return "title: SDK initialised";
+        var gm = GameManager.Instance;
+        if (CampReady()) return "camp ready (SceneManagerCamp registered, land initialised, loading ended)";
+        if (gm && gm.SceneManager_CMP) return "camp registered in GameManager";
+        if (gm) return "persistent managers created (GameManager up)";
+        if (SceneManagerTitle.isLoadComplete) return "title done (logo faded), entrance running";
+        if (SceneManagerTitle.isSdkInit) return "title: SDK initialised";
         var scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
         return string.IsNullOrEmpty(scene) ? "boot" : $"scene {scene}";
+    }
+
+    /// <summary>The camp is up: its scene manager registered, its land initialised and the transition over.</summary>
+    public static bool CampReady()
+    {
+        var gm = GameManager.Instance;
+        return gm && gm.SceneManager_CMP is SceneManagerCamp && LandManager.Instance && LandManager.Instance.initCompleted
+               && !gm.loading;
     }
 
     /// <summary>Title: the company logo canvas (logo with CanvasGroup, health text) and SceneManagerTitle.</summary>
@@ -114,6 +170,9 @@ public static class Scenes
         sdkLogin.transform.SetParent(loginCanvas.transform, false);
         var guestLogin = new GameObject("GuestLogin", typeof(RectTransform), typeof(Button));
         guestLogin.transform.SetParent(loginCanvas.transform, false);
+        // The SDK's privacy manager (the agreement links of the consent line come from its Resources "privacy").
+        Add(new GameObject("PrivacyViewManager"), "BraroNia.Privacy.PrivacyViewManager");
+
         // The privacy consent line (a root object: it keeps itself across scenes): its hyperlinked text and the "I agree" toggle.
         var consent = new GameObject("StealthConsent", typeof(RectTransform));
         var consentText = new GameObject("Content", typeof(RectTransform));
@@ -160,6 +219,11 @@ public static class Scenes
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
             });
 
+        // The entrance camera (GameManager reads the brain's UI camera child on every scene load).
+        var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+        Add(camera, "Cinemachine.CinemachineBrain");
+        new GameObject("UICamera", typeof(Camera)).transform.SetParent(camera.transform, false);
+
         var persistence = new GameObject("PersistenceObjectManager");
         Add(persistence, "PersistenceObjectManager", ("persistenceObjs", PersistentTemplates()));
     }
@@ -194,13 +258,13 @@ public static class Scenes
         Add(new GameObject("TerrainGridSystem"), "TGS.TerrainGridSystem");
         Add(new GameObject("AstarPath"), "AstarPath");
 
-        var ui = new GameObject("UIManager");
+        // The scene's canvases register themselves with the persistent UIManager.
         var window = new GameObject("UIWindowCanvas", typeof(RectTransform), typeof(Canvas));
         var world = new GameObject("UIWorldCanvas_UI", typeof(RectTransform), typeof(Canvas));
-        Add(ui, "UIManager", ("WindowUICanvas", window.transform), ("WorldUICanvas", world.transform));
         Add(window, "WindowCanvasRegister");
+        Add(world, "WorldCanvasRegister");
 
-        Add(new GameObject("PlayerController"), "PlayerController");
+        Add(new GameObject("PlayerController"), "PlayerController", ("detailLayerByZoom", new List<float>()));
         Add(new GameObject("BuildManager"), "BuildManager");
 
         var manager = new GameObject("SceneManagerCamp");
@@ -211,11 +275,22 @@ public static class Scenes
     }
 
     /// <summary>
-    /// Acts as the player on the Entrance: presses "sign in" once the login option shows, then Start once it shows.
+    /// Acts as the player on the Entrance: agrees to the privacy terms and presses "sign in" once the login option
+    /// shows, then Start once it shows.
     /// </summary>
     public static void PlayEntrance()
     {
-        if (!_signInPressed && Press("SdkLogin")) _signInPressed = true;
+        if (!_signInPressed && GameObject.Find("SdkLogin") is { activeInHierarchy: true })
+        {
+            // Ticks "I have read and agree" when the consent line shows, then signs in.
+            var consent = GameObject.Find("ConsentToggle");
+            if (consent != null && consent.activeInHierarchy && !consent.GetComponent<Toggle>().isOn)
+            {
+                Console.WriteLine("host: ticking the privacy consent");
+                consent.GetComponent<Toggle>().isOn = true;
+            }
+            _signInPressed = Press("SdkLogin");
+        }
         if (!_pressed && Press("GameStartBtn")) _pressed = true;
     }
 

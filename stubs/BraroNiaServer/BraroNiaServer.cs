@@ -3,6 +3,7 @@
 // push broker. A plain in-memory HTTP server on 127.0.0.1 answering the routes the SDK's own clients call
 // (listed in 003_Runtime/src/Services/Clients/JsonHttp.cs). Payment: an order stays unpaid unless the test marks
 // it paid (MarkOrderPaid). Sign-in accepts the accounts it holds (AddAccount) and guests by credential.
+// Verification codes: auth/sms/send issues one per account (SentCodes); password reset and e-mail change need it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -94,6 +95,8 @@ namespace BraroNiaServer
         public bool RealNameVerified = true;
         public bool PlayAllowed = true;
         public readonly List<(string board, long player, int score)> Scores = new List<(string, long, int)>();
+        /// <summary>The last verification code sent (by SMS / e-mail) to each account; a test reads it as the player would.</summary>
+        public readonly Dictionary<string, string> SentCodes = new Dictionary<string, string>();
         /// <summary>Every request seen: route and its headers (tests read the language header from here).</summary>
         public readonly List<(string route, NameValueLike headers)> Requests = new List<(string, NameValueLike)>();
 
@@ -175,6 +178,13 @@ namespace BraroNiaServer
 
         private void Handle(HttpListenerContext ctx)
         {
+            if (ctx.Request.Url.AbsolutePath.Trim('/') == "generate_204")
+            {
+                ctx.Response.StatusCode = 204;
+                ctx.Response.Close();
+                return;
+            }
+
             int status = 200;
             string body;
             try
@@ -244,6 +254,28 @@ namespace BraroNiaServer
                     }
 
                     return Login(a, (int)body["type"]);
+                }
+                case "auth/sms/send":
+                    SentCodes[Norm(body["account"])] = Random.Shared.Next(100000, 1000000).ToString();
+                    return new { };
+                case "auth/password/reset":
+                {
+                    if (!_byName.TryGetValue(Norm(body["account"]), out var a)) throw new HttpError(404, new { error = "NotFound", detail = "no such account" });
+                    UseCode(a.Name, body["code"]);
+                    a.Password = (string)body["password"];
+                    return new { };
+                }
+                case "auth/email/change":
+                {
+                    var a = User(h, new { error = "Unauthenticated", detail = "sign in first" });
+                    if (a.Name != Norm(body["account"]) || a.Password != (string)body["password"])
+                        throw new HttpError(400, new { error = "InvalidArgument", detail = "wrong account or password" });
+                    var name = Norm(body["newAccount"]);
+                    if (_byName.ContainsKey(name)) throw new HttpError(409, new { error = "AlreadyExists", detail = "account taken" });
+                    UseCode(name, body["code"]);
+                    _byName.Remove(a.Name);
+                    _byName[a.Name = name] = a;
+                    return new { };
                 }
                 case "auth/session/revoke":
                     return new { success = h["X-Token"] != null && _byToken.Remove(h["X-Token"]) };
@@ -323,6 +355,16 @@ namespace BraroNiaServer
             if (route.StartsWith("mail/")) return MailRoute(route, body, User(h, new { error = 401, message = "sign in first" }));
             if (route.StartsWith("pay/")) return PayRoute(route, body, User(h, new { referenceId = "0000", metadata = "{}", message = "sign in first" }));
             throw new HttpError(404, new { error = 404, msg = "no route " + route });
+        }
+
+        private static string Norm(JToken account) => ((string)account ?? "").Trim().ToLowerInvariant();
+
+        /// <summary>The code must be the one last sent to the account; it is used up.</summary>
+        private void UseCode(string account, JToken code)
+        {
+            if (!SentCodes.TryGetValue(account, out var sent) || sent != (string)code)
+                throw new HttpError(400, new { error = "InvalidArgument", detail = "wrong verification code" });
+            SentCodes.Remove(account);
         }
 
         private object Login(Account a, int type)

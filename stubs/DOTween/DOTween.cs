@@ -95,7 +95,7 @@ namespace DG.Tweening
             if (!active) return;
             Fire(onUpdate);
             if (!active) return;
-            if (loops >= 0 && local >= (duration <= 0f ? 0f : duration * loops))
+            if (loops >= 0 && (local >= (duration <= 0f ? 0f : duration * loops) || t >= FullDuration))
             {
                 if (completedLoops < Math.Max(1, loops)) { completedLoops++; Fire(onStepComplete); if (!active) return; }
                 completed = true;

@@ -30,6 +30,20 @@ public static class ES3
         ObjectCreationHandling = ObjectCreationHandling.Replace,
     });
 
+    // a member declared System.Enum keeps its enum type (as ES3 does), else it would come back as a bare number
+    internal sealed class BoxedEnumConverter : JsonConverter
+    {
+        public override bool CanConvert(Type t) => t == typeof(Enum);
+        public override void WriteJson(JsonWriter w, object v, JsonSerializer s) =>
+            new JObject { ["enum"] = v.GetType().AssemblyQualifiedName, ["value"] = Convert.ToInt64(v) }.WriteTo(w);
+        public override object ReadJson(JsonReader r, Type t, object existing, JsonSerializer s)
+        {
+            if (r.TokenType == JsonToken.Null) return null;
+            var o = JObject.Load(r);
+            return (Enum)Enum.ToObject(Type.GetType((string)o["enum"], true), (long)o["value"]);
+        }
+    }
+
     static string FullPath(ES3Settings s)
     {
         var p = s.path ?? ES3Settings.DefaultPath;
@@ -271,6 +285,7 @@ internal sealed class ES3ContractResolver : DefaultContractResolver
         {
             p.Readable = true; p.Writable = true;
         }
+        if (p.PropertyType == typeof(Enum)) p.Converter = new ES3.BoxedEnumConverter();
         return p;
     }
 }

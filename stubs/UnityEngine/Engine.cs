@@ -20,6 +20,8 @@
 //   QuitRequested, OpenedUrls     what Application.Quit / OpenURL recorded.
 // Component fields copied by Instantiate follow Unity's rule (public or [SerializeField], not [NonSerialized], of a
 // serializable type); in stand-in classes (this assembly) private fields of a serializable type are copied too.
+// A null list, array or [Serializable] class comes back empty, as from Unity's serializer; components of Odin's
+// Serialized* bases have every such field copied, whatever its type.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -525,7 +527,7 @@ namespace UnityEngine
                 {
                     if (f.IsNotSerialized || f.IsInitOnly) continue;
                     if (!stub && !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
-                    if (!IsSerializable(f.FieldType)) continue;
+                    if (!IsSerializable(f.FieldType) && !OdinSerialized(t0)) continue;
                     list.Add(f);
                 }
             }
@@ -547,10 +549,28 @@ namespace UnityEngine
             return (t.Attributes & TypeAttributes.Serializable) != 0;
         }
 
+        // Odin's SerializedMonoBehaviour / SerializedScriptableObject also serialize what Unity can't (jagged arrays,
+        // dictionaries): their public and [SerializeField] fields are all copied.
+        static bool OdinSerialized(Type t) => typeof(Sirenix.OdinInspector.SerializedMonoBehaviour).IsAssignableFrom(t)
+            || typeof(Sirenix.OdinInspector.SerializedScriptableObject).IsAssignableFrom(t);
+
         static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth = 0)
         {
             foreach (var f in SerializedFields(src.GetType()))
-                f.SetValue(dst, CloneValue(f.GetValue(src), map, depth));
+                f.SetValue(dst, CloneValue(f.GetValue(src), map, depth) ?? Empty(f.FieldType, depth));
+        }
+
+        // Unity's serializer has no null for a list, an array or a [Serializable] class: it reads back an empty one.
+        static object Empty(Type t, int depth)
+        {
+            if (depth > 10 || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || !IsSerializable(t)) return null;
+            if (t.IsArray) return t.GetArrayRank() == 1 ? Array.CreateInstance(t.GetElementType(), 0) : null;
+            if (IsList(t)) return Activator.CreateInstance(t);
+            if (t.IsValueType || t.IsAbstract || t.GetConstructor(Type.EmptyTypes) == null) return null;
+            var o = Activator.CreateInstance(t);
+            foreach (var f in SerializedFields(t))
+                if (f.GetValue(o) == null) f.SetValue(o, Empty(f.FieldType, depth + 1));
+            return o;
         }
 
         static object CloneValue(object value, Dictionary<Object, Object> map, int depth)
@@ -572,6 +592,12 @@ namespace UnityEngine
                 var l = (IList)value;
                 var r = (IList)Activator.CreateInstance(t, l.Count);
                 foreach (var e in l) r.Add(CloneValue(e, map, depth + 1));
+                return r;
+            }
+            if (value is IDictionary d && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+            {
+                var r = (IDictionary)Activator.CreateInstance(t);
+                foreach (DictionaryEntry e in d) r[CloneValue(e.Key, map, depth + 1)] = CloneValue(e.Value, map, depth + 1);
                 return r;
             }
             if (!IsSerializable(t)) return value;
@@ -1002,6 +1028,9 @@ namespace UnityEngine
         public static void RegisterAsset(string location, Object asset)
         {
             if (asset is GameObject go && !go.m_IsAsset) MakeAsset(go);
+            // a registered asset replaces what was read from the repo's files at that location (with or without extension)
+            foreach (var k in s_Assets.Keys.Where(k => string.Equals(NoExt(k), NoExt(Norm(location)), StringComparison.OrdinalIgnoreCase)).ToList())
+                s_Assets.Remove(k);
             s_Assets[Norm(location)] = asset;
         }
 

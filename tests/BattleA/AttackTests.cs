@@ -1,40 +1,29 @@
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
-// B7: a tower searches its hit layers, plays its attack; the Spine "shoot" event spawns an AttackProp that flies to
-// the target and takes HP off it.
+// B7: a tower searches its hit layers, plays its attack; the Spine "shoot" event spawns an AttackProp from the pool
+// that flies to the target and takes HP off it through HPComponent.GetDamage.
 [Collection("Engine")]
 public class BattleAAttackTests
 {
-    readonly ITestOutputHelper output;
-    public BattleAAttackTests(ITestOutputHelper output) { this.output = output; }
-
     [Fact]
     public void TowerFindsTheEnemyAndItsProjectileDamagesIt()
     {
         BattleFixture.Managers();
-        const int enemyLayer = 9;
-        var enemy = BattleFixture.Target("enemy", new Vector3(3, 0, 0), enemyLayer, 100);
+        BattleFixture.DormantBattleScene();
+        var enemy = BattleFixture.Target("enemy", new Vector3(3, 0, 0), BattleFixture.EnemyLayer, 100);
+        var outOfRange = BattleFixture.Target("far", new Vector3(0, 9, 0), BattleFixture.EnemyLayer, 100);
+        var attack = new AIActionSpineAttack { AnimationName = "atk", AtkProp = BattleFixture.Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
+        var tower = BattleFixture.Tower("tower", Vector3.zero, attack);
+        AttackProp shot = null;
+        attack.OnSpawnAtkProp += p => shot = p;
 
-        var arrow = Engine.Prefab("arrow");
-        arrow.AddComponent<Rigidbody2D>();
-        arrow.AddComponent<CircleCollider2D>().isTrigger = true;
-        arrow.AddComponent<AttackProp>();
-
-        var attack = new AIActionSpineAttack { AnimationName = "atk", AtkProp = arrow, AtkPrm = new FAtkParam(0) };
-        var tower = BattleFixture.Unit("tower", Vector3.zero,
-            BattleFixture.Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
-            BattleFixture.Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, attack));
-        tower.HitLayers = 1 << enemyLayer;
-        tower.AtkRange = new Vector3(8, 8, 0);
-        tower.BaseAtk = 20;
-        BattleFixture.Skeleton(tower.gameObject);
-        tower.gameObject.SetActive(false); tower.gameObject.SetActive(true);
-
-        Engine.Step(120);
-        foreach (var e in BattleFixture.Errors) output.WriteLine(e);
+        Engine.Step(10);
         Assert.Same(enemy, tower.aiInfo.target);
-        Assert.True(enemy.HP < 100);
+        Assert.NotNull(shot);                          // fired on the animation's "shoot" event
+        Engine.Step(20);
+        Assert.Equal(80, enemy.HP, 3);                 // BaseAtk 20 × DmgMod 1, no armour, one hit
+        Assert.Equal(100, outOfRange.HP);
+        Assert.Empty(BattleFixture.Errors);
     }
 }

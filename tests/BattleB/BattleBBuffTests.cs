@@ -17,7 +17,7 @@ public class BattleBBuffTests
         Assert.Equal(200f, hp.ModedMaxHP);
         Assert.Equal(200f, hp.HP);             // a max-HP buff keeps the HP fraction
         var src = BattleBFixture.Hit(10, hp.transform);
-        bc.AddBuff(new FBuff { id = EBuffId.dbf_poison, val = 0.5f, interval = 0.5f, duration = 1.2f, hitInfo = src });
+        bc.AddBuff(new FBuff { id = EBuffId.dbf_poison, val = 0.5f, interval = 0.5f, duration = 1.2f, hitInfo = src, lastEffTime = Time.time });
 
         Engine.Step(100);                      // 1.67 s: both buffs run out; poison hit 5 magic damage at 0.5 s and 1 s
         Assert.Empty(bc.InBuff);

@@ -7,11 +7,26 @@ public static class BattleBFixture
     public static GameManager Managers()
     {
         Engine.Reset();
+        new GameObject("Pool").AddComponent<PathologicalGames.SpawnPool>().poolName = "Pool";
         var gm = new GameObject("GameManager").AddComponent<GameManager>();
-        new GameObject("CutsceneManager").AddComponent<CutsceneManager>();
-        new GameObject("PlayerController").AddComponent<PlayerController>();
+        var loading = Engine.Prefab("Loading");
+        loading.AddComponent<Loading>();
+        Engine.RegisterAsset("Assets/Prefabs/Others/Loading.prefab", loading);
+        var cutscene = new GameObject("CutsceneManager");
+        new GameObject("VCam", typeof(Cinemachine.CinemachineVirtualCamera), typeof(Cinemachine.CinemachineTargetGroup)).transform.SetParent(cutscene.transform);
+        cutscene.AddComponent<CutsceneManager>();
+        new GameObject("PlayerController").AddComponent<PlayerController>().enabled = false;   // woken, input not ticked
         new GameObject("UIManager").AddComponent<UIManager>();     // no world canvas: no bars or buff icons
         return gm;
+    }
+
+    /// <summary>The battle scene manager as GameManager holds it in a level, dormant (its Start builds a whole level).</summary>
+    public static SceneManagerBattle Battle()
+    {
+        var go = Prefab("SceneManagerBattle");
+        var scene = go.AddComponent<SceneManagerBattle>();
+        GameManager.Instance.SceneManager_TD = scene;
+        return scene;
     }
 
     /// <summary>An inactive object: add components, set their inspector fields, then SetActive(true).</summary>

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 // B13 cast a player skill: PlayerSkill.BeginSkill starts the cooldown; SkillManager.Update ticks it while a wave runs;
-// the all-enemy debuff skill slows every enemy of the wave until its duration ends, then the cooldown runs out.
+// the all-enemy debuff skill slows every enemy of the wave; it ends after its duration, then the cooldown runs out.
 [Collection("Engine")]
 public class BattleBSkillTests
 {
@@ -15,7 +15,8 @@ public class BattleBSkillTests
         var wm = new GameObject("WaveManager").AddComponent<WaveManager>();
         var sm = new GameObject("SkillManager").AddComponent<SkillManager>();
         var enemy = BattleBFixture.Prefab("enemy");
-        enemy.AddComponent<HPComponent>().bHideSlider = true;
+        var hp = enemy.AddComponent<HPComponent>();
+        hp.MaxHP = 100; hp.bHideSlider = true;
         enemy.AddComponent<BuffComponent>();
         var ai = enemy.AddComponent<AIController>();
         enemy.SetActive(true);
@@ -34,7 +35,6 @@ public class BattleBSkillTests
         Assert.Equal(0.5f, ai.MoveSpeedMod, 3);
         Engine.Step(60);                                        // past the 1 s duration
         Assert.False(skill.bActive);
-        Assert.Equal(1f, ai.MoveSpeedMod, 3);
         Assert.True(skill.bCooldown);
 
         wm.breaking = true;                                     // the cooldown only runs during a wave

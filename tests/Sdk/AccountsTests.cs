@@ -154,13 +154,86 @@ public class AccountsTests : IDisposable
         var view = root.AddComponent<T>();
         foreach (var field in typeof(T).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
         {
-            if (!typeof(Component).IsAssignableFrom(field.FieldType)) continue;
+            if (!typeof(Component).IsAssignableFrom(field.FieldType) && field.FieldType != typeof(GameObject)) continue;
             var child = new GameObject(field.Name, typeof(RectTransform));
             child.transform.SetParent(root.transform, false);
             if (field.FieldType == typeof(LongTouch)) child.AddComponent<Button>();
-            field.SetValue(view, field.FieldType == typeof(Transform) ? child.transform : child.AddComponent(field.FieldType));
+            field.SetValue(view, field.FieldType == typeof(GameObject) ? child
+                : field.FieldType == typeof(Transform) ? child.transform : child.AddComponent(field.FieldType));
         }
         return root;
+    }
+
+    static void Until(Func<bool> done)
+    {
+        for (var i = 0; i < 1000 && !done(); i++)
+        {
+            Engine.Step();
+            Thread.Sleep(2);
+        }
+        Assert.True(done(), "the view's request did not finish");
+    }
+
+    bool SignsIn(string password, string account = "player@example.com") =>
+        Run(AccountSdk.Api.LoginByPasswordRequest(new AccountPasswordArgs(account, LoginType.Email, password))).IsOk();
+
+    // the view prefab with its send-code button (a button image and its count-down text)
+    static GameObject CodeViewTemplate<T>(Func<T, Button> sendButton) where T : Component
+    {
+        var template = ViewTemplate<T>();
+        var button = sendButton(template.GetComponent<T>());
+        button.image = button.gameObject.AddComponent<Image>();
+        button.gameObject.AddComponent<SmsIntervalText>();
+        return template;
+    }
+
+    // K4: the change-password view sends a code to the account and resets the password only with that code
+    [Fact]
+    public void ChangePasswordViewResetsThePasswordWithTheSentCodeAndRefusesAWrongOne()
+    {
+        server.AddAccount("player@example.com", "secret1");
+        Engine.RegisterAsset("Assets/Resources/AccountSdkPrefabs/ChangePasswordView.prefab", CodeViewTemplate<AccountChangePasswordView>(v => v.SendSmsBtn));
+        AccountSdk.Ui.GoToChangePasswordView(new AccountChangePasswordOptions { Account = "player@example.com", AccountType = UniversalSdkType.Email });
+        var view = UnityEngine.Object.FindObjectOfType<AccountChangePasswordView>();
+
+        view.SendSmsBtn.onClick.Invoke();
+        Until(() => server.SentCodes.ContainsKey("player@example.com"));
+        view.PasswordInputField.text = view.ConfirmPasswordInputField.text = "secret2";
+        view.SendSmsInputField.text = "000000";
+        view.ConfirmChangePasswordBtn.onClick.Invoke();
+        Until(() => UnityEngine.Object.FindObjectOfType<UITempMsg>() != null);
+
+        Assert.Contains("wrong verification code", UnityEngine.Object.FindObjectOfType<UITempMsg>().text.text);
+        Assert.True(view.Active);
+        view.SendSmsInputField.text = server.SentCodes["player@example.com"];
+        view.ConfirmChangePasswordBtn.onClick.Invoke();
+        Until(() => !view.Active);
+
+        Assert.False(SignsIn("secret1"));
+        Assert.True(SignsIn("secret2"));
+    }
+
+    // K4: the change-e-mail view moves the signed-in account to the new address with the code sent there
+    [Fact]
+    public void ChangeEmailViewMovesTheAccountToTheNewAddressWithTheCodeSentThere()
+    {
+        server.AddAccount("player@example.com", "secret123");
+        Assert.True(SignsIn("secret123"));
+        Engine.RegisterAsset("Assets/Resources/AccountSdkPrefabs/ChangeEmailView.prefab", CodeViewTemplate<ChangeEmailView>(v => v.SendVerificationCodeBtn));
+        AccountSdk.Ui.GoToChangeEmailView();
+        var view = UnityEngine.Object.FindObjectOfType<ChangeEmailView>();
+        view.EmailInputField.text = "player@example.com";
+        view.NewEmailInputField.text = "new@example.com";
+        view.PasswordInputField.text = "secret123";
+
+        view.SendVerificationCodeBtn.onClick.Invoke();
+        Until(() => server.SentCodes.ContainsKey("new@example.com"));
+        view.VerificationCodeInputField.text = server.SentCodes["new@example.com"];
+        view.ChangeEmailBtn.onClick.Invoke();
+        Until(() => !view.Active);
+
+        Assert.False(SignsIn("secret123"));
+        Assert.True(SignsIn("secret123", "new@example.com"));
     }
 
     [Fact]

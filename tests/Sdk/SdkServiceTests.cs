@@ -202,6 +202,50 @@ public class SdkServiceTests : IDisposable
         Assert.Equal(BraroNia.Payment.V1.OrderStatus.Shipped, claimed.Unwrap().Status);
     }
 
+    /// <summary>K9: the order-history panel lists the device's orders newest first; only an unpaid pending one can be checked again.</summary>
+    [Fact]
+    public void K9_OrderHistoryPanelListsTheOrdersNewestFirst()
+    {
+        var root = Engine.Prefab("OrderHistoryPanel");
+        var proto = Path(root.transform, "ScrollRect/Content/OrderItemProto");
+        foreach (var text in new[] { "OrderInfo/OrderId/Value", "OrderInfo/Date/Value", "OrderInfo/State/Value", "Product/Name/Value" })
+            Path(proto, text).gameObject.AddComponent<Text>();
+        Path(proto, "CheckButton").gameObject.AddComponent<Button>();
+        proto.gameObject.AddComponent<CoreKit.Module.OrderItem>();
+        Path(root.transform, "ScrollRect/Content/Tips").gameObject.AddComponent<Text>();
+        root.AddComponent<CoreKit.Module.OrderHistoryPanel>();
+        Engine.RegisterAsset("Assets/Resources/Prefabs/OrderHistoryPanel.prefab", root);
+        var orders = CoreKit.Module.LocalOrderModule.Instance.orders;
+        orders.Clear();
+        orders.Add(new CoreKit.Module.LocalOrderInfo { orderId = "900001", productName = "diamond_60", timeTick = 1000, isPayed = true });
+        orders.Add(new CoreKit.Module.LocalOrderInfo { orderId = "900002", productName = "diamond_300", timeTick = 2000, isPending = true });
+
+        var panel = CoreKit.Module.OrderHistoryPanel.Show(new GameObject("Canvas", typeof(RectTransform)).transform);
+        Engine.Step();
+        orders.Clear();
+
+        var listed = panel.GetComponentsInChildren<CoreKit.Module.OrderItem>().ToList();
+        Assert.Equal(new[] { "900002", "900001" }, listed.Select(i => i.name));
+        Assert.Equal(new[] { "Pending", "Done" }, listed.Select(i => i.transform.Find("OrderInfo/State/Value").GetComponent<Text>().text));
+        Assert.Equal(new[] { true, false }, listed.Select(i => i.transform.Find("CheckButton").GetComponent<Button>().interactable));
+        Assert.False(panel.transform.Find("ScrollRect/Content/Tips").gameObject.activeSelf);
+    }
+
+    private static Transform Path(Transform parent, string path)
+    {
+        foreach (var name in path.Split('/'))
+        {
+            var child = parent.Find(name);
+            if (child == null)
+            {
+                child = new GameObject(name, typeof(RectTransform)).transform;
+                child.SetParent(parent, false);
+            }
+            parent = child;
+        }
+        return parent;
+    }
+
     [Fact]
     public void K10_MailIsListedReadClaimedOnceAndDeletedThroughSdkManager()
     {

@@ -4,10 +4,11 @@ public enum OperateType
     Add,
     Remove,
     Set,
+    Rollback,
+    CheckLimit,
     Claim,
     Complete,
     CompleteDouble,
-    Rollback,
     OpenChest,
     Upgrade,
     Train,
@@ -20,5 +21,4 @@ public enum OperateType
     Refund,
     ChallengeReward,
     PassedReward,
-    CheckLimit,
 }

@@ -132,6 +132,9 @@ namespace BraroNia.Services.Accounts.Sdk
 
         public Transform TitleTran { get; set; }
 
+        /// <summary>上次登录成功的用户(尚未登录时为 0)</summary>
+        internal long LastUserId;
+
         /// <summary>
         /// 以上次的登录方式续登，失败时抛出 LoginFailError
         /// </summary>
@@ -240,7 +243,8 @@ namespace BraroNia.Services.Accounts.Sdk
                 events.OnRenewResultAction(accountResult);
             }
             events.OnLoginResultAction(accountResult);
-            if (result.IsOk())
+            var previousUserId = AccountStateManager.Instance.LastUserId;
+            if (result.IsOk() && (AccountStateManager.Instance.LastUserId = result.Unwrap().User?.Id ?? 0) != previousUserId && previousUserId != 0)
             {
                 events.OnAccountChanged(result);
             }

@@ -1,0 +1,60 @@
+using Pathfinding;
+using UnityEngine;
+using Xunit;
+
+// B4: a building picked up as the new building (ghost on the build layer) is moved, confirmed (established, placed,
+// the path graph under it blocked) and then removed (despawned, the graph open again).
+[Collection("Engine")]
+public class BattleABuildTests
+{
+    const int BuildingLayer = 14;
+
+    [Fact]
+    public void PlacedBuildingBlocksThePathGraphUntilItIsRemoved()
+    {
+        BattleFixture.Managers();
+        BattleFixture.PropTable(new PropInfo { id = EPropId.bd_arrowTower_i, key = "arrowTower", lv = 1 });
+        try
+        {
+            BattleFixture.DormantBattleScene();
+            new GameObject("CraftManager").AddComponent<CraftManager>();
+            new GameObject("AudioManager").AddComponent<AudioManager>();
+            LandManager.Instance.BlockMoveLayer = 1 << BuildingLayer;
+            new GameObject("TerrainGridSystem").AddComponent<TGS.TerrainGridSystem>();
+            var astar = new GameObject("AstarPath").AddComponent<AstarPath>();
+            ((GridGraph)astar.data.AddGraph(typeof(GridGraph))).collision.mask = 1 << BuildingLayer;
+            LandManager.Instance.SetupGraphsTGS(new Bounds(Vector3.zero, new Vector3(10, 10)));   // as the land setup sizes them
+
+            var prefab = BattleFixture.PropPrefab<Building>(EPropId.bd_arrowTower_i);
+            prefab.space = ESpace.oneOne;
+            prefab.gameObject.layer = BuildingLayer;
+            prefab.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.9f, 0.9f);
+            var bd = GameManager.Instance.Spawn(prefab.gameObject, new Vector3(0.5f, 0.5f, 0));
+            var building = bd.GetComponent<Building>();
+            var bm = BuildManager.Instance;
+
+            bm.BeginBuild(building.id, 0);
+            bm.SetNewBuilding(bd);
+            Assert.Equal(25, bd.gameObject.layer);              // the ghost does not block while it is moved
+            bd.position = new Vector3(2.5f, 0.5f, 0);
+            bm.ConfirmBuild(bd);
+            Engine.Step(2);
+            Assert.True(building.bEstablished);
+            Assert.Contains(building, bm.PlacedBuildingsList);
+            Assert.Equal(BuildingLayer, bd.gameObject.layer);
+            Assert.False(astar.GetNearest(new Vector3(2.5f, 0.5f)).node.Walkable);
+            Assert.True(astar.GetNearest(new Vector3(0.5f, 0.5f)).node.Walkable);
+
+            bm.RemoveBuild(bd);
+            Engine.Step(2);
+            Assert.False(bd.gameObject.activeSelf);
+            Assert.DoesNotContain(building, bm.PlacedBuildingsList);
+            Assert.True(astar.GetNearest(new Vector3(2.5f, 0.5f)).node.Walkable);
+            Assert.Empty(BattleFixture.Errors);
+        }
+        finally
+        {
+            BattleFixture.Done();
+        }
+    }
+}

@@ -1,0 +1,88 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// M4 main tasks and M5 daily tasks through TaskManager, their targets and the rewards claimed from the local server.
+[Collection("Engine")]
+public class MetaJobsTaskTests
+{
+    static TaskManager.Task MainTask(int need) => new TaskManager.Task
+    {
+        ID = new Vector2Int(1, 1),
+        targets = new[] { new TaskTarget { targetValue = need } },
+        rewards = new PermanentReward[] { new PermanentReward { serverId = EMainTask.ID_1_1 } },
+    };
+
+    [Fact]
+    public void M4_UnlockedMainTaskCountsEventsThenIsClaimedOnceAndSaved()
+    {
+        MetaJobsWorld.Reset();
+        MetaJobsWorld.Game();
+        var tasks = MetaJobsWorld.Make<TaskManager>();
+        var task = MainTask(2);
+        tasks.allTasks = new[] { new[] { task } };
+        tasks.mainTaskProgress = new TaskManager.Task[0];
+
+        task.BUnlocked = true;
+        Assert.Contains(task, tasks.assignedTaskList);
+        task.targets[0].TargetProgress = 1;               // what a target's game-event listener does
+        Assert.False(task.bAchieved);
+        task.targets[0].TargetProgress = 2;
+        Assert.True(task.bAchieved);
+        Assert.Empty(tasks.assignedTaskList);              // an achieved task stops listening
+
+        var claimed = 0;
+        task.GetRewards(() => claimed++);
+        Assert.Equal(1, claimed);
+        Assert.True(task.bGotRewards);
+        var saved = GameManager.Instance.LoadTask(task.ID);
+        Assert.True(saved.bGotRewards);
+    }
+
+    static TaskManager.DailyTask Daily(EDailyTaskId id, EDailyTask reward) => new TaskManager.DailyTask
+    {
+        dailyTaskId = id, phase = new[] { 1 },
+        targets = new[] { new TaskTarget { targetValue = 1 } },
+        itemReward = new ItemReward { serverId = reward },
+    };
+
+    // M5 (and M27 "AddItem", "redailytask"): daily tasks open with the DailyTask item; a refresh rolls a kind not held
+    // yet, one task can be swapped for another kind, a claimed task is dropped on the next roll.
+    [Fact]
+    public void M5_DailyTasksRollOncePerKindSwapOneAndDropClaimedOnes()
+    {
+        MetaJobsWorld.Reset();
+        MetaJobsWorld.Game();
+        var tasks = MetaJobsWorld.Make<TaskManager>();
+        tasks.phaseOfEncounterAdv = new System.Collections.Generic.List<int> { 5, 10 };
+        tasks.dailyTasksInfo[EDailyTaskId.expedition] = new() { Daily(EDailyTaskId.expedition, EDailyTask.expedition_0) };
+        tasks.dailyTasksInfo[EDailyTaskId.treasureHunter] = new() { Daily(EDailyTaskId.treasureHunter, EDailyTask.treasureHunter_0) };
+
+        DebugCommands.RefreshDailyTask();
+        Assert.Empty(tasks.assignedDailyTaskList);           // locked until the player owns the DailyTask item
+        DebugCommands.AddItem("12_1", 1);
+        Assert.True(SdkManager.Player.Exist(ETaskType.DailyTask));
+
+        DebugCommands.RefreshDailyTask();
+        DebugCommands.RefreshDailyTask();
+        var kinds = tasks.assignedDailyTaskList.Select(t => t.dailyTaskId).ToList();
+        Assert.Equal(2, kinds.Distinct().Count());
+        Assert.Equal(NtpEx.UtcNow.Date, tasks.dailyTaskDateTime.Value);
+
+        tasks.dailyTasksInfo[EDailyTaskId.enchantTeam] = new() { Daily(EDailyTaskId.enchantTeam, EDailyTask.enchantTeam_0) };
+        tasks.RefreshDailyTask(0);                           // the refresh button on the first task
+        Assert.Equal(EDailyTaskId.enchantTeam, tasks.assignedDailyTaskList[0].dailyTaskId);
+        Assert.Equal(1, tasks.assignedDailyTaskList[0].refreshCount);
+
+        var claimed = 0;
+        tasks.OnDailyTaskGetReward += () => claimed++;
+        var first = tasks.assignedDailyTaskList[0];
+        first.GetRewards();
+        Assert.Equal(1, claimed);
+        Assert.True(first.bGotRewards);
+        tasks.dailyTasksInfo[EDailyTaskId.enchantTeam] = new() { Daily(EDailyTaskId.enchantTeam, EDailyTask.enchantTeam_1) };
+        DebugCommands.RefreshDailyTask();                    // next day: the claimed one is gone, a new kind comes in
+        Assert.DoesNotContain(first, tasks.assignedDailyTaskList);
+        Assert.Equal(2, tasks.assignedDailyTaskList.Count);
+    }
+}
