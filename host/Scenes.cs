@@ -16,6 +16,10 @@ public static class Scenes
     public const string Title = "Assets/Scenes/Main/Title.unity";
     public const string Entrance = "Assets/Scenes/Main/Entrance.unity";
     public const string Camp = "Assets/Scenes/Main/camp_default.unity";
+    /// <summary>The battle scene of the first encounter (GameSceneManager loads "Assets/Scenes/Main/" + EScene + ".unity").</summary>
+    public const string Battle = "Assets/Scenes/Main/sea_td.unity";
+    /// <summary>The first encounter's battle manager prefab (AdvanceManager's path list for encounter 0).</summary>
+    public const string BattleManager = "Assets/Prefabs/SceneManager/Encounter/sea_td_0.prefab";
 
     private static readonly Assembly Game = AppDomain.CurrentDomain.GetAssemblies()
         .FirstOrDefault(a => a.GetName().Name == "Assembly-CSharp") ?? Assembly.Load("Assembly-CSharp");
@@ -27,6 +31,8 @@ public static class Scenes
         Engine.RegisterScene(Title, BuildTitle);
         Engine.RegisterScene(Entrance, BuildEntrance);
         Engine.RegisterScene(Camp, BuildCamp);
+        Engine.RegisterScene(Battle, BuildBattle);
+        Engine.RegisterAsset(BattleManager, BattleManagerTemplate());
 
         // Loading pop-up, shown under the Overlay canvas from GameManager's first FixedUpdate on.
         var loading = Engine.Prefab("Loading");
@@ -110,6 +116,55 @@ public static class Scenes
         var audio = Template("AudioManager").GetComponent(Game.GetType("AudioManager") ?? typeof(Transform));
         audio?.GetType().GetField("mixer")?.SetValue(audio, new UnityEngine.Audio.AudioMixer());
 
+        // GameManager's prefab values: the player-upgrade values it saves under their own names (the home base's
+        // starting heart is 10, as HomeBaseController's own default; every bonus starts at none).
+        var gm = Template("GameManager").GetComponent<GameManager>();
+        foreach (var field in typeof(GameManager).GetFields())
+            if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(InstantlySaveLoadValue<>)
+                && field.GetValue(gm) == null)
+            {
+                var valueType = field.FieldType.GetGenericArguments()[0];
+                var start = field.Name == "homeBaseInitHeart" ? 10 : valueType.IsValueType ? Activator.CreateInstance(valueType) : null;
+                field.SetValue(gm, Activator.CreateInstance(field.FieldType, field.Name, start, SyncMode.Save, null));
+            }
+
+        // The object pool GameManager spawns through (a child of its prefab, so it lives as long as GameManager).
+        ChildOf(Template("GameManager"), "Pool", "PathologicalGames.SpawnPool");
+        Template("GameManager").GetComponentInChildren<PathologicalGames.SpawnPool>(true).poolName = "Pool";
+
+        // UIManager's world-UI prefabs a home base asks for: its HP bar, craft progress bar and off-screen hit indicator.
+        var ui = Template("UIManager").GetComponent<UIManager>();
+        var slider = Engine.Prefab("UISlider");
+        slider.AddComponent<RectTransform>();
+        var sliderBg = new GameObject("bg", typeof(RectTransform));
+        sliderBg.transform.SetParent(slider.transform, false);
+        new GameObject("bar", typeof(RectTransform), typeof(Image)).transform.SetParent(sliderBg.transform, false);
+        var sliderInfo = new GameObject("info", typeof(RectTransform), typeof(Text));
+        sliderInfo.transform.SetParent(slider.transform, false);
+        ui.UISliderPrefab = slider.AddComponent<UISlider>();
+        ui.UISliderPrefab.detailInfo = sliderInfo.GetComponent<Text>();
+        var progress = Engine.Prefab("UICraftProgress");
+        progress.AddComponent<RectTransform>();
+        foreach (var part in new[] { "DetailText", "Bar", "Image" })
+        {
+            var child = new GameObject(part, typeof(RectTransform));
+            child.transform.SetParent(progress.transform, false);
+            if (part == "DetailText") child.AddComponent<Text>(); else child.AddComponent<Image>();
+        }
+        ui.UICraftProgressPrefab = progress.AddComponent<UICraftProgress>();
+        var hit = Engine.Prefab("UIHomebaseHitIndicator");
+        hit.AddComponent<RectTransform>();
+        foreach (var part in new[] { "HitIcon", "Arrow" })
+            new GameObject(part, typeof(RectTransform), typeof(Image)).transform.SetParent(hit.transform, false);
+        ui.UIHomebaseHitIndicatorPrefab = hit.AddComponent<UIHomebaseHitIndicator>();
+
+        // AdvanceManager's encounter list (encounter 0: one battle manager prefab) and TeamManager's team presets
+        // (the first team: its skill and cards).
+        Template("AdvanceManager").GetComponent<AdvanceManager>().encounterAdvanceSceneManagerPathDict[0] = new List<string> { BattleManager };
+        Template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.warMaster] =
+            new TeamManager.FTeamPreset { teamId = ETeamId.warMaster, skill = ESkillId.ps_plsThunder, cards = new List<EPropId> { EPropId.bd_arrowTower_i } };
+        Template("SkillManager").GetComponent<SkillManager>().SkillDict[ESkillId.ps_plsThunder] = new PlayerSkill();
+
         return templates;
     }
 
@@ -125,6 +180,7 @@ public static class Scenes
     public static string Milestone()
     {
         var gm = GameManager.Instance;
+        if (BattleReady()) return "battle ready (battle manager registered, loading ended, cards dealt)";
         if (CampReady()) return "camp ready (SceneManagerCamp registered, land initialised, loading ended)";
         if (gm && gm.SceneManager_CMP) return "camp registered in GameManager";
         if (gm) return "persistent managers created (GameManager up)";
@@ -234,6 +290,60 @@ public static class Scenes
     /// </summary>
     private static void BuildCamp()
     {
+        BuildLevelCommon();
+        var manager = new GameObject("SceneManagerCamp");
+        var transit = new GameObject("UITransitPanel", typeof(RectTransform));
+        transit.transform.SetParent(manager.transform, false);
+        Add(transit, "UITransitPanel");
+        Add(manager, "SceneManagerCamp");
+        BuildMissionPanel();
+    }
+
+    /// <summary>
+    /// The camp's mission panel (UIMissionPanel on the window canvas, shown by the mission board) with its confirm
+    /// button wired, as the prefab's persistent listener, to ConfirmTeam.
+    /// </summary>
+    private static void BuildMissionPanel()
+    {
+        var panel = new GameObject("UIMissionPanel", typeof(RectTransform));
+        panel.SetActive(false);
+        var curve = new GameObject("AdvanceOptionsList", typeof(RectTransform));
+        curve.transform.SetParent(panel.transform, false);
+        var confirm = new GameObject("ConfirmBtn", typeof(RectTransform), typeof(Image), typeof(Button));
+        confirm.transform.SetParent(panel.transform, false);
+        var mission = _missionPanel = (UIMissionPanel)Add(panel, "UIMissionPanel", ("advanceOptionsListCurveLayout", curve.AddComponent<CurveLayout>()),
+            ("confirmBtn", confirm.GetComponent<Button>()));
+        confirm.GetComponent<Button>().onClick.AddListener(mission.ConfirmTeam);
+    }
+
+    private static UIMissionPanel _missionPanel;
+
+    /// <summary>
+    /// Acts as the player on the camp's mission panel: picks the first encounter and the first team (the panel's
+    /// selection state, as its list clicks leave it), then presses confirm.
+    /// </summary>
+    public static void ChooseFirstMission()
+    {
+        var panel = _missionPanel;
+        typeof(UIMissionPanel).GetField("missionType", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(panel, EMissionType.encounter);
+        var configs = (IDictionary)typeof(UIMissionPanel).GetField("_missionConfigs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
+        var config = (UIMissionPanel.MissionConfig)configs[EMissionType.encounter];
+        config.selectMission = new MissionInfo { missionType = EMissionType.encounter, index = 0 };
+        config.selectingTeams.Add(ETeamId.warMaster);
+        Console.WriteLine("host: confirming encounter 0 with team warMaster");
+        panel.confirmBtn.onClick.Invoke();
+    }
+
+    /// <summary>The battle is up: its scene manager registered in GameManager, the transition over, cards dealt.</summary>
+    public static bool BattleReady()
+    {
+        var gm = GameManager.Instance;
+        return gm && gm.SceneManager_TD && !gm.loading && BuildManager.Instance && BuildManager.Instance.InHandCards.Count > 0;
+    }
+
+    /// <summary>What the camp and a battle scene both hold.</summary>
+    private static void BuildLevelCommon()
+    {
         var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
         Add(camera, "Cinemachine.CinemachineBrain");
         new GameObject("UICamera", typeof(Camera)).transform.SetParent(camera.transform, false);
@@ -266,12 +376,43 @@ public static class Scenes
 
         Add(new GameObject("PlayerController"), "PlayerController", ("detailLayerByZoom", new List<float>()));
         Add(new GameObject("BuildManager"), "BuildManager");
+        // The home base (the mission panel resets it when a mission is confirmed) and the wave manager it listens to.
+        Add(new GameObject("WaveManager"), "WaveManager");
+        Add(new GameObject("HomeBase", typeof(BoxCollider2D), typeof(HPComponent)), "HomeBaseController");
+    }
 
-        var manager = new GameObject("SceneManagerCamp");
+    /// <summary>
+    /// The first encounter's level data, one preset shared by the battle scene's manager and its prefab (SetupScene
+    /// keeps the scene's own manager when both hold the same preset for level 1).
+    /// </summary>
+    private static LevelWaveEnemyPreset _preset;
+    private static LevelWaveEnemyPreset Preset => _preset ??= ScriptableObject.CreateInstance<LevelWaveEnemyPreset>();
+
+    /// <summary>The encounter-0 battle manager prefab AdvanceManager loads by path: its scene, levels and presets.</summary>
+    private static GameObject BattleManagerTemplate()
+    {
+        var prefab = Engine.Prefab("SceneManagerBattle");
+        BattleManagerOn(prefab);
+        return prefab;
+    }
+
+    private static Component BattleManagerOn(GameObject go)
+    {
         var transit = new GameObject("UITransitPanel", typeof(RectTransform));
-        transit.transform.SetParent(manager.transform, false);
+        transit.transform.SetParent(go.transform, false);
         Add(transit, "UITransitPanel");
-        Add(manager, "SceneManagerCamp");
+        return Add(go, "SceneManagerBattle", ("_thisScene", EScene.sea_td),
+            ("LevelWaveEnemyDict", new Dictionary<int, List<LevelWaveEnemyPreset>> { [1] = new() { Preset } }));
+    }
+
+    /// <summary>
+    /// Battle (start.md §5): the camp set (camera, land, grid, path graph, canvases, player, build manager) with the
+    /// wave manager, home base, land generator and the battle's scene manager with its transit panel.
+    /// </summary>
+    private static void BuildBattle()
+    {
+        BuildLevelCommon();
+        BattleManagerOn(new GameObject("SceneManagerBattle"));
     }
 
     /// <summary>

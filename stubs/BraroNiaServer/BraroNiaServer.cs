@@ -338,8 +338,14 @@ namespace BraroNiaServer
                 {
                     var user = User(h, BirdCampError("sign in first"));
                     var ops = new JArray(user.PendingItems.Select(i => new JObject { ["item"] = i, ["op"] = 0 }));
+                    // what was handed over: the mails it came from and the attachments, as the claim response lists them
+                    var mailIds = new JArray(user.PendingItems.Select(i => (string)i["mail"]).Where(m => m != null).Distinct());
+                    var attachments = new JArray(user.PendingItems.Select(i => new JObject { ["id"] = $"{i["Tid"]}:{i["Key"]}", ["count"] = i["Cnt"] }));
                     user.PendingItems.Clear();
-                    return Operate(user, ops);
+                    var claimed = (JObject)Operate(user, ops);
+                    claimed["mailBoxIds"] = mailIds;
+                    claimed["attachments"] = attachments;
+                    return claimed;
                 }
                 case "debug/remove":
                 {
@@ -462,7 +468,7 @@ namespace BraroNiaServer
                         foreach (var a in m.Attachments)
                         {
                             var parts = a.id.Split(':');
-                            user.PendingItems.Add(new JObject { ["Tid"] = int.Parse(parts[0]), ["Key"] = parts.Length > 1 ? int.Parse(parts[1]) : 0, ["Cnt"] = a.count });
+                            user.PendingItems.Add(new JObject { ["Tid"] = int.Parse(parts[0]), ["Key"] = parts.Length > 1 ? int.Parse(parts[1]) : 0, ["Cnt"] = a.count, ["mail"] = m.Id.ToString() });
                         }
                     }
 

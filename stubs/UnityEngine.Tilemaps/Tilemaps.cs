@@ -44,8 +44,23 @@ namespace UnityEngine.Tilemaps
 
     public sealed class Tilemap : GridLayout
     {
-        // shared by an Instantiate copy (the engine copies dictionaries by reference)
-        private Dictionary<Vector3Int, TileBase> m_Tiles = new Dictionary<Vector3Int, TileBase>();
+        // the tiles as serialized (positions and tiles side by side), so an Instantiate copy keeps them;
+        // the look-up dictionary is rebuilt from them on first use
+        private List<Vector3Int> m_Positions = new List<Vector3Int>();
+        private List<TileBase> m_TileList = new List<TileBase>();
+        [System.NonSerialized] private Dictionary<Vector3Int, TileBase> m_Lookup;
+        private Dictionary<Vector3Int, TileBase> m_Tiles
+        {
+            get
+            {
+                if (m_Lookup == null)
+                {
+                    m_Lookup = new Dictionary<Vector3Int, TileBase>();
+                    for (int i = 0; i < m_Positions.Count; i++) m_Lookup[m_Positions[i]] = m_TileList[i];
+                }
+                return m_Lookup;
+            }
+        }
         private BoundsInt m_Bounds;
 
         private Grid layoutGrid => GetComponentInParent<Grid>();
@@ -56,10 +71,17 @@ namespace UnityEngine.Tilemaps
 
         public void SetTile(Vector3Int position, TileBase tile)
         {
-            if (tile == null) m_Tiles.Remove(position);
+            int at = m_Tiles.ContainsKey(position) ? m_Positions.IndexOf(position) : -1;
+            if (tile == null)
+            {
+                m_Tiles.Remove(position);
+                if (at >= 0) { m_Positions.RemoveAt(at); m_TileList.RemoveAt(at); }
+            }
             else
             {
                 m_Tiles[position] = tile;
+                if (at >= 0) m_TileList[at] = tile;
+                else { m_Positions.Add(position); m_TileList.Add(tile); }
                 Grow(position);
             }
             Version++;

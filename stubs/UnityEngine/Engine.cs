@@ -16,7 +16,7 @@
 //   FixedUpdated / Updated / LateUpdated / FrameEnded
 //                                 raised after the FixedUpdate, Update and LateUpdate passes and at the end of each
 //                                 frame, for stand-ins that tick with the loop (physics, tweens, MEC, UniRx, Spine).
-//   Reset()                       destroys every object and scene (for tests); Resetting is raised first.
+//   Reset()                       destroys every object and scene (for tests) and drops work still awaiting on the loop; Resetting is raised first.
 //   QuitRequested, OpenedUrls     what Application.Quit / OpenURL recorded.
 // Component fields copied by Instantiate follow Unity's rule (public or [SerializeField], not [NonSerialized], of a
 // serializable type); in stand-in classes (this assembly) private fields of a serializable type are copied too.
@@ -714,9 +714,12 @@ namespace UnityEngine
         sealed class MainThreadContext : SynchronizationContext
         {
             readonly ConcurrentQueue<(SendOrPostCallback cb, object state)> m_Queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
-            public override void Post(SendOrPostCallback d, object state) => m_Queue.Enqueue((d, state));
+            // Set by Reset: work still awaiting from before it is dropped, as leaving play mode drops it in Unity.
+            internal volatile bool retired;
+            public override void Post(SendOrPostCallback d, object state) { if (!retired) m_Queue.Enqueue((d, state)); }
             public override void Send(SendOrPostCallback d, object state)
             {
+                if (retired) return;
                 if (Thread.CurrentThread.ManagedThreadId == s_MainThread) { d(state); return; }
                 using (var done = new ManualResetEventSlim())
                 {
@@ -735,7 +738,7 @@ namespace UnityEngine
                 }
             }
         }
-        static readonly MainThreadContext s_Context = new MainThreadContext();
+        static MainThreadContext s_Context = new MainThreadContext();
         static int s_MainThread;
 
         internal static bool OnMainThread => s_MainThread == 0 || Thread.CurrentThread.ManagedThreadId == s_MainThread;
@@ -871,6 +874,9 @@ namespace UnityEngine
             QuitRequested = false;
             OpenedUrls.Clear();
             Time.s_TimeScale = 1f;
+            s_Context.retired = true;
+            s_Context = new MainThreadContext();
+            SynchronizationContext.SetSynchronizationContext(s_Context);
         }
 
         // ---------------------------------------------------------------- scenes

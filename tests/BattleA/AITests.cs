@@ -21,5 +21,6 @@ public class BattleAAITests
         Assert.Equal(new AIAction[] { idle }, begun);
         Engine.Step(40);
         Assert.Contains(search, begun);
+        Assert.Empty(BattleFixture.Errors);
     }
 }

@@ -6,10 +6,14 @@ using UnityEngine.UI;
 // classes as the persistent-manager prefabs and the battle scene would hold them, and units made as prefabs would be.
 public static class BattleFixture
 {
-    /// <summary>Clean engine plus GameManager, CutsceneManager and PlayerController (what every unit's OnEnable reaches).</summary>
     public const int EnemyLayer = 9;
+    /// <summary>Errors and exceptions logged since Managers() (a test asserts it stays empty).</summary>
     public static readonly List<string> Errors = new List<string>();
 
+    /// <summary>
+    /// Clean engine plus the managers every unit reaches: spawn pool, GameManager (+PropManager), UIManager with its
+    /// world canvas and bar prefabs, CutsceneManager, BuildManager, LandManager (grid, Wall, Bound, BG), PlayerController.
+    /// </summary>
     public static GameManager Managers()
     {
         Engine.Reset();
@@ -54,8 +58,11 @@ public static class BattleFixture
         cutscene.AddComponent<CutsceneManager>();
         new GameObject("BuildManager").AddComponent<BuildManager>();
         var land = new GameObject("LandManager", typeof(Grid));
+        new GameObject("Wall", typeof(UnityEngine.Tilemaps.Tilemap), typeof(UnityEngine.Tilemaps.TilemapCollider2D)).transform.SetParent(land.transform);
         new GameObject("Bound").transform.SetParent(land.transform);
-        new GameObject("BG").transform.SetParent(land.transform);
+        var bg = new GameObject("BG", typeof(SpriteRenderer));
+        bg.transform.SetParent(land.transform);
+        bg.GetComponent<SpriteRenderer>().sharedMaterial = new Material((Shader)null);   // the sea backdrop material
         land.AddComponent<LandManager>();
         // Player input is not driven here: the controller wakes (its Instance is used by every HP bar) but does not tick.
         new GameObject("PlayerController").AddComponent<PlayerController>().enabled = false;

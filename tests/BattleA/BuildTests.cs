@@ -18,7 +18,7 @@ public class BattleABuildTests
         {
             BattleFixture.DormantBattleScene();
             new GameObject("CraftManager").AddComponent<CraftManager>();
-            new GameObject("AudioManager").AddComponent<AudioManager>();
+            new GameObject("AudioManager").AddComponent<AudioManager>().enabled = false;   // plays the build sounds; no mixer here
             LandManager.Instance.BlockMoveLayer = 1 << BuildingLayer;
             new GameObject("TerrainGridSystem").AddComponent<TGS.TerrainGridSystem>();
             var astar = new GameObject("AstarPath").AddComponent<AstarPath>();
@@ -56,5 +56,23 @@ public class BattleABuildTests
         {
             BattleFixture.Done();
         }
+    }
+
+    // rotating a card's shape: bars swap their sides, an L turns through four corners, a square stays
+    [Fact]
+    public void RotationTurnsTheShapeAndTheInverseUndoesIt()
+    {
+        Assert.Equal(ESpace.twoOne, BuildManager.GetRotateSpace(ESpace.oneTwo));
+        Assert.Equal(ESpace.oneThree, BuildManager.GetRotateSpace(ESpace.threeOne, true));
+        var space = ESpace.l;
+        for (var i = 0; i < 4; i++)
+        {
+            var turned = BuildManager.GetRotateSpace(space);
+            Assert.NotEqual(space, turned);
+            Assert.Equal(space, BuildManager.GetRotateSpace(turned, true));
+            space = turned;
+        }
+        Assert.Equal(ESpace.l, space);
+        Assert.Equal(ESpace.twoTwo, BuildManager.GetRotateSpace(ESpace.twoTwo));
     }
 }

@@ -62,6 +62,21 @@ public static class BattleBFixture
         return hp;
     }
 
+    /// <summary>A fresh local player and the config tables, as after the title (game over saves and reports through them).</summary>
+    public static void LocalPlayer([System.Runtime.CompilerServices.CallerFilePath] string here = "")
+    {
+        const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+        typeof(Engine).GetField("s_RepoRoot", Static).SetValue(null, System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(here), "..", "..")));
+        typeof(SdkManager).GetField("_player", Static).SetValue(null, null);
+        SaveEx.Save(nameof(ApiPlayerData), (ApiPlayerData)null, nameof(ApiPlayerData));
+        Tables.Refresh();
+        var props = ScriptableObject.CreateInstance<LubanPropAsset>();   // the prop table rows the rewards touch
+        props.propInfos.Add(new PropInfo { id = EPropId.misc_birdfood, flags = EPropFlags.Misc, key = "birdfood" });
+        Engine.RegisterAsset("Assets/Public/Data/PropInfo.asset", props);
+        typeof(PropManager).GetField("_propInfos", Static).SetValue(null, null);
+        PropManager.autoReimport = false;
+    }
+
     public static FHitInfo Hit(float dmg, Transform to, float mDmg = 0) =>
         new FHitInfo { atkParam = new FAtkParam { Damage = dmg, MDamage = mDmg }, reciever = to };
 }

@@ -18,7 +18,7 @@ public class BootTests
         var errors = new List<string>();
         Application.LogCallback log = (message, stack, type) =>
         {
-            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) errors.Add(message);
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) errors.Add(message + "\n" + stack);
         };
         Application.logMessageReceived += log;
         try
@@ -34,6 +34,19 @@ public class BootTests
             Assert.True(LandManager.Instance.initCompleted);
             Assert.False(GameManager.Instance.loading);
             Assert.Equal("camp_default", SceneManager.GetActiveScene().name);
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
+
+            // B1/M32: from the camp into the first encounter's battle through the mission panel's confirm.
+            Scenes.ChooseFirstMission();
+            for (var frame = 1200; frame < 2400 && !Scenes.BattleReady(); frame++)
+                Program.Frame(frame, clock);
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
+            var battle = Assert.IsType<SceneManagerBattle>(GameManager.Instance.SceneManager_TD);
+            Assert.Equal("sea_td", SceneManager.GetActiveScene().name);
+            Assert.Equal(0, battle.currentMission.advance);
+            Assert.Equal(new[] { ETeamId.warMaster }, TeamManager.Instance.SelectedTeams);
+            Assert.Contains(BuildManager.Instance.InHandCards, c => c.id == EPropId.bd_arrowTower_i);
+            Assert.Contains(SkillManager.Instance.SkillList, s => s.id == ESkillId.ps_plsThunder);
             Assert.Empty(errors);
         }
         finally

@@ -19,6 +19,8 @@ public class RedDotTests
     [Fact]
     public void UnreadAnnouncementsLightTheNoticeButtonUntilReadAndStayRead()
     {
+        RedNoteMgr.instance = null; // a fresh session: no announcements from earlier tests
+        NoticeRedNoteHandle.instance = null;
         RedNoteMgr.instance.StartUp();
         NoticeRedNoteHandle.instance.Startup();
         var button = Badge(RedNoteNotify.NoticeMain);

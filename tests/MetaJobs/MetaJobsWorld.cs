@@ -2,6 +2,14 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using BraroNia.Services.Accounts;
+using BraroNia.Services.Accounts.Sdk;
+using BraroNia.Services.UserAuthService;
+using CoreKit.Config;
+using CoreKit.Platform;
+using Generated.BraroNiaSdkClient;
 using UnityEngine;
 
 // Shared setup of the MetaJobs tests: a clean engine, the config tables loaded as the title does, a fresh local player
@@ -19,18 +27,26 @@ static class MetaJobsWorld
         G.isEnteredFromTitle = false;
         G.isEnteredFromOther = true;
         SdkManager.service = null;
+        Environment.SetEnvironmentVariable("BRARONIA_SERVER_URL", null);
         typeof(SdkManager).GetField("_player", Static).SetValue(null, null);
         SaveEx.Save(nameof(ApiPlayerData), (ApiPlayerData)null, nameof(ApiPlayerData));
-        foreach (var f in new[] { "_data", "_debugClient" }) typeof(SdkManager).GetField(f, Static).SetValue(null, null);
+        foreach (var f in new[] { "_data", "_debugClient", "_mail" }) typeof(SdkManager).GetField(f, Static).SetValue(null, null);
         SaveEx.Save(RequestQueue.kSaveKey, new RequestQueue(), RequestQueue.kSaveKey);
         RequestSyncProcessor.instance = null;
         SdkManager.Player.isFetched = false;
+        SdkManager.localMails = null;
         Tables.Refresh();
         var props = ScriptableObject.CreateInstance<LubanPropAsset>();   // the prop table rows the meta jobs touch
         props.propInfos.Add(new PropInfo { id = EPropId.misc_diamond, flags = EPropFlags.Misc, key = "diamond" });
         Engine.RegisterAsset("Assets/Public/Data/PropInfo.asset", props);
         typeof(PropManager).GetField("_propInfos", Static).SetValue(null, null);
         PropManager.autoReimport = false;
+        foreach (var (name, type) in new[] { ("Loading", typeof(Loading)), ("SyncTips", typeof(SyncTips)) })
+        {
+            var prefab = Engine.Prefab(name);                      // the pop-ups a request and the game loop show
+            prefab.AddComponent(type);
+            Engine.RegisterAsset($"Assets/Prefabs/Others/{name}.prefab", prefab);
+        }
     }
 
     public static GameManager Game() => Make<GameManager>("GameManager");
@@ -38,4 +54,31 @@ static class MetaJobsWorld
     public static T Make<T>(string name = null) where T : Component => new GameObject(name ?? typeof(T).Name).AddComponent<T>();
 
     public static int Count(Enum id) => SdkManager.Player.GetValue(id);
+
+    public static T Run<T>(Task<T> task)
+    {
+        for (var i = 0; i < 1000 && !task.IsCompleted; i++) { Engine.Step(); Thread.Sleep(5); }
+        return task.Result;
+    }
+
+    public static void StepUntil(Func<bool> done)
+    {
+        for (var i = 0; i < 300 && !done(); i++) { Engine.Step(); Thread.Sleep(5); }
+    }
+
+    /// <summary>The server stand-in with one signed-in player, the SDK service pointed at it (no integrations yet)
+    /// </summary>
+    public static BraroNiaService SignedIn(BraroNiaServer.Server server, out long user)
+    {
+        Environment.SetEnvironmentVariable("BRARONIA_SERVER_URL", server.Url);
+        var sdk = new BraroNiaService(new GameConfig
+        {
+            Id = "7", Version = "1.0.0", Distro = new DistroInfo { Id = "pc", Name = "pc", DeliveryPlatform = "pc", AdditionalRules = new AdditionalRules() }
+        });
+        SdkManager.service = sdk;
+        user = server.AddAccount("bob@example.com", "secret");
+        sdk.core.Context.Token = Run(new UserAuthClient(server.Url, sdk.httpClient)
+            .LoginByPasswordAsync(UniversalSdkType.Email, "bob@example.com", "secret", new RequestContext())).result.Session.Token;
+        return sdk;
+    }
 }

@@ -1,46 +1,28 @@
 using System;
-using System.Threading;
-using System.Threading.Tasks;
-using BraroNia.Services.UserAuthService;
-using BraroNia.Services.Accounts;
-using BraroNia.Services.Accounts.Sdk;
+using System.Collections.Generic;
+using System.Linq;
 using Generated;
-using CoreKit.Config;
-using CoreKit.Platform;
-using Generated.BraroNiaSdkClient;
-using UnityEngine;
+using UniRx;
 using Xunit;
 
-// M24 server sync: an item change answered locally (no server reachable) waits in the request queue and is replayed
-// to the server once the player data service is there.
+// M24 server sync and M15 mail, against the BraroNia server stand-in through SdkManager and the request queue.
 [Collection("Engine")]
-public class MetaJobsSyncTests
+public class MetaJobsSyncTests : IDisposable
 {
-    static T Run<T>(Task<T> task)
+    public void Dispose()
     {
-        for (var i = 0; i < 1000 && !task.IsCompleted; i++) { Engine.Step(); Thread.Sleep(5); }
-        return task.Result;
+        SdkManager.service = null;
+        Environment.SetEnvironmentVariable("BRARONIA_SERVER_URL", null);
     }
 
+    // M24: an item change answered locally (no server reachable) waits in the saved request queue and is replayed
+    // to the server once the player data service is there.
     [Fact]
     public void M24_LocalChangeIsQueuedThenReplayedToTheServer()
     {
         MetaJobsWorld.Reset();
-        var loading = Engine.Prefab("Loading");              // the pop-up a remote request shows
-        loading.AddComponent<Loading>();
-        Engine.RegisterAsset("Assets/Prefabs/Others/Loading.prefab", loading);
-        var tips = Engine.Prefab("SyncTips");                // the "syncing" badge shown while the queue uploads
-        tips.AddComponent<SyncTips>();
-        Engine.RegisterAsset("Assets/Prefabs/Others/SyncTips.prefab", tips);
         using var server = new BraroNiaServer.Server();
-        var sdk = new BraroNiaService(new GameConfig
-        {
-            Id = "7", Version = "1.0.0", Distro = new DistroInfo { Id = "pc", Name = "pc", DeliveryPlatform = "pc", AdditionalRules = new AdditionalRules() }
-        });
-        SdkManager.service = sdk;
-        var user = server.AddAccount("bob@example.com", "secret");
-        sdk.core.Context.Token = Run(new UserAuthClient(server.Url, sdk.httpClient)
-            .LoginByPasswordAsync(UniversalSdkType.Email, "bob@example.com", "secret", new RequestContext())).result.Session.Token;
+        var sdk = MetaJobsWorld.SignedIn(server, out var user);
 
         DebugCommands.AddDiamond(5);                          // no PlayerData service yet: answered by the local copy
         Assert.Equal(5, MetaJobsWorld.Count(EPropId.misc_diamond));
@@ -48,13 +30,44 @@ public class MetaJobsSyncTests
 
         sdk.AddPlayerDataIntegration(server.Url).AddInternalDebugIntegration(server.Url);
         SdkManager.Player.isFetched = true;
-        var diamond = EnumDataTable.GetServerItem(EPropId.misc_diamond);
         RequestSyncProcessor.instance.cacheSynced = false;
-        for (var i = 0; i < 300 && !RequestSyncProcessor.instance.cacheSynced; i++) { Engine.Step(); Thread.Sleep(5); }
+        MetaJobsWorld.StepUntil(() => RequestSyncProcessor.instance.cacheSynced);
 
-        Assert.True(RequestSyncProcessor.instance.cacheSynced);
         Assert.Equal(0, RequestQueue.Load().Count());
+        var diamond = EnumDataTable.GetServerItem(EPropId.misc_diamond);
         Assert.Equal(5, (int)server.AccountOf(user).Items[(diamond.Tid, diamond.Key)]["Cnt"]);
-        SdkManager.service = null;
+    }
+
+    // M15: the mailbox poll lists new mail once; accepted attachments reach the player's items through the claim
+    // poll, and a mail deleted on the server leaves the local list on the next poll.
+    [Fact]
+    public void M15_PolledMailIsListedItsAttachmentClaimedIntoThePlayerAndDeletedMailDropped()
+    {
+        MetaJobsWorld.Reset();
+        using var server = new BraroNiaServer.Server();
+        var sdk = MetaJobsWorld.SignedIn(server, out var user);
+        sdk.AddPlayerDataIntegration(server.Url).AddMailIntegration();
+        var diamond = EnumDataTable.GetServerItem(EPropId.misc_diamond);
+        var id = server.AddMail(user, "gift", ($"{diamond.Tid}:{diamond.Key}", 3));
+
+        SdkManager.SendGetMailsRequest();
+        MetaJobsWorld.StepUntil(() => SdkManager.localMails.Count == 1);
+        SdkManager.SendGetMailsRequest();                     // the 120 s poll again: no duplicate
+        var frames = 0;
+        MetaJobsWorld.StepUntil(() => ++frames > 40);
+        var mail = Assert.Single(SdkManager.localMails);
+        Assert.Equal(id, mail.MailBoxId);
+        Assert.False(mail.isRead);
+
+        var ids = new List<Guid> { id };
+        MetaJobsWorld.Run(SdkManager.AcceptAttachments(ids).ToTask());
+        var claim = MetaJobsWorld.Run(SdkManager.ClaimMailAttachments(1, 0.1f, false).ToTask());
+        Assert.Contains(id, claim.mailBoxIds);
+        Assert.Equal(3, MetaJobsWorld.Count(EPropId.misc_diamond));
+
+        MetaJobsWorld.Run(SdkManager.DeleteMails(ids).ToTask());
+        SdkManager.SendGetMailsRequest();
+        MetaJobsWorld.StepUntil(() => SdkManager.localMails.Count == 0);
+        Assert.Empty(SdkManager.localMails);
     }
 }

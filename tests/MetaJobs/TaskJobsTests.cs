@@ -55,6 +55,7 @@ public class MetaJobsTaskTests
         MetaJobsWorld.Game();
         var tasks = MetaJobsWorld.Make<TaskManager>();
         tasks.phaseOfEncounterAdv = new System.Collections.Generic.List<int> { 5, 10 };
+        AdvanceManager.maxEncounterAdvanceLv.Value = Vector2Int.zero; // a new player: first daily-task phase
         tasks.dailyTasksInfo[EDailyTaskId.expedition] = new() { Daily(EDailyTaskId.expedition, EDailyTask.expedition_0) };
         tasks.dailyTasksInfo[EDailyTaskId.treasureHunter] = new() { Daily(EDailyTaskId.treasureHunter, EDailyTask.treasureHunter_0) };
 
