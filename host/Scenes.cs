@@ -128,6 +128,9 @@ public static class Scenes
                 field.SetValue(gm, Activator.CreateInstance(field.FieldType, field.Name, start, SyncMode.Save, null));
             }
 
+        // BuffManager's buff table (no buff authored here).
+        Template("BuffManager").GetComponent<BuffManager>().BuffDict = new Dictionary<EBuffId, FBuff>();
+
         // The object pool GameManager spawns through (a child of its prefab, so it lives as long as GameManager).
         ChildOf(Template("GameManager"), "Pool", "PathologicalGames.SpawnPool");
         Template("GameManager").GetComponentInChildren<PathologicalGames.SpawnPool>(true).poolName = "Pool";
@@ -290,7 +293,7 @@ public static class Scenes
     /// </summary>
     private static void BuildCamp()
     {
-        BuildLevelCommon();
+        Add(BuildLevelCommon(), "WindowCanvasRegister");
         var manager = new GameObject("SceneManagerCamp");
         var transit = new GameObject("UITransitPanel", typeof(RectTransform));
         transit.transform.SetParent(manager.transform, false);
@@ -342,7 +345,7 @@ public static class Scenes
     }
 
     /// <summary>What the camp and a battle scene both hold.</summary>
-    private static void BuildLevelCommon()
+    private static GameObject BuildLevelCommon()
     {
         var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
         Add(camera, "Cinemachine.CinemachineBrain");
@@ -371,7 +374,6 @@ public static class Scenes
         // The scene's canvases register themselves with the persistent UIManager.
         var window = new GameObject("UIWindowCanvas", typeof(RectTransform), typeof(Canvas));
         var world = new GameObject("UIWorldCanvas_UI", typeof(RectTransform), typeof(Canvas));
-        Add(window, "WindowCanvasRegister");
         Add(world, "WorldCanvasRegister");
 
         Add(new GameObject("PlayerController"), "PlayerController", ("detailLayerByZoom", new List<float>()));
@@ -379,6 +381,7 @@ public static class Scenes
         // The home base (the mission panel resets it when a mission is confirmed) and the wave manager it listens to.
         Add(new GameObject("WaveManager"), "WaveManager");
         Add(new GameObject("HomeBase", typeof(BoxCollider2D), typeof(HPComponent)), "HomeBaseController");
+        return window;
     }
 
     /// <summary>
@@ -386,12 +389,24 @@ public static class Scenes
     /// keeps the scene's own manager when both hold the same preset for level 1).
     /// </summary>
     private static LevelWaveEnemyPreset _preset;
-    private static LevelWaveEnemyPreset Preset => _preset ??= ScriptableObject.CreateInstance<LevelWaveEnemyPreset>();
+    private static LevelWaveEnemyPreset Preset => _preset ??= LevelPreset();
+
+    /// <summary>The level preset's tuning: one wave, flat curves (×1 stats, one squad, no doubled squads, 10 coins).</summary>
+    private static LevelWaveEnemyPreset LevelPreset()
+    {
+        AnimationCurve Flat(float value) => new AnimationCurve(new Keyframe(0, value), new Keyframe(100, value));
+        var preset = ScriptableObject.CreateInstance<LevelWaveEnemyPreset>();
+        preset.hpMulCurve = preset.atkMulCurve = preset.spdMulCurve = preset.squadCountCurve = Flat(1);
+        preset.doubleBpSqdPsbltCurve = preset.tripleBpSqdPsbltCurve = Flat(0);
+        preset.coinCurve = Flat(10);
+        preset.waveEnemyInfoList.Add(new WaveManager.FEnemyWaveInfo());
+        return preset;
+    }
 
     /// <summary>The encounter-0 battle manager prefab AdvanceManager loads by path: its scene, levels and presets.</summary>
     private static GameObject BattleManagerTemplate()
     {
-        var prefab = Engine.Prefab("SceneManagerBattle");
+        var prefab = Engine.Prefab("SceneManagerTowerDefense");
         BattleManagerOn(prefab);
         return prefab;
     }
@@ -401,8 +416,9 @@ public static class Scenes
         var transit = new GameObject("UITransitPanel", typeof(RectTransform));
         transit.transform.SetParent(go.transform, false);
         Add(transit, "UITransitPanel");
-        return Add(go, "SceneManagerBattle", ("_thisScene", EScene.sea_td),
-            ("LevelWaveEnemyDict", new Dictionary<int, List<LevelWaveEnemyPreset>> { [1] = new() { Preset } }));
+        return Add(go, "SceneManagerTowerDefense", ("_thisScene", EScene.sea_td),
+            ("LevelWaveEnemyDict", new Dictionary<int, List<LevelWaveEnemyPreset>> { [1] = new() { Preset } }),
+            ("ovrdInitCard", new List<EPropId> { EPropId.bd_arrowTower_i }));
     }
 
     /// <summary>
@@ -411,8 +427,30 @@ public static class Scenes
     /// </summary>
     private static void BuildBattle()
     {
-        BuildLevelCommon();
-        BattleManagerOn(new GameObject("SceneManagerBattle"));
+        var window = BuildLevelCommon();
+        GameObject Ui(GameObject parent, string name, params Type[] types)
+        {
+            var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(types).ToArray());
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        // The battle HUD on the window canvas: top bar, skill bar (one slot) and the hand (one card button to clone).
+        var top = Add(Ui(window, "UITopPanel"), "UITopPanel");
+        var skills = Ui(window, "UISkillPanel");
+        Add(Ui(Ui(skills, "Slot"), "SkillBtn"), "SkillBtn");
+        var build = Ui(window, "UIBuildPanel");
+        Add(Ui(Ui(build, "Content", typeof(HorizontalLayoutGroup)), "BuildBtn"), "BuildBtn");
+        Add(window, "WindowCanvasRegister", ("UITopPanel", top), ("UISkillPanel", Add(skills, "UISkillPanel")),
+            ("UIBuildPanel", Add(build, "UIBuildPanel")));
+
+        // The wave buttons' world canvas: the next-wave panels for the home base and for the spawners.
+        var waves = new GameObject("WaveBtnCanvas", typeof(RectTransform), typeof(Canvas));
+        Add(Ui(waves, "UINextWavePanel"), "UINextWavePanel");
+        Add(Ui(waves, "UINextWaveSpawnerPanel"), "UINextWavePanel");
+        Add(waves, "WaveBtnCanvasController");
+
+        BattleManagerOn(new GameObject("SceneManagerTowerDefense"));
     }
 
     /// <summary>

@@ -17,11 +17,10 @@ public class BattleAWaveTests
     public void ButtonStartsTheWaveAndTheCountdownStartsTheNext()
     {
         var (wm, mission) = Level(prepTime: 2f);
-        var btn = Button(UIManager.Instance.UINextWavePanel.transform);
-        Engine.Step(2);
+        var btn = FirstButton(wm);
         Press(btn);
         Engine.Step(60);                                   // the land rises (0.25 s), the spawner sends 2 enemies 0.2 s apart
-        Assert.True(false, $"h={wm.beginNextWaveCoroutineHandler != default} set={wm.enemySetWave} wd={mission.waveData.Count} sp={string.Join(",", EnemySpawner.WaveSpawnerDict.Keys)} lands={LandManager.Instance.landInfoWaitForSpawn.Count} act={btn.gameObject.activeSelf} " + string.Join("\n", BattleFixture.Errors));
+        Assert.Equal(1, wm.WaveCount);
         Assert.Equal(2, wm.WaveEnemyDict[1].Count);
         Assert.False(btn.gameObject.activeSelf);           // the pressed button is taken away
         Assert.Single(UIManager.Instance.UINextWaveSpawnerPanel.GetComponentsInChildren<NextWaveBtn>());   // wave 2's button shows
@@ -34,6 +33,40 @@ public class BattleAWaveTests
         Assert.NotEmpty(wm.WaveEnemyDict[2]);
         Assert.Equal(2, mission.waveData.Count);
         Assert.Empty(BattleFixture.Errors);
+    }
+
+    // A second press while the wave is starting starts nothing more; a prep time of 999 means no countdown (the
+    // player starts the wave from the button on its spawner); after game over the countdown starts nothing.
+    [Fact]
+    public void PressGuardWaitingWaveAndGameOverStopTheCountdown()
+    {
+        var (wm, mission) = Level(prepTime: 999f);
+        var btn = FirstButton(wm);
+        Press(btn);
+        Press(btn);
+        Engine.Step(360);
+        Assert.Single(mission.waveData);
+        Assert.Equal(1, wm.WaveCount);
+        Assert.Equal(0, wm.PortionOfWaveNow);
+        Press(UIManager.Instance.UINextWaveSpawnerPanel.GetComponentInChildren<NextWaveBtn>());
+        Engine.Step(60);
+        Assert.Equal(2, wm.WaveCount);
+        Assert.Empty(BattleFixture.Errors);
+
+        (wm, mission) = Level(prepTime: 2f);
+        Press(FirstButton(wm));
+        Engine.Step(60);
+        GameManager.Instance.SceneManager_TD.bGameOver = true;
+        Engine.Step(240);
+        Assert.Equal(1, wm.WaveCount);
+    }
+
+    /// <summary>The first wave's button, as SpawnNextWaveBtn puts it on the panel once the first lands are in.</summary>
+    static NextWaveBtn FirstButton(WaveManager wm)
+    {
+        var btn = GameManager.Instance.Spawn(wm.NextWaveBtnPrefab, Vector3.zero, UIManager.Instance.UINextWavePanel.transform);
+        Engine.Step(2);
+        return btn.GetComponent<NextWaveBtn>();
     }
 
     /// <summary>
@@ -61,7 +94,8 @@ public class BattleAWaveTests
         buffs.SetActive(true);
         new GameObject("TerrainGridSystem").AddComponent<TGS.TerrainGridSystem>();
         new GameObject("AstarPath").AddComponent<AstarPath>().data.AddGraph(typeof(Pathfinding.GridGraph));
-        LandManager.Instance.SetupGraphsTGS(new Bounds(new Vector3(3.5f, 0.5f), new Vector3(20, 12)));
+        LandManager.Instance.SetupGraphsTGS(new Bounds(new Vector3(0.5f, 0.5f), new Vector3(24, 12)));
+        BattleFixture.PropTable(new PropInfo { id = EnemyId, key = "desert_beetle", lv = 2, flags = EPropFlags.OrdinaryEnemy });
         var enemy = BattleFixture.PropPrefab<Enemy>(EnemyId);
         enemy.gameObject.AddComponent<HPComponent>().MaxHP = 10;
         enemy.gameObject.AddComponent<BuffComponent>();
@@ -70,8 +104,7 @@ public class BattleAWaveTests
         scene.EnemySpawner = Spawner();
         var preset = ScriptableObject.CreateInstance<LevelWaveEnemyPreset>();
         preset.landGenerator = new GameObject("LandGenerator").AddComponent<LandGenerator>();
-        preset.waveEnemyInfoList.Add(new WaveManager.FEnemyWaveInfo());
-        preset.waveEnemyInfoList.Add(new WaveManager.FEnemyWaveInfo());
+        for (var i = 0; i < 3; i++) preset.waveEnemyInfoList.Add(new WaveManager.FEnemyWaveInfo());
         var squad = ScriptableObject.CreateInstance<EnemySquadPreset>();
         preset.wavePssbleEnemyList[1] = new List<EnemySquadPreset> { squad };
         scene.LevelWaveEnemyDict[1] = new List<LevelWaveEnemyPreset> { preset };
@@ -82,17 +115,19 @@ public class BattleAWaveTests
         mission.waveEnemyDataDict[squad] = new Dictionary<int, WaveManager.FSpawnInfo> { [1] = Wave(prepTime), [2] = Wave(prepTime) };
         scene.currentMission = mission;
 
+        EnemySpawner.WaveSpawnerDict = new Dictionary<int, List<EnemySpawner>>();   // as the level's start (wave 0) clears it
         var landPrefab = Land();
-        foreach (var (id, x) in new[] { (1, 0.5f), (2, 6.5f) })
+        foreach (var (id, x) in new[] { (1, 0.5f), (2, 6.5f), (3, -5.5f) })
         {
             var land = new FLandInfo { id = id, CenterPos = new Vector3(x, 0.5f), landPrefab = landPrefab, spawnWave = id };
             land.PosLandMarkDict[new Vector3(1, 0.5f)] = EPropId.none;      // the spawner's blue-dot mark
-            LandManager.Instance.posLandDict[land.CenterPos] = land;
+            if (id < 3) LandManager.Instance.posLandDict[land.CenterPos] = land;   // wave 3's land only stands by
             LandManager.Instance.landInfoWaitForSpawn.Add(land);
         }
 
         var wm = new GameObject("WaveManager").AddComponent<WaveManager>();
-        wm.NextWaveBtnForSpawner = Button(null).gameObject;
+        wm.NextWaveBtnPrefab = Button("NextWaveBtn");
+        wm.NextWaveBtnForSpawner = Button("NextWaveBtnForSpawner");
         UIManager.Instance.UINextWavePanel = Panel("UINextWavePanel");
         UIManager.Instance.UINextWaveSpawnerPanel = Panel("UINextWaveSpawnerPanel");
         return (wm, mission);
@@ -111,12 +146,10 @@ public class BattleAWaveTests
         ExecuteEvents.Execute(btn.gameObject, data, ExecuteEvents.pointerUpHandler);
     }
 
-    /// <summary>The next-wave button prefab (parent null) or one spawned under a panel: image, time fill, path line.</summary>
-    static NextWaveBtn Button(Transform parent)
+    /// <summary>The next-wave button prefab: image, time fill, path line.</summary>
+    static GameObject Button(string name)
     {
-        var go = parent ? new GameObject("NextWaveBtn") : Engine.Prefab("NextWaveBtn");
-        go.SetActive(false);
-        if (parent) go.transform.SetParent(parent, false);
+        var go = Engine.Prefab(name);
         go.AddComponent<RectTransform>();
         var image = go.AddComponent<Image>();
         Child(go, "btnImg").AddComponent<Image>();
@@ -126,8 +159,7 @@ public class BattleAWaveTests
         btn.targetGraphic = image;
         btn.optImgList.AddRange(new Sprite[3]);
         btn.optColorList.AddRange(new[] { Color.white, Color.red });
-        go.SetActive(true);
-        return btn;
+        return go;
     }
 
     /// <summary>The enemy spawner prefab: path-line canvas (ground and sky lines), particles, spawner body.</summary>

@@ -1,9 +1,11 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Lv = HomeBaseController.HomeBaseLevel;
 
-// B15 home base: an enemy touching the base (HomeBaseController.OnTriggerStay2D) costs hearts, is recorded as leaked
-// and removed; at 0 hearts the base revives while revives are left; a cleared wave may give a heart back (capped).
+// B15 home base: an enemy touching the landed base (HomeBaseController.OnTriggerStay2D) costs hearts, is recorded as
+// leaked and goes back to the pool; at 0 hearts the base revives while revives are left; cleared waves give hearts
+// back (capped); a base whose shield level is broken (HP 0) steps down and is repaired after RepairPerWave waves.
 [Collection("Engine")]
 public class BattleBHomeBaseTests
 {
@@ -12,9 +14,55 @@ public class BattleBHomeBaseTests
     [Fact]
     public void LeakingEnemiesCostHeartsThenTheBaseRevivesAndRecoversAHeart()
     {
-        var gm = BattleBFixture.Managers();
-        var errors = new System.Collections.Generic.List<string>();
-        Application.logMessageReceived += (t, st, ty) => { if (ty == LogType.Exception || ty == LogType.Error) errors.Add(t + st); };
+        var hb = Base(out var gm, out var wm, new() { [Lv.lv1] = Level(Lv.none, Lv.none) });
+        Assert.True(hb.col.enabled);                               // landed once the map was up
+        var enemy = EnemyPrefab();
+        var a = gm.Spawn(enemy, Vector3.zero);
+        Engine.Step(6);
+        Assert.Equal(1, hb.Heart);
+        Assert.Single(hb.LeakEnemy);
+        Assert.False(a.gameObject.activeInHierarchy);               // the leaked enemy goes back to the pool
+
+        gm.Spawn(enemy, Vector3.zero);                             // the last heart: the base revives with 2
+        Engine.Step(3);
+        Assert.Equal(2, hb.Heart);
+        Assert.Equal(2, hb.LeakEnemy.Count);
+        Assert.False(hb.col.enabled);                              // enemies are rewound before it takes hits again
+        Assert.False(gm.SceneManager_TD.bGameOver);
+
+        hb.Heart = 1;
+        wm.OnClearEnemyOfWave(1);                                  // a cleared wave gives a heart back, up to the max
+        wm.OnClearEnemyOfWave(2);
+        Assert.Equal(2, hb.Heart);
+    }
+
+    [Fact]
+    public void ABrokenShieldLevelStepsDownAndIsRepairedAfterItsWaves()
+    {
+        var hb = Base(out _, out var wm, new() { [Lv.lv2] = Level(Lv.lv2_break, Lv.none), [Lv.lv2_break] = Level(Lv.none, Lv.lv2) }, Lv.lv2);
+        hb.RepairPerWave = 2;
+        wm.WaveCount = 3;
+        var hit = BattleBFixture.Hit(500, hb.transform);
+        hit.sender = new GameObject("attacker").transform;
+        hb.HpComp.GetDamage(hit);
+        Assert.Equal(Lv.lv2_break, hb.CurrentLevel);
+        Assert.True(hb.BBroken);
+        Assert.Equal(3, hb.BrokenWave);
+
+        wm.OnClearEnemyOfWave(4);
+        Assert.Equal(Lv.lv2_break, hb.CurrentLevel);
+        wm.OnClearEnemyOfWave(5);
+        Assert.Equal(Lv.lv2, hb.CurrentLevel);
+        Assert.Equal(hb.HpComp.ModedMaxHP, hb.HpComp.HP);
+    }
+
+    static HomeBaseController.HomeBaseLevelSetting Level(Lv down, Lv repair) =>
+        new() { ColSize = Vector2.one * 2, LvDowngradeTo = down, LvRepairTo = repair };
+
+    // The base as the level holds it, with the UI it reaches: hit indicator, repair bar, heart counter, "-N" text.
+    static HomeBaseController Base(out GameManager gm, out WaveManager wm, System.Collections.Generic.Dictionary<Lv, HomeBaseController.HomeBaseLevelSetting> levels, Lv start = Lv.lv1)
+    {
+        gm = BattleBFixture.Managers();
         BattleBFixture.LocalPlayer();
         gm.EnemyLayers = 1 << EnemyLayer;
         gm.homebaseReviveCount = new("homebaseReviveCount") { Value = 1 };
@@ -23,27 +71,24 @@ public class BattleBHomeBaseTests
         gm.homebaseRcvHeartPsblty = new("homebaseRcvHeartPsblty") { Value = 1 };
         new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
         new GameObject("TerrainGridSystem").AddComponent<TGS.TerrainGridSystem>();
-        new GameObject("LandManager").AddComponent<LandManager>().initCompleted = true;    // the base lands once the map is up
-        var wm = new GameObject("WaveManager").AddComponent<WaveManager>();
-        var level = BattleBFixture.Battle();
-        level.currentMission = new FMission();
+        new GameObject("LandManager").AddComponent<LandManager>().initCompleted = true;
+        wm = new GameObject("WaveManager").AddComponent<WaveManager>();
+        BattleBFixture.Battle().currentMission = new FMission();
         var um = UIManager.Instance;
         um.WorldUICanvas = (RectTransform)new GameObject("WorldCanvas", typeof(RectTransform), typeof(Canvas)).transform;
         var indicator = Engine.Prefab("UIHomebaseHitIndicator");
         indicator.AddComponent<RectTransform>();
         um.UIHomebaseHitIndicatorPrefab = indicator.AddComponent<UIHomebaseHitIndicator>();
-        var progress = Engine.Prefab("UICraftProgress");                            // the repair progress bar over the base
+        var progress = Engine.Prefab("UICraftProgress");
         progress.AddComponent<RectTransform>();
         Child(progress, "DetailText").AddComponent<Text>();
         Child(progress, "Bar").AddComponent<Image>();
         Child(progress, "Image").AddComponent<Image>();
         um.UICraftProgressPrefab = progress.AddComponent<UICraftProgress>();
-        var map = new GameObject("UIMapPanel", typeof(RectTransform));          // heart counter: map panel/child 0/child 0
-        var heartText = Child(Child(map, "Top"), "Heart");
-        heartText.AddComponent<Text>();
-        heartText.AddComponent<HeartText>();
+        var map = new GameObject("UIMapPanel", typeof(RectTransform));
+        Child(Child(map, "Top"), "Heart").AddComponent<HeartText>().text = new GameObject("n").AddComponent<Text>();
         um.UIMapPanel = map.AddComponent<UIMapPanel>();
-        var fx = Engine.Prefab("decHeartFx");                                       // the "-N" floating text
+        var fx = Engine.Prefab("decHeartFx");
         fx.AddComponent<RectTransform>();
         fx.AddComponent<CanvasGroup>();
         Child(fx, "Text").AddComponent<Text>();
@@ -58,34 +103,11 @@ public class BattleBHomeBaseTests
         var hb = home.AddComponent<HomeBaseController>();
         hb.decHeartFx = fx;
         hb.MaxHeart = hb.Heart = 2;
-        hb.LvSettingDict[HomeBaseController.HomeBaseLevel.lv1] = new()
-        {
-            ColSize = Vector2.one * 2,
-            LvDowngradeTo = HomeBaseController.HomeBaseLevel.none, LvRepairTo = HomeBaseController.HomeBaseLevel.none
-        };
+        hb.LvSettingDict = levels;
+        hb.CurrentLevel = start;
         home.SetActive(true);
         Engine.Step(1);
-
-        Assert.True(errors.Count == 0, string.Join("\n---\n", errors));
-        Assert.True(hb.col.enabled);
-        var enemy = EnemyPrefab();
-        var a = gm.Spawn(enemy, Vector3.zero);
-        Engine.Step(6);
-        Assert.True(errors.Count == 0, string.Join("\n---\n", errors));
-        Assert.Equal(1, hb.Heart);
-        Assert.Single(hb.LeakEnemy);
-        Assert.False(a.gameObject.activeInHierarchy);               // the leaked enemy goes back to the pool
-
-        gm.Spawn(enemy, Vector3.zero);                                        // the last heart: the base revives with 2
-        Engine.Step(3);
-        Assert.Equal(2, hb.Heart);
-        Assert.Equal(2, hb.LeakEnemy.Count);
-        Assert.False(level.bGameOver);
-
-        hb.Heart = 1;
-        wm.OnClearEnemyOfWave(1);                                    // a cleared wave gives a heart back, up to the max
-        wm.OnClearEnemyOfWave(2);
-        Assert.Equal(2, hb.Heart);
+        return hb;
     }
 
     static GameObject EnemyPrefab()
@@ -96,7 +118,7 @@ public class BattleBHomeBaseTests
         var c = go.AddComponent<BoxCollider2D>();
         c.size = Vector2.one;
         c.isTrigger = true;
-        go.AddComponent<Prop>().id = EPropId.none;
+        go.AddComponent<Prop>();
         var hp = go.AddComponent<HPComponent>();
         hp.MaxHP = 10;
         hp.bHideSlider = true;

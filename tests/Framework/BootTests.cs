@@ -41,7 +41,7 @@ public class BootTests
             for (var frame = 1200; frame < 2400 && !Scenes.BattleReady(); frame++)
                 Program.Frame(frame, clock);
             Assert.True(errors.Count == 0, string.Join("\n", errors));
-            var battle = Assert.IsType<SceneManagerBattle>(GameManager.Instance.SceneManager_TD);
+            var battle = Assert.IsType<SceneManagerTowerDefense>(GameManager.Instance.SceneManager_TD);
             Assert.Equal("sea_td", SceneManager.GetActiveScene().name);
             Assert.Equal(0, battle.currentMission.advance);
             Assert.Equal(new[] { ETeamId.warMaster }, TeamManager.Instance.SelectedTeams);

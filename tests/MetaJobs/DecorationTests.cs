@@ -58,5 +58,6 @@ public class MetaJobsDecorationTests
         Assert.Equal(EScene.sea_td, game.lastCampScene.Value);
         Assert.Equal(1, travels.TargetProgress);
         travels.RemoveDelegate();
+        Engine.Step(2);   // the scene change it started runs out here (no transition panel in this scene)
     }
 }
