@@ -400,7 +400,34 @@ public static class Scenes
         preset.doubleBpSqdPsbltCurve = preset.tripleBpSqdPsbltCurve = Flat(0);
         preset.coinCurve = Flat(10);
         preset.waveEnemyInfoList.Add(new WaveManager.FEnemyWaveInfo());
+        var generator = Engine.Prefab("LandGenerator");
+        preset.landGenerator = generator.AddComponent<LandGenerator>();
         return preset;
+    }
+
+    private static LandInfoBasic _homeLand;
+
+    /// <summary>The first land of a level (the home base's): a 5×5 "land" tilemap (layer 9) and its "wall" tilemap.</summary>
+    private static LandInfoBasic HomeLand()
+    {
+        if (_homeLand) return _homeLand;
+        var prefab = Engine.Prefab("land_home_0");
+        var wall = new GameObject("wall");
+        wall.transform.SetParent(prefab.transform, false);
+        var wallMap = wall.AddComponent<UnityEngine.Tilemaps.Tilemap>();
+        var land = new GameObject("land") { layer = 9 };
+        land.transform.SetParent(prefab.transform, false);
+        var landMap = land.AddComponent<UnityEngine.Tilemaps.Tilemap>();
+        land.AddComponent<UnityEngine.Tilemaps.TilemapRenderer>();
+        var tile = ScriptableObject.CreateInstance<UnityEngine.Tilemaps.Tile>();
+        for (var x = -2; x <= 2; x++)
+            for (var y = -2; y <= 2; y++)
+            {
+                landMap.SetTile(new Vector3Int(x, y, 0), tile);
+                wallMap.SetTile(new Vector3Int(x, y, 0), tile);
+            }
+        prefab.AddComponent<LandObstacles>();
+        return _homeLand = prefab.AddComponent<LandInfoBasic>();
     }
 
     /// <summary>The encounter-0 battle manager prefab AdvanceManager loads by path: its scene, levels and presets.</summary>
@@ -418,7 +445,8 @@ public static class Scenes
         Add(transit, "UITransitPanel");
         return Add(go, "SceneManagerTowerDefense", ("_thisScene", EScene.sea_td),
             ("LevelWaveEnemyDict", new Dictionary<int, List<LevelWaveEnemyPreset>> { [1] = new() { Preset } }),
-            ("ovrdInitCard", new List<EPropId> { EPropId.bd_arrowTower_i }));
+            ("ovrdInitCard", new List<EPropId> { EPropId.bd_arrowTower_i }),
+            ("LandPrefabsList", new List<LandInfoBasic> { HomeLand() }));
     }
 
     /// <summary>
@@ -435,12 +463,20 @@ public static class Scenes
             return go;
         }
 
+        GameObject.Find("AstarPath").GetComponent<AstarPath>().data.AddGraph(typeof(Pathfinding.GridGraph));
+
         // The battle HUD on the window canvas: top bar, skill bar (one slot) and the hand (one card button to clone).
         var top = Add(Ui(window, "UITopPanel"), "UITopPanel");
         var skills = Ui(window, "UISkillPanel");
         Add(Ui(Ui(skills, "Slot"), "SkillBtn"), "SkillBtn");
         var build = Ui(window, "UIBuildPanel");
-        Add(Ui(Ui(build, "Content", typeof(HorizontalLayoutGroup)), "BuildBtn"), "BuildBtn");
+        var card = Ui(Ui(build, "Content", typeof(HorizontalLayoutGroup)), "BuildBtn", typeof(Image));
+        Ui(Ui(card, "cost"), "Text", typeof(Text));
+        Ui(card, "remain", typeof(Text));
+        Ui(card, "skeleImg", typeof(Spine.Unity.SkeletonGraphic));
+        Ui(card, "btnImg", typeof(Image));
+        foreach (var part in new[] { "buff", "space", "improve", "rotateBtn" }) Ui(card, part);
+        ((Selectable)Add(card, "BuildBtn")).image = card.GetComponent<Image>();
         Add(window, "WindowCanvasRegister", ("UITopPanel", top), ("UISkillPanel", Add(skills, "UISkillPanel")),
             ("UIBuildPanel", Add(build, "UIBuildPanel")));
 

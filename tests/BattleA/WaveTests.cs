@@ -9,9 +9,11 @@ using Xunit;
 // B5: pressing the next-wave button starts wave 1 (its land rises, the spawner on it sends the squad); when the
 // spawn is done the next-wave countdown runs and starts wave 2 on its own.
 [Collection("Engine")]
-public class BattleAWaveTests
+public class BattleAWaveTests : System.IDisposable
 {
     const EPropId EnemyId = EPropId.enm_desert_beetle_ii;
+
+    public void Dispose() => BattleFixture.Done();
 
     [Fact]
     public void ButtonStartsTheWaveAndTheCountdownStartsTheNext()

@@ -56,6 +56,45 @@ public class BattleBHomeBaseTests
         Assert.Equal(hb.HpComp.ModedMaxHP, hb.HpComp.HP);
     }
 
+    [Fact]
+    public void LosingTheLastHeartWithNoRevivesLeftOffersARevivalAndCancellingLosesTheLevel()
+    {
+        var hb = Base(out var gm, out _, new() { [Lv.lv1] = Level(Lv.none, Lv.none) });
+        gm.homebaseReviveCount.Value = 0;
+        new GameObject("BuildManager").AddComponent<BuildManager>();
+        var mm = new GameObject("MissionManager").AddComponent<MissionManager>();
+        var level = gm.SceneManager_TD;
+        level.thisAdvance = 5;                                   // past the free-revive advances: the offer is an ad
+        mm.AvailMissionList.Add(level.currentMission);
+        DialogPrefab();
+        hb.Heart = 1;
+
+        gm.Spawn(EnemyPrefab(), Vector3.zero);
+        Engine.Step(3);
+        Assert.Equal(0, hb.Heart);
+        var dialog = Object.FindObjectOfType<DialogView>();
+        Assert.True(dialog.bActive);
+        Assert.Equal(0f, Time.timeScale);                          // the battle waits for the answer
+        Assert.False(level.bGameOver);
+
+        dialog.layoutCancelBtn.onClick.Invoke();
+        Engine.Step(2);
+        Assert.True(level.bGameOver);
+        Assert.False(level.currentMission.bPassed);
+        Assert.Equal(1, level.currentMission.failCount);
+        Assert.False(hb.col.enabled);
+    }
+
+    static void DialogPrefab()
+    {
+        var root = Engine.Prefab("DialogView");
+        T Part<T>(string name) where T : Component => Child(root, name).AddComponent<T>();
+        var view = root.AddComponent<DialogView>();
+        (view.bgBtn, view.topTitleTxt, view.titleCloseBtn, view.bottomInfoTxt) = (Part<Button>("bg"), Part<Text>("title"), Part<Button>("close"), Part<Text>("info"));
+        (view.layoutConfirmBtn, view.confirmText, view.layoutCancelBtn, view.cancelText) = (Part<Button>("confirm"), Part<Text>("confirmText"), Part<Button>("cancel"), Part<Text>("cancelText"));
+        Engine.RegisterAsset("Assets/Prefabs/UI/Component/DialogView.prefab", root);
+    }
+
     static HomeBaseController.HomeBaseLevelSetting Level(Lv down, Lv repair) =>
         new() { ColSize = Vector2.one * 2, LvDowngradeTo = down, LvRepairTo = repair };
 

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -9,16 +8,12 @@ using UnityEngine;
 public static class MetaJobs2Fixture
 {
     const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static;
-    public static readonly List<string> Errors = new List<string>();
 
     public static GameManager Managers([CallerFilePath] string here = "")
     {
         Engine.Reset();
         // data files sit at the repo root; the tests may run from an artifacts folder outside the checkout
         typeof(Engine).GetField("s_RepoRoot", Static).SetValue(null, Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..")));
-        Application.logMessageReceived -= Record;
-        Application.logMessageReceived += Record;
-        Errors.Clear();
         G.isEnteredFromTitle = false;
         G.isEnteredFromOther = true;
         typeof(SdkManager).GetField("_player", Static).SetValue(null, null);
@@ -27,11 +22,6 @@ public static class MetaJobs2Fixture
         new GameObject("TeamManager").AddComponent<TeamManager>(); // the player sync asks it for card teams
         new GameObject("UIManager").AddComponent<UIManager>();
         return new GameObject("GameManager").AddComponent<GameManager>();
-    }
-
-    static void Record(string text, string stack, LogType type)
-    {
-        if (type == LogType.Error || type == LogType.Exception) Errors.Add(text + "\n" + stack);
     }
 
     /// <summary>A child GameObject under parent, as the prefab holds it.</summary>
