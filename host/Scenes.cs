@@ -351,7 +351,7 @@ public static class Scenes
         Add(camera, "Cinemachine.CinemachineBrain");
         new GameObject("UICamera", typeof(Camera)).transform.SetParent(camera.transform, false);
 
-        var land = new GameObject("LandManager");
+        var land = new GameObject("LandManager", typeof(Grid));
         GameObject Child(GameObject parent, string name, params string[] components)
         {
             var go = new GameObject(name);
@@ -380,7 +380,17 @@ public static class Scenes
         Add(new GameObject("BuildManager"), "BuildManager");
         // The home base (the mission panel resets it when a mission is confirmed) and the wave manager it listens to.
         Add(new GameObject("WaveManager"), "WaveManager");
-        Add(new GameObject("HomeBase", typeof(BoxCollider2D), typeof(HPComponent)), "HomeBaseController");
+        // Its children: the skeleton and the ground sprite; its levels (a broken first level that repairs to the first).
+        var homeBase = new GameObject("HomeBase", typeof(BoxCollider2D), typeof(HPComponent));
+        new GameObject("skeleton").transform.SetParent(homeBase.transform, false);
+        new GameObject("ground", typeof(SpriteRenderer)).transform.SetParent(homeBase.transform, false);
+        HomeBaseController.HomeBaseLevelSetting Level(HomeBaseController.HomeBaseLevel repair, HomeBaseController.HomeBaseLevel downgrade) =>
+            new() { ColSize = new Vector2(3, 3), LvUpgradeTo = HomeBaseController.HomeBaseLevel.none, LvRepairTo = repair, LvDowngradeTo = downgrade };
+        Add(homeBase, "HomeBaseController", ("LvSettingDict", new Dictionary<HomeBaseController.HomeBaseLevel, HomeBaseController.HomeBaseLevelSetting>
+        {
+            [HomeBaseController.HomeBaseLevel.lv1_break] = Level(HomeBaseController.HomeBaseLevel.lv1, HomeBaseController.HomeBaseLevel.none),
+            [HomeBaseController.HomeBaseLevel.lv1] = Level(HomeBaseController.HomeBaseLevel.none, HomeBaseController.HomeBaseLevel.lv1_break),
+        }));
         return window;
     }
 
@@ -407,11 +417,11 @@ public static class Scenes
 
     private static LandInfoBasic _homeLand;
 
-    /// <summary>The first land of a level (the home base's): a 5×5 "land" tilemap (layer 9) and its "wall" tilemap.</summary>
+    /// <summary>The first land of a level (the home base's, a grass land): a 5×5 "land" tilemap (layer 9) and its "wall" tilemap.</summary>
     private static LandInfoBasic HomeLand()
     {
         if (_homeLand) return _homeLand;
-        var prefab = Engine.Prefab("land_home_0");
+        var prefab = Engine.Prefab("land_grass_0");
         var wall = new GameObject("wall");
         wall.transform.SetParent(prefab.transform, false);
         var wallMap = wall.AddComponent<UnityEngine.Tilemaps.Tilemap>();
@@ -427,7 +437,10 @@ public static class Scenes
                 wallMap.SetTile(new Vector3Int(x, y, 0), tile);
             }
         prefab.AddComponent<LandObstacles>();
-        return _homeLand = prefab.AddComponent<LandInfoBasic>();
+        _homeLand = prefab.AddComponent<LandInfoBasic>();
+        _homeLand.SetupLandPos(); // the land cells and connecting edge, as the prefab's editor button bakes them
+        Engine.RegisterAsset("Assets/Prefabs/Res/Lands/grass/land_grass_0.prefab", prefab); // a land info loads it by path
+        return _homeLand;
     }
 
     /// <summary>The encounter-0 battle manager prefab AdvanceManager loads by path: its scene, levels and presets.</summary>

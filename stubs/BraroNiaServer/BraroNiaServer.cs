@@ -84,7 +84,8 @@ namespace BraroNiaServer
             (Guid.Parse("00000000-0000-0000-0000-000000003001"), "diamond_300", 3000),
         };
 
-        /// <summary>Gift codes: code → content; each exchanges once per player.</summary>
+        /// <summary>Gift codes: code → content; each exchanges once per player. The content's "tid:key:count" entries
+        /// (comma-separated) are the items it gives, waiting for player-data/claim-gift-code-attachments.</summary>
         public Dictionary<string, string> GiftCodes = new Dictionary<string, string>();
         public readonly HashSet<(string code, long user)> UsedGiftCodes = new HashSet<(string, long)>();
         public List<JObject> Announcements = new List<JObject>();
@@ -286,6 +287,8 @@ namespace BraroNiaServer
                     var code = (string)body["code"];
                     if (!GiftCodes.TryGetValue(code ?? "", out var content)) throw new HttpError(404, new { message = "gift code not found" });
                     if (!UsedGiftCodes.Add((code, user.UserId))) throw new HttpError(409, new { message = "gift code already used" });
+                    foreach (var p in content.Split(',').Select(e => e.Split(':')).Where(p => p.Length == 3 && p.All(x => int.TryParse(x, out _))))
+                        user.PendingItems.Add(new JObject { ["Tid"] = int.Parse(p[0]), ["Key"] = int.Parse(p[1]), ["Cnt"] = int.Parse(p[2]) });
                     Broker.Publish($"bird-camp/gift-code/{user.UserId}", content);
                     return new { id = Guid.NewGuid(), content };
                 }

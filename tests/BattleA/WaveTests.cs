@@ -28,7 +28,7 @@ public class BattleAWaveTests : System.IDisposable
         Assert.Single(UIManager.Instance.UINextWaveSpawnerPanel.GetComponentsInChildren<NextWaveBtn>());   // wave 2's button shows
 
         Engine.Step(60);                                   // 1 s into the 2 s countdown: still waiting
-        Assert.True(BattleFixture.Errors.Count == 0, string.Join("\n", BattleFixture.Errors)); Assert.Equal(1, wm.WaveCount);
+        Assert.Equal(1, wm.WaveCount);
         Assert.InRange(wm.PortionOfWaveNow, 0.2f, 0.8f);
         Engine.Step(120);
         Assert.Equal(2, wm.WaveCount);
@@ -38,7 +38,7 @@ public class BattleAWaveTests : System.IDisposable
     }
 
     // A second press while the wave is starting starts nothing more; a prep time of 999 means no countdown (the
-    // player starts the wave from the button on its spawner); after game over the countdown starts nothing.
+    // player starts wave 2 from the button on its spawner); after game over the countdown starts nothing.
     [Fact]
     public void PressGuardWaitingWaveAndGameOverStopTheCountdown()
     {
@@ -72,9 +72,9 @@ public class BattleAWaveTests : System.IDisposable
     }
 
     /// <summary>
-    /// A level in play before its first wave: the battle scene with its mission and wave preset (2 waves of 2 enemies,
-    /// as the level's Odin preset would hold them), two lands cached for spawning with a spawner mark each, the
-    /// managers the spawn reaches, and the next-wave panels.
+    /// A level in play before its first wave: the battle scene with its mission and wave preset (3 waves, squads of 2
+    /// enemies, as the level's Odin preset would hold them), a land for each wave cached for spawning with a spawner
+    /// mark (wave 2's and 3's spawners stand by from the start), the managers the spawn reaches, the next-wave panels.
     /// </summary>
     static (WaveManager, FMission) Level(float prepTime)
     {

@@ -74,6 +74,7 @@ public static class BattleBFixture
         props.propInfos.Add(new PropInfo { id = EPropId.misc_birdfood, flags = EPropFlags.Misc, key = "birdfood" });
         if (row != null) props.propInfos.Add(row);
         Engine.RegisterAsset("Assets/Public/Data/PropInfo.asset", props);
+        Framework.Resource.AssetsLoader.AddAsset("Assets/Public/Data/PropInfo.asset", props);   // over an earlier test's cached table
         typeof(PropManager).GetField("_propInfos", Static).SetValue(null, null);
         PropManager.autoReimport = false;
     }

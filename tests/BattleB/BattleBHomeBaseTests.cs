@@ -41,6 +41,7 @@ public class BattleBHomeBaseTests
     {
         var hb = Base(out _, out var wm, new() { [Lv.lv2] = Level(Lv.lv2_break, Lv.none), [Lv.lv2_break] = Level(Lv.none, Lv.lv2) }, Lv.lv2);
         hb.RepairPerWave = 2;
+        Assert.True(hb.col.enabled, "landed");
         wm.WaveCount = 3;
         var hit = BattleBFixture.Hit(500, hb.transform);
         hit.sender = new GameObject("attacker").transform;
@@ -49,9 +50,12 @@ public class BattleBHomeBaseTests
         Assert.True(hb.BBroken);
         Assert.Equal(3, hb.BrokenWave);
 
+        var errs = new System.Collections.Generic.List<string>();
+        Application.logMessageReceived += (t, st, ty) => { if (ty == LogType.Exception || ty == LogType.Error) errs.Add(t + st); };
         wm.OnClearEnemyOfWave(4);
         Assert.Equal(Lv.lv2_break, hb.CurrentLevel);
         wm.OnClearEnemyOfWave(5);
+        Assert.True(errs.Count == 0, string.Join("\n--\n", errs));
         Assert.Equal(Lv.lv2, hb.CurrentLevel);
         Assert.Equal(hb.HpComp.ModedMaxHP, hb.HpComp.HP);
     }
@@ -63,6 +67,9 @@ public class BattleBHomeBaseTests
         gm.homebaseReviveCount.Value = 0;
         new GameObject("BuildManager").AddComponent<BuildManager>();
         var mm = new GameObject("MissionManager").AddComponent<MissionManager>();
+        new GameObject("TeamManager").AddComponent<TeamManager>();
+        new GameObject("SkillManager").AddComponent<SkillManager>();
+        BattleBFixture.Buffs();
         var level = gm.SceneManager_TD;
         level.thisAdvance = 5;                                   // past the free-revive advances: the offer is an ad
         mm.AvailMissionList.Add(level.currentMission);

@@ -51,7 +51,7 @@ namespace BraroNia.Payment.V1
         public string SkuId
         {
             get => skuId ?? Id.ToString();
-            set => skuId = value;
+            set { skuId = value; if (System.Guid.TryParse(value, out var id)) Id = id; }
         }
 
         [JsonProperty("quantity")]

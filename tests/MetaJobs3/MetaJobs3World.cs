@@ -1,0 +1,58 @@
+using System;
+using System.Reflection;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using UniRx;
+using UnityEngine;
+
+// Shared setup of the MetaJobs3 tests: a clean engine, the config tables loaded as the title does and a fresh local
+// player answered by the local server (ApiPlayerData and the server config table) while no PlayerData service is wired.
+static class MetaJobs3World
+{
+    const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static;
+
+    public static void Reset([CallerFilePath] string here = "")
+    {
+        Engine.Reset();
+        // the data files sit at the repo root; tests may run from an artifacts folder outside the checkout
+        typeof(Engine).GetField("s_RepoRoot", Static).SetValue(null, Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..")));
+        G.isEnteredFromTitle = false;
+        G.isEnteredFromOther = true;
+        SdkManager.service = null;
+        Environment.SetEnvironmentVariable("BRARONIA_SERVER_URL", null);
+        foreach (var f in new[] { "_player", "_data", "_payment" }) typeof(SdkManager).GetField(f, Static).SetValue(null, null);
+        SaveEx.Save(nameof(ApiPlayerData), (ApiPlayerData)null, nameof(ApiPlayerData));
+        SaveEx.Save(RequestQueue.kSaveKey, new RequestQueue(), RequestQueue.kSaveKey);
+        RequestSyncProcessor.instance = null;
+        SdkManager.Player.isFetched = false;
+        Tables.Refresh();
+        var props = ScriptableObject.CreateInstance<LubanPropAsset>();   // the prop table rows these jobs touch
+        foreach (var id in new[] { EPropId.misc_diamond, EPropId.misc_birdfood, EPropId.misc_chest_s, EPropId.misc_token, EPropId.misc_scroll_s })
+            props.propInfos.Add(new PropInfo { id = id, flags = EPropFlags.Misc, key = id.ToString() });
+        props.propInfos.Add(new PropInfo { id = EPropId.pi_assemblyWarrior_i, key = "assemblyWarrior_i" });   // a card
+        Engine.RegisterAsset("Assets/Public/Data/PropInfo.asset", props);
+        typeof(PropManager).GetField("_propInfos", Static).SetValue(null, null);
+        PropManager.autoReimport = false;
+        Engine.RegisterAsset("Assets/Prefabs/Others/Loading.prefab", Engine.Prefab("Loading").AddComponent<Loading>().gameObject);
+        new GameObject("GameManager").AddComponent<GameManager>();
+    }
+
+    public static int Count(Enum id) => SdkManager.Player.GetValue(id);
+
+    /// <summary>Adds items to the player as the debug console does.</summary>
+    public static void Give(Enum id, int cnt)
+    {
+        var item = id.ToServer(0);
+        DebugCommands.AddItem($"{item.Tid}_{item.Key}", cnt);
+    }
+
+    public static T Run<T>(IObservable<T> request) => Run(request.ToTask());
+
+    public static T Run<T>(Task<T> task)
+    {
+        for (var i = 0; i < 1000 && !task.IsCompleted; i++) { Engine.Step(); Thread.Sleep(5); }
+        return task.Result;
+    }
+}
