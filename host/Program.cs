@@ -89,7 +89,8 @@ public static class Program
 
     /// <summary>
     /// The server holds this device's player as a returning one who has cleared the first encounter (the entrance
-    /// sends a first-time player into the story video and the first battle instead of the camp). The device's guest
+    /// sends a first-time player into the story video and the first battle instead of the camp), holding the first
+    /// team and its cards. The device's guest
     /// account is made the way the SDK's guest sign-in makes it (the credential is the device id).
     /// </summary>
     private static void HoldReturningPlayer(BraroNiaServer.Server server)
@@ -104,8 +105,15 @@ public static class Program
             new System.Net.Http.StringContent(request, System.Text.Encoding.UTF8, "application/json")).Result;
         var userId = (long)Newtonsoft.Json.Linq.JObject.Parse(reply.Content.ReadAsStringAsync().Result)["user"]["userId"];
         var player = server.AccountOf(userId);
-        int tid = ClientExtension.GetServerTid<EMaxAdvanceLv>(), key = (int)EMaxAdvanceLv.Encounter;
-        player.Items[(tid, key)] = new Newtonsoft.Json.Linq.JObject { ["Tid"] = tid, ["Key"] = key, ["Cnt"] = 1 };
+        void Hold<T>(T item) where T : Enum
+        {
+            int tid = ClientExtension.GetServerTid<T>(), key = Convert.ToInt32(item);
+            player.Items[(tid, key)] = new Newtonsoft.Json.Linq.JObject { ["Tid"] = tid, ["Key"] = key, ["Cnt"] = 1 };
+        }
+        Hold(EMaxAdvanceLv.Encounter);
+        // The first team and its cards, which the first encounter is played with.
+        Hold(ETeamId.warMaster);
+        foreach (var card in Scenes.FirstTeamCards) Hold(card);
         player.IsNewPlayer = false;
     }
 }

@@ -19,6 +19,8 @@ public static class Scenes
     /// <summary>The battle scene of the first encounter (GameSceneManager loads "Assets/Scenes/Main/" + EScene + ".unity").</summary>
     public const string Battle = "Assets/Scenes/Main/sea_td.unity";
     /// <summary>The first encounter's battle manager prefab (AdvanceManager's path list for encounter 0).</summary>
+    /// <summary>The first team's cards (first tier): the arrow tower and the artillery.</summary>
+    public static readonly EPropId[] FirstTeamCards = { EPropId.bd_arrowTower_i, EPropId.bd_artillery_i };
     public const string BattleManager = "Assets/Prefabs/SceneManager/Encounter/sea_td_0.prefab";
 
     private static readonly Assembly Game = AppDomain.CurrentDomain.GetAssemblies()
@@ -43,6 +45,12 @@ public static class Scenes
         var syncTips = Engine.Prefab("SyncTips");
         Add(syncTips, "SyncTips");
         Engine.RegisterAsset("Assets/Prefabs/Others/SyncTips.prefab", syncTips);
+
+        // The prop table (Luban's export, a ScriptableObject): the first team's cards.
+        var props = ScriptableObject.CreateInstance<LubanPropAsset>();
+        foreach (var id in FirstTeamCards)
+            props.propInfos.Add(new PropInfo { id = id, key = id.ToString().Split('_')[1], lv = 1 });
+        Engine.RegisterAsset("Assets/Public/Data/PropInfo.asset", props);
 
         // BuffManager's card buff table (a ScriptableObject; no card has a buff until a job adds one).
         var cardBuffs = Game.GetType("CardBuffDatas");
@@ -128,6 +136,19 @@ public static class Scenes
                 field.SetValue(gm, Activator.CreateInstance(field.FieldType, field.Name, start, SyncMode.Save, null));
             }
 
+        // PropManager's prop prefabs by id (on the GameManager prefab): the first team's cards, loaded by path.
+        var propManager = Template("GameManager").GetComponent<PropManager>();
+        propManager.idPropDict = new Dictionary<EPropId, Prop>();
+        propManager.idPropPathDict = new Dictionary<EPropId, string>();
+        foreach (var id in FirstTeamCards)
+        {
+            var path = $"Assets/Prefabs/Res/Props/Building/{id}.prefab";
+            propManager.idPropPathDict[id] = path;
+            var tower = Engine.Prefab(id.ToString());
+            tower.AddComponent<Building>().id = id;
+            Engine.RegisterAsset(path, tower);
+        }
+
         // BuffManager's buff table (no buff authored here).
         Template("BuffManager").GetComponent<BuffManager>().BuffDict = new Dictionary<EBuffId, FBuff>();
 
@@ -161,12 +182,15 @@ public static class Scenes
             new GameObject(part, typeof(RectTransform), typeof(Image)).transform.SetParent(hit.transform, false);
         ui.UIHomebaseHitIndicatorPrefab = hit.AddComponent<UIHomebaseHitIndicator>();
 
+        // AdvanceManager's star requirements per encounter (encounter 0 asks for none here).
+        Template("AdvanceManager").GetComponent<AdvanceManager>().encounterStarRequirementList.Add(new List<StarRequirement>());
+
         // AdvanceManager's encounter list (encounter 0: one battle manager prefab) and TeamManager's team presets
         // (the first team: its skill and cards).
         Template("AdvanceManager").GetComponent<AdvanceManager>().encounterAdvanceSceneManagerPathDict[0] = new List<string> { BattleManager };
         Template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.warMaster] =
-            new TeamManager.FTeamPreset { teamId = ETeamId.warMaster, skill = ESkillId.ps_plsThunder, cards = new List<EPropId> { EPropId.bd_arrowTower_i } };
-        Template("SkillManager").GetComponent<SkillManager>().SkillDict[ESkillId.ps_plsThunder] = new PlayerSkill();
+            new TeamManager.FTeamPreset { teamId = ETeamId.warMaster, skill = ESkillId.ps_plsThunder, cards = FirstTeamCards.ToList() };
+        Template("SkillManager").GetComponent<SkillManager>().SkillDict[ESkillId.ps_plsThunder] = new PlayerSkill { coolDown = new ModableValue { baseValue = 10 } };
 
         return templates;
     }
@@ -363,7 +387,7 @@ public static class Scenes
         Child(land, "Wall", "UnityEngine.Tilemaps.Tilemap", "UnityEngine.Tilemaps.TilemapCollider2D");
         Child(land, "Bound");
         var bg = Child(land, "BG");
-        bg.AddComponent<SpriteRenderer>();
+        bg.AddComponent<SpriteRenderer>().sharedMaterial = new Material((Shader)null); // the sea backdrop material
         Child(land, "Buildings");
         Child(land, "NPCs");
         Add(land, "LandManager");
@@ -410,6 +434,10 @@ public static class Scenes
         preset.doubleBpSqdPsbltCurve = preset.tripleBpSqdPsbltCurve = Flat(0);
         preset.coinCurve = Flat(10);
         preset.waveEnemyInfoList.Add(new WaveManager.FEnemyWaveInfo());
+        preset.waveLandCountDict = new Dictionary<int, int> { [0] = 0 }; // no land besides the home land at the start
+        // The card shop's rarity weights from wave 0 (common, rare, legend), for team and public cards alike.
+        preset.waveMajorShopRarity[0] = new LevelWaveEnemyPreset.MajorShopRarity
+            { rarityWeights = new List<float> { 6, 3, 1 }, publicRarityWeights = new List<float> { 6, 3, 1 } };
         var generator = Engine.Prefab("LandGenerator");
         preset.landGenerator = generator.AddComponent<LandGenerator>();
         return preset;
@@ -458,7 +486,7 @@ public static class Scenes
         Add(transit, "UITransitPanel");
         return Add(go, "SceneManagerTowerDefense", ("_thisScene", EScene.sea_td),
             ("LevelWaveEnemyDict", new Dictionary<int, List<LevelWaveEnemyPreset>> { [1] = new() { Preset } }),
-            ("ovrdInitCard", new List<EPropId> { EPropId.bd_arrowTower_i }),
+            ("ovrdInitCard", new List<EPropId> { EPropId.bd_arrowTower_i }), ("randomCard", EPropId.none),
             ("LandPrefabsList", new List<LandInfoBasic> { HomeLand() }));
     }
 
@@ -481,7 +509,12 @@ public static class Scenes
         // The battle HUD on the window canvas: top bar, skill bar (one slot) and the hand (one card button to clone).
         var top = Add(Ui(window, "UITopPanel"), "UITopPanel");
         var skills = Ui(window, "UISkillPanel");
-        Add(Ui(Ui(skills, "Slot"), "SkillBtn"), "SkillBtn");
+        var skillBtn = Ui(Ui(skills, "Slot"), "SkillBtn", typeof(Image));
+        Ui(Ui(skillBtn, "cost"), "Text", typeof(Text));
+        Ui(skillBtn, "num", typeof(Text));
+        Ui(skillBtn, "placeNum", typeof(Text));
+        Ui(skillBtn, "btnImg", typeof(Image));
+        ((Selectable)Add(skillBtn, "SkillBtn")).image = skillBtn.GetComponent<Image>();
         var build = Ui(window, "UIBuildPanel");
         var card = Ui(Ui(build, "Content", typeof(HorizontalLayoutGroup)), "BuildBtn", typeof(Image));
         Ui(Ui(card, "cost"), "Text", typeof(Text));
@@ -492,6 +525,13 @@ public static class Scenes
         ((Selectable)Add(card, "BuildBtn")).image = card.GetComponent<Image>();
         Add(window, "WindowCanvasRegister", ("UITopPanel", top), ("UISkillPanel", Add(skills, "UISkillPanel")),
             ("UIBuildPanel", Add(build, "UIBuildPanel")));
+
+        // The long-press detail controller drawing on the window canvas, and the red screen-edge flash it holds.
+        Add(new GameObject("DetailController"), "DetailController", ("uiCanvas", window.GetComponent<Canvas>()));
+        var flash = Engine.Prefab("SceneHit");
+        flash.AddComponent<RectTransform>();
+        flash.AddComponent<Image>();
+        Engine.RegisterAsset("Assets/Prefabs/Res/Lands/effects/SceneHit.prefab", flash);
 
         // The wave buttons' world canvas: the next-wave panels for the home base and for the spawners.
         var waves = new GameObject("WaveBtnCanvas", typeof(RectTransform), typeof(Canvas));

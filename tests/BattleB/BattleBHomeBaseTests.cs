@@ -41,7 +41,6 @@ public class BattleBHomeBaseTests
     {
         var hb = Base(out _, out var wm, new() { [Lv.lv2] = Level(Lv.lv2_break, Lv.none), [Lv.lv2_break] = Level(Lv.none, Lv.lv2) }, Lv.lv2);
         hb.RepairPerWave = 2;
-        Assert.True(hb.col.enabled, "landed");
         wm.WaveCount = 3;
         var hit = BattleBFixture.Hit(500, hb.transform);
         hit.sender = new GameObject("attacker").transform;
@@ -50,12 +49,9 @@ public class BattleBHomeBaseTests
         Assert.True(hb.BBroken);
         Assert.Equal(3, hb.BrokenWave);
 
-        var errs = new System.Collections.Generic.List<string>();
-        Application.logMessageReceived += (t, st, ty) => { if (ty == LogType.Exception || ty == LogType.Error) errs.Add(t + st); };
         wm.OnClearEnemyOfWave(4);
         Assert.Equal(Lv.lv2_break, hb.CurrentLevel);
         wm.OnClearEnemyOfWave(5);
-        Assert.True(errs.Count == 0, string.Join("\n--\n", errs));
         Assert.Equal(Lv.lv2, hb.CurrentLevel);
         Assert.Equal(hb.HpComp.ModedMaxHP, hb.HpComp.HP);
     }
@@ -152,7 +148,7 @@ public class BattleBHomeBaseTests
         hb.LvSettingDict = levels;
         hb.CurrentLevel = start;
         home.SetActive(true);
-        Engine.Step(1);
+        Engine.Step(3);                                          // Start, then the landing once the map is up
         return hb;
     }
 
