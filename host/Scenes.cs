@@ -46,10 +46,17 @@ public static class Scenes
         Add(syncTips, "SyncTips");
         Engine.RegisterAsset("Assets/Prefabs/Others/SyncTips.prefab", syncTips);
 
-        // The prop table (Luban's export, a ScriptableObject): the first team's cards.
+        // The prop table (Luban's export, a ScriptableObject): the first team's cards and the props the battle code
+        // checks cards against by kind.
         var props = ScriptableObject.CreateInstance<LubanPropAsset>();
-        foreach (var id in FirstTeamCards)
-            props.propInfos.Add(new PropInfo { id = id, key = id.ToString().Split('_')[1], lv = 1 });
+        var checkedAgainst = new[]
+        {
+            EPropId.pi_assemblyDodoRider_i, EPropId.pi_assemblyQuartermaster_i, EPropId.pi_assemblyMercenary_i,
+            EPropId.pi_assemblyHawk_i, EPropId.pi_assemblyNinja_i, EPropId.pi_trapClip_i, EPropId.pi_net_i,
+            EPropId.pi_towerMine_i, EPropId.pi_landmine_i,
+        };
+        foreach (var id in FirstTeamCards.Concat(checkedAgainst))
+            props.propInfos.Add(new PropInfo { id = id, key = id.ToString().Split('_')[1], kindable = true, lv = 1 });
         Engine.RegisterAsset("Assets/Public/Data/PropInfo.asset", props);
 
         // BuffManager's card buff table (a ScriptableObject; no card has a buff until a job adds one).
@@ -145,7 +152,10 @@ public static class Scenes
             var path = $"Assets/Prefabs/Res/Props/Building/{id}.prefab";
             propManager.idPropPathDict[id] = path;
             var tower = Engine.Prefab(id.ToString());
-            tower.AddComponent<Building>().id = id;
+            var building = tower.AddComponent<Building>();
+            building.id = id;
+            building.maxNum = 3; // copies of the card in a deck
+            building.contains = new[] { new FPropNum { id = EPropId.misc_coin, num = 5 } }; // its price
             Engine.RegisterAsset(path, tower);
         }
 
@@ -487,6 +497,7 @@ public static class Scenes
         return Add(go, "SceneManagerTowerDefense", ("_thisScene", EScene.sea_td),
             ("LevelWaveEnemyDict", new Dictionary<int, List<LevelWaveEnemyPreset>> { [1] = new() { Preset } }),
             ("ovrdInitCard", new List<EPropId> { EPropId.bd_arrowTower_i }), ("randomCard", EPropId.none),
+            ("InitPublicCardNum", 0), // the first encounter deals the team's cards only
             ("LandPrefabsList", new List<LandInfoBasic> { HomeLand() }));
     }
 
@@ -506,7 +517,7 @@ public static class Scenes
 
         GameObject.Find("AstarPath").GetComponent<AstarPath>().data.AddGraph(typeof(Pathfinding.GridGraph));
 
-        // The battle HUD on the window canvas: top bar, skill bar (one slot) and the hand (one card button to clone).
+        // The battle HUD on the window canvas: top bar, skill bar (one slot) and the hand (three card buttons).
         var top = Add(Ui(window, "UITopPanel"), "UITopPanel");
         var skills = Ui(window, "UISkillPanel");
         var skillBtn = Ui(Ui(skills, "Slot"), "SkillBtn", typeof(Image));
@@ -516,13 +527,21 @@ public static class Scenes
         Ui(skillBtn, "btnImg", typeof(Image));
         ((Selectable)Add(skillBtn, "SkillBtn")).image = skillBtn.GetComponent<Image>();
         var build = Ui(window, "UIBuildPanel");
-        var card = Ui(Ui(build, "Content", typeof(HorizontalLayoutGroup)), "BuildBtn", typeof(Image));
-        Ui(Ui(card, "cost"), "Text", typeof(Text));
-        Ui(card, "remain", typeof(Text));
-        Ui(card, "skeleImg", typeof(Spine.Unity.SkeletonGraphic));
-        Ui(card, "btnImg", typeof(Image));
-        foreach (var part in new[] { "buff", "space", "improve", "rotateBtn" }) Ui(card, part);
-        ((Selectable)Add(card, "BuildBtn")).image = card.GetComponent<Image>();
+        var content = Ui(build, "Content", typeof(HorizontalLayoutGroup));
+        for (var slot = 0; slot < 3; slot++) // a hand's worth of card buttons (three cards are dealt)
+        {
+            var card = Ui(content, "BuildBtn", typeof(Image));
+            Ui(Ui(card, "cost"), "Text", typeof(Text));
+            Ui(card, "remain", typeof(Text));
+            Ui(card, "skeleImg", typeof(Spine.Unity.SkeletonGraphic));
+            Ui(card, "btnImg", typeof(Image));
+            Ui(card, "space", typeof(Image));
+            foreach (var part in new[] { "buff", "improve", "rotateBtn" }) Ui(card, part);
+            var buildBtn = (BuildBtn)Add(card, "BuildBtn");
+            buildBtn.image = card.GetComponent<Image>();
+            foreach (var rarity in Enum.GetNames(typeof(ERarity))) // the card frame per rarity (blank art)
+                buildBtn.optImgList.Add((Sprite)Engine.Placeholder(typeof(Sprite), "card_" + rarity));
+        }
         Add(window, "WindowCanvasRegister", ("UITopPanel", top), ("UISkillPanel", Add(skills, "UISkillPanel")),
             ("UIBuildPanel", Add(build, "UIBuildPanel")));
 

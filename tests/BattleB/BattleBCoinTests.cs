@@ -24,6 +24,7 @@ public class BattleBCoinTests
         var im = new GameObject("ItemManager").AddComponent<ItemManager>();
         var pc = PlayerController.Instance;
         var before = pc.Coin.Value;
+        var counted = battle.TotalGetCoin.Value;
 
         im.SpawnItem(EPropId.misc_coin, Vector3.zero, Vector3.up, 3);
         Assert.Equal(3, Object.FindObjectsOfType<Item>().Length);
@@ -36,6 +37,6 @@ public class BattleBCoinTests
         Assert.Equal(before + 8, pc.Coin.Value);
         Engine.Step(120);
         Assert.Equal(before + 28, pc.Coin.Value);
-        Assert.Equal(28, battle.TotalGetCoin.Value);         // counted for the level's result
+        Assert.Equal(counted + 28, battle.TotalGetCoin.Value);         // counted for the level's result
     }
 }

@@ -58,6 +58,7 @@ public class BattleBGameOverTests
         am.encounterClearRewardList.Add(new FPropNum { id = EPropId.misc_birdfood, num = 50 });
         var mission = new FMission { advance = 0, lv = 1, missionType = EMissionType.encounter, selectedSceneManagerIndex = 0, selectedLevelPresetIndex = 0 };
         mission.waveData.Add(new FMission.WaveEnemyData { totalEnemyNum = 1, spawnInfo = new WaveManager.FSpawnInfo() });
+        mm.AvailMissionList.Clear();                 // this run's missions only (a save of earlier runs may be loaded)
         mm.AvailMissionList.Add(mission);
         level.currentMission = mission;
         GameManager.Instance.SceneManager_TD = level;

@@ -6,6 +6,8 @@ using Lv = HomeBaseController.HomeBaseLevel;
 // B15 home base: an enemy touching the landed base (HomeBaseController.OnTriggerStay2D) costs hearts, is recorded as
 // leaked and goes back to the pool; at 0 hearts the base revives while revives are left; cleared waves give hearts
 // back (capped); a base whose shield level is broken (HP 0) steps down and is repaired after RepairPerWave waves.
+// B16 lose: the last heart lost with no revives left offers a revival (dialog, battle paused); declining it runs
+// SceneManagerTowerDefense.GameOver(false): level over, mission failed once, the base stops taking enemies.
 [Collection("Engine")]
 public class BattleBHomeBaseTests
 {
@@ -68,6 +70,7 @@ public class BattleBHomeBaseTests
         BattleBFixture.Buffs();
         var level = gm.SceneManager_TD;
         level.thisAdvance = 5;                                   // past the free-revive advances: the offer is an ad
+        mm.AvailMissionList.Clear();
         mm.AvailMissionList.Add(level.currentMission);
         DialogPrefab();
         hb.Heart = 1;

@@ -40,8 +40,6 @@ public class BootTests
             Scenes.ChooseFirstMission();
             for (var frame = 1200; frame < 2400 && !Scenes.BattleReady(); frame++)
                 Program.Frame(frame, clock);
-            var td0 = GameManager.Instance.SceneManager_TD;
-            errors.Insert(0, $"DEBUG td={td0} lands={td0?.LandPrefabsList?.Count} first={(td0 && td0.LandPrefabsList.Count > 0 ? td0.LandPrefabsList[0] : null)} conn={LandManager.Instance.connectableEmptyPos} pir={LandManager.Instance.emptyPosForPirate} dict={LandManager.Instance.posLandDict}");
             Assert.True(errors.Count == 0, string.Join("\n", errors));
             var battle = Assert.IsType<SceneManagerTowerDefense>(GameManager.Instance.SceneManager_TD);
             Assert.Equal("sea_td", SceneManager.GetActiveScene().name);
