@@ -19,6 +19,7 @@ public static class Scenes
     /// <summary>The battle scene of the first encounter (GameSceneManager loads "Assets/Scenes/Main/" + EScene + ".unity").</summary>
     public const string Battle = "Assets/Scenes/Main/sea_td.unity";
     /// <summary>The first encounter's battle manager prefab (AdvanceManager's path list for encounter 0).</summary>
+    public const string PropTable = "Assets/Public/Data/PropInfo.asset";
     /// <summary>The first team's cards (first tier): the arrow tower and the artillery.</summary>
     public static readonly EPropId[] FirstTeamCards = { EPropId.bd_arrowTower_i, EPropId.bd_artillery_i };
     public const string BattleManager = "Assets/Prefabs/SceneManager/Encounter/sea_td_0.prefab";
@@ -57,7 +58,7 @@ public static class Scenes
         };
         foreach (var id in FirstTeamCards.Concat(checkedAgainst))
             props.propInfos.Add(new PropInfo { id = id, key = id.ToString().Split('_')[1], kindable = true, lv = 1 });
-        Engine.RegisterAsset("Assets/Public/Data/PropInfo.asset", props);
+        Engine.RegisterAsset(PropTable, props);
 
         // BuffManager's card buff table (a ScriptableObject; no card has a buff until a job adds one).
         var cardBuffs = Game.GetType("CardBuffDatas");
@@ -357,7 +358,7 @@ public static class Scenes
 
     /// <summary>
     /// Acts as the player on the camp's mission panel: picks the first encounter and the first team (the panel's
-    /// selection state, as its list clicks leave it), then presses confirm.
+    /// selection state, as its list clicks leave it, in the encounter mode its Awake sets), then presses confirm.
     /// </summary>
     public static void ChooseFirstMission()
     {
@@ -455,11 +456,11 @@ public static class Scenes
 
     private static LandInfoBasic _homeLand;
 
-    /// <summary>The first land of a level (the home base's, a grass land): a 5×5 "land" tilemap (layer 9) and its "wall" tilemap.</summary>
+    /// <summary>The first land of a level (the home base's, a sea-stage land): a 5×5 "land" tilemap (layer 9) and its "wall" tilemap.</summary>
     private static LandInfoBasic HomeLand()
     {
         if (_homeLand) return _homeLand;
-        var prefab = Engine.Prefab("land_grass_0");
+        var prefab = Engine.Prefab("land_sea_0");
         var wall = new GameObject("wall");
         wall.transform.SetParent(prefab.transform, false);
         var wallMap = wall.AddComponent<UnityEngine.Tilemaps.Tilemap>();
@@ -477,7 +478,7 @@ public static class Scenes
         prefab.AddComponent<LandObstacles>();
         _homeLand = prefab.AddComponent<LandInfoBasic>();
         _homeLand.SetupLandPos(); // the land cells and connecting edge, as the prefab's editor button bakes them
-        Engine.RegisterAsset("Assets/Prefabs/Res/Lands/grass/land_grass_0.prefab", prefab); // a land info loads it by path
+        Engine.RegisterAsset("Assets/Prefabs/Res/Lands/sea/land_sea_0.prefab", prefab); // a land info loads it by path
         return _homeLand;
     }
 

@@ -30,6 +30,22 @@ public static class ES3
         ObjectCreationHandling = ObjectCreationHandling.Replace,
     });
 
+    // a Vector2Int dictionary key is written as its text "(x, y)" and read back from it, as ES3 round-trips such keys
+    static ES3() => System.ComponentModel.TypeDescriptor.AddAttributes(typeof(UnityEngine.Vector2Int),
+        new System.ComponentModel.TypeConverterAttribute(typeof(Vector2IntKeyConverter)));
+
+    internal sealed class Vector2IntKeyConverter : System.ComponentModel.TypeConverter
+    {
+        public override bool CanConvertFrom(System.ComponentModel.ITypeDescriptorContext c, Type t) => t == typeof(string);
+        // values stay JSON objects {x, y}; only keys go through text
+        public override bool CanConvertTo(System.ComponentModel.ITypeDescriptorContext c, Type t) => false;
+        public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext c, System.Globalization.CultureInfo ci, object v)
+        {
+            var xy = ((string)v).Trim('(', ')').Split(',');
+            return new UnityEngine.Vector2Int(int.Parse(xy[0]), int.Parse(xy[1]));
+        }
+    }
+
     // a member declared System.Enum keeps its enum type (as ES3 does), else it would come back as a bare number
     internal sealed class BoxedEnumConverter : JsonConverter
     {

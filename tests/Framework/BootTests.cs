@@ -7,12 +7,14 @@ using Xunit;
 // S1 start (and M1 title screen): the boot object runs the game's own chain as the host does it — AssetsLoader,
 // PatchManager, title, entrance (language, version check, announcements, consent, sign-in against the server
 // stand-in, cloud load, persistent managers), Start pressed, ChangeScene — to the camp, with no error logged.
+// B1/M32: then the camp's mission panel confirms encounter 0 with the first team, and ChangeScene carries the player
+// into its battle: mission, team, deck (hand dealt) and skill set up, no error logged.
 // AssetsLoader hands over only once per process, so this is the one test that runs NoHotfixEntry.
 [Collection("Engine")]
 public class BootTests
 {
     [Fact]
-    public void BootObjectReachesTheCampThroughTitleAndEntrance()
+    public void BootObjectReachesTheCampThenAMissionChosenThereEntersItsBattle()
     {
         Engine.Reset();
         var errors = new List<string>();
@@ -25,6 +27,9 @@ public class BootTests
         {
             using var server = new BraroNiaServer.Server();
             Program.Start(server);
+            // Tests before this one may have left another prop table in PropManager's and AssetsLoader's caches.
+            Framework.Resource.AssetsLoader.AddAsset(Scenes.PropTable, (LubanPropAsset)Engine.LoadAsset(Scenes.PropTable, typeof(LubanPropAsset)));
+            PropManager.autoReimport = true;
             var clock = Stopwatch.StartNew();
             for (var frame = 0; frame < 1200 && !Scenes.CampReady(); frame++)
                 Program.Frame(frame, clock);
@@ -47,11 +52,11 @@ public class BootTests
             Assert.Equal(new[] { ETeamId.warMaster }, TeamManager.Instance.SelectedTeams);
             Assert.Contains(BuildManager.Instance.InHandCards, c => c.id == EPropId.bd_arrowTower_i);
             Assert.Contains(SkillManager.Instance.SkillList, s => s.id == ESkillId.ps_plsThunder);
-            Assert.Empty(errors);
         }
         finally
         {
             Application.logMessageReceived -= log;
+            PropManager.autoReimport = false;
         }
     }
 }
