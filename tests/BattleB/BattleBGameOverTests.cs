@@ -77,7 +77,8 @@ public class BattleBGameOverTests
         var record = Assert.Single(mm.BestAdvanceClearInfoDict[0]);
         Assert.Equal(new List<int> { 0, 2 }, record.satisfiedStar);
         Assert.True(record.bFirstClearRecord);
-        Assert.Equal(food + 46, SdkManager.Player.GetValue(EPropId.misc_birdfood));   // 20 a minute x 2 minutes, +15% for a fast clear
+        // 20 a minute x 2 minutes, +15% for a fast clear; + 50 first-clear reward of encounter 0 (server table AdvPassedReward)
+        Assert.Equal(food + 46 + 50, SdkManager.Player.GetValue(EPropId.misc_birdfood));
     }
 
     static T Panel<T>() where T : Component
