@@ -1113,7 +1113,7 @@ public class WaveManager : SerializedMonoBehaviour
         }
         else
         {
-            AudioManager.Instance.PlaySFX(AudioManager.AudioType.sfx_enemy_spawn, priority: 128);
+            AudioManager.Instance.PlaySFX(AudioManager.AudioType.sfx_enemy_spawn);
         }
 
         return enemy;
