@@ -47,19 +47,6 @@ public static class Scenes
         Add(syncTips, "SyncTips");
         Engine.RegisterAsset("Assets/Prefabs/Others/SyncTips.prefab", syncTips);
 
-        // The prop table (Luban's export, a ScriptableObject): the first team's cards and the props the battle code
-        // checks cards against by kind.
-        var props = ScriptableObject.CreateInstance<LubanPropAsset>();
-        var checkedAgainst = new[]
-        {
-            EPropId.pi_assemblyDodoRider_i, EPropId.pi_assemblyQuartermaster_i, EPropId.pi_assemblyMercenary_i,
-            EPropId.pi_assemblyHawk_i, EPropId.pi_assemblyNinja_i, EPropId.pi_trapClip_i, EPropId.pi_net_i,
-            EPropId.pi_towerMine_i, EPropId.pi_landmine_i,
-        };
-        foreach (var id in FirstTeamCards.Concat(checkedAgainst))
-            props.propInfos.Add(new PropInfo { id = id, key = id.ToString().Split('_')[1], kindable = true, lv = 1 });
-        Engine.RegisterAsset(PropTable, props);
-
         // BuffManager's card buff table (a ScriptableObject; no card has a buff until a job adds one).
         var cardBuffs = Game.GetType("CardBuffDatas");
         if (cardBuffs != null)

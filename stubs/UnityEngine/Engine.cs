@@ -10,7 +10,8 @@
 //   RegisterAsset(location, obj)  an asset for Resources / YooAsset; a GameObject given here becomes a prefab template.
 //   Prefab(name)                  a new prefab template root (outside every scene, no lifecycle); parent children to it
 //                                 before adding their components.
-//   LoadAsset(location, type)     a registered asset, a TextAsset read from the repo's Assets/ folder, or a placeholder.
+//   LoadAsset(location, type)     a registered asset, a TextAsset or a ScriptableObject (its fields as JSON) read from the
+//                                 repo's Assets/ folder, or a placeholder.
 //   Placeholder(type, name)       a blank object of an art type (Sprite, Texture2D, AudioClip, Material...).
 //   RepoRoot                      the folder holding Assembly-CSharp.csproj.
 //   FixedUpdated / Updated / LateUpdated / FrameEnded
@@ -1083,6 +1084,18 @@ namespace UnityEngine
                     s_Assets[loc] = ta;
                     return ta;
                 }
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && FindDataFile(loc) is { } data)
+            {
+                // A ScriptableObject shipped as a data file: its serialized fields as JSON, loaded once per location.
+                var so = (ScriptableObject)Activator.CreateInstance(type, true);
+                Newtonsoft.Json.JsonConvert.PopulateObject(File.ReadAllText(data), so, new Newtonsoft.Json.JsonSerializerSettings
+                    { ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace });
+                so.name = Path.GetFileNameWithoutExtension(loc);
+                SendMessageNow(so, "Awake");
+                SendMessageNow(so, "OnEnable");
+                s_Assets[loc] = so;
+                return so;
             }
             if (IsArt(type)) return Placeholder(type, Path.GetFileNameWithoutExtension(loc));
             return null;

@@ -1,0 +1,83 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The game as the host starts it, booted once for every test class of the "Game" collection (AssetsLoader hands
+/// over to the patch manager once per process, as in a Unity player): Program.Start against the server stand-in,
+/// frames to the camp. Tests go on from there with the player's presses and assert on the game's state.
+/// </summary>
+public class Game : IDisposable
+{
+    public readonly BraroNiaServer.Server Server = new BraroNiaServer.Server();
+    /// <summary>Every error, exception or assert logged since the boot (message and stack).</summary>
+    public readonly List<string> Errors = new List<string>();
+    readonly Stopwatch _clock = Stopwatch.StartNew();
+    int _frame;
+
+    public Game()
+    {
+        Engine.Reset();
+        Application.logMessageReceived += (message, stack, type) =>
+        {
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) Errors.Add(message + "\n" + stack);
+        };
+        // Tests of other collections may have left assets (another prop table) in AssetsLoader's and PropManager's
+        // static caches: cleared, as a fresh player process starts with none.
+        const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
+        ((IList)typeof(Framework.Resource.AssetsLoader).GetField("AssetsCaches", statics).GetValue(null)).Clear();
+        typeof(PropManager).GetField("_propInfos", statics).SetValue(null, null);
+        ((IDictionary)typeof(Engine).GetField("s_Assets", statics).GetValue(null)).Remove(Scenes.PropTable);
+        Program.Start(Server);
+        Until(Scenes.CampReady, 1500);
+    }
+
+    /// <summary>Frames at Unity's pace, as the host runs them (the entrance's player part included).</summary>
+    public void Step(int frames = 1)
+    {
+        for (var i = 0; i < frames; i++) Program.Frame(_frame++, _clock);
+    }
+
+    /// <summary>Steps until done holds or maxFrames have run; answers done().</summary>
+    public bool Until(Func<bool> done, int maxFrames = 600)
+    {
+        for (var i = 0; i < maxFrames && !done(); i++) Step();
+        return done();
+    }
+
+    /// <summary>The object named name, active or not.</summary>
+    public GameObject Find(string name) =>
+        UnityEngine.Object.FindObjectsOfType<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+
+    /// <summary>Clicks the active button named name, as a tap would; false when no such button shows.</summary>
+    public bool Press(string name)
+    {
+        var go = GameObject.Find(name);
+        if (go == null || !go.activeInHierarchy || go.GetComponent<Button>() is not { } button || !button.interactable) return false;
+        button.onClick.Invoke();
+        return true;
+    }
+
+    /// <summary>Asserts that nothing was logged as an error since the mark, then moves the mark.</summary>
+    public void NoNewErrors()
+    {
+        var fresh = Errors.Skip(_seen).ToList();
+        _seen = Errors.Count;
+        Assert.True(fresh.Count == 0, string.Join("\n", fresh));
+    }
+
+    int _seen;
+
+    public void Dispose() => Server.Dispose();
+}
+
+[CollectionDefinition("Game")]
+public class GameCollection : ICollectionFixture<Game>
+{
+}
