@@ -80,6 +80,14 @@ public static class Scenes
         messageText.transform.SetParent(message.transform, false);
         Add(message, "BraroNia.Services.Accounts.Utils.UI.UITempMsg", ("text", messageText.GetComponent<Text>()));
         Engine.RegisterAsset("Assets/Resources/AccountSdkPrefabs/temp_message.prefab", message);
+
+        // Each area's prefabs and data (one file an area).
+        BattleLevel.Register();
+        BattleFx.Register();
+        BattleHud.Register();
+        CampPanels.Register();
+        CampEvents.Register();
+        SdkViews.Register();
     }
 
     /// <summary>
@@ -189,6 +197,14 @@ public static class Scenes
         Template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.warMaster] =
             new TeamManager.FTeamPreset { teamId = ETeamId.warMaster, skill = ESkillId.ps_plsThunder, cards = FirstTeamCards.ToList() };
         Template("SkillManager").GetComponent<SkillManager>().SkillDict[ESkillId.ps_plsThunder] = new PlayerSkill { coolDown = new ModableValue { baseValue = 10 } };
+
+        // Each area's part of the managers' prefabs.
+        BattleLevel.Managers(Template);
+        BattleFx.Managers(Template);
+        BattleHud.Managers(Template);
+        CampPanels.Managers(Template);
+        CampEvents.Managers(Template);
+        SdkViews.Managers(Template);
 
         return templates;
     }
@@ -307,6 +323,7 @@ public static class Scenes
 
         var persistence = new GameObject("PersistenceObjectManager");
         Add(persistence, "PersistenceObjectManager", ("persistenceObjs", PersistentTemplates()));
+        SdkViews.Entrance(canvas);
     }
 
     /// <summary>
@@ -322,6 +339,13 @@ public static class Scenes
         Add(transit, "UITransitPanel");
         Add(manager, "SceneManagerCamp");
         BuildMissionPanel();
+        var window = GameObject.Find("UIWindowCanvas");
+        BattleLevel.Camp(window);
+        BattleFx.Camp(window);
+        BattleHud.Camp(window);
+        CampPanels.Camp(window);
+        CampEvents.Camp(window);
+        SdkViews.Camp(window);
     }
 
     /// <summary>
@@ -547,6 +571,12 @@ public static class Scenes
         Add(waves, "WaveBtnCanvasController");
 
         BattleManagerOn(new GameObject("SceneManagerTowerDefense"));
+        BattleLevel.Battle(window);
+        BattleFx.Battle(window);
+        BattleHud.Battle(window);
+        CampPanels.Battle(window);
+        CampEvents.Battle(window);
+        SdkViews.Battle(window);
     }
 
     /// <summary>

@@ -170,18 +170,38 @@ namespace UnityEngine
     public enum KeyCode { None = 0, Escape = 27, Backslash = 92, R = 114, Home = 278, F1 = 282, LeftControl = 306 }
 
     // No device input on this machine: no key or button is ever pressed.
+    /// <summary>
+    /// Keyboard and mouse as a device would report them: a caller presses a key or a mouse button (Press, Click) and
+    /// it reads as down, held and released during the next frame only; the pointer stays where the last click put it.
+    /// </summary>
     public class Input
     {
-        public static Vector3 mousePosition => Vector3.zero;
+        static readonly HashSet<KeyCode> s_Keys = new HashSet<KeyCode>();
+        static readonly HashSet<int> s_Buttons = new HashSet<int>();
+        static bool s_Hooked;
+        public static Vector3 mousePosition { get; private set; }
         public static Vector2 mouseScrollDelta => Vector2.zero;
-        public static bool GetKey(KeyCode key) => false;
-        public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        public static bool GetKey(KeyCode key) => s_Keys.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => s_Keys.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => s_Keys.Contains(key);
+        public static bool GetMouseButtonDown(int button) => s_Buttons.Contains(button);
+        public static bool GetMouseButtonUp(int button) => s_Buttons.Contains(button);
         public static int touchCount => 0;
         static readonly Gyroscope s_Gyro = new Gyroscope();
         public static Gyroscope gyro => s_Gyro;
+
+        /// <summary>Presses key for the next frame.</summary>
+        public static void Press(KeyCode key) { Hook(); s_Keys.Add(key); }
+
+        /// <summary>Clicks mouse button at a screen position, down and up within the next frame.</summary>
+        public static void Click(int button, Vector3 position) { Hook(); mousePosition = position; s_Buttons.Add(button); }
+
+        static void Hook()
+        {
+            if (s_Hooked) return;
+            s_Hooked = true;
+            Engine.FrameEnded += () => { s_Keys.Clear(); s_Buttons.Clear(); };
+        }
     }
 
     public class SystemInfo
