@@ -32,5 +32,9 @@ public class BootTests
         Assert.Equal(new[] { ETeamId.warMaster }, TeamManager.Instance.SelectedTeams);
         Assert.Contains(BuildManager.Instance.InHandCards, c => c.id == EPropId.bd_arrowTower_i);
         Assert.Contains(SkillManager.Instance.SkillList, s => s.id == ESkillId.ps_plsThunder);
+
+        // and back to the camp, as the next-level panel's "back to town" takes the player.
+        _game.ToCamp();
+        Assert.Equal("camp_default", SceneManager.GetActiveScene().name);
     }
 }

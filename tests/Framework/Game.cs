@@ -51,6 +51,22 @@ public class Game : IDisposable
         return done();
     }
 
+    /// <summary>Back in the camp: from a battle the way its next-level panel's "back to town" takes the player.</summary>
+    public void ToCamp()
+    {
+        if (Scenes.CampReady()) return;
+        HomeBaseController.Instance.BackTown(true);
+        Assert.True(Until(Scenes.CampReady, 1500), "back in the camp");
+    }
+
+    /// <summary>In a fresh battle of the first encounter, chosen on the camp's mission panel.</summary>
+    public void ToBattle()
+    {
+        ToCamp();
+        Scenes.ChooseFirstMission();
+        Assert.True(Until(Scenes.BattleReady, 1500), "in the battle");
+    }
+
     /// <summary>The object named name, active or not.</summary>
     public GameObject Find(string name) =>
         UnityEngine.Object.FindObjectsOfType<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
