@@ -70,6 +70,8 @@ public static class Program
     {
         Environment.SetEnvironmentVariable("BRARONIA_SERVER_URL", server.Url);
         Environment.SetEnvironmentVariable("BRARONIA_MSG_URL", server.MqttUrl);
+        // the server keeps its players across starts, in a file beside the device's persistent data
+        server.KeepIn(System.IO.Path.Combine(Application.persistentDataPath, "BraroNiaServer.json"));
         HoldReturningPlayer(server);
         Scenes.Register();
         Scenes.Add(new GameObject("BuiltinEntry"), "NoHotfixEntry");
@@ -90,8 +92,9 @@ public static class Program
     /// <summary>
     /// The server holds this device's player as a returning one who has cleared the first encounter (the entrance
     /// sends a first-time player into the story video and the first battle instead of the camp), holding the first
-    /// team and its cards. The device's guest
-    /// account is made the way the SDK's guest sign-in makes it (the credential is the device id).
+    /// team and its cards, and the cloud save of that clear (BestMissionInfoDict). The device's guest
+    /// account is made the way the SDK's guest sign-in makes it (the credential is the device id); one the server
+    /// already keeps from an earlier start stays as it is.
     /// </summary>
     private static void HoldReturningPlayer(BraroNiaServer.Server server)
     {
@@ -105,15 +108,24 @@ public static class Program
             new System.Net.Http.StringContent(request, System.Text.Encoding.UTF8, "application/json")).Result;
         var userId = (long)Newtonsoft.Json.Linq.JObject.Parse(reply.Content.ReadAsStringAsync().Result)["user"]["userId"];
         var player = server.AccountOf(userId);
-        void Hold<T>(T item) where T : Enum
+        if (!player.IsNewPlayer) return;
+        void Hold<T>(T item, int cnt = 1) where T : Enum
         {
             int tid = ClientExtension.GetServerTid<T>(), key = Convert.ToInt32(item);
-            player.Items[(tid, key)] = new Newtonsoft.Json.Linq.JObject { ["Tid"] = tid, ["Key"] = key, ["Cnt"] = 1 };
+            player.Items[(tid, key)] = new Newtonsoft.Json.Linq.JObject { ["Tid"] = tid, ["Key"] = key, ["Cnt"] = cnt };
         }
-        Hold(EMaxAdvanceLv.Encounter);
+        // encounter 1 unlocked (advance x, level y held as x * 10 + y: AdvanceManager.maxEncounterAdvanceLv)
+        Hold(EMaxAdvanceLv.Encounter, 10);
         // The first team and its cards, which the first encounter is played with.
         Hold(ETeamId.warMaster);
         foreach (var card in Scenes.FirstTeamCards) Hold(card);
+        // the cloud save (the game's ES3 save file as text) with the first encounter's clear record
+        var save = new ES3Settings("ReturningPlayer.es3") { location = ES3.Location.Cache };
+        var clear = new FMissionClearInfo { satisfiedStar = { 0 }, pickedTeams = { ETeamId.warMaster }, bFirstClearRecord = true, date = DateTime.UtcNow };
+        ES3.Save("BestMissionInfoDict", new Dictionary<int, List<FMissionClearInfo>> { [0] = new List<FMissionClearInfo> { clear } }, save);
+        player.Save["Save"] = ES3.LoadRawString(save);
+        ES3.DeleteFile(save);
         player.IsNewPlayer = false;
+        server.Store();
     }
 }

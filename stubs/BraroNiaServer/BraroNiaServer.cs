@@ -4,6 +4,8 @@
 // (listed in 003_Runtime/src/Services/Clients/JsonHttp.cs). Payment: an order stays unpaid unless the test marks
 // it paid (MarkOrderPaid). Sign-in accepts the accounts it holds (AddAccount) and guests by credential.
 // Verification codes: auth/sms/send issues one per account (SentCodes); password reset and e-mail change need it.
+// Item operations the game computes itself (ValueDebug.clientServer) come replayed with their result (request.resp):
+// the stand-in takes that state as it is. KeepIn(file) keeps accounts, items, saves and mails across starts.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,7 +28,13 @@ namespace BraroNiaServer
         public string Password;
         public string Credential;
         public Dictionary<string, string> Save = new Dictionary<string, string>();
-        public Dictionary<(int tid, int key), JObject> Items = new Dictionary<(int, int), JObject>();
+        [JsonIgnore] public Dictionary<(int tid, int key), JObject> Items = new Dictionary<(int, int), JObject>();
+        [JsonProperty("Items", ObjectCreationHandling = ObjectCreationHandling.Replace)]
+        private List<JObject> StoredItems
+        {
+            get => Items.Values.ToList();
+            set => Items = value.ToDictionary(i => ((int)i["Tid"], (int)i["Key"]));
+        }
         public List<JObject> PendingItems = new List<JObject>();
         public List<Mail> Mails = new List<Mail>();
         public bool IsNewPlayer = true;
@@ -72,6 +80,7 @@ namespace BraroNiaServer
         private readonly Dictionary<string, Account> _byCredential = new Dictionary<string, Account>();
         private readonly Dictionary<long, Order> _orders = new Dictionary<long, Order>();
         private long _nextUserId = 10001, _nextOrderId = 900001;
+        private string _file;
 
         public readonly MqttBroker Broker;
         public string Url { get; }
@@ -127,6 +136,39 @@ namespace BraroNiaServer
                 var a = new Account { UserId = _nextUserId++, Name = name, Password = password };
                 _byName[name] = a;
                 return a.UserId;
+            }
+        }
+
+        /// <summary>Keeps the accounts (with their items, saves and mails) and sessions in file across starts: loads
+        /// what it holds, then writes it after every request.</summary>
+        public void KeepIn(string file)
+        {
+            lock (_lock)
+            {
+                _file = file;
+                if (!File.Exists(file)) return;
+                var state = JObject.Parse(File.ReadAllText(file));
+                _nextUserId = (long)state["nextUserId"];
+                foreach (var a in state["accounts"].ToObject<List<Account>>())
+                    if (a.Credential != null) _byCredential[a.Credential] = a;
+                    else _byName[a.Name] = a;
+                foreach (var (token, user) in state["sessions"].ToObject<Dictionary<string, long>>())
+                    _byToken[token] = AccountOf(user);
+            }
+        }
+
+        /// <summary>Writes the kept state to the file KeepIn named (nothing for a server in memory).</summary>
+        public void Store()
+        {
+            lock (_lock)
+            {
+                if (_file == null) return;
+                File.WriteAllText(_file, new JObject
+                {
+                    ["nextUserId"] = _nextUserId,
+                    ["accounts"] = JArray.FromObject(_byName.Values.Concat(_byCredential.Values)),
+                    ["sessions"] = JObject.FromObject(_byToken.ToDictionary(t => t.Key, t => t.Value.UserId))
+                }.ToString());
             }
         }
 
@@ -196,7 +238,11 @@ namespace BraroNiaServer
                 var headers = new NameValueLike(ctx.Request.Headers.AllKeys.ToDictionary(k => k, k => ctx.Request.Headers[k]));
                 lock (_lock) Requests.Add((route, headers));
                 object reply;
-                lock (_lock) reply = Route(route, json, headers);
+                lock (_lock)
+                {
+                    reply = Route(route, json, headers);
+                    Store();
+                }
                 body = JsonConvert.SerializeObject(reply);
             }
             catch (HttpError e)
@@ -324,14 +370,15 @@ namespace BraroNiaServer
                 case "leaderboard/get-many":
                 {
                     var user = User(h, BirdCampError("sign in first"));
-                    var rank = new JObject();
+                    JObject rank = new JObject(), top1 = new JObject();
                     foreach (var board in body["boards"] ?? new JArray())
                     {
                         var top = Scores.Where(s => s.board == (string)board).OrderByDescending(s => s.score).ToList();
                         rank[(string)board] = top.FindIndex(s => s.player == user.UserId) + 1;
+                        if (top.Count > 0) top1[(string)board] = JObject.FromObject(new { playerId = top[0].player, score = top[0].score, teamId = new int[0] });
                     }
 
-                    return new { rank };
+                    return new { top1, rank };
                 }
                 case "player-data/fetch":
                     return PlayerData(User(h, BirdCampError("sign in first")));
@@ -360,7 +407,18 @@ namespace BraroNiaServer
             }
 
             if (route.StartsWith("player-data/") || route.StartsWith("debug/"))
-                return Operate(User(h, BirdCampError("sign in first")), body["operates"] as JArray ?? new JArray());
+            {
+                var user = User(h, BirdCampError("sign in first"));
+                // replayed from the game's request queue with the result the game computed for this player: their state is it
+                if (body["resp"] is JObject resp && resp["playerData"] is JObject state && (long?)state["playerId"] == user.UserId)
+                {
+                    user.Items = (state["items"] as JArray ?? new JArray()).Cast<JObject>().ToDictionary(i => ((int)i["Tid"], (int)i["Key"]));
+                    user.IsNewPlayer = false;
+                    return resp;
+                }
+
+                return Operate(user, body["operates"] as JArray ?? new JArray());
+            }
             if (route.StartsWith("mail/")) return MailRoute(route, body, User(h, new { error = 401, message = "sign in first" }));
             if (route.StartsWith("pay/")) return PayRoute(route, body, User(h, new { referenceId = "0000", metadata = "{}", message = "sign in first" }));
             throw new HttpError(404, new { error = 404, msg = "no route " + route });

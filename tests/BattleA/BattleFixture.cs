@@ -174,14 +174,8 @@ public static class BattleFixture
         return tower;
     }
 
-    /// <summary>The prop table (PropInfo.asset) with the given rows, read fresh while a test runs; call Done() after.</summary>
-    public static void PropTable(params PropInfo[] rows)
-    {
-        var table = ScriptableObject.CreateInstance<LubanPropAsset>();
-        table.propInfos.AddRange(rows);
-        Framework.Resource.AssetsLoader.AddAsset("Assets/Public/Data/PropInfo.asset", table);
-        PropManager.autoReimport = true;
-    }
+    /// <summary>The program's prop table (PropInfo.asset), read fresh.</summary>
+    public static void PropTable() => ShippedPropTable.Use();
 
     /// <summary>A prop prefab registered with PropManager under its id (T: Building, Servant, Prop...).</summary>
     public static T PropPrefab<T>(EPropId id) where T : Prop

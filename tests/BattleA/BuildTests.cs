@@ -13,7 +13,7 @@ public class BattleABuildTests
     public void PlacedBuildingBlocksThePathGraphUntilItIsRemoved()
     {
         BattleFixture.Managers();
-        BattleFixture.PropTable(new PropInfo { id = EPropId.bd_arrowTower_i, key = "arrowTower", lv = 1 });
+        BattleFixture.PropTable();
         try
         {
             BattleFixture.DormantBattleScene();

@@ -11,13 +11,7 @@ public class BattleAHandTests
     public void DrawFillsTheHandAndARefreshDiscardsOnlySingleUseCards()
     {
         BattleFixture.Managers();
-        BattleFixture.PropTable(
-            new PropInfo { id = EPropId.bd_arrowTower_i, flags = EPropFlags.MajorBd, key = "arrowTower", kindable = true, lv = 1 },
-            new PropInfo { id = EPropId.bd_artillery_i, key = "artillery", kindable = true, lv = 1 },
-            new PropInfo { id = EPropId.bd_furnace, key = "furnace", kindable = true, lv = 1 },
-            new PropInfo { id = EPropId.pi_roadBlock_i, flags = EPropFlags.PlaceOutItem, key = "roadBlock", kindable = true, lv = 1 },
-            new PropInfo { id = EPropId.pi_assemblyDodoRider_i, key = "dodoRider", kindable = true, lv = 1 },     // asked by every draw
-            new PropInfo { id = EPropId.pi_assemblyQuartermaster_i, key = "quartermaster", kindable = true, lv = 1 });
+        BattleFixture.PropTable();
         try
         {
             foreach (var id in new[] { EPropId.bd_arrowTower_i, EPropId.bd_artillery_i, EPropId.bd_furnace })

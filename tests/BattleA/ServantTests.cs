@@ -10,7 +10,7 @@ public class BattleAServantTests
     public void BarrackSpawnsItsServantsAndRevivesOneThatDies()
     {
         BattleFixture.Managers();
-        BattleFixture.PropTable(new PropInfo { id = EPropId.sv_mouth, key = "mouth", lv = 1 });
+        BattleFixture.PropTable();
         try
         {
             var servant = BattleFixture.PropPrefab<Servant>(EPropId.sv_mouth).gameObject;

@@ -97,7 +97,7 @@ public class BattleAWaveTests : System.IDisposable
         new GameObject("TerrainGridSystem").AddComponent<TGS.TerrainGridSystem>();
         new GameObject("AstarPath").AddComponent<AstarPath>().data.AddGraph(typeof(Pathfinding.GridGraph));
         LandManager.Instance.SetupGraphsTGS(new Bounds(new Vector3(0.5f, 0.5f), new Vector3(24, 12)));
-        BattleFixture.PropTable(new PropInfo { id = EnemyId, key = "desert_beetle", lv = 2, flags = EPropFlags.OrdinaryEnemy });
+        BattleFixture.PropTable();
         var enemy = BattleFixture.PropPrefab<Enemy>(EnemyId);
         enemy.gameObject.AddComponent<HPComponent>().MaxHP = 10;
         enemy.gameObject.AddComponent<BuffComponent>();

@@ -1,4 +1,3 @@
-using UnityEngine;
 using Xunit;
 
 // The prop table every placement, targeting and reward rule asks (PropManager over the one EPropId and PropInfo).
@@ -31,24 +30,15 @@ public class PropRuleTests
         Assert.False(PropManager.IsItem(EPropId.bd_crystalTower_UP_i));
         Assert.False(PropManager.IsEnemy(EPropId.enemyEnd));
 
-        var table = ScriptableObject.CreateInstance<LubanPropAsset>();
-        table.propInfos.Add(new PropInfo { id = EPropId.pi_landmine_i, flags = EPropFlags.AssemblyItem, key = "landmine", kindable = true, lv = 1 });
-        table.propInfos.Add(new PropInfo { id = EPropId.pi_landmine_ii, flags = EPropFlags.AssemblyItem, key = "landmine", kindable = true, lv = 2 });
-        table.propInfos.Add(new PropInfo { id = EPropId.pi_roadBlock_i, flags = EPropFlags.PlaceOutItem, key = "roadBlock", kindable = true, lv = 1 });
-        Framework.Resource.AssetsLoader.AddAsset("Assets/Public/Data/PropInfo.asset", table);
-        PropManager.autoReimport = true;
-        try
-        {
-            Assert.True(EPropId.pi_landmine_ii.IsAssemblyItem());
-            Assert.False(PropManager.IsPlaceOutItem(EPropId.pi_landmine_i));
-            Assert.True(PropManager.IsPlaceOutItem(EPropId.pi_roadBlock_i));
-            Assert.True(PropManager.IsSameKind(EPropId.pi_landmine_i, EPropId.pi_landmine_ii));
-            Assert.False(EPropId.pi_landmine_i.IsSameKind(EPropId.pi_roadBlock_i));
-            Assert.Equal(2, PropManager.GetPropLv(EPropId.pi_landmine_ii));
-        }
-        finally
-        {
-            PropManager.autoReimport = false;
-        }
+        // flags, kinds and levels from the program's one prop table
+        ShippedPropTable.Use();
+        Assert.True(PropManager.IsMisc(EPropId.misc_token));
+        Assert.True(PropManager.IsChestItem(EPropId.misc_chest_l));
+        Assert.False(PropManager.IsChestItem(EPropId.misc_diamond));
+        Assert.True(PropManager.IsPlaceOutItem(EPropId.pi_roadBlock_i));
+        Assert.False(PropManager.IsPlaceOutItem(EPropId.pi_landmine_i));
+        Assert.False(EPropId.pi_landmine_i.IsSameKind(EPropId.pi_roadBlock_i));
+        Assert.False(PropManager.IsSameKind(EPropId.misc_scroll_s, EPropId.misc_scroll_l));   // same key, not kindable
+        Assert.Equal(2, PropManager.GetPropLv(EPropId.enm_desert_beetle_ii));
     }
 }

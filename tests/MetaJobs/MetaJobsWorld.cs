@@ -36,11 +36,7 @@ static class MetaJobsWorld
         SdkManager.Player.isFetched = false;
         SdkManager.localMails = null;
         Tables.Refresh();
-        var props = ScriptableObject.CreateInstance<LubanPropAsset>();   // the prop table rows the meta jobs touch
-        props.propInfos.Add(new PropInfo { id = EPropId.misc_diamond, flags = EPropFlags.Misc, key = "diamond" });
-        Engine.RegisterAsset("Assets/Public/Data/PropInfo.asset", props);
-        typeof(PropManager).GetField("_propInfos", Static).SetValue(null, null);
-        PropManager.autoReimport = false;
+        ShippedPropTable.Use();
         foreach (var (name, type) in new[] { ("Loading", typeof(Loading)), ("SyncTips", typeof(SyncTips)) })
         {
             var prefab = Engine.Prefab(name);                      // the pop-ups a request and the game loop show

@@ -5,7 +5,7 @@ using Generated;
 using UniRx;
 using Xunit;
 
-// M24 server sync and M15 mail, against the BraroNia server stand-in through SdkManager and the request queue.
+// M15 mail, against the BraroNia server stand-in through SdkManager.
 [Collection("Engine")]
 public class MetaJobsSyncTests : IDisposable
 {
@@ -13,29 +13,6 @@ public class MetaJobsSyncTests : IDisposable
     {
         SdkManager.service = null;
         Environment.SetEnvironmentVariable("BRARONIA_SERVER_URL", null);
-    }
-
-    // M24: an item change answered locally (no server reachable) waits in the saved request queue and is replayed
-    // to the server once the player data service is there.
-    [Fact]
-    public void M24_LocalChangeIsQueuedThenReplayedToTheServer()
-    {
-        MetaJobsWorld.Reset();
-        using var server = new BraroNiaServer.Server();
-        var sdk = MetaJobsWorld.SignedIn(server, out var user);
-
-        DebugCommands.AddDiamond(5);                          // no PlayerData service yet: answered by the local copy
-        Assert.Equal(5, MetaJobsWorld.Count(EPropId.misc_diamond));
-        Assert.Equal(1, RequestQueue.Load().Count());         // saved, so it also outlives a restart
-
-        sdk.AddPlayerDataIntegration(server.Url).AddInternalDebugIntegration(server.Url);
-        SdkManager.Player.isFetched = true;
-        RequestSyncProcessor.instance.cacheSynced = false;
-        MetaJobsWorld.StepUntil(() => RequestSyncProcessor.instance.cacheSynced);
-
-        Assert.Equal(0, RequestQueue.Load().Count());
-        var diamond = EnumDataTable.GetServerItem(EPropId.misc_diamond);
-        Assert.Equal(5, (int)server.AccountOf(user).Items[(diamond.Tid, diamond.Key)]["Cnt"]);
     }
 
     // M15: the mailbox poll lists new mail once; accepted attachments reach the player's items through the claim

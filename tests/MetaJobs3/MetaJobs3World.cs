@@ -28,13 +28,7 @@ static class MetaJobs3World
         RequestSyncProcessor.instance = null;
         SdkManager.Player.isFetched = false;
         Tables.Refresh();
-        var props = ScriptableObject.CreateInstance<LubanPropAsset>();   // the prop table rows these jobs touch
-        foreach (var id in new[] { EPropId.misc_diamond, EPropId.misc_birdfood, EPropId.misc_chest_s, EPropId.misc_token, EPropId.misc_scroll_s })
-            props.propInfos.Add(new PropInfo { id = id, flags = EPropFlags.Misc, key = id.ToString() });
-        props.propInfos.Add(new PropInfo { id = EPropId.pi_assemblyWarrior_i, key = "assemblyWarrior_i" });   // a card
-        Engine.RegisterAsset("Assets/Public/Data/PropInfo.asset", props);
-        typeof(PropManager).GetField("_propInfos", Static).SetValue(null, null);
-        PropManager.autoReimport = false;
+        ShippedPropTable.Use();
         Engine.RegisterAsset("Assets/Prefabs/Others/Loading.prefab", Engine.Prefab("Loading").AddComponent<Loading>().gameObject);
         new GameObject("GameManager").AddComponent<GameManager>();
     }
