@@ -135,6 +135,7 @@ namespace BraroNiaServer
             {
                 var a = new Account { UserId = _nextUserId++, Name = name, Password = password };
                 _byName[name] = a;
+                Store();
                 return a.UserId;
             }
         }
@@ -181,7 +182,12 @@ namespace BraroNiaServer
         public Guid AddMail(long userId, string title, params (string id, long count)[] attachments)
         {
             var mail = new Mail { Title = title, Content = title, Attachments = attachments.ToList() };
-            lock (_lock) AccountOf(userId).Mails.Add(mail);
+            lock (_lock)
+            {
+                AccountOf(userId).Mails.Add(mail);
+                Store();
+            }
+
             return mail.Id;
         }
 
