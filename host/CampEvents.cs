@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Dialogs, tutorial events, guides, cutscenes, settings, language, audio, feedback and the debug console.
@@ -8,14 +10,236 @@ using UnityEngine;
 /// </summary>
 public static class CampEvents
 {
+    /// <summary>A UI child of parent (a RectTransform with the given components).</summary>
+    static GameObject Ui(GameObject parent, string name, params Type[] types)
+    {
+        var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(types).ToArray());
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static T Ui<T>(GameObject parent, string name) where T : Component => Ui(parent, name, typeof(T)).GetComponent<T>();
+
+    /// <summary>A text child showing a term of Localization.csv (I2's Localize relocalizes it on a language switch).</summary>
+    static Text Label(GameObject parent, string name, string term)
+    {
+        var text = Ui<Text>(parent, name);
+        if (term != null) text.gameObject.AddComponent<I2.Loc.Localize>().Term = term;
+        return text;
+    }
+
+    /// <summary>A button with a label child (the label's term, if any).</summary>
+    static Button Btn(GameObject parent, string name, string term = null)
+    {
+        var button = Ui(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
+        button.image = button.GetComponent<Image>();
+        Label(button.gameObject, "Text", term);
+        return button;
+    }
+
+    /// <summary>A settings toggle: its first child shows when off, its second when on; in a group.</summary>
+    static Toggle Choice(GameObject parent, string name, ToggleGroup group, string term = null)
+    {
+        var toggle = Ui<Toggle>(parent, name);
+        Ui(toggle.gameObject, "off", typeof(Image));
+        Label(Ui(toggle.gameObject, "on", typeof(Image)), "Text", term);
+        toggle.group = group;
+        return toggle;
+    }
+
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
-    public static void Register() { }
+    public static void Register()
+    {
+        Engine.RegisterAsset("Assets/Prefabs/UI/Component/DialogView.prefab", DialogViewPrefab());
+        PauseSettings();
+    }
+
+    /// <summary>The confirm / retry pop-up DialogController spawns on the dialog canvas.</summary>
+    static GameObject DialogViewPrefab()
+    {
+        var root = Engine.Prefab("DialogView");
+        root.AddComponent<RectTransform>();
+        var bg = Ui(root, "BgBtn", typeof(Image), typeof(Button)).GetComponent<Button>();
+        var title = Ui<Text>(root, "TitleText");
+        var close = Btn(root, "CloseBtn");
+        var info = Ui<Text>(root, "InfoText");
+        var items = Ui(root, "BottomItems").GetComponent<RectTransform>();
+        var confirm = Btn(items.gameObject, "ConfirmBtn");
+        var cancel = Btn(items.gameObject, "CancelBtn");
+        var view = root.AddComponent<DialogView>();
+        (view.bgBtn, view.topTitleTxt, view.titleCloseBtn, view.bottomInfoTxt, view.bottomItems) = (bg, title, close, info, items);
+        (view.layoutConfirmBtn, view.confirmText) = (confirm, confirm.GetComponentInChildren<Text>(true));
+        (view.layoutCancelBtn, view.cancelText) = (cancel, cancel.GetComponentInChildren<Text>(true));
+        return root;
+    }
+
+    /// <summary>
+    /// The settings pages of the pause panel (the camp opens it from its settings button, a battle from its pause
+    /// button): audio, graphics, game, language and other. They go into the registered pause panel's UIPauseSetting;
+    /// while no pause panel prefab is registered, one with a back bar and the settings is registered here.
+    /// </summary>
+    static void PauseSettings()
+    {
+        var pause = Engine.LoadAsset(UIPausePanel.path, typeof(GameObject)) as GameObject;
+        var setting = pause ? pause.GetComponentInChildren<UIPauseSetting>(true) : null;
+        if (setting && setting.audioPanel) return;
+        if (!pause)
+        {
+            pause = Engine.Prefab("UIGamePausePanel");
+            pause.AddComponent<RectTransform>();
+            var panel = pause.AddComponent<UIPausePanel>();
+            panel.statusBtn = Btn(pause, "statusBtn", "UI/GamePausePanel/Status").transform;
+            panel.settingBtn = Btn(pause, "settingBtn", "UI/GamePausePanel/Setting").transform;
+            panel.btns = Ui(pause, "btns").transform;
+            Btn(panel.btns.gameObject, "retryBtn", "UI/GamePausePanel/Retry");
+            panel.backTownBtn = Btn(panel.btns.gameObject, "giveupBtn", "UI/GamePausePanel/Giveup");
+            panel.saveBtn = Btn(panel.btns.gameObject, "saveBtn");
+            panel.bgLeft = Ui(pause, "bgLeft").transform;
+            panel.bgRight = Ui(pause, "bgRight").transform;
+            var status = Ui(pause, "status");
+            status.SetActive(false);
+            panel.status = status.AddComponent<UIPauseStatus>();
+            var top = Ui(pause, "UIPanelTop").AddComponent<UIPanelTop>();
+            top.targetPanel = pause.transform;
+            top.backBtn = Btn(top.gameObject, "SettingBackBtn");
+            top.backBtnImage = top.backBtn.image;
+            top.backBtnLbTxt = Ui<Text>(top.gameObject, "label");
+            top.gameObjectSubNameTxt = Ui<Text>(top.gameObject, "subName");
+            top.labelTerm = new I2Term("UI/GamePausePanel/Setting");
+            top.propIds = new EPropId[0];
+            top.propComponent = Ui(top.gameObject, "props").AddComponent<PropComponent>();
+            panel.uIPanelTop = top;
+            setting = panel.setting = Ui(pause, "setting").AddComponent<UIPauseSetting>();
+            Engine.RegisterAsset(UIPausePanel.path, pause);
+        }
+        SettingPages(setting);
+    }
+
+    /// <summary>The five pages of the settings and their tab buttons (each tab's second child is its label).</summary>
+    static void SettingPages(UIPauseSetting setting)
+    {
+        var root = setting.gameObject;
+        var tabs = Ui(root, "tabs");
+        Button Tab(string name, string term)
+        {
+            var tab = Ui(tabs, name, typeof(Image), typeof(Button)).GetComponent<Button>();
+            Ui(tab.gameObject, "icon", typeof(Image));
+            Label(tab.gameObject, "Text", term);
+            return tab;
+        }
+        setting.audioBtn = Tab("audioBtn", "UI/Setting/Audio");
+        setting.graphyBtn = Tab("graphyBtn", "UI/Setting/Graphy");
+        setting.gameBtn = Tab("gameBtn", "UI/Setting/Game");
+        setting.languageBtn = Tab("languageBtn", "UI/Setting/Language");
+        setting.otherBtn = Tab("otherBtn", "UI/Setting/Other");
+
+        // Audio: the mute toggles (a knob image with its label) and the volume sliders.
+        var audio = Ui(root, "audioPanel");
+        foreach (var (name, music) in new[] { ("musicToggle", true), ("sfxToggle", false) })
+        {
+            var toggle = Ui<MusicSFXToggle>(audio, name);
+            toggle.bMusic = music;
+            Ui<Text>(Ui(toggle.gameObject, "knob", typeof(Image)), "label");
+        }
+        Ui<Slider>(audio, "musicSlider");
+        Ui<Slider>(audio, "sfxSlider");
+        audio.AddComponent<UIAudioSetting>();
+        setting.audioPanel = audio.transform;
+
+        // Graphics: quality (low, high) and frame rate (30, 60).
+        var graphy = Ui(root, "graphyPanel").AddComponent<UIGraphySetting>();
+        graphy.graphyToggleGrp = Ui<ToggleGroup>(graphy.gameObject, "graphyGroup");
+        graphy.graphyToggle1 = Choice(graphy.graphyToggleGrp.gameObject, "graphyToggle1", graphy.graphyToggleGrp, "UI/Setting/GraphyLow");
+        graphy.graphyToggle2 = Choice(graphy.graphyToggleGrp.gameObject, "graphyToggle2", graphy.graphyToggleGrp, "UI/Setting/GraphyHigh");
+        graphy.fpsToggleGrp = Ui<ToggleGroup>(graphy.gameObject, "fpsGroup");
+        graphy.fpsToggle1 = Choice(graphy.fpsToggleGrp.gameObject, "fpsToggle1", graphy.fpsToggleGrp);
+        graphy.fpsToggle2 = Choice(graphy.fpsToggleGrp.gameObject, "fpsToggle2", graphy.fpsToggleGrp);
+        setting.graphyPanel = graphy.transform;
+
+        // Game: placing mode and scale, camera mode, drag offset.
+        var game = Ui(root, "gamePanel").AddComponent<UIGameSetting>();
+        game.placeMode = Ui(game.gameObject, "placeMode").transform;
+        game.placeScale = Ui(game.gameObject, "placeScale").transform;
+        game.cameraModePanel = Ui(game.gameObject, "cameraMode").transform;
+        game.placeModeToggleGrp = game.placeMode.gameObject.AddComponent<ToggleGroup>();
+        game.placeScaleToggleGrp = game.placeScale.gameObject.AddComponent<ToggleGroup>();
+        game.cameraModeToggleGrp = game.cameraModePanel.gameObject.AddComponent<ToggleGroup>();
+        game.modeToggle1 = Choice(game.placeMode.gameObject, "modeToggle1", game.placeModeToggleGrp);
+        game.modeToggle2 = Choice(game.placeMode.gameObject, "modeToggle2", game.placeModeToggleGrp);
+        game.modeToggle3 = Choice(game.placeMode.gameObject, "modeToggle3", game.placeModeToggleGrp);
+        game.scaleToggle1 = Choice(game.placeScale.gameObject, "scaleToggle1", game.placeScaleToggleGrp);
+        game.scaleToggle2 = Choice(game.placeScale.gameObject, "scaleToggle2", game.placeScaleToggleGrp);
+        game.scaleToggle3 = Choice(game.placeScale.gameObject, "scaleToggle3", game.placeScaleToggleGrp);
+        game.cameraModeToggle1 = Choice(game.cameraModePanel.gameObject, "cameraModeToggle1", game.cameraModeToggleGrp);
+        game.cameraModeToggle2 = Choice(game.cameraModePanel.gameObject, "cameraModeToggle2", game.cameraModeToggleGrp);
+        var drag = Ui<ToggleGroup>(game.gameObject, "dragOffset");
+        game.dragOffsetToggle1 = Choice(drag.gameObject, "dragOffsetToggle1", drag);
+        game.dragOffsetToggle2 = Choice(drag.gameObject, "dragOffsetToggle2", drag);
+        setting.gamePanel = game.transform;
+
+        // Language: one toggle a language the page offers, each labelled in its own language.
+        var language = Ui(root, "languagePanel").AddComponent<UILanguageSetting>();
+        language.languageGroup = language.gameObject.AddComponent<ToggleGroup>();
+        var names = new[] { "简体中文", "English", "Русский", "Português", "Español", "日本語", "繁體中文", "한국어" };
+        var toggles = Enumerable.Range(1, 8).Select(i => Choice(language.gameObject, "languageToggle" + i, language.languageGroup)).ToArray();
+        for (var i = 0; i < 8; i++) toggles[i].GetComponentInChildren<Text>(true).text = names[i];
+        (language.languageToggle1, language.languageToggle2, language.languageToggle3, language.languageToggle4) = (toggles[0], toggles[1], toggles[2], toggles[3]);
+        (language.languageToggle5, language.languageToggle6, language.languageToggle7, language.languageToggle8) = (toggles[4], toggles[5], toggles[6], toggles[7]);
+        setting.languagePanel = language.transform;
+
+        // Other: gift code, agreements, personalised ads, service, return to title, log out, deletion, guest bind.
+        var other = Ui(root, "otherPanel").AddComponent<UIOtherSetting>();
+        var gift = Ui(other.gameObject, "giftCode");
+        other.inputField = Ui<InputField>(gift, "giftCodeInput");
+        other.keyBtn = Btn(gift, "giftCodeBtn", "UI/OtherPanel/Exchange");
+        other.protPanel = Ui(other.gameObject, "protPanel").transform;
+        other.userProtBtn = Btn(other.protPanel.gameObject, "userProtBtn");
+        other.privateProtBtn = Btn(other.protPanel.gameObject, "privateProtBtn");
+        other.otherPanel = Ui(other.gameObject, "accountPanel").transform;
+        other.adPersonalizedBtn = Btn(other.otherPanel.gameObject, "adPersonalizedBtn");
+        other.serviceBtn = Btn(other.otherPanel.gameObject, "serviceBtn");
+        other.logOutBtn = Btn(other.otherPanel.gameObject, "logOutBtn", "UI/OtherPanel/LogOut");
+        other.cancellationBtn = Btn(Ui(other.otherPanel.gameObject, "cancellation"), "cancellationBtn", "UI/OtherPanel/Cancellation");
+        other.guestBindBtn = Btn(other.otherPanel.gameObject, "guestBindBtn", "UI/OtherPanel/GuestBind");
+        other.returnPanel = Ui(other.gameObject, "returnPanel").transform;
+        other.returnTitleBtn = Btn(other.returnPanel.gameObject, "returnTitleBtn", "UI/OtherPanel/ReturnTitle");
+        var filings = Ui(other.gameObject, "filings");
+        other.filingsPanel = Ui(filings, "filingsPanel").transform;
+        other.joinTitle = Ui<Text>(filings, "joinTitle");
+        setting.otherPanel = other.transform;
+
+        foreach (var page in new[] { audio, graphy.gameObject, game.gameObject, language.gameObject, other.gameObject }) page.SetActive(false);
+    }
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
-    public static void Managers(Func<string, GameObject> template) { }
+    public static void Managers(Func<string, GameObject> template)
+    {
+        // The story dialog panel on InteractEventManager's canvas (WindowCanvasRegister hands it to UIManager):
+        // the line's text in a box that shakes on a new line, the speaker's portraits and skeletons left and right.
+        var canvas = template("InteractEventManager").transform.Find("EventCanvas").gameObject;
+        var dialog = Ui(canvas, "UIDialogPanel");
+        var box = Ui(dialog, "box", typeof(Image));
+        Scenes.Add(dialog, "UIDialogPanel", ("textContent", Ui<Text>(box, "content")),
+            ("image", Ui<Image>(dialog, "image")), ("rightImage", Ui<Image>(dialog, "rightImage")),
+            ("skeletonComp", Ui<Spine.Unity.SkeletonGraphic>(dialog, "skeleton")),
+            ("rightSkeletonComp", Ui<Spine.Unity.SkeletonGraphic>(dialog, "rightSkeleton")));
+
+        // AudioManager: its music and effect sources (its first and second child) and a blank clip for each sound.
+        var audio = template("AudioManager");
+        Ui(audio, "music", typeof(AudioSource)).GetComponent<AudioSource>().loop = true;
+        Ui(audio, "sfx", typeof(AudioSource));
+        var clips = audio.GetComponent<AudioManager>().defaultAudioClipDict;
+        foreach (AudioManager.AudioType type in Enum.GetValues(typeof(AudioManager.AudioType)))
+            if (type != AudioManager.AudioType.none)
+                clips[type] = (AudioClip)Engine.Placeholder(typeof(AudioClip), type.ToString());
+    }
 
     /// <summary>What the camp scene holds besides the common set (window is its UIWindowCanvas).</summary>
-    public static void Camp(GameObject window) { }
+    public static void Camp(GameObject window)
+    {
+        // The settings button on the camp's HUD: it opens the pause panel on its settings pages.
+        Btn(window, "UISettingBtn").gameObject.AddComponent<UIPauseBtn>();
+    }
 
     /// <summary>What the battle scene holds besides the common set (window is its UIWindowCanvas).</summary>
     public static void Battle(GameObject window) { }
