@@ -35,12 +35,17 @@ public static class Program
         Console.WriteLine($"server stand-in at {server.Url}");
         Start(server);
 
+        // Each line typed on standard input goes to the debug console (Proxima's) between frames.
+        var typed = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        new System.Threading.Thread(() => { for (string line; (line = Console.In.ReadLine()) != null;) typed.Enqueue(line); }) { IsBackground = true }.Start();
+
         var reached = "";
         var signedIn = false;
         var clock = Stopwatch.StartNew();
         for (var frame = 0; frame < frames; frame++)
         {
             Frame(frame, clock);
+            while (typed.TryDequeue(out var command)) Console.WriteLine($"> {command}: {Proxima.ProximaConsole.Run(command)}");
             var user = SdkManager.userState?.User;
             if (!signedIn && user != null)
             {
