@@ -52,6 +52,31 @@ public static class CampEvents
     {
         Engine.RegisterAsset("Assets/Prefabs/UI/Component/DialogView.prefab", DialogViewPrefab());
         PauseSettings();
+
+        // The rate-the-game prompt (UIManager.EvaluatePanel): go to the store, or close.
+        var evaluate = Engine.Prefab("UIEvaluatePanel");
+        evaluate.SetActive(false); // Startup shows it where a store can take the review
+        evaluate.AddComponent<RectTransform>();
+        Scenes.Add(evaluate, "UIEvaluatePanel", ("jumpBtn", Btn(evaluate, "EvaluateJumpBtn")), ("closeBtn", Btn(evaluate, "EvaluateCloseBtn")));
+        Engine.RegisterAsset(UIEvaluatePanel.path, evaluate);
+    }
+
+    /// <summary>The camp's guide cutscene (CutsceneManager.CutsceneDict): its timeline holds a step that waits for a click.</summary>
+    public const string GuideCutscene = "camp_guide";
+
+    static DirectorController GuideDirector()
+    {
+        var prefab = Engine.Prefab(GuideCutscene);
+        var timeline = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
+        var track = timeline.CreateTrack<UnityEngine.Timeline.PlayableTrack>(null, "DirectorController");
+        track.CreateClip<SkipByClick>().duration = 2; // the guide step: the timeline holds until the player clicks
+        var director = prefab.AddComponent<UnityEngine.Playables.PlayableDirector>();
+        director.playOnAwake = false;
+        director.playableAsset = timeline;
+        var controller = prefab.AddComponent<DirectorController>();
+        controller.id = new CutsceneId { id = GuideCutscene };
+        controller.actors = new List<Transform>();
+        return controller;
     }
 
     /// <summary>The confirm / retry pop-up DialogController spawns on the dialog canvas.</summary>
@@ -223,6 +248,33 @@ public static class CampEvents
             ("image", Ui<Image>(dialog, "image")), ("rightImage", Ui<Image>(dialog, "rightImage")),
             ("skeletonComp", Ui<Spine.Unity.SkeletonGraphic>(dialog, "skeleton")),
             ("rightSkeletonComp", Ui<Spine.Unity.SkeletonGraphic>(dialog, "rightSkeleton")));
+
+        // The tutorial steps' overlay on the same canvas: black background and mask, info board, hand, click block.
+        var events = template("InteractEventManager").GetComponent<InteractEventManager>();
+        events.blackBackground = Ui(canvas, "blackBackground", typeof(Image)).transform;
+        events.blackBgMask = Ui(canvas, "blackBgMask", typeof(Image)).transform;
+        events.blackBgMaskVfx = Ui(events.blackBgMask.gameObject, "vfx").GetComponent<RectTransform>();
+        events.uiBlock = Ui(canvas, "uiBlock").transform;
+        events.infoBoard = Ui(canvas, "infoBoard", typeof(InfoBoardController)).transform;
+        Ui<Text>(events.infoBoard.gameObject, "Text");
+        events.importantInfoBoard = Ui(canvas, "importantInfoBoard").transform;
+        events.handIndicator = Ui<HandIndicator>(canvas, "handIndicator");
+        foreach (var part in new[] { events.blackBackground, events.blackBgMask, events.uiBlock, events.infoBoard, events.importantInfoBoard, events.handIndicator.transform })
+            part.gameObject.SetActive(false);
+        // Its events: the coin tip, once, when a card is tapped without the coins for it (tutorials on).
+        events.interactEvents.Add(new CoinTuto
+        {
+            id = "coinTuto",
+            BeginDetectingRequirements = new RequirementNode<InteractEventInfo>[] { new RequireMaxEventFireTimes { maxFireTimes = 0 } },
+            triggerEventRequirements = new RequirementNode<InteractEventInfo>[0],
+        });
+
+        // CutsceneManager: the letterbox bars its cinematic view slides in, and its cutscenes by id.
+        var cutscenes = template("CutsceneManager").GetComponent<CutsceneManager>();
+        var bars = Ui(template("CutsceneManager"), "CinematicCanvas", typeof(Canvas));
+        cutscenes.UpperBound = Ui(bars, "UpperBound", typeof(Image)).GetComponent<RectTransform>();
+        cutscenes.BottomBound = Ui(bars, "BottomBound", typeof(Image)).GetComponent<RectTransform>();
+        cutscenes.CutsceneDict[GuideCutscene] = GuideDirector();
 
         // AudioManager: its music and effect sources (its first and second child) and a blank clip for each sound.
         var audio = template("AudioManager");
