@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The battle HUD and the battle's panels, as the battle scene and the panel prefabs hold them.
@@ -8,14 +10,241 @@ using UnityEngine;
 /// </summary>
 public static class BattleHud
 {
+    /// <summary>A child UI object of parent with the given components (a RectTransform first).</summary>
+    static GameObject Ui(GameObject parent, string name, params Type[] types)
+    {
+        var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(types).ToArray());
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static T Ui<T>(GameObject parent, string name) where T : Component => Ui(parent, name, typeof(T)).GetComponent<T>();
+
+    /// <summary>A button with a label (its first child, a Text), as the panels' tabs and buttons are.</summary>
+    static Button Btn(GameObject parent, string name)
+    {
+        var btn = Ui(parent, name, typeof(Image), typeof(Button));
+        Ui(btn, "Text", typeof(Text));
+        var button = btn.GetComponent<Button>();
+        button.image = btn.GetComponent<Image>();
+        return button;
+    }
+
+    static Sprite Blank(string name) => (Sprite)Engine.Placeholder(typeof(Sprite), name);
+
+    /// <summary>A panel prefab registered at the path the code loads it by.</summary>
+    static GameObject Panel(string name, string path, Action<GameObject> build)
+    {
+        var prefab = Engine.Prefab(name);
+        prefab.AddComponent<RectTransform>();
+        build(prefab);
+        Engine.RegisterAsset(path, prefab);
+        return prefab;
+    }
+
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
-    public static void Register() { }
+    public static void Register()
+    {
+        Panel("UIGamePausePanel", UIPausePanel.path, PausePanel);
+    }
+
+    /// <summary>
+    /// The pause panel: status and setting tabs, the status page (team, skills, cards and treasures, mission, waves),
+    /// the setting page's tabs and pages, and the retry, give-up and save buttons.
+    /// </summary>
+    static void PausePanel(GameObject p)
+    {
+        var statusBtn = Btn(p, "statusBtn");
+        var settingBtn = Btn(p, "settingBtn");
+        var btns = Ui(p, "btns");
+        Btn(btns, "retryBtn");
+        var giveup = Btn(btns, "giveupBtn");
+        var save = Btn(btns, "saveBtn");
+
+        var statusGo = Ui(p, "status");
+        var teamTsf = Ui(statusGo, "team");
+        var teams = Ui(teamTsf, "teams");
+        Ui(Ui(teams, "Team"), "Image", typeof(Image), typeof(Button));
+        var skillPanel = Ui(teamTsf, "skills");
+        PrepBtn(skillPanel, "SkillPrepBtn");
+        var cardPanel = Ui(Ui(statusGo, "cards"), "Content");
+        PrepBtn(cardPanel, "BuildPrepBtn");
+        var treasurePanel = Ui(Ui(statusGo, "treasures"), "Content");
+        Ui<Text>(PrepBtn(treasurePanel, "BuffPrepBtn").gameObject, "count");
+        var round = Ui(Ui(statusGo, "round"), "roundNum", typeof(Text));
+        var lv = Ui(statusGo, "lv");
+        Ui(lv, "Text", typeof(Text));
+        var lvGroup = Ui(lv, "progress");
+        for (var i = 0; i < 4; i++) Ui(lvGroup, "dot", typeof(Image));
+        var mission = Ui(statusGo, "mission");
+        var missionInfo = (MissionInfoCmp)Scenes.Add(mission, "MissionInfoCmp", ("missionTxt", Ui<Text>(mission, "missionTxt")),
+            ("content", Ui(mission, "content").GetComponent<RectTransform>()));
+        Scenes.Add(statusGo, "UIPauseStatus", ("cardBtn", Btn(statusGo, "cardBtn")), ("treasureBtn", Btn(statusGo, "treasureBtn")),
+            ("cardPanel", cardPanel.transform), ("treasurePanel", treasurePanel.transform),
+            ("selectedTeamsList", teams.transform), ("skillPanel", skillPanel.transform),
+            ("teamTsf", teamTsf.GetComponent<RectTransform>()), ("teamBg", Ui<Image>(statusGo, "teamBg")),
+            ("detailInfo", DetailInfo(statusGo)), ("roundNum", round.GetComponent<Text>()),
+            ("lv", lv.transform), ("horizontalGroup", lvGroup.transform), ("missionInfoCmp", missionInfo));
+
+        var settingGo = Ui(p, "setting");
+        var tabs = Ui(settingGo, "tabs");
+        var fields = new List<(string, object)>();
+        foreach (var tab in new[] { "audio", "graphy", "game", "language", "other" })
+        {
+            var tabBtn = Btn(tabs, tab + "Btn");
+            Ui(tabBtn.gameObject, "label", typeof(Text)); // the tab's label (second child)
+            fields.Add((tab + "Btn", tabBtn));
+            fields.Add((tab + "Panel", Ui(settingGo, tab + "Panel").transform));
+        }
+        Scenes.Add(settingGo, "UIPauseSetting", fields.ToArray());
+
+        Scenes.Add(p, "UIPausePanel", ("statusBtn", statusBtn.transform), ("settingBtn", settingBtn.transform),
+            ("backTownBtn", giveup), ("saveBtn", save), ("status", statusGo.GetComponent<UIPauseStatus>()),
+            ("setting", settingGo.GetComponent<UIPauseSetting>()), ("btns", btns.transform),
+            ("bgLeft", Ui(p, "bgLeft").transform), ("bgRight", Ui(p, "bgRight").transform), ("bIndie", true));
+    }
+
+    /// <summary>
+    /// A prep button (a card, skill or treasure icon of a list; the list's first child is the template it spawns):
+    /// its frame per rarity, icon, skeleton, level mark, cost, remaining count and buff marks.
+    /// </summary>
+    static PropBtn PrepBtn(GameObject list, string type)
+    {
+        var go = Ui(list, type, typeof(Image));
+        var btnImg = Ui(go, "btnImg", typeof(Image));
+        var skele = Ui(go, "skeleImg", typeof(Spine.Unity.SkeletonGraphic));
+        var lvImg = Ui(go, "lvImg");
+        Ui(lvImg, "lv", typeof(Image));
+        var cost = Ui(go, "cost");
+        var btn = (PropBtn)Scenes.Add(go, type, ("btnImg", btnImg.GetComponent<RectTransform>()),
+            ("skeleImgSkeletonGraphic", skele.GetComponent<Spine.Unity.SkeletonGraphic>()),
+            ("lvImg", lvImg.GetComponent<RectTransform>()), ("cost", cost.GetComponent<RectTransform>()),
+            ("costTextText", Ui<Text>(cost, "Text")), ("buff", Ui(go, "buff").GetComponent<RectTransform>()),
+            ("remainText", Ui<Text>(go, "remain")));
+        btn.image = go.GetComponent<Image>();
+        btn.btnImage = btnImg.GetComponent<Image>();
+        foreach (var rarity in Enum.GetNames(typeof(ERarity))) btn.optImgList.Add(Blank("card_" + rarity));
+        while (btn.optImgList.Count < 4) btn.optImgList.Add(Blank("card_locked"));
+        return btn;
+    }
+
+    /// <summary>
+    /// The detail view of a card (the pause panel's status page): the card itself (name, info, tag, count, space, cost,
+    /// enchants, properties), the card type bar, data and dps pages, and the capacity, intensify and unlock tabs.
+    /// </summary>
+    static DetailInfo DetailInfo(GameObject parent)
+    {
+        var go = Ui(parent, "detailInfo");
+        var card = Ui(go, "cardDetail");
+        Ui(card, "lv");
+        foreach (var part in new[] { "name", "info", "tag", "numTxt" }) Ui(card, part, typeof(Text));
+        Ui(Ui(card, "space"), "Image", typeof(Image));
+        Ui(Ui(card, "cost"), "Text", typeof(Text));
+        Ui(Ui(card, "enchants", typeof(Text)), "Image", typeof(Image));
+        Ui(card, "properties");
+        Ui<Image>(card, "spaceImg").sprite = Blank("space");
+        PrepBtn(card, "BuildPrepBtn");
+        Scenes.Add(card, "CardDetail");
+        var other = Ui(go, "otherDetail");
+        Scenes.Add(other, "OtherDetail");
+        var cardType = Ui(go, "cardType", typeof(Image));
+        Ui(cardType, "CardType", typeof(Text));
+        Ui(go, "numTxt", typeof(Text));
+        Ui(go, "costNumTxt", typeof(Text));
+        var properties = Ui(go, "properties");
+        foreach (var prop in new[] { "hp", "atkSpd", "dmg", "def", "range", "heal" })
+            Ui(Ui(Ui(properties, prop + "Row"), prop), "val", typeof(Text));
+        RectTransform Rect(string name) => Ui(go, name).GetComponent<RectTransform>();
+        return (DetailInfo)Scenes.Add(go, "DetailInfo", ("capacityBtn", Btn(go, "capacityBtn")), ("intensifyBtn", Btn(go, "intensifyBtn")),
+            ("unlockBtn", Btn(go, "unlockBtn")), ("layoutLeftBtn", Btn(go, "layoutLeftBtn")), ("layoutRightBtn", Btn(go, "layoutRightBtn")),
+            ("cardDetail", card.transform), ("otherDetail", other.transform), ("detailPanel", Ui(go, "detailPanel").transform),
+            ("birdSign", Rect("birdSign")), ("towerSign", Rect("towerSign")), ("otherSign", Rect("otherSign")),
+            ("properties", properties.GetComponent<RectTransform>()), ("enchantPanel", Rect("enchantPanel")),
+            ("levelShow", Ui<Image>(go, "levelShow")), ("dataPanel", Ui(go, "dataPanel").transform), ("dpsPanel", Ui(go, "dpsPanel").transform),
+            ("damageTxt", Ui<Text>(go, "damageTxt")), ("dpsTxt", Ui<Text>(go, "dpsTxt")), ("killTxt", Ui<Text>(go, "killTxt")),
+            ("numTxt", Ui<Text>(go, "useNumTxt")), ("cardTypeParent", cardType.transform),
+            ("trainCampDetail", Ui(go, "trainCampDetail").transform), ("unlockPanel", Ui(go, "unlockPanel").transform),
+            ("capacityPanel", Ui(go, "capacityPanel").transform), ("unlockContent", Ui<Text>(go, "unlockContent")),
+            ("unlockAccess", Ui<Text>(go, "unlockAccess")));
+    }
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
     public static void Managers(Func<string, GameObject> template) { }
 
     /// <summary>What the camp scene holds besides the common set (window is its UIWindowCanvas).</summary>
     public static void Camp(GameObject window) { }
+
+    /// <summary>
+    /// The battle HUD on the window canvas: top bar, skill bar (one slot), the hand (three card buttons, the refresh
+    /// button with its discard|pile count and free refreshes, the remove button, the coins), pause and speed buttons;
+    /// the long-press detail controller and the red screen-edge flash.
+    /// </summary>
+    public static void Hud(GameObject window)
+    {
+        var topGo = Ui(window, "UITopPanel");
+        var top = Scenes.Add(topGo, "UITopPanel", ("bActive", true), ("coinTxt", Ui<Text>(topGo, "coinTxt")),
+            ("curseNumTxt", Ui<Text>(topGo, "curseNumTxt")), ("treasureNumTxt", Ui<Text>(topGo, "treasureNumTxt")));
+        var pause = Ui(topGo, "UIPauseBtn", typeof(Image), typeof(Button));
+        Scenes.Add(pause, "UIPauseBtn");
+        var speed = Ui(topGo, "SpeedUpBtn", typeof(Image));
+        Ui(speed, "Image", typeof(Image), typeof(UnityEngine.UI.Extensions.UIFlippable));
+        ((Selectable)Scenes.Add(speed, "SpeedUpBtn")).image = speed.GetComponent<Image>();
+
+        var skills = Ui(window, "UISkillPanel");
+        var skillBtn = Ui(Ui(skills, "Slot"), "SkillBtn", typeof(Image));
+        Ui(Ui(skillBtn, "cost"), "Text", typeof(Text));
+        Ui(skillBtn, "num", typeof(Text));
+        Ui(skillBtn, "placeNum", typeof(Text));
+        Ui(skillBtn, "btnImg", typeof(Image));
+        ((Selectable)Scenes.Add(skillBtn, "SkillBtn")).image = skillBtn.GetComponent<Image>();
+
+        var build = Ui(window, "UIBuildPanel", typeof(ScrollRect));
+        var content = Ui(build, "Content", typeof(HorizontalLayoutGroup));
+        build.GetComponent<ScrollRect>().content = content.GetComponent<RectTransform>();
+        for (var slot = 0; slot < 3; slot++) // a hand's worth of card buttons (three cards are dealt)
+        {
+            var card = Ui(content, "BuildBtn", typeof(Image));
+            Ui(Ui(card, "cost"), "Text", typeof(Text));
+            Ui(card, "remain", typeof(Text));
+            Ui(card, "skeleImg", typeof(Spine.Unity.SkeletonGraphic));
+            Ui(card, "btnImg", typeof(Image));
+            Ui<Image>(card, "space").sprite = Blank("space"); // the card's footprint (blank art)
+            foreach (var part in new[] { "buff", "improve", "rotateBtn" }) Ui(card, part);
+            var buildBtn = (BuildBtn)Scenes.Add(card, "BuildBtn");
+            buildBtn.image = card.GetComponent<Image>();
+            foreach (var rarity in Enum.GetNames(typeof(ERarity))) // the card frame per rarity (blank art)
+                buildBtn.optImgList.Add(Blank("card_" + rarity));
+        }
+
+        // The refresh button: its discard|pile count, its cooldown bar in a mask, its free refreshes left.
+        var refresh = Ui(build, "RefreshBdBtn", typeof(Image));
+        Ui(refresh, "remain", typeof(Text));
+        Ui(Ui(refresh, "mask", typeof(Image)), "bar", typeof(Image));
+        Ui(refresh, "freeRefreshText", typeof(Text));
+        var refreshBtn = (RefreshBdBtn)Scenes.Add(refresh, "RefreshBdBtn");
+        refreshBtn.image = refresh.GetComponent<Image>();
+        refreshBtn.optImgList.AddRange(new[] { Blank("refresh_ready"), Blank("refresh_cd") });
+        var remove = Ui(build, "BuildRemoveBtn", typeof(Image));
+        ((Selectable)Scenes.Add(remove, "BuildRemoveBtn")).image = remove.GetComponent<Image>();
+        var coin = Ui(build, "coinText");
+        var buildPanel = Scenes.Add(build, "UIBuildPanel", ("bActive", true), ("refreshBdBtn", refreshBtn),
+            ("coinText", Scenes.Add(coin, "CoinText", ("text", Ui<Text>(coin, "Text")))));
+
+        Scenes.Add(window, "WindowCanvasRegister", ("UITopPanel", top), ("UISkillPanel", Scenes.Add(skills, "UISkillPanel")),
+            ("UIBuildPanel", buildPanel), ("BuildRemoveBtn", remove.GetComponent<BuildRemoveBtn>()),
+            ("UIPauseBtn", pause.GetComponent<Button>()));
+
+        // The spaces a card can take, each with its footprint sprite (blank art).
+        var spaces = GameObject.Find("BuildManager").GetComponent<BuildManager>().SpaceSpriteDict;
+        foreach (ESpace space in Enum.GetValues(typeof(ESpace))) spaces[space] = Blank("space_" + space);
+
+        // The long-press detail controller drawing on the window canvas, and the red screen-edge flash it holds.
+        Scenes.Add(new GameObject("DetailController"), "DetailController", ("uiCanvas", window.GetComponent<Canvas>()));
+        var flash = Engine.Prefab("SceneHit");
+        flash.AddComponent<RectTransform>();
+        flash.AddComponent<Image>();
+        Engine.RegisterAsset("Assets/Prefabs/Res/Lands/effects/SceneHit.prefab", flash);
+    }
 
     /// <summary>What the battle scene holds besides the common set (window is its UIWindowCanvas).</summary>
     public static void Battle(GameObject window) { }

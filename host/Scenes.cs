@@ -529,40 +529,7 @@ public static class Scenes
 
         GameObject.Find("AstarPath").GetComponent<AstarPath>().data.AddGraph(typeof(Pathfinding.GridGraph));
 
-        // The battle HUD on the window canvas: top bar, skill bar (one slot) and the hand (three card buttons).
-        var top = Add(Ui(window, "UITopPanel"), "UITopPanel");
-        var skills = Ui(window, "UISkillPanel");
-        var skillBtn = Ui(Ui(skills, "Slot"), "SkillBtn", typeof(Image));
-        Ui(Ui(skillBtn, "cost"), "Text", typeof(Text));
-        Ui(skillBtn, "num", typeof(Text));
-        Ui(skillBtn, "placeNum", typeof(Text));
-        Ui(skillBtn, "btnImg", typeof(Image));
-        ((Selectable)Add(skillBtn, "SkillBtn")).image = skillBtn.GetComponent<Image>();
-        var build = Ui(window, "UIBuildPanel");
-        var content = Ui(build, "Content", typeof(HorizontalLayoutGroup));
-        for (var slot = 0; slot < 3; slot++) // a hand's worth of card buttons (three cards are dealt)
-        {
-            var card = Ui(content, "BuildBtn", typeof(Image));
-            Ui(Ui(card, "cost"), "Text", typeof(Text));
-            Ui(card, "remain", typeof(Text));
-            Ui(card, "skeleImg", typeof(Spine.Unity.SkeletonGraphic));
-            Ui(card, "btnImg", typeof(Image));
-            Ui(card, "space", typeof(Image));
-            foreach (var part in new[] { "buff", "improve", "rotateBtn" }) Ui(card, part);
-            var buildBtn = (BuildBtn)Add(card, "BuildBtn");
-            buildBtn.image = card.GetComponent<Image>();
-            foreach (var rarity in Enum.GetNames(typeof(ERarity))) // the card frame per rarity (blank art)
-                buildBtn.optImgList.Add((Sprite)Engine.Placeholder(typeof(Sprite), "card_" + rarity));
-        }
-        Add(window, "WindowCanvasRegister", ("UITopPanel", top), ("UISkillPanel", Add(skills, "UISkillPanel")),
-            ("UIBuildPanel", Add(build, "UIBuildPanel")));
-
-        // The long-press detail controller drawing on the window canvas, and the red screen-edge flash it holds.
-        Add(new GameObject("DetailController"), "DetailController", ("uiCanvas", window.GetComponent<Canvas>()));
-        var flash = Engine.Prefab("SceneHit");
-        flash.AddComponent<RectTransform>();
-        flash.AddComponent<Image>();
-        Engine.RegisterAsset("Assets/Prefabs/Res/Lands/effects/SceneHit.prefab", flash);
+        BattleHud.Hud(window);
 
         // The wave buttons' world canvas: the next-wave panels for the home base and for the spawners.
         var waves = new GameObject("WaveBtnCanvas", typeof(RectTransform), typeof(Canvas));
