@@ -68,7 +68,7 @@ public static class BattleHud
         var skillPanel = Ui(teamTsf, "skills");
         PrepBtn(skillPanel, "SkillPrepBtn");
         var cardPanel = Ui(Ui(statusGo, "cards"), "Content");
-        PrepBtn(cardPanel, "BuildPrepBtn");
+        Scenes.Add(PrepBtn(cardPanel, "BuildPrepBtn").gameObject, "Outline"); // the selected card's outline
         var treasurePanel = Ui(Ui(statusGo, "treasures"), "Content");
         Ui<Text>(PrepBtn(treasurePanel, "BuffPrepBtn").gameObject, "count");
         var round = Ui(Ui(statusGo, "round"), "roundNum", typeof(Text));
@@ -98,10 +98,20 @@ public static class BattleHud
         }
         Scenes.Add(settingGo, "UIPauseSetting", fields.ToArray());
 
+        // The panel's top bar: its back button resumes the battle (UIPanelTop closes its target panel).
+        var bar = Ui(p, "UIPanelTop");
+        var back = Btn(bar, "backBtn");
+        var props = Ui(bar, "props");
+        Scenes.Add(bar, "UIPanelTop", ("targetPanel", p.transform), ("labelTerm", new I2Term("UI/GamePausePanel/Title")),
+            ("backBtn", back), ("backBtnImage", back.image), ("backBtnLbTxt", back.transform.GetChild(0).GetComponent<Text>()),
+            ("gameObjectSubNameTxt", Ui<Text>(bar, "subName")),
+            ("propComponent", Scenes.Add(props, "PropComponent", ("root", props.transform))));
+
         Scenes.Add(p, "UIPausePanel", ("statusBtn", statusBtn.transform), ("settingBtn", settingBtn.transform),
             ("backTownBtn", giveup), ("saveBtn", save), ("status", statusGo.GetComponent<UIPauseStatus>()),
             ("setting", settingGo.GetComponent<UIPauseSetting>()), ("btns", btns.transform),
-            ("bgLeft", Ui(p, "bgLeft").transform), ("bgRight", Ui(p, "bgRight").transform), ("bIndie", true));
+            ("bgLeft", Ui(p, "bgLeft").transform), ("bgRight", Ui(p, "bgRight").transform), ("bIndie", true),
+            ("uIPanelTop", bar.GetComponent<UIPanelTop>()));
     }
 
     /// <summary>
@@ -116,11 +126,12 @@ public static class BattleHud
         var lvImg = Ui(go, "lvImg");
         Ui(lvImg, "lv", typeof(Image));
         var cost = Ui(go, "cost");
-        var btn = (PropBtn)Scenes.Add(go, type, ("btnImg", btnImg.GetComponent<RectTransform>()),
+        var fields = type != "BuildPrepBtn" ? Array.Empty<(string, object)>() : new (string, object)[] { ("btnImg", btnImg.GetComponent<RectTransform>()),
             ("skeleImgSkeletonGraphic", skele.GetComponent<Spine.Unity.SkeletonGraphic>()),
             ("lvImg", lvImg.GetComponent<RectTransform>()), ("cost", cost.GetComponent<RectTransform>()),
             ("costTextText", Ui<Text>(cost, "Text")), ("buff", Ui(go, "buff").GetComponent<RectTransform>()),
-            ("remainText", Ui<Text>(go, "remain")));
+            ("remainText", Ui<Text>(go, "remain")) };
+        var btn = (PropBtn)Scenes.Add(go, type, fields);
         btn.image = go.GetComponent<Image>();
         btn.btnImage = btnImg.GetComponent<Image>();
         foreach (var rarity in Enum.GetNames(typeof(ERarity))) btn.optImgList.Add(Blank("card_" + rarity));
