@@ -33,8 +33,9 @@ public class BootTests
         Assert.Contains(BuildManager.Instance.InHandCards, c => c.id == EPropId.bd_arrowTower_i);
         Assert.Contains(SkillManager.Instance.SkillList, s => s.id == ESkillId.ps_plsThunder);
 
-        // and back to the camp, as the next-level panel's "back to town" takes the player.
+        // and back to the camp by the pause panel's give-up.
         _game.ToCamp();
+        _game.NoNewErrors();
         Assert.Equal("camp_default", SceneManager.GetActiveScene().name);
     }
 }

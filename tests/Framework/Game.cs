@@ -51,11 +51,12 @@ public class Game : IDisposable
         return done();
     }
 
-    /// <summary>Back in the camp: from a battle the way its next-level panel's "back to town" takes the player.</summary>
+    /// <summary>Back in the camp: from a battle by the pause button and the pause panel's "give up".</summary>
     public void ToCamp()
     {
         if (Scenes.CampReady()) return;
-        HomeBaseController.Instance.BackTown(true);
+        if (!GameObject.Find("giveupBtn")) Assert.True(Press("UIPauseBtn"), "the pause button shows");
+        Assert.True(Press("giveupBtn"), "the pause panel's give-up shows");
         Assert.True(Until(Scenes.CampReady, 1500), "back in the camp");
     }
 

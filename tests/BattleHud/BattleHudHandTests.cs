@@ -1,0 +1,46 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+// B3 the hand: in the host's battle the build panel shows a card button per dealt card, the coins, the refresh
+// button with its free redraw; a tap on it redraws the hand and spends the free redraw.
+[Collection("Game")]
+public class BattleHudHandTests
+{
+    readonly Game _game;
+    public BattleHudHandTests(Game game) => _game = game;
+
+    public static void Tap(GameObject go)
+    {
+        var data = new PointerEventData(EventSystem.current);
+        ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
+    }
+
+    [Fact]
+    public void B3_TheHandShowsTheDealtCardsAndATapOnRefreshSpendsTheFreeRedraw()
+    {
+        _game.ToBattle();
+        _game.Step(30);
+        _game.NoNewErrors();
+        var shown = UIManager.Instance.UIBuildPanel.GetComponentsInChildren<BuildBtn>().Where(b => b.gameObject.activeInHierarchy);
+        Assert.Equal(BuildManager.Instance.InHandCards.Select(c => c.id), shown.Select(b => b.id));
+        Assert.Equal(PlayerController.Instance.Coin.Value.ToString(), UIManager.Instance.UIBuildPanel.coinText.text.text);
+        var free = _game.Find("freeRefreshText");
+        Assert.True(free.activeSelf);
+        Assert.Equal("1", free.GetComponent<Text>().text);
+
+        var battle = GameManager.Instance.SceneManager_TD;
+        var redraws = battle.RefreshCount;
+        Tap(_game.Find("RefreshBdBtn"));
+        _game.Step(5);
+        Assert.Equal(redraws + 1, battle.RefreshCount);
+        Assert.False(free.activeSelf);
+        Assert.Equal(BuildManager.Instance.InHandCards.Count,
+            UIManager.Instance.UIBuildPanel.GetComponentsInChildren<BuildBtn>().Count(b => b.gameObject.activeInHierarchy));
+        _game.NoNewErrors();
+        _game.ToCamp();
+    }
+}
