@@ -155,9 +155,6 @@ public static class Scenes
             Engine.RegisterAsset(path, tower);
         }
 
-        // BuffManager's buff table (no buff authored here).
-        Template("BuffManager").GetComponent<BuffManager>().BuffDict = new Dictionary<EBuffId, FBuff>();
-
         // The object pool GameManager spawns through (a child of its prefab, so it lives as long as GameManager).
         ChildOf(Template("GameManager"), "Pool", "PathologicalGames.SpawnPool");
         Template("GameManager").GetComponentInChildren<PathologicalGames.SpawnPool>(true).poolName = "Pool";
@@ -196,7 +193,6 @@ public static class Scenes
         Template("AdvanceManager").GetComponent<AdvanceManager>().encounterAdvanceSceneManagerPathDict[0] = new List<string> { BattleManager };
         Template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.warMaster] =
             new TeamManager.FTeamPreset { teamId = ETeamId.warMaster, skill = ESkillId.ps_plsThunder, cards = FirstTeamCards.ToList() };
-        Template("SkillManager").GetComponent<SkillManager>().SkillDict[ESkillId.ps_plsThunder] = new PlayerSkill { coolDown = new ModableValue { baseValue = 10 } };
 
         // Each area's part of the managers' prefabs.
         BattleLevel.Managers(Template);
