@@ -16,6 +16,50 @@ public static class BattleFx
         // it; a place skill is cast where it overlaps the land).
         var land = (GameObject)Engine.LoadAsset("Assets/Prefabs/Res/Lands/sea/land_sea_0.prefab", typeof(GameObject));
         land.transform.Find("land").gameObject.AddComponent<UnityEngine.Tilemaps.TilemapCollider2D>().isTrigger = true;
+
+        // The level's wave selection preset (LevelWaveEnemyPreset.waveSelectionPool): the curse offered before each wave
+        // and the reward sets offered when a wave is cleared.
+        var battle = (GameObject)Engine.LoadAsset(Scenes.BattleManager, typeof(GameObject));
+        foreach (var presets in battle.GetComponent<SceneManagerTowerDefense>().LevelWaveEnemyDict.Values)
+            foreach (var preset in presets) preset.waveSelectionPool = new List<WaveSelectionPreset> { WaveSelection };
+    }
+
+    private static WaveSelectionPreset _selection;
+
+    /// <summary>
+    /// The first encounter's wave selection: before every wave the player picks one of two curses (enemies run faster
+    /// for one wave, or have more HP), and after a wave one of two reward sets of interactables.
+    /// </summary>
+    public static WaveSelectionPreset WaveSelection
+    {
+        get
+        {
+            if (_selection) return _selection;
+            _selection = ScriptableObject.CreateInstance<WaveSelectionPreset>();
+            _selection.bSelectCursePreNextWaveBegin = true;
+            _selection.cursePerWaveDict[1] = 1;
+            _selection.cursePool = new List<Curse>
+            {
+                new Curse { id = 1, waveDuration = 1, weight = 1, curseMods = new List<CurseMod> { new EnemySpdMod { spdMod = 1.5f } } },
+                new Curse { id = 2, waveDuration = 1, weight = 1, curseMods = new List<CurseMod> { new EnemyMaxHpMod { maxHpMod = 1.5f } } },
+            };
+            RewardSet Set(params EPropId[] ids)
+            {
+                var set = ScriptableObject.CreateInstance<RewardSet>();
+                set.rewards = new List<EPropId>(ids);
+                return set;
+            }
+            AnimationCurve Flat(float value) => new AnimationCurve(new Keyframe(0, value), new Keyframe(100, value));
+            _selection.rewardSetPool = new List<RewardSet>
+            {
+                Set(EPropId.itr_infntSkillShop), Set(EPropId.itr_treasureSupply_infinite), Set(EPropId.itr_homebaseRprShop),
+                Set(EPropId.itr_enchantShop_infinite), Set(EPropId.itr_curseShop),
+            };
+            _selection.bossRewardSetPool = _selection.rewardSetPool;
+            _selection.homebaseRprWeightCurve = _selection.treasureShopWeightCurve = _selection.majorCardShopWeightCurve =
+                _selection.cardRemoverWeightCurve = Flat(1);
+            return _selection;
+        }
     }
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
@@ -38,13 +82,31 @@ public static class BattleFx
         props.idPropDict[EPropId.misc_coin] = coin.AddComponent<Item>();
         props.idPropDict[EPropId.misc_coin].id = EPropId.misc_coin;
 
+        // The battle's interactables the reward sets bring (UIRewardPanel spawns them after a cleared wave); each opens
+        // its window (UIInteractiveWindowPanel, UISkillUgPanel, UITechBuffPanel, UIEnchantPanel, UICurseSelectPanel).
+        Interactable<InfntSkillShelf>(props, EPropId.itr_infntSkillShop).choiceNum = 3;
+        Child(props.idPropDict[EPropId.itr_infntSkillShop].gameObject, "bot");
+        Interactable<HomebaseRepairShop>(props, EPropId.itr_homebaseRprShop).rcvHeart = 4;
+        Interactable<TreasureBuffShop>(props, EPropId.itr_treasureSupply_infinite).choiceNum = 3;
+        Interactable<EnchantShop>(props, EPropId.itr_enchantShop_infinite).choiceNum = 3;
+        Interactable<CurseShop>(props, EPropId.itr_curseShop);
+
+        // The treasures (BuffManager): scattered ones the treasure supply offers and one set.
+        var buffs = template("BuffManager").GetComponent<BuffManager>();
+        buffs.ScatterTreasureBuff.AddRange(new[] { EBuffId.tcbf_decCD, EBuffId.tcbf_rcvHeart, EBuffId.dpct_tcbf_incSkillDmg });
+        buffs.TreasureSets.Add(new BuffManager.TreasureSet { contains = { EBuffId.tcbf_decCD, EBuffId.tcbf_rcvHeart }, effect = EBuffId.tcbf_quickStartGetCoin });
+
         // BuffManager's buff table: what a cast, a weather or a treasure adds (values are each buff's defaults).
-        template("BuffManager").GetComponent<BuffManager>().BuffDict = new Dictionary<EBuffId, FBuff>
+        buffs.BuffDict = new Dictionary<EBuffId, FBuff>
         {
             [EBuffId.basebf_moveSpdMod] = new FBuff { id = EBuffId.basebf_moveSpdMod, val = 0.5f, duration = 2, stackType = FBuff.StackType.keepLonger },
             [EBuffId.basebf_sandStorm] = new FBuff { id = EBuffId.basebf_sandStorm, val = 0.05f, duration = 3, interval = 1, stackType = FBuff.StackType.keepLonger },
             [EBuffId.dbf_poison] = new FBuff { id = EBuffId.dbf_poison, val = 0.5f, duration = 3, interval = 1, stackType = FBuff.StackType.keepLonger },
             [EBuffId.bf_invincible] = new FBuff { id = EBuffId.bf_invincible, duration = 1 },
+            [EBuffId.tcbf_decCD] = new FBuff { id = EBuffId.tcbf_decCD, val = 0.8f, duration = 999 },
+            [EBuffId.tcbf_rcvHeart] = new FBuff { id = EBuffId.tcbf_rcvHeart, val = 1, duration = 999 },
+            [EBuffId.dpct_tcbf_incSkillDmg] = new FBuff { id = EBuffId.dpct_tcbf_incSkillDmg, val = 1.5f, duration = 999 },
+            [EBuffId.tcbf_quickStartGetCoin] = new FBuff { id = EBuffId.tcbf_quickStartGetCoin, val = 10, duration = 999 },
         };
 
         // The skills (SkillManager.SkillDict). The first team's skill: a thunder storm placed on the land, striking
@@ -74,6 +136,7 @@ public static class BattleFx
         // The player's own attacker: the owner of skill strikes, hitting the enemies' layer.
         var player = GameObject.Find("PlayerController");
         player.AddComponent<AIController>().HitLayers = 1 << 8;
+        player.GetComponent<PlayerController>().InteractLayer = 1 << (int)ELayer.PlayerInteract;
 
         // The battle's item manager: coins and items thrown out of a source land and are collected.
         new GameObject("ItemManager").AddComponent<ItemManager>();
@@ -99,6 +162,20 @@ public static class BattleFx
         strike.AtkPropBuffInfoList.Add(new FBuffOvrdInfo { id = EBuffId.basebf_moveSpdMod }); // the shock slows what it hits
         prefab.AddComponent<AutoDespawn>().DespawnAfterSecond = 0.2f;
         return prefab;
+    }
+
+    /// <summary>An interactable prop: a building on the interact layer with its shop component.</summary>
+    private static T Interactable<T>(PropManager props, EPropId id) where T : Interactable
+    {
+        var prefab = Engine.Prefab(id.ToString());
+        prefab.layer = (int)ELayer.PlayerInteract;
+        prefab.AddComponent<BoxCollider2D>().size = new Vector2(2, 2);
+        var building = prefab.AddComponent<Building>();
+        building.id = id;
+        props.idPropDict[id] = building;
+        var shop = prefab.AddComponent<T>();
+        shop.interactImgs = new List<Sprite>();
+        return shop;
     }
 
     private static GameObject Child(GameObject parent, string name, params Type[] components)
