@@ -302,7 +302,7 @@ public static class Scenes
             ("capdaBtn", Ui("CadpaBtn", typeof(Button)).transform),
             ("cadpaInfo", Add(cadpa, "UIPanel")),
             ("announcement", announcement.GetComponent(Game.GetType("UIPanel") ?? typeof(Transform))),
-            ("noticePanel", Add(notice, "UINoticePanel")),
+            ("noticePanel", SdkViews.NoticePanel(notice)),
             ("serviceTip", Ui("ServiceTip", typeof(Text)).GetComponent<Text>()),
             ("sdkLogin", sdkLogin.GetComponent<Button>()),
             ("guestLogin", guestLogin.GetComponent<Button>()));
@@ -580,12 +580,12 @@ public static class Scenes
     }
 
     /// <summary>
-    /// Acts as the player on the Entrance: agrees to the privacy terms and presses "sign in" once the login option
+    /// Acts as the player on the Entrance: agrees to the privacy terms and presses "sign in as a guest" once the login option
     /// shows, then Start once it shows.
     /// </summary>
     public static void PlayEntrance()
     {
-        if (!_signInPressed && GameObject.Find("SdkLogin") is { activeInHierarchy: true })
+        if (!_signInPressed && GameObject.Find("GuestLogin") is { activeInHierarchy: true })
         {
             // Ticks "I have read and agree" when the consent line shows, then signs in.
             var consent = GameObject.Find("ConsentToggle");
@@ -594,7 +594,7 @@ public static class Scenes
                 Console.WriteLine("host: ticking the privacy consent");
                 consent.GetComponent<Toggle>().isOn = true;
             }
-            _signInPressed = Press("SdkLogin");
+            _signInPressed = Press("GuestLogin");
         }
         if (!_pressed && Press("GameStartBtn")) _pressed = true;
     }

@@ -1,6 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using BraroNia.Services.Accounts.Sdk.UI;
+using BraroNia.Services.Accounts.Utils.UI;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The entrance's notice board and version dialog and the SDK's own views, as the SDK's Resources and the scenes hold them.
@@ -9,13 +14,125 @@ using UnityEngine;
 public static class SdkViews
 {
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
-    public static void Register() { }
+    public static void Register()
+    {
+        // The account SDK's canvas (kept across scenes) with its account button, shown once signed in, that opens
+        // the account information view; the real-name button beside it.
+        var canvas = Engine.Prefab("AccountSdkCanvas");
+        canvas.AddComponent<RectTransform>();
+        canvas.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+        canvas.AddComponent<GraphicRaycaster>();
+        var accountButton = Ui(canvas, "AccountButton", typeof(Image), typeof(Button));
+        accountButton.SetActive(false);
+        Ui(canvas, "RealNameButton", typeof(Image), typeof(Button)).SetActive(false);
+        Engine.RegisterAsset("Assets/Resources/AccountSdkPrefabs/AccountSdkCanvas.prefab", canvas);
+
+        // The account views (AccountSdkController loads them by name) and the SDK's dialog.
+        var login = View<AccountLoginView>("AccountLoginView");
+        var loginWay = Ui(login, "LoginWayContent");
+        Ui(loginWay, "select_phone_frame", typeof(Button));
+        Ui(loginWay, "select_email_frame", typeof(Button));
+        Ui(login.GetComponent<AccountLoginView>().content.gameObject, "AccountDropdown", typeof(Dropdown));
+        var view = login.GetComponent<AccountLoginView>();
+        SetFields(view, ("LoginWayContent", loginWay.transform), ("AccountContent", Ui(login, "AccountContent").transform),
+            ("EmailContent", Ui(login, "EmailContent").transform), ("PasswordContent", Ui(login, "PasswordContent").transform),
+            ("phoneAccountDropdown", Dropdown(login, view.PhoneAccountInputField)), ("emailAccountDropdown", Dropdown(login, view.EmailInputField)));
+        view.PhoneAccountInputField.gameObject.AddComponent<DropdownComponent>();
+        view.EmailInputField.gameObject.AddComponent<DropdownComponent>();
+        View<AccountInformationView>("AccountInformationView");
+        View<CloudSaveInfoView>("CloudSaveInfoView");
+        View<AccountChangePasswordView>(nameof(AccountViewName.ChangePasswordView));
+        View<ChangeEmailView>(nameof(AccountViewName.ChangeEmailView));
+        View<UIWindowDialog>("UIWindowDialog");
+    }
+
+    /// <summary>
+    /// A view prefab as the SDK package holds it under Resources/AccountSdkPrefabs: the view and one child per UI
+    /// field, named as the field (a button with its image, a send-code button with its count-down; art blank).
+    /// </summary>
+    static GameObject View<T>(string name) where T : Component
+    {
+        var root = Engine.Prefab(name);
+        root.AddComponent<RectTransform>();
+        var view = root.AddComponent<T>();
+        foreach (var field in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            var type = field.FieldType;
+            if (type == typeof(Sprite)) field.SetValue(view, Engine.Placeholder(typeof(Sprite), field.Name));
+            if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject)) continue;
+            var child = Ui(root, field.Name);
+            if (type == typeof(LongTouch)) child.AddComponent<Button>();
+            var value = type == typeof(GameObject) ? child : type == typeof(Transform) ? child.transform : (object)child.AddComponent(type);
+            if (value is Button button)
+            {
+                button.image = child.AddComponent<Image>();
+                if (field.Name.StartsWith("Send")) child.AddComponent<SmsIntervalText>();
+            }
+            field.SetValue(view, value);
+        }
+        Engine.RegisterAsset($"Assets/Resources/AccountSdkPrefabs/{name}.prefab", root);
+        return root;
+    }
+
+    /// <summary>The cached-accounts drop-down of an account input (an AccountDropdown over a Dropdown).</summary>
+    static AccountDropdown Dropdown(GameObject view, InputField target)
+    {
+        var go = Ui(view, target.name + "Dropdown", typeof(Dropdown));
+        var dropdown = go.AddComponent<AccountDropdown>();
+        dropdown.TargetInputField = target;
+        SetFields(dropdown, ("accountsDropdown", go.GetComponent<Dropdown>()));
+        return dropdown;
+    }
+
+    static void SetFields(object target, params (string field, object value)[] fields)
+    {
+        foreach (var (field, value) in fields)
+            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+    }
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
     public static void Managers(Func<string, GameObject> template) { }
 
     /// <summary>What the entrance scene holds besides the common set (canvas is its EntranceCanvas).</summary>
-    public static void Entrance(GameObject canvas) { }
+    public static void Entrance(GameObject canvas)
+    {
+        new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+        // The account button's persistent listener (the SDK canvas lives across scenes; the listener is set once).
+        var accountButton = BraroNia.Services.Accounts.AccountSdkUIFacade.GetCloudSaveCanvas().transform.Find("AccountButton").GetComponent<Button>();
+        accountButton.onClick.RemoveAllListeners();
+        accountButton.onClick.AddListener(() => SdkManager.accountSdk.ShowAccountData());
+    }
+
+    /// <summary>A child of parent named name with the given components.</summary>
+    static GameObject Ui(GameObject parent, string name, params Type[] types)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        foreach (var type in types) go.AddComponent(type);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    /// <summary>
+    /// The entrance's notice board (hidden until announcements come): a window panel with the tab list (its first
+    /// child the tab template: button, selected and unselected looks with their titles), the content text, the
+    /// hide button and the "don't show again today" toggle.
+    /// </summary>
+    public static Component NoticePanel(GameObject panel)
+    {
+        panel.SetActive(false);
+        var vertical = Ui(panel, "Tabs", typeof(VerticalLayoutGroup));
+        var tab = Ui(vertical, "Tab", typeof(Button));
+        var select = Ui(tab, "select");
+        Ui(select, "selectText", typeof(Text));
+        var unSelect = Ui(tab, "unSelect");
+        Ui(unSelect, "unSelectText", typeof(Text));
+        Scenes.Add(tab, "SwitchTabItem", ("selectNode", select.transform), ("unSelectNode", unSelect.transform));
+        tab.SetActive(false);
+        return Scenes.Add(panel, "UINoticePanel", ("bWindowUI", true), ("vertical", vertical.GetComponent<VerticalLayoutGroup>()),
+            ("contentText", Scenes.Add(Ui(panel, "NoticeContent"), "BraroNia.Utils.TMPExtension.HyperLinkTMP")),
+            ("hideBtn", Ui(panel, "NoticeHideBtn", typeof(Button)).GetComponent<Button>()),
+            ("toggle", Ui(panel, "NoticeTodayToggle", typeof(Toggle)).GetComponent<Toggle>()));
+    }
 
     /// <summary>What the camp scene holds besides the common set (window is its UIWindowCanvas).</summary>
     public static void Camp(GameObject window) { }

@@ -115,6 +115,14 @@ namespace CoreKit.Config
         public string Type { get; set; } = UniversalSdkType.NoPay.ToString();
     }
 
+    /// <summary>Sign-in as a guest: the device is the account.</summary>
+    [Serializable]
+    public class GuestAuthGrantType : IGrantType
+    {
+        [JsonProperty("type")]
+        public string Type { get; set; } = UniversalSdkType.Guest.ToString();
+    }
+
     /// <summary>Lets Json.NET fill properties with private setters.</summary>
     public class PrivateSetterResolver : DefaultContractResolver
     {
@@ -142,6 +150,7 @@ namespace CoreKit.Config
             {
                 [typeof(NativeAuthGrantType)] = UniversalSdkType.NativeAccount,
                 [typeof(PasswordAuthGrantType)] = UniversalSdkType.PasswordAccount,
+                [typeof(GuestAuthGrantType)] = UniversalSdkType.Guest,
                 [typeof(NativePaymentType)] = UniversalSdkType.NativePay,
                 [typeof(NoPaymentType)] = UniversalSdkType.NoPay,
             };

@@ -23,6 +23,10 @@ namespace BraroNia.Services.Accounts
 
         internal BraroNiaServiceCore Core { get; private set; }
 
+        static bool NoLegacyAccounts() => false;
+
+        static string LocalDeviceId() => Instance?.Core?.Context?.UniqueId;
+
         internal GameConfig Config { get; private set; }
 
         public static AccountSdk Bootstrap(AccountSdkConfig config)
@@ -37,6 +41,13 @@ namespace BraroNia.Services.Accounts
             {
                 config.Core.CurrentSession = sdk.StateManager.Current.Session;
             }
+            // No accounts of the legacy system here; the device and the last password account name the local user.
+            SdkEvents.OnGetLegencyAvailable -= NoLegacyAccounts;
+            SdkEvents.OnGetLegencyAvailable += NoLegacyAccounts;
+            SdkEvents.OnGetLocalDeviceId -= LocalDeviceId;
+            SdkEvents.OnGetLocalDeviceId += LocalDeviceId;
+            SdkEvents.OnGetLocalDataId -= Api.GetLastLoginAccount;
+            SdkEvents.OnGetLocalDataId += Api.GetLastLoginAccount;
             new SdkEvents().Initialized();
             return sdk;
         }
@@ -163,6 +174,8 @@ namespace BraroNia.Services.Accounts
                 state.UniqueId = Core.Context.UniqueId;
                 Core.CurrentSession = state.Session;
                 Core.Context.Token = state.Session?.Token ?? string.Empty;
+                AccountSdkController.HideView(nameof(AccountLoginView));
+                AccountSdkController.ShowAccountUI(Root);
                 result = Answer.Ok<SdkState, Failure<LoginErrorCode>>(state);
             }
 

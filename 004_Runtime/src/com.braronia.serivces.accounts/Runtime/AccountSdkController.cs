@@ -110,6 +110,7 @@ namespace BraroNia.Services.Accounts
         public static void ShowUiView(Transform root)
         {
             AccountSdkUIFacade.GetCloudSaveCanvas().SetActive(true);
+            accountButtonShown = true;
             ShowAccountUI(root);
         }
 
@@ -220,6 +221,13 @@ namespace BraroNia.Services.Accounts
 
         public static GameObject GetCloudSaveCanvas()
         {
+            var prefab = AccountSdkController.LoadAccountUiPrefab(DefaultValues.PrefabRoot + "AccountSdkCanvas");
+            if (canvas == null && prefab != null)
+            {
+                canvas = Object.Instantiate(prefab);
+                canvas.name = prefab.name;
+                Object.DontDestroyOnLoad(canvas);
+            }
             if (canvas == null)
             {
                 canvas = new GameObject("AccountSdkCanvas");

@@ -52,7 +52,7 @@ namespace CoreKit.Config
         /// 授权登录类型
         /// </summary>
         [Preserve]
-        [JsonProperty("grantTypes")]
+        [JsonProperty("grantTypes", ItemConverterType = typeof(GrantTypeConverter))]
         [Config.ConfigLabelText("登录方式")]
         public List<Config.IGrantType> GrantTypes;
 

@@ -15,7 +15,8 @@ namespace CoreKit.Config
         public override Object ReadJson(JsonReader reader, Type objectType, Object existingValue, JsonSerializer serializer)
         {
             if (reader == null) return null;
-            string value = reader.Value as String;
+            var settings = reader.TokenType == JsonToken.StartObject ? Newtonsoft.Json.Linq.JObject.Load(reader) : null;
+            string value = settings != null ? (string)settings["type"] : reader.Value as String;
             if (string.IsNullOrEmpty(value))
             {
                 return null;
@@ -26,7 +27,9 @@ namespace CoreKit.Config
             {
                 if (grantTypeTmp.type == (UniversalSdkType) Enum.Parse(typeof(UniversalSdkType), value))
                 {
-                    return Activator.CreateInstance(grantTypeTmp.configType);
+                    var grantType = Activator.CreateInstance(grantTypeTmp.configType);
+                    if (settings != null) serializer.Populate(settings.CreateReader(), grantType);
+                    return grantType;
                 }
             }
 

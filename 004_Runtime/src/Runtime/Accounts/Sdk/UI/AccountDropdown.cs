@@ -15,7 +15,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
         public Action<string> OnSelectOption;
         public Func<string, bool> FilterRules;
         public InputField TargetInputField;
-        Dropdown accountsDropdown;
+        [SerializeField] Dropdown accountsDropdown;
 
         internal void AddAccounts(string account)
         {

@@ -25,18 +25,18 @@ namespace BraroNia.Services.Accounts.Sdk.UI
         public Button PasswordSeeBtn;
         public Button PasswordNotSeeBtn;
 
-        Transform LoginWayContent;
+        [SerializeField] Transform LoginWayContent;
         Button SelectPhone;
         Button SelectEmail;
         bool IsPhoneSelect;
         PhoneCodeSelectorComponent phoneCodeSelector;
-        AccountDropdown phoneAccountDropdown;
-        AccountDropdown emailAccountDropdown;
+        [SerializeField] AccountDropdown phoneAccountDropdown;
+        [SerializeField] AccountDropdown emailAccountDropdown;
         public Button ShowPrivacyPolicyButton;
         public Transform content;
-        Transform AccountContent;
-        Transform EmailContent;
-        Transform PasswordContent;
+        [SerializeField] Transform AccountContent;
+        [SerializeField] Transform EmailContent;
+        [SerializeField] Transform PasswordContent;
         bool bShake = false;
         public override void InitView()
         {
