@@ -155,9 +155,6 @@ public static class Scenes
             Engine.RegisterAsset(path, tower);
         }
 
-        // BuffManager's buff table (no buff authored here).
-        Template("BuffManager").GetComponent<BuffManager>().BuffDict = new Dictionary<EBuffId, FBuff>();
-
         // The object pool GameManager spawns through (a child of its prefab, so it lives as long as GameManager).
         ChildOf(Template("GameManager"), "Pool", "PathologicalGames.SpawnPool");
         Template("GameManager").GetComponentInChildren<PathologicalGames.SpawnPool>(true).poolName = "Pool";
@@ -196,7 +193,6 @@ public static class Scenes
         Template("AdvanceManager").GetComponent<AdvanceManager>().encounterAdvanceSceneManagerPathDict[0] = new List<string> { BattleManager };
         Template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.warMaster] =
             new TeamManager.FTeamPreset { teamId = ETeamId.warMaster, skill = ESkillId.ps_plsThunder, cards = FirstTeamCards.ToList() };
-        Template("SkillManager").GetComponent<SkillManager>().SkillDict[ESkillId.ps_plsThunder] = new PlayerSkill { coolDown = new ModableValue { baseValue = 10 } };
 
         // Each area's part of the managers' prefabs.
         BattleLevel.Managers(Template);
@@ -302,7 +298,7 @@ public static class Scenes
             ("capdaBtn", Ui("CadpaBtn", typeof(Button)).transform),
             ("cadpaInfo", Add(cadpa, "UIPanel")),
             ("announcement", announcement.GetComponent(Game.GetType("UIPanel") ?? typeof(Transform))),
-            ("noticePanel", Add(notice, "UINoticePanel")),
+            ("noticePanel", SdkViews.NoticePanel(notice)),
             ("serviceTip", Ui("ServiceTip", typeof(Text)).GetComponent<Text>()),
             ("sdkLogin", sdkLogin.GetComponent<Button>()),
             ("guestLogin", guestLogin.GetComponent<Button>()));
@@ -529,40 +525,7 @@ public static class Scenes
 
         GameObject.Find("AstarPath").GetComponent<AstarPath>().data.AddGraph(typeof(Pathfinding.GridGraph));
 
-        // The battle HUD on the window canvas: top bar, skill bar (one slot) and the hand (three card buttons).
-        var top = Add(Ui(window, "UITopPanel"), "UITopPanel");
-        var skills = Ui(window, "UISkillPanel");
-        var skillBtn = Ui(Ui(skills, "Slot"), "SkillBtn", typeof(Image));
-        Ui(Ui(skillBtn, "cost"), "Text", typeof(Text));
-        Ui(skillBtn, "num", typeof(Text));
-        Ui(skillBtn, "placeNum", typeof(Text));
-        Ui(skillBtn, "btnImg", typeof(Image));
-        ((Selectable)Add(skillBtn, "SkillBtn")).image = skillBtn.GetComponent<Image>();
-        var build = Ui(window, "UIBuildPanel");
-        var content = Ui(build, "Content", typeof(HorizontalLayoutGroup));
-        for (var slot = 0; slot < 3; slot++) // a hand's worth of card buttons (three cards are dealt)
-        {
-            var card = Ui(content, "BuildBtn", typeof(Image));
-            Ui(Ui(card, "cost"), "Text", typeof(Text));
-            Ui(card, "remain", typeof(Text));
-            Ui(card, "skeleImg", typeof(Spine.Unity.SkeletonGraphic));
-            Ui(card, "btnImg", typeof(Image));
-            Ui(card, "space", typeof(Image));
-            foreach (var part in new[] { "buff", "improve", "rotateBtn" }) Ui(card, part);
-            var buildBtn = (BuildBtn)Add(card, "BuildBtn");
-            buildBtn.image = card.GetComponent<Image>();
-            foreach (var rarity in Enum.GetNames(typeof(ERarity))) // the card frame per rarity (blank art)
-                buildBtn.optImgList.Add((Sprite)Engine.Placeholder(typeof(Sprite), "card_" + rarity));
-        }
-        Add(window, "WindowCanvasRegister", ("UITopPanel", top), ("UISkillPanel", Add(skills, "UISkillPanel")),
-            ("UIBuildPanel", Add(build, "UIBuildPanel")));
-
-        // The long-press detail controller drawing on the window canvas, and the red screen-edge flash it holds.
-        Add(new GameObject("DetailController"), "DetailController", ("uiCanvas", window.GetComponent<Canvas>()));
-        var flash = Engine.Prefab("SceneHit");
-        flash.AddComponent<RectTransform>();
-        flash.AddComponent<Image>();
-        Engine.RegisterAsset("Assets/Prefabs/Res/Lands/effects/SceneHit.prefab", flash);
+        BattleHud.Hud(window);
 
         // The wave buttons' world canvas: the next-wave panels for the home base and for the spawners.
         var waves = new GameObject("WaveBtnCanvas", typeof(RectTransform), typeof(Canvas));
@@ -580,12 +543,12 @@ public static class Scenes
     }
 
     /// <summary>
-    /// Acts as the player on the Entrance: agrees to the privacy terms and presses "sign in" once the login option
+    /// Acts as the player on the Entrance: agrees to the privacy terms and presses "sign in as a guest" once the login option
     /// shows, then Start once it shows.
     /// </summary>
     public static void PlayEntrance()
     {
-        if (!_signInPressed && GameObject.Find("SdkLogin") is { activeInHierarchy: true })
+        if (!_signInPressed && GameObject.Find("GuestLogin") is { activeInHierarchy: true })
         {
             // Ticks "I have read and agree" when the consent line shows, then signs in.
             var consent = GameObject.Find("ConsentToggle");
@@ -594,7 +557,7 @@ public static class Scenes
                 Console.WriteLine("host: ticking the privacy consent");
                 consent.GetComponent<Toggle>().isOn = true;
             }
-            _signInPressed = Press("SdkLogin");
+            _signInPressed = Press("GuestLogin");
         }
         if (!_pressed && Press("GameStartBtn")) _pressed = true;
     }
