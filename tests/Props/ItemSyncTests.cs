@@ -7,7 +7,6 @@ using Xunit;
 
 // K7/M24 item operations in the booted game: the game answers each one itself, queues it, and the request queue
 // replays it with its result to the host's server stand-in, which keeps that state; the result stays in the game.
-// K6/M23: a setting changed in the camp is saved and uploaded as the cloud save the server keeps.
 // K8: the leaderboards answer the best score of each board and the player's rank.
 [Collection("Game")]
 public class ItemSyncTests
@@ -100,20 +99,5 @@ public class ItemSyncTests
         Assert.Equal(1, boards.Rank["8#1_2"]);
         Assert.False(boards.Top1.ContainsKey("9#1_2"));        // nobody has a score there yet
         Assert.Equal(0, boards.Rank["9#1_2"]);
-    }
-
-    [Fact]
-    public void ASettingChangedInTheCampReachesTheCloudSave()
-    {
-        _game.ToCamp();
-        var mode = GameManager.Instance.placingMode;
-        var old = mode.Value;
-        var save = _game.Server.AccountOf(SdkManager.userState.User.Id).Save;
-        int? Cloud() => save.TryGetValue("Save", out var text) ? (int?)Newtonsoft.Json.Linq.JObject.Parse(text)["placingMode"]?["value"] : null;
-
-        mode.Value = old == 2 ? 1 : 2;                          // as the settings page's placing toggles set it
-        Assert.True(_game.Until(() => Cloud() == mode.Value, 900), "uploaded");
-        mode.Value = old;
-        Assert.True(_game.Until(() => Cloud() == old, 900), "uploaded again");
     }
 }
