@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.Tilemaps;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
 
 /// <summary>
 /// The battle's level, enemies, towers, units and their AI: the level presets, prop prefabs and scene objects.
@@ -8,15 +12,331 @@ using UnityEngine;
 /// </summary>
 public static class BattleLevel
 {
+    /// <summary>Layers as the project's settings name them: enemies on the ground, placed buildings, the home base.</summary>
+    public const int EnemyLayer = 19, BuildingLayer = 13, HomeBaseLayer = 26, PlacedBuildLayer = (int)ELayerEnum.PlacedBuildingLayer;
+    /// <summary>The first encounter's enemy (a sea crab) and the first team's cards.</summary>
+    public const EPropId Enemy = EPropId.enm_sea_crab_i;
+    public static readonly EPropId[] FirstTeamCards = { EPropId.bd_arrowTower_i, EPropId.bd_artillery_i };
+    const string Props = "Assets/Prefabs/Res/Props/";
+
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
     public static void Register() { }
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
-    public static void Managers(Func<string, GameObject> template) { }
+    public static void Managers(Func<string, GameObject> template)
+    {
+        // GameManager's layers: what is an enemy (ground and sky).
+        var gm = template("GameManager").GetComponent<GameManager>();
+        gm.EnemyLayers = (1 << EnemyLayer) | (1 << 12);
+
+        // PropManager's prop prefabs by path: the team's towers and the level's enemy.
+        var props = template("GameManager").GetComponent<PropManager>();
+        foreach (var id in FirstTeamCards) Prefab(props, $"{Props}Building/{id}.prefab", Tower(id));
+        Prefab(props, $"{Props}Enemy/{Enemy}.prefab", EnemyPrefab());
+        // The road blocks a wave's land may carry (the land generator's barrier list), by their shapes.
+        foreach (var (id, space) in new[] { (EPropId.pi_roadBlock_n, ESpace.oneOne), (EPropId.pi_roadBlock31_n, ESpace.threeOne),
+                     (EPropId.pi_roadBlock13_n, ESpace.oneThree), (EPropId.pi_roadBlock12_n, ESpace.oneTwo),
+                     (EPropId.pi_roadBlock21_n, ESpace.twoOne), (EPropId.pi_roadBlock22_n, ESpace.twoTwo) })
+            Prefab(props, $"{Props}Building/{id}.prefab", RoadBlock(id, space));
+
+        // AdvanceManager: the encounter's enemy HP and attack multipliers (×1 at encounter 0 and on).
+        var am = template("AdvanceManager").GetComponent<AdvanceManager>();
+        am.encounterHpCurve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
+        am.encounterAtkCurve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
+        am.encounterClearRewardList.Add(new FPropNum { id = EPropId.misc_coin, num = 100 });
+
+        // BuffManager's wave multipliers every spawned enemy gets (×1 unless a wave scales them).
+        var buffs = template("BuffManager").GetComponent<BuffManager>();
+        foreach (var id in new[] { EBuffId.basebf_maxHpScale, EBuffId.bf_modDmg, EBuffId.basebf_moveSpdMod })
+            buffs.BuffDict.TryAdd(id, new FBuff { id = id, val = 1 });
+    }
+
+    static void Prefab(PropManager props, string path, Prop prefab)
+    {
+        props.idPropPathDict[prefab.id] = path;
+        Engine.RegisterAsset(path, prefab.gameObject);
+    }
 
     /// <summary>What the camp scene holds besides the common set (window is its UIWindowCanvas).</summary>
     public static void Camp(GameObject window) { }
 
-    /// <summary>What the battle scene holds besides the common set (window is its UIWindowCanvas).</summary>
-    public static void Battle(GameObject window) { }
+    /// <summary>
+    /// What the battle scene holds besides the common set: the wave manager's next-wave button prefabs, the land
+    /// manager's layers, the path graph's blocking layers.
+    /// </summary>
+    public static void Battle(GameObject window)
+    {
+        var wm = UnityEngine.Object.FindObjectOfType<WaveManager>();
+        wm.NextWaveBtnPrefab = NextWaveButton("NextWaveBtn");
+        wm.NextWaveSpecialBtnPrefab = NextWaveButton("NextWaveSpecialBtn");
+        wm.NextWaveBtnForSpawner = NextWaveButton("NextWaveBtnForSpawner");
+        var lm = UnityEngine.Object.FindObjectOfType<LandManager>();
+        lm.BlockMoveLayer = 1 << BuildingLayer;
+        lm.PlacedBuildLayer = 1 << PlacedBuildLayer;
+        var graph = (Pathfinding.GridGraph)AstarPath.active?.data.graphs.FirstOrDefault()
+                    ?? (Pathfinding.GridGraph)UnityEngine.Object.FindObjectOfType<AstarPath>().data.graphs[0];
+        graph.collision.mask = 1 << BuildingLayer;
+
+        // The home base's "-N" text a leak raises over it.
+        var fx = Engine.Prefab("decHeartFx");
+        fx.AddComponent<RectTransform>();
+        fx.AddComponent<CanvasGroup>();
+        Child(fx, "Text").AddComponent<Text>();
+        UnityEngine.Object.FindObjectOfType<HomeBaseController>().decHeartFx = fx;
+
+        // The map panel's heart counter a leak flashes (UIManager finds the panel in the scene).
+        if (!UnityEngine.Object.FindObjectOfType<UIMapPanel>(true))
+        {
+            var map = new GameObject("UIMapPanel", typeof(RectTransform));
+            map.transform.SetParent(window.transform, false);
+            var heart = Child(Child(map, "Top"), "Heart");
+            heart.AddComponent<HeartText>().text = Child(heart, "num").AddComponent<Text>();
+            map.AddComponent<UIMapPanel>();
+        }
+    }
+
+    // ---------------------------------------------------------------- the level
+
+    static LevelWaveEnemyPreset _preset;
+    /// <summary>The first encounter's level data (one preset shared by the battle scene's manager and its prefab).</summary>
+    public static LevelWaveEnemyPreset Preset => _preset ??= LevelPreset();
+
+    /// <summary>
+    /// Three waves of crabs, each from a land that rises with it (one land to build on at the start), flat curves
+    /// (×1 stats, one squad, 10 coins a wave), the card shop's rarity weights.
+    /// </summary>
+    static LevelWaveEnemyPreset LevelPreset()
+    {
+        AnimationCurve Flat(float value) => new AnimationCurve(new Keyframe(0, value), new Keyframe(100, value));
+        var preset = ScriptableObject.CreateInstance<LevelWaveEnemyPreset>();
+        preset.hpMulCurve = preset.atkMulCurve = preset.spdMulCurve = preset.squadCountCurve = Flat(1);
+        preset.doubleBpSqdPsbltCurve = preset.tripleBpSqdPsbltCurve = Flat(0);
+        preset.coinCurve = Flat(10);
+        preset.firstWavePrepTime = 60; // the first wave starts on its button, or after a minute
+        preset.waveSelectionPool = new List<WaveSelectionPreset>();
+        var squad = ScriptableObject.CreateInstance<EnemySquadPreset>();
+        preset.waveSpawnInfoDict[squad] = new List<List<WaveManager.FSpawnInfo>>();
+        preset.waveLandCountDict[0] = 1; // a land beside the home land to build on
+        for (var wave = 1; wave <= 3; wave++)
+        {
+            preset.waveEnemyInfoList.Add(new WaveManager.FEnemyWaveInfo());
+            preset.waveLandCountDict[wave] = 1; // the wave's spawner comes on its own land
+            preset.waveSpawnInfoDict[squad].Add(new List<WaveManager.FSpawnInfo>
+            {
+                new()
+                {
+                    nextWavePrepTime = wave < 3 ? 20 : 999,
+                    spawnList = { new WaveManager.FEnemySquadInfo { enemies = Enumerable.Repeat(Enemy, wave + 1).ToList(), interval = 0.5f, coinNum = 2 } },
+                },
+            });
+        }
+        preset.wavePssbleEnemyList[1] = new List<EnemySquadPreset> { squad };
+        // The card shop's rarity weights from wave 0 (common, rare, legend), for team and public cards alike.
+        preset.waveMajorShopRarity[0] = new LevelWaveEnemyPreset.MajorShopRarity
+            { rarityWeights = new List<float> { 6, 3, 1 }, publicRarityWeights = new List<float> { 6, 3, 1 } };
+        preset.landGenerator = Engine.Prefab("LandGenerator").AddComponent<LandGenerator>();
+        return preset;
+    }
+
+    /// <summary>The encounter's battle manager fields: scene, level presets, lands and bridges, the enemy spawner.</summary>
+    public static Component BattleManagerOn(GameObject go)
+    {
+        var transit = new GameObject("UITransitPanel", typeof(RectTransform));
+        transit.transform.SetParent(go.transform, false);
+        Scenes.Add(transit, "UITransitPanel");
+        return Scenes.Add(go, "SceneManagerTowerDefense", ("_thisScene", EScene.sea_td),
+            ("LevelWaveEnemyDict", new Dictionary<int, List<LevelWaveEnemyPreset>> { [1] = new() { Preset } }),
+            ("ovrdInitCard", new List<EPropId> { EPropId.bd_arrowTower_i }), ("randomCard", EPropId.none),
+            ("InitPublicCardNum", 0), // the first encounter deals the team's cards only
+            ("LandPrefabsList", new List<LandInfoBasic> { HomeLand(), Land("land_sea_1", true) }),
+            ("BridgePrefabList", new List<BridgeInfoBasic> { Bridge("bridge_sea_h", false), Bridge("bridge_sea_v", true) }),
+            ("EnemySpawner", Spawner()));
+    }
+
+    static LandInfoBasic _homeLand;
+    /// <summary>The first land of a level (the home base's): a 5×5 "land" tilemap (layer 9) and its "wall" tilemap.</summary>
+    public static LandInfoBasic HomeLand() => _homeLand ??= Land("land_sea_0", false);
+
+    static readonly Dictionary<string, LandInfoBasic> Lands = new();
+    /// <summary>A 5×5 sea land prefab; blueDots: the spawner's mark a wave's land carries.</summary>
+    static LandInfoBasic Land(string name, bool blueDots)
+    {
+        if (Lands.TryGetValue(name, out var made)) return made;
+        var prefab = Engine.Prefab(name);
+        var wallMap = Child(prefab, "wall").AddComponent<Tilemap>();
+        var land = Child(prefab, "land");
+        land.layer = (int)ELayer.Land;
+        var landMap = land.AddComponent<Tilemap>();
+        land.AddComponent<TilemapRenderer>();
+        var tile = ScriptableObject.CreateInstance<Tile>();
+        for (var x = -2; x <= 2; x++)
+            for (var y = -2; y <= 2; y++)
+            {
+                landMap.SetTile(new Vector3Int(x, y, 0), tile);
+                wallMap.SetTile(new Vector3Int(x, y, 0), tile);
+            }
+        var blue = Child(prefab, "blueDots");
+        Child(prefab, "blackDots");
+        if (blueDots) Child(blue, "dot").transform.localPosition = new Vector3(1, 0.5f);
+        prefab.AddComponent<LandObstacles>();
+        var info = prefab.AddComponent<LandInfoBasic>();
+        info.SetupLandPos(); // the land cells, connecting edges and marks, as the prefab's editor buttons bake them
+        info.SetupDotPos();
+        Engine.RegisterAsset($"Assets/Prefabs/Res/Lands/sea/{name}.prefab", prefab); // a land info loads it by path
+        return Lands[name] = info;
+    }
+
+    static readonly Dictionary<string, BridgeInfoBasic> Bridges = new();
+    /// <summary>A bridge over the one-cell gap between two lands: five cells across (ud: between lands above and below).</summary>
+    static BridgeInfoBasic Bridge(string name, bool ud)
+    {
+        if (Bridges.TryGetValue(name, out var made)) return made;
+        var prefab = Engine.Prefab(name);
+        Child(prefab, "wall").AddComponent<Tilemap>();
+        var land = Child(prefab, "land");
+        land.layer = (int)ELayer.Bridge;
+        var map = land.AddComponent<Tilemap>();
+        land.AddComponent<TilemapRenderer>();
+        var bridge = prefab.AddComponent<BridgeInfoBasic>();
+        bridge.ud = ud;
+        var tile = ScriptableObject.CreateInstance<Tile>();
+        for (var i = 0; i < 5; i++)
+        {
+            var pos = ud ? new Vector2(i, 0) : new Vector2(0, i);
+            bridge.availPos.Add(pos);
+            map.SetTile(new Vector3Int((int)pos.x, (int)pos.y, 0), tile);
+        }
+        Engine.RegisterAsset($"Assets/Prefabs/Res/Lands/sea/{name}.prefab", prefab); // a bridge info loads it by path
+        return Bridges[name] = bridge;
+    }
+
+    /// <summary>The enemy spawner a wave's land carries: path-line canvas (ground and sky lines), particles, body.</summary>
+    static GameObject Spawner()
+    {
+        var go = Engine.Prefab("EnemySpawner");
+        var canvas = Child(go, "lineCanvas");
+        canvas.AddComponent<Canvas>();
+        Child(canvas, "line").AddComponent<UILineRenderer>();
+        Child(canvas, "skyLine").AddComponent<UILineRenderer>();
+        Child(go, "vfx").AddComponent<ParticleSystem>();
+        Scenes.Add(go, "EnemySpawner", ("spawnerObject", Child(go, "spawner")));
+        return go;
+    }
+
+    /// <summary>The next-wave button prefab: image, time fill, path line.</summary>
+    static GameObject NextWaveButton(string name)
+    {
+        var go = Engine.Prefab(name);
+        go.AddComponent<RectTransform>();
+        var image = go.AddComponent<Image>();
+        Child(go, "btnImg").AddComponent<Image>();
+        Child(Child(go, "time"), "fill").AddComponent<Image>();
+        Child(go, "line").AddComponent<UILineRenderer>();
+        Child(go, "specialTxt").AddComponent<Text>(); // the special button's "unclaimed reward" text and icon
+        Child(go, "specialImg").AddComponent<Image>();
+        var btn = go.AddComponent<NextWaveBtn>();
+        btn.targetGraphic = image;
+        btn.optImgList.AddRange(Enumerable.Range(0, 3).Select(i => (Sprite)Engine.Placeholder(typeof(Sprite), name + i)));
+        btn.optColorList.AddRange(new[] { Color.white, Color.red });
+        return go;
+    }
+
+    // ---------------------------------------------------------------- units
+
+    /// <summary>A Spine skeleton (JSON export): idle, run, an attack firing "shoot" at 0.1 s, die.</summary>
+    static void Skeleton(GameObject owner)
+    {
+        var go = Child(owner, "skeleton");
+        go.SetActive(false);
+        var data = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+        data.skeletonJSON = new TextAsset("{\"events\":{\"shoot\":{}},\"animations\":{\"idle\":{},\"run\":{},\"die\":{},"
+            + "\"atk\":{\"events\":[{\"time\":0.1,\"name\":\"shoot\"},{\"time\":0.3,\"name\":\"end\"}]}}}");
+        go.AddComponent<Spine.Unity.SkeletonAnimation>().skeletonDataAsset = data;
+        go.SetActive(true);
+    }
+
+    static AIController AI(GameObject go, params FActionRequireInfo[] table)
+    {
+        var ai = go.AddComponent<AIController>();
+        ai.ActionRequirementList = table.ToList();
+        return ai;
+    }
+
+    static FActionRequireInfo Row(AIRequirement[] requirements, params AIAction[] actions) => new() { requirements = requirements, actions = actions };
+
+    /// <summary>The level's enemy: walks the path graph to the home base (its target), HP, buffs, a body on the enemy layer.</summary>
+    static Prop EnemyPrefab()
+    {
+        var go = Engine.Prefab(Enemy.ToString());
+        go.layer = EnemyLayer;
+        go.AddComponent<Rigidbody2D>().drag = 10;
+        var body = go.AddComponent<CircleCollider2D>();
+        body.radius = 0.6f;
+        body.isTrigger = true; // it touches the home base's body (a leak) instead of being stopped by it
+        go.AddComponent<Pathfinding.Seeker>();
+        var enemy = go.AddComponent<Enemy>();
+        enemy.id = Enemy;
+        go.AddComponent<HPComponent>().MaxHP = 30;
+        go.AddComponent<BuffComponent>();
+        Skeleton(go);
+        var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSetTargetHomebase()),
+            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, new AIActionGoPath { refreashPathTime = 1 }));
+        ai.HitLayers = 1 << HomeBaseLayer;
+        return enemy;
+    }
+
+    /// <summary>A card's tower: a 1×1 building at its price, searching the enemy layers and shooting arrows at them.</summary>
+    static Prop Tower(EPropId id)
+    {
+        var go = Engine.Prefab(id.ToString());
+        go.layer = BuildingLayer;
+        go.AddComponent<BoxCollider2D>().size = new Vector2(0.9f, 0.9f);
+        var building = go.AddComponent<Building>();
+        building.id = id;
+        building.space = ESpace.oneOne;
+        building.maxNum = 3; // copies of the card in a deck
+        building.contains = new[] { new FPropNum { id = EPropId.misc_coin, num = 5 } }; // its price
+        go.AddComponent<HPComponent>().MaxHP = 100;
+        go.AddComponent<BuffComponent>();
+        Skeleton(go);
+        var attack = new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
+        var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
+            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, attack));
+        ai.HitLayers = (1 << EnemyLayer) | (1 << 12);
+        ai.AtkRange = new Vector3(8, 8, 0);
+        ai.BaseAtk = 10;
+        return building;
+    }
+
+    /// <summary>A road block: a building of its shape on the blocking layer, with its own HP.</summary>
+    static Prop RoadBlock(EPropId id, ESpace space)
+    {
+        var go = Engine.Prefab(id.ToString());
+        go.layer = BuildingLayer;
+        go.AddComponent<BoxCollider2D>().size = new Vector2(0.9f, 0.9f);
+        var building = go.AddComponent<Building>();
+        building.id = id;
+        building.space = space;
+        go.AddComponent<HPComponent>().MaxHP = 50;
+        return building;
+    }
+
+    static GameObject _arrow;
+    /// <summary>The arrow projectile: trigger collider, rigidbody, AttackProp passing the owner's attack on (×1).</summary>
+    static GameObject Arrow()
+    {
+        if (_arrow) return _arrow;
+        _arrow = Engine.Prefab("arrow");
+        _arrow.AddComponent<Rigidbody2D>();
+        _arrow.AddComponent<CircleCollider2D>().isTrigger = true;
+        _arrow.AddComponent<AttackProp>().AtkPrm = new FAtkParam(1);
+        return _arrow;
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
 }

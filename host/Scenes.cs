@@ -21,7 +21,7 @@ public static class Scenes
     /// <summary>The first encounter's battle manager prefab (AdvanceManager's path list for encounter 0).</summary>
     public const string PropTable = "Assets/Public/Data/PropInfo.asset";
     /// <summary>The first team's cards (first tier): the arrow tower and the artillery.</summary>
-    public static readonly EPropId[] FirstTeamCards = { EPropId.bd_arrowTower_i, EPropId.bd_artillery_i };
+    public static readonly EPropId[] FirstTeamCards = BattleLevel.FirstTeamCards;
     public const string BattleManager = "Assets/Prefabs/SceneManager/Encounter/sea_td_0.prefab";
 
     private static readonly Assembly Game = AppDomain.CurrentDomain.GetAssemblies()
@@ -132,28 +132,17 @@ public static class Scenes
         var gm = Template("GameManager").GetComponent<GameManager>();
         foreach (var field in typeof(GameManager).GetFields())
             if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(InstantlySaveLoadValue<>)
-                && field.GetValue(gm) == null)
+                && field.GetValue(gm) == null && !field.IsDefined(typeof(HideInInspector), false)) // hidden ones GameManager's Awake fills
             {
                 var valueType = field.FieldType.GetGenericArguments()[0];
                 var start = field.Name == "homeBaseInitHeart" ? 10 : valueType.IsValueType ? Activator.CreateInstance(valueType) : null;
                 field.SetValue(gm, Activator.CreateInstance(field.FieldType, field.Name, start, SyncMode.Save, null));
             }
 
-        // PropManager's prop prefabs by id (on the GameManager prefab): the first team's cards, loaded by path.
+        // PropManager's prop prefabs by id (on the GameManager prefab), loaded by path (BattleLevel.Managers adds them).
         var propManager = Template("GameManager").GetComponent<PropManager>();
         propManager.idPropDict = new Dictionary<EPropId, Prop>();
         propManager.idPropPathDict = new Dictionary<EPropId, string>();
-        foreach (var id in FirstTeamCards)
-        {
-            var path = $"Assets/Prefabs/Res/Props/Building/{id}.prefab";
-            propManager.idPropPathDict[id] = path;
-            var tower = Engine.Prefab(id.ToString());
-            var building = tower.AddComponent<Building>();
-            building.id = id;
-            building.maxNum = 3; // copies of the card in a deck
-            building.contains = new[] { new FPropNum { id = EPropId.misc_coin, num = 5 } }; // its price
-            Engine.RegisterAsset(path, tower);
-        }
 
         // BuffManager's buff table (no buff authored here).
         Template("BuffManager").GetComponent<BuffManager>().BuffDict = new Dictionary<EBuffId, FBuff>();
@@ -428,69 +417,17 @@ public static class Scenes
         Add(new GameObject("WaveManager"), "WaveManager");
         // Its children: the skeleton and the ground sprite; its levels (a broken first level that repairs to the first).
         var homeBase = new GameObject("HomeBase", typeof(BoxCollider2D), typeof(HPComponent));
+        homeBase.GetComponent<HPComponent>().MaxHP = 100; // its body, which enemies make for; leaks cost its hearts
         new GameObject("skeleton").transform.SetParent(homeBase.transform, false);
         new GameObject("ground", typeof(SpriteRenderer)).transform.SetParent(homeBase.transform, false);
         HomeBaseController.HomeBaseLevelSetting Level(HomeBaseController.HomeBaseLevel repair, HomeBaseController.HomeBaseLevel downgrade) =>
-            new() { ColSize = new Vector2(3, 3), LvUpgradeTo = HomeBaseController.HomeBaseLevel.none, LvRepairTo = repair, LvDowngradeTo = downgrade };
+            new() { ColSize = new Vector2(3, 3), GameObejctLayer = BattleLevel.HomeBaseLayer, LvUpgradeTo = HomeBaseController.HomeBaseLevel.none, LvRepairTo = repair, LvDowngradeTo = downgrade };
         Add(homeBase, "HomeBaseController", ("LvSettingDict", new Dictionary<HomeBaseController.HomeBaseLevel, HomeBaseController.HomeBaseLevelSetting>
         {
             [HomeBaseController.HomeBaseLevel.lv1_break] = Level(HomeBaseController.HomeBaseLevel.lv1, HomeBaseController.HomeBaseLevel.none),
-            [HomeBaseController.HomeBaseLevel.lv1] = Level(HomeBaseController.HomeBaseLevel.none, HomeBaseController.HomeBaseLevel.lv1_break),
+            [HomeBaseController.HomeBaseLevel.lv1] = Level(HomeBaseController.HomeBaseLevel.none, HomeBaseController.HomeBaseLevel.none),
         }));
         return window;
-    }
-
-    /// <summary>
-    /// The first encounter's level data, one preset shared by the battle scene's manager and its prefab (SetupScene
-    /// keeps the scene's own manager when both hold the same preset for level 1).
-    /// </summary>
-    private static LevelWaveEnemyPreset _preset;
-    private static LevelWaveEnemyPreset Preset => _preset ??= LevelPreset();
-
-    /// <summary>The level preset's tuning: one wave, flat curves (×1 stats, one squad, no doubled squads, 10 coins).</summary>
-    private static LevelWaveEnemyPreset LevelPreset()
-    {
-        AnimationCurve Flat(float value) => new AnimationCurve(new Keyframe(0, value), new Keyframe(100, value));
-        var preset = ScriptableObject.CreateInstance<LevelWaveEnemyPreset>();
-        preset.hpMulCurve = preset.atkMulCurve = preset.spdMulCurve = preset.squadCountCurve = Flat(1);
-        preset.doubleBpSqdPsbltCurve = preset.tripleBpSqdPsbltCurve = Flat(0);
-        preset.coinCurve = Flat(10);
-        preset.waveEnemyInfoList.Add(new WaveManager.FEnemyWaveInfo());
-        preset.waveLandCountDict = new Dictionary<int, int> { [0] = 0 }; // no land besides the home land at the start
-        // The card shop's rarity weights from wave 0 (common, rare, legend), for team and public cards alike.
-        preset.waveMajorShopRarity[0] = new LevelWaveEnemyPreset.MajorShopRarity
-            { rarityWeights = new List<float> { 6, 3, 1 }, publicRarityWeights = new List<float> { 6, 3, 1 } };
-        var generator = Engine.Prefab("LandGenerator");
-        preset.landGenerator = generator.AddComponent<LandGenerator>();
-        return preset;
-    }
-
-    private static LandInfoBasic _homeLand;
-
-    /// <summary>The first land of a level (the home base's, a sea-stage land): a 5×5 "land" tilemap (layer 9) and its "wall" tilemap.</summary>
-    private static LandInfoBasic HomeLand()
-    {
-        if (_homeLand) return _homeLand;
-        var prefab = Engine.Prefab("land_sea_0");
-        var wall = new GameObject("wall");
-        wall.transform.SetParent(prefab.transform, false);
-        var wallMap = wall.AddComponent<UnityEngine.Tilemaps.Tilemap>();
-        var land = new GameObject("land") { layer = 9 };
-        land.transform.SetParent(prefab.transform, false);
-        var landMap = land.AddComponent<UnityEngine.Tilemaps.Tilemap>();
-        land.AddComponent<UnityEngine.Tilemaps.TilemapRenderer>();
-        var tile = ScriptableObject.CreateInstance<UnityEngine.Tilemaps.Tile>();
-        for (var x = -2; x <= 2; x++)
-            for (var y = -2; y <= 2; y++)
-            {
-                landMap.SetTile(new Vector3Int(x, y, 0), tile);
-                wallMap.SetTile(new Vector3Int(x, y, 0), tile);
-            }
-        prefab.AddComponent<LandObstacles>();
-        _homeLand = prefab.AddComponent<LandInfoBasic>();
-        _homeLand.SetupLandPos(); // the land cells and connecting edge, as the prefab's editor button bakes them
-        Engine.RegisterAsset("Assets/Prefabs/Res/Lands/sea/land_sea_0.prefab", prefab); // a land info loads it by path
-        return _homeLand;
     }
 
     /// <summary>The encounter-0 battle manager prefab AdvanceManager loads by path: its scene, levels and presets.</summary>
@@ -501,17 +438,7 @@ public static class Scenes
         return prefab;
     }
 
-    private static Component BattleManagerOn(GameObject go)
-    {
-        var transit = new GameObject("UITransitPanel", typeof(RectTransform));
-        transit.transform.SetParent(go.transform, false);
-        Add(transit, "UITransitPanel");
-        return Add(go, "SceneManagerTowerDefense", ("_thisScene", EScene.sea_td),
-            ("LevelWaveEnemyDict", new Dictionary<int, List<LevelWaveEnemyPreset>> { [1] = new() { Preset } }),
-            ("ovrdInitCard", new List<EPropId> { EPropId.bd_arrowTower_i }), ("randomCard", EPropId.none),
-            ("InitPublicCardNum", 0), // the first encounter deals the team's cards only
-            ("LandPrefabsList", new List<LandInfoBasic> { HomeLand() }));
-    }
+    private static Component BattleManagerOn(GameObject go) => BattleLevel.BattleManagerOn(go);
 
     /// <summary>
     /// Battle (start.md §5): the camp set (camera, land, grid, path graph, canvases, player, build manager) with the
@@ -566,8 +493,8 @@ public static class Scenes
 
         // The wave buttons' world canvas: the next-wave panels for the home base and for the spawners.
         var waves = new GameObject("WaveBtnCanvas", typeof(RectTransform), typeof(Canvas));
-        Add(Ui(waves, "UINextWavePanel"), "UINextWavePanel");
-        Add(Ui(waves, "UINextWaveSpawnerPanel"), "UINextWavePanel");
+        Add(Ui(waves, "UINextWavePanel"), "UINextWavePanel", ("bActive", true)); // shown in battle
+        Add(Ui(waves, "UINextWaveSpawnerPanel"), "UINextWavePanel", ("bActive", true));
         Add(waves, "WaveBtnCanvasController");
 
         BattleManagerOn(new GameObject("SceneManagerTowerDefense"));

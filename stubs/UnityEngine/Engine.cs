@@ -557,9 +557,32 @@ namespace UnityEngine
 
         static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth = 0)
         {
-            foreach (var f in SerializedFields(src.GetType()))
-                f.SetValue(dst, CloneValue(f.GetValue(src), map, depth) ?? Empty(f.FieldType, depth));
+            var odin = s_InOdin;
+            if (depth == 0) s_InOdin = OdinSerialized(src.GetType());
+            try
+            {
+                foreach (var f in s_InOdin && depth > 0 ? OdinFields(src.GetType()) : SerializedFields(src.GetType()))
+                    f.SetValue(dst, CloneValue(f.GetValue(src), map, depth) ?? Empty(f.FieldType, depth));
+            }
+            finally { if (depth == 0) s_InOdin = odin; }
         }
+
+        // Inside an Odin-serialized component Odin also serializes nested objects of classes without [Serializable]
+        // (an AI table's actions and requirements): each clone gets its own copy of their public and [SerializeField] fields.
+        static bool s_InOdin;
+        static readonly ConcurrentDictionary<Type, FieldInfo[]> s_OdinFields = new ConcurrentDictionary<Type, FieldInfo[]>();
+        static FieldInfo[] OdinFields(Type type) => s_OdinFields.GetOrAdd(type, t0 =>
+        {
+            var list = new List<FieldInfo>();
+            for (var t = t0; t != null && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                    if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false))
+                        && !typeof(Delegate).IsAssignableFrom(f.FieldType))
+                        list.Add(f);
+            return list.ToArray();
+        });
+        static bool OdinClass(Type t) => s_InOdin && t.IsClass && !typeof(Delegate).IsAssignableFrom(t)
+            && !(t.Namespace ?? "").StartsWith("System") && t.Assembly != typeof(Engine).Assembly;
 
         // Unity's serializer has no null for a list, an array or a [Serializable] class: it reads back an empty one.
         static object Empty(Type t, int depth)
@@ -601,7 +624,7 @@ namespace UnityEngine
                 foreach (DictionaryEntry e in d) r[CloneValue(e.Key, map, depth + 1)] = CloneValue(e.Value, map, depth + 1);
                 return r;
             }
-            if (!IsSerializable(t)) return value;
+            if (!IsSerializable(t) && !OdinClass(t)) return value;
             if (t.IsValueType && (t.Namespace == "UnityEngine")) return value;
             object copy;
             if (t.IsValueType) copy = value; // already a boxed copy
