@@ -20,7 +20,25 @@ public static class BattleLevel
     const string Props = "Assets/Prefabs/Res/Props/";
 
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
-    public static void Register() { }
+    public static void Register()
+    {
+        // The curse choice the level's wave selection offers before a wave (UIManager.CreatePanel by path): one
+        // selection (its curses: icon, name, waves, info; its rewards; its button), copied per offer. A stand-by for
+        // the panels' own prefab: an area registering its panel later replaces it.
+        var curses = Engine.Prefab("UICurseSelectPanel");
+        curses.AddComponent<RectTransform>();
+        var container = Child(curses, "selectionContainer");
+        container.AddComponent<RectTransform>();
+        var selection = Child(container, "selection");
+        selection.AddComponent<RectTransform>();
+        var curse = Child(Child(selection, "curses"), "curse");
+        Child(curse, "icon").AddComponent<Image>();
+        foreach (var part in new[] { "name", "wave", "info" }) Child(curse, part).AddComponent<Text>();
+        Child(selection, "rewards");
+        Child(selection, "btn").AddComponent<Button>();
+        Scenes.Add(curses, "UICurseSelectPanel", ("selectionContainer", container.transform));
+        Engine.RegisterAsset(UICurseSelectPanel.path, curses);
+    }
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
     public static void Managers(Func<string, GameObject> template)
@@ -44,11 +62,6 @@ public static class BattleLevel
         am.encounterHpCurve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
         am.encounterAtkCurve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
         am.encounterClearRewardList.Add(new FPropNum { id = EPropId.misc_coin, num = 100 });
-
-        // BuffManager's wave multipliers every spawned enemy gets (×1 unless a wave scales them).
-        var buffs = template("BuffManager").GetComponent<BuffManager>();
-        foreach (var id in new[] { EBuffId.basebf_maxHpScale, EBuffId.bf_modDmg, EBuffId.basebf_moveSpdMod })
-            buffs.BuffDict.TryAdd(id, new FBuff { id = id, val = 1 });
     }
 
     static void Prefab(PropManager props, string path, Prop prefab)
@@ -77,6 +90,10 @@ public static class BattleLevel
                     ?? (Pathfinding.GridGraph)UnityEngine.Object.FindObjectOfType<AstarPath>().data.graphs[0];
         graph.collision.mask = 1 << BuildingLayer;
 
+        // The wave multipliers every spawned enemy gets (BuffManager's table is the skills area's: added where missing).
+        foreach (var id in new[] { EBuffId.basebf_maxHpScale, EBuffId.bf_modDmg, EBuffId.basebf_moveSpdMod })
+            BuffManager.Instance.BuffDict.TryAdd(id, new FBuff { id = id, val = 1 });
+
         // The home base's "-N" text a leak raises over it.
         var fx = Engine.Prefab("decHeartFx");
         fx.AddComponent<RectTransform>();
@@ -84,14 +101,17 @@ public static class BattleLevel
         Child(fx, "Text").AddComponent<Text>();
         UnityEngine.Object.FindObjectOfType<HomeBaseController>().decHeartFx = fx;
 
-        // The map panel's heart counter a leak flashes (UIManager finds the panel in the scene).
-        if (!UnityEngine.Object.FindObjectOfType<UIMapPanel>(true))
+        // The map panel's heart counter a leak flashes (the window canvas registers it with UIManager). A stand-by
+        // while the HUD's scene holds none.
+        var register = window.GetComponent<WindowCanvasRegister>();
+        var mapField = typeof(WindowCanvasRegister).GetField("UIMapPanel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        if (register && !(UIMapPanel)mapField.GetValue(register))
         {
             var map = new GameObject("UIMapPanel", typeof(RectTransform));
             map.transform.SetParent(window.transform, false);
             var heart = Child(Child(map, "Top"), "Heart");
             heart.AddComponent<HeartText>().text = Child(heart, "num").AddComponent<Text>();
-            map.AddComponent<UIMapPanel>();
+            mapField.SetValue(register, map.AddComponent<UIMapPanel>());
         }
     }
 
