@@ -46,6 +46,10 @@ public static class BattleHud
     public static void Register()
     {
         Panel("UIGamePausePanel", UIPausePanel.path, PausePanel);
+        // The click-mode placing panel: confirm, cancel and the two rotate buttons.
+        Panel("UIPlacingControlPanel", UIPlacingControlPanel.path, p => Scenes.Add(p, "UIPlacingControlPanel",
+            ("confirmBdBtn", Btn(p, "confirmBdBtn")), ("cancelBdBtn", Btn(p, "cancelBdBtn")),
+            ("rotateLeftBtn", Btn(p, "rotateLeftBtn")), ("rotateRightBtn", Btn(p, "rotateRightBtn"))));
     }
 
     /// <summary>
@@ -180,7 +184,16 @@ public static class BattleHud
     }
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
-    public static void Managers(Func<string, GameObject> template) { }
+    public static void Managers(Func<string, GameObject> template)
+    {
+        // UIManager's control indicator over a building being placed or checked: its buttons round the building.
+        var indicator = Engine.Prefab("ControlIndicator");
+        indicator.AddComponent<RectTransform>();
+        indicator.AddComponent<Canvas>();
+        var buttons = new[] { "Delete", "Cancel", "Interact", "Detail", "Confirm", "Right", "Up", "Left", "Down", "Clockwise", "Counterclockwise", "Drag" }
+            .Select(b => ("layout" + b + "Btn", (object)Btn(indicator, "layout" + b + "Btn"))).ToArray();
+        template("UIManager").GetComponent<UIManager>().controlIndicatorPrefab = (ControlIndicator)Scenes.Add(indicator, "ControlIndicator", buttons);
+    }
 
     /// <summary>What the camp scene holds besides the common set (window is its UIWindowCanvas).</summary>
     public static void Camp(GameObject window) { }
@@ -241,7 +254,47 @@ public static class BattleHud
         var buildPanel = Scenes.Add(build, "UIBuildPanel", ("bActive", true), ("refreshBdBtn", refreshBtn),
             ("coinText", Scenes.Add(coin, "CoinText", ("text", Ui<Text>(coin, "Text")))));
 
-        Scenes.Add(window, "WindowCanvasRegister", ("UITopPanel", top), ("UISkillPanel", Scenes.Add(skills, "UISkillPanel")),
+        // The map panel (its heart counter flashes when the home base is hit, and the wave timer), the bird-food pop-up,
+        // the servant and building indicators (each list's first child is the template it spawns), the rewards bar.
+        var map = Ui(window, "UIMapPanel");
+        var heart = Ui(Ui(map, "top"), "HeartText");
+        Scenes.Add(heart, "HeartText", ("text", Ui<Text>(heart, "Text")));
+        var timer = Ui(map, "TimeText");
+        Ui(timer, "Text", typeof(Text));
+        Scenes.Add(timer, "TimerText");
+        var mapPanel = Scenes.Add(map, "UIMapPanel", ("bActive", true));
+        var birdfood = Ui(window, "UIBirdfoodPanel");
+        Ui(birdfood, "count", typeof(Text));
+        var birdfoodPanel = Scenes.Add(birdfood, "UIBirdfoodPanel");
+        var world = GameObject.Find("UIWorldCanvas_UI");
+        var sv = Ui(world, "UISvIndicatorPanel");
+        Scenes.Add(Ui(sv, "UIServantIndicator", typeof(Spine.Unity.SkeletonGraphic)), "UIServantIndicator");
+        Scenes.Add(sv, "UISvIndicatorPanel", ("bActive", true));
+        var bdWorld = Ui(world, "UIBdWorldPanel");
+        var bdIndicator = Ui(bdWorld, "UIBdIndicator");
+        var range = Ui(bdIndicator, "atkRange", typeof(Image));
+        var rangeH = Ui(bdIndicator, "atkRangeH", typeof(Image));
+        Scenes.Add(bdIndicator, "UIBdIndicator", ("atkRange", range.transform), ("atkRangeH", rangeH.transform));
+        Scenes.Add(bdWorld, "UIBdWorldPanel", ("bActive", true));
+        var rewardBtn = Engine.Prefab("RewardBtn");
+        rewardBtn.AddComponent<RectTransform>();
+        rewardBtn.AddComponent<Image>();
+        rewardBtn.AddComponent<Button>();
+        foreach (var (part, type) in new[] { ("Text", typeof(Text)), ("Image", typeof(Image)), ("CurseCountDown", typeof(Text)) })
+            new GameObject(part, typeof(RectTransform), type).transform.SetParent(rewardBtn.transform, false);
+        var rewardPanel = Scenes.Add(Ui(window, "UIRewardPanel"), "UIRewardPanel", ("bActive", true), ("rewardPrefab", rewardBtn));
+        // The look-around panel on the world canvas: the point the camera follows, with its virtual camera held in the
+        // land's bound (LandManager scales its "Bound" child to the lands).
+        var look = Ui(world, "UILookAroundPanel");
+        var bound = GameObject.Find("LandManager").transform.Find("Bound").gameObject.AddComponent<BoxCollider2D>();
+        bound.isTrigger = true;
+        var vcam = Ui(look, "VCam_LookAround");
+        Scenes.Add(vcam, "Cinemachine.CinemachineVirtualCamera");
+        Scenes.Add(vcam, "Cinemachine.CinemachineConfiner", ("m_BoundingShape2D", bound));
+        Scenes.Add(look, "UILookAroundPanel", ("bActive", true));
+
+        Scenes.Add(window, "WindowCanvasRegister", ("UIMapPanel", mapPanel), ("UIBirdfoodPanel", birdfoodPanel),
+            ("UIRewardPanel", rewardPanel), ("UITopPanel", top), ("UISkillPanel", Scenes.Add(skills, "UISkillPanel")),
             ("UIBuildPanel", buildPanel), ("BuildRemoveBtn", remove.GetComponent<BuildRemoveBtn>()),
             ("UIPauseBtn", pause.GetComponent<Button>()));
 

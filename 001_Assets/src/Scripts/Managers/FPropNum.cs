@@ -1,4 +1,5 @@
 // A number of one prop (or of a team's cards when id is none): prices, rewards, materials.
+[System.Serializable]
 public class FPropNum
 {
     public EPropId id = EPropId.none;
