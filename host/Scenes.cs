@@ -155,9 +155,6 @@ public static class Scenes
             Engine.RegisterAsset(path, tower);
         }
 
-        // BuffManager's buff table (no buff authored here).
-        Template("BuffManager").GetComponent<BuffManager>().BuffDict = new Dictionary<EBuffId, FBuff>();
-
         // The object pool GameManager spawns through (a child of its prefab, so it lives as long as GameManager).
         ChildOf(Template("GameManager"), "Pool", "PathologicalGames.SpawnPool");
         Template("GameManager").GetComponentInChildren<PathologicalGames.SpawnPool>(true).poolName = "Pool";
@@ -196,7 +193,6 @@ public static class Scenes
         Template("AdvanceManager").GetComponent<AdvanceManager>().encounterAdvanceSceneManagerPathDict[0] = new List<string> { BattleManager };
         Template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.warMaster] =
             new TeamManager.FTeamPreset { teamId = ETeamId.warMaster, skill = ESkillId.ps_plsThunder, cards = FirstTeamCards.ToList() };
-        Template("SkillManager").GetComponent<SkillManager>().SkillDict[ESkillId.ps_plsThunder] = new PlayerSkill { coolDown = new ModableValue { baseValue = 10 } };
 
         // Each area's part of the managers' prefabs.
         BattleLevel.Managers(Template);
@@ -302,7 +298,7 @@ public static class Scenes
             ("capdaBtn", Ui("CadpaBtn", typeof(Button)).transform),
             ("cadpaInfo", Add(cadpa, "UIPanel")),
             ("announcement", announcement.GetComponent(Game.GetType("UIPanel") ?? typeof(Transform))),
-            ("noticePanel", Add(notice, "UINoticePanel")),
+            ("noticePanel", SdkViews.NoticePanel(notice)),
             ("serviceTip", Ui("ServiceTip", typeof(Text)).GetComponent<Text>()),
             ("sdkLogin", sdkLogin.GetComponent<Button>()),
             ("guestLogin", guestLogin.GetComponent<Button>()));
@@ -547,12 +543,12 @@ public static class Scenes
     }
 
     /// <summary>
-    /// Acts as the player on the Entrance: agrees to the privacy terms and presses "sign in" once the login option
+    /// Acts as the player on the Entrance: agrees to the privacy terms and presses "sign in as a guest" once the login option
     /// shows, then Start once it shows.
     /// </summary>
     public static void PlayEntrance()
     {
-        if (!_signInPressed && GameObject.Find("SdkLogin") is { activeInHierarchy: true })
+        if (!_signInPressed && GameObject.Find("GuestLogin") is { activeInHierarchy: true })
         {
             // Ticks "I have read and agree" when the consent line shows, then signs in.
             var consent = GameObject.Find("ConsentToggle");
@@ -561,7 +557,7 @@ public static class Scenes
                 Console.WriteLine("host: ticking the privacy consent");
                 consent.GetComponent<Toggle>().isOn = true;
             }
-            _signInPressed = Press("SdkLogin");
+            _signInPressed = Press("GuestLogin");
         }
         if (!_pressed && Press("GameStartBtn")) _pressed = true;
     }
