@@ -90,17 +90,9 @@ public static class BattleHud
             ("detailInfo", DetailInfo(statusGo)), ("roundNum", round.GetComponent<Text>()),
             ("lv", lv.transform), ("horizontalGroup", lvGroup.transform), ("missionInfoCmp", missionInfo));
 
+        // The setting page (its tabs and pages are the settings area's, CampEvents.PauseSettings).
         var settingGo = Ui(p, "setting");
-        var tabs = Ui(settingGo, "tabs");
-        var fields = new List<(string, object)>();
-        foreach (var tab in new[] { "audio", "graphy", "game", "language", "other" })
-        {
-            var tabBtn = Btn(tabs, tab + "Btn");
-            Ui(tabBtn.gameObject, "label", typeof(Text)); // the tab's label (second child)
-            fields.Add((tab + "Btn", tabBtn));
-            fields.Add((tab + "Panel", Ui(settingGo, tab + "Panel").transform));
-        }
-        Scenes.Add(settingGo, "UIPauseSetting", fields.ToArray());
+        Scenes.Add(settingGo, "UIPauseSetting");
 
         // The panel's top bar: its back button resumes the battle (UIPanelTop closes its target panel).
         var bar = Ui(p, "UIPanelTop");
