@@ -46,10 +46,107 @@ public static class BattleHud
     public static void Register()
     {
         Panel("UIGamePausePanel", UIPausePanel.path, PausePanel);
+        // The battle's end: the rewards pop-up, the result banner, the next-level bar and the data panel.
+        Panel("UIItemDisplayPanel", UIItemDisplayPanel.path, ItemDisplayPanel);
+        Panel("UIGameOverPanel", UIGameOverPanel.path, GameOverPanel);
+        Panel("UINextLevelPanel", UINextLevelPanel.path, NextLevelPanel);
+        Panel("UIDataPanel", UIDataPanel.path, DataPanel);
+        // The screen darkening the win highlights the battlefield under (HightlightPerformance lays it on the window canvas).
+        Panel("HightlightPerformance", "Assets/Prefabs/Res/Lands/graphy/HightlightPerformance.prefab", p => p.AddComponent<RawImage>());
         // The click-mode placing panel: confirm, cancel and the two rotate buttons.
         Panel("UIPlacingControlPanel", UIPlacingControlPanel.path, p => Scenes.Add(p, "UIPlacingControlPanel",
             ("confirmBdBtn", Btn(p, "confirmBdBtn")), ("cancelBdBtn", Btn(p, "cancelBdBtn")),
             ("rotateLeftBtn", Btn(p, "rotateLeftBtn")), ("rotateRightBtn", Btn(p, "rotateRightBtn"))));
+    }
+
+    /// <summary>An item cell (icon, frame, count, label): the template of the reward and result lists.</summary>
+    static ObjectItem Item(GameObject parent)
+    {
+        var cell = Ui(parent, "ObjectItem", typeof(Image), typeof(Button));
+        var item = (ObjectItem)Scenes.Add(cell, "ObjectItem", ("bg", Ui<Image>(cell, "bg")), ("icon", Ui<Image>(cell, "icon")),
+            ("mask", Ui<Image>(cell, "mask")), ("frame", Ui<Image>(cell, "frame")), ("skinSign", Ui<Image>(cell, "skin")),
+            ("edgeLight", Ui<Image>(cell, "edge")), ("number", Ui<Text>(cell, "num")), ("label", Ui<Text>(cell, "label")),
+            ("ownedText", Ui<Text>(cell, "owned")));
+        foreach (var f in typeof(ObjectItem).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+            if (f.FieldType == typeof(Framework.Resource.Reference<Sprite>)) // the sprites the prefab points at (blank art)
+                f.SetValue(item, new Framework.Resource.Reference<Sprite> { path = new Framework.Resource.ReferencePath { path = "Assets/Art/UI/" + f.Name + ".png" } });
+        return item;
+    }
+
+    /// <summary>The rewards pop-up: its item list (the cell template first) and the particles it plays.</summary>
+    static void ItemDisplayPanel(GameObject p)
+    {
+        var items = Ui(p, "items");
+        Ui(p, "particle", typeof(Coffee.UIExtensions.UIParticle));
+        Scenes.Add(p, "UIItemDisplayPanel", ("prefabsObjectItem", Item(p)), ("itemPanel", items.GetComponent<RectTransform>()));
+    }
+
+    /// <summary>The result banner behind the battle's end panels, with its button to the data panel.</summary>
+    static void GameOverPanel(GameObject p) => Scenes.Add(p, "UIGameOverPanel", ("dataBtn", Btn(p, "dataBtn")),
+        ("clear", Blank("gameover_clear")), ("fail", Blank("gameover_fail")));
+
+    /// <summary>The next-level bar: next level, last level, retry (with its bird-food cost), back to town, next mission.</summary>
+    static void NextLevelPanel(GameObject p)
+    {
+        var retry = Btn(p, "retryBtn");
+        Ui(retry.gameObject, "text", typeof(Text));
+        Ui<Text>(Ui(retry.gameObject, "birdfood"), "Text");
+        Scenes.Add(p, "UINextLevelPanel", ("nextLvBtn", Btn(p, "nextLvBtn").transform), ("lastLvBtn", Btn(p, "lastLvBtn").transform),
+            ("retryBtn", retry.transform), ("backTownBtn", Btn(p, "backTownBtn").transform), ("nextMissionBtn", Btn(p, "nextMissionBtn").transform));
+    }
+
+    /// <summary>
+    /// The battle's data panel after a win or a loss: title and stars, the level path, waves, leaked and elite enemies,
+    /// time, the stars' tasks, the items earned, the status page, and its next-step, close, retry, back-to-camp buttons.
+    /// </summary>
+    static void DataPanel(GameObject p)
+    {
+        var content = Ui(p, "panelContent", typeof(Image));
+        RectTransform Rect(GameObject parent, string name, params Type[] types) => Ui(parent, name, types).GetComponent<RectTransform>();
+        Text Stat(string name)
+        {
+            var row = Ui(Ui(Ui(content, name + "Row"), name + "Group"), name);
+            return Ui<Text>(row, name + "Txt");
+        }
+        var stars = Ui(content, "starPanel");
+        for (var i = 0; i < 3; i++)
+        {
+            var star = Ui(stars, "star");
+            Ui(star, "bg", typeof(Image));
+            Ui(star, "s", typeof(Image));
+        }
+        var path = Ui(content, "lvPath");
+        var node = Ui(path, "node");
+        Ui(node, "passed");
+        Ui(node, "current");
+        Ui(node, "passedLine", typeof(UnityEngine.UI.Extensions.UILineRenderer));
+        Ui(node, "failedLine", typeof(UnityEngine.UI.Extensions.UILineRenderer));
+        var missions = Ui(content, "missionPanel", typeof(CanvasGroup));
+        var group = Ui(missions, "group", typeof(VerticalLayoutGroup));
+        var items = Ui(Ui(content, "items"), "itemPanelList");
+        var left = Ui(content, "leftBtns");
+        var right = Ui(content, "rightBtns");
+        var next = Btn(content, "nextStepBtn");
+        var win = Ui(content, "winIcon");
+        var lose = Ui(content, "loseIcon");
+        var time = Stat("time");
+        var wave = Stat("wave");
+        var cell = Item(p);
+        cell.gameObject.SetActive(false); // the template of the earned items
+        Scenes.Add(p, "UIDataPanel", ("prefabsObjectItem", cell), ("panelContent", content.GetComponent<RectTransform>()),
+            ("panelContentImageTsf", Rect(content, "image")), ("leakEnemyTxt1Txt", Stat("leakEnemy")), ("waveTxtTxt1", wave),
+            ("waveTxtNewRecord", Rect(wave.gameObject, "newRecord")), ("eliteEnemyTxt1Txt", Stat("eliteEnemy")),
+            ("timeTxtTxt1Txt", time), ("timeTxtNewRecord", Rect(time.gameObject, "newRecord")),
+            ("titleTitleTxt", Ui<Text>(content, "title")), ("titleStarPanel", stars.GetComponent<RectTransform>()),
+            ("titleLvPath", path.GetComponent<RectTransform>()), ("panelContentMissionPanel", missions.GetComponent<RectTransform>()),
+            ("missionPanelPrefab", Rect(group, "task")), ("missionPanelGroupVerticalLayoutGroup", group.GetComponent<VerticalLayoutGroup>()),
+            ("itemPanelList", items.GetComponent<RectTransform>()), ("panelContentStatusPanelUIPauseStatus", PauseStatus(content)),
+            ("panelContentNextStepBtn", next), ("panelContentCloseBtn", Btn(content, "closeBtn")),
+            ("nextMissionBtn", Btn(right, "nextMissionBtn")), ("backCampBtn", Btn(right, "backCampBtn")),
+            ("continueBtnNewImg", Ui<Image>(left, "new")), ("retryBtn", Btn(right, "retryBtn")),
+            ("gameObjectChallengeBtn", Btn(right, "challengeBtn")), ("leftBtnsContinueBtn", Btn(left, "continueBtn")),
+            ("panelContentWinIcon", win.GetComponent<RectTransform>()), ("winIconTitle1Txt", Ui<Text>(win, "title")),
+            ("panelContentLoseIcon", lose.GetComponent<RectTransform>()), ("loseIconTitleTxt", Ui<Text>(lose, "title")));
     }
 
     /// <summary>
@@ -65,30 +162,7 @@ public static class BattleHud
         var giveup = Btn(btns, "giveupBtn");
         var save = Btn(btns, "saveBtn");
 
-        var statusGo = Ui(p, "status");
-        var teamTsf = Ui(statusGo, "team");
-        var teams = Ui(teamTsf, "teams");
-        Ui(Ui(teams, "Team"), "Image", typeof(Image), typeof(Button));
-        var skillPanel = Ui(teamTsf, "skills");
-        PrepBtn(skillPanel, "SkillPrepBtn");
-        var cardPanel = Ui(Ui(statusGo, "cards"), "Content");
-        Scenes.Add(PrepBtn(cardPanel, "BuildPrepBtn").gameObject, "Outline"); // the selected card's outline
-        var treasurePanel = Ui(Ui(statusGo, "treasures"), "Content");
-        Ui<Text>(PrepBtn(treasurePanel, "BuffPrepBtn").gameObject, "count");
-        var round = Ui(Ui(statusGo, "round"), "roundNum", typeof(Text));
-        var lv = Ui(statusGo, "lv");
-        Ui(lv, "Text", typeof(Text));
-        var lvGroup = Ui(lv, "progress");
-        for (var i = 0; i < 4; i++) Ui(lvGroup, "dot", typeof(Image));
-        var mission = Ui(statusGo, "mission");
-        var missionInfo = (MissionInfoCmp)Scenes.Add(mission, "MissionInfoCmp", ("missionTxt", Ui<Text>(mission, "missionTxt")),
-            ("content", Ui(mission, "content").GetComponent<RectTransform>()));
-        Scenes.Add(statusGo, "UIPauseStatus", ("cardBtn", Btn(statusGo, "cardBtn")), ("treasureBtn", Btn(statusGo, "treasureBtn")),
-            ("cardPanel", cardPanel.transform), ("treasurePanel", treasurePanel.transform),
-            ("selectedTeamsList", teams.transform), ("skillPanel", skillPanel.transform),
-            ("teamTsf", teamTsf.GetComponent<RectTransform>()), ("teamBg", Ui<Image>(statusGo, "teamBg")),
-            ("detailInfo", DetailInfo(statusGo)), ("roundNum", round.GetComponent<Text>()),
-            ("lv", lv.transform), ("horizontalGroup", lvGroup.transform), ("missionInfoCmp", missionInfo));
+        var statusGo = PauseStatus(p).gameObject;
 
         // The setting page (its tabs and pages are the settings area's, CampEvents.PauseSettings).
         var settingGo = Ui(p, "setting");
@@ -108,6 +182,35 @@ public static class BattleHud
             ("setting", settingGo.GetComponent<UIPauseSetting>()), ("btns", btns.transform),
             ("bgLeft", Ui(p, "bgLeft").transform), ("bgRight", Ui(p, "bgRight").transform), ("bIndie", true),
             ("uIPanelTop", bar.GetComponent<UIPanelTop>()));
+    }
+
+    /// <summary>The status page (team, skills, cards with their detail, treasures, mission, waves).</summary>
+    static UIPauseStatus PauseStatus(GameObject parent)
+    {
+        var statusGo = Ui(parent, "status");
+        var teamTsf = Ui(statusGo, "team");
+        var teams = Ui(teamTsf, "teams");
+        Ui(Ui(teams, "Team"), "Image", typeof(Image), typeof(Button));
+        var skillPanel = Ui(teamTsf, "skills");
+        PrepBtn(skillPanel, "SkillPrepBtn");
+        var cardPanel = Ui(Ui(statusGo, "cards"), "Content");
+        Scenes.Add(PrepBtn(cardPanel, "BuildPrepBtn").gameObject, "Outline"); // the selected card's outline
+        var treasurePanel = Ui(Ui(statusGo, "treasures"), "Content");
+        Ui<Text>(PrepBtn(treasurePanel, "BuffPrepBtn").gameObject, "count");
+        var round = Ui(Ui(statusGo, "round"), "roundNum", typeof(Text));
+        var lv = Ui(statusGo, "lv");
+        Ui(lv, "Text", typeof(Text));
+        var lvGroup = Ui(lv, "progress");
+        for (var i = 0; i < 4; i++) Ui(lvGroup, "dot", typeof(Image));
+        var mission = Ui(statusGo, "mission");
+        var missionInfo = (MissionInfoCmp)Scenes.Add(mission, "MissionInfoCmp", ("missionTxt", Ui<Text>(mission, "missionTxt")),
+            ("content", Ui(mission, "content").GetComponent<RectTransform>()));
+        return (UIPauseStatus)Scenes.Add(statusGo, "UIPauseStatus", ("cardBtn", Btn(statusGo, "cardBtn")), ("treasureBtn", Btn(statusGo, "treasureBtn")),
+            ("cardPanel", cardPanel.transform), ("treasurePanel", treasurePanel.transform),
+            ("selectedTeamsList", teams.transform), ("skillPanel", skillPanel.transform),
+            ("teamTsf", teamTsf.GetComponent<RectTransform>()), ("teamBg", Ui<Image>(statusGo, "teamBg")),
+            ("detailInfo", DetailInfo(statusGo)), ("roundNum", round.GetComponent<Text>()),
+            ("lv", lv.transform), ("horizontalGroup", lvGroup.transform), ("missionInfoCmp", missionInfo));
     }
 
     /// <summary>
