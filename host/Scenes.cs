@@ -338,7 +338,6 @@ public static class Scenes
         transit.transform.SetParent(manager.transform, false);
         Add(transit, "UITransitPanel");
         Add(manager, "SceneManagerCamp");
-        BuildMissionPanel();
         var window = GameObject.Find("UIWindowCanvas");
         BattleLevel.Camp(window);
         BattleFx.Camp(window);
@@ -349,39 +348,10 @@ public static class Scenes
     }
 
     /// <summary>
-    /// The camp's mission panel (UIMissionPanel on the window canvas, shown by the mission board) with its confirm
-    /// button wired, as the prefab's persistent listener, to ConfirmTeam.
+    /// Acts as the player in the camp: taps the mission hub, then on its mission panel the first encounter and the
+    /// first team, then confirm.
     /// </summary>
-    private static void BuildMissionPanel()
-    {
-        var panel = new GameObject("UIMissionPanel", typeof(RectTransform));
-        panel.SetActive(false);
-        var curve = new GameObject("AdvanceOptionsList", typeof(RectTransform));
-        curve.transform.SetParent(panel.transform, false);
-        var confirm = new GameObject("ConfirmBtn", typeof(RectTransform), typeof(Image), typeof(Button));
-        confirm.transform.SetParent(panel.transform, false);
-        var mission = _missionPanel = (UIMissionPanel)Add(panel, "UIMissionPanel", ("advanceOptionsListCurveLayout", curve.AddComponent<CurveLayout>()),
-            ("confirmBtn", confirm.GetComponent<Button>()));
-        confirm.GetComponent<Button>().onClick.AddListener(mission.ConfirmTeam);
-    }
-
-    private static UIMissionPanel _missionPanel;
-
-    /// <summary>
-    /// Acts as the player on the camp's mission panel: picks the first encounter and the first team (the panel's
-    /// selection state, as its list clicks leave it, in the encounter mode its Awake sets), then presses confirm.
-    /// </summary>
-    public static void ChooseFirstMission()
-    {
-        var panel = _missionPanel;
-        typeof(UIMissionPanel).GetField("missionType", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(panel, EMissionType.encounter);
-        var configs = (IDictionary)typeof(UIMissionPanel).GetField("_missionConfigs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
-        var config = (UIMissionPanel.MissionConfig)configs[EMissionType.encounter];
-        config.selectMission = new MissionInfo { missionType = EMissionType.encounter, index = 0 };
-        config.selectingTeams.Add(ETeamId.warMaster);
-        Console.WriteLine("host: confirming encounter 0 with team warMaster");
-        panel.confirmBtn.onClick.Invoke();
-    }
+    public static void ChooseFirstMission() => CampPanels.ChooseMission(0, ETeamId.warMaster);
 
     /// <summary>The battle is up: its scene manager registered in GameManager, the transition over, cards dealt.</summary>
     public static bool BattleReady()

@@ -1627,7 +1627,7 @@ public class UIMissionPanel : UIInteractivePanel {
             container.actualContent.SetupBtn(team);
             container.actualContent.transform.SetVisible(true);
             container.foregroundPlusImg.SetVisible(false);
-            container.actualContent.GetComponentInChildren<Text>().text = teamName;
+            container.actualContent.GetComponentInChildren<Text>(true).text = teamName;
             container.clickCallback = _ => EnterSelectTeamPanel();
             container.ShowSmall(false);
         }
