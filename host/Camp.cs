@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using HedgehogTeam.EasyTouch;
 using UnityEngine;
 using UnityEngine.UI;
@@ -14,7 +15,18 @@ using UnityEngine.UI;
 public static class CampPanels
 {
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
-    public static void Register() { }
+    public static void Register()
+    {
+        // The reward pop-up (items shown as they come in; a tap anywhere closes it).
+        var display = Engine.Prefab("UIItemDisplayPanel");
+        display.AddComponent<RectTransform>();
+        Node(display.transform, "particle", typeof(Coffee.UIExtensions.UIParticle));
+        Selectable(display, typeof(Button));
+        var item = Node(display.transform, "item", typeof(Button));
+        var panel = Fill(display.AddComponent<UIItemDisplayPanel>(), ("prefabsObjectItem", Fill((ObjectItem)item.AddComponent(typeof(ObjectItem)))));
+        display.GetComponent<Button>().onClick.AddListener(panel.Close);
+        Engine.RegisterAsset(UIItemDisplayPanel.path, display);
+    }
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
     public static void Managers(Func<string, GameObject> template)
@@ -30,8 +42,49 @@ public static class CampPanels
                 advance.encounterAdvanceSceneManagerDict[i] = new List<SceneManagerTowerDefense>();
         }
         while (advance.encounterStarRequirementList.Count < 4) advance.encounterStarRequirementList.Add(new List<StarRequirement>());
+        Tasks(template("TaskManager").GetComponent<TaskManager>());
+        // The indicator over a building with something to claim (its hint image first).
+        var indicator = Engine.Prefab("UIInteractiveIndicator");
+        indicator.AddComponent<RectTransform>();
+        Node(indicator.transform, "hint", typeof(Image));
+        template("UIManager").GetComponent<UIManager>().UIInteractiveIndicatorPrefab = indicator.AddComponent<UIInteractiveIndicator>();
         template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.none] = new TeamManager.FTeamPreset
             { teamId = ETeamId.none, skill = ESkillId.none, cards = new List<EPropId>(), img = Art<Sprite>("team_none") };
+    }
+
+    /// <summary>
+    /// TaskManager's tasks: the first chapter's main tasks (set out with the war master once, then twice; the first unlocked), the main
+    /// progress point after one task, and the daily task kinds of the first phases (clear encounters, hunt treasure,
+    /// enchant), each with its diamond reward from the server's task rows.
+    /// </summary>
+    private static void Tasks(TaskManager tasks)
+    {
+        TaskManager.Task Main(int index, int times, EMainTask id) => new TaskManager.Task
+        {
+            ID = new Vector2Int(1, index), bUnlocked = index == 1,
+            targets = new TaskTarget[] { new BeginMissionWithtCertainTeamTargeTimes { targetTeam = ETeamId.warMaster, targetValue = times } },
+            rewards = new PermanentReward[] { new ItemReward { serverId = id, rewards = { [EPropId.misc_diamond] = 10 } } },
+        };
+        tasks.allTasks = new[] { new[] { Main(1, 1, EMainTask.ID_1_1), Main(2, 2, EMainTask.ID_1_2) } };
+        tasks.mainTaskProgress = new[]
+        {
+            new TaskManager.Task
+            {
+                ID = new Vector2Int(0, 0), bUnlocked = true, targets = new TaskTarget[] { new AchievedMainTaskTimes { targetValue = 1 } },
+                rewards = new PermanentReward[] { new ItemReward { serverId = EMainTaskProgress.ID_0, rewards = { [EPropId.misc_diamond] = 20 } } },
+            },
+        };
+        TaskManager.DailyTask Daily(EDailyTaskId id, EDailyTask reward, TaskTarget target) => new TaskManager.DailyTask
+            { dailyTaskId = id, phase = new[] { 1, 2 }, targets = new[] { target }, itemReward = new ItemReward { serverId = reward, rewards = { [EPropId.misc_diamond] = 5 } } };
+        tasks.dailyTasksInfo = new Dictionary<EDailyTaskId, List<TaskManager.DailyTask>>
+        {
+            [EDailyTaskId.expedition] = new() { Daily(EDailyTaskId.expedition, EDailyTask.expedition_0, new ClearAllLevelTargetTimes { targetValue = 1 }) },
+            [EDailyTaskId.treasureHunter] = new() { Daily(EDailyTaskId.treasureHunter, EDailyTask.treasureHunter_0, new GetTreasureTargetTimes { targetValue = 1 }) },
+            [EDailyTaskId.enchantTeam] = new() { Daily(EDailyTaskId.enchantTeam, EDailyTask.enchantTeam_0, new EnchantCardTargetTimes { targetValue = 1 }) },
+            [EDailyTaskId.upgradeSkill] = new() { Daily(EDailyTaskId.upgradeSkill, EDailyTask.upgradeSkill_0, new UpgradeSkillTargetTimes { targetValue = 1 }) },
+        };
+        tasks.phaseOfEncounterAdv = new List<int> { 5, 10 };
+        tasks.rewardImgs = new List<Sprite> { Art<Sprite>("task_reward") };
     }
 
     /// <summary>What the camp scene holds besides the common set (window is its UIWindowCanvas).</summary>
@@ -39,8 +92,9 @@ public static class CampPanels
     {
         // Buildings the player taps (layer PlayerInteract, the layer the PlayerController's interact mask holds).
         ((PlayerController)UnityEngine.Object.FindObjectOfType(typeof(PlayerController))).InteractLayer = ELayer.PlayerInteract.AsMask();
-        var hub = Building<MissionHub>("MissionHub", new Vector3(4, 2, 0));
-        Set(hub, "InteractPanel", MissionPanel(window));
+        Building<MissionHub>("MissionHub", new Vector3(4, 2, 0), ("InteractPanel", MissionPanel(window)));
+        Building<TaskCenter>("TaskCenter", new Vector3(-4, 2, 0), ("InteractPanel", TaskPanel(window)),
+            ("indicatorSprites", new List<Sprite> { Art<Sprite>("task_idle"), Art<Sprite>("task_claim") }));
     }
 
     /// <summary>What the battle scene holds besides the common set (window is its UIWindowCanvas).</summary>
@@ -48,15 +102,22 @@ public static class CampPanels
 
     // ------------------------------------------------------------------ buildings
 
-    /// <summary>A camp building: its collider on the interact layer, its title child (GetChild(0).GetChild(0)).</summary>
-    private static T Building<T>(string name, Vector3 position) where T : Interactable
+    /// <summary>
+    /// A camp building: its collider on the interact layer, its inspector fields, and its title (the NpcTitle at
+    /// GetChild(0).GetChild(0): its name text with the red dot, its spine root).
+    /// </summary>
+    private static T Building<T>(string name, Vector3 position, params (string field, object value)[] fields) where T : Interactable
     {
         var go = new GameObject(name, typeof(BoxCollider2D)) { layer = (int)ELayer.PlayerInteract };
         go.SetActive(false);
         go.transform.position = position;
         go.GetComponent<BoxCollider2D>().size = new Vector2(2, 2);
-        Node(Node(go.transform, "title").transform, "name");
+        var title = Node(Node(go.transform, "ui", typeof(Canvas)).transform, "title");
+        Node(Node(title.transform, "name", typeof(Text)).transform, "redDot", typeof(Image));
+        Node(title.transform, "spine");
+        title.AddComponent<NpcTitle>();
         var building = go.AddComponent<T>();
+        foreach (var (field, value) in fields) Set(building, field, value);
         go.SetActive(true);
         return building;
     }
@@ -204,6 +265,72 @@ public static class CampPanels
         Fill((BuildPrepBtn)Selectable(card, typeof(BuildPrepBtn)));
     }
 
+    // ------------------------------------------------------------------ task panel
+
+    /// <summary>
+    /// The task center's panel (UIMainTaskPanel on the window canvas): the type select (main, daily, achievements),
+    /// the main task chapter with its task list, task info and progress bar, the daily task list, the achievements.
+    /// </summary>
+    private static UIMainTaskPanel TaskPanel(GameObject window)
+    {
+        var root = Node(window.transform, "UIMainTaskPanel");
+        root.SetActive(false);
+        var t = root.transform;
+        var tasks = Node(Node(t, "taskScroll").transform, "taskList");
+        for (var i = 0; i < 2; i++)
+            Item(tasks.transform, "task", "taskName:Text", "targetText:Text", "highlight", "lightSweep", "acvIndicator", "getRwdText", "mask", "lockIcon");
+        var rewards = Node(t, "rewards");
+        var reward = Node(rewards.transform, "reward");
+        Node(reward.transform, "mask");
+        Node(reward.transform, "acvIndicator");
+        Fill((ObjectItem)Selectable(reward, typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)));
+        var points = Node(t, "progressPoints");
+        var point = Node(points.transform, "point").transform;
+        Node(point, "hint");
+        var pointItem = Node(point, "reward");
+        for (var i = 0; i < 7; i++) Node(pointItem.transform, "part" + i);
+        Fill((ObjectItem)Selectable(pointItem, typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)));
+        Node(Node(point, "value").transform, "text", typeof(Text));
+        var daily = Node(t, "dailyTaskList");
+        var dailyItem = Item(daily.transform, "dailyTask", "taskNameText:Text", "taskInfoText:Text", "rwdImg:Image", "highlight", "lightSweep",
+            "acvIndicator", "locked", "refreshBtn:Button");
+        Node(dailyItem.Find("rwdImg"), "num", typeof(Text));
+        Node(dailyItem.Find("refreshBtn"), "text", typeof(Text));
+        var claim = Btn(t, "rwdBtn");
+        var back = Btn(t, "backBtn");
+
+        var panel = Fill((UIMainTaskPanel)root.AddComponent(typeof(UIMainTaskPanel)), ("taskList", tasks.transform),
+            ("mainTaskPanelTaskInfoPanelRewards", rewards.transform), ("barPanelHorizontalPanelList0", points.transform),
+            ("dailyTaskList", daily.transform), ("mainTaskPanelTaskInfoPanelRwdBtn", claim.transform), ("backBtnImage", back.image),
+            ("chapterImgSprites", new List<Sprite> { Art<Sprite>("chapter_1") }), ("bWindowUI", true), ("bIndie", true),
+            ("listenEscapeBtnEvent", true));
+        claim.onClick.AddListener(panel.GetReward);
+        back.onClick.AddListener(panel.Close); // back to the type select, or out
+        root.SetActive(true); // shown in the scene; its Start hides it
+        return panel;
+    }
+
+    /// <summary>A list item: a button with named children ("name" or "name:Type" for a Text, Image or Button child).</summary>
+    private static Transform Item(Transform list, string name, params string[] children)
+    {
+        var item = Node(list, name, typeof(Image));
+        Selectable(item, typeof(Button));
+        foreach (var child in children)
+        {
+            var parts = child.Split(':');
+            var type = parts.Length < 2 ? null : parts[1] == "Text" ? typeof(Text) : parts[1] == "Button" ? typeof(Button) : typeof(Image);
+            var node = type == null ? Node(item.transform, parts[0]) : Node(item.transform, parts[0], type == typeof(Button) ? typeof(Image) : type);
+            if (type == typeof(Button)) Selectable(node, type);
+        }
+        return item.transform;
+    }
+
+    private static Button Btn(Transform parent, string name)
+    {
+        var b = Node(parent, name, typeof(Image));
+        return (Button)Selectable(b, typeof(Button));
+    }
+
     // ------------------------------------------------------------------ building blocks
 
     private static readonly Assembly GameCode = typeof(GameManager).Assembly;
@@ -270,7 +397,8 @@ public static class CampPanels
         if (typeof(Component).IsAssignableFrom(type))
         {
             if (type.IsAbstract || type.IsInterface || depth <= 0 || type.Name.EndsWith("Manager") || type.Name.EndsWith("Controller")) return null;
-            if (type == typeof(Transform) || type == typeof(RectTransform)) return Node(parent, name, typeof(Image)).transform;
+            if (type == typeof(Transform) || type == typeof(RectTransform)) // a text line, or a graphic
+                return Node(parent, name, name.Contains("Text") || Regex.IsMatch(name, "(Name|Info|Title)\\d*$") ? typeof(Text) : typeof(Image)).transform;
             var go = Node(parent, name);
             if (type == typeof(ObjectItem)) Selectable(go, typeof(Button)); // an item shows its detail on a tap
             var component = typeof(Selectable).IsAssignableFrom(type) ? Selectable(go, type) : go.AddComponent(type);
@@ -278,6 +406,12 @@ public static class CampPanels
             return component;
         }
         if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+        if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Framework.Resource.Reference<>)) // art by path
+        {
+            var reference = Activator.CreateInstance(type);
+            type.GetField("path").SetValue(reference, new Framework.Resource.ReferencePath { path = $"Assets/Art/UI/{name.TrimStart('_')}.png" });
+            return reference;
+        }
         if (type == typeof(string) || type.IsAbstract || type.IsInterface || typeof(Delegate).IsAssignableFrom(type)) return null;
         if (type.IsClass && (type.Assembly == GameCode || typeof(IEnumerable).IsAssignableFrom(type)) && type.GetConstructor(Type.EmptyTypes) != null)
             return Activator.CreateInstance(type);

@@ -112,15 +112,9 @@ public static class Scenes
             templates.Add(prefab);
         }
 
-        // What the managers' prefabs hold besides the component: TaskManager's task levels (none authored here),
-        // CutsceneManager's cutscene camera and target group, InteractEventManager's world canvas, AudioManager's mixer.
+        // What the managers' prefabs hold besides the component: CutsceneManager's cutscene camera and target group,
+        // InteractEventManager's world canvas, AudioManager's mixer (TaskManager's tasks: host/Camp.cs).
         GameObject Template(string name) => templates.First(t => t.name == name);
-        var tasks = Template("TaskManager").GetComponent(Game.GetType("TaskManager") ?? typeof(Transform));
-        foreach (var field in new[] { "allTasks", "mainTaskProgress" })
-        {
-            var info = tasks?.GetType().GetField(field);
-            info?.SetValue(tasks, Array.CreateInstance(info.FieldType.GetElementType(), 0));
-        }
         ChildOf(Template("CutsceneManager"), "CutsceneCamera", "Cinemachine.CinemachineVirtualCamera");
         ChildOf(Template("CutsceneManager"), "TargetGroup", "Cinemachine.CinemachineTargetGroup");
         ChildOf(Template("InteractEventManager"), "EventCanvas").AddComponent<Canvas>();

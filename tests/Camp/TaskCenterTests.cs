@@ -1,0 +1,48 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>M4–M6: the task center's panel: main tasks, daily tasks and achievements by their own buttons.</summary>
+[Collection("Game")]
+public class TaskCenterTests
+{
+    readonly Game _game;
+    public TaskCenterTests(Game game) => _game = game;
+
+    UIMainTaskPanel Open()
+    {
+        _game.ToCamp();
+        CampPanels.Tap(_game.Find("TaskCenter"));
+        _game.Step(30);
+        Assert.True(UIManager.Instance.UIMainTaskPanel.bActive);
+        return UIManager.Instance.UIMainTaskPanel;
+    }
+
+    void Close(UIMainTaskPanel panel)
+    {
+        while (panel.bActive && CampPanels.Press(panel.backBtnImage.GetComponent<Button>())) _game.Step(30);
+        Assert.False(panel.bActive);
+    }
+
+    [Fact]
+    public void MainTaskSetOutWithTheWarMastersIsClaimedOnItsInfo()
+    {
+        _game.ToBattle(); // sets out with the war masters
+        var panel = Open();
+        var task = TaskManager.Instance.allTasks[0][0];
+        Assert.True(task.bAchieved);
+        Assert.True(CampPanels.Press(panel.mainTaskBtn));
+        _game.Step(20);
+        var item = panel.taskList.GetChild(0);
+        Assert.True(item.Find("getRwdText").gameObject.activeSelf);
+        Assert.True(CampPanels.Press(item.GetComponent<Button>()));
+        _game.Step(20);
+        Assert.True(CampPanels.Press(panel.mainTaskPanelTaskInfoPanelRwdBtn.GetComponent<Button>()));
+        _game.Step(30);
+        Assert.True(task.bGotRewards);
+        Assert.True(item.Find("acvIndicator").gameObject.activeSelf);
+        Assert.True(GameManager.Instance.LoadTask(task.ID).bGotRewards);
+        Close(panel);
+    }
+}
