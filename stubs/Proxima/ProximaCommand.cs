@@ -26,7 +26,9 @@ namespace Proxima
     {
         static Dictionary<string, MethodInfo> s_Commands;
 
+        // Commands live in the assemblies that use the attribute (the others are not searched).
         static Dictionary<string, MethodInfo> Commands => s_Commands ??= AppDomain.CurrentDomain.GetAssemblies()
+            .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == typeof(ProximaCommandAttribute).Assembly.GetName().Name))
             .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
             .SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
             .Select(m => (m, a: m.GetCustomAttribute<ProximaCommandAttribute>())).Where(x => x.a != null)

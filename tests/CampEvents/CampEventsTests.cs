@@ -1,0 +1,156 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Dialogs, settings, language, audio, cutscenes and the debug console, played in the booted game from the camp.
+[Collection("Game")]
+public class CampEventsTests
+{
+    readonly Game _game;
+    public CampEventsTests(Game game) => _game = game;
+
+    /// <summary>Errors logged from here on (a battle played before may have logged its own).</summary>
+    int _mark;
+    void NoErrorsSinceMark() => Assert.Empty(_game.Errors.Skip(_mark));
+
+    T Part<T>(string name) where T : Component => _game.Find(name).GetComponent<T>();
+
+    /// <summary>The camp's settings button opens the pause panel on its settings pages.</summary>
+    UIPausePanel OpenSettings()
+    {
+        _game.ToCamp();
+        _mark = _game.Errors.Count;
+        Assert.True(_game.Press("UISettingBtn"));
+        _game.Step(2);
+        var pause = UnityEngine.Object.FindObjectOfType<UIPausePanel>();
+        Assert.True(pause.bActive);
+        return pause;
+    }
+
+    void CloseSettings(UIPausePanel pause)
+    {
+        Assert.True(_game.Press("SettingBackBtn"));
+        _game.Step(2);
+        Assert.False(pause.bActive);
+    }
+
+    // M12: a refused gift code answers with a dialog closed by its confirm; a lost-connection retry dialog can only be
+    // left through retry, which runs the retry once.
+    [Fact]
+    public void M12_DialogAndRetryDialogOpenAndAnswer()
+    {
+        var pause = OpenSettings();
+        Assert.True(_game.Press("otherBtn"));
+        Part<InputField>("giftCodeInput").text = "NOSUCHCODE";
+        Assert.True(_game.Press("giftCodeBtn"));
+        Assert.True(_game.Until(() => UnityEngine.Object.FindObjectOfType<DialogView>() is { bActive: true }, 600));
+        var view = UnityEngine.Object.FindObjectOfType<DialogView>();
+        Assert.Equal("Operation failed", view.topTitleTxt.text);
+        Assert.True(_game.Press("ConfirmBtn"));
+        Assert.False(view.bActive);
+
+        var retries = 0;
+        DialogController.ShowLostConnectRetryDialog(() => retries++); // as a request that lost the server does
+        Assert.Equal("Retry", view.confirmText.text);
+        Assert.False(view.titleCloseBtn.gameObject.activeSelf);
+        Assert.True(_game.Press("BgBtn"));                         // a tap beside it does not dismiss a retry
+        Assert.True(view.bActive);
+        Assert.True(_game.Press("ConfirmBtn"));
+        Assert.Equal(1, retries);
+        Assert.False(view.bActive);
+        CloseSettings(pause);
+        NoErrorsSinceMark();
+    }
+
+    // M21, M29: the audio page's sliders and mute toggles set the mixer and are saved; music plays its clip; the
+    // graphics and game pages save their choices.
+    [Fact]
+    public void M21_M29_SettingsChangeAndAreSaved()
+    {
+        var pause = OpenSettings();
+        var audio = AudioManager.Instance;
+        Part<Slider>("musicSlider").value = 0.5f;
+        audio.mixer.GetFloat("musicVol", out var db);
+        Assert.Equal(20 * Mathf.Log10(0.5f), db, 3);
+        Assert.Equal(0.5f, PlayerPrefs.GetFloat("bgmValue"), 3);
+        Part<Toggle>("sfxToggle").isOn = !Part<Toggle>("sfxToggle").isOn; // mute effects
+        Assert.False(audio.IsSFXOn());
+        Assert.Equal(1, PlayerPrefs.GetInt("disableSfx"));
+        Part<Toggle>("sfxToggle").isOn = !Part<Toggle>("sfxToggle").isOn;
+        Assert.True(audio.IsSFXOn());
+        audio.PlayMusic();
+        var music = audio.transform.GetChild(0).GetComponent<AudioSource>();
+        Assert.Equal(("st_music", true), (music.clip.name, music.isPlaying));
+
+        Assert.True(_game.Press("graphyBtn"));
+        _game.Step(2);
+        Part<Toggle>("graphyToggle2").isOn = true;
+        Assert.Equal(1, GameManager.Instance.optimizeLv.Value);
+        Part<Toggle>("graphyToggle1").isOn = true;
+        Assert.Equal(0, GameManager.Instance.optimizeLv.Value);
+        Assert.True(_game.Press("gameBtn"));
+        _game.Step(2);
+        Part<Toggle>("modeToggle1").isOn = true;
+        Assert.Equal(0, GameManager.Instance.placingMode.Value);
+        Assert.False(_game.Find("placeScale").activeSelf);
+        CloseSettings(pause);
+        NoErrorsSinceMark();
+    }
+
+    // M22: a language toggle switches the shown texts and the choice is kept.
+    [Fact]
+    public void M22_LanguageToggleChangesTheShownTexts()
+    {
+        var pause = OpenSettings();
+        Assert.True(_game.Press("languageBtn"));
+        _game.Step(2);
+        var label = _game.Find("audioBtn").transform.GetChild(1).GetComponent<Text>();
+        Part<Toggle>("languageToggle1").isOn = true;
+        Assert.Equal(("音效", "Chinese"), (label.text, PlayerPrefs.GetString("I2 Language")));
+        Part<Toggle>("languageToggle2").isOn = true;
+        Assert.Equal(("Audio", "English"), (label.text, I2.Loc.LocalizationManager.CurrentLanguage));
+        CloseSettings(pause);
+        NoErrorsSinceMark();
+    }
+
+    // M10, M11: the camp's guide cutscene plays with the camera on it, is saved as seen, and its guide step holds the
+    // timeline until the player clicks.
+    [Fact(Skip = "BeginCutscene hides UIManager.UILookAroundPanel, which the battle HUD area (issue 16) adds to the scenes")]
+    public void M10_M11_CutsceneWaitsForTheClickAndIsSavedAsSeen()
+    {
+        _game.ToCamp();
+        _mark = _game.Errors.Count;
+        var cm = CutsceneManager.Instance;
+        cm.BeginCutscene(new CutsceneId { id = CampEvents.GuideCutscene });
+        Assert.True(cm.bOnCutscene);
+        Assert.Equal(10, cm.VCam_Cutscene.Priority);
+        Assert.Contains(cm.SeenCutsceneList, c => c.id == CampEvents.GuideCutscene);
+        _game.Step(240);                                         // 4 s of a 2 s timeline: the step waits
+        Assert.True(cm.bOnCutscene);
+        Input.Click(0, Vector3.zero);
+        Assert.True(_game.Until(() => !cm.bOnCutscene, 60));
+        Assert.Equal(0, cm.VCam_Cutscene.Priority);
+        cm.SeenCutsceneList.Clear();
+        GameManager.Instance.LoadSeenCutsceneList();             // the seen list comes back from the save
+        Assert.Contains(cm.SeenCutsceneList, c => c.id == CampEvents.GuideCutscene);
+        NoErrorsSinceMark();
+    }
+
+    // M27: typed debug commands run in a battle; an unknown one is refused.
+    [Fact]
+    public void M27_DebugCommandsRunByNameAndUnknownIsRefused()
+    {
+        _game.ToBattle();
+        var coins = PlayerController.Instance.Coin.Value;
+        Proxima.ProximaConsole.Run("AddCoin 30");
+        Assert.Equal(coins + 30, PlayerController.Instance.Coin.Value);
+        Proxima.ProximaConsole.Run("TimeScale 2");
+        Assert.Equal(2f, Time.timeScale);
+        Proxima.ProximaConsole.Run("TimeScale 1");
+        Assert.StartsWith("Unknown command", Proxima.ProximaConsole.Run("NoSuchCommand 1"));
+        Assert.StartsWith("AddCoin takes", Proxima.ProximaConsole.Run("AddCoin"));
+        _game.ToCamp();
+    }
+}
