@@ -52,6 +52,7 @@ public static class CampEvents
     {
         Engine.RegisterAsset("Assets/Prefabs/UI/Component/DialogView.prefab", DialogViewPrefab());
         PauseSettings();
+        Engine.RegisterAsset(EventManager, EventManagerPrefab());
 
         // The rate-the-game prompt (UIManager.EvaluatePanel): go to the store, or close.
         var evaluate = Engine.Prefab("UIEvaluatePanel");
@@ -200,6 +201,7 @@ public static class CampEvents
         var drag = Ui<ToggleGroup>(game.gameObject, "dragOffset");
         game.dragOffsetToggle1 = Choice(drag.gameObject, "dragOffsetToggle1", drag);
         game.dragOffsetToggle2 = Choice(drag.gameObject, "dragOffsetToggle2", drag);
+        Label(Ui<TutoToggle>(game.gameObject, "tutoToggle").gameObject, "Text", "UI/Setting/SkipTutorial"); // on: tutorials off
         setting.gamePanel = game.transform;
 
         // Language: one toggle a language the page offers, each labelled in its own language.
@@ -236,12 +238,19 @@ public static class CampEvents
         foreach (var page in new[] { audio, graphy.gameObject, game.gameObject, language.gameObject, other.gameObject }) page.SetActive(false);
     }
 
-    /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
-    public static void Managers(Func<string, GameObject> template)
+    /// <summary>
+    /// InteractEventManager's prefab: a scene object of the camp and of each battle (its events hook into the scene's
+    /// managers when it starts), holding the story dialog panel and the tutorial overlay on its canvas, and its events.
+    /// </summary>
+    public const string EventManager = "Assets/Prefabs/Res/Managers/InteractEventManager.prefab";
+
+    static GameObject EventManagerPrefab()
     {
+        var prefab = Engine.Prefab("InteractEventManager");
+        var events = (InteractEventManager)Scenes.Add(prefab, "InteractEventManager");
+        var canvas = Ui(prefab, "EventCanvas", typeof(Canvas));
         // The story dialog panel on InteractEventManager's canvas (WindowCanvasRegister hands it to UIManager):
         // the line's text in a box that shakes on a new line, the speaker's portraits and skeletons left and right.
-        var canvas = template("InteractEventManager").transform.Find("EventCanvas").gameObject;
         var dialog = Ui(canvas, "UIDialogPanel");
         var box = Ui(dialog, "box", typeof(Image));
         Scenes.Add(dialog, "UIDialogPanel", ("textContent", Ui<Text>(box, "content")),
@@ -250,7 +259,6 @@ public static class CampEvents
             ("rightSkeletonComp", Ui<Spine.Unity.SkeletonGraphic>(dialog, "rightSkeleton")));
 
         // The tutorial steps' overlay on the same canvas: black background and mask, info board, hand, click block.
-        var events = template("InteractEventManager").GetComponent<InteractEventManager>();
         events.blackBackground = Ui(canvas, "blackBackground", typeof(Image)).transform;
         events.blackBgMask = Ui(canvas, "blackBgMask", typeof(Image)).transform;
         events.blackBgMaskVfx = Ui(events.blackBgMask.gameObject, "vfx").GetComponent<RectTransform>();
@@ -268,7 +276,26 @@ public static class CampEvents
             BeginDetectingRequirements = new RequirementNode<InteractEventInfo>[] { new RequireMaxEventFireTimes { maxFireTimes = 0 } },
             triggerEventRequirements = new RequirementNode<InteractEventInfo>[0],
         });
+        // The camp's guide, once, for a player with tutorials on: on entering the camp, as soon as no other tutorial
+        // runs, it plays the guide cutscene's timeline (its step waits for a click).
+        events.interactEvents.Add(new CampTimeLineEvent
+        {
+            id = "campGuide", cutsceneId = new CutsceneId { id = GuideCutscene },
+            BeginDetectingRequirements = new RequirementNode<InteractEventInfo>[] { new RequireMaxEventFireTimes { maxFireTimes = 0 } },
+            triggerEventRequirements = new RequirementNode<InteractEventInfo>[] { new RequireMaxEventCount { maxEventCount = 0 } },
+        });
 
+        return prefab;
+    }
+
+    /// <summary>The scene's InteractEventManager, under the main camera: its tree wakes before the window canvas
+    /// whose WindowCanvasRegister takes the dialog panel from it.</summary>
+    static void SceneEventManager() =>
+        UnityEngine.Object.Instantiate(Engine.LoadAsset(EventManager, typeof(GameObject)), GameObject.Find("Main Camera").transform).name = "InteractEventManager";
+
+    /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
+    public static void Managers(Func<string, GameObject> template)
+    {
         // CutsceneManager: the letterbox bars its cinematic view slides in, and its cutscenes by id.
         var cutscenes = template("CutsceneManager").GetComponent<CutsceneManager>();
         var bars = Ui(template("CutsceneManager"), "CinematicCanvas", typeof(Canvas));
@@ -291,8 +318,9 @@ public static class CampEvents
     {
         // The settings button on the camp's HUD: it opens the pause panel on its settings pages.
         Btn(window, "UISettingBtn").gameObject.AddComponent<UIPauseBtn>();
+        SceneEventManager();
     }
 
     /// <summary>What the battle scene holds besides the common set (window is its UIWindowCanvas).</summary>
-    public static void Battle(GameObject window) { }
+    public static void Battle(GameObject window) => SceneEventManager();
 }

@@ -101,7 +101,7 @@ public static class Scenes
             new[] { "GameManager", "PropManager" }, new[] { "MissionManager" }, new[] { "AdvanceManager" },
             new[] { "TeamManager" }, new[] { "CraftManager" }, new[] { "NpcManager" }, new[] { "BuffManager" },
             new[] { "TaskManager" }, new[] { "CutsceneManager" }, new[] { "DecorationManager" },
-            new[] { "InteractEventManager" }, new[] { "CurseManager" }, new[] { "StageManager" },
+            new[] { "CurseManager" }, new[] { "StageManager" },
             new[] { "SkillManager" }, new[] { "AudioManager" }, new[] { "UIManager" },
         };
         var templates = new List<GameObject>();
@@ -113,7 +113,8 @@ public static class Scenes
         }
 
         // What the managers' prefabs hold besides the component: TaskManager's task levels (none authored here),
-        // CutsceneManager's cutscene camera and target group, InteractEventManager's world canvas, AudioManager's mixer.
+        // CutsceneManager's cutscene camera and target group, AudioManager's mixer
+        // (InteractEventManager is a scene object of the camp and the battles: CampEvents).
         GameObject Template(string name) => templates.First(t => t.name == name);
         var tasks = Template("TaskManager").GetComponent(Game.GetType("TaskManager") ?? typeof(Transform));
         foreach (var field in new[] { "allTasks", "mainTaskProgress" })
@@ -123,7 +124,6 @@ public static class Scenes
         }
         ChildOf(Template("CutsceneManager"), "CutsceneCamera", "Cinemachine.CinemachineVirtualCamera");
         ChildOf(Template("CutsceneManager"), "TargetGroup", "Cinemachine.CinemachineTargetGroup");
-        ChildOf(Template("InteractEventManager"), "EventCanvas").AddComponent<Canvas>();
         var audio = Template("AudioManager").GetComponent(Game.GetType("AudioManager") ?? typeof(Transform));
         audio?.GetType().GetField("mixer")?.SetValue(audio, new UnityEngine.Audio.AudioMixer());
 

@@ -138,6 +138,39 @@ public class CampEventsTests
         NoErrorsSinceMark();
     }
 
+    // M9, M10: with tutorials turned on in the settings, the camp's guide event fires on the next entry to the camp
+    // once no other tutorial runs, plays the guide timeline whose step waits for the player's click, is saved as
+    // fired and does not come back.
+    [Fact]
+    public void M9_M10_GuideEventFiresOnItsConditionAndItsStepWaitsForTheClick()
+    {
+        _game.ToCamp();
+        _game.Step(90);                                            // past this stay's detecting (1 s after arrival)
+        var pause = OpenSettings();
+        Assert.True(_game.Press("gameBtn"));
+        _game.Step(2);
+        Part<Toggle>("tutoToggle").isOn = false;                   // tutorials on
+        Assert.True(GameManager.Instance.enableTuto.Value);
+        CloseSettings(pause);
+        _game.ToBattle();
+        _game.ToCamp();
+        _mark = _game.Errors.Count;
+        var events = InteractEventManager.Instance;
+        var guide = events.interactEvents.First(e => e.id == "campGuide");
+        Assert.True(_game.Until(() => events.eventCount > 0, 180));
+        _game.Step(240);                                           // 4 s of a 2 s step: it waits
+        Assert.Equal(1, events.eventCount);
+        Input.Click(0, Vector3.zero);
+        Assert.True(_game.Until(() => events.eventCount == 0, 60));
+        Assert.Equal(1, guide.eventInfo.eventFireTimes);
+        NoErrorsSinceMark();
+        _game.ToBattle();                                          // (a battle logs the HUD's own errors)
+        _game.ToCamp();
+        _game.Step(120);
+        Assert.Equal(0, InteractEventManager.Instance.eventCount); // once only
+        GameManager.Instance.enableTuto.Value = false;             // as the settings toggle turns them off
+    }
+
     // M27: typed debug commands run in a battle; an unknown one is refused.
     [Fact]
     public void M27_DebugCommandsRunByNameAndUnknownIsRefused()
