@@ -101,15 +101,14 @@ public static class CampEvents
 
     /// <summary>
     /// The settings pages of the pause panel (the camp opens it from its settings button, a battle from its pause
-    /// button): audio, graphics, game, language and other. They go into the registered pause panel's UIPauseSetting;
-    /// while no pause panel prefab is registered, one with a back bar and the settings is registered here.
+    /// button): audio, graphics, game, language and other. They go into the registered pause panel's UIPauseSetting
+    /// when it has none yet; otherwise a pause panel with a back bar and the settings is registered here.
     /// </summary>
     static void PauseSettings()
     {
         var pause = Engine.LoadAsset(UIPausePanel.path, typeof(GameObject)) as GameObject;
         var setting = pause ? pause.GetComponentInChildren<UIPauseSetting>(true) : null;
-        if (setting && setting.audioPanel) return;
-        if (!pause)
+        if (!setting || setting.audioPanel)
         {
             pause = Engine.Prefab("UIGamePausePanel");
             pause.AddComponent<RectTransform>();
