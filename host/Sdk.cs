@@ -44,6 +44,35 @@ public static class SdkViews
         View<AccountChangePasswordView>(nameof(AccountViewName.ChangePasswordView));
         View<ChangeEmailView>(nameof(AccountViewName.ChangeEmailView));
         View<UIWindowDialog>("UIWindowDialog");
+        View<CommonPhoneVerifyView>("BindView");
+
+        // The privacy library's first-run pop-up (Resources/Prefabs/PrivacyPopWindow): its buttons and texts by path.
+        var pop = Engine.Prefab("PrivacyPopWindow");
+        pop.AddComponent<RectTransform>();
+        pop.AddComponent<Canvas>();
+        var root = Ui(pop, "Root");
+        foreach (var name in new[] { "ButtonRefuse", "ButtonAgree" }) Ui(root, name, typeof(Image), typeof(Button));
+        var top = Ui(root, "TopBar");
+        foreach (var name in new[] { "ButtonCancel", "ButtonReset" }) Ui(top, name, typeof(Image), typeof(Button));
+        Ui(Ui(Ui(root, "TextBG"), "TextTitle"), "Text", typeof(Text));
+        Ui(root, "TextContent", typeof(TMPro.TextMeshProUGUI));
+        Ui(root, "TextContent_PC", typeof(TMPro.TextMeshProUGUI));
+        pop.AddComponent(typeof(BraroNia.Privacy.PrivacyView).Assembly.GetType("BraroNia.Privacy.PrivacyPopWindow"));
+        Engine.RegisterAsset("Assets/Resources/Prefabs/PrivacyPopWindow.prefab", pop);
+
+        // The payment library's order history (Resources/Prefabs/OrderHistoryPanel): the list with its item
+        // template (order id, date, state, product, check button) and the empty-list tip.
+        var history = Engine.Prefab("OrderHistoryPanel");
+        history.AddComponent<RectTransform>();
+        var content = Ui(Ui(history, "ScrollRect", typeof(ScrollRect)), "Content", typeof(VerticalLayoutGroup));
+        var item = Ui(content, "OrderItemProto");
+        foreach (var (group, field) in new[] { ("OrderInfo", "OrderId"), ("OrderInfo", "Date"), ("OrderInfo", "State"), ("Product", "Name") })
+            Ui(Ui(item.transform.Find(group)?.gameObject ?? Ui(item, group), field), "Value", typeof(Text));
+        Ui(item, "CheckButton", typeof(Image), typeof(Button));
+        item.AddComponent<CoreKit.Module.OrderItem>();
+        Ui(content, "Tips", typeof(Text));
+        history.AddComponent<CoreKit.Module.OrderHistoryPanel>();
+        Engine.RegisterAsset("Assets/Resources/Prefabs/OrderHistoryPanel.prefab", history);
     }
 
     /// <summary>

@@ -63,7 +63,7 @@ namespace BraroNiaServer
         }
     }
 
-    public class Server : IDisposable
+    public partial class Server : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly object _lock = new object();
@@ -362,6 +362,7 @@ namespace BraroNiaServer
             if (route.StartsWith("player-data/") || route.StartsWith("debug/"))
                 return Operate(User(h, BirdCampError("sign in first")), body["operates"] as JArray ?? new JArray());
             if (route.StartsWith("mail/")) return MailRoute(route, body, User(h, new { error = 401, message = "sign in first" }));
+            if (route == "auth/bind" || route.StartsWith("api/users/")) return PassportRoute(route, body, h);
             if (route.StartsWith("pay/")) return PayRoute(route, body, User(h, new { referenceId = "0000", metadata = "{}", message = "sign in first" }));
             throw new HttpError(404, new { error = 404, msg = "no route " + route });
         }

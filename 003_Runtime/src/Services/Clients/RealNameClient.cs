@@ -64,6 +64,10 @@ namespace BraroNia.RealName.Client
                     new Dictionary<string, object> { ["now"] = now.ToUnixTimeSeconds() },
                     (status, body) => new HttpRequestException($"{route} failed ({status}): {body}"));
                 var (ok, kind, message) = judge(reply);
+                if (!ok) // the refusal the player sees, as the SDK's notice on its canvas
+                    BraroNia.Common.UI.CommonUIUtils.ShowWindowOneButton(
+                        BraroNia.Services.Accounts.AccountSdk.Localization.GetNetLocalization("common/sys_notice", "系统通知"), message,
+                        BraroNia.Services.Accounts.AccountSdk.Localization.GetNetLocalization("cloudsave/confirm", "确认"), null);
                 return ok
                     ? Result<T, Failure<RealNameErrorKind>>.Ok(reply)
                     : Result<T, Failure<RealNameErrorKind>>.Err(new Failure<RealNameErrorKind>(kind, null, false, message));

@@ -272,6 +272,29 @@ namespace BraroNia.Services.Accounts
                 });
             }
 
+            // auth/bind {bindType, credential ("账号\n密码"), code} (X-Token)：把手机/邮箱绑定到当前账号
+            public static async Task<IResult<bool, Failure<LoginErrorCode>>> BindRequest(UserAuthService.BindArgs args, string code)
+            {
+                var result = await PassportRequest("auth/bind", new Dictionary<string, object>
+                {
+                    ["bindType"] = args.BindType.ToString(), ["credential"] = args.Credential, ["code"] = code
+                });
+                if (result.IsOk())
+                {
+                    var user = Instance.StateManager.Current.User;
+                    var account = args.Credential.Split('\n')[0];
+                    if (args.BindType == UniversalSdkType.Phone) user.Phone = account;
+                    else user.Email = account;
+                }
+                return result;
+            }
+
+            // api/users/{id}/deletion (X-Token)：申请注销账号
+            public static Task<IResult<bool, Failure<LoginErrorCode>>> LogOffRequest()
+            {
+                return PassportRequest($"api/users/{Instance.StateManager.Current.User.Id}/deletion", null);
+            }
+
             static async Task<IResult<bool, Failure<LoginErrorCode>>> PassportRequest(string route, object body)
             {
                 try

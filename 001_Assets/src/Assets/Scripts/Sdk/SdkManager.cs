@@ -723,7 +723,7 @@ public static class SdkManager
             return;
         }
 
-        if (type.Type == "Password" && type is PasswordAuthGrantType password)
+        if (type is PasswordAuthGrantType password)
         {
             switch (password.AllowLogin)
             {

@@ -92,7 +92,8 @@ namespace BraroNia.Privacy
             try
             {
                 TextAsset ta = Resources.Load<TextAsset>("privacy");
-                JObject json = JObject.Parse(ta.text);
+                // The agreement pages live on the SDK server: the file names its default address, the setting the one in use.
+                JObject json = JObject.Parse(ta.text.Replace(BraroNia.Services.Core.ServiceSettings.DefaultServerUrl, BraroNia.Services.Core.ServiceSettings.ServerUrl));
                 return json;
             }
             catch (Exception e)

@@ -244,12 +244,16 @@ namespace BraroNia.Services.Accounts.Sdk.UI
     }
 
     /// <summary>
-    /// 绑定手机(需要短信验证码服务，本网关不提供时提示并结束)
+    /// 绑定手机/邮箱：账号收到的验证码与登录密码，经通行证绑定到当前账号
     /// </summary>
     public class CommonPhoneVerifyView : MonoBehaviour
     {
         public InputField PhoneInputField;
         public InputField CodeInputField;
+        public InputField PasswordInputField;
+        public Button SendCodeBtn;
+        public Button BindBtn;
+        public Button ExitBtn;
         public event Action BindPhoneCompletedCallBack;
         bool isBindPhone;
         string phone;
@@ -280,6 +284,27 @@ namespace BraroNia.Services.Accounts.Sdk.UI
         {
             gameObject.SetActive(true);
             AccountSdk.Instance.BindPhone();
+        }
+
+        public void Bind(UniversalSdkType type, Action<bool> done)
+        {
+            SendCodeBtn.onClick.AddListener(async () => AccountSdk.Ui.ShowResultHint((await AccountSdk.Api.SendSmsRequest(
+                new SendSmsArgs(PhoneInputField.text, type, Contracts.SmsTypes.SmsBindPhone, null, Utils.UI.GlobalHandles.UniqueId,
+                    UITool.GetPackageConfig(), null))).ToResultBoolean()));
+            BindBtn.onClick.AddListener(async () =>
+            {
+                var result = await AccountSdk.Api.BindRequest(new UserAuthService.BindArgs
+                    { BindType = type, Credential = PhoneInputField.text + "\n" + PasswordInputField.text }, CodeInputField.text);
+                AccountSdk.Ui.ShowResultHint(result.ToResultBoolean());
+                if (!result.IsOk()) return;
+                Destroy(gameObject);
+                done(true);
+            });
+            ExitBtn.onClick.AddListener(() =>
+            {
+                Destroy(gameObject);
+                done(false);
+            });
         }
 
         internal void OnBindCompleted()

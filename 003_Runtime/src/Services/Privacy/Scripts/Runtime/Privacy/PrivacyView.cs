@@ -325,7 +325,7 @@ namespace CoreKit.Asset
 
         AssetKit()
         {
-            var text = Resources.Load<TextAsset>("AssetKitSettings")?.text;
+            var text = Resources.Load<TextAsset>("AssetKitSettings")?.text?.Replace(BraroNia.Services.Core.ServiceSettings.DefaultServerUrl, BraroNia.Services.Core.ServiceSettings.ServerUrl);
             if (!string.IsNullOrEmpty(text))
             {
                 settings = JsonConvert.DeserializeObject<Dictionary<string, string>>(text);

@@ -166,20 +166,25 @@ namespace BraroNia.Services.Accounts.Utils
     }
 
     /// <summary>
-    /// 绑定手机/邮箱与注销(需要短信/邮件服务，本网关不提供：提示后以未绑定结束)
+    /// 绑定手机/邮箱(绑定界面：账号、验证码、密码)与注销
     /// </summary>
     public static class UIUtil
     {
         public static void BindPhoneNumberPanel(Action<bool> done)
         {
-            NotServed("account/bind_phone_unavailable", "暂不支持绑定手机");
-            done(false);
+            BindPanel(UniversalSdkType.Phone, done);
         }
 
         public static void BindEmailPanel(Action<bool> done)
         {
-            NotServed("account/bind_email_unavailable", "暂不支持绑定邮箱");
-            done(false);
+            BindPanel(UniversalSdkType.Email, done);
+        }
+
+        static void BindPanel(UniversalSdkType type, Action<bool> done)
+        {
+            var prefab = AccountSdkController.LoadAccountUiPrefab(DefaultValues.PrefabRoot + "BindView");
+            Object.Instantiate(prefab, AccountSdkController.ShowLoadingTransformParent, false)
+                .GetComponent<Sdk.UI.CommonPhoneVerifyView>().Bind(type, done);
         }
 
         /// <summary>
@@ -191,20 +196,19 @@ namespace BraroNia.Services.Accounts.Utils
             CommonUiUtil.ShowDialogWindow<object>(parent,
                 AccountSdk.Localization.GetNetLocalization("account/log_off", "注销账号"),
                 AccountSdk.Localization.GetNetLocalization("account/log_off_confirm", "确定申请注销账号？"),
-                (null, () =>
+                (null, async () =>
                 {
                     AccountSdkController.HideLoadingWindow(parent);
-                    Application.OpenURL(AccountSdk.Instance.GetLogOffURL());
+                    var result = await AccountSdk.Api.LogOffRequest();
+                    if (!result.IsOk())
+                    {
+                        CommonUiUtil.ShowMsg<object>(parent, result.Error.Message, 2);
+                        return;
+                    }
                     new Sdk.SdkEvents().OnLogoffAction(true, new LogOffExtra { State = "requested" });
                     done();
                 }),
                 (null, () => AccountSdkController.HideLoadingWindow(parent)));
-        }
-
-        static void NotServed(string key, string text)
-        {
-            CommonUiUtil.ShowMsg<object>(AccountSdkController.ShowLoadingTransformParent,
-                AccountSdk.Localization.GetNetLocalization(key, text), 2);
         }
     }
 }
