@@ -342,14 +342,17 @@ public static class BattleLevel
     }
 
     static GameObject _arrow;
-    /// <summary>The arrow projectile: trigger collider, rigidbody, AttackProp passing the owner's attack on (×1).</summary>
+    /// <summary>The arrow projectile: trigger collider, rigidbody, AttackProp passing the owner's attack on (×1), locked on its target.</summary>
     static GameObject Arrow()
     {
         if (_arrow) return _arrow;
         _arrow = Engine.Prefab("arrow");
         _arrow.AddComponent<Rigidbody2D>();
         _arrow.AddComponent<CircleCollider2D>().isTrigger = true;
-        _arrow.AddComponent<AttackProp>().AtkPrm = new FAtkParam(1);
+        var shot = _arrow.AddComponent<AttackProp>();
+        shot.AtkPrm = new FAtkParam(1);
+        shot.MoveForce = 150; // fast, and turning after its target
+        shot.bLockon = true;
         return _arrow;
     }
 
