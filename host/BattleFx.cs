@@ -12,23 +12,24 @@ public static class BattleFx
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
     public static void Register()
     {
-        // The land tilemap of a land prefab is a trigger on the Land layer (LandManager.IsOnLand asks the physics for
-        // it; a place skill is cast where it overlaps the land).
-        var land = (GameObject)Engine.LoadAsset("Assets/Prefabs/Res/Lands/sea/land_sea_0.prefab", typeof(GameObject));
-        land.transform.Find("land").gameObject.AddComponent<UnityEngine.Tilemaps.TilemapCollider2D>().isTrigger = true;
+        // The land tilemap of a level's land prefabs is a trigger on the Land layer (LandManager.IsOnLand asks the
+        // physics for it; a place skill is cast where it overlaps the land).
+        var battle = ((GameObject)Engine.LoadAsset(Scenes.BattleManager, typeof(GameObject))).GetComponent<SceneManagerTowerDefense>();
+        foreach (var land in battle.LandPrefabsList)
+            if (!land.transform.Find("land").GetComponent<Collider2D>())
+                land.transform.Find("land").gameObject.AddComponent<UnityEngine.Tilemaps.TilemapCollider2D>().isTrigger = true;
 
         // The level's wave selection preset (LevelWaveEnemyPreset.waveSelectionPool): the curse offered before each wave
         // and the reward sets offered when a wave is cleared.
-        var battle = (GameObject)Engine.LoadAsset(Scenes.BattleManager, typeof(GameObject));
-        foreach (var presets in battle.GetComponent<SceneManagerTowerDefense>().LevelWaveEnemyDict.Values)
+        foreach (var presets in battle.LevelWaveEnemyDict.Values)
             foreach (var preset in presets) preset.waveSelectionPool = new List<WaveSelectionPreset> { WaveSelection };
     }
 
     private static WaveSelectionPreset _selection;
 
     /// <summary>
-    /// The first encounter's wave selection: before every wave the player picks one of two curses (enemies run faster
-    /// for one wave, or have more HP), and after a wave one of two reward sets of interactables.
+    /// The first encounter's wave selection: before the second wave the player picks one of two curses (enemies run
+    /// faster for one wave, or have more HP), and after a wave one of two reward sets of interactables.
     /// </summary>
     public static WaveSelectionPreset WaveSelection
     {
@@ -37,7 +38,7 @@ public static class BattleFx
             if (_selection) return _selection;
             _selection = ScriptableObject.CreateInstance<WaveSelectionPreset>();
             _selection.bSelectCursePreNextWaveBegin = true;
-            _selection.cursePerWaveDict[1] = 1;
+            _selection.cursePerWaveDict[2] = 99; // offered before the second wave
             _selection.cursePool = new List<Curse>
             {
                 new Curse { id = 1, waveDuration = 1, weight = 1, curseMods = new List<CurseMod> { new EnemySpdMod { spdMod = 1.5f } } },
@@ -99,7 +100,7 @@ public static class BattleFx
         // BuffManager's buff table: what a cast, a weather or a treasure adds (values are each buff's defaults).
         buffs.BuffDict = new Dictionary<EBuffId, FBuff>
         {
-            [EBuffId.basebf_moveSpdMod] = new FBuff { id = EBuffId.basebf_moveSpdMod, val = 0.5f, duration = 2, stackType = FBuff.StackType.keepLonger },
+            [EBuffId.basebf_moveSpdMod] = new FBuff { id = EBuffId.basebf_moveSpdMod, val = 1, duration = 999 },
             [EBuffId.basebf_sandStorm] = new FBuff { id = EBuffId.basebf_sandStorm, val = 0.05f, duration = 3, interval = 1, stackType = FBuff.StackType.keepLonger },
             [EBuffId.dbf_poison] = new FBuff { id = EBuffId.dbf_poison, val = 0.5f, duration = 3, interval = 1, stackType = FBuff.StackType.keepLonger },
             [EBuffId.bf_invincible] = new FBuff { id = EBuffId.bf_invincible, duration = 1 },
@@ -135,7 +136,7 @@ public static class BattleFx
     {
         // The player's own attacker: the owner of skill strikes, hitting the enemies' layer.
         var player = GameObject.Find("PlayerController");
-        player.AddComponent<AIController>().HitLayers = 1 << 8;
+        player.AddComponent<AIController>().HitLayers = GameManager.Instance.EnemyLayers;
         player.GetComponent<PlayerController>().InteractLayer = 1 << (int)ELayer.PlayerInteract;
 
         // The battle's item manager: coins and items thrown out of a source land and are collected.
@@ -159,7 +160,7 @@ public static class BattleFx
         strike.MaxTargetNum = 99;
         strike.bAtkPropChild = false;
         strike.bPointToTarget = false;
-        strike.AtkPropBuffInfoList.Add(new FBuffOvrdInfo { id = EBuffId.basebf_moveSpdMod }); // the shock slows what it hits
+        strike.AtkPropBuffInfoList.Add(new FBuffOvrdInfo { id = EBuffId.basebf_moveSpdMod, ovrdVal = 0.5f, ovrdDuration = 2 }); // the shock slows what it hits for 2 s
         prefab.AddComponent<AutoDespawn>().DespawnAfterSecond = 0.2f;
         return prefab;
     }
