@@ -110,15 +110,15 @@ public static class BattleFx
             [EBuffId.tcbf_quickStartGetCoin] = new FBuff { id = EBuffId.tcbf_quickStartGetCoin, val = 10, duration = 999 },
         };
 
-        // The skills (SkillManager.SkillDict). The first team's skill: a thunder storm placed on the land, striking
-        // what stands in its 3×3 range for a second, then cooling down; its upgrades shorten the cooldown, widen the
-        // range and strengthen the strikes.
+        // The skills (SkillManager.SkillDict). The first team's skill: a thunder strike placed on the land, hitting and
+        // shocking what stands in its 3×3 range, then cooling down for 4 s of a wave; its upgrades shorten the
+        // cooldown, widen the range and strengthen the strike.
         var skills = template("SkillManager").GetComponent<SkillManager>().SkillDict;
         skills[ESkillId.ps_plsThunder] = new PlayerSkillPlaceSkill
         {
-            coolDown = new ModableValue { baseValue = 10 }, duration = 1, range = new Vector2(3, 3), interval = 0.25f,
+            coolDown = new ModableValue { baseValue = 4 }, duration = 1, range = new Vector2(3, 3), interval = 999, bCenterOnly = true,
             activeLayer = 1 << 9, // the land tilemaps
-            SkillEffects = { new PlayerSkill.PropParamPair { atkProp = Strike("ap_thunder"), atkParam = new FAtkParam { MDamage = 30 } } },
+            SkillEffects = { new PlayerSkill.PropParamPair { atkProp = Strike("ap_thunder"), atkParam = new FAtkParam { MDamage = 20 } } },
             pssblUpgrades =
             {
                 new CDUpgrade { cdMultiplier = 0.8f, valueType = SkillUpgradeOption.UpgradeValType.second },
@@ -156,6 +156,7 @@ public static class BattleFx
         prefab.AddComponent<CircleCollider2D>().isTrigger = true;
         prefab.AddComponent<Rigidbody2D>().isKinematic = true;
         var strike = prefab.AddComponent<AttackProp>();
+        strike.AtkPrm = new FAtkParam(1); // the strike passes the skill's values on unscaled
         strike.MoveForce = 0;
         strike.MaxTargetNum = 99;
         strike.bAtkPropChild = false;
