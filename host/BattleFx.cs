@@ -27,6 +27,13 @@ public static class BattleFx
 
     private static WaveSelectionPreset _selection;
 
+    /// <summary>The curses (CurseManager.curseDatas, the wave selection's pool): enemies run faster, or have more HP, for a wave.</summary>
+    private static readonly List<Curse> Curses = new()
+    {
+        new Curse { id = 1, lv = 1, waveDuration = 1, weight = 1, curseMods = new List<CurseMod> { new EnemySpdMod { spdMod = 1.5f } } },
+        new Curse { id = 2, lv = 1, waveDuration = 1, weight = 1, curseMods = new List<CurseMod> { new EnemyMaxHpMod { maxHpMod = 1.5f } } },
+    };
+
     /// <summary>
     /// The first encounter's wave selection: before the second wave the player picks one of two curses (enemies run
     /// faster for one wave, or have more HP), and after a wave one of two reward sets of interactables.
@@ -39,11 +46,7 @@ public static class BattleFx
             _selection = ScriptableObject.CreateInstance<WaveSelectionPreset>();
             _selection.bSelectCursePreNextWaveBegin = true;
             _selection.cursePerWaveDict[2] = 99; // offered before the second wave
-            _selection.cursePool = new List<Curse>
-            {
-                new Curse { id = 1, waveDuration = 1, weight = 1, curseMods = new List<CurseMod> { new EnemySpdMod { spdMod = 1.5f } } },
-                new Curse { id = 2, waveDuration = 1, weight = 1, curseMods = new List<CurseMod> { new EnemyMaxHpMod { maxHpMod = 1.5f } } },
-            };
+            _selection.cursePool = Curses;
             RewardSet Set(params EPropId[] ids)
             {
                 var set = ScriptableObject.CreateInstance<RewardSet>();
@@ -91,6 +94,8 @@ public static class BattleFx
         Interactable<TreasureBuffShop>(props, EPropId.itr_treasureSupply_infinite).choiceNum = 3;
         Interactable<EnchantShop>(props, EPropId.itr_enchantShop_infinite).choiceNum = 3;
         Interactable<CurseShop>(props, EPropId.itr_curseShop);
+
+        template("CurseManager").GetComponent<CurseManager>().curseDatas = Curses;
 
         // The treasures (BuffManager): scattered ones the treasure supply offers and one set.
         var buffs = template("BuffManager").GetComponent<BuffManager>();
