@@ -5,50 +5,79 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
-// B13 cast a player skill: the team's skill button is dragged onto the land (SkillBtn.OnDrag -> skill circle follows the
-// finger -> lifted: PlayerController.FireSkill -> SkillCircle.FireSkill); the strikes hit and slow what stands in its
-// range; the button refuses a second drag until the cooldown, which runs while a wave runs, is over.
+// The battle's skills, buffs and coins through the host's battle: the first wave is started with its button, the
+// team's skill button is dragged onto the first crab (SkillBtn.OnDrag -> the skill circle follows the finger ->
+// lifted: PlayerController.FireSkill -> SkillCircle.FireSkill -> the strike's AttackProp hits what stands in range).
 [Collection("Game")]
 public class BattleFxSkillTests
 {
     readonly Game _game;
     public BattleFxSkillTests(Game game) => _game = game;
 
+    // B13, B12, B17: the strike hits the crab (30 HP, 20 magic damage) and shocks it: a slow (×0.5) that halves its
+    // speed for 2 s, then ends. The button refuses a second drag during the cooldown, which runs while the wave runs
+    // (4 s); then a second strike kills the crab, which drops its coins (2): they land and are collected.
     [Fact]
-    public void ThunderDraggedOntoTheLandIsCastThereAndCoolsDown()
+    public void B13_ThunderDraggedOntoACrabHitsAndSlowsItCoolsDownAndItsKillDropsCoins()
     {
-        _game.ToBattle();
-        var mode = GameManager.Instance.placingMode.Value;
-        GameManager.Instance.placingMode.Value = 1;                      // the settings' "drag to place"
-        var btn = _game.Find("SkillBtn").GetComponent<SkillBtn>();
+        var crab = FirstCrab();
         var skill = Assert.IsType<PlayerSkillPlaceSkill>(SkillManager.Instance.SkillList.Single());
-        _game.Step(2);
-        var seen = _game.Errors.Count;
-
-        Assert.True(Drag(btn, new Vector3(1.5f, 1.5f)));
+        var ai = crab.GetComponent<AIController>();
+        var coins = PlayerController.Instance.Coin.Value;
+        Assert.True(Drag(crab.position));
         Assert.True(skill.bActive && skill.bCooldown);
-        Assert.Equal(new Vector3(1.5f, 1.5f), skill.skillCircle.transform.position);
-        Assert.Contains(SkillManager.Instance.castingInteractableSkills, s => s.position == new Vector3(1.5f, 1.5f));
-        _game.Step(2);
-        Assert.False(btn.interactable);
-        Assert.False(Drag(btn, new Vector3(-1.5f, -1.5f)));                    // refused during the cooldown
-        Assert.True(skill.lastUseTime > 0);
+        Assert.Equal(10f, crab.GetComponent<HPComponent>().HP, 3);
+        Assert.Contains(crab.GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.basebf_moveSpdMod && b.val == 0.5f);
+        Assert.Equal(0.5f, ai.MoveSpeedMod, 3);
+        Assert.False(Btn.interactable);
+        Assert.False(Drag(crab.position));                               // refused during the cooldown
 
-        GameManager.Instance.placingMode.Value = mode;
-        Assert.DoesNotContain(_game.Errors.Skip(seen), e => !e.Contains("BuildBtn.<SetImage>")); // the hand's card art: not this job
+        _game.Step(125);                                                  // the shock ends after 2 s
+        Assert.DoesNotContain(crab.GetComponent<BuffComponent>().InBuff, b => b.val == 0.5f);
+        Assert.Equal(1f, ai.MoveSpeedMod, 3);
+        Assert.True(_game.Until(() => !skill.bCooldown, 300));
+        Assert.True(Drag(crab.position));
+        Assert.False(crab.GetComponent<HPComponent>().IsAlive());
+        Assert.True(_game.Until(() => PlayerController.Instance.Coin.Value == coins + 2, 120));
+        Assert.Empty(Object.FindObjectsOfType<Item>());
+        Assert.True(_game.Until(() => !skill.bCooldown, 300));           // the next battle starts with it ready
+        Done();
     }
 
-    /// <summary>Drags the button out onto the land at world point at and lifts the finger there; true when cast.</summary>
-    bool Drag(SkillBtn btn, Vector3 at)
+    SkillBtn Btn => _game.Find("SkillBtn").GetComponent<SkillBtn>();
+
+    /// <summary>A fresh battle in drag-to-place mode, its first wave started, the first crab on its land.</summary>
+    Transform FirstCrab()
+    {
+        _game.ToBattle();
+        _mode = GameManager.Instance.placingMode.Value;
+        GameManager.Instance.placingMode.Value = 1;                      // the settings' "drag to place"
+        BattleHudHandTests.Tap(Object.FindObjectsOfType<NextWaveBtn>().First().gameObject);
+        Assert.True(_game.Until(() => WaveManager.Instance.WaveEnemyDict.TryGetValue(1, out var l) && l.Count > 0, 600));
+        _game.Step(30);
+        return WaveManager.Instance.WaveEnemyDict[1][0];
+    }
+
+    int _mode;
+
+    void Done()
+    {
+        GameManager.Instance.placingMode.Value = _mode;
+        _game.NoNewErrors();
+        _game.ToCamp();
+    }
+
+    /// <summary>Drags the skill button out to world point at and lifts the finger there; true when the skill was cast.</summary>
+    bool Drag(Vector3 at)
     {
         var skill = SkillManager.Instance.SkillList.Single();
         var before = SkillManager.Instance.skillUseCount.GetValueOrDefault(skill.id);
         var screen = (Vector2)Camera.main.WorldToScreenPoint(at);
-        btn.OnDrag(new PointerEventData(EventSystem.current) { position = screen });
+        Btn.OnDrag(new PointerEventData(EventSystem.current) { position = screen });
         EasyTouch.Raise(EasyTouch.EvtType.On_TouchDown, new Gesture { fingerIndex = 0, position = screen });
-        _game.Step(5);
+        _game.Step(3);
         EasyTouch.Raise(EasyTouch.EvtType.On_TouchUp, new Gesture { fingerIndex = 0, position = screen });
-        _game.Step(1);
+        _game.Step(5);
         return SkillManager.Instance.skillUseCount.GetValueOrDefault(skill.id) > before;
     }
 }
