@@ -170,7 +170,7 @@ public static class BattleHud
 
         // The panel's top bar: its back button resumes the battle (UIPanelTop closes its target panel).
         var bar = Ui(p, "UIPanelTop");
-        var back = Btn(bar, "backBtn");
+        var back = Btn(bar, "SettingBackBtn");
         var props = Ui(bar, "props");
         Scenes.Add(bar, "UIPanelTop", ("targetPanel", p.transform), ("labelTerm", new I2Term("UI/GamePausePanel/Title")),
             ("backBtn", back), ("backBtnImage", back.image), ("backBtnLbTxt", back.transform.GetChild(0).GetComponent<Text>()),

@@ -28,7 +28,7 @@ public class BattleHudPauseTests
         Assert.Equal(0f, Time.timeScale);
         Assert.Contains($"{WaveManager.Instance.ClearedWaveCount}/{GameManager.Instance.SceneManager_TD.currentMission.TotalWaveCount}",
             panel.status.roundNum.text);
-        Assert.True(_game.Press("backBtn"));
+        Assert.True(_game.Press("SettingBackBtn"));
         _game.Step(30);
         Assert.False(panel.bActive);
         Assert.Equal(1.6f, Time.timeScale, 3);
