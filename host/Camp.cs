@@ -93,6 +93,12 @@ public static class CampPanels
         // Buildings the player taps (layer PlayerInteract, the layer the PlayerController's interact mask holds).
         ((PlayerController)UnityEngine.Object.FindObjectOfType(typeof(PlayerController))).InteractLayer = ELayer.PlayerInteract.AsMask();
         Building<MissionHub>("MissionHub", new Vector3(4, 2, 0), ("InteractPanel", MissionPanel(window)));
+        var postman = Engine.Prefab("postman"); // the postman's animation the mail building's title shows
+        postman.AddComponent<MeshRenderer>();
+        postman.AddComponent<Spine.Unity.SkeletonAnimation>();
+        var mail = Building<CampMail>("CampMail", new Vector3(0, -3, 0), ("InteractPanel", MailPanel(window)), ("ovrdIndicator", postman),
+            ("newMail", Value(null, "newMail", typeof(Framework.Resource.Reference<Sprite>), 0)));
+        Set(mail, "title", mail.GetComponentInChildren<NpcTitle>(true));
         Building<TaskCenter>("TaskCenter", new Vector3(-4, 2, 0), ("InteractPanel", TaskPanel(window)),
             ("indicatorSprites", new List<Sprite> { Art<Sprite>("task_idle"), Art<Sprite>("task_claim") }));
     }
@@ -113,7 +119,7 @@ public static class CampPanels
         go.transform.position = position;
         go.GetComponent<BoxCollider2D>().size = new Vector2(2, 2);
         var title = Node(Node(go.transform, "ui", typeof(Canvas)).transform, "title");
-        Node(Node(title.transform, "name", typeof(Text)).transform, "redDot", typeof(Image));
+        Node(Node(title.transform, "name", typeof(Text)).transform, "redDot", typeof(Image), typeof(DG.Tweening.DOTweenAnimation));
         Node(title.transform, "spine");
         title.AddComponent<NpcTitle>();
         var building = go.AddComponent<T>();
@@ -331,6 +337,46 @@ public static class CampPanels
         return (Button)Selectable(b, typeof(Button));
     }
 
+    // ------------------------------------------------------------------ mail panel
+
+    /// <summary>
+    /// The mail building's panel (UIMailPanel): the mail list (a table view reusing its mail cells), the selected
+    /// mail with its attachments, claim and delete, and "claim all" and "delete all".
+    /// </summary>
+    private static UIMailPanel MailPanel(GameObject window)
+    {
+        var root = Node(window.transform, "UIMailPanel");
+        root.SetActive(false);
+        var cell = Engine.Prefab("MailCell");
+        cell.AddComponent<RectTransform>();
+        Fill(cell.AddComponent<MailCell>(), ("names", Enum.GetValues(typeof(MailCell.MailIconType)).Cast<MailCell.MailIconType>()
+            .ToDictionary(t => t, t => "MailUI_" + (int)t)));
+        var table = Table<MailTableView>(root.transform, "mailTable");
+        table.cellPrefab = cell.GetComponent<MailCell>();
+        var layout = Node(root.transform, "showRewardLayout");
+        Fill((ObjectItem)Selectable(Node(layout.transform, "reward"), typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)));
+        var panel = Fill((UIMailPanel)root.AddComponent(typeof(UIMailPanel)), ("contentEmailsMailTableView", table),
+            ("showRewardLayout", layout.transform), ("bWindowUI", true), ("bIndie", true), ("listenEscapeBtnEvent", true));
+        foreach (var button in new[] { panel.showClaimBtn, panel.showDeleteBtn, panel.bgReadBtn, panel.bgDeleteBtn })
+            Node(button.transform, "text", typeof(Text));
+        var back = Btn(root.transform, "backBtn");
+        back.onClick.AddListener(panel.Close);
+        root.SetActive(true); // shown in the scene; its Start hides it
+        return panel;
+    }
+
+    /// <summary>A table view: its scroll rect with viewport and content, the view on it.</summary>
+    private static T Table<T>(Transform parent, string name) where T : UIKit.UITableView
+    {
+        var go = Node(parent, name, typeof(Image));
+        var viewport = Node(go.transform, "Viewport", typeof(Image));
+        var content = Node(viewport.transform, "Content");
+        var scroll = go.AddComponent<ScrollRect>();
+        scroll.viewport = viewport.GetComponent<RectTransform>();
+        scroll.content = content.GetComponent<RectTransform>();
+        return go.AddComponent<T>();
+    }
+
     // ------------------------------------------------------------------ building blocks
 
     private static readonly Assembly GameCode = typeof(GameManager).Assembly;
@@ -369,7 +415,7 @@ public static class CampPanels
     /// <summary>
     /// The component as its prefab holds it: the given fields set, then every other inspector field the prefab would
     /// fill: a UI reference gets a child node of its own (a game widget filled the same way, to a depth), art a blank
-    /// placeholder, a serialised class, list, array or dictionary an empty one.
+    /// placeholder, a [Serializable] class, list, array or dictionary an empty one (as Unity's serialiser leaves them).
     /// </summary>
     private static T Fill<T>(T component, params (string field, object value)[] fields) where T : Component => Fill(component, 4, fields);
 
@@ -396,7 +442,8 @@ public static class CampPanels
             return Engine.Placeholder(type, name);
         if (typeof(Component).IsAssignableFrom(type))
         {
-            if (type.IsAbstract || type.IsInterface || depth <= 0 || type.Name.EndsWith("Manager") || type.Name.EndsWith("Controller")) return null;
+            if (type.IsAbstract || type.IsInterface || depth <= 0 || type.Name.EndsWith("Manager") || type.Name.EndsWith("Controller")
+                || type.Assembly == GameCode && Regex.IsMatch(name, "^(selected|current|last)")) return null; // a selection the panel makes
             if (type == typeof(Transform) || type == typeof(RectTransform)) // a text line, or a graphic
                 return Node(parent, name, name.Contains("Text") || Regex.IsMatch(name, "(Name|Info|Title)\\d*$") ? typeof(Text) : typeof(Image)).transform;
             var go = Node(parent, name);
@@ -413,7 +460,7 @@ public static class CampPanels
             return reference;
         }
         if (type == typeof(string) || type.IsAbstract || type.IsInterface || typeof(Delegate).IsAssignableFrom(type)) return null;
-        if (type.IsClass && (type.Assembly == GameCode || typeof(IEnumerable).IsAssignableFrom(type)) && type.GetConstructor(Type.EmptyTypes) != null)
+        if (type.IsClass && (type.Assembly == GameCode && type.IsSerializable || typeof(IEnumerable).IsAssignableFrom(type)) && type.GetConstructor(Type.EmptyTypes) != null)
             return Activator.CreateInstance(type);
         return null;
     }

@@ -407,7 +407,7 @@ public static class ObservableExtensions
     public static IDisposable Subscribe<T>(this IObservable<T> source) => System.ObservableExtensions.Subscribe(source);
     public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => System.ObservableExtensions.Subscribe(source, onNext);
     public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError)
-        => System.ObservableExtensions.Subscribe(source, onNext, onError);
+        => System.ObservableExtensions.Subscribe(source, onNext ?? (_ => { }), onError); // UniRx takes a null onNext
     public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action onCompleted)
         => System.ObservableExtensions.Subscribe(source, onNext, onCompleted);
     public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted)

@@ -1,0 +1,49 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>M15, M3: the mail building's panel: its list scrolls with reused cells; a mail is read, then deleted.</summary>
+[Collection("Game")]
+public class MailPanelTests
+{
+    readonly Game _game;
+    public MailPanelTests(Game game) => _game = game;
+
+    [Fact]
+    public void MailsAreListedScrolledReadAndDeleted()
+    {
+        _game.ToCamp();
+        var account = _game.Server.AccountOf(SdkManager.userState.User.Id);
+        for (var i = 0; i < 12; i++) account.Mails.Add(new BraroNiaServer.Mail { Title = "News " + i, Content = "Hello " + i });
+        CampPanels.Tap(_game.Find("CampMail"));
+        _game.Step(60);
+        var panel = _game.Find("UIMailPanel").GetComponent<UIMailPanel>();
+        var table = panel.contentEmailsMailTableView;
+        var cells = table.GetComponentsInChildren<MailCell>();
+        Assert.Equal("News 11", cells[0].bgTitleTxt.text);
+        Assert.InRange(cells.Length, 1, 11); // only the cells in view are loaded
+
+        var end = table.content.sizeDelta.y - table.scrollRect.viewport.rect.height;
+        table.content.anchoredPosition = new Vector2(0, end); // a drag to the end
+        _game.Step(2);
+        var scrolled = table.GetComponentsInChildren<MailCell>();
+        Assert.Equal("News 0", scrolled.Last().bgTitleTxt.text);
+        Assert.Subset(cells.ToHashSet(), scrolled.ToHashSet()); // the same cells, reused
+        table.content.anchoredPosition = Vector2.zero;
+        _game.Step(2);
+
+        var mail = table.GetComponentsInChildren<MailCell>().First();
+        Assert.True(CampPanels.Press(mail.bgBtn));
+        _game.Step(30);
+        Assert.Equal("News 11", panel.showTitleTxt.text);
+        Assert.True(account.Mails.Single(m => m.Title == "News 11").Read);
+        Assert.True(CampPanels.Press(panel.showDeleteBtn));
+        Assert.True(_game.Press("ConfirmBtn"));
+        _game.Step(60);
+        Assert.True(account.Mails.Single(m => m.Title == "News 11").Deleted);
+        Assert.DoesNotContain(table.GetComponentsInChildren<MailCell>(), c => c.bgTitleTxt.text == "News 11");
+        panel.Close();
+        _game.Step(30);
+        _game.NoNewErrors();
+    }
+}
