@@ -152,18 +152,23 @@ public static class CampPanels
     {
         Console.WriteLine($"host: choosing encounter {encounter} with team {team}");
         Tap(GameObject.Find("MissionHub"));
-        Engine.Step(30);
         var panel = UIMissionPanel.instance;
+        void Settle() // the mission cards come to rest (a newly passed encounter plays its unlock first)
+        {
+            var cards = panel.advanceOptionsListCurveLayout;
+            for (var i = 0; i < 600 && (i < 30 || cards.animating || !cards.interactable); i++) Engine.Step();
+        }
+        Settle();
         var option = panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>()
             .First(o => o.nameMaskNameTxt.text == new I2Term($"Advance/Encounter{encounter}/Name").GetTranslationFormat(encounter));
         var pressed = Press(option.GetComponent<Button>());
-        Engine.Step(30);
+        Settle();
         pressed &= Press(panel.bottomChangeTeamBtn);
         Engine.Step(10);
         pressed &= Press(panel.teamList.GetComponentsInChildren<MissionTeamContainer>().First(c => c.teamId == team).actualContent);
         Engine.Step(10);
         pressed &= Press(panel.bottomSelectedBtn);
-        Engine.Step(30);
+        Settle();
         pressed &= Press(panel.confirmBtn);
         Console.WriteLine($"host: {(pressed ? "pressed" : "could not press")} the mission, the team and confirm; curve animating {panel.advanceOptionsListCurveLayout.animating}");
     }
