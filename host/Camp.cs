@@ -310,7 +310,11 @@ public static class CampPanels
         var claim = Btn(t, "rwdBtn");
         var back = Btn(t, "backBtn");
 
+        var achievements = Table<AchievementTableView>(Node(t, "achieveTaskPanel").transform, "achievements");
+        achievements.achievementPrefab = AchievementCell();
+
         var panel = Fill((UIMainTaskPanel)root.AddComponent(typeof(UIMainTaskPanel)), ("taskList", tasks.transform),
+            ("contentAchvmtContentAchievementTableView", achievements), ("achieveTaskPanel", achievements.transform.parent),
             ("mainTaskPanelTaskInfoPanelRewards", rewards.transform), ("barPanelHorizontalPanelList0", points.transform),
             ("dailyTaskList", daily.transform), ("mainTaskPanelTaskInfoPanelRwdBtn", claim.transform), ("backBtnImage", back.image),
             ("chapterImgSprites", new List<Sprite> { Art<Sprite>("chapter_1") }), ("bWindowUI", true), ("bIndie", true),
@@ -319,6 +323,19 @@ public static class CampPanels
         back.onClick.AddListener(panel.Close); // back to the type select, or out
         root.SetActive(true); // shown in the scene; its Start hides it
         return panel;
+    }
+
+    /// <summary>An achievement row (a table view cell): its steps (the first a template), progress and reward.</summary>
+    private static Achievement AchievementCell()
+    {
+        var cell = Engine.Prefab("Achievement");
+        cell.AddComponent<RectTransform>();
+        cell.AddComponent<VerticalLayoutGroup>();
+        var steps = Node(cell.transform, "nodesContent", typeof(HorizontalLayoutGroup));
+        var step = Node(steps.transform, "node", typeof(Image));
+        Fill(step.AddComponent<AchievementNode>(), ("bgBtn", Selectable(step, typeof(Button))));
+        return Fill(cell.AddComponent<Achievement>(), ("nodesContent", steps.transform),
+            ("nodesContentHorizontalLayoutGroup", steps.GetComponent<HorizontalLayoutGroup>()));
     }
 
     /// <summary>A list item: a button with named children ("name" or "name:Type" for a Text, Image or Button child).</summary>

@@ -45,4 +45,19 @@ public class TaskCenterTests
         Assert.True(GameManager.Instance.LoadTask(task.ID).bGotRewards);
         Close(panel);
     }
+
+    [Fact]
+    public void AchievementsListTheirRowsAndAnUnearnedOneIsNotClaimed()
+    {
+        var panel = Open();
+        Assert.True(CampPanels.Press(panel.achieveTaskBtn));
+        _game.Step(30);
+        var rows = panel.contentAchvmtContentAchievementTableView.GetComponentsInChildren<Achievement>();
+        Assert.Equal(2, rows.Length);
+        Assert.True(CampPanels.Press(rows[0].bgBtn)); // not earned yet: it opens its steps, claims nothing
+        _game.Step(30);
+        Assert.DoesNotContain(ServerDataTable.GetConfigs("Achievement"), c => c.IsClaimed());
+        Assert.Equal("Achievements done 0 / 2", panel.bottomTitleTxt.text);
+        Close(panel);
+    }
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// M3 scroll lists: UITableView lays cells out on a ScrollRect's content and reuses them as they scroll out of view.
+// M3 scroll lists (the list with reused cells runs through the camp in tests/Camp/MailPanelTests): the grid layout and scrolling to a cell.
 [Collection("Engine")]
 public class TableViewTests
 {
@@ -47,35 +47,6 @@ public class TableViewTests
         table.dataSource = source;
         table.@delegate = source;
         return (table, content);
-    }
-
-    [Fact]
-    public void ScrollingLoadsOnlyVisibleCellsAndReusesTheOnesThatLeft()
-    {
-        var source = new Source();
-        var (table, content) = Build(source);
-
-        table.ReloadData();
-        Assert.Equal(new[] { 0, 1, 2, 3, 4 }, source.appeared);
-        Assert.Equal(5, content.childCount);
-        Assert.Equal(1000f, content.sizeDelta.y);
-
-        content.anchoredPosition = new Vector2(0, 500);
-        Engine.Step();
-        Assert.Equal(new[] { 0, 1, 2, 3, 4 }, source.disappeared);
-        Assert.Null(table.GetLoadedCell<TestCell>(0));
-        Assert.True(table.TryGetLoadedCell<TestCell>(12, out var cell));
-        Assert.Equal(12, cell.index);
-        Assert.Equal(-600f, cell.rectTransform.anchoredPosition.y);
-        Assert.Equal(6, content.childCount); // cells 9..14: five reused, one new
-
-        source.count = 2;
-        source.disappeared.Clear();
-        table.ReloadData();
-        Assert.Equal(new[] { 9, 10, 11, 12, 13, 14 }, source.disappeared);
-        Assert.Equal(0f, content.anchoredPosition.y); // the scroll position is clamped to the shorter content
-        Assert.NotNull(table.GetLoadedCell<TestCell>(1));
-        Assert.Equal(6, content.childCount);
     }
 
     [Fact]
