@@ -101,14 +101,15 @@ public static class CampEvents
 
     /// <summary>
     /// The settings pages of the pause panel (the camp opens it from its settings button, a battle from its pause
-    /// button): audio, graphics, game, language and other. They go into the registered pause panel's UIPauseSetting
-    /// when it has none yet; otherwise a pause panel with a back bar and the settings is registered here.
+    /// button): audio, graphics, game, language and other. They fill the registered pause panel's UIPauseSetting
+    /// (its tabs and pages, where it has them); without one, a pause panel with a back bar is registered here.
     /// </summary>
     static void PauseSettings()
     {
         var pause = Engine.LoadAsset(UIPausePanel.path, typeof(GameObject)) as GameObject;
         var setting = pause ? pause.GetComponentInChildren<UIPauseSetting>(true) : null;
-        if (!setting || setting.audioPanel)
+        if (setting && setting.audioPanel && setting.audioPanel.GetComponent<UIAudioSetting>()) return;
+        if (!setting)
         {
             pause = Engine.Prefab("UIGamePausePanel");
             pause.AddComponent<RectTransform>();
@@ -144,22 +145,27 @@ public static class CampEvents
     static void SettingPages(UIPauseSetting setting)
     {
         var root = setting.gameObject;
-        var tabs = Ui(root, "tabs");
-        Button Tab(string name, string term)
+        var tabs = setting.audioBtn ? setting.audioBtn.transform.parent.gameObject : Ui(root, "tabs");
+        Button Tab(Button tab, string name, string term)
         {
-            var tab = Ui(tabs, name, typeof(Image), typeof(Button)).GetComponent<Button>();
-            Ui(tab.gameObject, "icon", typeof(Image));
-            Label(tab.gameObject, "Text", term);
+            if (!tab)
+            {
+                tab = Ui(tabs, name, typeof(Image), typeof(Button)).GetComponent<Button>();
+                Ui(tab.gameObject, "icon", typeof(Image));
+                Ui<Text>(tab.gameObject, "label");
+            }
+            tab.transform.GetChild(1).gameObject.AddComponent<I2.Loc.Localize>().Term = term; // its label
             return tab;
         }
-        setting.audioBtn = Tab("audioBtn", "UI/Setting/Audio");
-        setting.graphyBtn = Tab("graphyBtn", "UI/Setting/Graphy");
-        setting.gameBtn = Tab("gameBtn", "UI/Setting/Game");
-        setting.languageBtn = Tab("languageBtn", "UI/Setting/Language");
-        setting.otherBtn = Tab("otherBtn", "UI/Setting/Other");
+        GameObject Page(Transform page, string name) => page ? page.gameObject : Ui(root, name);
+        setting.audioBtn = Tab(setting.audioBtn, "audioBtn", "UI/Setting/Audio");
+        setting.graphyBtn = Tab(setting.graphyBtn, "graphyBtn", "UI/Setting/Graphy");
+        setting.gameBtn = Tab(setting.gameBtn, "gameBtn", "UI/Setting/Game");
+        setting.languageBtn = Tab(setting.languageBtn, "languageBtn", "UI/Setting/Language");
+        setting.otherBtn = Tab(setting.otherBtn, "otherBtn", "UI/Setting/Other");
 
         // Audio: the mute toggles (a knob image with its label) and the volume sliders.
-        var audio = Ui(root, "audioPanel");
+        var audio = Page(setting.audioPanel, "audioPanel");
         foreach (var (name, music) in new[] { ("musicToggle", true), ("sfxToggle", false) })
         {
             var toggle = Ui<MusicSFXToggle>(audio, name);
@@ -172,7 +178,7 @@ public static class CampEvents
         setting.audioPanel = audio.transform;
 
         // Graphics: quality (low, high) and frame rate (30, 60).
-        var graphy = Ui(root, "graphyPanel").AddComponent<UIGraphySetting>();
+        var graphy = Page(setting.graphyPanel, "graphyPanel").AddComponent<UIGraphySetting>();
         graphy.graphyToggleGrp = Ui<ToggleGroup>(graphy.gameObject, "graphyGroup");
         graphy.graphyToggle1 = Choice(graphy.graphyToggleGrp.gameObject, "graphyToggle1", graphy.graphyToggleGrp, "UI/Setting/GraphyLow");
         graphy.graphyToggle2 = Choice(graphy.graphyToggleGrp.gameObject, "graphyToggle2", graphy.graphyToggleGrp, "UI/Setting/GraphyHigh");
@@ -182,7 +188,7 @@ public static class CampEvents
         setting.graphyPanel = graphy.transform;
 
         // Game: placing mode and scale, camera mode, drag offset.
-        var game = Ui(root, "gamePanel").AddComponent<UIGameSetting>();
+        var game = Page(setting.gamePanel, "gamePanel").AddComponent<UIGameSetting>();
         game.placeMode = Ui(game.gameObject, "placeMode").transform;
         game.placeScale = Ui(game.gameObject, "placeScale").transform;
         game.cameraModePanel = Ui(game.gameObject, "cameraMode").transform;
@@ -204,7 +210,7 @@ public static class CampEvents
         setting.gamePanel = game.transform;
 
         // Language: one toggle a language the page offers, each labelled in its own language.
-        var language = Ui(root, "languagePanel").AddComponent<UILanguageSetting>();
+        var language = Page(setting.languagePanel, "languagePanel").AddComponent<UILanguageSetting>();
         language.languageGroup = language.gameObject.AddComponent<ToggleGroup>();
         var names = new[] { "简体中文", "English", "Русский", "Português", "Español", "日本語", "繁體中文", "한국어" };
         var toggles = Enumerable.Range(1, 8).Select(i => Choice(language.gameObject, "languageToggle" + i, language.languageGroup)).ToArray();
@@ -214,7 +220,7 @@ public static class CampEvents
         setting.languagePanel = language.transform;
 
         // Other: gift code, agreements, personalised ads, service, return to title, log out, deletion, guest bind.
-        var other = Ui(root, "otherPanel").AddComponent<UIOtherSetting>();
+        var other = Page(setting.otherPanel, "otherPanel").AddComponent<UIOtherSetting>();
         var gift = Ui(other.gameObject, "giftCode");
         other.inputField = Ui<InputField>(gift, "giftCodeInput");
         other.keyBtn = Btn(gift, "giftCodeBtn", "UI/OtherPanel/Exchange");

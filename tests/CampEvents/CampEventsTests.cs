@@ -31,7 +31,7 @@ public class CampEventsTests
 
     void CloseSettings(UIPausePanel pause)
     {
-        Assert.True(_game.Press("SettingBackBtn"));
+        Assert.True(_game.Press(pause.uIPanelTop.backBtn.name));
         _game.Step(2);
         Assert.False(pause.bActive);
     }
