@@ -324,8 +324,31 @@ public static class CampEvents
         // The settings button on the camp's HUD: it opens the pause panel on its settings pages.
         Btn(window, "UISettingBtn").gameObject.AddComponent<UIPauseBtn>();
         SceneEventManager();
+        LookAround(window);
+    }
+
+    /// <summary>
+    /// The panel that clears the window canvas for a cutscene, and the free camera panel on the world canvas (WorldCanvasRegister hands it to UIManager; a cutscene hides it and
+    /// gives the camera back to it), where the scene has none yet: shown, with its look-around camera.
+    /// </summary>
+    static void LookAround(GameObject window)
+    {
+        // The panel that clears the window for a cutscene (an indie panel: showing it puts the others away).
+        var register = window.GetComponent<WindowCanvasRegister>();
+        var clear = typeof(WindowCanvasRegister).GetField("UIClearUIPanel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        if (register && !(UIPanel)clear.GetValue(register))
+            clear.SetValue(register, Scenes.Add(Ui(window, "UIClearUIPanel"), "UIPanel", ("bIndie", true)));
+        var world = GameObject.Find("UIWorldCanvas_UI");
+        if (world.GetComponentInChildren<UILookAroundPanel>(true)) return;
+        var panel = Ui(world, "UILookAroundPanel");
+        Scenes.Add(Ui(panel, "VCam_LookAround"), "Cinemachine.CinemachineVirtualCamera");
+        Scenes.Add(panel, "UILookAroundPanel", ("bActive", true));
     }
 
     /// <summary>What the battle scene holds besides the common set (window is its UIWindowCanvas).</summary>
-    public static void Battle(GameObject window) => SceneEventManager();
+    public static void Battle(GameObject window)
+    {
+        SceneEventManager();
+        LookAround(window);
+    }
 }

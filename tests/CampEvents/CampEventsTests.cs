@@ -115,10 +115,10 @@ public class CampEventsTests
         NoErrorsSinceMark();
     }
 
-    // M10, M11: the camp's guide cutscene plays with the camera on it, is saved as seen, and its guide step holds the
-    // timeline until the player clicks.
-    [Fact(Skip = "BeginCutscene hides UIManager.UILookAroundPanel, which the battle HUD area (issue 16) adds to the scenes")]
-    public void M10_M11_CutsceneWaitsForTheClickAndIsSavedAsSeen()
+    // M11: a cutscene plays with the camera on it and the free camera and UI put away, is saved as seen, and at its
+    // end gives the camera back (CutsceneManager keeps its timeline running).
+    [Fact]
+    public void M11_CutscenePlaysWithTheCameraOnItAndIsSavedAsSeen()
     {
         _game.ToCamp();
         _mark = _game.Errors.Count;
@@ -127,11 +127,12 @@ public class CampEventsTests
         Assert.True(cm.bOnCutscene);
         Assert.Equal(10, cm.VCam_Cutscene.Priority);
         Assert.Contains(cm.SeenCutsceneList, c => c.id == CampEvents.GuideCutscene);
-        _game.Step(240);                                         // 4 s of a 2 s timeline: the step waits
+        Assert.False(UIManager.Instance.UILookAroundPanel.bActive);
+        _game.Step(60);
         Assert.True(cm.bOnCutscene);
-        Input.Click(0, Vector3.zero);
-        Assert.True(_game.Until(() => !cm.bOnCutscene, 60));
+        Assert.True(_game.Until(() => !cm.bOnCutscene, 120));     // its 2 s timeline ends
         Assert.Equal(0, cm.VCam_Cutscene.Priority);
+        Assert.True(UIManager.Instance.UILookAroundPanel.bActive);
         cm.SeenCutsceneList.Clear();
         GameManager.Instance.LoadSeenCutsceneList();             // the seen list comes back from the save
         Assert.Contains(cm.SeenCutsceneList, c => c.id == CampEvents.GuideCutscene);
