@@ -290,6 +290,41 @@ public static class CampEvents
             triggerEventRequirements = new RequirementNode<InteractEventInfo>[] { new RequireMaxEventCount { maxEventCount = 0 } },
         });
 
+        // Then the questionnaire, once: its panel on the window with its button, the first questionnaire offered.
+        events.interactEvents.Add(new ShowQuestionaryEvent
+        {
+            id = "questionnaire", detectingDelay = 1, uiPrefab = QuestionnairePrefab(),
+            BeginDetectingRequirements = new RequirementNode<InteractEventInfo>[] { new RequireMaxEventFireTimes { maxFireTimes = 0 } },
+            triggerEventRequirements = new RequirementNode<InteractEventInfo>[] { new RequireMaxEventCount { maxEventCount = 0 } },
+        });
+        return prefab;
+    }
+
+    /// <summary>The questionnaire panel: its button with a reward dot, a confirm and an answer-reward panel per
+    /// questionnaire, its saved progress and the questionnaires' addresses (on the server's site).</summary>
+    static GameObject QuestionnairePrefab()
+    {
+        var prefab = Engine.Prefab("UIQuestionnairePanel");
+        prefab.AddComponent<RectTransform>();
+        prefab.AddComponent<CanvasGroup>();
+        var button = Btn(prefab, "QuestionnaireBtn");
+        button.gameObject.SetActive(false);
+        var dot = Ui(button.gameObject, "rewardRedDot", typeof(Image));
+        dot.SetActive(false);
+        UIPanel Panel(string name)
+        {
+            var panel = Ui(prefab, name);
+            Label(panel, "Text", null);
+            return (UIPanel)Scenes.Add(panel, "UIPanel");
+        }
+        InstantlySaveLoadValue<int> Saved(string name) => new InstantlySaveLoadValue<int>(name, 0, SyncMode.Save, null);
+        var site = Environment.GetEnvironmentVariable("BRARONIA_SERVER_URL") ?? "http://127.0.0.1/";
+        Scenes.Add(prefab, "UIQuestionnairePanel", ("questionnaireBtn", button.transform), ("rewardRedDot", dot.transform),
+            ("confirmPanel1", Panel("confirmPanel1")), ("confirmPanel2", Panel("confirmPanel2")),
+            ("answerRewardPanel1", Panel("answerRewardPanel1")), ("answerRewardPanel2", Panel("answerRewardPanel2")),
+            ("answeredIndex", Saved("questionnaireAnsweredIndex")), ("questionnaireUnlockIndex", Saved("questionnaireUnlockIndex")),
+            ("gotRewardIndex", Saved("questionnaireGotRewardIndex")), ("seenQuestionnaireIndex", Saved("questionnaireSeenIndex")),
+            ("orgQuestionnaireUrl1", site + "questionnaire/1"), ("orgQuestionnaireUrl2", site + "questionnaire/2"));
         return prefab;
     }
 
@@ -325,6 +360,22 @@ public static class CampEvents
         Btn(window, "UISettingBtn").gameObject.AddComponent<UIPauseBtn>();
         SceneEventManager();
         LookAround(window);
+
+        // The feedback form with its button (the button opens the form; the form shows the player's id and version).
+        var feedback = Ui(window, "FeedbackForm");
+        var formGo = Ui(feedback, "Form");
+        formGo.SetActive(false);
+        var thumbnail = Ui(feedback, "thumbnail", typeof(Image)); // the screenshot's thumbnail (tap: full size)
+        Btn(thumbnail, "thumbnailBtn");
+        var button = Btn(window, "FeedbackBtn");
+        Scenes.Add(feedback, "FeedbackFormController", ("feedbackBtn", button.gameObject), ("form", formGo),
+            ("userId", Ui<Text>(formGo, "userId")), ("thumbnailImage", thumbnail.GetComponent<Image>()),
+            ("versionIdText", Ui<Text>(formGo, "version")), ("inputField", Ui<InputField>(formGo, "title")));
+        var form = feedback.AddComponent<EasyFeedback.FeedbackForm>();
+        form.Form = formGo;
+        button.onClick.AddListener(form.Show);
+        Btn(formGo, "FeedbackSubmitBtn").onClick.AddListener(form.Submit);
+        Btn(formGo, "FeedbackCloseBtn").onClick.AddListener(form.Hide);
     }
 
     /// <summary>

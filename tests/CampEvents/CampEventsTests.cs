@@ -164,12 +164,45 @@ public class CampEventsTests
         Input.Click(0, Vector3.zero);
         Assert.True(_game.Until(() => events.eventCount == 0, 60));
         Assert.Equal(1, guide.eventInfo.eventFireTimes);
+        // M31: then the questionnaire event shows its panel's button and offers the first questionnaire.
+        Assert.True(_game.Until(() => UnityEngine.Object.FindObjectOfType<UIQuestionnairePanel>() is { } q && q.confirmPanel1.bActive, 180));
+        var questionnaire = UnityEngine.Object.FindObjectOfType<UIQuestionnairePanel>();
+        Assert.True(questionnaire.questionnaireBtn.gameObject.activeSelf);
+        Assert.Equal(1, questionnaire.questionnaireUnlockIndex.Value);
+        questionnaire.OpenQuestionnaireAsync(1);                   // its confirm button's call
+        Assert.Contains(questionnaire.orgQuestionnaireUrl1, Engine.OpenedUrls);
         NoErrorsSinceMark();
         _game.ToBattle();                                          // (a battle logs the HUD's own errors)
         _game.ToCamp();
         _game.Step(120);
         Assert.Equal(0, InteractEventManager.Instance.eventCount); // once only
         GameManager.Instance.enableTuto.Value = false;             // as the settings toggle turns them off
+    }
+
+    // M31: the feedback button opens the form (the game pauses), submitting sends the report with the save attached
+    // and closes it; the rate-the-game prompt opened from the console stays away without a store to rate in.
+    [Fact]
+    public void M31_FeedbackFormAndRatePromptOpen()
+    {
+        _game.ToCamp();
+        _mark = _game.Errors.Count;
+        var sent = EasyFeedback.FeedbackForm.Submitted.Count;
+        Assert.True(_game.Press("FeedbackBtn"));
+        Assert.True(_game.Find("Form").activeSelf);
+        Assert.False(_game.Find("FeedbackBtn").activeSelf);
+        Part<InputField>("title").text = "the camp is lovely";
+        Assert.True(_game.Press("FeedbackSubmitBtn"));
+        _game.Step(2);
+        Assert.Equal(sent + 1, EasyFeedback.FeedbackForm.Submitted.Count);
+        Assert.Contains("SaveFile.es3.gz", EasyFeedback.FeedbackForm.Submitted[^1].Attachments.Keys);
+        Assert.False(_game.Find("Form").activeSelf);
+        Assert.True(_game.Find("FeedbackBtn").activeSelf);
+
+        GameManager.Instance.PopEvaluatePanel = false;
+        Proxima.ProximaConsole.Run("OpenEvaluatePanel");
+        Assert.False(UIManager.Instance.EvaluatePanel.gameObject.activeSelf); // no store agent on this device
+        Assert.False(GameManager.Instance.PopEvaluatePanel);
+        NoErrorsSinceMark();
     }
 
     // M27: typed debug commands run in a battle; an unknown one is refused.
