@@ -360,6 +360,7 @@ public static class CampEvents
         Btn(window, "UISettingBtn").gameObject.AddComponent<UIPauseBtn>();
         SceneEventManager();
         LookAround(window);
+        Music("SceneManagerCamp", "camp_music");
 
         // The feedback form with its button (the button opens the form; the form shows the player's id and version).
         var feedback = Ui(window, "FeedbackForm");
@@ -401,5 +402,11 @@ public static class CampEvents
     {
         SceneEventManager();
         LookAround(window);
+        Music("SceneManagerTowerDefense", "battle_music");
     }
+
+    /// <summary>The scene manager's audio: the scene's music (a blank clip), which it plays when it starts.</summary>
+    static void Music(string sceneManager, string clip) =>
+        Scenes.Add(GameObject.Find(sceneManager), "AudioComponent", ("audioConfigs", new List<AudioConfig>
+            { new AudioConfig { audioType = AudioManager.AudioType.st_music, clip = (AudioClip)Engine.Placeholder(typeof(AudioClip), clip) } }));
 }

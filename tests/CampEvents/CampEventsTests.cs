@@ -65,7 +65,7 @@ public class CampEventsTests
     }
 
     // M21, M29: the audio page's sliders and mute toggles set the mixer and are saved; music plays its clip; the
-    // graphics and game pages save their choices.
+    // camp plays its music; the graphics and game pages save their choices.
     [Fact]
     public void M21_M29_SettingsChangeAndAreSaved()
     {
@@ -80,9 +80,8 @@ public class CampEventsTests
         Assert.Equal(1, PlayerPrefs.GetInt("disableSfx"));
         Part<Toggle>("sfxToggle").isOn = !Part<Toggle>("sfxToggle").isOn;
         Assert.True(audio.IsSFXOn());
-        audio.PlayMusic();
         var music = audio.transform.GetChild(0).GetComponent<AudioSource>();
-        Assert.Equal(("st_music", true), (music.clip.name, music.isPlaying));
+        Assert.Equal(("camp_music", true), (music.clip.name, music.isPlaying)); // the camp's music since arrival
 
         Assert.True(_game.Press("graphyBtn"));
         _game.Step(2);
