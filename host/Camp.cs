@@ -1,6 +1,12 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using HedgehogTeam.EasyTouch;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The camp's buildings, HUD buttons and panels, as the camp scene, its prefabs and the managers' prefabs hold them.
@@ -9,14 +15,406 @@ using UnityEngine;
 public static class CampPanels
 {
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
-    public static void Register() { }
+    public static void Register()
+    {
+        // The reward pop-up (items shown as they come in; a tap anywhere closes it).
+        var display = Engine.Prefab("UIItemDisplayPanel");
+        display.AddComponent<RectTransform>();
+        Node(display.transform, "particle", typeof(Coffee.UIExtensions.UIParticle));
+        Selectable(display, typeof(Button));
+        var item = Node(display.transform, "item", typeof(Button));
+        var panel = Fill(display.AddComponent<UIItemDisplayPanel>(), ("prefabsObjectItem", Fill((ObjectItem)item.AddComponent(typeof(ObjectItem)))));
+        display.GetComponent<Button>().onClick.AddListener(panel.Close);
+        Engine.RegisterAsset(UIItemDisplayPanel.path, display);
+    }
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
-    public static void Managers(Func<string, GameObject> template) { }
+    public static void Managers(Func<string, GameObject> template)
+    {
+        // The first story's four encounters: their star requirements (none authored) and the "no team" preset the
+        // mission list shows on an encounter never cleared.
+        var advance = template("AdvanceManager").GetComponent<AdvanceManager>();
+        for (var i = 0; i < 4; i++) // the story's other encounters play on the first encounter's battle manager here
+        {
+            if (!advance.encounterAdvanceSceneManagerPathDict.ContainsKey(i))
+                advance.encounterAdvanceSceneManagerPathDict[i] = new List<string> { Scenes.BattleManager };
+            if (!advance.encounterAdvanceSceneManagerDict.ContainsKey(i)) // loaded lazily from the paths
+                advance.encounterAdvanceSceneManagerDict[i] = new List<SceneManagerTowerDefense>();
+        }
+        while (advance.encounterStarRequirementList.Count < 4) advance.encounterStarRequirementList.Add(new List<StarRequirement>());
+        Tasks(template("TaskManager").GetComponent<TaskManager>());
+        // The indicator over a building with something to claim (its hint image first).
+        var indicator = Engine.Prefab("UIInteractiveIndicator");
+        indicator.AddComponent<RectTransform>();
+        Node(indicator.transform, "hint", typeof(Image));
+        template("UIManager").GetComponent<UIManager>().UIInteractiveIndicatorPrefab = indicator.AddComponent<UIInteractiveIndicator>();
+        template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.none] = new TeamManager.FTeamPreset
+            { teamId = ETeamId.none, skill = ESkillId.none, cards = new List<EPropId>(), img = Art<Sprite>("team_none") };
+    }
+
+    /// <summary>
+    /// TaskManager's tasks: the first chapter's main tasks (set out with the war master once, then twice; the first unlocked), the main
+    /// progress point after one task, and the daily task kinds of the first phases (clear encounters, hunt treasure,
+    /// enchant), each with its diamond reward from the server's task rows.
+    /// </summary>
+    private static void Tasks(TaskManager tasks)
+    {
+        TaskManager.Task Main(int index, int times, EMainTask id) => new TaskManager.Task
+        {
+            ID = new Vector2Int(1, index), bUnlocked = index == 1,
+            targets = new TaskTarget[] { new BeginMissionWithtCertainTeamTargeTimes { targetTeam = ETeamId.warMaster, targetValue = times } },
+            rewards = new PermanentReward[] { new ItemReward { serverId = id, rewards = { [EPropId.misc_diamond] = 10 } } },
+        };
+        tasks.allTasks = new[] { new[] { Main(1, 1, EMainTask.ID_1_1), Main(2, 2, EMainTask.ID_1_2) } };
+        tasks.mainTaskProgress = new[]
+        {
+            new TaskManager.Task
+            {
+                ID = new Vector2Int(0, 0), bUnlocked = true, targets = new TaskTarget[] { new AchievedMainTaskTimes { targetValue = 1 } },
+                rewards = new PermanentReward[] { new ItemReward { serverId = EMainTaskProgress.ID_0, rewards = { [EPropId.misc_diamond] = 20 } } },
+            },
+        };
+        TaskManager.DailyTask Daily(EDailyTaskId id, EDailyTask reward, TaskTarget target) => new TaskManager.DailyTask
+            { dailyTaskId = id, phase = new[] { 1, 2 }, targets = new[] { target }, itemReward = new ItemReward { serverId = reward, rewards = { [EPropId.misc_diamond] = 5 } } };
+        tasks.dailyTasksInfo = new Dictionary<EDailyTaskId, List<TaskManager.DailyTask>>
+        {
+            [EDailyTaskId.expedition] = new() { Daily(EDailyTaskId.expedition, EDailyTask.expedition_0, new ClearAllLevelTargetTimes { targetValue = 1 }) },
+            [EDailyTaskId.treasureHunter] = new() { Daily(EDailyTaskId.treasureHunter, EDailyTask.treasureHunter_0, new GetTreasureTargetTimes { targetValue = 1 }) },
+            [EDailyTaskId.enchantTeam] = new() { Daily(EDailyTaskId.enchantTeam, EDailyTask.enchantTeam_0, new EnchantCardTargetTimes { targetValue = 1 }) },
+            [EDailyTaskId.upgradeSkill] = new() { Daily(EDailyTaskId.upgradeSkill, EDailyTask.upgradeSkill_0, new UpgradeSkillTargetTimes { targetValue = 1 }) },
+        };
+        tasks.phaseOfEncounterAdv = new List<int> { 5, 10 };
+        tasks.rewardImgs = new List<Sprite> { Art<Sprite>("task_reward") };
+    }
 
     /// <summary>What the camp scene holds besides the common set (window is its UIWindowCanvas).</summary>
-    public static void Camp(GameObject window) { }
+    public static void Camp(GameObject window)
+    {
+        // Buildings the player taps (layer PlayerInteract, the layer the PlayerController's interact mask holds).
+        ((PlayerController)UnityEngine.Object.FindObjectOfType(typeof(PlayerController))).InteractLayer = ELayer.PlayerInteract.AsMask();
+        Building<MissionHub>("MissionHub", new Vector3(4, 2, 0), ("InteractPanel", MissionPanel(window)));
+        Building<TaskCenter>("TaskCenter", new Vector3(-4, 2, 0), ("InteractPanel", TaskPanel(window)),
+            ("indicatorSprites", new List<Sprite> { Art<Sprite>("task_idle"), Art<Sprite>("task_claim") }));
+    }
 
     /// <summary>What the battle scene holds besides the common set (window is its UIWindowCanvas).</summary>
     public static void Battle(GameObject window) { }
+
+    // ------------------------------------------------------------------ buildings
+
+    /// <summary>
+    /// A camp building: its collider on the interact layer, its inspector fields, and its title (the NpcTitle at
+    /// GetChild(0).GetChild(0): its name text with the red dot, its spine root).
+    /// </summary>
+    private static T Building<T>(string name, Vector3 position, params (string field, object value)[] fields) where T : Interactable
+    {
+        var go = new GameObject(name, typeof(BoxCollider2D)) { layer = (int)ELayer.PlayerInteract };
+        go.SetActive(false);
+        go.transform.position = position;
+        go.GetComponent<BoxCollider2D>().size = new Vector2(2, 2);
+        var title = Node(Node(go.transform, "ui", typeof(Canvas)).transform, "title");
+        Node(Node(title.transform, "name", typeof(Text)).transform, "redDot", typeof(Image));
+        Node(title.transform, "spine");
+        title.AddComponent<NpcTitle>();
+        var building = go.AddComponent<T>();
+        foreach (var (field, value) in fields) Set(building, field, value);
+        go.SetActive(true);
+        return building;
+    }
+
+    /// <summary>Taps the world object as a finger would: touch start and touch up at its screen position.</summary>
+    public static void Tap(GameObject target)
+    {
+        var position = (Vector2)Camera.main.WorldToScreenPoint(target.transform.position);
+        EasyTouch.Raise(EasyTouch.EvtType.On_TouchStart, new Gesture { position = position });
+        EasyTouch.Raise(EasyTouch.EvtType.On_TouchUp, new Gesture { position = position });
+    }
+
+    /// <summary>Presses the button as a tap would when it shows and takes taps; false otherwise.</summary>
+    public static bool Press(Button button)
+    {
+        if (!button || !button.gameObject.activeInHierarchy || !button.interactable) return false;
+        button.onClick.Invoke();
+        return true;
+    }
+
+    /// <summary>
+    /// Acts as the player: taps the mission hub, on its mission panel the encounter's card, then the team in the team
+    /// select panel, back, and confirm.
+    /// </summary>
+    public static void ChooseMission(int encounter, ETeamId team)
+    {
+        Console.WriteLine($"host: choosing encounter {encounter} with team {team}");
+        Tap(GameObject.Find("MissionHub"));
+        Engine.Step(30);
+        var panel = UIMissionPanel.instance;
+        var option = panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>()
+            .First(o => o.nameMaskNameTxt.text == new I2Term($"Advance/Encounter{encounter}/Name").GetTranslationFormat(encounter));
+        var pressed = Press(option.GetComponent<Button>());
+        Engine.Step(30);
+        pressed &= Press(panel.bottomChangeTeamBtn);
+        Engine.Step(10);
+        pressed &= Press(panel.teamList.GetComponentsInChildren<MissionTeamContainer>().First(c => c.teamId == team).actualContent);
+        Engine.Step(10);
+        pressed &= Press(panel.bottomSelectedBtn);
+        Engine.Step(30);
+        pressed &= Press(panel.confirmBtn);
+        Console.WriteLine($"host: {(pressed ? "pressed" : "could not press")} the mission, the team and confirm; curve animating {panel.advanceOptionsListCurveLayout.animating}");
+    }
+
+    // ------------------------------------------------------------------ mission panel
+
+    /// <summary>
+    /// The camp's mission panel (UIMissionPanel on the window canvas, opened by the mission hub): its main panel with
+    /// the story and mission lists and the chosen teams, its team select panel and its resume panel; list items are
+    /// the first child of each list (the template the panel clones).
+    /// </summary>
+    private static UIMissionPanel MissionPanel(GameObject window)
+    {
+        var root = Node(window.transform, "UIMissionPanel");
+        root.SetActive(false);
+        var t = root.transform;
+        var switches = Node(t, "switchPanel", typeof(Canvas)).transform;
+        Button Btn(Transform parent, string name, int children = 0)
+        {
+            var b = Node(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
+            b.image = b.GetComponent<Image>();
+            for (var i = 0; i < children; i++) Node(b.transform, "child" + i, typeof(Image));
+            return b;
+        }
+
+        Node(Btn(switches, "advanceSwitchBtn").transform, "Text", typeof(Text));
+        var story = Node(t, "storyList", typeof(CurveLayout));
+        Node(story.transform, "storyItem", typeof(Text));
+        var options = Node(t, "advanceOptionsList", typeof(CurveLayout));
+        AdvanceOptionItem(options.transform);
+        var teams = Node(Node(t, "bottom").transform, "mainPanelTeamList");
+        TeamItem(teams.transform);
+        var teamList = Node(t, "teamList");
+        TeamItem(teamList.transform);
+        var skins = Node(t, "skinList", typeof(CurveLayout));
+        Fill(Node(skins.transform, "skinItem", typeof(TeamPortrait)).GetComponent<TeamPortrait>());
+        var cards = Node(t, "scrollCardPanel");
+        for (var i = 0; i < 4; i++) CardButton(cards.transform, "card" + i);
+        var skill = Node(Node(cards.transform, "skill").transform, "skillBtn", typeof(Image), typeof(Outline));
+        Fill((SkillPrepBtn)Selectable(skill, typeof(SkillPrepBtn)));
+        var random = Node(t, "RandomCardPanel");
+        CardButton(random.transform, "randomCard");
+
+        var panel = Fill((UIMissionPanel)root.AddComponent(typeof(UIMissionPanel)),
+            ("advanceSwitchBtn", switches.Find("advanceSwitchBtn").GetComponent<Button>()),
+            ("switchPanelEnocunterSwitchBtn", Btn(switches, "encounterSwitchBtn", 1)),
+            ("switchPanelInfinitySwitchBtn", Btn(switches, "infinitySwitchBtn", 1)),
+            ("switchPanelSimulateTrainingSwitchBtn", Btn(switches, "simulateTrainingSwitchBtn", 1)),
+            ("skinLftBtn", Btn(t, "skinLftBtn", 1)), ("skinRtBtn", Btn(t, "skinRtBtn", 1)),
+            ("selectPanelDetail", Btn(t, "selectPanelDetail").transform),
+            ("storyListCurveLayout", story.GetComponent<CurveLayout>()),
+            ("advanceOptionsList", options.transform), ("advanceOptionsListCurveLayout", options.GetComponent<CurveLayout>()),
+            ("mainPanelTeamList", teams.transform), ("teamList", teamList.transform),
+            ("skinListCurveLayout", skins.GetComponent<CurveLayout>()), ("scrollCardPanel", cards.transform),
+            ("RandomCardPanel", random), ("bWindowUI", true), ("bIndie", true), ("listenEscapeBtnEvent", true),
+            ("_sprites", Enum.GetValues(typeof(EMissionType)).Cast<EMissionType>().ToDictionary(m => m,
+                m => new Dictionary<EStage, Sprite> { [EStage.none] = Art<Sprite>("mission_" + m) })),
+            ("_defaultSpritePaths", Enum.GetValues(typeof(EMissionType)).Cast<EMissionType>()
+                .ToDictionary(m => m, m => new Dictionary<EStage, string>())));
+        foreach (var top in new[] { panel.topUIPanelTop0, panel.topUIPanelTop1 }) top.targetPanel = t;
+        panel.confirmBtn.onClick.AddListener(panel.ConfirmTeam);
+        root.SetActive(true); // shown in the scene; its Start hides it
+        return panel;
+    }
+
+    /// <summary>A mission card: its mask face (stars, unlock line) and its record face (star lines, records).</summary>
+    private static void AdvanceOptionItem(Transform list)
+    {
+        var item = Node(list, "AdvanceOption", typeof(Image));
+        var option = (AdvanceOption)Selectable(item, typeof(Button)).gameObject.AddComponent(typeof(AdvanceOption));
+        Fill(option);
+        for (var i = 0; i < 3; i++)
+        {
+            Node(Node(option.maskStarPanel, "star" + i).transform, "on");
+            var line = Node(option.detailStarPanel, "star" + i).transform;
+            Node(line, "on");
+            Node(line, "info", typeof(Text));
+        }
+        var unlock = Node(option.maskUnlockRequire, "require").transform;
+        Node(unlock, "text", typeof(Text));
+        Node(option.maskUnlockRequire, "lock");
+        var record = Node(option.recordPanelRecords, "record").transform;
+        Node(Node(record, "teams").transform, "team", typeof(Image));
+        Node(Node(record, "top").transform, "score", typeof(Text));
+        Node(Node(record, "time").transform, "text", typeof(Text));
+    }
+
+    /// <summary>A team slot: its team button (ItemBtn with its image and name) and the foreground marks.</summary>
+    private static void TeamItem(Transform list)
+    {
+        var item = Node(list, "MissionTeamContainer");
+        var button = Node(item.transform, "actualContent", typeof(Image));
+        Node(button.transform, "btnImg", typeof(Image));
+        Node(button.transform, "name", typeof(Text));
+        var itemBtn = (ItemBtn)Selectable(button, typeof(ItemBtn));
+        itemBtn.btnImage = button.transform.Find("btnImg").GetComponent<Image>();
+        Node(item.transform, "redDot");
+        Fill(item.AddComponent<MissionTeamContainer>(), ("actualContent", itemBtn));
+    }
+
+    /// <summary>A card button of the team detail (BuildPrepBtn with its outline).</summary>
+    private static void CardButton(Transform parent, string name)
+    {
+        var card = Node(parent, name, typeof(Image), typeof(Outline));
+        Fill((BuildPrepBtn)Selectable(card, typeof(BuildPrepBtn)));
+    }
+
+    // ------------------------------------------------------------------ task panel
+
+    /// <summary>
+    /// The task center's panel (UIMainTaskPanel on the window canvas): the type select (main, daily, achievements),
+    /// the main task chapter with its task list, task info and progress bar, the daily task list, the achievements.
+    /// </summary>
+    private static UIMainTaskPanel TaskPanel(GameObject window)
+    {
+        var root = Node(window.transform, "UIMainTaskPanel");
+        root.SetActive(false);
+        var t = root.transform;
+        var tasks = Node(Node(t, "taskScroll").transform, "taskList");
+        for (var i = 0; i < 2; i++)
+            Item(tasks.transform, "task", "taskName:Text", "targetText:Text", "highlight", "lightSweep", "acvIndicator", "getRwdText", "mask", "lockIcon");
+        var rewards = Node(t, "rewards");
+        var reward = Node(rewards.transform, "reward");
+        Node(reward.transform, "mask");
+        Node(reward.transform, "acvIndicator");
+        Fill((ObjectItem)Selectable(reward, typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)));
+        var points = Node(t, "progressPoints");
+        var point = Node(points.transform, "point").transform;
+        Node(point, "hint");
+        var pointItem = Node(point, "reward");
+        for (var i = 0; i < 7; i++) Node(pointItem.transform, "part" + i);
+        Fill((ObjectItem)Selectable(pointItem, typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)));
+        Node(Node(point, "value").transform, "text", typeof(Text));
+        var daily = Node(t, "dailyTaskList");
+        var dailyItem = Item(daily.transform, "dailyTask", "taskNameText:Text", "taskInfoText:Text", "rwdImg:Image", "highlight", "lightSweep",
+            "acvIndicator", "locked", "refreshBtn:Button");
+        Node(dailyItem.Find("rwdImg"), "num", typeof(Text));
+        Node(dailyItem.Find("refreshBtn"), "text", typeof(Text));
+        var claim = Btn(t, "rwdBtn");
+        var back = Btn(t, "backBtn");
+
+        var panel = Fill((UIMainTaskPanel)root.AddComponent(typeof(UIMainTaskPanel)), ("taskList", tasks.transform),
+            ("mainTaskPanelTaskInfoPanelRewards", rewards.transform), ("barPanelHorizontalPanelList0", points.transform),
+            ("dailyTaskList", daily.transform), ("mainTaskPanelTaskInfoPanelRwdBtn", claim.transform), ("backBtnImage", back.image),
+            ("chapterImgSprites", new List<Sprite> { Art<Sprite>("chapter_1") }), ("bWindowUI", true), ("bIndie", true),
+            ("listenEscapeBtnEvent", true));
+        claim.onClick.AddListener(panel.GetReward);
+        back.onClick.AddListener(panel.Close); // back to the type select, or out
+        root.SetActive(true); // shown in the scene; its Start hides it
+        return panel;
+    }
+
+    /// <summary>A list item: a button with named children ("name" or "name:Type" for a Text, Image or Button child).</summary>
+    private static Transform Item(Transform list, string name, params string[] children)
+    {
+        var item = Node(list, name, typeof(Image));
+        Selectable(item, typeof(Button));
+        foreach (var child in children)
+        {
+            var parts = child.Split(':');
+            var type = parts.Length < 2 ? null : parts[1] == "Text" ? typeof(Text) : parts[1] == "Button" ? typeof(Button) : typeof(Image);
+            var node = type == null ? Node(item.transform, parts[0]) : Node(item.transform, parts[0], type == typeof(Button) ? typeof(Image) : type);
+            if (type == typeof(Button)) Selectable(node, type);
+        }
+        return item.transform;
+    }
+
+    private static Button Btn(Transform parent, string name)
+    {
+        var b = Node(parent, name, typeof(Image));
+        return (Button)Selectable(b, typeof(Button));
+    }
+
+    // ------------------------------------------------------------------ building blocks
+
+    private static readonly Assembly GameCode = typeof(GameManager).Assembly;
+
+    /// <summary>A UI node under parent with the given components.</summary>
+    private static GameObject Node(Transform parent, string name, params Type[] types)
+    {
+        var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(types).ToArray());
+        go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    /// <summary>Adds the selectable type (a button kind) on go with its image as target graphic.</summary>
+    private static Selectable Selectable(GameObject go, Type type)
+    {
+        var image = go.GetComponent<Image>() ?? go.AddComponent<Image>();
+        var selectable = (Selectable)go.AddComponent(type);
+        selectable.image = image;
+        return selectable;
+    }
+
+    private static T Art<T>(string name) where T : UnityEngine.Object => (T)Engine.Placeholder(typeof(T), name);
+
+    private static void Set(object target, string field, object value)
+    {
+        for (var type = target.GetType(); type != null; type = type.BaseType)
+        {
+            var info = type.GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+            if (info == null) continue;
+            info.SetValue(target, value);
+            return;
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
+    }
+
+    /// <summary>
+    /// The component as its prefab holds it: the given fields set, then every other inspector field the prefab would
+    /// fill: a UI reference gets a child node of its own (a game widget filled the same way, to a depth), art a blank
+    /// placeholder, a serialised class, list, array or dictionary an empty one.
+    /// </summary>
+    private static T Fill<T>(T component, params (string field, object value)[] fields) where T : Component => Fill(component, 4, fields);
+
+    private static T Fill<T>(T component, int depth, params (string field, object value)[] fields) where T : Component
+    {
+        foreach (var (field, value) in fields) Set(component, field, value);
+        for (var type = component.GetType(); type != null && type.Assembly == GameCode; type = type.BaseType)
+            foreach (var info in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+            {
+                if (!info.IsPublic && !info.IsDefined(typeof(SerializeField)) || info.IsNotSerialized || info.IsInitOnly && !info.FieldType.IsClass
+                    || info.IsDefined(typeof(HideInInspector))) continue;
+                var current = info.GetValue(component);
+                if (current is UnityEngine.Object o ? o : current != null) continue;
+                var value = Value(component.transform, info.Name, info.FieldType, depth);
+                if (value != null) info.SetValue(component, value);
+            }
+        return component;
+    }
+
+    private static object Value(Transform parent, string name, Type type, int depth)
+    {
+        if (type == typeof(GameObject)) return Node(parent, name);
+        if (type == typeof(Sprite) || type == typeof(Texture2D) || type == typeof(Material) || type == typeof(AudioClip))
+            return Engine.Placeholder(type, name);
+        if (typeof(Component).IsAssignableFrom(type))
+        {
+            if (type.IsAbstract || type.IsInterface || depth <= 0 || type.Name.EndsWith("Manager") || type.Name.EndsWith("Controller")) return null;
+            if (type == typeof(Transform) || type == typeof(RectTransform)) // a text line, or a graphic
+                return Node(parent, name, name.Contains("Text") || Regex.IsMatch(name, "(Name|Info|Title)\\d*$") ? typeof(Text) : typeof(Image)).transform;
+            var go = Node(parent, name);
+            if (type == typeof(ObjectItem)) Selectable(go, typeof(Button)); // an item shows its detail on a tap
+            var component = typeof(Selectable).IsAssignableFrom(type) ? Selectable(go, type) : go.AddComponent(type);
+            if (type.Assembly == GameCode) Fill(component, depth - 1);
+            return component;
+        }
+        if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+        if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Framework.Resource.Reference<>)) // art by path
+        {
+            var reference = Activator.CreateInstance(type);
+            type.GetField("path").SetValue(reference, new Framework.Resource.ReferencePath { path = $"Assets/Art/UI/{name.TrimStart('_')}.png" });
+            return reference;
+        }
+        if (type == typeof(string) || type.IsAbstract || type.IsInterface || typeof(Delegate).IsAssignableFrom(type)) return null;
+        if (type.IsClass && (type.Assembly == GameCode || typeof(IEnumerable).IsAssignableFrom(type)) && type.GetConstructor(Type.EmptyTypes) != null)
+            return Activator.CreateInstance(type);
+        return null;
+    }
 }
