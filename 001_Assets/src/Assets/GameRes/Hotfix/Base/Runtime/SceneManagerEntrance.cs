@@ -425,7 +425,7 @@ public class SceneManagerEntrance : GameSceneManager
         {
             LoginResultOkHandle();
             Debugger.Info("准备通知服务器 补单");
-            if ((await SdkManager.ListSku()).IsOk())
+            if ((await SdkManager.ListSku().Take(1)).IsOk()) // the list is cached for later callers as a stream that stays open
             {
                 UIMarketPanel.getSkuResult = true;
                 SdkManager.RestoreOrders().Subscribe();

@@ -46,6 +46,7 @@ namespace BraroNia.Services.Accounts.Utils.UI
 
 		public virtual void HideView(params object[] objects)
 		{
+			ViewManager.RemoveView(this);
 		}
 
 		public virtual bool OnEvent(NavigationEvent navigationEvent)

@@ -1,0 +1,182 @@
+using System;
+using System.Linq;
+using BraroNia.Services.Accounts.Utils.UI;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The entrance as a player comes back to it from the camp's settings (other page, return to title): the notice board
+// and the version dialog (M1, M13, K12, K17), the sign-in kinds and the account views (K2, K3), the real-name refusal (K19).
+[Collection("Game")]
+public class EntranceTests
+{
+    readonly Game _game;
+    public EntranceTests(Game game) => _game = game;
+
+    BraroNiaServer.Server Server => _game.Server;
+
+    /// <summary>The shown object whose name is name (a view's clone included).</summary>
+    internal static GameObject Shown(string name) => UnityEngine.Object.FindObjectsOfType<Transform>()
+        .Select(t => t.gameObject).FirstOrDefault(g => (g.name == name || g.name == name + "(Clone)") && g.activeInHierarchy);
+
+    internal static void Tap(string view, string button)
+    {
+        var go = Shown(view).transform.Find(button).gameObject;
+        Assert.True(go.activeInHierarchy, $"{view}/{button} shows");
+        go.GetComponent<Button>().onClick.Invoke();
+    }
+
+    internal static void Type(string view, string field, string text) => Shown(view).transform.Find(field).GetComponent<InputField>().text = text;
+
+    internal static string Messages() => string.Join("|", UnityEngine.Object.FindObjectsOfType<UITempMsg>().Select(m => m.text.text));
+
+    /// <summary>From the camp to the entrance, as the settings' "return to title" takes the player.</summary>
+    internal static void ToEntrance(Game game)
+    {
+        game.ToCamp();
+        Assert.True(game.Press("UISettingBtn"));
+        game.Step(5);
+        Assert.True(game.Press("otherBtn"));
+        game.Step(5);
+        Assert.True(game.Press("returnTitleBtn"));
+        Assert.True(game.Until(() => !Scenes.CampReady() && Shown("EntranceCanvas") != null, 900), "on the entrance");
+    }
+
+    /// <summary>
+    /// Start once it shows, then the camp (after signing in again the game takes the player into the first
+    /// encounter's battle: back to the camp from there).
+    /// </summary>
+    internal static void StartToCamp(Game game)
+    {
+        Assert.True(game.Until(() => game.Press("GameStartBtn"), 900), "Start shows");
+        Assert.True(game.Until(() => Scenes.CampReady() || Scenes.BattleReady(), 1500), "in the game");
+        game.ToCamp();
+    }
+
+    /// <summary>On the entrance: signs out from the account view and back in as the guest, ticking the consent again.</summary>
+    internal static void SignInAsGuest(Game game)
+    {
+        Assert.True(game.Until(() => game.Press("AccountButton"), 600), "the account button shows");
+        game.Step(2);
+        Tap("AccountInformationView", "LogOutBtn");
+        Assert.True(game.Until(() => Shown("AccountLoginView") != null, 100));
+        Tap("AccountLoginView", "ExitBtn");
+        Assert.True(game.Until(() => Shown("GuestLogin") != null, 300), "the guest sign-in shows");
+        StealthConsent.Instance.GetComponentInChildren<Toggle>().isOn = true; // the entrance's consent line (on top)
+        Assert.True(game.Press("GuestLogin"));
+    }
+
+    /// <summary>
+    /// No error since mark but the SKU list's time-out that signing in again logs (SceneManagerEntrance.LoginResult
+    /// awaits Payment's cached SKU list, which never completes); the game's error mark moves past them.
+    /// </summary>
+    internal static void OnlyTheSkuListTimedOut(Game game, int mark)
+    {
+        Assert.All(game.Errors.Skip(mark), e => Assert.Contains("SceneManagerEntrance.LoginResult", e));
+        Record.Exception(game.NoNewErrors);
+    }
+
+    [Fact]
+    public void AnnouncementsShowOnTheBoardAfterTheNewerVersionsDialogAndTheEntranceGoesOn()
+    {
+        _game.NoNewErrors();
+        var mark = _game.Errors.Count;
+        foreach (var (title, text) in new[] { ("Update 1.1", "New towers"), ("Event", "Double coins") })
+            Server.Announcements.Add(new JObject { ["id"] = Guid.NewGuid(), ["announcementKind"] = 1, ["availableSince"] = DateTimeOffset.UtcNow,
+                ["announcementMultiLangKind"] = 0, ["title"] = title, ["payload"] = text });
+        Server.DynamicConfig = "{\"Dynamic\":{\"appVersionInfos\":[{\"versionInfo\":\"1.1.0\",\"url\":\"https://store.example/bird-camp\"}]}}";
+        try
+        {
+            ToEntrance(_game);
+            Assert.True(_game.Until(() => Shown("DialogView") != null, 900), "the version dialog shows");
+            Assert.NotEmpty(Shown("DialogView").transform.Find("InfoText").GetComponent<Text>().text);
+            Assert.True(_game.Press("CancelBtn"));                       // later: the entrance goes on
+
+            Assert.True(_game.Until(() => Shown("NoticePanel") != null, 600), "the notice board shows");
+            var tabs = UnityEngine.Object.FindObjectsOfType<SwitchTabItem>().Where(t => t.gameObject.activeInHierarchy).OrderBy(t => t.id).ToList();
+            Assert.Equal(new[] { "Update 1.1", "Event" }, tabs.Select(t => t.title));
+            var content = Shown("NoticeContent").GetComponent<TMPro.TMP_Text>();
+            Assert.Equal("New towers", content.text);
+            tabs[1].button.onClick.Invoke();
+            Assert.Equal("Double coins", content.text);
+            Assert.True(_game.Press("NoticeHideBtn"));
+            StartToCamp(_game);
+        }
+        finally
+        {
+            Server.Announcements.Clear();
+            Server.DynamicConfig = "{}";
+        }
+        OnlyTheSkuListTimedOut(_game, mark);
+    }
+
+    [Fact]
+    public void GuestAndEmailSignInWorkAWrongPasswordIsRefusedAndTheAccountViewsOpen()
+    {
+        _game.NoNewErrors();
+        var mark = _game.Errors.Count;
+        var guest = SdkManager.userState.User.Id;
+        var email = Server.AccountOf(Server.AddAccount("k2@example.com", "secret1"));
+        foreach (var item in Server.AccountOf(guest).Items) email.Items[item.Key] = item.Value; // the same progress
+        foreach (var save in Server.AccountOf(guest).Save) email.Save[save.Key] = save.Value;
+        email.IsNewPlayer = false;
+        ToEntrance(_game);
+
+        Assert.True(_game.Until(() => _game.Press("AccountButton"), 600), "the account button shows");
+        _game.Step(2);
+        Assert.Equal(guest.ToString(), Shown("AccountInformationView").transform.Find("PlayerIdInputField").GetComponent<InputField>().text);
+        SdkManager.accountSdk.ShowCloudSaveInfo();                      // as the SDK's cloud-save entry opens it
+        _game.Step(2);
+        Tap("CloudSaveInfoView", "ExitBtn");
+        Assert.Null(Shown("CloudSaveInfoView"));
+
+        Assert.True(_game.Until(() => _game.Press("AccountButton"), 60));
+        _game.Step(2);
+        Tap("AccountInformationView", "LogOutBtn");
+        Assert.True(_game.Until(() => Shown("AccountLoginView") != null && SdkManager.userState == null, 100));
+        StealthConsent.Instance.GetComponentInChildren<Toggle>().isOn = true; // the entrance's consent line (on top)
+        Type("AccountLoginView", "EmailInputField", "k2@example.com");
+        Type("AccountLoginView", "PasswordInputField", "wrong");
+        Tap("AccountLoginView", "LoginBtn");
+        Assert.True(_game.Until(() => Messages().Contains("wrong account or password"), 300), "the refusal shows");
+        Assert.Null(SdkManager.userState);
+        Type("AccountLoginView", "PasswordInputField", "secret1");
+        Tap("AccountLoginView", "LoginBtn");
+        Assert.True(_game.Until(() => SdkManager.userState != null, 600), "signed in");
+        Assert.Equal(email.UserId, SdkManager.userState.User.Id);
+        Assert.Null(Shown("AccountLoginView"));
+        StartToCamp(_game);
+        Assert.Equal(email.UserId, SdkManager.userState.User.Id);
+
+        ToEntrance(_game);
+        SignInAsGuest(_game);
+        StartToCamp(_game);
+        Assert.Equal(guest, SdkManager.userState.User.Id);
+        OnlyTheSkuListTimedOut(_game, mark);
+    }
+
+    [Fact]
+    public void AnUnverifiedPlayerSeesTheRefusalAndStaysOnTheEntrance()
+    {
+        _game.NoNewErrors();
+        var mark = _game.Errors.Count;
+        Server.RealNameVerified = false;
+        try
+        {
+            ToEntrance(_game);
+            Assert.True(_game.Until(() => Shown("UIWindowDialog") != null, 600), "the refusal shows");
+            Assert.Equal("real name not verified", Shown("UIWindowDialog").GetComponent<UIWindowDialog>().contentText.text);
+            _game.Step(120);
+            Assert.Null(Shown("GameStartBtn"));                        // no way on
+            Shown("UIWindowDialog").GetComponent<UIWindowDialog>().AgreeBtn.onClick.Invoke();
+        }
+        finally
+        {
+            Server.RealNameVerified = true;
+        }
+        SignInAsGuest(_game);
+        StartToCamp(_game);
+        OnlyTheSkuListTimedOut(_game, mark);
+    }
+}
