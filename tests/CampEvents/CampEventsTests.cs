@@ -189,7 +189,7 @@ public class CampEventsTests
         Assert.True(_game.Press("FeedbackBtn"));
         Assert.True(_game.Find("Form").activeSelf);
         Assert.False(_game.Find("FeedbackBtn").activeSelf);
-        Part<InputField>("title").text = "the camp is lovely";
+        _game.Find("Form").transform.Find("title").GetComponent<InputField>().text = "the camp is lovely";
         Assert.True(_game.Press("FeedbackSubmitBtn"));
         _game.Step(2);
         Assert.Equal(sent + 1, EasyFeedback.FeedbackForm.Submitted.Count);
