@@ -61,7 +61,7 @@ public class ItemSyncTests
     }
 
     // their rewards show in the item pop-up (UIItemDisplayPanel)
-    [Fact(Skip = "the reward pop-up UIItemDisplayPanel is not held by the program yet (issue 16)")]
+    [Fact]
     public void OpenedChestAndClaimedCheckInKeepTheirResultOnceTheQueueHasSynced()
     {
         _game.ToCamp();
