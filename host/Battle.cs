@@ -122,8 +122,8 @@ public static class BattleLevel
     public static LevelWaveEnemyPreset Preset => _preset ??= LevelPreset();
 
     /// <summary>
-    /// Three waves of crabs, each from a land that rises with it (one land to build on at the start), flat curves
-    /// (×1 stats, one squad, 10 coins a wave), the card shop's rarity weights.
+    /// Three waves of crabs (4, 6, 8), each from a land that rises with it (one land to build on at the start), flat
+    /// curves (×1 stats, one squad, 10 coins a wave), the card shop's rarity weights.
     /// </summary>
     static LevelWaveEnemyPreset LevelPreset()
     {
@@ -146,7 +146,7 @@ public static class BattleLevel
                 new()
                 {
                     nextWavePrepTime = wave < 3 ? 20 : 999,
-                    spawnList = { new WaveManager.FEnemySquadInfo { enemies = Enumerable.Repeat(Enemy, wave + 1).ToList(), interval = 0.5f, coinNum = 2 } },
+                    spawnList = { new WaveManager.FEnemySquadInfo { enemies = Enumerable.Repeat(Enemy, 2 + 2 * wave).ToList(), interval = 0.5f, coinNum = 4 } },
                 },
             });
         }
@@ -296,7 +296,7 @@ public static class BattleLevel
         go.AddComponent<Pathfinding.Seeker>();
         var enemy = go.AddComponent<Enemy>();
         enemy.id = Enemy;
-        go.AddComponent<HPComponent>().MaxHP = 30;
+        go.AddComponent<HPComponent>().MaxHP = 20;
         go.AddComponent<BuffComponent>();
         Skeleton(go);
         var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSetTargetHomebase()),
@@ -323,8 +323,8 @@ public static class BattleLevel
         var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
             Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, attack));
         ai.HitLayers = (1 << EnemyLayer) | (1 << 12);
-        ai.AtkRange = new Vector3(8, 8, 0);
-        ai.BaseAtk = 10;
+        ai.AtkRange = new Vector3(12, 12, 0);
+        ai.BaseAtk = 20;
         return building;
     }
 

@@ -1,0 +1,141 @@
+using System.Linq;
+using HedgehogTeam.EasyTouch;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+// The first battle as a player plays it from the camp: the team's cards dealt, a card dragged onto the land and built
+// at its price (a cell of the home land refused), the next-wave button, enemies walking from their land to the home
+// base, towers shooting them, leaks costing hearts, the level lost at no hearts and won when the last wave is cleared.
+[Collection("Game")]
+public class BattleTests
+{
+    readonly Game _game;
+    public BattleTests(Game game) => _game = game;
+
+    [Fact]
+    public void TheTeamsCardsAreDealtAndADraggedCardIsBuiltAtItsPriceButNotOnTheHomeLand()
+    {
+        _game.ToBattle();
+        var bm = BuildManager.Instance;
+        Assert.All(bm.InHandCards, c => Assert.Contains(c.id, Scenes.FirstTeamCards));
+        var coins = PlayerController.Instance.Coin.Value;
+        DragCard(Vector3.zero + new Vector3(1, 1));                // a cell of the home land: the player's own ground
+        Assert.Empty(bm.PlacedBuildingsList);
+        Assert.Equal(coins, PlayerController.Instance.Coin.Value);
+
+        coins = PlayerController.Instance.Coin.Value;
+        var tower = DragCard(BuildLand().CenterPos);
+        Assert.Equal(EPropId.bd_arrowTower_i, tower.id);
+        Assert.Equal(coins - 5, PlayerController.Instance.Coin.Value);
+        Assert.True(tower.bEstablished);
+        _game.ToCamp();
+    }
+
+    [Fact]
+    public void TheNextWaveButtonSendsEnemiesToTheHomeBaseWhereLeaksCostHeartsAndTheNextWaveCountsDown()
+    {
+        _game.ToBattle();
+        var wm = WaveManager.Instance;
+        var hb = HomeBaseController.Instance;
+        PressNextWave();
+        Assert.True(_game.Until(() => !PickCurse() && wm.WaveCount == 1 && wm.WaveEnemyDict.ContainsKey(1)), "wave 1 began");
+        var land = LandManager.Instance.posLandDict.Values.Single(l => l.spawnWave == 1);
+        Assert.True(_game.Until(() => FindEnemies().Length > 0), "an enemy came out of its spawner");
+        Assert.True(Vector2.Distance(FindEnemies()[0].transform.position, land.CenterPos) < 4);
+
+        Assert.True(_game.Until(() => hb.Heart < 10, 900), "a crab reached the base");
+        Assert.Equal(Enumerable.Repeat(BattleLevel.Enemy, 10 - hb.Heart), hb.LeakEnemy);
+        Assert.True(_game.Until(() => wm.PortionOfWaveNow > 0, 600), "the next wave counts down");
+        Assert.True(_game.Until(() => !PickCurse() && wm.WaveCount == 2, 1800), "and begins on its own");
+        _game.ToCamp();
+    }
+
+    [Fact]
+    public void TowersShootTheEnemiesAndClearingTheLastWaveWinsTheLevel()
+    {
+        _game.ToBattle();
+        var land = BuildLand();
+        DragCard(land.CenterPos + new Vector3(-1, 0));
+        DragCard(land.CenterPos + new Vector3(1, 0));
+        var scene = GameManager.Instance.SceneManager_TD;
+        var wm = WaveManager.Instance;
+        PressNextWave();
+        var killed = 0;
+        wm.OnEnemyDie += _ => killed++;
+        Assert.True(_game.Until(() => !PickCurse() && scene.bGameOver, 60 * 150), "the level ends");
+        Assert.True(killed > 0);
+        Assert.True(HomeBaseController.Instance.Heart > 0);
+        Assert.Equal(3, wm.WaveCount);
+        _game.ToCamp();
+    }
+
+    [Fact]
+    public void WithNoHeartsLeftDecliningTheReviveLosesTheLevel()
+    {
+        _game.ToBattle();
+        var scene = GameManager.Instance.SceneManager_TD;
+        PressNextWave();
+        var wm = WaveManager.Instance;
+        var pressed = 1;
+        Assert.True(_game.Until(() =>
+        {
+            if (!PickCurse() && wm.WaveCount == pressed && PressNextWave()) pressed++; // each wave as soon as its button shows
+            return GameObject.Find("CancelBtn") is { activeInHierarchy: true };
+        }, 60 * 100), "the revive offer");
+        Assert.Equal(0, HomeBaseController.Instance.Heart);
+        Assert.True(_game.Press("CancelBtn"));
+        Assert.True(_game.Until(() => scene.bGameOver, 120));
+        _game.ToCamp();
+    }
+
+    static Enemy[] FindEnemies() => Object.FindObjectsOfType<Enemy>();
+
+    /// <summary>The land beside the home land the level starts with, to build on.</summary>
+    static FLandInfo BuildLand() => LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0);
+
+    /// <summary>Drags the first card of the hand from the card bar to the world point, as a finger would.</summary>
+    Building DragCard(Vector3 world)
+    {
+        var bm = BuildManager.Instance;
+        var placed = bm.PlacedBuildingsList.Count;
+        var card = Object.FindObjectsOfType<BuildBtn>().First(b => b.gameObject.activeInHierarchy && b.interactable);
+        var drag = new PointerEventData(EventSystem.current) { position = new Vector2(0, 100000) }; // out of the bar
+        card.OnBeginDrag(drag);
+        card.OnDrag(drag);
+        Touch(EasyTouch.EvtType.On_TouchStart, card.transform.position, card.gameObject);
+        for (var f = 0; f <= 20; f++)
+        {
+            Touch(EasyTouch.EvtType.On_TouchDown, Vector3.Lerp(Vector3.zero, world, f / 20f));
+            _game.Step();
+        }
+        _game.Step(20);
+        Touch(EasyTouch.EvtType.On_TouchUp, world);
+        card.OnEndDrag(drag);
+        _game.Step(10);
+        return bm.PlacedBuildingsList.Count > placed ? bm.PlacedBuildingsList.Last() : null;
+    }
+
+    static void Touch(EasyTouch.EvtType evt, Vector3 world, GameObject ui = null) =>
+        EasyTouch.Raise(evt, new Gesture { fingerIndex = 0, position = Camera.main.WorldToScreenPoint(world), pickedUIElement = ui });
+
+    static bool PressNextWave()
+    {
+        var btn = Object.FindObjectsOfType<NextWaveBtn>().FirstOrDefault(b => b.gameObject.activeInHierarchy);
+        if (btn == null) return false;
+        var data = new PointerEventData(EventSystem.current);
+        ExecuteEvents.Execute(btn.gameObject, data, ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.Execute(btn.gameObject, data, ExecuteEvents.pointerUpHandler);
+        return true;
+    }
+
+    /// <summary>Takes the first curse when the level offers one before a wave; true when one was offered.</summary>
+    static bool PickCurse()
+    {
+        var panel = Object.FindObjectOfType<UICurseSelectPanel>();
+        if (!panel || !panel.gameObject.activeInHierarchy) return false;
+        panel.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke();
+        return true;
+    }
+}
