@@ -57,7 +57,7 @@ public static class BattleFx
             _selection.rewardSetPool = new List<RewardSet>
             {
                 Set(EPropId.itr_infntSkillShop), Set(EPropId.itr_treasureSupply_infinite), Set(EPropId.itr_homebaseRprShop),
-                Set(EPropId.itr_enchantShop_infinite), Set(EPropId.itr_curseShop),
+                Set(EPropId.itr_curseShop),
             };
             _selection.bossRewardSetPool = _selection.rewardSetPool;
             _selection.homebaseRprWeightCurve = _selection.treasureShopWeightCurve = _selection.majorCardShopWeightCurve =

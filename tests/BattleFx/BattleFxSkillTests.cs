@@ -44,6 +44,30 @@ public class BattleFxSkillTests
         Done();
     }
 
+    // B19: before the second wave the level's wave selection offers two curses (UICurseSelectPanel, the game paused);
+    // the one picked is added and acts on the wave's spawn (faster crabs, or sturdier ones), then the game goes on.
+    [Fact]
+    public void B19_ACurseChosenBeforeTheSecondWaveActsOnItsCrabs()
+    {
+        FirstCrab();
+        BattleHudHandTests.Tap(Object.FindObjectsOfType<NextWaveBtn>().First(b => b.gameObject.activeInHierarchy).gameObject);
+        _game.Step(10);
+        var panel = UIManager.Instance.UICurseSelectPanel;
+        Assert.True(panel.bActive);
+        Assert.Equal(0f, Time.timeScale);
+        var offers = panel.selectionContainer.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToList();
+        Assert.Equal(2, offers.Count);
+        offers[0].Find("btn").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        _game.Step(10);
+        Assert.False(panel.bActive);
+        var curse = Assert.Single(CurseManager.Instance.currentCurses);
+        Assert.True(_game.Until(() => WaveManager.Instance.WaveEnemyDict.TryGetValue(2, out var l) && l.Count > 0, 900));
+        var crab = WaveManager.Instance.WaveEnemyDict[2][0];
+        if (curse.curseMods[0] is EnemySpdMod faster) Assert.Equal(faster.spdMod, crab.GetComponent<AIController>().MoveSpeedMod, 3);
+        else Assert.Equal(45f, crab.GetComponent<HPComponent>().ModedMaxHP, 3);
+        Done();
+    }
+
     SkillBtn Btn => _game.Find("SkillBtn").GetComponent<SkillBtn>();
 
     /// <summary>A fresh battle in drag-to-place mode, its first wave started, the first crab on its land.</summary>
