@@ -31,7 +31,7 @@ public class CampEventsTests
 
     void CloseSettings(UIPausePanel pause)
     {
-        Assert.True(_game.Press("SettingBackBtn"));
+        Assert.True(_game.Press(pause.uIPanelTop.backBtn.name));
         _game.Step(2);
         Assert.False(pause.bActive);
     }
@@ -65,7 +65,7 @@ public class CampEventsTests
     }
 
     // M21, M29: the audio page's sliders and mute toggles set the mixer and are saved; music plays its clip; the
-    // graphics and game pages save their choices.
+    // camp plays its music; the graphics and game pages save their choices.
     [Fact]
     public void M21_M29_SettingsChangeAndAreSaved()
     {
@@ -80,9 +80,8 @@ public class CampEventsTests
         Assert.Equal(1, PlayerPrefs.GetInt("disableSfx"));
         Part<Toggle>("sfxToggle").isOn = !Part<Toggle>("sfxToggle").isOn;
         Assert.True(audio.IsSFXOn());
-        audio.PlayMusic();
         var music = audio.transform.GetChild(0).GetComponent<AudioSource>();
-        Assert.Equal(("st_music", true), (music.clip.name, music.isPlaying));
+        Assert.Equal(("camp_music", true), (music.clip.name, music.isPlaying)); // the camp's music since arrival
 
         Assert.True(_game.Press("graphyBtn"));
         _game.Step(2);
@@ -115,10 +114,10 @@ public class CampEventsTests
         NoErrorsSinceMark();
     }
 
-    // M10, M11: the camp's guide cutscene plays with the camera on it, is saved as seen, and its guide step holds the
-    // timeline until the player clicks.
-    [Fact(Skip = "BeginCutscene hides UIManager.UILookAroundPanel, which the battle HUD area (issue 16) adds to the scenes")]
-    public void M10_M11_CutsceneWaitsForTheClickAndIsSavedAsSeen()
+    // M11: a cutscene plays with the camera on it and the free camera and UI put away, is saved as seen, and at its
+    // end gives the camera back (CutsceneManager keeps its timeline running).
+    [Fact]
+    public void M11_CutscenePlaysWithTheCameraOnItAndIsSavedAsSeen()
     {
         _game.ToCamp();
         _mark = _game.Errors.Count;
@@ -127,11 +126,12 @@ public class CampEventsTests
         Assert.True(cm.bOnCutscene);
         Assert.Equal(10, cm.VCam_Cutscene.Priority);
         Assert.Contains(cm.SeenCutsceneList, c => c.id == CampEvents.GuideCutscene);
-        _game.Step(240);                                         // 4 s of a 2 s timeline: the step waits
+        Assert.False(UIManager.Instance.UILookAroundPanel.bActive);
+        _game.Step(60);
         Assert.True(cm.bOnCutscene);
-        Input.Click(0, Vector3.zero);
-        Assert.True(_game.Until(() => !cm.bOnCutscene, 60));
+        Assert.True(_game.Until(() => !cm.bOnCutscene, 120));     // its 2 s timeline ends
         Assert.Equal(0, cm.VCam_Cutscene.Priority);
+        Assert.True(UIManager.Instance.UILookAroundPanel.bActive);
         cm.SeenCutsceneList.Clear();
         GameManager.Instance.LoadSeenCutsceneList();             // the seen list comes back from the save
         Assert.Contains(cm.SeenCutsceneList, c => c.id == CampEvents.GuideCutscene);
@@ -163,12 +163,45 @@ public class CampEventsTests
         Input.Click(0, Vector3.zero);
         Assert.True(_game.Until(() => events.eventCount == 0, 60));
         Assert.Equal(1, guide.eventInfo.eventFireTimes);
+        // M31: then the questionnaire event shows its panel's button and offers the first questionnaire.
+        Assert.True(_game.Until(() => UnityEngine.Object.FindObjectOfType<UIQuestionnairePanel>() is { } q && q.confirmPanel1.bActive, 180));
+        var questionnaire = UnityEngine.Object.FindObjectOfType<UIQuestionnairePanel>();
+        Assert.True(questionnaire.questionnaireBtn.gameObject.activeSelf);
+        Assert.Equal(1, questionnaire.questionnaireUnlockIndex.Value);
+        questionnaire.OpenQuestionnaireAsync(1);                   // its confirm button's call
+        Assert.Contains(questionnaire.orgQuestionnaireUrl1, Engine.OpenedUrls);
         NoErrorsSinceMark();
         _game.ToBattle();                                          // (a battle logs the HUD's own errors)
         _game.ToCamp();
         _game.Step(120);
         Assert.Equal(0, InteractEventManager.Instance.eventCount); // once only
         GameManager.Instance.enableTuto.Value = false;             // as the settings toggle turns them off
+    }
+
+    // M31: the feedback button opens the form (the game pauses), submitting sends the report with the save attached
+    // and closes it; the rate-the-game prompt opened from the console stays away without a store to rate in.
+    [Fact]
+    public void M31_FeedbackFormAndRatePromptOpen()
+    {
+        _game.ToCamp();
+        _mark = _game.Errors.Count;
+        var sent = EasyFeedback.FeedbackForm.Submitted.Count;
+        Assert.True(_game.Press("FeedbackBtn"));
+        Assert.True(_game.Find("Form").activeSelf);
+        Assert.False(_game.Find("FeedbackBtn").activeSelf);
+        Part<InputField>("title").text = "the camp is lovely";
+        Assert.True(_game.Press("FeedbackSubmitBtn"));
+        _game.Step(2);
+        Assert.Equal(sent + 1, EasyFeedback.FeedbackForm.Submitted.Count);
+        Assert.Contains("SaveFile.es3.gz", EasyFeedback.FeedbackForm.Submitted[^1].Attachments.Keys);
+        Assert.False(_game.Find("Form").activeSelf);
+        Assert.True(_game.Find("FeedbackBtn").activeSelf);
+
+        GameManager.Instance.PopEvaluatePanel = false;
+        Proxima.ProximaConsole.Run("OpenEvaluatePanel");
+        Assert.False(UIManager.Instance.EvaluatePanel.gameObject.activeSelf); // no store agent on this device
+        Assert.False(GameManager.Instance.PopEvaluatePanel);
+        NoErrorsSinceMark();
     }
 
     // M27: typed debug commands run in a battle; an unknown one is refused.
