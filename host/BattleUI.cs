@@ -46,6 +46,7 @@ public static class BattleHud
     public static void Register()
     {
         Panel("UIGamePausePanel", UIPausePanel.path, PausePanel);
+        Panel("UIInteractiveWindowPanel", UIInteractiveWindowPanel.path, InteractiveWindowPanel);
         // The battle's end: the rewards pop-up, the result banner, the next-level bar and the data panel.
         Panel("UIItemDisplayPanel", UIItemDisplayPanel.path, ItemDisplayPanel);
         Panel("UIGameOverPanel", UIGameOverPanel.path, GameOverPanel);
@@ -147,6 +148,32 @@ public static class BattleHud
             ("gameObjectChallengeBtn", Btn(right, "challengeBtn")), ("leftBtnsContinueBtn", Btn(left, "continueBtn")),
             ("panelContentWinIcon", win.GetComponent<RectTransform>()), ("winIconTitle1Txt", Ui<Text>(win, "title")),
             ("panelContentLoseIcon", lose.GetComponent<RectTransform>()), ("loseIconTitleTxt", Ui<Text>(lose, "title")));
+    }
+
+    /// <summary>
+    /// An interactable's window (a shop, a repair shop): its backdrop, its title and its choice rows (the row template
+    /// first): the choice's button with its icon, a selected mark, name and info, a free mark, the price button, two marks.
+    /// Escape closes it.
+    /// </summary>
+    static void InteractiveWindowPanel(GameObject p)
+    {
+        Ui(p, "bg", typeof(Image));
+        Ui(Ui(p, "title"), "Text", typeof(Text));
+        var row = Ui(Ui(p, "content"), "row");
+        var btn = Ui(row, "InteractiveBtn", typeof(Image));
+        Ui(btn, "btnImg", typeof(Image));
+        var interactive = (PropBtn)Scenes.Add(btn, "InteractiveBtn");
+        interactive.image = btn.GetComponent<Image>();
+        for (var i = 0; i <= 10; i++) interactive.optImgList.Add(Blank("choice_frame_" + i)); // frames by rarity, and the plain one
+        Ui(row, "selected");
+        var texts = Ui(row, "texts");
+        Ui(texts, "name", typeof(Text));
+        Ui(texts, "info", typeof(ScrollableText));
+        Ui(row, "free");
+        Btn(row, "priceBtn");
+        Ui(row, "birdfood");
+        Ui(row, "lock");
+        Scenes.Add(p, "UIInteractiveWindowPanel", ("bWindowUI", true), ("bIndie", true), ("listenEscapeBtnEvent", true));
     }
 
     /// <summary>
