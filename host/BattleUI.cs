@@ -425,7 +425,18 @@ public static class BattleHud
         foreach (ESpace space in Enum.GetValues(typeof(ESpace))) spaces[space] = Blank("space_" + space);
 
         // The long-press detail controller drawing on the window canvas, and the red screen-edge flash it holds.
-        Scenes.Add(new GameObject("DetailController"), "DetailController", ("uiCanvas", window.GetComponent<Canvas>()));
+        // Its detail view: a tap-to-close frame with the title, info and the property rows.
+        var view = Engine.Prefab("DetailView");
+        view.AddComponent<RectTransform>();
+        view.AddComponent<Image>();
+        view.AddComponent<Button>();
+        var frame = Ui(view, "frame");
+        var viewFields = new List<(string, object)>();
+        foreach (var f in typeof(DetailView).GetFields())
+            if (f.FieldType == typeof(Text)) viewFields.Add((f.Name, Ui<Text>(frame, f.Name)));
+            else if (f.FieldType == typeof(RectTransform)) viewFields.Add((f.Name, Ui(frame, f.Name).GetComponent<RectTransform>()));
+        Scenes.Add(new GameObject("DetailController"), "DetailController", ("uiCanvas", window.GetComponent<Canvas>()),
+            ("detailViewPrefab", Scenes.Add(view, "DetailView", viewFields.ToArray())));
         var flash = Engine.Prefab("SceneHit");
         flash.AddComponent<RectTransform>();
         flash.AddComponent<Image>();
