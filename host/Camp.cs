@@ -92,6 +92,7 @@ public static class CampPanels
     {
         // Buildings the player taps (layer PlayerInteract, the layer the PlayerController's interact mask holds).
         ((PlayerController)UnityEngine.Object.FindObjectOfType(typeof(PlayerController))).InteractLayer = ELayer.PlayerInteract.AsMask();
+        Hud(window);
         Building<MissionHub>("MissionHub", new Vector3(4, 2, 0), ("InteractPanel", MissionPanel(window)));
         var postman = Engine.Prefab("postman"); // the postman's animation the mail building's title shows
         postman.AddComponent<MeshRenderer>();
@@ -101,6 +102,43 @@ public static class CampPanels
         Set(mail, "title", mail.GetComponentInChildren<NpcTitle>(true));
         Building<TaskCenter>("TaskCenter", new Vector3(-4, 2, 0), ("InteractPanel", TaskPanel(window)),
             ("indicatorSprites", new List<Sprite> { Art<Sprite>("task_idle"), Art<Sprite>("task_claim") }));
+    }
+
+    /// <summary>The check-in panel's prefab (a UIView the daily reward button instantiates).</summary>
+    public const string DailyRewardPanel = "Assets/Prefabs/UI/DailyReward/UIDailyRewardPanel.prefab";
+
+    /// <summary>
+    /// The camp's HUD windows (UICampWindows): the daily reward (check-in) and backpack buttons, each a UIInteractable
+    /// toggling its view on a tap; the windows show them once the prologue is passed.
+    /// </summary>
+    private static void Hud(GameObject window)
+    {
+        var hud = Node(window.transform, "UICampWindows");
+        hud.SetActive(false);
+        Framework.UIKit.UIInteractable Button<T>(string name, string view) where T : Framework.UIKit.UIInteractable
+        {
+            var go = Node(hud.transform, name, typeof(Image));
+            var button = (Button)Selectable(go, typeof(Button));
+            var interactable = go.AddComponent<T>();
+            interactable.viewRef = new Framework.Resource.ComponentRef<Framework.UIKit.UIView> { path = new Framework.Resource.ReferencePath { path = view } };
+            interactable.viewParent = window.transform;
+            button.onClick.AddListener(interactable.ToggleActive);
+            return interactable;
+        }
+        Fill(hud.AddComponent<UICampWindows>(), ("dailyReward", Button<UI.UIDailyRewardInteractable>("UIDailyRewardBtn", DailyRewardPanel)),
+            ("backpack", Button<Framework.UIKit.UIInteractable>("UIBackpackBtn", "Assets/Prefabs/UI/Backpack/UIBackpackPanel.prefab")));
+        hud.SetActive(true);
+
+        // The check-in panel: seven day cells (the first a template) in two rows, its count-down and back button.
+        var panel = Engine.Prefab("UIDailyRewardPanel");
+        panel.AddComponent<RectTransform>();
+        var day = Node(panel.transform, "day");
+        var item = Node(day.transform, "objectItem");
+        var reward = Fill(day.AddComponent<DailyReward>(), ("bgBtn", Selectable(Node(day.transform, "bg", typeof(Image)), typeof(Button))),
+            ("objectItem", Fill((ObjectItem)Selectable(item, typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)))));
+        Fill(panel.AddComponent<UIDailyRewardPanel>(), ("listRewardDailyReward", reward), ("_rectTransform", panel.GetComponent<RectTransform>()),
+            ("textEnCountDownTimeCountDownText", Node(panel.transform, "countDown", typeof(Text)).AddComponent<CountDownText>()));
+        Engine.RegisterAsset(DailyRewardPanel, panel);
     }
 
     /// <summary>What the battle scene holds besides the common set (window is its UIWindowCanvas).</summary>

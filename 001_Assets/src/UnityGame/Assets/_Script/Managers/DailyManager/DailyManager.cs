@@ -39,6 +39,13 @@ public class DailyManager : ES3SingletonClass<DailyManager>
     #endregion
 
     public List<IRewardModel> dailyRewards = new();
+
+    /// <summary>七日签到的七天</summary>
+    protected internal override DailyManager LoadFromCode()
+    {
+        for (var day = EDailyCheckIn.Day1; (int)day <= 7; day++) dailyRewards.Add(new DailyCheckInReward { data = day, count = 1 });
+        return this;
+    }
     
     private void OnDailyRewardsChanged()
     {
