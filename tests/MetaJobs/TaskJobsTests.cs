@@ -2,43 +2,10 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// M4 main tasks and M5 daily tasks through TaskManager, their targets and the rewards claimed from the local server.
+// M5 daily tasks through TaskManager (main tasks run through the camp's task center: tests/Camp/TaskCenterTests).
 [Collection("Engine")]
 public class MetaJobsTaskTests
 {
-    static TaskManager.Task MainTask(int need) => new TaskManager.Task
-    {
-        ID = new Vector2Int(1, 1),
-        targets = new[] { new TaskTarget { targetValue = need } },
-        rewards = new PermanentReward[] { new PermanentReward { serverId = EMainTask.ID_1_1 } },
-    };
-
-    [Fact]
-    public void M4_UnlockedMainTaskCountsEventsThenIsClaimedOnceAndSaved()
-    {
-        MetaJobsWorld.Reset();
-        MetaJobsWorld.Game();
-        var tasks = MetaJobsWorld.Make<TaskManager>();
-        var task = MainTask(2);
-        tasks.allTasks = new[] { new[] { task } };
-        tasks.mainTaskProgress = new TaskManager.Task[0];
-
-        task.BUnlocked = true;
-        Assert.Contains(task, tasks.assignedTaskList);
-        task.targets[0].TargetProgress = 1;               // what a target's game-event listener does
-        Assert.False(task.bAchieved);
-        task.targets[0].TargetProgress = 2;
-        Assert.True(task.bAchieved);
-        Assert.Empty(tasks.assignedTaskList);              // an achieved task stops listening
-
-        var claimed = 0;
-        task.GetRewards(() => claimed++);
-        Assert.Equal(1, claimed);
-        Assert.True(task.bGotRewards);
-        var saved = GameManager.Instance.LoadTask(task.ID);
-        Assert.True(saved.bGotRewards);
-    }
-
     static TaskManager.DailyTask Daily(EDailyTaskId id, EDailyTask reward) => new TaskManager.DailyTask
     {
         dailyTaskId = id, phase = new[] { 1 },
