@@ -60,4 +60,17 @@ public class TaskCenterTests
         Assert.Equal("Achievements done 0 / 2", panel.bottomTitleTxt.text);
         Close(panel);
     }
+
+    [Fact]
+    public void DailyTasksStayLockedUntilTheirEncounterIsCleared()
+    {
+        var panel = Open();
+        Assert.False(SdkManager.Player.Exist(ETaskType.DailyTask));
+        Assert.True(panel.dailyTaskBtnMask.gameObject.activeSelf);
+        Assert.Equal("Unlocks after encounter 2", panel.dailyTaskMaskText.text); // the advance reward that opens them
+        CampPanels.Press(panel.dailyTaskBtn);
+        _game.Step(20);
+        Assert.False(panel.dailyTaskPanel.gameObject.activeSelf);
+        Close(panel);
+    }
 }
