@@ -2,7 +2,10 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>M15, M3: the mail building's panel: its list scrolls with reused cells; a mail is read, then deleted.</summary>
+/// <summary>
+/// M15, M3, M26: the mail building's panel: its list scrolls with reused cells; a mail is read, then deleted; the
+/// building's red dot shows while mails are unread and clears once all are read.
+/// </summary>
 [Collection("Game")]
 public class MailPanelTests
 {
@@ -18,6 +21,8 @@ public class MailPanelTests
         CampPanels.Tap(_game.Find("CampMail"));
         _game.Step(60);
         var panel = _game.Find("UIMailPanel").GetComponent<UIMailPanel>();
+        var redDot = _game.Find("CampMail").GetComponentInChildren<NpcTitle>(true).redDot;
+        Assert.True(redDot.gameObject.activeSelf);
         var table = panel.contentEmailsMailTableView;
         var cells = table.GetComponentsInChildren<MailCell>();
         Assert.Equal("News 11", cells[0].bgTitleTxt.text);
@@ -42,8 +47,12 @@ public class MailPanelTests
         _game.Step(60);
         Assert.True(account.Mails.Single(m => m.Title == "News 11").Deleted);
         Assert.DoesNotContain(table.GetComponentsInChildren<MailCell>(), c => c.bgTitleTxt.text == "News 11");
-        panel.Close();
+        Assert.True(CampPanels.Press(panel.bgReadBtn)); // read all
+        _game.Step(60);
+        Assert.All(account.Mails, m => Assert.True(m.Read || m.Deleted));
+        Assert.True(CampPanels.Press(panel.transform.Find("backBtn").GetComponent<UnityEngine.UI.Button>()));
         _game.Step(30);
+        Assert.False(redDot.gameObject.activeSelf);
         _game.NoNewErrors();
     }
 }
