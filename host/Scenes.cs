@@ -266,11 +266,10 @@ public static class Scenes
         // The privacy consent line (a root object: it keeps itself across scenes): its hyperlinked text and the "I agree" toggle.
         var consent = new GameObject("StealthConsent", typeof(RectTransform));
         // Under it, kept with it, the SDK's privacy manager (the agreement links of the consent line come from its
-        // Resources "privacy") and the privacy view that opens the agreement page.
+        // Resources "privacy").
         var privacy = new GameObject("PrivacyViewManager");
         privacy.transform.SetParent(consent.transform, false);
         Add(privacy, "BraroNia.Privacy.PrivacyViewManager");
-        Add(privacy, "BraroNia.Privacy.PrivacyView");
         var consentText = new GameObject("Content", typeof(RectTransform));
         consentText.transform.SetParent(consent.transform, false);
         var consentToggle = new GameObject("ConsentToggle", typeof(RectTransform), typeof(Toggle));

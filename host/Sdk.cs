@@ -17,7 +17,7 @@ public static class SdkViews
     public static void Register()
     {
         // The account SDK's canvas (kept across scenes) with its account button, shown once signed in, that opens
-        // the account information view; the real-name button beside it.
+        // the account information view; the real-name button beside it; the privacy view.
         var canvas = Engine.Prefab("AccountSdkCanvas");
         canvas.AddComponent<RectTransform>();
         canvas.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
@@ -25,6 +25,8 @@ public static class SdkViews
         var accountButton = Ui(canvas, "AccountButton", typeof(Image), typeof(Button));
         accountButton.SetActive(false);
         Ui(canvas, "RealNameButton", typeof(Image), typeof(Button)).SetActive(false);
+        canvas.AddComponent<BraroNia.Privacy.PrivacyView>(); // opens the agreement page
+
         Engine.RegisterAsset("Assets/Resources/AccountSdkPrefabs/AccountSdkCanvas.prefab", canvas);
 
         // The account views (AccountSdkController loads them by name) and the SDK's dialog.

@@ -31,14 +31,25 @@ public class EntranceTests
 
     internal static string Messages() => string.Join("|", UnityEngine.Object.FindObjectsOfType<UITempMsg>().Select(m => m.text.text));
 
-    /// <summary>From the camp to the entrance, as the settings' "return to title" takes the player.</summary>
-    internal static void ToEntrance(Game game)
+    /// <summary>The camp's settings on their "other" page (the pause panel's settings tab, if it opens on another).</summary>
+    internal static void OtherSettings(Game game)
     {
         game.ToCamp();
         Assert.True(game.Press("UISettingBtn"));
         game.Step(5);
-        Assert.True(game.Press("otherBtn"));
+        if (!game.Press("otherBtn"))
+        {
+            Assert.True(game.Press("settingBtn"));
+            game.Step(5);
+            Assert.True(game.Press("otherBtn"));
+        }
         game.Step(5);
+    }
+
+    /// <summary>From the camp to the entrance, as the settings' "return to title" takes the player.</summary>
+    internal static void ToEntrance(Game game)
+    {
+        OtherSettings(game);
         Assert.True(game.Press("returnTitleBtn"));
         Assert.True(game.Until(() => !Scenes.CampReady() && Shown("EntranceCanvas") != null, 900), "on the entrance");
     }
@@ -57,6 +68,7 @@ public class EntranceTests
     /// <summary>On the entrance: signs out from the account view and back in as the guest, ticking the consent again.</summary>
     internal static void SignInAsGuest(Game game)
     {
+        Assert.True(game.Until(() => SdkManager.userState != null, 900), "signed in");
         Assert.True(game.Until(() => game.Press("AccountButton"), 600), "the account button shows");
         game.Step(2);
         Tap("AccountInformationView", "LogOutBtn");
@@ -75,6 +87,17 @@ public class EntranceTests
     {
         Assert.All(game.Errors.Skip(mark), e => Assert.Contains("SceneManagerEntrance.LoginResult", e));
         Record.Exception(game.NoNewErrors);
+    }
+
+    /// <summary>An e-mail account on the server holding the signed-in guest's progress (its items and cloud save).</summary>
+    internal static BraroNiaServer.Account EmailAccountWithTheGuestsProgress(Game game, string name, string password)
+    {
+        var guest = game.Server.AccountOf(SdkManager.userState.User.Id);
+        var email = game.Server.AccountOf(game.Server.AddAccount(name, password));
+        foreach (var item in guest.Items) email.Items[item.Key] = item.Value;
+        foreach (var save in guest.Save) email.Save[save.Key] = save.Value;
+        email.IsNewPlayer = false;
+        return email;
     }
 
     [Fact]
@@ -117,10 +140,7 @@ public class EntranceTests
         _game.NoNewErrors();
         var mark = _game.Errors.Count;
         var guest = SdkManager.userState.User.Id;
-        var email = Server.AccountOf(Server.AddAccount("k2@example.com", "secret1"));
-        foreach (var item in Server.AccountOf(guest).Items) email.Items[item.Key] = item.Value; // the same progress
-        foreach (var save in Server.AccountOf(guest).Save) email.Save[save.Key] = save.Value;
-        email.IsNewPlayer = false;
+        var email = EmailAccountWithTheGuestsProgress(_game, "k2@example.com", "secret1");
         ToEntrance(_game);
 
         Assert.True(_game.Until(() => _game.Press("AccountButton"), 600), "the account button shows");

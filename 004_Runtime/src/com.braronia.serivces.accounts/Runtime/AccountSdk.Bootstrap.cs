@@ -418,7 +418,9 @@ namespace BraroNia.Services.Accounts
 
             public static void ClearViews()
             {
-                AccountSdkController.HideUiView(Instance.Root);
+                while (Utils.UI.ViewManager.PopView() != null)
+                {
+                }
             }
         }
 

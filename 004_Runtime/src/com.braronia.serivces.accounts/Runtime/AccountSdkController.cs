@@ -192,7 +192,10 @@ namespace BraroNia.Services.Accounts
                 AccountSdk.Instance.Core.CurrentSession = null;
                 AccountSdk.Instance.Core.Context.Token = string.Empty;
             }
-            HideUiView(null);
+            while (ViewManager.PopView() != null)
+            {
+            }
+            ManageAccountButtonShow(accountButtonShown); // hidden while signed out, back on the next sign-in
             manager.Events.OnLogoutAction(true);
             onLogout?.Invoke();
         }

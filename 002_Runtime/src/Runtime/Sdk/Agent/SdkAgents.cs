@@ -343,7 +343,7 @@ namespace CoreKit.Agent
                 callback.onPay += handler;
                 // the device's order history keeps the order from here until its goods are delivered
                 CoreKit.Module.LocalOrderModule.Instance.orders.Add(new CoreKit.Module.LocalOrderInfo
-                    { orderId = orderId, productName = commodity.Sku_name, timeTick = DateTime.UtcNow.Ticks });
+                    { orderId = orderId, productName = commodity.Sku_name, timeTick = DateTimeOffset.UtcNow.ToUnixTimeSeconds() });
                 callPay(orderId, commodity.Sku_id.ToString(), commodity.Sku_name, commodity.Charged, commodity.Extra);
                 return Disposable.Create(() => callback.onPay -= handler);
             });
