@@ -5,9 +5,13 @@ using Xunit.Abstractions;
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 [assembly: Xunit.TestCollectionOrderer("GameLast", "Tests")]
 
-/// <summary>The booted game's collection runs after the tests that build small worlds of their own (they reset the engine).</summary>
+/// <summary>
+/// The booted game's collections ("Game ...") run after the tests that build small worlds of their own (they reset the
+/// engine), one after another in the order of their names.
+/// </summary>
 public class GameLast : Xunit.ITestCollectionOrderer
 {
     public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
-        collections.OrderBy(c => c.DisplayName == "Game");
+        collections.OrderBy(c => c.DisplayName.StartsWith("Game"))
+            .ThenBy(c => c.DisplayName.StartsWith("Game") ? c.DisplayName : "", System.StringComparer.Ordinal);
 }

@@ -9,24 +9,31 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The game as the host starts it, booted once for every test class of the "Game" collection (AssetsLoader hands
-/// over to the patch manager once per process, as in a Unity player): Program.Start against the server stand-in,
-/// frames to the camp. Tests go on from there with the player's presses and assert on the game's state.
+/// The game as the host starts it, booted once per test run for every "Game ..." collection (AssetsLoader hands over
+/// to the patch manager once per process, as in a Unity player): Program.Start against the server stand-in, frames to
+/// the camp. Tests go on from there with the player's presses and assert on the game's state. The collections run
+/// one after another in the order of their names (tests/AssemblyInfo.cs), after the tests that build small worlds.
 /// </summary>
-public class Game : IDisposable
+public class Game
 {
-    public readonly BraroNiaServer.Server Server = new BraroNiaServer.Server();
+    static BraroNiaServer.Server s_Server;
+    static readonly List<string> s_Errors = new List<string>();
+    static readonly Stopwatch s_Clock = new Stopwatch();
+    static int s_Frame;
+
+    public BraroNiaServer.Server Server => s_Server;
     /// <summary>Every error, exception or assert logged since the boot (message and stack).</summary>
-    public readonly List<string> Errors = new List<string>();
-    readonly Stopwatch _clock = Stopwatch.StartNew();
-    int _frame;
+    public List<string> Errors => s_Errors;
 
     public Game()
     {
+        if (s_Server != null) return;
+        s_Server = new BraroNiaServer.Server();
+        s_Clock.Start();
         Engine.Reset();
         Application.logMessageReceived += (message, stack, type) =>
         {
-            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) Errors.Add(message + "\n" + stack);
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) s_Errors.Add(message + "\n" + stack);
         };
         // Tests of other collections may have left assets (another prop table) in AssetsLoader's and PropManager's
         // static caches: cleared, as a fresh player process starts with none.
@@ -34,14 +41,14 @@ public class Game : IDisposable
         ((IList)typeof(Framework.Resource.AssetsLoader).GetField("AssetsCaches", statics).GetValue(null)).Clear();
         typeof(PropManager).GetField("_propInfos", statics).SetValue(null, null);
         ((IDictionary)typeof(Engine).GetField("s_Assets", statics).GetValue(null)).Remove(Scenes.PropTable);
-        Program.Start(Server);
+        Program.Start(s_Server);
         Until(Scenes.CampReady, 1500);
     }
 
     /// <summary>Frames at Unity's pace, as the host runs them (the entrance's player part included).</summary>
     public void Step(int frames = 1)
     {
-        for (var i = 0; i < frames; i++) Program.Frame(_frame++, _clock);
+        for (var i = 0; i < frames; i++) Program.Frame(s_Frame++, s_Clock);
     }
 
     /// <summary>Steps until done holds or maxFrames have run; answers done().</summary>
@@ -90,8 +97,6 @@ public class Game : IDisposable
     }
 
     int _seen;
-
-    public void Dispose() => Server.Dispose();
 }
 
 [CollectionDefinition("Game")]
