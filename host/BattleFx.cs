@@ -144,6 +144,21 @@ public static class BattleFx
         player.AddComponent<AIController>().HitLayers = GameManager.Instance.EnemyLayers;
         player.GetComponent<PlayerController>().InteractLayer = 1 << (int)ELayer.PlayerInteract;
 
+        // The weather: a sand storm sweeping over the map (scaled to its bound) 20 s into the first level and every 20 s
+        // after, wearing down the placed buildings it passes over (10 magic damage, then 5% of their HP a second for 3 s).
+        var weather = new GameObject("SpawnStorm");
+        var storm = Child(weather, "SandStorm", typeof(BoxCollider2D), typeof(Rigidbody2D));
+        storm.SetActive(false);
+        storm.GetComponent<BoxCollider2D>().isTrigger = true;
+        storm.GetComponent<Rigidbody2D>().isKinematic = true;
+        storm.AddComponent<AIController>().HitLayers = 1 << BattleLevel.BuildingLayer;
+        var sand = storm.AddComponent<SandStorm>();
+        sand.duration = new Vector3(3, 3);
+        sand.bAttackOnTrigger = true;
+        sand.triggerAtkParam = new FAtkParam { MDamage = 10, buffVal = 0.05f, buffDuration = 3 };
+        sand.triggerAtkBuff = EBuffId.basebf_sandStorm;
+        weather.AddComponent<SpawnStorm>().LevelSandStomIntDict[1] = new Vector3(20, 20);
+
         // The battle's item manager: coins and items thrown out of a source land and are collected.
         new GameObject("ItemManager").AddComponent<ItemManager>();
 

@@ -1,30 +1,11 @@
 using UnityEngine;
 using Xunit;
 
-// B12 buffs/debuffs and weather: BuffComponent.AddBuff applies the effect, Update ticks damage-over-time and expiry;
-// a sand storm's trigger hits and debuffs what stands in it.
+// B12 buffs/debuffs and weather rules: which of two same buffs stays; a sand storm's trigger hits and debuffs what
+// stands in it (a buff landing, acting and ending is tested through the host's battle in BattleFxSkillTests).
 [Collection("Engine")]
 public class BattleBBuffTests
 {
-    [Fact]
-    public void BuffsApplyTickAndExpire()
-    {
-        BattleBFixture.Managers();
-        var hp = BattleBFixture.Unit("unit", 100);
-        var bc = hp.GetComponent<BuffComponent>();
-
-        bc.AddBuff(new FBuff { id = EBuffId.basebf_maxHpScale, val = 2f, duration = 0.3f });
-        Assert.Equal(200f, hp.ModedMaxHP);
-        Assert.Equal(200f, hp.HP);             // a max-HP buff keeps the HP fraction
-        var src = BattleBFixture.Hit(10, hp.transform);
-        bc.AddBuff(new FBuff { id = EBuffId.dbf_poison, val = 0.5f, interval = 0.5f, duration = 1.2f, hitInfo = src, lastEffTime = Time.time });
-
-        Engine.Step(100);                      // 1.67 s: both buffs run out; poison hit 5 magic damage at 0.5 s and 1 s
-        Assert.Empty(bc.InBuff);
-        Assert.Equal(100f, hp.ModedMaxHP);
-        Assert.Equal(90f, hp.HP, 3);
-    }
-
     [Fact]
     public void StackRulesDecideWhichOfTwoSameBuffsStays()
     {
