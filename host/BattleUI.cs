@@ -47,6 +47,7 @@ public static class BattleHud
     {
         Panel("UIGamePausePanel", UIPausePanel.path, PausePanel);
         Panel("UIInteractiveWindowPanel", UIInteractiveWindowPanel.path, InteractiveWindowPanel);
+        Panel("UICurseSelectPanel", UICurseSelectPanel.path, CurseSelectPanel);
         // The battle's end: the rewards pop-up, the result banner, the next-level bar and the data panel.
         Panel("UIItemDisplayPanel", UIItemDisplayPanel.path, ItemDisplayPanel);
         Panel("UIGameOverPanel", UIGameOverPanel.path, GameOverPanel);
@@ -174,6 +175,21 @@ public static class BattleHud
         Ui(row, "birdfood");
         Ui(row, "lock");
         Scenes.Add(p, "UIInteractiveWindowPanel", ("bWindowUI", true), ("bIndie", true), ("listenEscapeBtnEvent", true));
+    }
+
+    /// <summary>
+    /// The curse shop's choice: its selections (the template first), each with its curses (icon, name, waves, info), the
+    /// rewards they bring and the button that takes them.
+    /// </summary>
+    static void CurseSelectPanel(GameObject p)
+    {
+        var selection = Ui(Ui(p, "selections"), "selection");
+        var curse = Ui(Ui(selection, "curses"), "curse");
+        Ui(curse, "icon", typeof(Image));
+        foreach (var part in new[] { "name", "wave", "info" }) Ui(curse, part, typeof(Text));
+        Item(Ui(selection, "rewards"));
+        Btn(selection, "pickBtn");
+        Scenes.Add(p, "UICurseSelectPanel", ("selectionContainer", selection.transform.parent), ("bIndie", true));
     }
 
     /// <summary>
