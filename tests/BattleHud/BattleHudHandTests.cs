@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // B3 the hand: in the host's battle the build panel shows a card button per dealt card, the coins, the refresh
-// button with its free redraw; a tap on it redraws the hand and spends the free redraw.
+// button with its free redraw; a tap on it redraws the hand, spends the free redraw and shows the discard|pile count.
 [Collection("Game")]
 public class BattleHudHandTests
 {
@@ -38,6 +38,8 @@ public class BattleHudHandTests
         _game.Step(5);
         Assert.Equal(redraws + 1, battle.RefreshCount);
         Assert.False(free.activeSelf);
+        var bm = BuildManager.Instance;                                                 // the discard|pile count
+        Assert.Equal($"{bm.DiscardCards.Count}|{bm.InPileCards.Count}", _game.Find("RefreshBdBtn").transform.Find("remain").GetComponent<Text>().text);
         Assert.Equal(BuildManager.Instance.InHandCards.Count,
             UIManager.Instance.UIBuildPanel.GetComponentsInChildren<BuildBtn>().Count(b => b.gameObject.activeInHierarchy));
         _game.NoNewErrors();
