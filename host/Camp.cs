@@ -43,6 +43,12 @@ public static class CampPanels
         }
         while (advance.encounterStarRequirementList.Count < 4) advance.encounterStarRequirementList.Add(new List<StarRequirement>());
         Tasks(template("TaskManager").GetComponent<TaskManager>());
+        // The research house's player upgrade: the home base's hearts, three levels at the server's research prices.
+        template("CraftManager").GetComponent<CraftManager>().PlayerUpgradeDataDict[EPlayerUpgrade.homebaseHeart] = new PlayerUpgradeData
+        {
+            id = EPlayerUpgrade.homebaseHeart,
+            upgradeInfoEachLv = new[] { 100, 200, 300 }.Select(price => new UpgradeInfo { price = price }).ToList(),
+        };
         // The indicator over a building with something to claim (its hint image first).
         var indicator = Engine.Prefab("UIInteractiveIndicator");
         indicator.AddComponent<RectTransform>();
@@ -100,6 +106,7 @@ public static class CampPanels
         var mail = Building<CampMail>("CampMail", new Vector3(0, -3, 0), ("InteractPanel", MailPanel(window)), ("ovrdIndicator", postman),
             ("newMail", Value(null, "newMail", typeof(Framework.Resource.Reference<Sprite>), 0)));
         Set(mail, "title", mail.GetComponentInChildren<NpcTitle>(true));
+        Building<ResearchHouse>("ResearchHouse", new Vector3(-4, -3, 0), ("InteractPanel", ResearchPanel(window)));
         Building<TaskCenter>("TaskCenter", new Vector3(-4, 2, 0), ("InteractPanel", TaskPanel(window)),
             ("indicatorSprites", new List<Sprite> { Art<Sprite>("task_idle"), Art<Sprite>("task_claim") }));
     }
@@ -395,6 +402,47 @@ public static class CampPanels
     {
         var b = Node(parent, name, typeof(Image));
         return (Button)Selectable(b, typeof(Button));
+    }
+
+    // ------------------------------------------------------------------ research panel
+
+    /// <summary>
+    /// The research house's panel (UIResearchPanel): its two page buttons, the player upgrade page (a scroll list: a
+    /// hint line and an upgrade row as templates), the installation page and the resource bar.
+    /// </summary>
+    private static UIResearchPanel ResearchPanel(GameObject window)
+    {
+        var root = Node(window.transform, "UIResearchPanel");
+        root.SetActive(false);
+        var t = root.transform;
+        var pages = Node(t, "pageSelect");
+        Btn(pages.transform, "playerUgBtn");
+        Btn(pages.transform, "installationUgBtn");
+        var page = Node(t, "playerUpgradePage");
+        var scroll = Node(page.transform, "scroll", typeof(ScrollRect));
+        var content = Node(scroll.transform, "content", typeof(VerticalLayoutGroup));
+        scroll.GetComponent<ScrollRect>().content = content.GetComponent<RectTransform>();
+        Node(Node(content.transform, "hint", typeof(Image)).transform, "text", typeof(Text));
+        var row = Node(content.transform, "row", typeof(Image)).transform;
+        var bar = Node(row, "bar").transform;
+        Node(bar, "icon");
+        Node(bar, "frame");
+        Node(Node(bar, "level").transform, "step", typeof(Image));
+        Node(row, "name", typeof(Text));
+        Node(row, "info", typeof(Text));
+        Btn(row, "indicator");
+        Node(row, "infoParent");
+        var materials = Node(row, "materials").transform;
+        for (var i = 0; i < 2; i++) Selectable(Node(materials, "material", typeof(Image)), typeof(ItemBtn));
+        Btn(row, "ugBtn");
+        Node(Node(row, "hightlight", typeof(CanvasGroup)).transform, "light");
+        var resources = Node(t, "resourcePage").transform;
+        for (var i = 0; i < 3; i++) Node(Selectable(Node(resources, "resource", typeof(Image)), typeof(ItemBtn)).transform, "num", typeof(Text));
+        var panel = Fill((UIResearchPanel)root.AddComponent(typeof(UIResearchPanel)), ("pageSelectTf", pages.transform),
+            ("playerUpgradePage", page.transform), ("resourcePage", resources), ("bWindowUI", true), ("bIndie", true));
+        Btn(t, "backBtn").onClick.AddListener(panel.Close);
+        root.SetActive(true); // shown in the scene; its Start hides it
+        return panel;
     }
 
     // ------------------------------------------------------------------ mail panel
