@@ -46,6 +46,7 @@ public static class BattleHud
     public static void Register()
     {
         Panel("UIGamePausePanel", UIPausePanel.path, PausePanel);
+        Panel("UIInteractiveWindowPanel", UIInteractiveWindowPanel.path, InteractiveWindowPanel);
         // The battle's end: the rewards pop-up, the result banner, the next-level bar and the data panel.
         Panel("UIItemDisplayPanel", UIItemDisplayPanel.path, ItemDisplayPanel);
         Panel("UIGameOverPanel", UIGameOverPanel.path, GameOverPanel);
@@ -147,6 +148,32 @@ public static class BattleHud
             ("gameObjectChallengeBtn", Btn(right, "challengeBtn")), ("leftBtnsContinueBtn", Btn(left, "continueBtn")),
             ("panelContentWinIcon", win.GetComponent<RectTransform>()), ("winIconTitle1Txt", Ui<Text>(win, "title")),
             ("panelContentLoseIcon", lose.GetComponent<RectTransform>()), ("loseIconTitleTxt", Ui<Text>(lose, "title")));
+    }
+
+    /// <summary>
+    /// An interactable's window (a shop, a repair shop): its backdrop, its title and its choice rows (the row template
+    /// first): the choice's button with its icon, a selected mark, name and info, a free mark, the price button, two marks.
+    /// Escape closes it.
+    /// </summary>
+    static void InteractiveWindowPanel(GameObject p)
+    {
+        Ui(p, "bg", typeof(Image));
+        Ui(Ui(p, "title"), "Text", typeof(Text));
+        var row = Ui(Ui(p, "content"), "row");
+        var btn = Ui(row, "InteractiveBtn", typeof(Image));
+        Ui(btn, "btnImg", typeof(Image));
+        var interactive = (PropBtn)Scenes.Add(btn, "InteractiveBtn");
+        interactive.image = btn.GetComponent<Image>();
+        for (var i = 0; i <= 10; i++) interactive.optImgList.Add(Blank("choice_frame_" + i)); // frames by rarity, and the plain one
+        Ui(row, "selected");
+        var texts = Ui(row, "texts");
+        Ui(texts, "name", typeof(Text));
+        Ui(texts, "info", typeof(ScrollableText));
+        Ui(row, "free");
+        Btn(row, "priceBtn");
+        Ui(row, "birdfood");
+        Ui(row, "lock");
+        Scenes.Add(p, "UIInteractiveWindowPanel", ("bWindowUI", true), ("bIndie", true), ("listenEscapeBtnEvent", true));
     }
 
     /// <summary>
@@ -398,7 +425,18 @@ public static class BattleHud
         foreach (ESpace space in Enum.GetValues(typeof(ESpace))) spaces[space] = Blank("space_" + space);
 
         // The long-press detail controller drawing on the window canvas, and the red screen-edge flash it holds.
-        Scenes.Add(new GameObject("DetailController"), "DetailController", ("uiCanvas", window.GetComponent<Canvas>()));
+        // Its detail view: a tap-to-close frame with the title, info and the property rows.
+        var view = Engine.Prefab("DetailView");
+        view.AddComponent<RectTransform>();
+        view.AddComponent<Image>();
+        view.AddComponent<Button>();
+        var frame = Ui(view, "frame");
+        var viewFields = new List<(string, object)>();
+        foreach (var f in typeof(DetailView).GetFields())
+            if (f.FieldType == typeof(Text)) viewFields.Add((f.Name, Ui<Text>(frame, f.Name)));
+            else if (f.FieldType == typeof(RectTransform)) viewFields.Add((f.Name, Ui(frame, f.Name).GetComponent<RectTransform>()));
+        Scenes.Add(new GameObject("DetailController"), "DetailController", ("uiCanvas", window.GetComponent<Canvas>()),
+            ("detailViewPrefab", Scenes.Add(view, "DetailView", viewFields.ToArray())));
         var flash = Engine.Prefab("SceneHit");
         flash.AddComponent<RectTransform>();
         flash.AddComponent<Image>();
