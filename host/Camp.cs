@@ -43,6 +43,9 @@ public static class CampPanels
         }
         while (advance.encounterStarRequirementList.Count < 4) advance.encounterStarRequirementList.Add(new List<StarRequirement>());
         Tasks(template("TaskManager").GetComponent<TaskManager>());
+        // DecorationManager's camp scenes: the default camp, open from the start (the only camp scene EScene names).
+        template("DecorationManager").GetComponent<DecorationManager>().CampSceneList.Add(new DecorationManager.FCampScene
+            { scene = EScene.camp_default, bUnlocked = true, img = Art<Sprite>("camp_default") });
         // The research house's player upgrade: the home base's hearts, three levels at the server's research prices.
         template("CraftManager").GetComponent<CraftManager>().PlayerUpgradeDataDict[EPlayerUpgrade.homebaseHeart] = new PlayerUpgradeData
         {
