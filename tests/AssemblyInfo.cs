@@ -13,5 +13,5 @@ public class GameLast : Xunit.ITestCollectionOrderer
 {
     public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
         collections.OrderBy(c => c.DisplayName.StartsWith("Game"))
-            .ThenBy(c => c.DisplayName.StartsWith("Game") ? c.DisplayName : "", System.StringComparer.Ordinal);
+            .ThenBy(c => c.DisplayName == "Game" ? "Game 9" : c.DisplayName.StartsWith("Game") ? c.DisplayName : "", System.StringComparer.Ordinal);
 }

@@ -1,5 +1,7 @@
 // Stands in for UnityEngine.Events (UnityAction delegates, UnityEvent and UnityEvent<T0..T3>):
-// a runtime listener list invoked in the order listeners were added. Persistent (inspector) listeners don't exist here.
+// a runtime listener list invoked in the order listeners were added. Persistent (inspector) listeners, a method of a
+// UnityEngine.Object, are serialized with the event, so Instantiate points them at the clone's object; they run first.
+// The editor's UnityEventTools.AddPersistentListener adds one, as the inspector does when a prefab is authored.
 using System;
 using System.Collections.Generic;
 
@@ -15,6 +17,32 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         private readonly List<Delegate> _listeners = new List<Delegate>();
+        [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        [Serializable]
+        internal class PersistentCall
+        {
+            public Object target;
+            public string methodName;
+        }
+
+        internal void AddPersistentCall(Delegate call)
+        {
+            if (!(call.Target is Object target)) throw new ArgumentException("a persistent listener is a method of a UnityEngine.Object");
+            m_PersistentCalls.Add(new PersistentCall { target = target, methodName = call.Method.Name });
+        }
+
+        protected void InvokePersistent(params object[] args)
+        {
+            foreach (var c in m_PersistentCalls.ToArray())
+            {
+                if (!c.target) continue;
+                var method = Array.Find(c.target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic),
+                    m => m.Name == c.methodName && (m.GetParameters().Length == args.Length || m.GetParameters().Length == 0));
+                try { method.Invoke(c.target, method.GetParameters().Length == 0 ? null : args); }
+                catch (System.Reflection.TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException ?? e).Throw(); }
+            }
+        }
 
         protected void AddCall(Delegate call) { if (call != null) _listeners.Add(call); }
         protected void RemoveCall(Delegate call)
@@ -29,7 +57,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => AddCall(call);
         public void RemoveListener(UnityAction call) => RemoveCall(call);
-        public void Invoke() { foreach (var c in Calls()) ((UnityAction)c)(); }
+        public void Invoke() { InvokePersistent(); foreach (var c in Calls()) ((UnityAction)c)(); }
     }
 
     [Serializable]
@@ -37,7 +65,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => AddCall(call);
         public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
-        public void Invoke(T0 arg0) { foreach (var c in Calls()) ((UnityAction<T0>)c)(arg0); }
+        public void Invoke(T0 arg0) { InvokePersistent(arg0); foreach (var c in Calls()) ((UnityAction<T0>)c)(arg0); }
     }
 
     [Serializable]
@@ -45,7 +73,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
         public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
-        public void Invoke(T0 arg0, T1 arg1) { foreach (var c in Calls()) ((UnityAction<T0, T1>)c)(arg0, arg1); }
+        public void Invoke(T0 arg0, T1 arg1) { InvokePersistent(arg0, arg1); foreach (var c in Calls()) ((UnityAction<T0, T1>)c)(arg0, arg1); }
     }
 
     [Serializable]
@@ -53,7 +81,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1, T2> call) => AddCall(call);
         public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveCall(call);
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (var c in Calls()) ((UnityAction<T0, T1, T2>)c)(arg0, arg1, arg2); }
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { InvokePersistent(arg0, arg1, arg2); foreach (var c in Calls()) ((UnityAction<T0, T1, T2>)c)(arg0, arg1, arg2); }
     }
 
     [Serializable]
@@ -61,6 +89,18 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1, T2, T3> call) => AddCall(call);
         public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => RemoveCall(call);
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) { foreach (var c in Calls()) ((UnityAction<T0, T1, T2, T3>)c)(arg0, arg1, arg2, arg3); }
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) { InvokePersistent(arg0, arg1, arg2, arg3); foreach (var c in Calls()) ((UnityAction<T0, T1, T2, T3>)c)(arg0, arg1, arg2, arg3); }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    using UnityEngine.Events;
+
+    /// <summary>The editor's tool for persistent (inspector) listeners, used by the host as it authors prefabs.</summary>
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) => unityEvent.AddPersistentCall(call);
+        public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) => unityEvent.AddPersistentCall(call);
     }
 }

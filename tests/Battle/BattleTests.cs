@@ -8,7 +8,7 @@ using Xunit;
 // The first battle as a player plays it from the camp: the team's cards dealt, a card dragged onto the land and built
 // at its price (a cell of the home land refused), the next-wave button, enemies walking from their land to the home
 // base, towers shooting them, leaks costing hearts, the level lost at no hearts and won when the last wave is cleared.
-[Collection("Game")]
+[Collection("Game 4 battle")]
 public class BattleTests
 {
     readonly Game _game;

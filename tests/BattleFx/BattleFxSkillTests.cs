@@ -8,7 +8,7 @@ using Xunit;
 // The battle's skills, buffs and coins through the host's battle: the first wave is started with its button, the
 // team's skill button is dragged onto the first crab (SkillBtn.OnDrag -> the skill circle follows the finger ->
 // lifted: PlayerController.FireSkill -> SkillCircle.FireSkill -> the strike's AttackProp hits what stands in range).
-[Collection("Game")]
+[Collection("Game 5 battle skills")]
 public class BattleFxSkillTests
 {
     readonly Game _game;

@@ -6,7 +6,7 @@ using Xunit;
 // A post-wave pick in the host's battle: a curse shop on the reward bar (brought here by the debug console's
 // AddReward, as a cleared wave brings it) opens the curse choice with the shop's curses, pauses the battle, and a pick
 // closes it and resumes, no error logged.
-[Collection("Game")]
+[Collection("Game 6 battle HUD")]
 public class BattleHudCurseShopTests
 {
     readonly Game _game;

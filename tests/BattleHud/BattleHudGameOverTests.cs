@@ -5,7 +5,7 @@ using Xunit;
 // B16 a lost battle (the debug console's "GG", the battle has no enemies to lose to yet): the result banner, the
 // next-level bar and the data panel open with the battle's waves and leaked enemies; the data panel's back-to-camp
 // takes the player to the camp, no error logged.
-[Collection("Game")]
+[Collection("Game 6 battle HUD")]
 public class BattleHudGameOverTests
 {
     readonly Game _game;

@@ -6,7 +6,7 @@ using Xunit;
 /// M15, M3, M26: the mail building's panel: its list scrolls with reused cells; a mail is read, then deleted; the
 /// building's red dot shows while mails are unread and clears once all are read.
 /// </summary>
-[Collection("Game")]
+[Collection("Game 2 camp")]
 public class MailPanelTests
 {
     readonly Game _game;

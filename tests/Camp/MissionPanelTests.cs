@@ -2,7 +2,7 @@ using System.Linq;
 using Xunit;
 
 /// <summary>M32, M14: the mission hub's panel lists the first story's encounters and the team; taps choose and start one.</summary>
-[Collection("Game")]
+[Collection("Game 2 camp")]
 public class MissionPanelTests
 {
     readonly Game _game;

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>M33: the research house's panel lists the player upgrades; one the player doesn't hold yet shows no upgrade button.</summary>
-[Collection("Game")]
+[Collection("Game 2 camp")]
 public class ResearchHouseTests
 {
     readonly Game _game;

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>M4–M6: the task center's panel: main tasks, daily tasks and achievements by their own buttons.</summary>
-[Collection("Game")]
+[Collection("Game 2 camp")]
 public class TaskCenterTests
 {
     readonly Game _game;

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // Dialogs, settings, language, audio, cutscenes and the debug console, played in the booted game from the camp.
-[Collection("Game")]
+[Collection("Game 7 events")]
 public class CampEventsTests
 {
     readonly Game _game;

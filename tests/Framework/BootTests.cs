@@ -6,7 +6,7 @@ using Xunit;
 // stand-in, cloud load, persistent managers), Start pressed, ChangeScene — to the camp, with no error logged.
 // B1/M32: then the camp's mission panel confirms encounter 0 with the first team, and ChangeScene carries the player
 // into its battle: mission, team, deck (hand dealt) and skill set up, no error logged.
-[Collection("Game")]
+[Collection("Game 1 start")]
 public class BootTests
 {
     readonly Game _game;

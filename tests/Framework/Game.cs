@@ -41,6 +41,13 @@ public class Game
         ((IList)typeof(Framework.Resource.AssetsLoader).GetField("AssetsCaches", statics).GetValue(null)).Clear();
         typeof(PropManager).GetField("_propInfos", statics).SetValue(null, null);
         ((IDictionary)typeof(Engine).GetField("s_Assets", statics).GetValue(null)).Remove(Scenes.PropTable);
+        // A fresh device: its own persistent data folder (no saves or prefs left by the other collections' tests).
+        var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "unity-persistent-game-" + Environment.ProcessId);
+        if (System.IO.Directory.Exists(folder)) System.IO.Directory.Delete(folder, true);
+        System.IO.Directory.CreateDirectory(folder);
+        typeof(Application).GetField("s_PersistentDataPath", statics).SetValue(null, folder);
+        PlayerPrefs.DeleteAll();
+        SaveEx.Logout();
         Program.Start(s_Server);
         Until(Scenes.CampReady, 1500);
     }
@@ -99,7 +106,13 @@ public class Game
     int _seen;
 }
 
-[CollectionDefinition("Game")]
-public class GameCollection : ICollectionFixture<Game>
-{
-}
+// The booted game's collections, one an area, in the order they run (each test class names its area's).
+[CollectionDefinition("Game 1 start")] public class GameStart : ICollectionFixture<Game> { }
+[CollectionDefinition("Game 2 camp")] public class GameCamp : ICollectionFixture<Game> { }
+[CollectionDefinition("Game 3 items")] public class GameItems : ICollectionFixture<Game> { }
+[CollectionDefinition("Game 4 battle")] public class GameBattle : ICollectionFixture<Game> { }
+[CollectionDefinition("Game 5 battle skills")] public class GameBattleSkills : ICollectionFixture<Game> { }
+[CollectionDefinition("Game 6 battle HUD")] public class GameBattleHud : ICollectionFixture<Game> { }
+[CollectionDefinition("Game 7 events")] public class GameEvents : ICollectionFixture<Game> { }
+[CollectionDefinition("Game 8 accounts")] public class GameAccounts : ICollectionFixture<Game> { }
+[CollectionDefinition("Game")] public class GameCollection : ICollectionFixture<Game> { }

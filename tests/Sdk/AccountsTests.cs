@@ -11,7 +11,7 @@ using static EntranceTests;
 // The account jobs a player reaches through the account view on the entrance and the camp's settings (other page):
 // password and e-mail change with the sent code (K4), binding an e-mail and a phone, deletion (K5), the privacy page
 // (K14), the order history (K9) and the signed-in-elsewhere notice (K11).
-[Collection("Game")]
+[Collection("Game 8 accounts")]
 public class AccountsTests
 {
     readonly Game _game;

@@ -8,7 +8,7 @@ using Xunit;
 
 // The entrance as a player comes back to it from the camp's settings (other page, return to title): the notice board
 // and the version dialog (M1, M13, K12, K17), the sign-in kinds and the account views (K2, K3), the real-name refusal (K19).
-[Collection("Game")]
+[Collection("Game 8 accounts")]
 public class EntranceTests
 {
     readonly Game _game;
