@@ -60,6 +60,7 @@ public static class BattleFx
                 Set(EPropId.itr_curseShop),
             };
             _selection.bossRewardSetPool = _selection.rewardSetPool;
+            _selection.ovrdWaveReward = new Dictionary<int, List<RewardSet>> { [1] = new() { Set(EPropId.itr_homebaseRprShop) } }; // after the first wave
             _selection.homebaseRprWeightCurve = _selection.treasureShopWeightCurve = _selection.majorCardShopWeightCurve =
                 _selection.cardRemoverWeightCurve = Flat(1);
             return _selection;
@@ -116,14 +117,14 @@ public static class BattleFx
         };
 
         // The skills (SkillManager.SkillDict). The first team's skill: a thunder strike placed on the land, hitting and
-        // shocking what stands in its 3×3 range, then cooling down for 4 s of a wave; its upgrades shorten the
+        // shocking what stands in its 3×3 range (12 magic damage), then cooling down for 4 s of a wave; its upgrades shorten the
         // cooldown, widen the range and strengthen the strike.
         var skills = template("SkillManager").GetComponent<SkillManager>().SkillDict;
         skills[ESkillId.ps_plsThunder] = new PlayerSkillPlaceSkill
         {
             coolDown = new ModableValue { baseValue = 4 }, duration = 1, range = new Vector2(3, 3), interval = 999, bCenterOnly = true,
             activeLayer = 1 << 9, // the land tilemaps
-            SkillEffects = { new PlayerSkill.PropParamPair { atkProp = Strike("ap_thunder"), atkParam = new FAtkParam { MDamage = 20 } } },
+            SkillEffects = { new PlayerSkill.PropParamPair { atkProp = Strike("ap_thunder"), atkParam = new FAtkParam { MDamage = 12 } } },
             pssblUpgrades =
             {
                 new CDUpgrade { cdMultiplier = 0.8f, valueType = SkillUpgradeOption.UpgradeValType.second },
@@ -145,7 +146,7 @@ public static class BattleFx
         player.GetComponent<PlayerController>().InteractLayer = 1 << (int)ELayer.PlayerInteract;
 
         // The weather: a sand storm sweeping over the map (scaled to its bound) 20 s into the first level and every 20 s
-        // after, wearing down the placed buildings it passes over (10 magic damage, then 5% of their HP a second for 3 s).
+        // after, wearing down the placed buildings it passes over (5 magic damage).
         var weather = new GameObject("SpawnStorm");
         var storm = Child(weather, "SandStorm", typeof(BoxCollider2D), typeof(Rigidbody2D));
         storm.SetActive(false);
@@ -155,7 +156,7 @@ public static class BattleFx
         var sand = storm.AddComponent<SandStorm>();
         sand.duration = new Vector3(3, 3);
         sand.bAttackOnTrigger = true;
-        sand.triggerAtkParam = new FAtkParam { MDamage = 10, buffVal = 0.05f, buffDuration = 3 };
+        sand.triggerAtkParam = new FAtkParam { MDamage = 5, buffVal = 0.05f, buffDuration = 3 };
         sand.triggerAtkBuff = EBuffId.basebf_sandStorm;
         weather.AddComponent<SpawnStorm>().LevelSandStomIntDict[1] = new Vector3(20, 20);
 
