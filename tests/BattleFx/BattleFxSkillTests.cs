@@ -58,7 +58,7 @@ public class BattleFxSkillTests
         Assert.Equal(0f, Time.timeScale);
         var offers = panel.selectionContainer.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToList();
         Assert.Equal(2, offers.Count);
-        offers[0].Find("btn").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        offers[0].GetChild(2).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();   // its pick button
         _game.Step(10);
         Assert.False(panel.bActive);
         var curse = Assert.Single(CurseManager.Instance.currentCurses);
@@ -71,7 +71,7 @@ public class BattleFxSkillTests
 
     SkillBtn Btn => _game.Find("SkillBtn").GetComponent<SkillBtn>();
 
-    /// <summary>A fresh battle in drag-to-place mode, its first wave started, the first crab on its land.</summary>
+    /// <summary>A fresh battle in drag-to-place mode, its first wave started, the first crab come into view.</summary>
     Transform FirstCrab()
     {
         _game.ToBattle();
@@ -80,8 +80,9 @@ public class BattleFxSkillTests
         GameManager.Instance.placingMode.Value = 1;                      // the settings' "drag to place"
         BattleHudHandTests.Tap(Object.FindObjectsOfType<NextWaveBtn>().First().gameObject);
         Assert.True(_game.Until(() => WaveManager.Instance.WaveEnemyDict.TryGetValue(1, out var l) && l.Count > 0, 600));
-        _game.Step(30);
-        return WaveManager.Instance.WaveEnemyDict[1][0];
+        var crab = WaveManager.Instance.WaveEnemyDict[1][0];
+        Assert.True(_game.Until(() => Mathf.Abs(crab.position.x) < 6.5f && Mathf.Abs(crab.position.y) < 3.5f, 900)); // in view, clear of the skill bar
+        return crab;
     }
 
     int _mode, _errors;
