@@ -150,6 +150,7 @@ public static class BattleLevel
                 },
             });
         }
+        preset.waveLandCountDict[4] = 1; // past the last wave: no land comes, and no further wave is set up
         preset.wavePssbleEnemyList[1] = new List<EnemySquadPreset> { squad };
         // The card shop's rarity weights from wave 0 (common, rare, legend), for team and public cards alike.
         preset.waveMajorShopRarity[0] = new LevelWaveEnemyPreset.MajorShopRarity
@@ -296,7 +297,7 @@ public static class BattleLevel
         go.AddComponent<Pathfinding.Seeker>();
         var enemy = go.AddComponent<Enemy>();
         enemy.id = Enemy;
-        go.AddComponent<HPComponent>().MaxHP = 20;
+        go.AddComponent<HPComponent>().MaxHP = 10;
         go.AddComponent<BuffComponent>();
         Skeleton(go);
         var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSetTargetHomebase()),

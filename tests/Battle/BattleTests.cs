@@ -20,15 +20,13 @@ public class BattleTests
         _game.ToBattle();
         var bm = BuildManager.Instance;
         Assert.All(bm.InHandCards, c => Assert.Contains(c.id, Scenes.FirstTeamCards));
-        var coins = PlayerController.Instance.Coin.Value;
-        DragCard(Vector3.zero + new Vector3(1, 1));                // a cell of the home land: the player's own ground
+        DragCard(Vector3.zero + new Vector3(1, 1), out var paid);  // a cell of the home land: the player's own ground
         Assert.Empty(bm.PlacedBuildingsList);
-        Assert.Equal(coins, PlayerController.Instance.Coin.Value);
+        Assert.Equal(0, paid);
 
-        coins = PlayerController.Instance.Coin.Value;
-        var tower = DragCard(BuildLand().CenterPos);
+        var tower = DragCard(BuildLand().CenterPos, out paid);
         Assert.Equal(EPropId.bd_arrowTower_i, tower.id);
-        Assert.Equal(coins - 5, PlayerController.Instance.Coin.Value);
+        Assert.Equal(5, paid);
         Assert.True(tower.bEstablished);
         _game.ToCamp();
     }
@@ -64,39 +62,46 @@ public class BattleTests
         PressNextWave();
         var killed = 0;
         wm.OnEnemyDie += _ => killed++;
-        Assert.True(_game.Until(() => !PickCurse() && scene.bGameOver, 60 * 150), "the level ends");
+        Assert.True(_game.Until(() => !PickCurse() && scene.bGameOver, 60 * 150), State());
         Assert.True(killed > 0);
         Assert.True(HomeBaseController.Instance.Heart > 0);
         Assert.Equal(3, wm.WaveCount);
         _game.ToCamp();
     }
 
+    // At no hearts the first encounter offers a free revive (a heart back); the next time the level is lost.
     [Fact]
-    public void WithNoHeartsLeftDecliningTheReviveLosesTheLevel()
+    public void WithNoHeartsLeftTheBaseRevivesOnceThenTheLevelIsLost()
     {
         _game.ToBattle();
         var scene = GameManager.Instance.SceneManager_TD;
-        PressNextWave();
         var wm = WaveManager.Instance;
         var pressed = 1;
-        Assert.True(_game.Until(() =>
+        bool Play()
         {
-            if (!PickCurse() && wm.WaveCount == pressed && PressNextWave()) pressed++; // each wave as soon as its button shows
-            return GameObject.Find("CancelBtn") is { activeInHierarchy: true };
-        }, 60 * 100), "the revive offer");
+            if (!PickCurse() && wm.WaveCount == pressed - 1 && PressNextWave()) pressed++; // each wave as soon as its button shows
+            return scene.bGameOver || GameObject.Find("ConfirmBtn") is { activeInHierarchy: true };
+        }
+        Assert.True(_game.Until(Play, 60 * 100), State());
         Assert.Equal(0, HomeBaseController.Instance.Heart);
-        Assert.True(_game.Press("CancelBtn"));
-        Assert.True(_game.Until(() => scene.bGameOver, 120));
+        Assert.True(_game.Press("ConfirmBtn"));
+        Assert.True(_game.Until(() => Play() && scene.bGameOver, 60 * 60), State());
+        Assert.True(scene.bGameOver);
+        Assert.Equal(0, HomeBaseController.Instance.Heart);
         _game.ToCamp();
     }
+
+    static string State() => $"wave {WaveManager.Instance.WaveCount} hearts {HomeBaseController.Instance.Heart} time {Time.timeScale} over {GameManager.Instance.SceneManager_TD.bGameOver} enemies {FindEnemies().Length} buttons {string.Join(",", Object.FindObjectsOfType<Button>().Where(b => b.gameObject.activeInHierarchy).Select(b => b.name))}";
 
     static Enemy[] FindEnemies() => Object.FindObjectsOfType<Enemy>();
 
     /// <summary>The land beside the home land the level starts with, to build on.</summary>
     static FLandInfo BuildLand() => LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0);
 
-    /// <summary>Drags the first card of the hand from the card bar to the world point, as a finger would.</summary>
-    Building DragCard(Vector3 world)
+    /// <summary>Drags the first card of the hand from the card bar to the world point, as a finger would (paid: the
+    /// coins the release cost).</summary>
+    Building DragCard(Vector3 world) => DragCard(world, out _);
+    Building DragCard(Vector3 world, out int paid)
     {
         var bm = BuildManager.Instance;
         var placed = bm.PlacedBuildingsList.Count;
@@ -111,9 +116,14 @@ public class BattleTests
             _game.Step();
         }
         _game.Step(20);
+        var cost = 0;
+        UnityEngine.Events.UnityAction<int> pay = amount => cost += amount;
+        PlayerController.Instance.OnCostCoin += pay;
         Touch(EasyTouch.EvtType.On_TouchUp, world);
         card.OnEndDrag(drag);
         _game.Step(10);
+        PlayerController.Instance.OnCostCoin -= pay;
+        paid = cost;
         return bm.PlacedBuildingsList.Count > placed ? bm.PlacedBuildingsList.Last() : null;
     }
 
@@ -134,7 +144,7 @@ public class BattleTests
     static bool PickCurse()
     {
         var panel = Object.FindObjectOfType<UICurseSelectPanel>();
-        if (!panel || !panel.gameObject.activeInHierarchy) return false;
+        if (!panel || !panel.gameObject.activeInHierarchy || !panel.bActive) return false; // shown, not closing
         panel.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke();
         return true;
     }
