@@ -12,23 +12,31 @@ public static class BattleFx
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
     public static void Register()
     {
-        // The land tilemap of a land prefab is a trigger on the Land layer (LandManager.IsOnLand asks the physics for
-        // it; a place skill is cast where it overlaps the land).
-        var land = (GameObject)Engine.LoadAsset("Assets/Prefabs/Res/Lands/sea/land_sea_0.prefab", typeof(GameObject));
-        land.transform.Find("land").gameObject.AddComponent<UnityEngine.Tilemaps.TilemapCollider2D>().isTrigger = true;
+        // The land tilemap of a level's land prefabs is a trigger on the Land layer (LandManager.IsOnLand asks the
+        // physics for it; a place skill is cast where it overlaps the land).
+        var battle = ((GameObject)Engine.LoadAsset(Scenes.BattleManager, typeof(GameObject))).GetComponent<SceneManagerTowerDefense>();
+        foreach (var land in battle.LandPrefabsList)
+            if (!land.transform.Find("land").GetComponent<Collider2D>())
+                land.transform.Find("land").gameObject.AddComponent<UnityEngine.Tilemaps.TilemapCollider2D>().isTrigger = true;
 
         // The level's wave selection preset (LevelWaveEnemyPreset.waveSelectionPool): the curse offered before each wave
         // and the reward sets offered when a wave is cleared.
-        var battle = (GameObject)Engine.LoadAsset(Scenes.BattleManager, typeof(GameObject));
-        foreach (var presets in battle.GetComponent<SceneManagerTowerDefense>().LevelWaveEnemyDict.Values)
+        foreach (var presets in battle.LevelWaveEnemyDict.Values)
             foreach (var preset in presets) preset.waveSelectionPool = new List<WaveSelectionPreset> { WaveSelection };
     }
 
     private static WaveSelectionPreset _selection;
 
+    /// <summary>The curses (CurseManager.curseDatas, the wave selection's pool): enemies run faster, or have more HP, for a wave.</summary>
+    private static readonly List<Curse> Curses = new()
+    {
+        new Curse { id = 1, lv = 1, waveDuration = 1, weight = 1, curseMods = new List<CurseMod> { new EnemySpdMod { spdMod = 1.5f } } },
+        new Curse { id = 2, lv = 1, waveDuration = 1, weight = 1, curseMods = new List<CurseMod> { new EnemyMaxHpMod { maxHpMod = 1.5f } } },
+    };
+
     /// <summary>
-    /// The first encounter's wave selection: before every wave the player picks one of two curses (enemies run faster
-    /// for one wave, or have more HP), and after a wave one of two reward sets of interactables.
+    /// The first encounter's wave selection: before the second wave the player picks one of two curses (enemies run
+    /// faster for one wave, or have more HP), and after a wave one of two reward sets of interactables.
     /// </summary>
     public static WaveSelectionPreset WaveSelection
     {
@@ -37,12 +45,8 @@ public static class BattleFx
             if (_selection) return _selection;
             _selection = ScriptableObject.CreateInstance<WaveSelectionPreset>();
             _selection.bSelectCursePreNextWaveBegin = true;
-            _selection.cursePerWaveDict[1] = 1;
-            _selection.cursePool = new List<Curse>
-            {
-                new Curse { id = 1, waveDuration = 1, weight = 1, curseMods = new List<CurseMod> { new EnemySpdMod { spdMod = 1.5f } } },
-                new Curse { id = 2, waveDuration = 1, weight = 1, curseMods = new List<CurseMod> { new EnemyMaxHpMod { maxHpMod = 1.5f } } },
-            };
+            _selection.cursePerWaveDict[2] = 99; // offered before the second wave
+            _selection.cursePool = Curses;
             RewardSet Set(params EPropId[] ids)
             {
                 var set = ScriptableObject.CreateInstance<RewardSet>();
@@ -53,7 +57,7 @@ public static class BattleFx
             _selection.rewardSetPool = new List<RewardSet>
             {
                 Set(EPropId.itr_infntSkillShop), Set(EPropId.itr_treasureSupply_infinite), Set(EPropId.itr_homebaseRprShop),
-                Set(EPropId.itr_enchantShop_infinite), Set(EPropId.itr_curseShop),
+                Set(EPropId.itr_curseShop),
             };
             _selection.bossRewardSetPool = _selection.rewardSetPool;
             _selection.homebaseRprWeightCurve = _selection.treasureShopWeightCurve = _selection.majorCardShopWeightCurve =
@@ -91,6 +95,8 @@ public static class BattleFx
         Interactable<EnchantShop>(props, EPropId.itr_enchantShop_infinite).choiceNum = 3;
         Interactable<CurseShop>(props, EPropId.itr_curseShop);
 
+        template("CurseManager").GetComponent<CurseManager>().curseDatas = Curses;
+
         // The treasures (BuffManager): scattered ones the treasure supply offers and one set.
         var buffs = template("BuffManager").GetComponent<BuffManager>();
         buffs.ScatterTreasureBuff.AddRange(new[] { EBuffId.tcbf_decCD, EBuffId.tcbf_rcvHeart, EBuffId.dpct_tcbf_incSkillDmg });
@@ -99,7 +105,7 @@ public static class BattleFx
         // BuffManager's buff table: what a cast, a weather or a treasure adds (values are each buff's defaults).
         buffs.BuffDict = new Dictionary<EBuffId, FBuff>
         {
-            [EBuffId.basebf_moveSpdMod] = new FBuff { id = EBuffId.basebf_moveSpdMod, val = 0.5f, duration = 2, stackType = FBuff.StackType.keepLonger },
+            [EBuffId.basebf_moveSpdMod] = new FBuff { id = EBuffId.basebf_moveSpdMod, val = 1, duration = 999 },
             [EBuffId.basebf_sandStorm] = new FBuff { id = EBuffId.basebf_sandStorm, val = 0.05f, duration = 3, interval = 1, stackType = FBuff.StackType.keepLonger },
             [EBuffId.dbf_poison] = new FBuff { id = EBuffId.dbf_poison, val = 0.5f, duration = 3, interval = 1, stackType = FBuff.StackType.keepLonger },
             [EBuffId.bf_invincible] = new FBuff { id = EBuffId.bf_invincible, duration = 1 },
@@ -109,15 +115,15 @@ public static class BattleFx
             [EBuffId.tcbf_quickStartGetCoin] = new FBuff { id = EBuffId.tcbf_quickStartGetCoin, val = 10, duration = 999 },
         };
 
-        // The skills (SkillManager.SkillDict). The first team's skill: a thunder storm placed on the land, striking
-        // what stands in its 3×3 range for a second, then cooling down; its upgrades shorten the cooldown, widen the
-        // range and strengthen the strikes.
+        // The skills (SkillManager.SkillDict). The first team's skill: a thunder strike placed on the land, hitting and
+        // shocking what stands in its 3×3 range, then cooling down for 4 s of a wave; its upgrades shorten the
+        // cooldown, widen the range and strengthen the strike.
         var skills = template("SkillManager").GetComponent<SkillManager>().SkillDict;
         skills[ESkillId.ps_plsThunder] = new PlayerSkillPlaceSkill
         {
-            coolDown = new ModableValue { baseValue = 10 }, duration = 1, range = new Vector2(3, 3), interval = 0.25f,
+            coolDown = new ModableValue { baseValue = 4 }, duration = 1, range = new Vector2(3, 3), interval = 999, bCenterOnly = true,
             activeLayer = 1 << 9, // the land tilemaps
-            SkillEffects = { new PlayerSkill.PropParamPair { atkProp = Strike("ap_thunder"), atkParam = new FAtkParam { MDamage = 30 } } },
+            SkillEffects = { new PlayerSkill.PropParamPair { atkProp = Strike("ap_thunder"), atkParam = new FAtkParam { MDamage = 20 } } },
             pssblUpgrades =
             {
                 new CDUpgrade { cdMultiplier = 0.8f, valueType = SkillUpgradeOption.UpgradeValType.second },
@@ -135,8 +141,23 @@ public static class BattleFx
     {
         // The player's own attacker: the owner of skill strikes, hitting the enemies' layer.
         var player = GameObject.Find("PlayerController");
-        player.AddComponent<AIController>().HitLayers = 1 << 8;
+        player.AddComponent<AIController>().HitLayers = GameManager.Instance.EnemyLayers;
         player.GetComponent<PlayerController>().InteractLayer = 1 << (int)ELayer.PlayerInteract;
+
+        // The weather: a sand storm sweeping over the map (scaled to its bound) 20 s into the first level and every 20 s
+        // after, wearing down the placed buildings it passes over (10 magic damage, then 5% of their HP a second for 3 s).
+        var weather = new GameObject("SpawnStorm");
+        var storm = Child(weather, "SandStorm", typeof(BoxCollider2D), typeof(Rigidbody2D));
+        storm.SetActive(false);
+        storm.GetComponent<BoxCollider2D>().isTrigger = true;
+        storm.GetComponent<Rigidbody2D>().isKinematic = true;
+        storm.AddComponent<AIController>().HitLayers = 1 << BattleLevel.BuildingLayer;
+        var sand = storm.AddComponent<SandStorm>();
+        sand.duration = new Vector3(3, 3);
+        sand.bAttackOnTrigger = true;
+        sand.triggerAtkParam = new FAtkParam { MDamage = 10, buffVal = 0.05f, buffDuration = 3 };
+        sand.triggerAtkBuff = EBuffId.basebf_sandStorm;
+        weather.AddComponent<SpawnStorm>().LevelSandStomIntDict[1] = new Vector3(20, 20);
 
         // The battle's item manager: coins and items thrown out of a source land and are collected.
         new GameObject("ItemManager").AddComponent<ItemManager>();
@@ -155,11 +176,12 @@ public static class BattleFx
         prefab.AddComponent<CircleCollider2D>().isTrigger = true;
         prefab.AddComponent<Rigidbody2D>().isKinematic = true;
         var strike = prefab.AddComponent<AttackProp>();
+        strike.AtkPrm = new FAtkParam(1); // the strike passes the skill's values on unscaled
         strike.MoveForce = 0;
         strike.MaxTargetNum = 99;
         strike.bAtkPropChild = false;
         strike.bPointToTarget = false;
-        strike.AtkPropBuffInfoList.Add(new FBuffOvrdInfo { id = EBuffId.basebf_moveSpdMod }); // the shock slows what it hits
+        strike.AtkPropBuffInfoList.Add(new FBuffOvrdInfo { id = EBuffId.basebf_moveSpdMod, ovrdVal = 0.5f, ovrdDuration = 2 }); // the shock slows what it hits for 2 s
         prefab.AddComponent<AutoDespawn>().DespawnAfterSecond = 0.2f;
         return prefab;
     }

@@ -52,6 +52,7 @@ public static class CampEvents
     {
         Engine.RegisterAsset("Assets/Prefabs/UI/Component/DialogView.prefab", DialogViewPrefab());
         PauseSettings();
+        Engine.RegisterAsset(EventManager, EventManagerPrefab());
 
         // The rate-the-game prompt (UIManager.EvaluatePanel): go to the store, or close.
         var evaluate = Engine.Prefab("UIEvaluatePanel");
@@ -100,15 +101,15 @@ public static class CampEvents
 
     /// <summary>
     /// The settings pages of the pause panel (the camp opens it from its settings button, a battle from its pause
-    /// button): audio, graphics, game, language and other. They go into the registered pause panel's UIPauseSetting;
-    /// while no pause panel prefab is registered, one with a back bar and the settings is registered here.
+    /// button): audio, graphics, game, language and other. They fill the registered pause panel's UIPauseSetting
+    /// (its tabs and pages, where it has them); without one, a pause panel with a back bar is registered here.
     /// </summary>
     static void PauseSettings()
     {
         var pause = Engine.LoadAsset(UIPausePanel.path, typeof(GameObject)) as GameObject;
         var setting = pause ? pause.GetComponentInChildren<UIPauseSetting>(true) : null;
-        if (setting && setting.audioPanel) return;
-        if (!pause)
+        if (setting && setting.audioPanel && setting.audioPanel.GetComponent<UIAudioSetting>()) return;
+        if (!setting)
         {
             pause = Engine.Prefab("UIGamePausePanel");
             pause.AddComponent<RectTransform>();
@@ -144,22 +145,27 @@ public static class CampEvents
     static void SettingPages(UIPauseSetting setting)
     {
         var root = setting.gameObject;
-        var tabs = Ui(root, "tabs");
-        Button Tab(string name, string term)
+        var tabs = setting.audioBtn ? setting.audioBtn.transform.parent.gameObject : Ui(root, "tabs");
+        Button Tab(Button tab, string name, string term)
         {
-            var tab = Ui(tabs, name, typeof(Image), typeof(Button)).GetComponent<Button>();
-            Ui(tab.gameObject, "icon", typeof(Image));
-            Label(tab.gameObject, "Text", term);
+            if (!tab)
+            {
+                tab = Ui(tabs, name, typeof(Image), typeof(Button)).GetComponent<Button>();
+                Ui(tab.gameObject, "icon", typeof(Image));
+                Ui<Text>(tab.gameObject, "label");
+            }
+            tab.transform.GetChild(1).gameObject.AddComponent<I2.Loc.Localize>().Term = term; // its label
             return tab;
         }
-        setting.audioBtn = Tab("audioBtn", "UI/Setting/Audio");
-        setting.graphyBtn = Tab("graphyBtn", "UI/Setting/Graphy");
-        setting.gameBtn = Tab("gameBtn", "UI/Setting/Game");
-        setting.languageBtn = Tab("languageBtn", "UI/Setting/Language");
-        setting.otherBtn = Tab("otherBtn", "UI/Setting/Other");
+        GameObject Page(Transform page, string name) => page ? page.gameObject : Ui(root, name);
+        setting.audioBtn = Tab(setting.audioBtn, "audioBtn", "UI/Setting/Audio");
+        setting.graphyBtn = Tab(setting.graphyBtn, "graphyBtn", "UI/Setting/Graphy");
+        setting.gameBtn = Tab(setting.gameBtn, "gameBtn", "UI/Setting/Game");
+        setting.languageBtn = Tab(setting.languageBtn, "languageBtn", "UI/Setting/Language");
+        setting.otherBtn = Tab(setting.otherBtn, "otherBtn", "UI/Setting/Other");
 
         // Audio: the mute toggles (a knob image with its label) and the volume sliders.
-        var audio = Ui(root, "audioPanel");
+        var audio = Page(setting.audioPanel, "audioPanel");
         foreach (var (name, music) in new[] { ("musicToggle", true), ("sfxToggle", false) })
         {
             var toggle = Ui<MusicSFXToggle>(audio, name);
@@ -172,7 +178,7 @@ public static class CampEvents
         setting.audioPanel = audio.transform;
 
         // Graphics: quality (low, high) and frame rate (30, 60).
-        var graphy = Ui(root, "graphyPanel").AddComponent<UIGraphySetting>();
+        var graphy = Page(setting.graphyPanel, "graphyPanel").AddComponent<UIGraphySetting>();
         graphy.graphyToggleGrp = Ui<ToggleGroup>(graphy.gameObject, "graphyGroup");
         graphy.graphyToggle1 = Choice(graphy.graphyToggleGrp.gameObject, "graphyToggle1", graphy.graphyToggleGrp, "UI/Setting/GraphyLow");
         graphy.graphyToggle2 = Choice(graphy.graphyToggleGrp.gameObject, "graphyToggle2", graphy.graphyToggleGrp, "UI/Setting/GraphyHigh");
@@ -182,7 +188,7 @@ public static class CampEvents
         setting.graphyPanel = graphy.transform;
 
         // Game: placing mode and scale, camera mode, drag offset.
-        var game = Ui(root, "gamePanel").AddComponent<UIGameSetting>();
+        var game = Page(setting.gamePanel, "gamePanel").AddComponent<UIGameSetting>();
         game.placeMode = Ui(game.gameObject, "placeMode").transform;
         game.placeScale = Ui(game.gameObject, "placeScale").transform;
         game.cameraModePanel = Ui(game.gameObject, "cameraMode").transform;
@@ -200,10 +206,11 @@ public static class CampEvents
         var drag = Ui<ToggleGroup>(game.gameObject, "dragOffset");
         game.dragOffsetToggle1 = Choice(drag.gameObject, "dragOffsetToggle1", drag);
         game.dragOffsetToggle2 = Choice(drag.gameObject, "dragOffsetToggle2", drag);
+        Label(Ui<TutoToggle>(game.gameObject, "tutoToggle").gameObject, "Text", "UI/Setting/SkipTutorial"); // on: tutorials off
         setting.gamePanel = game.transform;
 
         // Language: one toggle a language the page offers, each labelled in its own language.
-        var language = Ui(root, "languagePanel").AddComponent<UILanguageSetting>();
+        var language = Page(setting.languagePanel, "languagePanel").AddComponent<UILanguageSetting>();
         language.languageGroup = language.gameObject.AddComponent<ToggleGroup>();
         var names = new[] { "简体中文", "English", "Русский", "Português", "Español", "日本語", "繁體中文", "한국어" };
         var toggles = Enumerable.Range(1, 8).Select(i => Choice(language.gameObject, "languageToggle" + i, language.languageGroup)).ToArray();
@@ -213,7 +220,7 @@ public static class CampEvents
         setting.languagePanel = language.transform;
 
         // Other: gift code, agreements, personalised ads, service, return to title, log out, deletion, guest bind.
-        var other = Ui(root, "otherPanel").AddComponent<UIOtherSetting>();
+        var other = Page(setting.otherPanel, "otherPanel").AddComponent<UIOtherSetting>();
         var gift = Ui(other.gameObject, "giftCode");
         other.inputField = Ui<InputField>(gift, "giftCodeInput");
         other.keyBtn = Btn(gift, "giftCodeBtn", "UI/OtherPanel/Exchange");
@@ -236,12 +243,19 @@ public static class CampEvents
         foreach (var page in new[] { audio, graphy.gameObject, game.gameObject, language.gameObject, other.gameObject }) page.SetActive(false);
     }
 
-    /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
-    public static void Managers(Func<string, GameObject> template)
+    /// <summary>
+    /// InteractEventManager's prefab: a scene object of the camp and of each battle (its events hook into the scene's
+    /// managers when it starts), holding the story dialog panel and the tutorial overlay on its canvas, and its events.
+    /// </summary>
+    public const string EventManager = "Assets/Prefabs/Res/Managers/InteractEventManager.prefab";
+
+    static GameObject EventManagerPrefab()
     {
+        var prefab = Engine.Prefab("InteractEventManager");
+        var events = (InteractEventManager)Scenes.Add(prefab, "InteractEventManager");
+        var canvas = Ui(prefab, "EventCanvas", typeof(Canvas));
         // The story dialog panel on InteractEventManager's canvas (WindowCanvasRegister hands it to UIManager):
         // the line's text in a box that shakes on a new line, the speaker's portraits and skeletons left and right.
-        var canvas = template("InteractEventManager").transform.Find("EventCanvas").gameObject;
         var dialog = Ui(canvas, "UIDialogPanel");
         var box = Ui(dialog, "box", typeof(Image));
         Scenes.Add(dialog, "UIDialogPanel", ("textContent", Ui<Text>(box, "content")),
@@ -250,7 +264,6 @@ public static class CampEvents
             ("rightSkeletonComp", Ui<Spine.Unity.SkeletonGraphic>(dialog, "rightSkeleton")));
 
         // The tutorial steps' overlay on the same canvas: black background and mask, info board, hand, click block.
-        var events = template("InteractEventManager").GetComponent<InteractEventManager>();
         events.blackBackground = Ui(canvas, "blackBackground", typeof(Image)).transform;
         events.blackBgMask = Ui(canvas, "blackBgMask", typeof(Image)).transform;
         events.blackBgMaskVfx = Ui(events.blackBgMask.gameObject, "vfx").GetComponent<RectTransform>();
@@ -268,7 +281,61 @@ public static class CampEvents
             BeginDetectingRequirements = new RequirementNode<InteractEventInfo>[] { new RequireMaxEventFireTimes { maxFireTimes = 0 } },
             triggerEventRequirements = new RequirementNode<InteractEventInfo>[0],
         });
+        // The camp's guide, once, for a player with tutorials on: on entering the camp, as soon as no other tutorial
+        // runs, it plays the guide cutscene's timeline (its step waits for a click).
+        events.interactEvents.Add(new CampTimeLineEvent
+        {
+            id = "campGuide", cutsceneId = new CutsceneId { id = GuideCutscene },
+            BeginDetectingRequirements = new RequirementNode<InteractEventInfo>[] { new RequireMaxEventFireTimes { maxFireTimes = 0 } },
+            triggerEventRequirements = new RequirementNode<InteractEventInfo>[] { new RequireMaxEventCount { maxEventCount = 0 } },
+        });
 
+        // Then the questionnaire, once: its panel on the window with its button, the first questionnaire offered.
+        events.interactEvents.Add(new ShowQuestionaryEvent
+        {
+            id = "questionnaire", detectingDelay = 1, uiPrefab = QuestionnairePrefab(),
+            BeginDetectingRequirements = new RequirementNode<InteractEventInfo>[] { new RequireMaxEventFireTimes { maxFireTimes = 0 } },
+            triggerEventRequirements = new RequirementNode<InteractEventInfo>[] { new RequireMaxEventCount { maxEventCount = 0 } },
+        });
+        return prefab;
+    }
+
+    /// <summary>The questionnaire panel: its button with a reward dot, a confirm and an answer-reward panel per
+    /// questionnaire, its saved progress and the questionnaires' addresses (on the server's site).</summary>
+    static GameObject QuestionnairePrefab()
+    {
+        var prefab = Engine.Prefab("UIQuestionnairePanel");
+        prefab.AddComponent<RectTransform>();
+        prefab.AddComponent<CanvasGroup>();
+        var button = Btn(prefab, "QuestionnaireBtn");
+        button.gameObject.SetActive(false);
+        var dot = Ui(button.gameObject, "rewardRedDot", typeof(Image));
+        dot.SetActive(false);
+        UIPanel Panel(string name)
+        {
+            var panel = Ui(prefab, name);
+            Label(panel, "Text", null);
+            return (UIPanel)Scenes.Add(panel, "UIPanel");
+        }
+        InstantlySaveLoadValue<int> Saved(string name) => new InstantlySaveLoadValue<int>(name, 0, SyncMode.Save, null);
+        var site = Environment.GetEnvironmentVariable("BRARONIA_SERVER_URL") ?? "http://127.0.0.1/";
+        Scenes.Add(prefab, "UIQuestionnairePanel", ("questionnaireBtn", button.transform), ("rewardRedDot", dot.transform),
+            ("confirmPanel1", Panel("confirmPanel1")), ("confirmPanel2", Panel("confirmPanel2")),
+            ("answerRewardPanel1", Panel("answerRewardPanel1")), ("answerRewardPanel2", Panel("answerRewardPanel2")),
+            ("answeredIndex", Saved("questionnaireAnsweredIndex")), ("questionnaireUnlockIndex", Saved("questionnaireUnlockIndex")),
+            ("gotRewardIndex", Saved("questionnaireGotRewardIndex")), ("seenQuestionnaireIndex", Saved("questionnaireSeenIndex")),
+            ("orgQuestionnaireUrl1", site + "questionnaire/1"), ("orgQuestionnaireUrl2", site + "questionnaire/2"));
+        return prefab;
+    }
+
+    /// <summary>The scene's InteractEventManager, under the main camera: its tree wakes before the window canvas
+    /// whose WindowCanvasRegister takes the dialog panel from it.</summary>
+    static void SceneEventManager() =>
+        UnityEngine.Object.Instantiate(Engine.LoadAsset(EventManager, typeof(GameObject)), GameObject.Find("Main Camera").transform).name = "InteractEventManager";
+
+    /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
+    public static void Managers(Func<string, GameObject> template)
+    {
         // CutsceneManager: the letterbox bars its cinematic view slides in, and its cutscenes by id.
         var cutscenes = template("CutsceneManager").GetComponent<CutsceneManager>();
         var bars = Ui(template("CutsceneManager"), "CinematicCanvas", typeof(Canvas));
@@ -291,8 +358,55 @@ public static class CampEvents
     {
         // The settings button on the camp's HUD: it opens the pause panel on its settings pages.
         Btn(window, "UISettingBtn").gameObject.AddComponent<UIPauseBtn>();
+        SceneEventManager();
+        LookAround(window);
+        Music("SceneManagerCamp", "camp_music");
+
+        // The feedback form with its button (the button opens the form; the form shows the player's id and version).
+        var feedback = Ui(window, "FeedbackForm");
+        var formGo = Ui(feedback, "Form");
+        formGo.SetActive(false);
+        var thumbnail = Ui(feedback, "thumbnail", typeof(Image)); // the screenshot's thumbnail (tap: full size)
+        Btn(thumbnail, "thumbnailBtn");
+        var button = Btn(window, "FeedbackBtn");
+        Scenes.Add(feedback, "FeedbackFormController", ("feedbackBtn", button.gameObject), ("form", formGo),
+            ("userId", Ui<Text>(formGo, "userId")), ("thumbnailImage", thumbnail.GetComponent<Image>()),
+            ("versionIdText", Ui<Text>(formGo, "version")), ("inputField", Ui<InputField>(formGo, "title")));
+        var form = feedback.AddComponent<EasyFeedback.FeedbackForm>();
+        form.Form = formGo;
+        button.onClick.AddListener(form.Show);
+        Btn(formGo, "FeedbackSubmitBtn").onClick.AddListener(form.Submit);
+        Btn(formGo, "FeedbackCloseBtn").onClick.AddListener(form.Hide);
+    }
+
+    /// <summary>
+    /// The panel that clears the window canvas for a cutscene, and the free camera panel on the world canvas (WorldCanvasRegister hands it to UIManager; a cutscene hides it and
+    /// gives the camera back to it), where the scene has none yet: shown, with its look-around camera.
+    /// </summary>
+    static void LookAround(GameObject window)
+    {
+        // The panel that clears the window for a cutscene (an indie panel: showing it puts the others away).
+        var register = window.GetComponent<WindowCanvasRegister>();
+        var clear = typeof(WindowCanvasRegister).GetField("UIClearUIPanel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        if (register && !(UIPanel)clear.GetValue(register))
+            clear.SetValue(register, Scenes.Add(Ui(window, "UIClearUIPanel"), "UIPanel", ("bIndie", true)));
+        var world = GameObject.Find("UIWorldCanvas_UI");
+        if (world.GetComponentInChildren<UILookAroundPanel>(true)) return;
+        var panel = Ui(world, "UILookAroundPanel");
+        Scenes.Add(Ui(panel, "VCam_LookAround"), "Cinemachine.CinemachineVirtualCamera");
+        Scenes.Add(panel, "UILookAroundPanel", ("bActive", true));
     }
 
     /// <summary>What the battle scene holds besides the common set (window is its UIWindowCanvas).</summary>
-    public static void Battle(GameObject window) { }
+    public static void Battle(GameObject window)
+    {
+        SceneEventManager();
+        LookAround(window);
+        Music("SceneManagerTowerDefense", "battle_music");
+    }
+
+    /// <summary>The scene manager's audio: the scene's music (a blank clip), which it plays when it starts.</summary>
+    static void Music(string sceneManager, string clip) =>
+        Scenes.Add(GameObject.Find(sceneManager), "AudioComponent", ("audioConfigs", new List<AudioConfig>
+            { new AudioConfig { audioType = AudioManager.AudioType.st_music, clip = (AudioClip)Engine.Placeholder(typeof(AudioClip), clip) } }));
 }
