@@ -20,25 +20,7 @@ public static class BattleLevel
     const string Props = "Assets/Prefabs/Res/Props/";
 
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
-    public static void Register()
-    {
-        // The curse choice the level's wave selection offers before a wave (UIManager.CreatePanel by path): one
-        // selection (its curses: icon, name, waves, info; its rewards; its button), copied per offer. A stand-by for
-        // the panels' own prefab: an area registering its panel later replaces it.
-        var curses = Engine.Prefab("UICurseSelectPanel");
-        curses.AddComponent<RectTransform>();
-        var container = Child(curses, "selectionContainer");
-        container.AddComponent<RectTransform>();
-        var selection = Child(container, "selection");
-        selection.AddComponent<RectTransform>();
-        var curse = Child(Child(selection, "curses"), "curse");
-        Child(curse, "icon").AddComponent<Image>();
-        foreach (var part in new[] { "name", "wave", "info" }) Child(curse, part).AddComponent<Text>();
-        Child(selection, "rewards");
-        Child(selection, "btn").AddComponent<Button>();
-        Scenes.Add(curses, "UICurseSelectPanel", ("selectionContainer", container.transform));
-        Engine.RegisterAsset(UICurseSelectPanel.path, curses);
-    }
+    public static void Register() { }
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
     public static void Managers(Func<string, GameObject> template)
@@ -100,19 +82,6 @@ public static class BattleLevel
         fx.AddComponent<CanvasGroup>();
         Child(fx, "Text").AddComponent<Text>();
         UnityEngine.Object.FindObjectOfType<HomeBaseController>().decHeartFx = fx;
-
-        // The map panel's heart counter a leak flashes (the window canvas registers it with UIManager). A stand-by
-        // while the HUD's scene holds none.
-        var register = window.GetComponent<WindowCanvasRegister>();
-        var mapField = typeof(WindowCanvasRegister).GetField("UIMapPanel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-        if (register && !(UIMapPanel)mapField.GetValue(register))
-        {
-            var map = new GameObject("UIMapPanel", typeof(RectTransform));
-            map.transform.SetParent(window.transform, false);
-            var heart = Child(Child(map, "Top"), "Heart");
-            heart.AddComponent<HeartText>().text = Child(heart, "num").AddComponent<Text>();
-            mapField.SetValue(register, map.AddComponent<UIMapPanel>());
-        }
     }
 
     // ---------------------------------------------------------------- the level
@@ -297,7 +266,7 @@ public static class BattleLevel
         go.AddComponent<Pathfinding.Seeker>();
         var enemy = go.AddComponent<Enemy>();
         enemy.id = Enemy;
-        go.AddComponent<HPComponent>().MaxHP = 10;
+        go.AddComponent<HPComponent>().MaxHP = 30;
         go.AddComponent<BuffComponent>();
         Skeleton(go);
         var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSetTargetHomebase()),
@@ -325,7 +294,7 @@ public static class BattleLevel
             Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, attack));
         ai.HitLayers = (1 << EnemyLayer) | (1 << 12);
         ai.AtkRange = new Vector3(12, 12, 0);
-        ai.BaseAtk = 20;
+        ai.BaseAtk = 30;
         return building;
     }
 
