@@ -396,7 +396,7 @@ namespace BraroNiaServer
                     var ops = new JArray(user.PendingItems.Select(i => new JObject { ["item"] = i, ["op"] = 0 }));
                     // what was handed over: the mails it came from and the attachments, as the claim response lists them
                     var mailIds = new JArray(user.PendingItems.Select(i => (string)i["mail"]).Where(m => m != null).Distinct());
-                    var attachments = new JArray(user.PendingItems.Select(i => new JObject { ["id"] = $"{i["Tid"]}:{i["Key"]}", ["count"] = i["Cnt"] }));
+                    var attachments = new JArray(user.PendingItems.Select(i => new JObject { ["id"] = $"{i["Tid"]}_{i["Key"]}", ["count"] = i["Cnt"] }));
                     user.PendingItems.Clear();
                     var claimed = (JObject)Operate(user, ops);
                     claimed["mailBoxIds"] = mailIds;
@@ -535,7 +535,7 @@ namespace BraroNiaServer
                         m.Accepted = m.Read = true;
                         foreach (var a in m.Attachments)
                         {
-                            var parts = a.id.Split(':');
+                            var parts = a.id.Split('_', ':'); // the client's tid_key (ServerBridge.ToServerItem)
                             user.PendingItems.Add(new JObject { ["Tid"] = int.Parse(parts[0]), ["Key"] = parts.Length > 1 ? int.Parse(parts[1]) : 0, ["Cnt"] = a.count, ["mail"] = m.Id.ToString() });
                         }
                     }
