@@ -57,6 +57,15 @@ public static class CampPanels
         indicator.AddComponent<RectTransform>();
         Node(indicator.transform, "hint", typeof(Image));
         template("UIManager").GetComponent<UIManager>().UIInteractiveIndicatorPrefab = indicator.AddComponent<UIInteractiveIndicator>();
+        // InteractEventManager's prologue event (its prefab: host/CampEvents.cs): on entering the camp of a player past the
+        // prologue it posts ProloguePassed, which shows the HUD's check-in and backpack buttons (UICampWindows).
+        var events = ((GameObject)Engine.LoadAsset(CampEvents.EventManager, typeof(GameObject))).GetComponent<InteractEventManager>();
+        if (!events.interactEvents.OfType<ProloguePassedEvent>().Any())
+            events.interactEvents.Add(new ProloguePassedEvent
+            {
+                id = "prologuePassed", BeginDetectingRequirements = new RequirementNode<InteractEventInfo>[0],
+                triggerEventRequirements = new RequirementNode<InteractEventInfo>[] { new RequireAdvanceProloguePassed() },
+            });
         template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.none] = new TeamManager.FTeamPreset
             { teamId = ETeamId.none, skill = ESkillId.none, cards = new List<EPropId>(), img = Art<Sprite>("team_none") };
     }
@@ -145,7 +154,8 @@ public static class CampPanels
         var day = Node(panel.transform, "day");
         var item = Node(day.transform, "objectItem");
         var reward = Fill(day.AddComponent<DailyReward>(), ("bgBtn", Selectable(Node(day.transform, "bg", typeof(Image)), typeof(Button))),
-            ("objectItem", Fill((ObjectItem)Selectable(item, typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)))));
+            ("objectItem", Fill((ObjectItem)Selectable(item, typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)))),
+            ("claimed", Node(Node(day.transform, "claimedMark").transform, "claimed", typeof(Image)).GetComponent<RectTransform>())); // shown with its group
         Fill(panel.AddComponent<UIDailyRewardPanel>(), ("listRewardDailyReward", reward), ("_rectTransform", panel.GetComponent<RectTransform>()),
             ("textEnCountDownTimeCountDownText", Node(panel.transform, "countDown", typeof(Text)).AddComponent<CountDownText>()));
         Engine.RegisterAsset(DailyRewardPanel, panel);
