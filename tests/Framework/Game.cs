@@ -69,8 +69,9 @@ public class Game
     public void ToCamp()
     {
         if (Scenes.CampReady()) return;
-        if (!GameObject.Find("giveupBtn")) Assert.True(Press("UIPauseBtn"), "the pause button shows");
-        Assert.True(Press("giveupBtn"), "the pause panel's give-up shows");
+        if (GameObject.Find("giveupBtn") || Press("UIPauseBtn")) Press("giveupBtn");
+        // a battle over (its panels up, no pause button): back to town, as its next-level panel takes the player
+        else if (HomeBaseController.Instance) HomeBaseController.Instance.BackTown(true);
         Assert.True(Until(Scenes.CampReady, 1500), "back in the camp");
     }
 
