@@ -72,7 +72,7 @@ public class AccountsTests
 
         SignInAsGuest(_game);
         StartToCamp(_game);
-        OnlyTheSkuListTimedOut(_game, mark);
+        ForgetTheSignInAgainErrors(_game, mark);
     }
 
     [Fact]
@@ -106,7 +106,7 @@ public class AccountsTests
         Assert.Contains((guest, "Phone", "+8613800000005"), Server.Bindings);
         Assert.True(SdkManager.IsBindPhone());
         StartToCamp(_game);
-        OnlyTheSkuListTimedOut(_game, mark);
+        ForgetTheSignInAgainErrors(_game, mark);
     }
 
     [Fact]
@@ -122,7 +122,7 @@ public class AccountsTests
         Shown("UIWindowDialog").GetComponent<UIWindowDialog>().AgreeBtn.onClick.Invoke();
         Assert.True(_game.Until(() => Server.DeletionRequests.Contains(guest) && !Scenes.CampReady(), 600), "requested; back to the entrance");
         StartToCamp(_game);
-        OnlyTheSkuListTimedOut(_game, mark);
+        ForgetTheSignInAgainErrors(_game, mark);
     }
 
     [Fact]
@@ -137,7 +137,7 @@ public class AccountsTests
         var mark = _game.Errors.Count;
         Assert.True(_game.Press("returnTitleBtn"));                      // the settings left by the title
         StartToCamp(_game);
-        OnlyTheSkuListTimedOut(_game, mark);
+        ForgetTheSignInAgainErrors(_game, mark);
     }
 
     [Fact]
@@ -182,6 +182,6 @@ public class AccountsTests
 
         ToEntrance(_game);                                              // signing in again reconnects the pushes
         StartToCamp(_game);
-        OnlyTheSkuListTimedOut(_game, mark);
+        ForgetTheSignInAgainErrors(_game, mark);
     }
 }
