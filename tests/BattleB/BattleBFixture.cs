@@ -63,7 +63,7 @@ public static class BattleBFixture
     }
 
     /// <summary>A fresh local player and the config tables, as after the title (game over saves and reports through them).</summary>
-    public static void LocalPlayer(PropInfo row = null, [System.Runtime.CompilerServices.CallerFilePath] string here = "")
+    public static void LocalPlayer([System.Runtime.CompilerServices.CallerFilePath] string here = "")
     {
         const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static;
         typeof(Engine).GetField("s_RepoRoot", Static).SetValue(null, System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(here), "..", "..")));
@@ -76,13 +76,7 @@ public static class BattleBFixture
         RequestSyncProcessor.instance = null;
         SdkManager.Player.isFetched = false;
         Tables.Refresh();
-        var props = ScriptableObject.CreateInstance<LubanPropAsset>();   // the prop table rows the rewards touch
-        props.propInfos.Add(new PropInfo { id = EPropId.misc_birdfood, flags = EPropFlags.Misc, key = "birdfood" });
-        if (row != null) props.propInfos.Add(row);
-        Engine.RegisterAsset("Assets/Public/Data/PropInfo.asset", props);
-        Framework.Resource.AssetsLoader.AddAsset("Assets/Public/Data/PropInfo.asset", props);   // over an earlier test's cached table
-        typeof(PropManager).GetField("_propInfos", Static).SetValue(null, null);
-        PropManager.autoReimport = false;
+        ShippedPropTable.Use();
     }
 
     public static FHitInfo Hit(float dmg, Transform to, float mDmg = 0) =>

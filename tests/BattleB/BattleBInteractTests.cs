@@ -14,7 +14,7 @@ public class BattleBInteractTests
     {
         var gm = BattleBFixture.Managers();
         I2.Loc.LocalizationManager.Sources[0].Import_CSV("", "Key,Type,Desc,English\nProp/itr_homebaseRprShop/0/PropInteractiveInfo,Text,,Repair {0} hearts\n");
-        BattleBFixture.LocalPlayer(new PropInfo { id = EPropId.itr_homebaseRprShop, translateId = EPropId.itr_homebaseRprShop, key = "homebaseRprShop" });
+        BattleBFixture.LocalPlayer();
         new GameObject("BuildManager").AddComponent<BuildManager>();
         BattleBFixture.Battle().currentMission = new FMission();
         var home = BattleBFixture.Prefab("HomeBase");

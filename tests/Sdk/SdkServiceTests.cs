@@ -14,7 +14,7 @@ using Xunit;
 // The SDK's services as the booted game holds them (the title's container, signed in as the device's guest), against
 // the server stand-in the host starts: K1, K6–K8, K9 (an order is claimed only once paid), K10, K13, K15, K16, K18,
 // K20–K22. The jobs with views (K2–K5, K9's history, K11, K12, K14, K17, K19) are played in EntranceTests and AccountsTests.
-[Collection("Game")]
+[Collection("Game 8 accounts")]
 public class SdkServiceTests
 {
     readonly Game _game;
