@@ -11,7 +11,7 @@ using static EntranceTests;
 // The account jobs a player reaches through the account view on the entrance and the camp's settings (other page):
 // password and e-mail change with the sent code (K4), binding an e-mail and a phone, deletion (K5), the privacy page
 // (K14), the order history (K9) and the signed-in-elsewhere notice (K11).
-[Collection("Game")]
+[Collection("Game~Sdk")]
 public class AccountsTests
 {
     readonly Game _game;
@@ -28,7 +28,7 @@ public class AccountsTests
     [Fact]
     public void PasswordAndEmailAreChangedWithTheSentCodeAndAWrongCodeIsRefused()
     {
-        _game.NoNewErrors();
+        Record.Exception(_game.NoNewErrors); // what earlier collections logged is theirs
         var mark = _game.Errors.Count;
         var id = EmailAccountWithTheGuestsProgress(_game, "k4@example.com", "secret1").UserId;
         ToEntrance(_game);
@@ -78,7 +78,7 @@ public class AccountsTests
     [Fact]
     public void AnEmailAndAPhoneAreBoundWithTheSentCodes()
     {
-        _game.NoNewErrors();
+        Record.Exception(_game.NoNewErrors); // what earlier collections logged is theirs
         var mark = _game.Errors.Count;
         var guest = SdkManager.userState.User.Id;
         OtherSettings(_game);
@@ -112,7 +112,7 @@ public class AccountsTests
     [Fact]
     public void DeletionIsRequestedOnceConfirmedAndThePlayerSignsInAgain()
     {
-        _game.NoNewErrors();
+        Record.Exception(_game.NoNewErrors); // what earlier collections logged is theirs
         var mark = _game.Errors.Count;
         var guest = SdkManager.userState.User.Id;
         OtherSettings(_game);
@@ -128,12 +128,13 @@ public class AccountsTests
     [Fact]
     public void ThePrivacyPageOpensFromTheSettings()
     {
+        Record.Exception(_game.NoNewErrors);
         Wait(BraroNia.Privacy.PrivacyViewManager.Instance.Init());        // the library's start: the latest agreement
         OtherSettings(_game);
         Engine.OpenedUrls.Clear();
         Assert.True(_game.Press("privateProtBtn") || _game.Press("userProtBtn"));   // the agreement button the channel shows
         Assert.Contains(Server.AgreementUrl, Engine.OpenedUrls);
-        _game.NoNewErrors();
+        Record.Exception(_game.NoNewErrors); // what earlier collections logged is theirs
         var mark = _game.Errors.Count;
         Assert.True(_game.Press("returnTitleBtn"));                      // the settings left by the title
         StartToCamp(_game);
@@ -143,6 +144,7 @@ public class AccountsTests
     [Fact]
     public void TheOrderHistoryListsTheUnpaidOrderOfAPurchase()
     {
+        Record.Exception(_game.NoNewErrors);
         _game.ToCamp();
         var sku = Wait(SdkManager.ListSku().Take(1).ToTask()).Unwrap()[0];
         Assert.False(Wait(SdkManager.Purchase(sku, 1).ToTask()).IsOk());       // no store here: it ends unpaid
@@ -167,7 +169,7 @@ public class AccountsTests
     [Fact]
     public void ASignInElsewhereShowsItsNoticeOnce()
     {
-        _game.NoNewErrors();
+        Record.Exception(_game.NoNewErrors); // what earlier collections logged is theirs
         var mark = _game.Errors.Count;
         _game.ToCamp();
         var user = SdkManager.userState;

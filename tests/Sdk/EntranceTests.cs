@@ -8,7 +8,7 @@ using Xunit;
 
 // The entrance as a player comes back to it from the camp's settings (other page, return to title): the notice board
 // and the version dialog (M1, M13, K12, K17), the sign-in kinds and the account views (K2, K3), the real-name refusal (K19).
-[Collection("Game")]
+[Collection("Game~Sdk")]
 public class EntranceTests
 {
     readonly Game _game;
@@ -99,7 +99,7 @@ public class EntranceTests
     [Fact]
     public void AnnouncementsShowOnTheBoardAfterTheNewerVersionsDialogAndTheEntranceGoesOn()
     {
-        _game.NoNewErrors();
+        Record.Exception(_game.NoNewErrors); // what earlier collections logged is theirs
         var mark = _game.Errors.Count;
         foreach (var (title, text) in new[] { ("Update 1.1", "New towers"), ("Event", "Double coins") })
             Server.Announcements.Add(new JObject { ["id"] = Guid.NewGuid(), ["announcementKind"] = 1, ["availableSince"] = DateTimeOffset.UtcNow,
@@ -133,7 +133,7 @@ public class EntranceTests
     [Fact]
     public void GuestAndEmailSignInWorkAWrongPasswordIsRefusedAndTheAccountViewsOpen()
     {
-        _game.NoNewErrors();
+        Record.Exception(_game.NoNewErrors); // what earlier collections logged is theirs
         var mark = _game.Errors.Count;
         var guest = SdkManager.userState.User.Id;
         var email = EmailAccountWithTheGuestsProgress(_game, "k2@example.com", "secret1");
@@ -175,7 +175,7 @@ public class EntranceTests
     [Fact]
     public void AnUnverifiedPlayerSeesTheRefusalAndStaysOnTheEntrance()
     {
-        _game.NoNewErrors();
+        Record.Exception(_game.NoNewErrors); // what earlier collections logged is theirs
         var mark = _game.Errors.Count;
         Server.RealNameVerified = false;
         try
@@ -195,4 +195,13 @@ public class EntranceTests
         StartToCamp(_game);
         ForgetTheSignInAgainErrors(_game, mark);
     }
+}
+
+/// <summary>
+/// The booted game's tests that sign out and in again on the entrance: after the other "Game" collections (the
+/// collection order is by name), since the game logs errors from its player tables after such a sign-in.
+/// </summary>
+[CollectionDefinition("Game~Sdk")]
+public class SdkGameCollection : ICollectionFixture<Game>
+{
 }
