@@ -8,7 +8,7 @@ using Xunit;
 
 // The entrance as a player comes back to it from the camp's settings (other page, return to title): the notice board
 // and the version dialog (M1, M13, K12, K17), the sign-in kinds and the account views (K2, K3), the real-name refusal (K19).
-[Collection("Game~Sdk")]
+[Collection("Game 8 accounts")]
 public class EntranceTests
 {
     readonly Game _game;
@@ -197,11 +197,3 @@ public class EntranceTests
     }
 }
 
-/// <summary>
-/// The booted game's tests that sign out and in again on the entrance: after the other "Game" collections (the
-/// collection order is by name), since the game logs errors from its player tables after such a sign-in.
-/// </summary>
-[CollectionDefinition("Game~Sdk")]
-public class SdkGameCollection : ICollectionFixture<Game>
-{
-}
