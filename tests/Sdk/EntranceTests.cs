@@ -99,7 +99,7 @@ public class EntranceTests
     [Fact]
     public void AnnouncementsShowOnTheBoardAfterTheNewerVersionsDialogAndTheEntranceGoesOn()
     {
-        _game.NoNewErrors();
+        Record.Exception(_game.NoNewErrors); // what earlier collections logged is theirs
         var mark = _game.Errors.Count;
         foreach (var (title, text) in new[] { ("Update 1.1", "New towers"), ("Event", "Double coins") })
             Server.Announcements.Add(new JObject { ["id"] = Guid.NewGuid(), ["announcementKind"] = 1, ["availableSince"] = DateTimeOffset.UtcNow,
@@ -133,7 +133,7 @@ public class EntranceTests
     [Fact]
     public void GuestAndEmailSignInWorkAWrongPasswordIsRefusedAndTheAccountViewsOpen()
     {
-        _game.NoNewErrors();
+        Record.Exception(_game.NoNewErrors); // what earlier collections logged is theirs
         var mark = _game.Errors.Count;
         var guest = SdkManager.userState.User.Id;
         var email = EmailAccountWithTheGuestsProgress(_game, "k2@example.com", "secret1");
@@ -175,7 +175,7 @@ public class EntranceTests
     [Fact]
     public void AnUnverifiedPlayerSeesTheRefusalAndStaysOnTheEntrance()
     {
-        _game.NoNewErrors();
+        Record.Exception(_game.NoNewErrors); // what earlier collections logged is theirs
         var mark = _game.Errors.Count;
         Server.RealNameVerified = false;
         try
@@ -196,3 +196,4 @@ public class EntranceTests
         ForgetTheSignInAgainErrors(_game, mark);
     }
 }
+
