@@ -101,6 +101,7 @@ public static class BattleLevel
         preset.hpMulCurve = preset.atkMulCurve = preset.spdMulCurve = preset.squadCountCurve = Flat(1);
         preset.doubleBpSqdPsbltCurve = preset.tripleBpSqdPsbltCurve = Flat(0);
         preset.coinCurve = Flat(10);
+        preset.lvClearRewards = new EPropId[0]; // a cleared level adds no interactable of its own (an asset's array is never null)
         preset.firstWavePrepTime = 60; // the first wave starts on its button, or after a minute
         preset.waveSelectionPool = new List<WaveSelectionPreset>();
         var squad = ScriptableObject.CreateInstance<EnemySquadPreset>();

@@ -110,6 +110,7 @@ public static class BattleFx
             [EBuffId.basebf_sandStorm] = new FBuff { id = EBuffId.basebf_sandStorm, val = 0.05f, duration = 3, interval = 1, stackType = FBuff.StackType.keepLonger },
             [EBuffId.dbf_poison] = new FBuff { id = EBuffId.dbf_poison, val = 0.5f, duration = 3, interval = 1, stackType = FBuff.StackType.keepLonger },
             [EBuffId.bf_invincible] = new FBuff { id = EBuffId.bf_invincible, duration = 1 },
+            [EBuffId.dbf_homebaseRevive] = new FBuff { id = EBuffId.dbf_homebaseRevive, duration = 2 }, // a revived base pushes the enemies back
             [EBuffId.tcbf_decCD] = new FBuff { id = EBuffId.tcbf_decCD, val = 0.8f, duration = 999 },
             [EBuffId.tcbf_rcvHeart] = new FBuff { id = EBuffId.tcbf_rcvHeart, val = 1, duration = 999 },
             [EBuffId.dpct_tcbf_incSkillDmg] = new FBuff { id = EBuffId.dpct_tcbf_incSkillDmg, val = 1.5f, duration = 999 },
