@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -37,15 +36,12 @@ public class Game
         };
         // Tests of other collections may have left assets (another prop table) in AssetsLoader's and PropManager's
         // static caches: cleared, as a fresh player process starts with none.
-        const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
-        ((IList)typeof(Framework.Resource.AssetsLoader).GetField("AssetsCaches", statics).GetValue(null)).Clear();
-        typeof(PropManager).GetField("_propInfos", statics).SetValue(null, null);
-        ((IDictionary)typeof(Engine).GetField("s_Assets", statics).GetValue(null)).Remove(Scenes.PropTable);
+        ShippedPropTable.Use();
         // A fresh device: its own persistent data folder (no saves or prefs left by the other collections' tests).
         var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "unity-persistent-game-" + Environment.ProcessId);
         if (System.IO.Directory.Exists(folder)) System.IO.Directory.Delete(folder, true);
         System.IO.Directory.CreateDirectory(folder);
-        typeof(Application).GetField("s_PersistentDataPath", statics).SetValue(null, folder);
+        typeof(Application).GetField("s_PersistentDataPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, folder);
         PlayerPrefs.DeleteAll();
         SaveEx.Logout();
         Program.Start(s_Server);
