@@ -138,10 +138,6 @@ public static class Scenes
         propManager.idPropDict = new Dictionary<EPropId, Prop>();
         propManager.idPropPathDict = new Dictionary<EPropId, string>();
 
-        // The object pool GameManager spawns through (a child of its prefab, so it lives as long as GameManager).
-        ChildOf(Template("GameManager"), "Pool", "PathologicalGames.SpawnPool");
-        Template("GameManager").GetComponentInChildren<PathologicalGames.SpawnPool>(true).poolName = "Pool";
-
         // UIManager's world-UI prefabs a home base asks for: its HP bar, craft progress bar and off-screen hit indicator.
         var ui = Template("UIManager").GetComponent<UIManager>();
         var slider = Engine.Prefab("UISlider");
@@ -344,6 +340,8 @@ public static class Scenes
     /// <summary>What the camp and a battle scene both hold.</summary>
     private static GameObject BuildLevelCommon()
     {
+        // The object pool GameManager spawns through: a scene object, so what a level spawned goes with its scene.
+        Add(new GameObject("Pool"), "PathologicalGames.SpawnPool", ("poolName", "Pool"));
         var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
         Add(camera, "Cinemachine.CinemachineBrain");
         new GameObject("UICamera", typeof(Camera)).transform.SetParent(camera.transform, false);

@@ -17,7 +17,7 @@ public class BattleFxSkillTests
     // B13, B12, B17: the strike hits the crab (20 HP, 12 magic damage) and shocks it: a slow (×0.5) that halves its
     // speed for 2 s, then ends. The button refuses a second drag during the cooldown, which runs while the wave runs
     // (4 s); then a second strike kills the crab, which drops its coins (2): they land and are collected.
-    [Fact(Skip = "open: in a full run the first crab is not in view within its wait (passes alone)")]
+    [Fact]
     public void B13_ThunderDraggedOntoACrabHitsAndSlowsItCoolsDownAndItsKillDropsCoins()
     {
         var crab = FirstCrab();
@@ -47,7 +47,7 @@ public class BattleFxSkillTests
 
     // B19: before the second wave the level's wave selection offers two curses (UICurseSelectPanel, the game paused);
     // the one picked is added and acts on the wave's spawn (faster crabs, or sturdier ones), then the game goes on.
-    [Fact(Skip = "open: in a full run the first crab is not in view within its wait (passes alone)")]
+    [Fact]
     public void B19_ACurseChosenBeforeTheSecondWaveActsOnItsCrabs()
     {
         FirstCrab();
