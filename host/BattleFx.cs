@@ -23,6 +23,83 @@ public static class BattleFx
         // and the reward sets offered when a wave is cleared.
         foreach (var presets in battle.LevelWaveEnemyDict.Values)
             foreach (var preset in presets) preset.waveSelectionPool = new List<WaveSelectionPreset> { WaveSelection };
+
+        // The skill shelf's panel: one card a pick (the skill's button, the upgrade's name and info, the enchants so
+        // far, the pick button), and the give-up button.
+        var skillUg = Panel("UISkillUgPanel", UISkillUgPanel.path);
+        var cards = Child(skillUg, "cards", typeof(RectTransform));
+        var card = Child(cards, "card", typeof(RectTransform));
+        var pick = Button(card, "btn");
+        var panel = skillUg.AddComponent<UISkillUgPanel>();
+        panel.bWindowUI = panel.bIndie = true;
+        panel.cards = (RectTransform)cards.transform;
+        panel.giveupBtn = Button(skillUg, "giveupBtn");
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(panel.giveupBtn.onClick, panel.GiveUp);
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(pick.onClick, panel.Interact, pick.transform);
+        var info = card.AddComponent<SkillUgInfo>();
+        info.btn = pick;
+        info.refreshBtn = Button(card, "refreshBtn");
+        info.skillPrepBtn = Child(card, "skill", typeof(RectTransform), typeof(Image), typeof(SkillPrepBtn)).GetComponent<SkillPrepBtn>();
+        info.skillPrepBtn.image = info.skillPrepBtn.GetComponent<Image>();
+        info.nameTxt = Child(card, "name", typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+        info.infoTxt = Child(card, "info", typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+        info.enchantsContent = (RectTransform)Child(Child(Child(card, "enchants", typeof(RectTransform)), "view", typeof(RectTransform)), "content", typeof(RectTransform)).transform;
+        Child(info.enchantsContent.gameObject, "enchant", typeof(RectTransform), typeof(Text));
+        info.effectUIParticle = Child(card, "effect", typeof(RectTransform), typeof(Coffee.UIExtensions.UIParticle)).GetComponent<Coffee.UIExtensions.UIParticle>();
+        info.backEffectUIParticle = Child(card, "backEffect", typeof(RectTransform), typeof(Coffee.UIExtensions.UIParticle)).GetComponent<Coffee.UIExtensions.UIParticle>();
+
+        // The treasure supply's panel: the interactive window's rows, one a treasure.
+        var tech = Panel("UITechBuffPanel", UITechBuffPanel.path);
+        var techPanel = WindowRows<UITechBuffPanel>(tech);
+        techPanel.bWindowUI = techPanel.bIndie = true;
+    }
+
+    /// <summary>A panel prefab registered at the path the code loads it by.</summary>
+    private static GameObject Panel(string name, string path)
+    {
+        var prefab = Engine.Prefab(name);
+        prefab.AddComponent<RectTransform>();
+        Engine.RegisterAsset(path, prefab);
+        return prefab;
+    }
+
+    private static Button Button(GameObject parent, string name)
+    {
+        var go = Child(parent, name, typeof(RectTransform), typeof(Image), typeof(Button));
+        Child(Child(go, "label", typeof(RectTransform)), "Text", typeof(RectTransform), typeof(Text));
+        var button = go.GetComponent<Button>();
+        button.image = go.GetComponent<Image>();
+        return button;
+    }
+
+    /// <summary>
+    /// The interactive window's layout (UIInteractiveWindowPanel.RefreshPanel): [0] background, [1] title/Text, [2] the
+    /// rows, the template first: [0] the prop's card, [1] selected mark, [2] name and info texts, [3] free mark, [4] price
+    /// button/Text, [5] bird food, [6] lock. The card and the price button pick the row (OnBtnClick(the button)).
+    /// </summary>
+    private static T WindowRows<T>(GameObject p) where T : UIInteractiveWindowPanel
+    {
+        Child(p, "bg", typeof(RectTransform), typeof(Image));
+        Child(Child(p, "title", typeof(RectTransform)), "Text", typeof(RectTransform), typeof(Text));
+        var row = Child(Child(p, "content", typeof(RectTransform)), "row", typeof(RectTransform));
+        var prop = Child(row, "InteractiveBtn", typeof(RectTransform), typeof(Image));
+        Child(prop, "btnImg", typeof(RectTransform), typeof(Image));
+        var card = prop.AddComponent<InteractiveBtn>();
+        card.image = prop.GetComponent<Image>();
+        for (var i = 0; i <= 10; i++) card.optImgList.Add((Sprite)Engine.Placeholder(typeof(Sprite), "choice_frame_" + i));
+        Child(row, "selected", typeof(RectTransform));
+        var texts = Child(row, "texts", typeof(RectTransform));
+        Child(texts, "name", typeof(RectTransform), typeof(Text));
+        Child(texts, "info", typeof(RectTransform), typeof(Text), typeof(ScrollableText));
+        Child(row, "free", typeof(RectTransform));
+        var price = Child(row, "priceBtn", typeof(RectTransform), typeof(Image), typeof(Button));
+        Child(price, "Text", typeof(RectTransform), typeof(Text));
+        Child(row, "birdfood", typeof(RectTransform));
+        Child(row, "lock", typeof(RectTransform));
+        var panel = p.AddComponent<T>();
+        foreach (var pick in new[] { card, price.GetComponent<Button>() })
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(pick.onClick, panel.OnBtnClick, pick.transform);
+        return panel;
     }
 
     private static WaveSelectionPreset _selection;
@@ -60,7 +137,8 @@ public static class BattleFx
                 Set(EPropId.itr_curseShop),
             };
             _selection.bossRewardSetPool = _selection.rewardSetPool;
-            _selection.ovrdWaveReward = new Dictionary<int, List<RewardSet>> { [1] = new() { Set(EPropId.itr_homebaseRprShop) } }; // after the first wave
+            _selection.ovrdWaveReward = new Dictionary<int, List<RewardSet>> // after the first wave: a repair shop, a skill shelf, a treasure supply and a curse shop
+                { [1] = new() { Set(EPropId.itr_homebaseRprShop, EPropId.itr_infntSkillShop, EPropId.itr_treasureSupply_infinite, EPropId.itr_curseShop) } };
             _selection.homebaseRprWeightCurve = _selection.treasureShopWeightCurve = _selection.majorCardShopWeightCurve =
                 _selection.cardRemoverWeightCurve = Flat(1);
             return _selection;
@@ -90,13 +168,22 @@ public static class BattleFx
         // The battle's interactables the reward sets bring (UIRewardPanel spawns them after a cleared wave); each opens
         // its window (UIInteractiveWindowPanel, UISkillUgPanel, UITechBuffPanel, UIEnchantPanel, UICurseSelectPanel).
         Interactable<InfntSkillShelf>(props, EPropId.itr_infntSkillShop).choiceNum = 3;
-        Child(props.idPropDict[EPropId.itr_infntSkillShop].gameObject, "bot");
+        Body(Child(props.idPropDict[EPropId.itr_infntSkillShop].gameObject, "bot")); // the shelf's bottom half
         Interactable<HomebaseRepairShop>(props, EPropId.itr_homebaseRprShop).rcvHeart = 4;
         Interactable<TreasureBuffShop>(props, EPropId.itr_treasureSupply_infinite).choiceNum = 3;
         Interactable<EnchantShop>(props, EPropId.itr_enchantShop_infinite).choiceNum = 3;
         Interactable<CurseShop>(props, EPropId.itr_curseShop);
 
         template("CurseManager").GetComponent<CurseManager>().curseDatas = Curses;
+
+        // The interactive window's row (the prefab's, cloned per row): its card and its price button pick the row
+        // (inspector listeners UIInteractiveWindowPanel.OnBtnClick(the button)).
+        var window = ((GameObject)Engine.LoadAsset(UIInteractiveWindowPanel.path, typeof(GameObject))).GetComponent<UIInteractiveWindowPanel>();
+        var row = window.transform.GetChild(2).GetChild(0);
+        if (row.GetChild(0).GetComponent<Button>().onClick.GetPersistentEventCount() == 0)
+            foreach (var index in new[] { 0, 4 })
+                UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(row.GetChild(index).GetComponent<Button>().onClick,
+                    window.OnBtnClick, row.GetChild(index));
 
         // The treasures (BuffManager): scattered ones the treasure supply offers and one set.
         var buffs = template("BuffManager").GetComponent<BuffManager>();
@@ -116,6 +203,7 @@ public static class BattleFx
             [EBuffId.dpct_tcbf_incSkillDmg] = new FBuff { id = EBuffId.dpct_tcbf_incSkillDmg, val = 1.5f, duration = 999 },
             [EBuffId.tcbf_quickStartGetCoin] = new FBuff { id = EBuffId.tcbf_quickStartGetCoin, val = 10, duration = 999 },
         };
+        foreach (var buff in buffs.BuffDict.Values) buff.icon = (Sprite)Engine.Placeholder(typeof(Sprite), buff.id.ToString());
 
         // The skills (SkillManager.SkillDict). The first team's skill: a thunder strike placed on the land, hitting and
         // shocking what stands in its 3×3 range (12 magic damage), then cooling down for 4 s of a wave; its upgrades shorten the
@@ -161,6 +249,10 @@ public static class BattleFx
         sand.triggerAtkBuff = EBuffId.basebf_sandStorm;
         weather.AddComponent<SpawnStorm>().LevelSandStomIntDict[1] = new Vector3(20, 20);
 
+        // The coin panel a shop's window shows while it is open (the window canvas's register hands it to UIManager).
+        typeof(WindowCanvasRegister).GetField("CoinPanel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .SetValue(window.GetComponent<WindowCanvasRegister>(), Child(window, "CoinPanel", typeof(RectTransform)).AddComponent<UIPanel>());
+
         // The battle's item manager: coins and items thrown out of a source land and are collected.
         new GameObject("ItemManager").AddComponent<ItemManager>();
 
@@ -197,9 +289,18 @@ public static class BattleFx
         var building = prefab.AddComponent<Building>();
         building.id = id;
         props.idPropDict[id] = building;
+        Body(prefab);
         var shop = prefab.AddComponent<T>();
-        shop.interactImgs = new List<Sprite>();
+        shop.interactImgs = new List<Sprite> { (Sprite)Engine.Placeholder(typeof(Sprite), id.ToString()) };
         return shop;
+    }
+
+    /// <summary>A Spine body (JSON export) with the shops' animations: idle, show, sell, greeting, click, turn-off.</summary>
+    private static void Body(GameObject go)
+    {
+        var body = go.AddComponent<Spine.Unity.SkeletonAnimation>();
+        body.skeletonDataAsset = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+        body.skeletonDataAsset.skeletonJSON = new TextAsset("{\"animations\":{\"idle\":{},\"show\":{},\"sell\":{},\"hi\":{},\"click\":{},\"turnoff\":{}}}");
     }
 
     private static GameObject Child(GameObject parent, string name, params Type[] components)

@@ -24,22 +24,26 @@ namespace UnityEngine.Events
         {
             public Object target;
             public string methodName;
+            public Object argument; // the inspector's object argument, if given
         }
 
-        internal void AddPersistentCall(Delegate call)
+        internal void AddPersistentCall(Delegate call, Object argument = null)
         {
             if (!(call.Target is Object target)) throw new ArgumentException("a persistent listener is a method of a UnityEngine.Object");
-            m_PersistentCalls.Add(new PersistentCall { target = target, methodName = call.Method.Name });
+            m_PersistentCalls.Add(new PersistentCall { target = target, methodName = call.Method.Name, argument = argument });
         }
+
+        public int GetPersistentEventCount() => m_PersistentCalls.Count;
 
         protected void InvokePersistent(params object[] args)
         {
             foreach (var c in m_PersistentCalls.ToArray())
             {
                 if (!c.target) continue;
+                var given = c.argument ? new object[] { c.argument } : args;
                 var method = Array.Find(c.target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic),
-                    m => m.Name == c.methodName && (m.GetParameters().Length == args.Length || m.GetParameters().Length == 0));
-                try { method.Invoke(c.target, method.GetParameters().Length == 0 ? null : args); }
+                    m => m.Name == c.methodName && (m.GetParameters().Length == given.Length || m.GetParameters().Length == 0));
+                try { method.Invoke(c.target, method.GetParameters().Length == 0 ? null : given); }
                 catch (System.Reflection.TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException ?? e).Throw(); }
             }
         }
@@ -102,5 +106,7 @@ namespace UnityEditor.Events
     {
         public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) => unityEvent.AddPersistentCall(call);
         public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) => unityEvent.AddPersistentCall(call);
+        public static void AddObjectPersistentListener<T>(UnityEventBase unityEvent, UnityAction<T> call, T argument) where T : UnityEngine.Object
+            => unityEvent.AddPersistentCall(call, argument);
     }
 }
