@@ -33,7 +33,7 @@ public static class BattleFx
         var panel = skillUg.AddComponent<UISkillUgPanel>();
         panel.bWindowUI = panel.bIndie = true;
         panel.cards = (RectTransform)cards.transform;
-        panel.giveupBtn = Button(skillUg, "giveupBtn");
+        panel.giveupBtn = Button(skillUg, "skipBtn"); // not "giveupBtn", the pause panel's give-up button
         UnityEditor.Events.UnityEventTools.AddPersistentListener(panel.giveupBtn.onClick, panel.GiveUp);
         UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(pick.onClick, panel.Interact, pick.transform);
         var info = card.AddComponent<SkillUgInfo>();
