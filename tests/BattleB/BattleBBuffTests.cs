@@ -1,8 +1,8 @@
 using UnityEngine;
 using Xunit;
 
-// B12 buffs/debuffs and weather rules: which of two same buffs stays; a sand storm's trigger hits and debuffs what
-// stands in it (a buff landing, acting and ending is tested through the host's battle in BattleFxSkillTests).
+// B12 buff rules: which of two same buffs stays (a buff landing, acting and ending, and the sand storm wearing down a
+// tower, are tested through the host's battle in BattleFxSkillTests).
 [Collection("Engine")]
 public class BattleBBuffTests
 {
@@ -21,30 +21,5 @@ public class BattleBBuffTests
         Assert.Equal(0.8f, Assert.Single(bc.InBuff).val);
         bc.AddBuff(Slow(0.1f, 1, FBuff.StackType.independent));
         Assert.Equal(2, bc.InBuff.Count);
-    }
-
-    [Fact]
-    public void SandStormHitsAndDebuffsAUnitStandingInItOnce()
-    {
-        BattleBFixture.Managers();
-        BattleBFixture.Buffs(new FBuff { id = EBuffId.basebf_moveSpdMod, val = 0.5f, duration = 10f });
-        var unit = BattleBFixture.Unit("unit", 100);
-        unit.gameObject.layer = 8;
-        unit.gameObject.AddComponent<Rigidbody2D>();
-        unit.gameObject.AddComponent<CircleCollider2D>().radius = 0.3f;
-
-        var storm = BattleBFixture.Prefab("storm");
-        var col = storm.AddComponent<BoxCollider2D>();
-        col.isTrigger = true; col.size = new Vector2(4, 4);
-        storm.AddComponent<AIController>().HitLayers = 1 << 8;
-        var ss = storm.AddComponent<SandStorm>();
-        ss.bAttackOnTrigger = true;
-        ss.triggerAtkParam = new FAtkParam { MDamage = 20, buffVal = 0.5f, buffDuration = 10f };
-        ss.triggerAtkBuff = EBuffId.basebf_moveSpdMod;
-        storm.SetActive(true);
-
-        Engine.Step(30);
-        Assert.Equal(80f, unit.HP, 3);
-        Assert.Contains(unit.GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.basebf_moveSpdMod);
     }
 }

@@ -20,15 +20,6 @@ public static class BattleBFixture
         return gm;
     }
 
-    /// <summary>The battle scene manager as GameManager holds it in a level, dormant (its Start builds a whole level).</summary>
-    public static SceneManagerBattle Battle()
-    {
-        var go = Prefab("SceneManagerBattle");
-        var scene = go.AddComponent<SceneManagerBattle>();
-        GameManager.Instance.SceneManager_TD = scene;
-        return scene;
-    }
-
     /// <summary>An inactive object: add components, set their inspector fields, then SetActive(true).</summary>
     public static GameObject Prefab(string name, Vector3 pos = default)
     {
@@ -36,18 +27,6 @@ public static class BattleBFixture
         go.SetActive(false);
         go.transform.position = pos;
         return go;
-    }
-
-    /// <summary>The BuffManager prefab: its buff table (normally Odin data) given here, card buffs non-empty so no asset load.</summary>
-    public static BuffManager Buffs(params FBuff[] table)
-    {
-        var go = Prefab("BuffManager");
-        var bm = go.AddComponent<BuffManager>();
-        bm.CardBuffsDict.Add(EPropId.none, new());
-        bm.BuffDict = new();
-        foreach (var b in table) bm.BuffDict[b.id] = b;
-        go.SetActive(true);
-        return bm;
     }
 
     /// <summary>A unit with HP and buffs (the components every battle prop carries).</summary>
@@ -60,23 +39,6 @@ public static class BattleBFixture
         go.AddComponent<BuffComponent>();
         go.SetActive(true);
         return hp;
-    }
-
-    /// <summary>A fresh local player and the config tables, as after the title (game over saves and reports through them).</summary>
-    public static void LocalPlayer([System.Runtime.CompilerServices.CallerFilePath] string here = "")
-    {
-        const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static;
-        typeof(Engine).GetField("s_RepoRoot", Static).SetValue(null, System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(here), "..", "..")));
-        // no server: the SDK answers through the local player (an earlier test may have left one wired)
-        SdkManager.service = null;
-        System.Environment.SetEnvironmentVariable("BRARONIA_SERVER_URL", null);
-        foreach (var f in new[] { "_player", "_data", "_debugClient", "_mail" }) typeof(SdkManager).GetField(f, Static).SetValue(null, null);
-        SaveEx.Save(nameof(ApiPlayerData), (ApiPlayerData)null, nameof(ApiPlayerData));
-        SaveEx.Save(RequestQueue.kSaveKey, new RequestQueue(), RequestQueue.kSaveKey);
-        RequestSyncProcessor.instance = null;
-        SdkManager.Player.isFetched = false;
-        Tables.Refresh();
-        ShippedPropTable.Use();
     }
 
     public static FHitInfo Hit(float dmg, Transform to, float mDmg = 0) =>

@@ -12,8 +12,8 @@ public class BattleFxShopTests
     readonly Game _game;
     public BattleFxShopTests(Game game) => _game = game;
 
-    // B14: the skill shelf's panel offers the team skill's three SU options (the game paused); the card picked upgrades
-    // the skill with its option, and the panel closes.
+    // B14: the skill shelf's panel offers the team skill's three SU options (the game paused); the card picked (the
+    // range's) upgrades the skill with its option (3×3 -> 4×4 the first time), and the panel closes.
     [Fact]
     public void B14_TheSkillShelfOffersTheSkillsUpgradesAndTheOnePickedUpgradesIt()
     {
@@ -25,17 +25,17 @@ public class BattleFxShopTests
         var skill = Assert.IsType<PlayerSkillPlaceSkill>(SkillManager.Instance.SkillList.Single());
         Assert.Equal(3, panel.cards.Cast<Transform>().Count(c => c.gameObject.activeSelf));
         Assert.Equal(new[] { 0, 1, 2 }, shelf.pickList.Select(p => p.upgradeIndex).OrderBy(i => i));
-        var chosen = shelf.pickList[0].upgradeIndex;
+        // the range option (the skill keeps its upgrades into later battles; the thunder test counts its damage)
+        var card = shelf.pickList.FindIndex(p => skill.pssblUpgrades[p.upgradeIndex] is RangeUpgrade);
+        var chosen = shelf.pickList[card].upgradeIndex;
+        var count = skill.pssblUpgrades[chosen].currentCount;
+        var range = skill.range;
 
-        panel.cards.GetChild(0).GetComponent<SkillUgInfo>().btn.onClick.Invoke();
+        panel.cards.GetChild(card).GetComponent<SkillUgInfo>().btn.onClick.Invoke();
         Assert.True(_game.Until(() => !panel.bActive, 300));
-        Assert.Equal(1, SkillManager.Instance.SkillIdWithUpgradeNumDict[skill.id][chosen]);
-        switch (skill.pssblUpgrades[chosen])
-        {
-            case CDUpgrade: Assert.Equal(4 * 0.8f, (float)skill.coolDown, 3); break;
-            case RangeUpgrade: Assert.Equal(new Vector2(4, 4), skill.range); break;
-            default: Assert.Equal(22f, skill.SkillEffects[0].atkParam.MDamage, 3); break;
-        }
+        Assert.Equal(count + 1, skill.pssblUpgrades[chosen].currentCount);
+        Assert.Equal(count + 1, SkillManager.Instance.SkillIdWithUpgradeNumDict[skill.id][chosen]);
+        Assert.Equal(range + Vector2.one, skill.range);
         Done();
     }
 
@@ -79,7 +79,7 @@ public class BattleFxShopTests
 
         rows.GetChild(1).GetChild(0).GetComponent<Button>().onClick.Invoke();
         Assert.True(_game.Until(() => !panel.bActive, 300));
-        Assert.Equal(picked, Assert.Single(BuffManager.Instance.OwnedTreasureBuff).id);
+        Assert.Equal(picked, Assert.Single(BuffManager.Instance.OwnedTreasureBuff).id);   // a new battle starts with none
         Done();
     }
 
@@ -107,10 +107,12 @@ public class BattleFxShopTests
     void Done()
     {
         // The windows of the other rewards open one after another (UIRewardPanel.GetNextInteractable): their first
-        // offers are taken until none is open.
+        // offers (a skill upgrade other than the strike's damage) are taken until none is open.
         for (var i = 0; i < 5 && Object.FindObjectsOfType<UIInteractivePanel>().FirstOrDefault(p => p.bActive) is { } open; i++)
         {
-            var first = open is UISkillUgPanel ug ? ug.cards.GetChild(0).GetComponent<SkillUgInfo>().btn : open.transform.GetChild(2).GetChild(0).GetChild(0).GetComponent<Button>();
+            var first = open is UISkillUgPanel ug ? ug.cards.GetChild(((InfntSkillShelf)UIManager.Instance.UIRewardPanel.rewardPool.First(r => r.reward.propId == EPropId.itr_infntSkillShop).rewardShops[0]).pickList
+                    .FindIndex(p => SkillManager.Instance.SkillList[0].pssblUpgrades[p.upgradeIndex] is not AtkPropUpgrade)).GetComponent<SkillUgInfo>().btn
+                : open.transform.GetChild(2).GetChild(0).GetChild(0).GetComponent<Button>();
             first.onClick.Invoke();
             _game.Until(() => !open.bActive, 300);
             _game.Step(10);

@@ -69,6 +69,38 @@ public class BattleFxSkillTests
         Done();
     }
 
+    // B12 weather: 20 s into the first level the sand storm sweeps over the map (SpawnStorm -> SandStorm.Fire); the
+    // tower the player built is hit (5 magic damage) and worn by the storm's buff, which ends after its 3 s.
+    [Fact]
+    public void B12_TheSandStormWearsDownABuiltTower()
+    {
+        _game.ToBattle();
+        _errors = _game.Errors.Count;
+        _mode = GameManager.Instance.placingMode.Value;
+        var land = LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0);
+        var card = Object.FindObjectsOfType<BuildBtn>().First(b => b.gameObject.activeInHierarchy && b.interactable);
+        var drag = new PointerEventData(EventSystem.current) { position = new Vector2(0, 100000) };   // out of the card bar
+        card.OnBeginDrag(drag);
+        card.OnDrag(drag);
+        for (var f = 0; f <= 20; f++) { Touch(EasyTouch.EvtType.On_TouchDown, Vector3.Lerp(Vector3.zero, land.CenterPos, f / 20f)); _game.Step(); }
+        _game.Step(20);
+        Touch(EasyTouch.EvtType.On_TouchUp, land.CenterPos);
+        card.OnEndDrag(drag);
+        _game.Step(10);
+        var tower = Assert.Single(BuildManager.Instance.PlacedBuildingsList).GetComponent<HPComponent>();
+        var storm = Object.FindObjectOfType<SandStorm>(true);
+
+        Assert.True(_game.Until(() => tower.HP < tower.ModedMaxHP, 60 * 30));
+        Assert.True(storm.gameObject.activeInHierarchy);
+        Assert.True(tower.ModedMaxHP - tower.HP >= 5);
+        Assert.Contains(tower.GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.basebf_sandStorm);
+        Assert.True(_game.Until(() => !tower.GetComponent<BuffComponent>().InBuff.Any(b => b.id == EBuffId.basebf_sandStorm), 60 * 6));
+        Done();
+    }
+
+    static void Touch(EasyTouch.EvtType evt, Vector3 world) =>
+        EasyTouch.Raise(evt, new Gesture { fingerIndex = 0, position = Camera.main.WorldToScreenPoint(world) });
+
     SkillBtn Btn => _game.Find("SkillBtn").GetComponent<SkillBtn>();
 
     /// <summary>A fresh battle in drag-to-place mode, its first wave started, the first crab come into view.</summary>
