@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -268,7 +269,7 @@ public static class CampEvents
         events.blackBgMask = Ui(canvas, "blackBgMask", typeof(Image)).transform;
         events.blackBgMaskVfx = Ui(events.blackBgMask.gameObject, "vfx").GetComponent<RectTransform>();
         events.uiBlock = Ui(canvas, "uiBlock").transform;
-        events.infoBoard = Ui(canvas, "infoBoard", typeof(InfoBoardController)).transform;
+        events.infoBoard = Ui(Ui(canvas, "infoBoardAnchor"), "infoBoard", typeof(CanvasGroup), typeof(InfoBoardController)).transform; // it moves its anchor on the canvas
         Ui<Text>(events.infoBoard.gameObject, "Text");
         events.importantInfoBoard = Ui(canvas, "importantInfoBoard").transform;
         events.handIndicator = Ui<HandIndicator>(canvas, "handIndicator");
@@ -281,12 +282,15 @@ public static class CampEvents
             BeginDetectingRequirements = new RequirementNode<InteractEventInfo>[] { new RequireMaxEventFireTimes { maxFireTimes = 0 } },
             triggerEventRequirements = new RequirementNode<InteractEventInfo>[0],
         });
-        // The camp's guide, once, for a player with tutorials on: on entering the camp, as soon as no other tutorial
-        // runs, it plays the guide cutscene's timeline (its step waits for a click).
+        // The camp's guide, once, for a player with tutorials on who has met the coin tip: on entering the camp, as
+        // soon as no other tutorial runs, it plays the guide cutscene's timeline (its step waits for a click).
+        object coinTip = new InteractEventId();
+        typeof(InteractEventId).GetField("id", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(coinTip, "coinTuto");
         events.interactEvents.Add(new CampTimeLineEvent
         {
             id = "campGuide", cutsceneId = new CutsceneId { id = GuideCutscene },
-            BeginDetectingRequirements = new RequirementNode<InteractEventInfo>[] { new RequireMaxEventFireTimes { maxFireTimes = 0 } },
+            BeginDetectingRequirements = new RequirementNode<InteractEventInfo>[]
+                { new RequireMaxEventFireTimes { maxFireTimes = 0 }, new RequireCertainEventFired { eventId = (InteractEventId)coinTip } },
             triggerEventRequirements = new RequirementNode<InteractEventInfo>[] { new RequireMaxEventCount { maxEventCount = 0 } },
         });
 
@@ -300,8 +304,9 @@ public static class CampEvents
         return prefab;
     }
 
-    /// <summary>The questionnaire panel: its button with a reward dot, a confirm and an answer-reward panel per
-    /// questionnaire, its saved progress and the questionnaires' addresses (on the server's site).</summary>
+    /// <summary>The questionnaire panel: its button with a reward dot, a confirm panel (open the questionnaire, or
+    /// close) and an answer-reward panel (claim) per questionnaire, its saved progress and the questionnaires'
+    /// addresses (on the server's site). Its buttons call the panel as the inspector wires them.</summary>
     static GameObject QuestionnairePrefab()
     {
         var prefab = Engine.Prefab("UIQuestionnairePanel");
@@ -311,20 +316,31 @@ public static class CampEvents
         button.gameObject.SetActive(false);
         var dot = Ui(button.gameObject, "rewardRedDot", typeof(Image));
         dot.SetActive(false);
-        UIPanel Panel(string name)
+        var buttons = new Dictionary<string, Button>();
+        UIPanel Panel(string name, params string[] names)
         {
             var panel = Ui(prefab, name);
             Label(panel, "Text", null);
+            foreach (var b in names) buttons[b] = Btn(panel, b);
             return (UIPanel)Scenes.Add(panel, "UIPanel");
         }
         InstantlySaveLoadValue<int> Saved(string name) => new InstantlySaveLoadValue<int>(name, 0, SyncMode.Save, null);
         var site = Environment.GetEnvironmentVariable("BRARONIA_SERVER_URL") ?? "http://127.0.0.1/";
-        Scenes.Add(prefab, "UIQuestionnairePanel", ("questionnaireBtn", button.transform), ("rewardRedDot", dot.transform),
-            ("confirmPanel1", Panel("confirmPanel1")), ("confirmPanel2", Panel("confirmPanel2")),
-            ("answerRewardPanel1", Panel("answerRewardPanel1")), ("answerRewardPanel2", Panel("answerRewardPanel2")),
+        var q = (UIQuestionnairePanel)Scenes.Add(prefab, "UIQuestionnairePanel", ("questionnaireBtn", button.transform), ("rewardRedDot", dot.transform),
+            ("confirmPanel1", Panel("confirmPanel1", "QuestionnaireOpenBtn1", "QuestionnaireCloseBtn1")),
+            ("confirmPanel2", Panel("confirmPanel2", "QuestionnaireOpenBtn2", "QuestionnaireCloseBtn2")),
+            ("answerRewardPanel1", Panel("answerRewardPanel1", "QuestionnaireRewardBtn1")),
+            ("answerRewardPanel2", Panel("answerRewardPanel2", "QuestionnaireRewardBtn2")),
             ("answeredIndex", Saved("questionnaireAnsweredIndex")), ("questionnaireUnlockIndex", Saved("questionnaireUnlockIndex")),
             ("gotRewardIndex", Saved("questionnaireGotRewardIndex")), ("seenQuestionnaireIndex", Saved("questionnaireSeenIndex")),
             ("orgQuestionnaireUrl1", site + "questionnaire/1"), ("orgQuestionnaireUrl2", site + "questionnaire/2"));
+        UnityEventTools.AddPersistentListener(button.onClick, q.OnClickQuestionnaireBtn);
+        UnityEventTools.AddIntPersistentListener(buttons["QuestionnaireOpenBtn1"].onClick, q.OpenQuestionnaireAsync, 1);
+        UnityEventTools.AddIntPersistentListener(buttons["QuestionnaireOpenBtn2"].onClick, q.OpenQuestionnaireAsync, 2);
+        UnityEventTools.AddBoolPersistentListener(buttons["QuestionnaireCloseBtn1"].onClick, q.SetConfirmPanel1Active, false);
+        UnityEventTools.AddBoolPersistentListener(buttons["QuestionnaireCloseBtn2"].onClick, q.SetConfirmPanel2Active, false);
+        UnityEventTools.AddPersistentListener(buttons["QuestionnaireRewardBtn1"].onClick, q.GetReward);
+        UnityEventTools.AddPersistentListener(buttons["QuestionnaireRewardBtn2"].onClick, q.GetReward);
         return prefab;
     }
 
@@ -361,6 +377,9 @@ public static class CampEvents
         SceneEventManager();
         LookAround(window);
         Music("SceneManagerCamp", "camp_music");
+        // The questionnaire panel on the window (its button shows once the questionnaire event has unlocked one).
+        var events = ((GameObject)Engine.LoadAsset(EventManager, typeof(GameObject))).GetComponent<InteractEventManager>();
+        UnityEngine.Object.Instantiate(events.interactEvents.OfType<ShowQuestionaryEvent>().First().uiPrefab, window.transform).name = "UIQuestionnairePanel";
 
         // The feedback form with its button (the button opens the form; the form shows the player's id and version).
         var feedback = Ui(window, "FeedbackForm");

@@ -1,7 +1,8 @@
 // Stands in for UnityEngine.Events (UnityAction delegates, UnityEvent and UnityEvent<T0..T3>):
 // a runtime listener list invoked in the order listeners were added. Persistent (inspector) listeners, a method of a
 // UnityEngine.Object, are serialized with the event, so Instantiate points them at the clone's object; they run first.
-// The editor's UnityEventTools.AddPersistentListener adds one, as the inspector does when a prefab is authored.
+// The editor's UnityEventTools.AddPersistentListener (and its int and bool argument forms) adds one, as the inspector
+// does when a prefab is authored.
 using System;
 using System.Collections.Generic;
 
@@ -24,19 +25,24 @@ namespace UnityEngine.Events
         {
             public Object target;
             public string methodName;
+            public int argumentMode; // 0: the event's arguments, 1: intArgument, 2: boolArgument (set in the inspector)
+            public int intArgument;
+            public bool boolArgument;
         }
 
-        internal void AddPersistentCall(Delegate call)
+        internal void AddPersistentCall(Delegate call, int argumentMode = 0, int intArgument = 0, bool boolArgument = false)
         {
             if (!(call.Target is Object target)) throw new ArgumentException("a persistent listener is a method of a UnityEngine.Object");
-            m_PersistentCalls.Add(new PersistentCall { target = target, methodName = call.Method.Name });
+            m_PersistentCalls.Add(new PersistentCall { target = target, methodName = call.Method.Name, argumentMode = argumentMode, intArgument = intArgument, boolArgument = boolArgument });
         }
 
         protected void InvokePersistent(params object[] args)
         {
+            var eventArgs = args;
             foreach (var c in m_PersistentCalls.ToArray())
             {
                 if (!c.target) continue;
+                args = c.argumentMode == 1 ? new object[] { c.intArgument } : c.argumentMode == 2 ? new object[] { c.boolArgument } : eventArgs;
                 var method = Array.Find(c.target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic),
                     m => m.Name == c.methodName && (m.GetParameters().Length == args.Length || m.GetParameters().Length == 0));
                 try { method.Invoke(c.target, method.GetParameters().Length == 0 ? null : args); }
@@ -102,5 +108,7 @@ namespace UnityEditor.Events
     {
         public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) => unityEvent.AddPersistentCall(call);
         public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) => unityEvent.AddPersistentCall(call);
+        public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument) => unityEvent.AddPersistentCall(call, 1, argument);
+        public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument) => unityEvent.AddPersistentCall(call, 2, 0, argument);
     }
 }

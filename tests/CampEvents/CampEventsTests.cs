@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using HedgehogTeam.EasyTouch;
 using Xunit;
 
 // Dialogs, settings, language, audio, cutscenes and the debug console, played in the booted game from the camp.
@@ -95,6 +96,8 @@ public class CampEventsTests
         Part<Toggle>("modeToggle1").isOn = true;
         Assert.Equal(0, GameManager.Instance.placingMode.Value);
         Assert.False(_game.Find("placeScale").activeSelf);
+        Part<Toggle>("modeToggle2").isOn = true;                   // back to dragging, the default
+        Assert.Equal(1, GameManager.Instance.placingMode.Value);
         CloseSettings(pause);
         NoErrorsSinceMark();
     }
@@ -139,44 +142,55 @@ public class CampEventsTests
         NoErrorsSinceMark();
     }
 
-    // M9, M10: with tutorials turned on in the settings, the camp's guide event fires on the next entry to the camp
-    // once no other tutorial runs, plays the guide timeline whose step waits for the player's click, is saved as
-    // fired and does not come back.
-    [Fact(Skip = "Since the camp's mission hub tap (CampPanels.ChooseMission) leads into the battle, the guide fires while the camp is being left (its OnEnterCamp is raised again by the leaving transition), before the test's return; to be looked at")]
-    public void M9_M10_GuideEventFiresOnItsConditionAndItsStepWaitsForTheClick()
+    // M9, M10: in the click placing mode (the settings' game page), a tap on a card the coins don't cover fires the
+    // coin tip, whose lines wait for the player's taps; back in the camp the guide due after that tip plays its
+    // timeline, whose step waits for the click; both once only.
+    [Fact]
+    public void M9_M10_TipFiresOnItsConditionAndTheGuideStepWaitsForTheClick()
     {
-        _game.ToCamp();
-        _game.Step(90);                                            // past this stay's detecting (1 s after arrival)
-        var pause = OpenSettings();
-        Assert.True(_game.Press("gameBtn"));
-        _game.Step(2);
-        Part<Toggle>("tutoToggle").isOn = false;                   // tutorials on
-        Assert.True(GameManager.Instance.enableTuto.Value);
-        CloseSettings(pause);
         _game.ToBattle();
-        _game.ToCamp();
         _mark = _game.Errors.Count;
         var events = InteractEventManager.Instance;
-        var guide = events.interactEvents.First(e => e.id == "campGuide");
-        Assert.True(_game.Until(() => events.eventCount > 0, 180), $"fired {guide.eventInfo.eventFireTimes} tuto {GameManager.Instance.enableTuto.Value} detecting {guide.detectingCoroutineHandle.IsRunning} stop {InteractEvent.stopInteractEvent}");
+        Proxima.ProximaConsole.Run($"AddCoin {-PlayerController.Instance.Coin.Value}"); // no coins left (typed at the console)
+        Assert.True(_game.Press("UIPauseBtn"));                    // the pause panel's settings: place by tapping
+        _game.Step(2);
+        Assert.True(_game.Press("settingBtn") && _game.Press("gameBtn"));
+        _game.Step(2);
+        Part<Toggle>("modeToggle1").isOn = true;
+        CloseSettings(UnityEngine.Object.FindObjectOfType<UIPausePanel>());
+        var card = UIManager.Instance.UIBuildPanel.GetComponentsInChildren<BuildBtn>().First(b => !b.interactable);
+        BattleHudHandTests.Tap(card.gameObject);
+        Assert.True(_game.Until(() => events.eventCount == 1, 60));
+        var board = events.infoBoard.GetComponentInChildren<Text>(true);
+        _game.Step(45);
+        Assert.Equal("Not enough coins for this card", board.text);
+        void TapScreen() => EasyTouch.Raise(EasyTouch.EvtType.On_SimpleTap, new Gesture { position = Vector2.zero });
+        TapScreen();                                               // each tap goes on before its 3 s
+        Assert.True(_game.Until(() => board.text == "Defeat enemies to earn more coins", 5));
+        _game.Step(45);
+        TapScreen();
+        Assert.True(_game.Until(() => events.eventCount == 0, 5));
+        Assert.False(events.infoBoard.gameObject.activeSelf);
+        NoErrorsSinceMark();
+
+        _game.ToCamp();
+        _mark = _game.Errors.Count;
+        events = InteractEventManager.Instance;
+        Assert.True(_game.Until(() => events.currentEventId == "campGuide", 180));
         _game.Step(240);                                           // 4 s of a 2 s step: it waits
         Assert.Equal(1, events.eventCount);
         Input.Click(0, Vector3.zero);
         Assert.True(_game.Until(() => events.eventCount == 0, 60));
-        Assert.Equal(1, guide.eventInfo.eventFireTimes);
-        // M31: then the questionnaire event shows its panel's button and offers the first questionnaire.
-        Assert.True(_game.Until(() => UnityEngine.Object.FindObjectOfType<UIQuestionnairePanel>() is { } q && q.confirmPanel1.bActive, 180));
-        var questionnaire = UnityEngine.Object.FindObjectOfType<UIQuestionnairePanel>();
-        Assert.True(questionnaire.questionnaireBtn.gameObject.activeSelf);
-        Assert.Equal(1, questionnaire.questionnaireUnlockIndex.Value);
-        questionnaire.OpenQuestionnaireAsync(1);                   // its confirm button's call
-        Assert.Contains(questionnaire.orgQuestionnaireUrl1, Engine.OpenedUrls);
         NoErrorsSinceMark();
-        _game.ToBattle();                                          // (a battle logs the HUD's own errors)
+        _game.ToBattle();
         _game.ToCamp();
         _game.Step(120);
         Assert.Equal(0, InteractEventManager.Instance.eventCount); // once only
-        GameManager.Instance.enableTuto.Value = false;             // as the settings toggle turns them off
+        var pause = OpenSettings();
+        Assert.True(_game.Press("gameBtn"));
+        _game.Step(2);
+        Part<Toggle>("modeToggle2").isOn = true;                   // back to dragging
+        CloseSettings(pause);
     }
 
     // M31: the feedback button opens the form (the game pauses), submitting sends the report with the save attached
@@ -198,6 +212,16 @@ public class CampEventsTests
         Assert.Contains("SaveFile.es3.gz", EasyFeedback.FeedbackForm.Submitted[^1].Attachments.Keys);
         Assert.False(form.activeSelf);
         Assert.True(_game.Find("FeedbackBtn").activeSelf);
+
+        // The questionnaire the camp's event unlocked: its button opens the first one's confirm, which opens its address.
+        var questionnaire = UnityEngine.Object.FindObjectOfType<UIQuestionnairePanel>();
+        Assert.True(_game.Until(() => questionnaire.questionnaireBtn.gameObject.activeSelf, 180));
+        if (!questionnaire.confirmPanel1.bActive) Assert.True(_game.Press("QuestionnaireBtn")); // it shows by itself on unlocking
+        _game.Step(2);
+        Assert.True(questionnaire.confirmPanel1.bActive);
+        Assert.True(_game.Press("QuestionnaireOpenBtn1"));
+        Assert.Contains(questionnaire.orgQuestionnaireUrl1, Engine.OpenedUrls);
+        Assert.False(questionnaire.confirmPanel1.bActive);
 
         GameManager.Instance.PopEvaluatePanel = false;
         Proxima.ProximaConsole.Run("OpenEvaluatePanel");
