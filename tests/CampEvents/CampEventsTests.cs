@@ -66,22 +66,34 @@ public class CampEventsTests
         NoErrorsSinceMark();
     }
 
-    // M21, M29: the audio page's sliders and mute toggles set the mixer and are saved; music plays its clip; the
-    // camp plays its music; the graphics and game pages save their choices.
+    // M21, M29: the audio page's sliders and mute toggles set the mixer and are saved (a slider moved while muted only
+    // keeps its volume for the unmute), a toggle's tap plays the click effect; the camp plays its music; the graphics
+    // and game pages save their choices.
     [Fact]
     public void M21_M29_SettingsChangeAndAreSaved()
     {
         var pause = OpenSettings();
         var audio = AudioManager.Instance;
+        float Db(string name) { audio.mixer.GetFloat(name, out var db); return db; }
         Part<Slider>("musicSlider").value = 0.5f;
-        audio.mixer.GetFloat("musicVol", out var db);
-        Assert.Equal(20 * Mathf.Log10(0.5f), db, 3);
+        Assert.Equal(20 * Mathf.Log10(0.5f), Db("musicVol"), 3);
         Assert.Equal(0.5f, PlayerPrefs.GetFloat("bgmValue"), 3);
-        Part<Toggle>("sfxToggle").isOn = !Part<Toggle>("sfxToggle").isOn; // mute effects
-        Assert.False(audio.IsSFXOn());
-        Assert.Equal(1, PlayerPrefs.GetInt("disableSfx"));
+        var sfx = audio.transform.GetChild(1).GetComponent<AudioSource>();
+        sfx.priority = 128;
+        _game.Step(60);                                            // effects play from a second after arrival
+        Part<Toggle>("musicToggle").isOn = !Part<Toggle>("musicToggle").isOn; // mute the music
+        Assert.Equal((-80f, false, 1), (Db("musicVol"), audio.IsMusicOn(), PlayerPrefs.GetInt("disableBgm")));
+        Assert.Equal(63, sfx.priority);                            // its click effect played
+        Part<Toggle>("musicToggle").isOn = !Part<Toggle>("musicToggle").isOn;
+        Assert.Equal(20 * Mathf.Log10(0.5f), Db("musicVol"), 3);
+        Part<Toggle>("sfxToggle").isOn = !Part<Toggle>("sfxToggle").isOn;     // mute effects
+        Assert.Equal((false, 1), (audio.IsSFXOn(), PlayerPrefs.GetInt("disableSfx")));
+        Part<Slider>("sfxSlider").value = 0.25f;
+        Assert.Equal(-60f, Db("sfxVol"), 3);                       // kept muted, the volume saved for the unmute
+        Assert.Equal(0.25f, PlayerPrefs.GetFloat("sfxValue"), 3);
         Part<Toggle>("sfxToggle").isOn = !Part<Toggle>("sfxToggle").isOn;
         Assert.True(audio.IsSFXOn());
+        Assert.Equal(20 * Mathf.Log10(0.25f), Db("sfxVol"), 3);
         var music = audio.transform.GetChild(0).GetComponent<AudioSource>();
         Assert.Equal(("camp_music", true), (music.clip.name, music.isPlaying)); // the camp's music since arrival
 
@@ -191,6 +203,32 @@ public class CampEventsTests
         _game.Step(2);
         Part<Toggle>("modeToggle2").isOn = true;                   // back to dragging
         CloseSettings(pause);
+    }
+
+    // M13: the notice board the game offers from the camp: the settings' "return to title" leads to the entrance,
+    // whose board lists the server's announcements; a link announcement's tab opens its address; hidden, the
+    // entrance goes on to the camp.
+    [Fact]
+    public void M13_NoticeBoardFromTheCampListsTheAnnouncementsAndALinkOpensItsAddress()
+    {
+        _game.ToCamp();
+        foreach (var (title, kind, payload) in new[] { ("News", 0, "A new camp"), ("Event", 2, _game.Server.Url + "event") })
+            _game.Server.Announcements.Add(new Newtonsoft.Json.Linq.JObject { ["id"] = Guid.NewGuid(), ["announcementKind"] = 1,
+                ["availableSince"] = DateTimeOffset.UtcNow, ["announcementMultiLangKind"] = kind, ["title"] = title, ["payload"] = payload });
+        try
+        {
+            EntranceTests.ToEntrance(_game);
+            Assert.True(_game.Until(() => EntranceTests.Shown("NoticePanel") != null, 600), "the notice board shows");
+            var tabs = UnityEngine.Object.FindObjectsOfType<SwitchTabItem>().Where(t => t.gameObject.activeInHierarchy).OrderBy(t => t.id).ToList();
+            Assert.Equal(new[] { "News", "Event" }, tabs.Select(t => t.title));
+            tabs[1].button.onClick.Invoke();
+            Assert.Contains(_game.Server.Url + "event", Engine.OpenedUrls);
+            Assert.True(_game.Press("NoticeHideBtn"));
+            Assert.True(_game.Until(() => EntranceTests.Shown("NoticePanel") == null, 60));
+            EntranceTests.StartToCamp(_game);
+        }
+        finally { _game.Server.Announcements.Clear(); }
+        Record.Exception(_game.NoNewErrors);                      // signing in again logs the SDK's own errors
     }
 
     // M31: the feedback button opens the form (the game pauses), submitting sends the report with the save attached
