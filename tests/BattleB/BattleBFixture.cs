@@ -63,21 +63,7 @@ public static class BattleBFixture
     }
 
     /// <summary>A fresh local player and the config tables, as after the title (game over saves and reports through them).</summary>
-    public static void LocalPlayer([System.Runtime.CompilerServices.CallerFilePath] string here = "")
-    {
-        const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static;
-        typeof(Engine).GetField("s_RepoRoot", Static).SetValue(null, System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(here), "..", "..")));
-        // no server: the SDK answers through the local player (an earlier test may have left one wired)
-        SdkManager.service = null;
-        System.Environment.SetEnvironmentVariable("BRARONIA_SERVER_URL", null);
-        foreach (var f in new[] { "_player", "_data", "_debugClient", "_mail" }) typeof(SdkManager).GetField(f, Static).SetValue(null, null);
-        SaveEx.Save(nameof(ApiPlayerData), (ApiPlayerData)null, nameof(ApiPlayerData));
-        SaveEx.Save(RequestQueue.kSaveKey, new RequestQueue(), RequestQueue.kSaveKey);
-        RequestSyncProcessor.instance = null;
-        SdkManager.Player.isFetched = false;
-        Tables.Refresh();
-        ShippedPropTable.Use();
-    }
+    public static void LocalPlayer() => global::LocalPlayer.Reset();
 
     public static FHitInfo Hit(float dmg, Transform to, float mDmg = 0) =>
         new FHitInfo { atkParam = new FAtkParam { Damage = dmg, MDamage = mDmg }, reciever = to };

@@ -1,7 +1,4 @@
 using System;
-using System.IO;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using BraroNia.Services.Accounts;
@@ -16,27 +13,12 @@ using UnityEngine;
 // (SdkManager answers through ApiPlayerData when no PlayerData server is wired) and the managers the meta jobs go through.
 static class MetaJobsWorld
 {
-    const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static;
-
-    public static void Reset([CallerFilePath] string here = "")
+    public static void Reset()
     {
         Engine.Reset();
-        // the data files sit at the repo root; tests may run from an artifacts folder outside the checkout
-        var root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", ".."));
-        typeof(Engine).GetField("s_RepoRoot", Static).SetValue(null, root);
         G.isEnteredFromTitle = false;
         G.isEnteredFromOther = true;
-        SdkManager.service = null;
-        Environment.SetEnvironmentVariable("BRARONIA_SERVER_URL", null);
-        typeof(SdkManager).GetField("_player", Static).SetValue(null, null);
-        SaveEx.Save(nameof(ApiPlayerData), (ApiPlayerData)null, nameof(ApiPlayerData));
-        foreach (var f in new[] { "_data", "_debugClient", "_mail" }) typeof(SdkManager).GetField(f, Static).SetValue(null, null);
-        SaveEx.Save(RequestQueue.kSaveKey, new RequestQueue(), RequestQueue.kSaveKey);
-        RequestSyncProcessor.instance = null;
-        SdkManager.Player.isFetched = false;
-        SdkManager.localMails = null;
-        Tables.Refresh();
-        ShippedPropTable.Use();
+        LocalPlayer.Reset();
         foreach (var (name, type) in new[] { ("Loading", typeof(Loading)), ("SyncTips", typeof(SyncTips)) })
         {
             var prefab = Engine.Prefab(name);                      // the pop-ups a request and the game loop show

@@ -1,7 +1,4 @@
 using System;
-using System.Reflection;
-using System.IO;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using UniRx;
@@ -11,24 +8,12 @@ using UnityEngine;
 // player answered by the local server (ApiPlayerData and the server config table) while no PlayerData service is wired.
 static class MetaJobs3World
 {
-    const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static;
-
-    public static void Reset([CallerFilePath] string here = "")
+    public static void Reset()
     {
         Engine.Reset();
-        // the data files sit at the repo root; tests may run from an artifacts folder outside the checkout
-        typeof(Engine).GetField("s_RepoRoot", Static).SetValue(null, Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..")));
         G.isEnteredFromTitle = false;
         G.isEnteredFromOther = true;
-        SdkManager.service = null;
-        Environment.SetEnvironmentVariable("BRARONIA_SERVER_URL", null);
-        foreach (var f in new[] { "_player", "_data", "_payment" }) typeof(SdkManager).GetField(f, Static).SetValue(null, null);
-        SaveEx.Save(nameof(ApiPlayerData), (ApiPlayerData)null, nameof(ApiPlayerData));
-        SaveEx.Save(RequestQueue.kSaveKey, new RequestQueue(), RequestQueue.kSaveKey);
-        RequestSyncProcessor.instance = null;
-        SdkManager.Player.isFetched = false;
-        Tables.Refresh();
-        ShippedPropTable.Use();
+        LocalPlayer.Reset();
         Engine.RegisterAsset("Assets/Prefabs/Others/Loading.prefab", Engine.Prefab("Loading").AddComponent<Loading>().gameObject);
         new GameObject("GameManager").AddComponent<GameManager>();
     }
