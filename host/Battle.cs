@@ -44,6 +44,10 @@ public static class BattleLevel
         am.encounterHpCurve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
         am.encounterAtkCurve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
         am.encounterClearRewardList.Add(new FPropNum { id = EPropId.misc_coin, num = 100 });
+        // Its three stars: the level cleared, with no crab leaked, within ten minutes (and the all-star reward).
+        am.encounterStarRequirementList[0].AddRange(new StarRequirement[] { new GameClearStarRequirement(),
+            new LeakEnemyStarRequirement { leakEnemyNum = 0 }, new GameTimeStarRequirement { requireGameTime = 600 } });
+        am.encounterAllStarRewardList.Add(new FPropNum { id = EPropId.misc_coin, num = 50 });
     }
 
     static void Prefab(PropManager props, string path, Prop prefab)

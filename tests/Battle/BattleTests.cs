@@ -7,7 +7,7 @@ using Xunit;
 
 // The first battle as a player plays it from the camp: the team's cards dealt, a card dragged onto the land and built
 // at its price (a cell of the home land refused), the next-wave button, enemies walking from their land to the home
-// base, towers shooting them, leaks costing hearts, the level lost at no hearts and won when the last wave is cleared.
+// base, towers shooting them, leaks costing hearts, the level lost at no hearts and won (with its stars) when the last wave is cleared.
 [Collection("Game 4 battle")]
 public class BattleTests
 {
@@ -20,18 +20,21 @@ public class BattleTests
         _game.ToBattle();
         var bm = BuildManager.Instance;
         Assert.All(bm.InHandCards, c => Assert.Contains(c.id, Scenes.FirstTeamCards));
-        DragCard(Vector3.zero + new Vector3(1, 1), out var paid);  // a cell of the home land: the player's own ground
-        Assert.Empty(bm.PlacedBuildingsList);
-        Assert.Equal(0, paid);
+        foreach (var refused in new[] { new Vector3(1, 1), new Vector3(30, 30) }) // the home land (the player's own ground), the sea
+        {
+            DragCard(refused, out var nothing);
+            Assert.Empty(bm.PlacedBuildingsList);
+            Assert.Equal(0, nothing);
+        }
 
-        var tower = DragCard(BuildLand().CenterPos, out paid);
+        var tower = DragCard(BuildLand().CenterPos, out var paid);
         Assert.Equal(EPropId.bd_arrowTower_i, tower.id);
         Assert.Equal(5, paid);
         Assert.True(tower.bEstablished);
         _game.ToCamp();
     }
 
-    [Fact(Skip = "open: in a full run no crab reaches the base within its wait (passes alone)")]
+    [Fact]
     public void TheNextWaveButtonSendsEnemiesToTheHomeBaseWhereLeaksCostHeartsAndTheNextWaveCountsDown()
     {
         _game.ToBattle();
@@ -43,7 +46,7 @@ public class BattleTests
         Assert.True(_game.Until(() => FindEnemies().Length > 0), "an enemy came out of its spawner");
         Assert.True(Vector2.Distance(FindEnemies()[0].transform.position, land.CenterPos) < 4);
 
-        Assert.True(_game.Until(() => hb.Heart < 10, 900), "a crab reached the base");
+        Assert.True(_game.Until(() => hb.Heart < 10, 900), "a crab reached the base: " + State());
         Assert.Equal(Enumerable.Repeat(BattleLevel.Enemy, 10 - hb.Heart), hb.LeakEnemy);
         Assert.True(_game.Until(() => wm.PortionOfWaveNow > 0, 600), "the next wave counts down");
         Assert.True(_game.Until(() => !PickCurse() && wm.WaveCount == 2, 1800), "and begins on its own");
@@ -66,11 +69,15 @@ public class BattleTests
         Assert.True(killed > 0);
         Assert.True(HomeBaseController.Instance.Heart > 0);
         Assert.Equal(3, wm.WaveCount);
+        // its stars: cleared (the first), no crab leaked (the second) when none did
+        var stars = MissionManager.Instance.BestAdvanceClearInfoDict[0].Last().satisfiedStar;
+        Assert.Contains(0, stars);
+        Assert.Equal(HomeBaseController.Instance.LeakEnemy.Count == 0, stars.Contains(1));
         _game.ToCamp();
     }
 
     // At no hearts the first encounter offers a free revive (a heart back); the next time the level is lost.
-    [Fact(Skip = "open: with the revive push-back buff held, the hearts after the revive differ from what this test expects")]
+    [Fact]
     public void WithNoHeartsLeftTheBaseRevivesOnceThenTheLevelIsLost()
     {
         _game.ToBattle();
