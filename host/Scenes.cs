@@ -138,9 +138,6 @@ public static class Scenes
         propManager.idPropDict = new Dictionary<EPropId, Prop>();
         propManager.idPropPathDict = new Dictionary<EPropId, string>();
 
-        // The object pool GameManager spawns through (a child of its prefab, so it lives as long as GameManager).
-        ChildOf(Template("GameManager"), "Pool", "PathologicalGames.SpawnPool");
-        Template("GameManager").GetComponentInChildren<PathologicalGames.SpawnPool>(true).poolName = "Pool";
 
         // UIManager's world-UI prefabs a home base asks for: its HP bar, craft progress bar and off-screen hit indicator.
         var ui = Template("UIManager").GetComponent<UIManager>();
@@ -365,6 +362,8 @@ public static class Scenes
         Child(land, "NPCs");
         Add(land, "LandManager");
 
+        // The object pool GameManager spawns through: the level's own, so what a level spawned goes with its scene.
+        new GameObject("Pool").AddComponent<PathologicalGames.SpawnPool>().poolName = "Pool";
         Add(new GameObject("TerrainGridSystem"), "TGS.TerrainGridSystem");
         Add(new GameObject("AstarPath"), "AstarPath");
 

@@ -12,19 +12,21 @@ public class BattleHudCurseShopTests
     readonly Game _game;
     public BattleHudCurseShopTests(Game game) => _game = game;
 
-    [Fact(Skip = "open: in a full run another curse shop (the wave selection's) is found first")]
+    [Fact]
     public void CurseShopOnTheRewardBarOpensItsChoiceAndAPickClosesIt()
     {
         _game.ToBattle();
         _game.NoNewErrors();
         DebugCommands.AddReward(EPropId.itr_curseShop); // what the console runs for "AddReward itr_curseShop"
         _game.Step(30);
-        Assert.True(_game.Press("RewardBtn(Clone)"));
+        // the reward bar's button that shows the curse shop, as the player sees and taps it
+        var btn = UIManager.Instance.UIRewardPanel.GetComponentsInChildren<CurseShopBtn>().Last();
+        var shop = btn.curseShop;
+        btn.GetComponent<Button>().onClick.Invoke();
         _game.Step(30);
         var panel = UIManager.Instance.UICurseSelectPanel;
         Assert.True(panel.bActive);
         Assert.Equal(0f, Time.timeScale);
-        var shop = Object.FindObjectOfType<CurseShop>();
         var shown = panel.selectionContainer.GetComponentsInChildren<Text>().Where(t => t.name == "name").Select(t => t.text);
         Assert.Equal(shop.pickList.SelectMany(c => c).Select(c => c.GetName()), shown);
 

@@ -12,7 +12,7 @@ public class BattleHudPauseTests
     readonly Game _game;
     public BattleHudPauseTests(Game game) => _game = game;
 
-    [Fact(Skip = "open: a coin absorbed while the battle is left throws in PlayerController.AddCoin")]
+    [Fact]
     public void B20_SpeedCyclesAndThePausePanelHoldsTimeResumesAndGivesUp()
     {
         _game.ToBattle();
