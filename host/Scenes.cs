@@ -138,7 +138,6 @@ public static class Scenes
         propManager.idPropDict = new Dictionary<EPropId, Prop>();
         propManager.idPropPathDict = new Dictionary<EPropId, string>();
 
-
         // UIManager's world-UI prefabs a home base asks for: its HP bar, craft progress bar and off-screen hit indicator.
         var ui = Template("UIManager").GetComponent<UIManager>();
         var slider = Engine.Prefab("UISlider");
@@ -341,6 +340,8 @@ public static class Scenes
     /// <summary>What the camp and a battle scene both hold.</summary>
     private static GameObject BuildLevelCommon()
     {
+        // The object pool GameManager spawns through: a scene object, so what a level spawned goes with its scene.
+        Add(new GameObject("Pool"), "PathologicalGames.SpawnPool", ("poolName", "Pool"));
         var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
         Add(camera, "Cinemachine.CinemachineBrain");
         new GameObject("UICamera", typeof(Camera)).transform.SetParent(camera.transform, false);
@@ -362,8 +363,6 @@ public static class Scenes
         Child(land, "NPCs");
         Add(land, "LandManager");
 
-        // The object pool GameManager spawns through: the level's own, so what a level spawned goes with its scene.
-        new GameObject("Pool").AddComponent<PathologicalGames.SpawnPool>().poolName = "Pool";
         Add(new GameObject("TerrainGridSystem"), "TGS.TerrainGridSystem");
         Add(new GameObject("AstarPath"), "AstarPath");
 
