@@ -87,14 +87,21 @@ public static class BattleHud
     static void GameOverPanel(GameObject p) => Scenes.Add(p, "UIGameOverPanel", ("dataBtn", Btn(p, "dataBtn")),
         ("clear", Blank("gameover_clear")), ("fail", Blank("gameover_fail")));
 
-    /// <summary>The next-level bar: next level, last level, retry (with its bird-food cost), back to town, next mission.</summary>
+    /// <summary>
+    /// The next-level bar: next level, last level, retry (with its bird-food cost), back to town, next mission, each
+    /// button calling its panel method as the prefab's inspector wires it.
+    /// </summary>
     static void NextLevelPanel(GameObject p)
     {
         var retry = Btn(p, "retryBtn");
         Ui(retry.gameObject, "text", typeof(Text));
         Ui<Text>(Ui(retry.gameObject, "birdfood"), "Text");
-        Scenes.Add(p, "UINextLevelPanel", ("nextLvBtn", Btn(p, "nextLvBtn").transform), ("lastLvBtn", Btn(p, "lastLvBtn").transform),
-            ("retryBtn", retry.transform), ("backTownBtn", Btn(p, "backTownBtn").transform), ("nextMissionBtn", Btn(p, "nextMissionBtn").transform));
+        var (next, last, town, mission) = (Btn(p, "nextLvBtn"), Btn(p, "lastLvBtn"), Btn(p, "backTownBtn"), Btn(p, "nextMissionBtn"));
+        var panel = (UINextLevelPanel)Scenes.Add(p, "UINextLevelPanel", ("nextLvBtn", next.transform), ("lastLvBtn", last.transform),
+            ("retryBtn", retry.transform), ("backTownBtn", town.transform), ("nextMissionBtn", mission.transform));
+        foreach (var (btn, call) in new (Button, UnityEngine.Events.UnityAction)[] { (next, panel.NextLevel), (last, panel.GoToNext),
+            (retry, panel.Retry), (town, panel.BackTown), (mission, panel.OnNextMissionButtonClick) })
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(btn.onClick, call);
     }
 
     /// <summary>

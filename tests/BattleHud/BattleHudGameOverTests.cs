@@ -32,4 +32,34 @@ public class BattleHudGameOverTests
         Assert.Equal(1f, Time.timeScale);
         _game.NoNewErrors();
     }
+
+    /// <summary>The next-level bar's button, tapped as the player would (shown and enabled).</summary>
+    static void Tap(Transform btn)
+    {
+        Assert.True(btn.gameObject.activeInHierarchy && btn.GetComponent<Button>().interactable);
+        btn.GetComponent<Button>().onClick.Invoke();
+    }
+
+    // B16 the next-level bar after a loss: retry replays the level in a fresh battle, back to town returns to the camp.
+    [Fact]
+    public void B16_ALostBattlesNextLevelBarRetriesTheLevelAndGoesBackToTown()
+    {
+        _game.ToBattle();
+        _game.NoNewErrors();
+        UINextLevelPanel Bar() => UIManager.Instance.UINextLevelPanel; // the battle scene's own (a retry loads a new one)
+        var lost = GameManager.Instance.SceneManager_TD;
+        DebugCommands.GG();
+        Assert.True(_game.Until(() => Bar().bActive, 300));
+        Tap(Bar().retryBtn);
+        Assert.True(_game.Until(() => GameManager.Instance.SceneManager_TD != lost && Scenes.BattleReady(), 1500));
+        Assert.False(GameManager.Instance.SceneManager_TD.bGameOver);
+        Assert.Equal(0, WaveManager.Instance.WaveCount);
+
+        DebugCommands.GG();
+        Assert.True(_game.Until(() => Bar().bActive, 300));
+        Tap(Bar().backTownBtn);
+        Assert.True(_game.Until(Scenes.CampReady, 1500));
+        Assert.Equal(1f, Time.timeScale);
+        _game.NoNewErrors();
+    }
 }
