@@ -55,6 +55,29 @@ public static class BattleHud
         Panel("UIDataPanel", UIDataPanel.path, DataPanel);
         // The screen darkening the win highlights the battlefield under (HightlightPerformance lays it on the window canvas).
         Panel("HightlightPerformance", "Assets/Prefabs/Res/Lands/graphy/HightlightPerformance.prefab", p => p.AddComponent<RawImage>());
+        // The post-wave reward pick, the wave selection's enemy pick, a card's detail, the tutorial's darkened screen.
+        Panel("UIRewardSelectPanel", UIRewardSelectPanel.path, RewardSelectPanel);
+        Panel("UIEnemySelectPanel", UIEnemySelectPanel.path, EnemySelectPanel);
+        Panel("UICardDetailPanel", UICardDetailPanel.path, p =>
+        {
+            Ui(p, "info", typeof(Text));
+            var detail = Ui(p, "detail");
+            var other = Ui(detail, "otherDetail");
+            foreach (var part in new[] { "name", "info" }) Ui(other, part, typeof(Text));
+            Ui(other, "btnImg", typeof(Image));
+            foreach (var part in new[] { "propertyPanel", "skillUpgradePart", "set" }) Ui(other, part);
+            Scenes.Add(p, "UICardDetailPanel", ("cardDetail", CardDetail(detail)), ("otherDetail", Scenes.Add(other, "OtherDetail")), ("bIndie", true));
+        });
+        Panel("UIBlackScreenPanel", UIBlackScreenPanel.path, p =>
+        {
+            Ui(p, "info", typeof(Text));
+            var row = Ui(Ui(p, "content"), "InteractiveBtn", typeof(Image));
+            Ui(row, "btnImg", typeof(Image));
+            foreach (var part in new[] { "name", "info", "num" }) Ui(row, part, typeof(Text));
+            ((Selectable)Scenes.Add(row, "InteractiveBtn")).image = row.GetComponent<Image>();
+            Btn(p, "okBtn");
+            Scenes.Add(p, "UIBlackScreenPanel", ("bIndie", true));
+        });
         // The click-mode placing panel: confirm, cancel and the two rotate buttons.
         Panel("UIPlacingControlPanel", UIPlacingControlPanel.path, p => Scenes.Add(p, "UIPlacingControlPanel",
             ("confirmBdBtn", Btn(p, "confirmBdBtn")), ("cancelBdBtn", Btn(p, "cancelBdBtn")),
@@ -185,6 +208,62 @@ public static class BattleHud
     }
 
     /// <summary>
+    /// The post-wave reward pick: its options (the template first), each with its marks, a picked mark, the reward icons
+    /// (the template first: a mark, the name, the team), and the pick button (the option's sixth child); a layout height.
+    /// </summary>
+    static void RewardSelectPanel(GameObject p)
+    {
+        var content = Ui(Ui(p, "content", typeof(LayoutElement)), "options");
+        var option = Ui(content, "option", typeof(Image), typeof(Outline));
+        Ui(option, "bg");
+        Ui(option, "title", typeof(Text));
+        Ui(option, "picked");
+        Reward(Ui(option, "icons"));
+        Ui(option, "frame");
+        Btn(option, "pickBtn");
+        Scenes.Add(p, "UIRewardSelectPanel", ("bIndie", true));
+    }
+
+    /// <summary>A reward icon of a pick list: a mark, its name and its team's image.</summary>
+    static void Reward(GameObject list)
+    {
+        var icon = Ui(list, "reward", typeof(Image));
+        Ui(icon, "mark");
+        Ui(icon, "name", typeof(Text));
+        Ui(icon, "team", typeof(Image));
+    }
+
+    /// <summary>
+    /// The wave selection's enemy pick: the title, the options (the template first), each with the enemies' pictures
+    /// (a skeleton and its detail button), their info, the rewards, the confirm and reroll buttons and the curse it brings.
+    /// </summary>
+    static void EnemySelectPanel(GameObject p)
+    {
+        var title = Ui<Text>(p, "title");
+        var content = Ui(p, "content", typeof(LayoutElement));
+        var options = Ui(content, "options");
+        var option = Ui(options, "option", typeof(Image), typeof(Outline));
+        Ui(option, "title", typeof(Text));
+        var enemies = Ui(option, "enemies");
+        Scenes.Add(Ui(enemies, "enemy", typeof(Image), typeof(Spine.Unity.SkeletonGraphic)), "PropBtn");
+        Ui(Ui(option, "info"), "text", typeof(ScrollableText));
+        Ui(option, "elite", typeof(Image));
+        var rewards = Ui(option, "rewards");
+        Reward(rewards);
+        Ui(option, "frame");
+        Btn(option, "confirmBtn");
+        Btn(option, "rerollBtn");
+        var curse = Ui(option, "curse");
+        Ui(curse, "icon", typeof(Image));
+        Ui(curse, "name", typeof(Text));
+        Ui(curse, "info", typeof(Text));
+        Btn(p, "closeBtn");
+        Scenes.Add(p, "UIEnemySelectPanel", ("titleTxt", title), ("content", content.GetComponent<RectTransform>()),
+            ("contentPanel", options.GetComponent<RectTransform>()), ("panelBtnInfo", option.GetComponent<RectTransform>()),
+            ("btnInfoRewards", rewards.GetComponent<RectTransform>()), ("bIndie", true));
+    }
+
+    /// <summary>
     /// The curse shop's choice: its selections (the template first), each with its curses (icon, name, waves, info), the
     /// rewards they bring and the button that takes them.
     /// </summary>
@@ -288,14 +367,10 @@ public static class BattleHud
         return btn;
     }
 
-    /// <summary>
-    /// The detail view of a card (the pause panel's status page): the card itself (name, info, tag, count, space, cost,
-    /// enchants, properties), the card type bar, data and dps pages, and the capacity, intensify and unlock tabs.
-    /// </summary>
-    static DetailInfo DetailInfo(GameObject parent)
+    /// <summary>A card's detail: name, info, tag, count, space, cost, enchants, properties and the card itself.</summary>
+    static CardDetail CardDetail(GameObject parent)
     {
-        var go = Ui(parent, "detailInfo");
-        var card = Ui(go, "cardDetail");
+        var card = Ui(parent, "cardDetail");
         Ui(card, "lv");
         foreach (var part in new[] { "name", "info", "tag", "numTxt" }) Ui(card, part, typeof(Text));
         Ui(Ui(card, "space"), "Image", typeof(Image));
@@ -304,7 +379,17 @@ public static class BattleHud
         Ui(card, "properties");
         Ui<Image>(card, "spaceImg").sprite = Blank("space");
         PrepBtn(card, "BuildPrepBtn");
-        Scenes.Add(card, "CardDetail");
+        return (CardDetail)Scenes.Add(card, "CardDetail");
+    }
+
+    /// <summary>
+    /// The detail view of a card (the pause panel's status page): the card itself (name, info, tag, count, space, cost,
+    /// enchants, properties), the card type bar, data and dps pages, and the capacity, intensify and unlock tabs.
+    /// </summary>
+    static DetailInfo DetailInfo(GameObject parent)
+    {
+        var go = Ui(parent, "detailInfo");
+        var card = CardDetail(go).gameObject;
         var other = Ui(go, "otherDetail");
         Scenes.Add(other, "OtherDetail");
         var cardType = Ui(go, "cardType", typeof(Image));

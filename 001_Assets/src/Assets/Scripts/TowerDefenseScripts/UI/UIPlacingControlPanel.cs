@@ -76,7 +76,6 @@ public class UIPlacingControlPanel : UIPanel {
 
         rotateLeftBtn.onClick.AddListener(RotateLeft);
         rotateRightBtn.onClick.AddListener(RotateRight);
-        SetActive(false);
     }
 
     private void Confirm() {
