@@ -438,6 +438,7 @@ public static class BattleHud
         var topGo = Ui(window, "UITopPanel");
         var top = Scenes.Add(topGo, "UITopPanel", ("bActive", true), ("coinTxt", Ui<Text>(topGo, "coinTxt")),
             ("curseNumTxt", Ui<Text>(topGo, "curseNumTxt")), ("treasureNumTxt", Ui<Text>(topGo, "treasureNumTxt")));
+        Ui<Image>(topGo, "coinIcon").sprite = Blank("icon_coin"); // a long press on it shows the coin's detail
         var pause = Ui(topGo, "UIPauseBtn", typeof(Image), typeof(Button));
         Scenes.Add(pause, "UIPauseBtn");
         var speed = Ui(topGo, "SpeedUpBtn", typeof(Image));
