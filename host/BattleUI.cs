@@ -493,6 +493,7 @@ public static class BattleHud
         var timer = Ui(map, "TimeText");
         Ui(timer, "Text", typeof(Text));
         Scenes.Add(timer, "TimerText");
+        timer.SetActive(false); // shown with the first wave
         var mapPanel = Scenes.Add(map, "UIMapPanel", ("bActive", true));
         var birdfood = Ui(window, "UIBirdfoodPanel");
         Ui(birdfood, "count", typeof(Text));
