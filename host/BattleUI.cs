@@ -55,6 +55,29 @@ public static class BattleHud
         Panel("UIDataPanel", UIDataPanel.path, DataPanel);
         // The screen darkening the win highlights the battlefield under (HightlightPerformance lays it on the window canvas).
         Panel("HightlightPerformance", "Assets/Prefabs/Res/Lands/graphy/HightlightPerformance.prefab", p => p.AddComponent<RawImage>());
+        // The post-wave reward pick, the wave selection's enemy pick, a card's detail, the tutorial's darkened screen.
+        Panel("UIRewardSelectPanel", UIRewardSelectPanel.path, RewardSelectPanel);
+        Panel("UIEnemySelectPanel", UIEnemySelectPanel.path, EnemySelectPanel);
+        Panel("UICardDetailPanel", UICardDetailPanel.path, p =>
+        {
+            Ui(p, "info", typeof(Text));
+            var detail = Ui(p, "detail");
+            var other = Ui(detail, "otherDetail");
+            foreach (var part in new[] { "name", "info" }) Ui(other, part, typeof(Text));
+            Ui(other, "btnImg", typeof(Image));
+            foreach (var part in new[] { "propertyPanel", "skillUpgradePart", "set" }) Ui(other, part);
+            Scenes.Add(p, "UICardDetailPanel", ("cardDetail", CardDetail(detail)), ("otherDetail", Scenes.Add(other, "OtherDetail")), ("bIndie", true));
+        });
+        Panel("UIBlackScreenPanel", UIBlackScreenPanel.path, p =>
+        {
+            Ui(p, "info", typeof(Text));
+            var row = Ui(Ui(p, "content"), "InteractiveBtn", typeof(Image));
+            Ui(row, "btnImg", typeof(Image));
+            foreach (var part in new[] { "name", "info", "num" }) Ui(row, part, typeof(Text));
+            ((Selectable)Scenes.Add(row, "InteractiveBtn")).image = row.GetComponent<Image>();
+            Btn(p, "okBtn");
+            Scenes.Add(p, "UIBlackScreenPanel", ("bIndie", true));
+        });
         // The click-mode placing panel: confirm, cancel and the two rotate buttons.
         Panel("UIPlacingControlPanel", UIPlacingControlPanel.path, p => Scenes.Add(p, "UIPlacingControlPanel",
             ("confirmBdBtn", Btn(p, "confirmBdBtn")), ("cancelBdBtn", Btn(p, "cancelBdBtn")),
@@ -87,14 +110,21 @@ public static class BattleHud
     static void GameOverPanel(GameObject p) => Scenes.Add(p, "UIGameOverPanel", ("dataBtn", Btn(p, "dataBtn")),
         ("clear", Blank("gameover_clear")), ("fail", Blank("gameover_fail")));
 
-    /// <summary>The next-level bar: next level, last level, retry (with its bird-food cost), back to town, next mission.</summary>
+    /// <summary>
+    /// The next-level bar: next level, last level, retry (with its bird-food cost), back to town, next mission, each
+    /// button calling its panel method as the prefab's inspector wires it.
+    /// </summary>
     static void NextLevelPanel(GameObject p)
     {
         var retry = Btn(p, "retryBtn");
         Ui(retry.gameObject, "text", typeof(Text));
         Ui<Text>(Ui(retry.gameObject, "birdfood"), "Text");
-        Scenes.Add(p, "UINextLevelPanel", ("nextLvBtn", Btn(p, "nextLvBtn").transform), ("lastLvBtn", Btn(p, "lastLvBtn").transform),
-            ("retryBtn", retry.transform), ("backTownBtn", Btn(p, "backTownBtn").transform), ("nextMissionBtn", Btn(p, "nextMissionBtn").transform));
+        var (next, last, town, mission) = (Btn(p, "nextLvBtn"), Btn(p, "lastLvBtn"), Btn(p, "backTownBtn"), Btn(p, "nextMissionBtn"));
+        var panel = (UINextLevelPanel)Scenes.Add(p, "UINextLevelPanel", ("nextLvBtn", next.transform), ("lastLvBtn", last.transform),
+            ("retryBtn", retry.transform), ("backTownBtn", town.transform), ("nextMissionBtn", mission.transform));
+        foreach (var (btn, call) in new (Button, UnityEngine.Events.UnityAction)[] { (next, panel.NextLevel), (last, panel.GoToNext),
+            (retry, panel.Retry), (town, panel.BackTown), (mission, panel.OnNextMissionButtonClick) })
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(btn.onClick, call);
     }
 
     /// <summary>
@@ -175,6 +205,62 @@ public static class BattleHud
         Ui(row, "birdfood");
         Ui(row, "lock");
         Scenes.Add(p, "UIInteractiveWindowPanel", ("bWindowUI", true), ("bIndie", true), ("listenEscapeBtnEvent", true));
+    }
+
+    /// <summary>
+    /// The post-wave reward pick: its options (the template first), each with its marks, a picked mark, the reward icons
+    /// (the template first: a mark, the name, the team), and the pick button (the option's sixth child); a layout height.
+    /// </summary>
+    static void RewardSelectPanel(GameObject p)
+    {
+        var content = Ui(Ui(p, "content", typeof(LayoutElement)), "options");
+        var option = Ui(content, "option", typeof(Image), typeof(Outline));
+        Ui(option, "bg");
+        Ui(option, "title", typeof(Text));
+        Ui(option, "picked");
+        Reward(Ui(option, "icons"));
+        Ui(option, "frame");
+        Btn(option, "pickBtn");
+        Scenes.Add(p, "UIRewardSelectPanel", ("bIndie", true));
+    }
+
+    /// <summary>A reward icon of a pick list: a mark, its name and its team's image.</summary>
+    static void Reward(GameObject list)
+    {
+        var icon = Ui(list, "reward", typeof(Image));
+        Ui(icon, "mark");
+        Ui(icon, "name", typeof(Text));
+        Ui(icon, "team", typeof(Image));
+    }
+
+    /// <summary>
+    /// The wave selection's enemy pick: the title, the options (the template first), each with the enemies' pictures
+    /// (a skeleton and its detail button), their info, the rewards, the confirm and reroll buttons and the curse it brings.
+    /// </summary>
+    static void EnemySelectPanel(GameObject p)
+    {
+        var title = Ui<Text>(p, "title");
+        var content = Ui(p, "content", typeof(LayoutElement));
+        var options = Ui(content, "options");
+        var option = Ui(options, "option", typeof(Image), typeof(Outline));
+        Ui(option, "title", typeof(Text));
+        var enemies = Ui(option, "enemies");
+        Scenes.Add(Ui(enemies, "enemy", typeof(Image), typeof(Spine.Unity.SkeletonGraphic)), "PropBtn");
+        Ui(Ui(option, "info"), "text", typeof(ScrollableText));
+        Ui(option, "elite", typeof(Image));
+        var rewards = Ui(option, "rewards");
+        Reward(rewards);
+        Ui(option, "frame");
+        Btn(option, "confirmBtn");
+        Btn(option, "rerollBtn");
+        var curse = Ui(option, "curse");
+        Ui(curse, "icon", typeof(Image));
+        Ui(curse, "name", typeof(Text));
+        Ui(curse, "info", typeof(Text));
+        Btn(p, "closeBtn");
+        Scenes.Add(p, "UIEnemySelectPanel", ("titleTxt", title), ("content", content.GetComponent<RectTransform>()),
+            ("contentPanel", options.GetComponent<RectTransform>()), ("panelBtnInfo", option.GetComponent<RectTransform>()),
+            ("btnInfoRewards", rewards.GetComponent<RectTransform>()), ("bIndie", true));
     }
 
     /// <summary>
@@ -281,14 +367,10 @@ public static class BattleHud
         return btn;
     }
 
-    /// <summary>
-    /// The detail view of a card (the pause panel's status page): the card itself (name, info, tag, count, space, cost,
-    /// enchants, properties), the card type bar, data and dps pages, and the capacity, intensify and unlock tabs.
-    /// </summary>
-    static DetailInfo DetailInfo(GameObject parent)
+    /// <summary>A card's detail: name, info, tag, count, space, cost, enchants, properties and the card itself.</summary>
+    static CardDetail CardDetail(GameObject parent)
     {
-        var go = Ui(parent, "detailInfo");
-        var card = Ui(go, "cardDetail");
+        var card = Ui(parent, "cardDetail");
         Ui(card, "lv");
         foreach (var part in new[] { "name", "info", "tag", "numTxt" }) Ui(card, part, typeof(Text));
         Ui(Ui(card, "space"), "Image", typeof(Image));
@@ -297,7 +379,17 @@ public static class BattleHud
         Ui(card, "properties");
         Ui<Image>(card, "spaceImg").sprite = Blank("space");
         PrepBtn(card, "BuildPrepBtn");
-        Scenes.Add(card, "CardDetail");
+        return (CardDetail)Scenes.Add(card, "CardDetail");
+    }
+
+    /// <summary>
+    /// The detail view of a card (the pause panel's status page): the card itself (name, info, tag, count, space, cost,
+    /// enchants, properties), the card type bar, data and dps pages, and the capacity, intensify and unlock tabs.
+    /// </summary>
+    static DetailInfo DetailInfo(GameObject parent)
+    {
+        var go = Ui(parent, "detailInfo");
+        var card = CardDetail(go).gameObject;
         var other = Ui(go, "otherDetail");
         Scenes.Add(other, "OtherDetail");
         var cardType = Ui(go, "cardType", typeof(Image));
@@ -346,6 +438,7 @@ public static class BattleHud
         var topGo = Ui(window, "UITopPanel");
         var top = Scenes.Add(topGo, "UITopPanel", ("bActive", true), ("coinTxt", Ui<Text>(topGo, "coinTxt")),
             ("curseNumTxt", Ui<Text>(topGo, "curseNumTxt")), ("treasureNumTxt", Ui<Text>(topGo, "treasureNumTxt")));
+        Ui<Image>(topGo, "coinIcon").sprite = Blank("icon_coin"); // a long press on it shows the coin's detail
         var pause = Ui(topGo, "UIPauseBtn", typeof(Image), typeof(Button));
         Scenes.Add(pause, "UIPauseBtn");
         var speed = Ui(topGo, "SpeedUpBtn", typeof(Image));
@@ -400,6 +493,7 @@ public static class BattleHud
         var timer = Ui(map, "TimeText");
         Ui(timer, "Text", typeof(Text));
         Scenes.Add(timer, "TimerText");
+        timer.SetActive(false); // shown with the first wave
         var mapPanel = Scenes.Add(map, "UIMapPanel", ("bActive", true));
         var birdfood = Ui(window, "UIBirdfoodPanel");
         Ui(birdfood, "count", typeof(Text));
