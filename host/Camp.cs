@@ -31,17 +31,17 @@ public static class CampPanels
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
     public static void Managers(Func<string, GameObject> template)
     {
-        // The first story's four encounters: their star requirements (none authored) and the "no team" preset the
-        // mission list shows on an encounter never cleared.
+        // The prologue's four encounters and the first chapter's seven (4–10): their star requirements (none authored)
+        // and the "no team" preset the mission list shows on an encounter never cleared.
         var advance = template("AdvanceManager").GetComponent<AdvanceManager>();
-        for (var i = 0; i < 4; i++) // the story's other encounters play on the first encounter's battle manager here
+        for (var i = 0; i < 11; i++) // the stories' other encounters play on the first encounter's battle manager here
         {
             if (!advance.encounterAdvanceSceneManagerPathDict.ContainsKey(i))
                 advance.encounterAdvanceSceneManagerPathDict[i] = new List<string> { Scenes.BattleManager };
             if (!advance.encounterAdvanceSceneManagerDict.ContainsKey(i)) // loaded lazily from the paths
                 advance.encounterAdvanceSceneManagerDict[i] = new List<SceneManagerTowerDefense>();
         }
-        while (advance.encounterStarRequirementList.Count < 4) advance.encounterStarRequirementList.Add(new List<StarRequirement>());
+        while (advance.encounterStarRequirementList.Count < 11) advance.encounterStarRequirementList.Add(new List<StarRequirement>());
         Tasks(template("TaskManager").GetComponent<TaskManager>());
         // DecorationManager's camp scenes: the default camp, open from the start (the only camp scene EScene names).
         template("DecorationManager").GetComponent<DecorationManager>().CampSceneList.Add(new DecorationManager.FCampScene
@@ -66,6 +66,15 @@ public static class CampPanels
                 id = "prologuePassed", BeginDetectingRequirements = new RequirementNode<InteractEventInfo>[0],
                 triggerEventRequirements = new RequirementNode<InteractEventInfo>[] { new RequireAdvanceProloguePassed() },
             });
+        // PropManager's prefabs of the items the market, the backpack and the rewards show (each its icon), by path.
+        var props = template("GameManager").GetComponent<PropManager>();
+        foreach (var id in Enum.GetValues(typeof(EPropId)).Cast<EPropId>().Where(i => i.ToString().StartsWith("misc_") && !props.idPropDict.ContainsKey(i)))
+        {
+            var prop = Engine.Prefab(id.ToString()).AddComponent<Prop>();
+            (prop.id, prop.Image) = (id, Art<Sprite>(id.ToString()));
+            props.idPropPathDict[id] = $"Assets/Prefabs/Props/Misc/{id}.prefab";
+            Engine.RegisterAsset(props.idPropPathDict[id], prop.gameObject);
+        }
         template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.none] = new TeamManager.FTeamPreset
             { teamId = ETeamId.none, skill = ESkillId.none, cards = new List<EPropId>(), img = Art<Sprite>("team_none") };
     }
@@ -121,6 +130,7 @@ public static class CampPanels
         Building<ResearchHouse>("ResearchHouse", new Vector3(-4, -3, 0), ("InteractPanel", ResearchPanel(window)));
         Building<TaskCenter>("TaskCenter", new Vector3(-4, 2, 0), ("InteractPanel", TaskPanel(window)),
             ("indicatorSprites", new List<Sprite> { Art<Sprite>("task_idle"), Art<Sprite>("task_claim") }));
+        Building<Market>("Market", new Vector3(4, -3, 0), ("InteractPanel", MarketPanel(window)));
     }
 
     /// <summary>The check-in panel's prefab (a UIView the daily reward button instantiates).</summary>
@@ -158,6 +168,7 @@ public static class CampPanels
             ("claimed", Node(Node(day.transform, "claimedMark").transform, "claimed", typeof(Image)).GetComponent<RectTransform>())); // shown with its group
         Fill(panel.AddComponent<UIDailyRewardPanel>(), ("listRewardDailyReward", reward), ("_rectTransform", panel.GetComponent<RectTransform>()),
             ("textEnCountDownTimeCountDownText", Node(panel.transform, "countDown", typeof(Text)).AddComponent<CountDownText>()));
+        day.SetActive(false); // the template the day cards are cloned from
         Engine.RegisterAsset(DailyRewardPanel, panel);
     }
 
@@ -217,8 +228,10 @@ public static class CampPanels
             for (var i = 0; i < 600 && (i < 30 || cards.animating || !cards.interactable); i++) Engine.Step();
         }
         Settle();
-        var option = panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>()
-            .First(o => o.nameMaskNameTxt.text == new I2Term($"Advance/Encounter{encounter}/Name").GetTranslationFormat(encounter));
+        var name = new I2Term($"Advance/Encounter{encounter}/Name").GetTranslationFormat(encounter);
+        AdvanceOption Option() => panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().FirstOrDefault(o => o.nameMaskNameTxt.text == name);
+        while (!Option() && Press(panel.storyBtnLBtn)) Settle(); // an earlier story: the story list's left page button
+        var option = Option();
         var pressed = Press(option.GetComponent<Button>());
         Settle();
         pressed &= Press(panel.bottomChangeTeamBtn);
@@ -453,6 +466,103 @@ public static class CampPanels
         for (var i = 0; i < 3; i++) Node(Selectable(Node(resources, "resource", typeof(Image)), typeof(ItemBtn)).transform, "num", typeof(Text));
         var panel = Fill((UIResearchPanel)root.AddComponent(typeof(UIResearchPanel)), ("pageSelectTf", pages.transform),
             ("playerUpgradePage", page.transform), ("resourcePage", resources), ("bWindowUI", true), ("bIndie", true));
+        Btn(t, "backBtn").onClick.AddListener(panel.Close);
+        root.SetActive(true); // shown in the scene; its Start hides it
+        return panel;
+    }
+
+    // ------------------------------------------------------------------ market panel
+
+    /// <summary>
+    /// The market's panel (UIMarketPanel): its page buttons; the chest page (three chests to pick, their odds list,
+    /// open one or ten, the diamond exchange that buys the chests lacking) with the diamond shop's chest stock; the
+    /// charge page (the store's SKUs as cards, the buy confirm); each page's resource bar.
+    /// </summary>
+    private static UIMarketPanel MarketPanel(GameObject window)
+    {
+        var root = Node(window.transform, "UIMarketPanel");
+        root.SetActive(false);
+        var t = root.transform;
+        var item = Engine.Prefab("PropItem"); // a resource in a page's bar: its icon and count
+        item.AddComponent<RectTransform>();
+        Node(Node(item.transform, "num").transform, "text", typeof(Text));
+        Selectable(item, typeof(ItemExtendBtn));
+        PropComponent Bar(Transform page) => Fill(Node(page, "props").AddComponent<PropComponent>(), ("prefab", item));
+        Transform Row(Transform parent, string name, params Type[] children) // a node with unnamed children by index
+        {
+            var row = Node(parent, name, typeof(Image)).transform;
+            for (var i = 0; i < children.Length; i++) Node(row, "child" + i, children[i] == null ? new Type[0] : new[] { children[i] });
+            return row;
+        }
+        Transform Labelled(Transform row, int index) { Node(row.GetChild(index), "text", typeof(Text)); return row; }
+
+        var pages = Node(t, "pageSelect").transform;
+        var fields = new List<(string, object)> { ("bWindowUI", true), ("bIndie", true), ("listenEscapeBtnEvent", true) };
+        for (var i = 0; i < 6; i++)
+        {
+            var page = Btn(pages, "pageSelectBtn" + i);
+            Node(page.transform, "text", typeof(Text));
+            fields.Add(("pageSelectBtn" + i, page.GetComponent<RectTransform>()));
+        }
+        var count = Node(Node(pages.GetChild(0), "count").transform, "num", typeof(Text));
+
+        // the chest page
+        var chest = Node(t, "chestOpenPage").transform;
+        var scroll = Node(chest, "boxScroll");
+        var boxes = Node(scroll.transform, "boxes").transform;
+        foreach (var name in new[] { "chest_s", "chest_m", "chest_l" })
+        {
+            var box = Btn(boxes, name);
+            box.gameObject.AddComponent<UIMarketBox>().graphic = Node(box.transform, "movie").AddComponent<Spine.Unity.SkeletonGraphic>();
+        }
+        var odds = Node(Node(chest, "possible").transform, "content").transform;
+        Row(odds, "row", typeof(Image), typeof(Text), typeof(Text));
+        var one = Row(chest, "openOneBtn", typeof(Text), typeof(Text), typeof(Image));
+        var ten = Row(chest, "openTenBtn", typeof(Text), typeof(Text), typeof(Image));
+        var own = Node(Node(chest, "own").transform, "num", typeof(Text));
+        var exchange = Node(chest, "exchange", typeof(CanvasGroup)).transform;
+        var sheet = Row(exchange, "sheet", null, typeof(Text), null, null, null, null, null, null, null, typeof(Text));
+        var show = Node(chest, "boxShow");
+        fields.AddRange(new (string, object)[]
+        {
+            ("image1BoxNumTxt0", count.GetComponent<Text>()), ("chestOpenPage", chest), ("gameObjectScrollViewUIMarketBoxScrollView", scroll.AddComponent<UIMarketBoxScrollView>()),
+            ("pssbleListContent", odds), ("chestOpenPageOneTimeBtn", Selectable(one.gameObject, typeof(Button))),
+            ("chestOpenPageTenTimeBtn", Selectable(ten.gameObject, typeof(Button))), ("image1BoxNumTxt1", own.GetComponent<Text>()),
+            ("chestOpenPageExchange", exchange), ("image1GiveupBtn", Btn(sheet, "giveupBtn")), ("image1ConfirmBtn", Btn(sheet, "confirmBtn")),
+            ("image1Confirm1", Node(sheet, "lack").GetComponent<RectTransform>()), ("boxShowShowMovieSg", Node(show.transform, "movie").AddComponent<Spine.Unity.SkeletonGraphic>()),
+            ("chestOpenPagePropComponent", Bar(chest)),
+            // the diamond shop's chest stock (the market table's diamond-to-chest rows)
+            ("diamondShopStocks", ServerDataTable.GetConfigs("Market").Cast<Cfg.ServerConfig>()
+                .Where(c => c.trigger.e is EMarketId id && id >= EMarketId.diamond2chest_s_1 && id <= EMarketId.diamond2chest_l_10)
+                .Select(c => new UIMarketPanel.FStockItem(c)).ToList()),
+        });
+        fields.Add(("image1FromObjectItem", Fill((ObjectItem)Selectable(Node(sheet, "from"), typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)))));
+        fields.Add(("image1ToObjectItem", Fill((ObjectItem)Selectable(Node(sheet, "to"), typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)))));
+
+        // the charge page: the SKUs' cards (icon, item, name, price, free, discount, first-charge, time-limit, extra)
+        var charge = Node(t, "chargePage").transform;
+        var bg = Row(t, "chargeBgs", null, null, null, null, null); // the cards fill in while their page is hidden
+        var cards = Node(bg, "cards").transform;
+        var card = Labelled(Labelled(Labelled(Row(cards, "card", typeof(Image), null, typeof(Text), null, null, null, null, null, null), 3), 6), 8);
+        Selectable(card.gameObject, typeof(Button));
+        Fill((ObjectItem)Selectable(card.GetChild(1).gameObject, typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)));
+        var buy = Node(charge, "exchange").transform;
+        fields.AddRange(new (string, object)[]
+        {
+            ("chargePage", charge), ("gameObjectBgsTsfTsfTsfTsfTsf4", bg), ("scrollListTsfTsf1", cards), ("chargePageExchange", buy),
+            ("bgCloseBtn", Btn(buy, "closeBtn")), ("bgConfirmBtn", Btn(buy, "confirmBtn")), ("chargePagePropComponent", Bar(charge)),
+        });
+        foreach (var page in new[] { "tokenShopPage", "birdFoodPage", "diamondExchangePage", "recoveryPage" })
+        {
+            var p = Node(t, page).transform;
+            fields.Add((page, p));
+            fields.Add((page + "PropComponent", Bar(p)));
+        }
+        var left = Node(t, "leftBtn", typeof(Image));
+        Selectable(left, typeof(Button));
+        fields.Add(("leftBtnSg", left.AddComponent<Spine.Unity.SkeletonGraphic>()));
+
+        var panel = Fill((UIMarketPanel)root.AddComponent(typeof(UIMarketPanel)), fields.ToArray());
         Btn(t, "backBtn").onClick.AddListener(panel.Close);
         root.SetActive(true); // shown in the scene; its Start hides it
         return panel;

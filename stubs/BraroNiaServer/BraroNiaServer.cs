@@ -86,11 +86,11 @@ namespace BraroNiaServer
         public string Url { get; }
         public string MqttUrl => Broker.Url;
 
-        /// <summary>SKUs on sale: id, name, price (cents).</summary>
-        public List<(Guid id, string name, int price)> Skus = new List<(Guid, string, int)>
+        /// <summary>SKUs on sale: id, name, price (cents), and the item config the game reads (its market row, "tid_key").</summary>
+        public List<(Guid id, string name, int price, string config)> Skus = new List<(Guid, string, int, string)>
         {
-            (Guid.Parse("00000000-0000-0000-0000-000000000601"), "diamond_60", 600),
-            (Guid.Parse("00000000-0000-0000-0000-000000003001"), "diamond_300", 3000),
+            (Guid.Parse("00000000-0000-0000-0000-000000000601"), "diamond_60", 600, "{\"count\": 1, \"productId\": \"diamond_60\", \"propId\": \"25_3000\"}"),
+            (Guid.Parse("00000000-0000-0000-0000-000000003001"), "diamond_300", 3000, "{\"count\": 1, \"productId\": \"diamond_300\", \"propId\": \"25_3001\"}"),
         };
 
         /// <summary>Gift codes: code → content; each exchanges once per player. The content's "tid:key:count" entries
@@ -585,7 +585,7 @@ namespace BraroNiaServer
                 case "pay/sku/list":
                     return new
                     {
-                        skus = Skus.Select(s => new { id = s.id, type = 0, name = s.name, desc = s.name, price = s.price, loc_price = $"¥{s.price / 100m:0.00}", pay_type = 0, quantity = 1 })
+                        skus = Skus.Select(s => new { id = s.id, type = 0, name = s.name, desc = s.name, price = s.price, loc_price = $"¥{s.price / 100m:0.00}", pay_type = 0, quantity = 1, item_config = s.config })
                     };
                 case "pay/module/ready":
                     return new { isReady = true, requiredSdk = 0 };

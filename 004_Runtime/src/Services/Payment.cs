@@ -175,6 +175,7 @@ namespace BraroNia.Services.Accounts.Features
                             SkuId = sku.SkuId,
                             Quantity = sku.Quantity,
                             Price = sku.Price,
+                            Name = sku.Name, Type = sku.Type, Loc_price = sku.Loc_price, Item_config = sku.Item_config, // what the market's cards show
                         });
                     }
 

@@ -1149,7 +1149,7 @@ public class UIMissionPanel : UIInteractivePanel {
             if (index < 0 || index >= selectStory.missions.Count) {
                 index = missionStories.IndexOf(selectStory) + offset;
                 SwitchStory(index);
-
+                callback?.Invoke(); // past a story's last mission: the next story slides in, the cards take taps again
                 return;
             }
 

@@ -715,7 +715,7 @@ public class UIMarketPanel : UIInteractivePanel
     private async void UpdateSKUList()
     {
         if (SdkManager.BlockPayment()) return;
-        var skuLis = await SdkManager.ListSku().ToTask();
+        var skuLis = await SdkManager.ListSku().Take(1).ToTask(); // the cached list stays open
         var ordersResult = await SdkManager.ListOrder().ToTask();
         _productToIdDict.Clear();
         _productToNumDict.Clear();
@@ -867,7 +867,7 @@ public class UIMarketPanel : UIInteractivePanel
         btn.GetChild(5).gameObject.SetActive(discountSign);
         if (!discountSign)
         {
-            btn.GetChild(3).GetComponentInChildren<Text>().text = string.IsNullOrEmpty(stock.sku.Loc_price) ? "---" : stock.sku.Loc_price;
+            btn.GetChild(3).GetComponentInChildren<Text>(true).text = string.IsNullOrEmpty(stock.sku.Loc_price) ? "---" : stock.sku.Loc_price;
             btn.GetChild(3).gameObject.SetActive(true);
         }
 
@@ -949,7 +949,7 @@ public class UIMarketPanel : UIInteractivePanel
 
     public async void PayTest()
     {
-        var skuLis = await SdkManager.ListSku().ToTask();
+        var skuLis = await SdkManager.ListSku().Take(1).ToTask(); // the cached list stays open
         if (skuLis.Data.Count > 0)
         {
             Pay(skuLis.Data[0],() => {});
@@ -1828,7 +1828,7 @@ public class UIMarketPanel : UIInteractivePanel
     {
         if (!getSkuResult)
         {
-            await SdkManager.ListSku().ToTask();
+            await SdkManager.ListSku().Take(1).ToTask(); // the cached list stays open
         }
     }
 
