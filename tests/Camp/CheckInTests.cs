@@ -1,0 +1,40 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Past the prologue for good: this runs after every other booted-game collection.
+[CollectionDefinition("Game 9 camp past the prologue")] public class GameCampPastPrologue : ICollectionFixture<Game> { }
+
+/// <summary>M8, M27, M32: a player brought past the prologue by the debug console's "passadv" gets the check-in button;
+/// the check-in panel pops up with the day to claim, which a tap claims; the first encounter is still chosen by taps.</summary>
+[Collection("Game 9 camp past the prologue")]
+public class CheckInTests
+{
+    readonly Game _game;
+    public CheckInTests(Game game) => _game = game;
+
+    [Fact]
+    public void PastThePrologueADayIsCheckedInAndTheFirstEncounterStillChosen()
+    {
+        _game.ToCamp();
+        var errors = _game.Errors.Count;
+        for (var i = 0; i < 11 && !MissionStoryManager.IsProloguePassed(); i++) Assert.Equal("passadv done", Proxima.ProximaConsole.Run("passadv"));
+        Assert.True(_game.Until(() => _game.Find("UIDailyRewardBtn").activeInHierarchy, 300));
+        Assert.True(_game.Until(() => Object.FindObjectOfType<UIDailyRewardPanel>(), 120)); // it pops up with the day to claim
+        var configs = ServerDataTable.GetConfigs(nameof(DailyCheckIn));
+        var (claimed, diamonds) = (configs.Count(c => c.IsClaimed()), SdkManager.Player.GetValue<EPropId>(EPropId.misc_diamond));
+        var day = Object.FindObjectsOfType<DailyReward>().First(d => d.bgBtn.gameObject.activeInHierarchy);
+        Assert.True(CampPanels.Press(day.bgBtn));
+        _game.Step(60);
+        Assert.Equal(claimed + 1, configs.Count(c => c.IsClaimed()));
+        Assert.Equal(diamonds + 10 * (claimed + 1), SdkManager.Player.GetValue<EPropId>(EPropId.misc_diamond));
+        Assert.True(CampPanels.Press(Object.FindObjectOfType<UIDailyRewardPanel>().topBackBtn));
+        _game.Step(30);
+
+        _game.ToBattle(); // the hub opens on chapter one: the story list pages back to the prologue
+        Assert.Equal(0, AdvanceManager.Instance.selectedEncounterAdvance.Value);
+        _game.ToCamp();
+        Assert.Empty(_game.Errors.Skip(errors));
+    }
+}

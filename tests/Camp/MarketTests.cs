@@ -1,0 +1,88 @@
+using System.Linq;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>M17: the market building's panel: a chest bought with diamonds (refused without them) and opened; a diamond
+/// pack on the charge page left unpaid (billing answers unpaid).</summary>
+[Collection("Game 2 camp")]
+public class MarketTests
+{
+    readonly Game _game;
+    public MarketTests(Game game) => _game = game;
+
+    static int Count(EPropId id) => SdkManager.Player.GetValue<EPropId>(id);
+
+    UIMarketPanel Open()
+    {
+        _game.ToCamp();
+        CampPanels.Tap(_game.Find("Market"));
+        _game.Step(30);
+        Assert.True(UIManager.Instance.UIMarketPanel.bActive);
+        return UIManager.Instance.UIMarketPanel;
+    }
+
+    void Close(UIMarketPanel market)
+    {
+        Assert.True(CampPanels.Press(market.transform.Find("backBtn").GetComponent<Button>()));
+        _game.Step(30);
+        Assert.False(market.bActive);
+    }
+
+    /// <summary>Opens one small chest: none held, so the exchange offers one for diamonds and confirm buys it.</summary>
+    void BuyAndOpen(UIMarketPanel market)
+    {
+        Assert.True(CampPanels.Press(market.chestOpenPageOneTimeBtn));
+        _game.Step(10);
+        Assert.True(market.chestOpenPageExchange.gameObject.activeInHierarchy);
+        Assert.True(CampPanels.Press(market.image1ConfirmBtn));
+        Assert.True(_game.Until(() => market.chestOpenPageOneTimeBtn.interactable, 600));
+        _game.Step(30);
+    }
+
+    [Fact]
+    public void AChestIsBoughtWithDiamondsAndOpenedAndRefusedWithoutThem()
+    {
+        var market = Open();
+        var errors = _game.Errors.Count;
+        var price = market.diamondShopStocks.Single(s => s.marketId == EMarketId.diamond2chest_s_1).price.num;
+        Assert.Equal(0, Count(EPropId.misc_chest_s));
+        var (diamonds, food) = (Count(EPropId.misc_diamond), Count(EPropId.misc_birdfood));
+        Assert.True(diamonds < price, $"{diamonds} diamonds");
+        BuyAndOpen(market);
+        Assert.Equal(diamonds, Count(EPropId.misc_diamond)); // refused
+        Assert.False(market.chestOpenPageExchange.gameObject.activeInHierarchy);
+
+        Assert.Equal("AddDiamond done", Proxima.ProximaConsole.Run($"AddDiamond {price}")); // the debug console's diamonds
+        BuyAndOpen(market);
+        Assert.Equal(0, Count(EPropId.misc_chest_s)); // bought, then opened: 100 bird food or 10 diamonds
+        var got = (Count(EPropId.misc_birdfood) - food, Count(EPropId.misc_diamond) - diamonds);
+        Assert.True(got == (100, 0) || got == (0, 10), $"{got} bird food and diamonds from the chest");
+        var display = UIManager.Instance.UIItemDisplayPanel;
+        Assert.True(display.bActive); // the rewards shown
+        Assert.True(CampPanels.Press(display.GetComponent<Button>()));
+        _game.Step(30);
+        Close(market);
+        Assert.Empty(_game.Errors.Skip(errors));
+    }
+
+    [Fact]
+    public void ADiamondPackIsLeftUnpaid()
+    {
+        var market = Open();
+        var (tokens, orders) = (Count(EPropId.misc_token), _game.Server.Orders.Count);
+        Assert.True(CampPanels.Press(market.pageSelectBtn2.GetComponent<Button>())); // the charge page
+        _game.Step(10);
+        var card = market.scrollListTsfTsf1.GetChild(0);
+        Assert.Equal("¥6.00", card.GetChild(3).GetComponentInChildren<Text>().text);
+        Assert.True(CampPanels.Press(card.GetComponent<Button>()));
+        _game.Step(10);
+        Assert.True(CampPanels.Press(market.bgConfirmBtn));
+        _game.Step(10);
+        Assert.True(_game.Press("CancelBtn")); // a guest is asked to bind first: "pay directly"
+        _game.Step(120);
+        Assert.Equal(orders + 1, _game.Server.Orders.Count);
+        Assert.Equal(0, _game.Server.Orders.Last().Status); // unpaid
+        Assert.Equal(tokens, Count(EPropId.misc_token));
+        Close(market);
+    }
+}
