@@ -54,6 +54,21 @@ public class MailPanelTests
         _game.Step(30);
         Assert.False(redDot.gameObject.activeSelf);
 
+        // then a mail's attachment (an item id as the client reads it, tid_key) claimed into the player's items
+        var diamond = EnumDataTable.GetServerItem(EPropId.misc_diamond);
+        _game.Server.AddMail(SdkManager.userState.User.Id, "Gift", ($"{diamond.Tid}_{diamond.Key}", 7));
+        var diamonds = EnumDataTable.GetCntProperty(EPropId.misc_diamond).Value;
+        CampPanels.Tap(_game.Find("CampMail"));
+        Assert.True(_game.Until(() => table.GetComponentsInChildren<MailCell>().Any(c => c.bgTitleTxt.text == "Gift")));
+        Assert.True(CampPanels.Press(table.GetComponentsInChildren<MailCell>().First(c => c.bgTitleTxt.text == "Gift").bgBtn));
+        _game.Step(30);
+        Assert.Single(panel.showRewardLayout.GetComponentsInChildren<ObjectItem>()); // the attachment shown
+        Assert.True(CampPanels.Press(panel.showClaimBtn));
+        Assert.True(_game.Until(() => EnumDataTable.GetCntProperty(EPropId.misc_diamond).Value == diamonds + 7));
+        Assert.True(_game.Until(() => UIManager.Instance.UIItemDisplayPanel.bActive)); // shown as a reward
+        Assert.True(CampPanels.Press(UIManager.Instance.UIItemDisplayPanel.GetComponent<UnityEngine.UI.Button>()));
+        Assert.True(CampPanels.Press(panel.transform.Find("backBtn").GetComponent<UnityEngine.UI.Button>()));
+        _game.Step(30);
         _game.NoNewErrors();
     }
 }

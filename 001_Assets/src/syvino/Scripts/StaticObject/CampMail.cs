@@ -104,7 +104,7 @@ public class CampMail : Interactable
 
     private void SendClaimAttachment()
     {
-        SdkManager.ClaimMailAttachments()
+        SdkManager.ClaimMailAttachments(1) // what an earlier session left, once: polling on would take what the mail panel's own claim waits for
             .Subscribe(
                 null,
                 exp =>
