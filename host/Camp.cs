@@ -24,7 +24,7 @@ public static class CampPanels
         Selectable(display, typeof(Button));
         var item = Node(display.transform, "item", typeof(Button));
         var panel = Fill(display.AddComponent<UIItemDisplayPanel>(), ("prefabsObjectItem", Fill((ObjectItem)item.AddComponent(typeof(ObjectItem)))));
-        display.GetComponent<Button>().onClick.AddListener(panel.Close);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(display.GetComponent<Button>().onClick, panel.Close);
         Engine.RegisterAsset(UIItemDisplayPanel.path, display);
     }
 
@@ -75,6 +75,10 @@ public static class CampPanels
             props.idPropPathDict[id] = $"Assets/Prefabs/Props/Misc/{id}.prefab";
             Engine.RegisterAsset(props.idPropPathDict[id], prop.gameObject);
         }
+        // The teams' skins (the editor's TeamManager.SetupTeamPresetSkin bakes them into the prefab: one per ETeamSkin of the team).
+        foreach (var preset in template("TeamManager").GetComponent<TeamManager>().TeamPresetDict.Values)
+            preset.skinList = Enum.GetValues(typeof(ETeamSkin)).Cast<ETeamSkin>().Where(k => k.ToTeamId() == preset.teamId)
+                .Select(k => new TeamManager.FSkinInfo { name = k.ToSkinString(), skin = k, img = Art<Sprite>(k.ToString()) }).ToList();
         template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.none] = new TeamManager.FTeamPreset
             { teamId = ETeamId.none, skill = ESkillId.none, cards = new List<EPropId>(), img = Art<Sprite>("team_none") };
     }
@@ -155,7 +159,7 @@ public static class CampPanels
             return interactable;
         }
         Fill(hud.AddComponent<UICampWindows>(), ("dailyReward", Button<UI.UIDailyRewardInteractable>("UIDailyRewardBtn", DailyRewardPanel)),
-            ("backpack", Button<Framework.UIKit.UIInteractable>("UIBackpackBtn", "Assets/Prefabs/UI/Backpack/UIBackpackPanel.prefab")));
+            ("backpack", Button<Framework.UIKit.UIInteractable>("UIBackpackBtn", BackpackPanel)));
         hud.SetActive(true);
 
         // The check-in panel: seven day cells (the first a template) in two rows, its count-down and back button.
@@ -170,7 +174,60 @@ public static class CampPanels
             ("textEnCountDownTimeCountDownText", Node(panel.transform, "countDown", typeof(Text)).AddComponent<CountDownText>()));
         day.SetActive(false); // the template the day cards are cloned from
         Engine.RegisterAsset(DailyRewardPanel, panel);
+        Backpack();
     }
+
+    /// <summary>
+    /// The backpack panel's prefab (a UIView the backpack button instantiates): its tab buttons (a template), the store
+    /// page with its item grid (a table view of item cells) and the selected item's details, the skin page (teams with
+    /// their skins' portraits, the chosen skin's cards and the confirm button).
+    /// </summary>
+    private static void Backpack()
+    {
+        var root = Engine.Prefab("UIBackpackPanel");
+        root.AddComponent<RectTransform>();
+        var t = root.transform;
+        var menu = Node(t, "menuBg", typeof(Image));
+        var tab = Node(menu.transform, "tag", typeof(Image));
+        Fill(tab.AddComponent<BackpackTag>(), ("bgBtn", Selectable(tab, typeof(Button))));
+        Node(tab.transform, "redDot").AddComponent<RedNoteBehaviour>();
+        var store = Node(t, "storePage");
+        var grid = Table<UIKit.UITableView>(store.transform, "grid");
+        var cell = Engine.Prefab("BackpackItem");
+        ((RectTransform)cell.AddComponent<RectTransform>().transform).sizeDelta = new Vector2(80, 80);
+        Fill(cell.AddComponent<BackpackItem>(), ("objectItem", Fill((ObjectItem)Selectable(Node(cell.transform, "item"), typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)))),
+            ("redDotRedNoteBehaviour", Node(cell.transform, "redDot").AddComponent<RedNoteBehaviour>()));
+
+        var show = Node(t, "showPage");
+        var teams = Node(show.transform, "teams", typeof(VerticalLayoutGroup));
+        var team = Node(teams.transform, "team");
+        var skins = Node(team.transform, "skins", typeof(GridLayoutGroup));
+        var portrait = Node(skins.transform, "portrait");
+        Node(portrait.transform, "used");
+        Node(portrait.transform, "redDot").AddComponent<RedNoteBehaviour>();
+        Fill(portrait.AddComponent<TeamPortrait>(), ("maskImage", Selectable(Node(portrait.transform, "mask", typeof(Image)), typeof(Button)).image));
+        Fill(team.AddComponent<UIBackpackTeamItem>(), ("skinGroup", skins.GetComponent<GridLayoutGroup>()));
+        var cards = Node(show.transform, "cards");
+        for (var i = 0; i < TeamManager.Instance.TeamPresetDict[ETeamId.warMaster].cards.Count; i++) CardButton(cards.transform, "card" + i); // a team's cards, then its skill
+        Fill((SkillPrepBtn)Selectable(Node(Node(cards.transform, "skill").transform, "skillBtn", typeof(Image), typeof(Outline)), typeof(SkillPrepBtn)));
+        var confirm = Btn(show.transform, "confirmBtn");
+        Node(confirm.transform, "text", typeof(Text));
+        var page = Fill(show.AddComponent<UIBackpackShowPage>(), ("verticalLayoutGroup", teams.GetComponent<VerticalLayoutGroup>()),
+            ("scrollCardPanel", cards.transform), ("confirmBtn", confirm));
+        var back = Btn(t, "backBtn");
+        var panel = Fill(root.AddComponent<UIBackpackPanel>(), ("cellPrefab", cell.GetComponent<BackpackItem>()), ("menuBg", menu.GetComponent<Image>()),
+            ("pagesStorePage", store.GetComponent<RectTransform>()), ("midGridUITableView", grid), ("pagesShowPage", show.GetComponent<RectTransform>()),
+            ("pagesShowPageUIBackpackShowPage", page), ("_rectTransform", root.GetComponent<RectTransform>()), ("_tagIcons", new Framework.Resource.ReferenceDict<UIBackpackPanel.ETag, Sprite>
+            {
+                paths = Enum.GetValues(typeof(UIBackpackPanel.ETag)).Cast<UIBackpackPanel.ETag>()
+                    .ToDictionary(tag => tag, tag => new Framework.Resource.ReferencePath { path = $"Assets/Art/UI/backpack_{tag}.png" }),
+            }));
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(back.onClick, panel.Close); // its button toggles it closed
+        Engine.RegisterAsset(BackpackPanel, root);
+    }
+
+    /// <summary>The backpack panel's prefab path (the backpack button's view).</summary>
+    public const string BackpackPanel = "Assets/Prefabs/UI/Backpack/UIBackpackPanel.prefab";
 
     /// <summary>What the battle scene holds besides the common set (window is its UIWindowCanvas).</summary>
     public static void Battle(GameObject window) { }
@@ -277,7 +334,7 @@ public static class CampPanels
         var skins = Node(t, "skinList", typeof(CurveLayout));
         Fill(Node(skins.transform, "skinItem", typeof(TeamPortrait)).GetComponent<TeamPortrait>());
         var cards = Node(t, "scrollCardPanel");
-        for (var i = 0; i < 4; i++) CardButton(cards.transform, "card" + i);
+        for (var i = 0; i < TeamManager.Instance.TeamPresetDict[ETeamId.warMaster].cards.Count; i++) CardButton(cards.transform, "card" + i); // the team's cards, then its skill
         var skill = Node(Node(cards.transform, "skill").transform, "skillBtn", typeof(Image), typeof(Outline));
         Fill((SkillPrepBtn)Selectable(skill, typeof(SkillPrepBtn)));
         var random = Node(t, "RandomCardPanel");
@@ -344,7 +401,8 @@ public static class CampPanels
     private static void CardButton(Transform parent, string name)
     {
         var card = Node(parent, name, typeof(Image), typeof(Outline));
-        Fill((BuildPrepBtn)Selectable(card, typeof(BuildPrepBtn)));
+        var button = Fill((BuildPrepBtn)Selectable(card, typeof(BuildPrepBtn)), ("optImgList", Enumerable.Range(0, 5).Select(r => Art<Sprite>("card_rarity" + r)).ToList())); // by rarity
+        button.remainText.gameObject.SetActive(false); // shown for a card held more than once
     }
 
     // ------------------------------------------------------------------ task panel
@@ -690,6 +748,7 @@ public static class CampPanels
             type.GetField("path").SetValue(reference, new Framework.Resource.ReferencePath { path = $"Assets/Art/UI/{name.TrimStart('_')}.png" });
             return reference;
         }
+        if (type == typeof(ObjectItem.TransformSettings)) return new ObjectItem.TransformSettings { scale = 1 }; // Odin-serialized
         if (type == typeof(string) || type.IsAbstract || type.IsInterface || typeof(Delegate).IsAssignableFrom(type)) return null;
         if (type.IsClass && (type.Assembly == GameCode && type.IsSerializable || typeof(IEnumerable).IsAssignableFrom(type)) && type.GetConstructor(Type.EmptyTypes) != null)
             return Activator.CreateInstance(type);

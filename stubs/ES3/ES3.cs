@@ -274,6 +274,18 @@ public class ES3Serializable : Attribute { }
 
 internal sealed class ES3ContractResolver : DefaultContractResolver
 {
+    // a class without a parameterless constructor is made uninitialised, then filled (as ES3's reflection makes it)
+    protected override JsonObjectContract CreateObjectContract(Type objectType)
+    {
+        var contract = base.CreateObjectContract(objectType);
+        if (!objectType.IsValueType && !objectType.IsAbstract && objectType.GetConstructor(Type.EmptyTypes) == null && contract.CreatorParameters.Count > 0)
+        {
+            contract.OverrideCreator = _ => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
+            contract.CreatorParameters.Clear(); // every member filled from the file
+        }
+        return contract;
+    }
+
     protected override List<MemberInfo> GetSerializableMembers(Type objectType)
     {
         // Unity value types (Vector3, Color, ...): their public fields only.

@@ -1,0 +1,43 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>M16, M3: past the prologue the backpack button opens the backpack: its tabs list the items of their kind in
+/// its grid; on the skin tab a skin the player holds is chosen for its team.</summary>
+[Collection("Game 9 camp past the prologue")]
+public class BackpackTests
+{
+    readonly Game _game;
+    public BackpackTests(Game game) => _game = game;
+
+    [Fact]
+    public void TabsListTheirItemsAndAHeldSkinIsChosen()
+    {
+        _game.ToCamp();
+        var errors = _game.Errors.Count;
+        for (var i = 0; i < 11 && !MissionStoryManager.IsProloguePassed(); i++) Proxima.ProximaConsole.Run("passadv");
+        Assert.True(_game.Until(() => _game.Find("UIBackpackBtn").activeInHierarchy, 300));
+        var dailyPanel = Object.FindObjectOfType<UIDailyRewardPanel>(); // the check-in may pop up first
+        if (dailyPanel) CampPanels.Press(dailyPanel.topBackBtn);
+        Assert.Equal("AddItem done", Proxima.ProximaConsole.Run("AddItem 15_101")); // the war master's second skin
+        Assert.True(_game.Press("UIBackpackBtn"));
+        Assert.True(_game.Until(() => Object.FindObjectOfType<UIBackpackPanel>(), 60));
+        var backpack = Object.FindObjectOfType<UIBackpackPanel>();
+        var tabs = backpack.menuBg.GetComponentsInChildren<BackpackTag>().ToDictionary(t => t.titleTxt.text);
+        Assert.True(CampPanels.Press(tabs["Teams"].bgBtn));
+        Assert.Equal(ETeamId.warMaster, (ETeamId)Assert.Single(backpack.itemStatusList).Key);
+        Assert.Single(backpack.midGridUITableView.GetComponentsInChildren<BackpackItem>()); // its grid cell
+        Assert.True(CampPanels.Press(tabs["Chests"].bgBtn));
+        Assert.All(backpack.itemStatusList, i => Assert.True(((EPropId)i.Key).IsChestItem()));
+
+        Assert.True(CampPanels.Press(tabs["Skins"].bgBtn));
+        Assert.False(backpack.pagesStorePage.gameObject.activeSelf);
+        Assert.Equal("War master (veteran)", backpack.pagesShowPage.GetComponentInChildren<TeamPortrait>().nameTxt.text);
+        Assert.True(CampPanels.Press(backpack.pagesShowPageUIBackpackShowPage.confirmBtn)); // use it
+        Assert.Equal("ii", TeamManager.Instance.TeamInfoDict[ETeamId.warMaster].currentSkin);
+        Assert.True(CampPanels.Press(backpack.transform.Find("backBtn").GetComponent<Button>()));
+        Assert.True(_game.Until(() => !backpack.gameObject.activeSelf, 60));
+        Assert.Empty(_game.Errors.Skip(errors));
+    }
+}
