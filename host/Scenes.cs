@@ -228,6 +228,7 @@ public static class Scenes
         health.transform.SetParent(canvas.transform, false);
         var manager = new GameObject("SceneManagerTitle");
         Add(manager, "SceneManagerTitle", ("companyLogo", logo.transform), ("healthText", health.transform));
+        SdkViews.Title();
     }
 
     /// <summary>Entrance: SceneManagerEntrance with its UI and transit panel, PersistenceObjectManager.</summary>
@@ -246,20 +247,6 @@ public static class Scenes
         sdkLogin.transform.SetParent(loginCanvas.transform, false);
         var guestLogin = new GameObject("GuestLogin", typeof(RectTransform), typeof(Button));
         guestLogin.transform.SetParent(loginCanvas.transform, false);
-        // The privacy consent line (a root object: it keeps itself across scenes): its hyperlinked text and the "I agree" toggle.
-        var consent = new GameObject("StealthConsent", typeof(RectTransform));
-        // Under it, kept with it, the SDK's privacy manager (the agreement links of the consent line come from its
-        // Resources "privacy").
-        var privacy = new GameObject("PrivacyViewManager");
-        privacy.transform.SetParent(consent.transform, false);
-        Add(privacy, "BraroNia.Privacy.PrivacyViewManager");
-        var consentText = new GameObject("Content", typeof(RectTransform));
-        consentText.transform.SetParent(consent.transform, false);
-        var consentToggle = new GameObject("ConsentToggle", typeof(RectTransform), typeof(Toggle));
-        consentToggle.transform.SetParent(consent.transform, false);
-        Add(consent, "StealthConsent", ("ContentText", Add(consentText, "BraroNiaHyperlinkText")),
-            ("Toggle", consentToggle.GetComponent<Toggle>()));
-
         var startBtn = Ui("GameStartBtn", typeof(Button));
         new GameObject("Text", typeof(RectTransform), typeof(Text)).transform.SetParent(startBtn.transform, false);
         startBtn.SetActive(false); // shown by the entrance once the cloud save is loaded

@@ -124,6 +124,19 @@ public static class SdkViews
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
     public static void Managers(Func<string, GameObject> template) { }
 
+    /// <summary>
+    /// What the title scene (loaded once, at the start) holds for the SDK: the privacy consent line, a root object that
+    /// keeps itself across scenes (its hyperlinked text and the "I agree" toggle), and under it, kept with it, the SDK's
+    /// privacy manager (the consent line's agreement links come from its Resources "privacy").
+    /// </summary>
+    public static void Title()
+    {
+        var consent = new GameObject("StealthConsent", typeof(RectTransform));
+        Scenes.Add(Ui(consent, "PrivacyViewManager"), "BraroNia.Privacy.PrivacyViewManager");
+        Scenes.Add(consent, "StealthConsent", ("ContentText", Scenes.Add(Ui(consent, "Content"), "BraroNiaHyperlinkText")),
+            ("Toggle", Ui(consent, "ConsentToggle", typeof(Toggle)).GetComponent<Toggle>()));
+    }
+
     /// <summary>What the entrance scene holds besides the common set (canvas is its EntranceCanvas).</summary>
     public static void Entrance(GameObject canvas)
     {

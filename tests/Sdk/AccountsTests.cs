@@ -25,7 +25,7 @@ public class AccountsTests
         return Server.SentCodes[account];
     }
 
-    [Fact(Skip = "blocked: after another account's sign-in on the entrance, Start for the guest takes the first-battle path and SceneManagerTowerDefense.SelectTeamAndReward throws (TeamManager holds no team cards), so the game never comes back")]
+    [Fact]
     public void PasswordAndEmailAreChangedWithTheSentCodeAndAWrongCodeIsRefused()
     {
         Record.Exception(_game.NoNewErrors); // what earlier collections logged is theirs
@@ -94,7 +94,8 @@ public class AccountsTests
         Assert.True(SdkManager.IsGuestBind());
 
         Assert.True(_game.Press("returnTitleBtn"));                      // on to the entrance's account view
-        Assert.True(_game.Until(() => _game.Press("AccountButton"), 900), "the account button shows");
+        Assert.True(_game.Until(() => Shown("GameStartBtn") != null, 900), "signed in again");
+        Assert.True(_game.Press("AccountButton"));
         _game.Step(2);
         Tap("AccountInformationView", "ChangePhoneBtn");
         Type("BindView", "PhoneInputField", "+8613800000005");
@@ -129,7 +130,6 @@ public class AccountsTests
     public void ThePrivacyPageOpensFromTheSettings()
     {
         Record.Exception(_game.NoNewErrors);
-        Wait(BraroNia.Privacy.PrivacyViewManager.Instance.Init());        // the library's start: the latest agreement
         OtherSettings(_game);
         Engine.OpenedUrls.Clear();
         Assert.True(_game.Press("privateProtBtn") || _game.Press("userProtBtn"));   // the agreement button the channel shows

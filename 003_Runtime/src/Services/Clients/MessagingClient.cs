@@ -53,7 +53,6 @@ namespace BraroNia.Infra.Messaging
         public async Task ConnectAsUser(long userId, string token)
         {
             lock (_lock) _receivers.Clear();
-            await DisconnectAsync();
             var client = new MqttClientFactory().CreateMqttClient();
             client.ApplicationMessageReceivedAsync += OnMessage;
             client.ConnectedAsync += _ =>
@@ -72,7 +71,14 @@ namespace BraroNia.Infra.Messaging
                 .WithCredentials(userId.ToString(), token ?? string.Empty)
                 .WithCleanSession()
                 .Build();
-            _client = client;
+            var earlier = _client;
+            _client = client; // a later call replaces this one, even while this one waits
+            await DisconnectAsync(earlier);
+            if (_client != client)
+            {
+                client.Dispose();
+                return;
+            }
             try
             {
                 var result = await client.ConnectAsync(options);
@@ -130,13 +136,13 @@ namespace BraroNia.Infra.Messaging
         public void Disconnect()
         {
             lock (_lock) _receivers.Clear();
-            _ = DisconnectAsync();
-        }
-
-        private async Task DisconnectAsync()
-        {
             var client = _client;
             _client = null;
+            _ = DisconnectAsync(client);
+        }
+
+        private async Task DisconnectAsync(IMqttClient client)
+        {
             if (client == null) return;
             try
             {

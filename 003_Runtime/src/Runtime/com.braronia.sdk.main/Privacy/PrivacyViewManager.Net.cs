@@ -24,23 +24,24 @@ namespace BraroNia.Privacy
             ?? BraroNia.Services.Core.ServiceSettings.ServerUrl + "generate_204";
 
         /// <summary>
-        /// 协议服务：未设置时取 SDK 的 "Agreement" 集成(没有就建立并登记)，SdkManager.agreement 与这里用同一个
+        /// 协议服务：SDK 服务容器建立后取它的 "Agreement" 集成(没有就建立并登记)，SdkManager.agreement 与这里用同一个，
+        /// 随即初始化隐私库(拉取最新协议，协议页面的地址由此而来)；服务容器重新建立时跟着换
         /// </summary>
         IEnumerator Start()
         {
-            while (agreementClient == null)
+            while (true)
             {
                 var service = Generated.BraroNiaSdkClient.BraroNiaService.GetSdk();
-                if (service?.core != null)
+                var client = service.GetIntegration<AgreementClient>("Agreement");
+                if (service?.core != null && (client == null || client != agreementClient))
                 {
-                    var client = service.GetIntegration<AgreementClient>("Agreement");
                     if (client == null)
                     {
                         client = new AgreementClient(service.core.HttpClient.BaseAddress.ToString(), service.core.HttpClient);
                         service.integrations.Add("Agreement", client);
                     }
                     SetCommonHttpClient(client);
-                    yield break;
+                    _ = InitWithCommonHttpClient();
                 }
                 yield return null;
             }

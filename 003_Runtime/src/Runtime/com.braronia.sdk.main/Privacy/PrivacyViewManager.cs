@@ -53,7 +53,7 @@ namespace BraroNia.Privacy
         public int timeOut;
         private System.Threading.CancellationTokenSource cancellationTokenSource;
         static int retryTimes;
-        private WebViewClient _webViewClient;
+        private WebViewClient _webViewClient = new WebViewClient();
 
         private void Awake()
         {
