@@ -75,6 +75,20 @@ public static class SdkViews
         Ui(content, "Tips", typeof(Text));
         history.AddComponent<CoreKit.Module.OrderHistoryPanel>();
         Engine.RegisterAsset("Assets/Resources/Prefabs/OrderHistoryPanel.prefab", history);
+
+        // The aggregated cashier's pay-way panel (Resources/Prefabs/GlobalAggregationPayWayPanel): cancel, one group a
+        // pay way with its button (shown for the pay ways the device has) and the "no pay way" tip.
+        var payWay = Engine.Prefab("GlobalAggregationPayWayPanel");
+        payWay.AddComponent<RectTransform>();
+        payWay.AddComponent<Canvas>();
+        var center = Ui(Ui(payWay, "PayPanel"), "Center");
+        Ui(center, "CancelBtn", typeof(Image), typeof(Button));
+        var ways = Ui(center, "content");
+        foreach (var way in new[] { "GooglePayPs", "VvPays", "PayerMaxPays" })
+            Ui(Ui(ways, way), "btn", typeof(Image), typeof(Button)).transform.parent.gameObject.SetActive(false);
+        Ui(ways, "NonePayWays", typeof(Text)).SetActive(false);
+        payWay.AddComponent<CoreKit.Module.GlobalAggregationPayWayPanel>();
+        Engine.RegisterAsset("Assets/Resources/Prefabs/GlobalAggregationPayWayPanel.prefab", payWay);
     }
 
     /// <summary>

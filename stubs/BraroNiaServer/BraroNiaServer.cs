@@ -86,6 +86,9 @@ namespace BraroNiaServer
         public string Url { get; }
         public string MqttUrl => Broker.Url;
 
+        /// <summary>The game's diamond item (its table's tid and key): what a paid SKU "diamond_N" gives, N of them.</summary>
+        public const int DiamondTid = 8, DiamondKey = 190;
+
         /// <summary>SKUs on sale: id, name, price (cents).</summary>
         public List<(Guid id, string name, int price)> Skus = new List<(Guid, string, int)>
         {
@@ -611,7 +614,8 @@ namespace BraroNiaServer
                     if (o.Status == 1)
                     {
                         o.Status = 2;
-                        user.PendingItems.Add(new JObject { ["Tid"] = 1, ["Key"] = 0, ["Cnt"] = o.Quantity, ["sku"] = o.Sku });
+                        var diamonds = int.Parse(Skus.First(k => k.id.ToString() == o.Sku).name.Split('_')[1]);
+                        user.PendingItems.Add(new JObject { ["Tid"] = DiamondTid, ["Key"] = DiamondKey, ["Cnt"] = diamonds * o.Quantity, ["sku"] = o.Sku });
                         Broker.Publish($"bird-camp/new-item/{user.UserId}", JsonConvert.SerializeObject(new { orderId = o.Id }));
                     }
 

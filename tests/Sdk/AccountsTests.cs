@@ -147,7 +147,7 @@ public class AccountsTests
         Record.Exception(_game.NoNewErrors);
         _game.ToCamp();
         var sku = Wait(SdkManager.ListSku().Take(1).ToTask()).Unwrap()[0];
-        Assert.False(Wait(SdkManager.Purchase(sku, 1).ToTask()).IsOk());       // no store here: it ends unpaid
+        Assert.False(PurchaseClosedAtTheCashier(_game, sku).IsOk());     // no pay way here: it ends unpaid
         var order = Server.Orders.OrderBy(o => o.Id).Last();
         Assert.Equal(0, order.Status);
 
@@ -157,6 +157,23 @@ public class AccountsTests
         Assert.Equal("Pending", item.transform.Find("OrderInfo/State/Value").GetComponent<Text>().text);
         panel.OnClick_Close();
         _game.Step();
+        _game.NoNewErrors();
+    }
+
+    [Fact]
+    public void AGiftCodeTypedInTheSettingsGivesItsItems()
+    {
+        Record.Exception(_game.NoNewErrors);
+        var diamond = EPropId.misc_diamond.ToServer(0);
+        Server.GiftCodes["SPRING25"] = $"{diamond.Tid}:{diamond.Key}:25";
+        OtherSettings(_game);
+        var before = SdkManager.Player.GetValue(EPropId.misc_diamond);
+        _game.Find("giftCodeInput").GetComponent<InputField>().text = "SPRING25";
+        Assert.True(_game.Press("giftCodeBtn"));
+        Assert.True(_game.Until(() => SdkManager.Player.GetValue(EPropId.misc_diamond) == before + 25, 600), "the diamonds arrive");
+        var pause = Object.FindObjectOfType<UIPausePanel>();
+        pause.uIPanelTop.backBtn.onClick.Invoke();                      // the settings' back button
+        Assert.True(_game.Until(() => !pause.gameObject.activeSelf, 60));
         _game.NoNewErrors();
     }
 

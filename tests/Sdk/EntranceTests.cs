@@ -3,6 +3,7 @@ using System.Linq;
 using BraroNia.Services.Accounts.Utils.UI;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -90,6 +91,22 @@ public class EntranceTests
     /// </summary>
     internal static void ForgetTheSignInAgainErrors(Game game, int mark) => Record.Exception(game.NoNewErrors);
 
+    /// <summary>
+    /// A purchase of the SKU as the aggregated cashier takes it: its pay-way panel shows no pay way on this device and
+    /// the player closes it; the purchase's result (unpaid).
+    /// </summary>
+    internal static BraroNia.Services.Core.IResult<BraroNia.Payment.V1.Order, BraroNia.Services.Core.Failure<BraroNia.Services.Accounts.Features.PurchaseErrorKind>> PurchaseClosedAtTheCashier(Game game, BraroNia.Payment.V1.SKU sku)
+    {
+        var purchase = UniRx.Observable.ToTask(SdkManager.Purchase(sku, 1));
+        Assert.True(game.Until(() => Shown("GlobalAggregationPayWayPanel") != null, 300), "the cashier's pay ways show");
+        Assert.True(game.Until(() => Shown("NonePayWays") != null, 30), "no pay way on this device");
+        Assert.True(game.Press("CancelBtn"));
+        Assert.True(game.Until(() => purchase.IsCompleted, 300), "the purchase ends");
+        game.Step();
+        Assert.Null(Shown("GlobalAggregationPayWayPanel"));
+        return purchase.Result;
+    }
+
     /// <summary>An e-mail account on the server holding the signed-in guest's progress (its items and cloud save).</summary>
     internal static BraroNiaServer.Account EmailAccountWithTheGuestsProgress(Game game, string name, string password)
     {
@@ -156,6 +173,13 @@ public class EntranceTests
         _game.Step(2);
         Tap("AccountInformationView", "LogOutBtn");
         Assert.True(_game.Until(() => Shown("AccountLoginView") != null && SdkManager.userState == null, 100));
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<StealthConsent>(true)); // one consent line, however often the entrance shows
+        var links = StealthConsent.Instance.ContentText;                  // a tap on one of its agreements opens its page
+        var corners = new Vector3[4];
+        links.rectTransform.GetWorldCorners(corners);
+        Engine.OpenedUrls.Clear();
+        ExecuteEvents.Execute(links.gameObject, new PointerEventData(EventSystem.current) { position = (corners[0] + corners[3]) / 2 }, ExecuteEvents.pointerClickHandler);
+        Assert.Contains(Engine.OpenedUrls, url => url.StartsWith(Server.Url + "agreements/"));
         StealthConsent.Instance.GetComponentInChildren<Toggle>().isOn = true; // the entrance's consent line (on top)
         Type("AccountLoginView", "EmailInputField", "k2@example.com");
         Type("AccountLoginView", "PasswordInputField", "wrong");

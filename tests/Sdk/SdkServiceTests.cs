@@ -82,7 +82,7 @@ public class SdkServiceTests
     public void K9_AnOrderIsClaimedOnlyOnceItIsPaid()
     {
         var sku = Run(SdkManager.ListSku().Take(1).ToTask()).Unwrap()[0];
-        Assert.False(Run(SdkManager.Purchase(sku, 1).ToTask()).IsOk());      // no store on this device: unpaid
+        Assert.False(EntranceTests.PurchaseClosedAtTheCashier(_game, sku).IsOk());   // no pay way on this device: unpaid
         var order = Server.Orders.OrderBy(o => o.Id).Last();
         Assert.DoesNotContain(Run(Payment.ListUnclaimedOrder().ToTask()).Unwrap(), o => o.Id == order.Id);
 

@@ -55,8 +55,6 @@ namespace CoreKit.Module
             _buttonGpPay = transform.Find("PayPanel/Center/content/GooglePayPs/btn").GetComponent<Button>();
             _buttonVv = transform.Find("PayPanel/Center/content/VvPays/btn").GetComponent<Button>();
             _buttonPayermax = transform.Find("PayPanel/Center/content/PayerMaxPays/btn").GetComponent<Button>();
-
-            IntializePayWayButtons();
         }
 
         private void IntializePayWayButtons()
@@ -203,6 +201,7 @@ namespace CoreKit.Module
 
         private void Start()
         {
+            IntializePayWayButtons(); // after LaunchPanel has given the pay ways (Awake runs inside its Instantiate)
             try {
                 _buttonClose.onClick.AddListener(OnCloseButtonClick);
             }

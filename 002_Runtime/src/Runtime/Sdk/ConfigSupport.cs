@@ -115,6 +115,14 @@ namespace CoreKit.Config
         public string Type { get; set; } = UniversalSdkType.NoPay.ToString();
     }
 
+    /// <summary>The aggregated cashier: the player picks the pay way on its panel.</summary>
+    [Serializable]
+    public class GlobalAggregationPayType : IPayType
+    {
+        [JsonProperty("type")]
+        public string Type { get; set; } = UniversalSdkType.GlobalAggregation.ToString();
+    }
+
     /// <summary>Sign-in as a guest: the device is the account.</summary>
     [Serializable]
     public class GuestAuthGrantType : IGrantType
@@ -153,6 +161,7 @@ namespace CoreKit.Config
                 [typeof(GuestAuthGrantType)] = UniversalSdkType.Guest,
                 [typeof(NativePaymentType)] = UniversalSdkType.NativePay,
                 [typeof(NoPaymentType)] = UniversalSdkType.NoPay,
+                [typeof(GlobalAggregationPayType)] = UniversalSdkType.GlobalAggregation,
             };
         }
 

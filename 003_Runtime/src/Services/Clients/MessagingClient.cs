@@ -35,6 +35,7 @@ namespace BraroNia.Infra.Messaging
         private readonly List<MessagingReceiver> _receivers = new List<MessagingReceiver>();
         private readonly object _lock = new object();
         private IMqttClient _client;
+        private readonly System.Threading.SemaphoreSlim _connecting = new System.Threading.SemaphoreSlim(1, 1);
 
         public event Action OnConnectionSuccess;
 
@@ -49,10 +50,27 @@ namespace BraroNia.Infra.Messaging
 
         public bool IsConnected => _client != null && _client.IsConnected;
 
-        /// <summary>Connect as the user; subscriptions of an earlier connection are dropped (open them again after).</summary>
+        /// <summary>
+        /// Connect as the user; subscriptions of an earlier connection are dropped (open them again after). A call waits
+        /// for one still connecting (two connections under the user's one client id would take each other over).
+        /// </summary>
         public async Task ConnectAsUser(long userId, string token)
         {
+            await _connecting.WaitAsync();
+            try
+            {
+                await ConnectOnce(userId, token);
+            }
+            finally
+            {
+                _connecting.Release();
+            }
+        }
+
+        private async Task ConnectOnce(long userId, string token)
+        {
             lock (_lock) _receivers.Clear();
+            await DisconnectAsync();
             var client = new MqttClientFactory().CreateMqttClient();
             client.ApplicationMessageReceivedAsync += OnMessage;
             client.ConnectedAsync += _ =>
@@ -71,14 +89,7 @@ namespace BraroNia.Infra.Messaging
                 .WithCredentials(userId.ToString(), token ?? string.Empty)
                 .WithCleanSession()
                 .Build();
-            var earlier = _client;
-            _client = client; // a later call replaces this one, even while this one waits
-            await DisconnectAsync(earlier);
-            if (_client != client)
-            {
-                client.Dispose();
-                return;
-            }
+            _client = client;
             try
             {
                 var result = await client.ConnectAsync(options);
@@ -136,13 +147,13 @@ namespace BraroNia.Infra.Messaging
         public void Disconnect()
         {
             lock (_lock) _receivers.Clear();
-            var client = _client;
-            _client = null;
-            _ = DisconnectAsync(client);
+            _ = DisconnectAsync();
         }
 
-        private async Task DisconnectAsync(IMqttClient client)
+        private async Task DisconnectAsync()
         {
+            var client = _client;
+            _client = null;
             if (client == null) return;
             try
             {

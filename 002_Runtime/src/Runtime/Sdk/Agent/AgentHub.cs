@@ -66,7 +66,7 @@ namespace CoreKit.Agent
             Special = AddAgent<BaseSpecialAgent>(nameof(AndroidSpecialAgent));
 #else
             Account = gameObject.AddComponent<EmptyAccountAgent>();
-            Pay = gameObject.AddComponent<EmptyPayAgent>();
+            Pay = UnityPayAgent() ?? gameObject.AddComponent<EmptyPayAgent>();
             Ad = gameObject.AddComponent<EmptyAdAgent>();
             Special = gameObject.AddComponent<EmptySpecialAgent>();
 #endif
@@ -89,6 +89,15 @@ namespace CoreKit.Agent
             return agent;
         }
 #endif
+
+        /// <summary>The Unity-side pay agent that the distro's pay type requires (RequirePay), if it names one.</summary>
+        private BasePayAgent UnityPayAgent()
+        {
+            var payType = typeof(UniversalSdkType).GetField(SdkConfigManager.gameConfig.GetDefaultPayTypeKey().ToString());
+            var agents = payType?.GetCustomAttribute<RequirePayAttribute>()?.Agents;
+            var type = agents == null || agents.Count == 0 ? null : Type.GetType("CoreKit.Agent." + agents[0]);
+            return type == null ? null : (BasePayAgent)gameObject.AddComponent(type);
+        }
 
         public bool callCanShowExitDialog() => Special != null && Special.callCanShowExitDialog();
     }

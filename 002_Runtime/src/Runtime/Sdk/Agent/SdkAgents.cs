@@ -673,10 +673,24 @@ namespace CoreKit.Agent
     {
         public Order _order;
 
+        /// <summary>
+        /// The cashier's panel offers the pay ways this device has; the one the player picks pays the order. Closing the
+        /// panel cancels the purchase: the order stays unpaid.
+        /// </summary>
         public override IObservable<PayResult> Purchase(Order commodity)
         {
             _order = commodity;
-            return base.Purchase(commodity);
+            return Observable.Return(commodity).ObserveOnMainThread().SelectMany(order =>
+                {
+                    SkuPayTask.Release();
+                    CoreKit.Module.LocalOrderModule.Instance.orders.Add(new CoreKit.Module.LocalOrderInfo
+                        { orderId = order.Id.ToString(), productName = order.Sku_name, timeTick = DateTimeOffset.UtcNow.ToUnixTimeSeconds() });
+                    var chosen = CoreKit.Module.GlobalAggregationPayWayPanel.LaunchPanel(this,
+                        callAgentExtra().supportedPayTypes ?? new List<SkuPayType>(), new PrePayExtraInfo { ProductId = order.Sku_id.ToString() });
+                    return Task.WhenAny(chosen, SkuPayTask.ChannelTask.Task).Unwrap().ToObservable();
+                })
+                .Select(_ => new PayResult { OrderId = commodity.Id })
+                .Catch<PayResult, Exception>(_ => Observable.Throw<PayResult>(new PayFailedException(PayState.Cancel, commodity.Id.ToString())));
         }
     }
 

@@ -61,7 +61,7 @@ namespace CoreKit.Config
         /// </summary>
         [Preserve]
         [ConfigLabelText("支付方式")]
-        [JsonProperty("payTypes")]
+        [JsonProperty("payTypes", ItemConverterType = typeof(PayTypeConverter))]
         public List<Config.IPayType> PayTypes;
 
         /// <summary>
