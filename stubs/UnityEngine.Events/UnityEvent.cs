@@ -1,7 +1,8 @@
 // Stands in for UnityEngine.Events (UnityAction delegates, UnityEvent and UnityEvent<T0..T3>):
 // a runtime listener list invoked in the order listeners were added. Persistent (inspector) listeners, a method of a
 // UnityEngine.Object, are serialized with the event, so Instantiate points them at the clone's object; they run first.
-// The editor's UnityEventTools.AddPersistentListener adds one, as the inspector does when a prefab is authored.
+// The editor's UnityEventTools.AddPersistentListener (and its int and bool argument forms) adds one, as the inspector
+// does when a prefab is authored.
 using System;
 using System.Collections.Generic;
 
@@ -24,13 +25,16 @@ namespace UnityEngine.Events
         {
             public Object target;
             public string methodName;
+            public int argumentMode; // 0: the event's arguments, 1: intArgument, 2: boolArgument (set in the inspector)
+            public int intArgument;
+            public bool boolArgument;
             public Object argument; // the inspector's object argument, if given
         }
 
-        internal void AddPersistentCall(Delegate call, Object argument = null)
+        internal void AddPersistentCall(Delegate call, int argumentMode = 0, int intArgument = 0, bool boolArgument = false, Object argument = null)
         {
             if (!(call.Target is Object target)) throw new ArgumentException("a persistent listener is a method of a UnityEngine.Object");
-            m_PersistentCalls.Add(new PersistentCall { target = target, methodName = call.Method.Name, argument = argument });
+            m_PersistentCalls.Add(new PersistentCall { target = target, methodName = call.Method.Name, argumentMode = argumentMode, intArgument = intArgument, boolArgument = boolArgument, argument = argument });
         }
 
         public int GetPersistentEventCount() => m_PersistentCalls.Count;
@@ -40,7 +44,7 @@ namespace UnityEngine.Events
             foreach (var c in m_PersistentCalls.ToArray())
             {
                 if (!c.target) continue;
-                var given = c.argument ? new object[] { c.argument } : args;
+                var given = c.argument ? new object[] { c.argument } : c.argumentMode == 1 ? new object[] { c.intArgument } : c.argumentMode == 2 ? new object[] { c.boolArgument } : args;
                 var method = Array.Find(c.target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic),
                     m => m.Name == c.methodName && (m.GetParameters().Length == given.Length || m.GetParameters().Length == 0));
                 try { method.Invoke(c.target, method.GetParameters().Length == 0 ? null : given); }
@@ -106,7 +110,9 @@ namespace UnityEditor.Events
     {
         public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) => unityEvent.AddPersistentCall(call);
         public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) => unityEvent.AddPersistentCall(call);
+        public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument) => unityEvent.AddPersistentCall(call, 1, argument);
+        public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument) => unityEvent.AddPersistentCall(call, 2, 0, argument);
         public static void AddObjectPersistentListener<T>(UnityEventBase unityEvent, UnityAction<T> call, T argument) where T : UnityEngine.Object
-            => unityEvent.AddPersistentCall(call, argument);
+            => unityEvent.AddPersistentCall(call, argument: argument);
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using HedgehogTeam.EasyTouch;
 using Xunit;
 
 // Dialogs, settings, language, audio, cutscenes and the debug console, played in the booted game from the camp.
@@ -65,22 +66,34 @@ public class CampEventsTests
         NoErrorsSinceMark();
     }
 
-    // M21, M29: the audio page's sliders and mute toggles set the mixer and are saved; music plays its clip; the
-    // camp plays its music; the graphics and game pages save their choices.
+    // M21, M29: the audio page's sliders and mute toggles set the mixer and are saved (a slider moved while muted only
+    // keeps its volume for the unmute), a toggle's tap plays the click effect; the camp plays its music; the graphics
+    // and game pages save their choices.
     [Fact]
     public void M21_M29_SettingsChangeAndAreSaved()
     {
         var pause = OpenSettings();
         var audio = AudioManager.Instance;
+        float Db(string name) { audio.mixer.GetFloat(name, out var db); return db; }
         Part<Slider>("musicSlider").value = 0.5f;
-        audio.mixer.GetFloat("musicVol", out var db);
-        Assert.Equal(20 * Mathf.Log10(0.5f), db, 3);
+        Assert.Equal(20 * Mathf.Log10(0.5f), Db("musicVol"), 3);
         Assert.Equal(0.5f, PlayerPrefs.GetFloat("bgmValue"), 3);
-        Part<Toggle>("sfxToggle").isOn = !Part<Toggle>("sfxToggle").isOn; // mute effects
-        Assert.False(audio.IsSFXOn());
-        Assert.Equal(1, PlayerPrefs.GetInt("disableSfx"));
+        var sfx = audio.transform.GetChild(1).GetComponent<AudioSource>();
+        sfx.priority = 128;
+        _game.Step(60);                                            // effects play from a second after arrival
+        Part<Toggle>("musicToggle").isOn = !Part<Toggle>("musicToggle").isOn; // mute the music
+        Assert.Equal((-80f, false, 1), (Db("musicVol"), audio.IsMusicOn(), PlayerPrefs.GetInt("disableBgm")));
+        Assert.Equal(63, sfx.priority);                            // its click effect played
+        Part<Toggle>("musicToggle").isOn = !Part<Toggle>("musicToggle").isOn;
+        Assert.Equal(20 * Mathf.Log10(0.5f), Db("musicVol"), 3);
+        Part<Toggle>("sfxToggle").isOn = !Part<Toggle>("sfxToggle").isOn;     // mute effects
+        Assert.Equal((false, 1), (audio.IsSFXOn(), PlayerPrefs.GetInt("disableSfx")));
+        Part<Slider>("sfxSlider").value = 0.25f;
+        Assert.Equal(-60f, Db("sfxVol"), 3);                       // kept muted, the volume saved for the unmute
+        Assert.Equal(0.25f, PlayerPrefs.GetFloat("sfxValue"), 3);
         Part<Toggle>("sfxToggle").isOn = !Part<Toggle>("sfxToggle").isOn;
         Assert.True(audio.IsSFXOn());
+        Assert.Equal(20 * Mathf.Log10(0.25f), Db("sfxVol"), 3);
         var music = audio.transform.GetChild(0).GetComponent<AudioSource>();
         Assert.Equal(("camp_music", true), (music.clip.name, music.isPlaying)); // the camp's music since arrival
 
@@ -95,6 +108,8 @@ public class CampEventsTests
         Part<Toggle>("modeToggle1").isOn = true;
         Assert.Equal(0, GameManager.Instance.placingMode.Value);
         Assert.False(_game.Find("placeScale").activeSelf);
+        Part<Toggle>("modeToggle2").isOn = true;                   // back to dragging, the default
+        Assert.Equal(1, GameManager.Instance.placingMode.Value);
         CloseSettings(pause);
         NoErrorsSinceMark();
     }
@@ -139,44 +154,81 @@ public class CampEventsTests
         NoErrorsSinceMark();
     }
 
-    // M9, M10: with tutorials turned on in the settings, the camp's guide event fires on the next entry to the camp
-    // once no other tutorial runs, plays the guide timeline whose step waits for the player's click, is saved as
-    // fired and does not come back.
-    [Fact(Skip = "Since the camp's mission hub tap (CampPanels.ChooseMission) leads into the battle, the guide fires while the camp is being left (its OnEnterCamp is raised again by the leaving transition), before the test's return; to be looked at")]
-    public void M9_M10_GuideEventFiresOnItsConditionAndItsStepWaitsForTheClick()
+    // M9, M10: in the click placing mode (the settings' game page), a tap on a card the coins don't cover fires the
+    // coin tip, whose lines wait for the player's taps; back in the camp the guide due after that tip plays its
+    // timeline, whose step waits for the click; both once only.
+    [Fact]
+    public void M9_M10_TipFiresOnItsConditionAndTheGuideStepWaitsForTheClick()
     {
-        _game.ToCamp();
-        _game.Step(90);                                            // past this stay's detecting (1 s after arrival)
-        var pause = OpenSettings();
-        Assert.True(_game.Press("gameBtn"));
-        _game.Step(2);
-        Part<Toggle>("tutoToggle").isOn = false;                   // tutorials on
-        Assert.True(GameManager.Instance.enableTuto.Value);
-        CloseSettings(pause);
         _game.ToBattle();
-        _game.ToCamp();
         _mark = _game.Errors.Count;
         var events = InteractEventManager.Instance;
-        var guide = events.interactEvents.First(e => e.id == "campGuide");
-        Assert.True(_game.Until(() => events.eventCount > 0, 180), $"fired {guide.eventInfo.eventFireTimes} tuto {GameManager.Instance.enableTuto.Value} detecting {guide.detectingCoroutineHandle.IsRunning} stop {InteractEvent.stopInteractEvent}");
+        Proxima.ProximaConsole.Run($"AddCoin {-PlayerController.Instance.Coin.Value}"); // no coins left (typed at the console)
+        Assert.True(_game.Press("UIPauseBtn"));                    // the pause panel's settings: place by tapping
+        _game.Step(2);
+        Assert.True(_game.Press("settingBtn") && _game.Press("gameBtn"));
+        _game.Step(2);
+        Part<Toggle>("modeToggle1").isOn = true;
+        CloseSettings(UnityEngine.Object.FindObjectOfType<UIPausePanel>());
+        var card = UIManager.Instance.UIBuildPanel.GetComponentsInChildren<BuildBtn>().First(b => !b.interactable);
+        BattleHudHandTests.Tap(card.gameObject);
+        Assert.True(_game.Until(() => events.eventCount == 1, 60));
+        var board = events.infoBoard.GetComponentInChildren<Text>(true);
+        _game.Step(45);
+        Assert.Equal("Not enough coins for this card", board.text);
+        void TapScreen() => EasyTouch.Raise(EasyTouch.EvtType.On_SimpleTap, new Gesture { position = Vector2.zero });
+        TapScreen();                                               // each tap goes on before its 3 s
+        Assert.True(_game.Until(() => board.text == "Defeat enemies to earn more coins", 5));
+        _game.Step(45);
+        TapScreen();
+        Assert.True(_game.Until(() => events.eventCount == 0, 5));
+        Assert.False(events.infoBoard.gameObject.activeSelf);
+        NoErrorsSinceMark();
+
+        _game.ToCamp();
+        _mark = _game.Errors.Count;
+        events = InteractEventManager.Instance;
+        Assert.True(_game.Until(() => events.currentEventId == "campGuide", 180));
         _game.Step(240);                                           // 4 s of a 2 s step: it waits
         Assert.Equal(1, events.eventCount);
         Input.Click(0, Vector3.zero);
         Assert.True(_game.Until(() => events.eventCount == 0, 60));
-        Assert.Equal(1, guide.eventInfo.eventFireTimes);
-        // M31: then the questionnaire event shows its panel's button and offers the first questionnaire.
-        Assert.True(_game.Until(() => UnityEngine.Object.FindObjectOfType<UIQuestionnairePanel>() is { } q && q.confirmPanel1.bActive, 180));
-        var questionnaire = UnityEngine.Object.FindObjectOfType<UIQuestionnairePanel>();
-        Assert.True(questionnaire.questionnaireBtn.gameObject.activeSelf);
-        Assert.Equal(1, questionnaire.questionnaireUnlockIndex.Value);
-        questionnaire.OpenQuestionnaireAsync(1);                   // its confirm button's call
-        Assert.Contains(questionnaire.orgQuestionnaireUrl1, Engine.OpenedUrls);
         NoErrorsSinceMark();
-        _game.ToBattle();                                          // (a battle logs the HUD's own errors)
+        _game.ToBattle();
         _game.ToCamp();
         _game.Step(120);
         Assert.Equal(0, InteractEventManager.Instance.eventCount); // once only
-        GameManager.Instance.enableTuto.Value = false;             // as the settings toggle turns them off
+        var pause = OpenSettings();
+        Assert.True(_game.Press("gameBtn"));
+        _game.Step(2);
+        Part<Toggle>("modeToggle2").isOn = true;                   // back to dragging
+        CloseSettings(pause);
+    }
+
+    // M13: the notice board the game offers from the camp: the settings' "return to title" leads to the entrance,
+    // whose board lists the server's announcements; a link announcement's tab opens its address; hidden, the
+    // entrance goes on to the camp.
+    [Fact]
+    public void M13_NoticeBoardFromTheCampListsTheAnnouncementsAndALinkOpensItsAddress()
+    {
+        _game.ToCamp();
+        foreach (var (title, kind, payload) in new[] { ("News", 0, "A new camp"), ("Event", 2, _game.Server.Url + "event") })
+            _game.Server.Announcements.Add(new Newtonsoft.Json.Linq.JObject { ["id"] = Guid.NewGuid(), ["announcementKind"] = 1,
+                ["availableSince"] = DateTimeOffset.UtcNow, ["announcementMultiLangKind"] = kind, ["title"] = title, ["payload"] = payload });
+        try
+        {
+            EntranceTests.ToEntrance(_game);
+            Assert.True(_game.Until(() => EntranceTests.Shown("NoticePanel") != null, 600), "the notice board shows");
+            var tabs = UnityEngine.Object.FindObjectsOfType<SwitchTabItem>().Where(t => t.gameObject.activeInHierarchy).OrderBy(t => t.id).ToList();
+            Assert.Equal(new[] { "News", "Event" }, tabs.Select(t => t.title));
+            tabs[1].button.onClick.Invoke();
+            Assert.Contains(_game.Server.Url + "event", Engine.OpenedUrls);
+            Assert.True(_game.Press("NoticeHideBtn"));
+            Assert.True(_game.Until(() => EntranceTests.Shown("NoticePanel") == null, 60));
+            EntranceTests.StartToCamp(_game);
+        }
+        finally { _game.Server.Announcements.Clear(); }
+        Record.Exception(_game.NoNewErrors);                      // signing in again logs the SDK's own errors
     }
 
     // M31: the feedback button opens the form (the game pauses), submitting sends the report with the save attached
@@ -198,6 +250,16 @@ public class CampEventsTests
         Assert.Contains("SaveFile.es3.gz", EasyFeedback.FeedbackForm.Submitted[^1].Attachments.Keys);
         Assert.False(form.activeSelf);
         Assert.True(_game.Find("FeedbackBtn").activeSelf);
+
+        // The questionnaire the camp's event unlocked: its button opens the first one's confirm, which opens its address.
+        var questionnaire = UnityEngine.Object.FindObjectOfType<UIQuestionnairePanel>();
+        Assert.True(_game.Until(() => questionnaire.questionnaireBtn.gameObject.activeSelf, 180));
+        if (!questionnaire.confirmPanel1.bActive) Assert.True(_game.Press("QuestionnaireBtn")); // it shows by itself on unlocking
+        _game.Step(2);
+        Assert.True(questionnaire.confirmPanel1.bActive);
+        Assert.True(_game.Press("QuestionnaireOpenBtn1"));
+        Assert.Contains(questionnaire.orgQuestionnaireUrl1, Engine.OpenedUrls);
+        Assert.False(questionnaire.confirmPanel1.bActive);
 
         GameManager.Instance.PopEvaluatePanel = false;
         Proxima.ProximaConsole.Run("OpenEvaluatePanel");
