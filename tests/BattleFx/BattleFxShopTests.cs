@@ -117,11 +117,10 @@ public class BattleFxShopTests
             _game.Until(() => !open.bActive, 300);
             _game.Step(10);
         }
-        // A leak's heart flash (HomeBaseController.cs:279) looks for the heart text where the map panel holds none yet:
-        // the HUD's and the level's, not these jobs'.
-        for (var i = _game.Errors.Count - 1; i >= _errors; i--)
-            if (_game.Errors[i].Contains("HomeBaseController.OnTriggerStay2D")) _game.Errors.RemoveAt(i);
-        _game.NoNewErrors();
+        // This test's errors (a leak's heart flash, HomeBaseController.cs:279, looks for the heart text where the map
+        // panel holds none yet: the HUD's and the level's, not these jobs').
+        var errors = _game.Errors.Skip(_errors).Where(e => !e.Contains("HomeBaseController.OnTriggerStay2D")).ToList();
+        Assert.True(errors.Count == 0, string.Join("\n", errors));
         _game.ToCamp();
     }
 }
