@@ -20,15 +20,6 @@ public static class BattleBFixture
         return gm;
     }
 
-    /// <summary>The battle scene manager as GameManager holds it in a level, dormant (its Start builds a whole level).</summary>
-    public static SceneManagerBattle Battle()
-    {
-        var go = Prefab("SceneManagerBattle");
-        var scene = go.AddComponent<SceneManagerBattle>();
-        GameManager.Instance.SceneManager_TD = scene;
-        return scene;
-    }
-
     /// <summary>An inactive object: add components, set their inspector fields, then SetActive(true).</summary>
     public static GameObject Prefab(string name, Vector3 pos = default)
     {
@@ -36,18 +27,6 @@ public static class BattleBFixture
         go.SetActive(false);
         go.transform.position = pos;
         return go;
-    }
-
-    /// <summary>The BuffManager prefab: its buff table (normally Odin data) given here, card buffs non-empty so no asset load.</summary>
-    public static BuffManager Buffs(params FBuff[] table)
-    {
-        var go = Prefab("BuffManager");
-        var bm = go.AddComponent<BuffManager>();
-        bm.CardBuffsDict.Add(EPropId.none, new());
-        bm.BuffDict = new();
-        foreach (var b in table) bm.BuffDict[b.id] = b;
-        go.SetActive(true);
-        return bm;
     }
 
     /// <summary>A unit with HP and buffs (the components every battle prop carries).</summary>
@@ -61,9 +40,6 @@ public static class BattleBFixture
         go.SetActive(true);
         return hp;
     }
-
-    /// <summary>A fresh local player and the config tables, as after the title (game over saves and reports through them).</summary>
-    public static void LocalPlayer() => global::LocalPlayer.Reset();
 
     public static FHitInfo Hit(float dmg, Transform to, float mDmg = 0) =>
         new FHitInfo { atkParam = new FAtkParam { Damage = dmg, MDamage = mDmg }, reciever = to };
