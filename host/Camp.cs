@@ -24,24 +24,24 @@ public static class CampPanels
         Selectable(display, typeof(Button));
         var item = Node(display.transform, "item", typeof(Button));
         var panel = Fill(display.AddComponent<UIItemDisplayPanel>(), ("prefabsObjectItem", Fill((ObjectItem)item.AddComponent(typeof(ObjectItem)))));
-        display.GetComponent<Button>().onClick.AddListener(panel.Close);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(display.GetComponent<Button>().onClick, panel.Close);
         Engine.RegisterAsset(UIItemDisplayPanel.path, display);
     }
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
     public static void Managers(Func<string, GameObject> template)
     {
-        // The first story's four encounters: their star requirements (none authored) and the "no team" preset the
-        // mission list shows on an encounter never cleared.
+        // The prologue's four encounters and the first chapter's seven (4–10): their star requirements (none authored)
+        // and the "no team" preset the mission list shows on an encounter never cleared.
         var advance = template("AdvanceManager").GetComponent<AdvanceManager>();
-        for (var i = 0; i < 4; i++) // the story's other encounters play on the first encounter's battle manager here
+        for (var i = 0; i < 11; i++) // the stories' other encounters play on the first encounter's battle manager here
         {
             if (!advance.encounterAdvanceSceneManagerPathDict.ContainsKey(i))
                 advance.encounterAdvanceSceneManagerPathDict[i] = new List<string> { Scenes.BattleManager };
             if (!advance.encounterAdvanceSceneManagerDict.ContainsKey(i)) // loaded lazily from the paths
                 advance.encounterAdvanceSceneManagerDict[i] = new List<SceneManagerTowerDefense>();
         }
-        while (advance.encounterStarRequirementList.Count < 4) advance.encounterStarRequirementList.Add(new List<StarRequirement>());
+        while (advance.encounterStarRequirementList.Count < 11) advance.encounterStarRequirementList.Add(new List<StarRequirement>());
         Tasks(template("TaskManager").GetComponent<TaskManager>());
         // DecorationManager's camp scenes: the default camp, open from the start (the only camp scene EScene names).
         template("DecorationManager").GetComponent<DecorationManager>().CampSceneList.Add(new DecorationManager.FCampScene
@@ -66,6 +66,19 @@ public static class CampPanels
                 id = "prologuePassed", BeginDetectingRequirements = new RequirementNode<InteractEventInfo>[0],
                 triggerEventRequirements = new RequirementNode<InteractEventInfo>[] { new RequireAdvanceProloguePassed() },
             });
+        // PropManager's prefabs of the items the market, the backpack and the rewards show (each its icon), by path.
+        var props = template("GameManager").GetComponent<PropManager>();
+        foreach (var id in Enum.GetValues(typeof(EPropId)).Cast<EPropId>().Where(i => i.ToString().StartsWith("misc_") && !props.idPropDict.ContainsKey(i)))
+        {
+            var prop = Engine.Prefab(id.ToString()).AddComponent<Prop>();
+            (prop.id, prop.Image) = (id, Art<Sprite>(id.ToString()));
+            props.idPropPathDict[id] = $"Assets/Prefabs/Props/Misc/{id}.prefab";
+            Engine.RegisterAsset(props.idPropPathDict[id], prop.gameObject);
+        }
+        // The teams' skins (the editor's TeamManager.SetupTeamPresetSkin bakes them into the prefab: one per ETeamSkin of the team).
+        foreach (var preset in template("TeamManager").GetComponent<TeamManager>().TeamPresetDict.Values)
+            preset.skinList = Enum.GetValues(typeof(ETeamSkin)).Cast<ETeamSkin>().Where(k => k.ToTeamId() == preset.teamId)
+                .Select(k => new TeamManager.FSkinInfo { name = k.ToSkinString(), skin = k, img = Art<Sprite>(k.ToString()) }).ToList();
         template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.none] = new TeamManager.FTeamPreset
             { teamId = ETeamId.none, skill = ESkillId.none, cards = new List<EPropId>(), img = Art<Sprite>("team_none") };
     }
@@ -121,6 +134,7 @@ public static class CampPanels
         Building<ResearchHouse>("ResearchHouse", new Vector3(-4, -3, 0), ("InteractPanel", ResearchPanel(window)));
         Building<TaskCenter>("TaskCenter", new Vector3(-4, 2, 0), ("InteractPanel", TaskPanel(window)),
             ("indicatorSprites", new List<Sprite> { Art<Sprite>("task_idle"), Art<Sprite>("task_claim") }));
+        Building<Market>("Market", new Vector3(4, -3, 0), ("InteractPanel", MarketPanel(window)));
     }
 
     /// <summary>The check-in panel's prefab (a UIView the daily reward button instantiates).</summary>
@@ -145,7 +159,7 @@ public static class CampPanels
             return interactable;
         }
         Fill(hud.AddComponent<UICampWindows>(), ("dailyReward", Button<UI.UIDailyRewardInteractable>("UIDailyRewardBtn", DailyRewardPanel)),
-            ("backpack", Button<Framework.UIKit.UIInteractable>("UIBackpackBtn", "Assets/Prefabs/UI/Backpack/UIBackpackPanel.prefab")));
+            ("backpack", Button<Framework.UIKit.UIInteractable>("UIBackpackBtn", BackpackPanel)));
         hud.SetActive(true);
 
         // The check-in panel: seven day cells (the first a template) in two rows, its count-down and back button.
@@ -158,8 +172,62 @@ public static class CampPanels
             ("claimed", Node(Node(day.transform, "claimedMark").transform, "claimed", typeof(Image)).GetComponent<RectTransform>())); // shown with its group
         Fill(panel.AddComponent<UIDailyRewardPanel>(), ("listRewardDailyReward", reward), ("_rectTransform", panel.GetComponent<RectTransform>()),
             ("textEnCountDownTimeCountDownText", Node(panel.transform, "countDown", typeof(Text)).AddComponent<CountDownText>()));
+        day.SetActive(false); // the template the day cards are cloned from
         Engine.RegisterAsset(DailyRewardPanel, panel);
+        Backpack();
     }
+
+    /// <summary>
+    /// The backpack panel's prefab (a UIView the backpack button instantiates): its tab buttons (a template), the store
+    /// page with its item grid (a table view of item cells) and the selected item's details, the skin page (teams with
+    /// their skins' portraits, the chosen skin's cards and the confirm button).
+    /// </summary>
+    private static void Backpack()
+    {
+        var root = Engine.Prefab("UIBackpackPanel");
+        root.AddComponent<RectTransform>();
+        var t = root.transform;
+        var menu = Node(t, "menuBg", typeof(Image));
+        var tab = Node(menu.transform, "tag", typeof(Image));
+        Fill(tab.AddComponent<BackpackTag>(), ("bgBtn", Selectable(tab, typeof(Button))));
+        Node(tab.transform, "redDot").AddComponent<RedNoteBehaviour>();
+        var store = Node(t, "storePage");
+        var grid = Table<UIKit.UITableView>(store.transform, "grid");
+        var cell = Engine.Prefab("BackpackItem");
+        ((RectTransform)cell.AddComponent<RectTransform>().transform).sizeDelta = new Vector2(80, 80);
+        Fill(cell.AddComponent<BackpackItem>(), ("objectItem", Fill((ObjectItem)Selectable(Node(cell.transform, "item"), typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)))),
+            ("redDotRedNoteBehaviour", Node(cell.transform, "redDot").AddComponent<RedNoteBehaviour>()));
+
+        var show = Node(t, "showPage");
+        var teams = Node(show.transform, "teams", typeof(VerticalLayoutGroup));
+        var team = Node(teams.transform, "team");
+        var skins = Node(team.transform, "skins", typeof(GridLayoutGroup));
+        var portrait = Node(skins.transform, "portrait");
+        Node(portrait.transform, "used");
+        Node(portrait.transform, "redDot").AddComponent<RedNoteBehaviour>();
+        Fill(portrait.AddComponent<TeamPortrait>(), ("maskImage", Selectable(Node(portrait.transform, "mask", typeof(Image)), typeof(Button)).image));
+        Fill(team.AddComponent<UIBackpackTeamItem>(), ("skinGroup", skins.GetComponent<GridLayoutGroup>()));
+        var cards = Node(show.transform, "cards");
+        for (var i = 0; i < TeamManager.Instance.TeamPresetDict[ETeamId.warMaster].cards.Count; i++) CardButton(cards.transform, "card" + i); // a team's cards, then its skill
+        Fill((SkillPrepBtn)Selectable(Node(Node(cards.transform, "skill").transform, "skillBtn", typeof(Image), typeof(Outline)), typeof(SkillPrepBtn)));
+        var confirm = Btn(show.transform, "confirmBtn");
+        Node(confirm.transform, "text", typeof(Text));
+        var page = Fill(show.AddComponent<UIBackpackShowPage>(), ("verticalLayoutGroup", teams.GetComponent<VerticalLayoutGroup>()),
+            ("scrollCardPanel", cards.transform), ("confirmBtn", confirm));
+        var back = Btn(t, "backBtn");
+        var panel = Fill(root.AddComponent<UIBackpackPanel>(), ("cellPrefab", cell.GetComponent<BackpackItem>()), ("menuBg", menu.GetComponent<Image>()),
+            ("pagesStorePage", store.GetComponent<RectTransform>()), ("midGridUITableView", grid), ("pagesShowPage", show.GetComponent<RectTransform>()),
+            ("pagesShowPageUIBackpackShowPage", page), ("_rectTransform", root.GetComponent<RectTransform>()), ("_tagIcons", new Framework.Resource.ReferenceDict<UIBackpackPanel.ETag, Sprite>
+            {
+                paths = Enum.GetValues(typeof(UIBackpackPanel.ETag)).Cast<UIBackpackPanel.ETag>()
+                    .ToDictionary(tag => tag, tag => new Framework.Resource.ReferencePath { path = $"Assets/Art/UI/backpack_{tag}.png" }),
+            }));
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(back.onClick, panel.Close); // its button toggles it closed
+        Engine.RegisterAsset(BackpackPanel, root);
+    }
+
+    /// <summary>The backpack panel's prefab path (the backpack button's view).</summary>
+    public const string BackpackPanel = "Assets/Prefabs/UI/Backpack/UIBackpackPanel.prefab";
 
     /// <summary>What the battle scene holds besides the common set (window is its UIWindowCanvas).</summary>
     public static void Battle(GameObject window) { }
@@ -217,8 +285,10 @@ public static class CampPanels
             for (var i = 0; i < 600 && (i < 30 || cards.animating || !cards.interactable); i++) Engine.Step();
         }
         Settle();
-        var option = panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>()
-            .First(o => o.nameMaskNameTxt.text == new I2Term($"Advance/Encounter{encounter}/Name").GetTranslationFormat(encounter));
+        var name = new I2Term($"Advance/Encounter{encounter}/Name").GetTranslationFormat(encounter);
+        AdvanceOption Option() => panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().FirstOrDefault(o => o.nameMaskNameTxt.text == name);
+        while (!Option() && Press(panel.storyBtnLBtn)) Settle(); // an earlier story: the story list's left page button
+        var option = Option();
         var pressed = Press(option.GetComponent<Button>());
         Settle();
         pressed &= Press(panel.bottomChangeTeamBtn);
@@ -264,7 +334,7 @@ public static class CampPanels
         var skins = Node(t, "skinList", typeof(CurveLayout));
         Fill(Node(skins.transform, "skinItem", typeof(TeamPortrait)).GetComponent<TeamPortrait>());
         var cards = Node(t, "scrollCardPanel");
-        for (var i = 0; i < 4; i++) CardButton(cards.transform, "card" + i);
+        for (var i = 0; i < TeamManager.Instance.TeamPresetDict[ETeamId.warMaster].cards.Count; i++) CardButton(cards.transform, "card" + i); // the team's cards, then its skill
         var skill = Node(Node(cards.transform, "skill").transform, "skillBtn", typeof(Image), typeof(Outline));
         Fill((SkillPrepBtn)Selectable(skill, typeof(SkillPrepBtn)));
         var random = Node(t, "RandomCardPanel");
@@ -331,7 +401,8 @@ public static class CampPanels
     private static void CardButton(Transform parent, string name)
     {
         var card = Node(parent, name, typeof(Image), typeof(Outline));
-        Fill((BuildPrepBtn)Selectable(card, typeof(BuildPrepBtn)));
+        var button = Fill((BuildPrepBtn)Selectable(card, typeof(BuildPrepBtn)), ("optImgList", Enumerable.Range(0, 5).Select(r => Art<Sprite>("card_rarity" + r)).ToList())); // by rarity
+        button.remainText.gameObject.SetActive(false); // shown for a card held more than once
     }
 
     // ------------------------------------------------------------------ task panel
@@ -453,6 +524,103 @@ public static class CampPanels
         for (var i = 0; i < 3; i++) Node(Selectable(Node(resources, "resource", typeof(Image)), typeof(ItemBtn)).transform, "num", typeof(Text));
         var panel = Fill((UIResearchPanel)root.AddComponent(typeof(UIResearchPanel)), ("pageSelectTf", pages.transform),
             ("playerUpgradePage", page.transform), ("resourcePage", resources), ("bWindowUI", true), ("bIndie", true));
+        Btn(t, "backBtn").onClick.AddListener(panel.Close);
+        root.SetActive(true); // shown in the scene; its Start hides it
+        return panel;
+    }
+
+    // ------------------------------------------------------------------ market panel
+
+    /// <summary>
+    /// The market's panel (UIMarketPanel): its page buttons; the chest page (three chests to pick, their odds list,
+    /// open one or ten, the diamond exchange that buys the chests lacking) with the diamond shop's chest stock; the
+    /// charge page (the store's SKUs as cards, the buy confirm); each page's resource bar.
+    /// </summary>
+    private static UIMarketPanel MarketPanel(GameObject window)
+    {
+        var root = Node(window.transform, "UIMarketPanel");
+        root.SetActive(false);
+        var t = root.transform;
+        var item = Engine.Prefab("PropItem"); // a resource in a page's bar: its icon and count
+        item.AddComponent<RectTransform>();
+        Node(Node(item.transform, "num").transform, "text", typeof(Text));
+        Selectable(item, typeof(ItemExtendBtn));
+        PropComponent Bar(Transform page) => Fill(Node(page, "props").AddComponent<PropComponent>(), ("prefab", item));
+        Transform Row(Transform parent, string name, params Type[] children) // a node with unnamed children by index
+        {
+            var row = Node(parent, name, typeof(Image)).transform;
+            for (var i = 0; i < children.Length; i++) Node(row, "child" + i, children[i] == null ? new Type[0] : new[] { children[i] });
+            return row;
+        }
+        Transform Labelled(Transform row, int index) { Node(row.GetChild(index), "text", typeof(Text)); return row; }
+
+        var pages = Node(t, "pageSelect").transform;
+        var fields = new List<(string, object)> { ("bWindowUI", true), ("bIndie", true), ("listenEscapeBtnEvent", true) };
+        for (var i = 0; i < 6; i++)
+        {
+            var page = Btn(pages, "pageSelectBtn" + i);
+            Node(page.transform, "text", typeof(Text));
+            fields.Add(("pageSelectBtn" + i, page.GetComponent<RectTransform>()));
+        }
+        var count = Node(Node(pages.GetChild(0), "count").transform, "num", typeof(Text));
+
+        // the chest page
+        var chest = Node(t, "chestOpenPage").transform;
+        var scroll = Node(chest, "boxScroll");
+        var boxes = Node(scroll.transform, "boxes").transform;
+        foreach (var name in new[] { "chest_s", "chest_m", "chest_l" })
+        {
+            var box = Btn(boxes, name);
+            box.gameObject.AddComponent<UIMarketBox>().graphic = Node(box.transform, "movie").AddComponent<Spine.Unity.SkeletonGraphic>();
+        }
+        var odds = Node(Node(chest, "possible").transform, "content").transform;
+        Row(odds, "row", typeof(Image), typeof(Text), typeof(Text));
+        var one = Row(chest, "openOneBtn", typeof(Text), typeof(Text), typeof(Image));
+        var ten = Row(chest, "openTenBtn", typeof(Text), typeof(Text), typeof(Image));
+        var own = Node(Node(chest, "own").transform, "num", typeof(Text));
+        var exchange = Node(chest, "exchange", typeof(CanvasGroup)).transform;
+        var sheet = Row(exchange, "sheet", null, typeof(Text), null, null, null, null, null, null, null, typeof(Text));
+        var show = Node(chest, "boxShow");
+        fields.AddRange(new (string, object)[]
+        {
+            ("image1BoxNumTxt0", count.GetComponent<Text>()), ("chestOpenPage", chest), ("gameObjectScrollViewUIMarketBoxScrollView", scroll.AddComponent<UIMarketBoxScrollView>()),
+            ("pssbleListContent", odds), ("chestOpenPageOneTimeBtn", Selectable(one.gameObject, typeof(Button))),
+            ("chestOpenPageTenTimeBtn", Selectable(ten.gameObject, typeof(Button))), ("image1BoxNumTxt1", own.GetComponent<Text>()),
+            ("chestOpenPageExchange", exchange), ("image1GiveupBtn", Btn(sheet, "giveupBtn")), ("image1ConfirmBtn", Btn(sheet, "confirmBtn")),
+            ("image1Confirm1", Node(sheet, "lack").GetComponent<RectTransform>()), ("boxShowShowMovieSg", Node(show.transform, "movie").AddComponent<Spine.Unity.SkeletonGraphic>()),
+            ("chestOpenPagePropComponent", Bar(chest)),
+            // the diamond shop's chest stock (the market table's diamond-to-chest rows)
+            ("diamondShopStocks", ServerDataTable.GetConfigs("Market").Cast<Cfg.ServerConfig>()
+                .Where(c => c.trigger.e is EMarketId id && id >= EMarketId.diamond2chest_s_1 && id <= EMarketId.diamond2chest_l_10)
+                .Select(c => new UIMarketPanel.FStockItem(c)).ToList()),
+        });
+        fields.Add(("image1FromObjectItem", Fill((ObjectItem)Selectable(Node(sheet, "from"), typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)))));
+        fields.Add(("image1ToObjectItem", Fill((ObjectItem)Selectable(Node(sheet, "to"), typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)))));
+
+        // the charge page: the SKUs' cards (icon, item, name, price, free, discount, first-charge, time-limit, extra)
+        var charge = Node(t, "chargePage").transform;
+        var bg = Row(t, "chargeBgs", null, null, null, null, null); // the cards fill in while their page is hidden
+        var cards = Node(bg, "cards").transform;
+        var card = Labelled(Labelled(Labelled(Row(cards, "card", typeof(Image), null, typeof(Text), null, null, null, null, null, null), 3), 6), 8);
+        Selectable(card.gameObject, typeof(Button));
+        Fill((ObjectItem)Selectable(card.GetChild(1).gameObject, typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)));
+        var buy = Node(charge, "exchange").transform;
+        fields.AddRange(new (string, object)[]
+        {
+            ("chargePage", charge), ("gameObjectBgsTsfTsfTsfTsfTsf4", bg), ("scrollListTsfTsf1", cards), ("chargePageExchange", buy),
+            ("bgCloseBtn", Btn(buy, "closeBtn")), ("bgConfirmBtn", Btn(buy, "confirmBtn")), ("chargePagePropComponent", Bar(charge)),
+        });
+        foreach (var page in new[] { "tokenShopPage", "birdFoodPage", "diamondExchangePage", "recoveryPage" })
+        {
+            var p = Node(t, page).transform;
+            fields.Add((page, p));
+            fields.Add((page + "PropComponent", Bar(p)));
+        }
+        var left = Node(t, "leftBtn", typeof(Image));
+        Selectable(left, typeof(Button));
+        fields.Add(("leftBtnSg", left.AddComponent<Spine.Unity.SkeletonGraphic>()));
+
+        var panel = Fill((UIMarketPanel)root.AddComponent(typeof(UIMarketPanel)), fields.ToArray());
         Btn(t, "backBtn").onClick.AddListener(panel.Close);
         root.SetActive(true); // shown in the scene; its Start hides it
         return panel;
@@ -580,6 +748,7 @@ public static class CampPanels
             type.GetField("path").SetValue(reference, new Framework.Resource.ReferencePath { path = $"Assets/Art/UI/{name.TrimStart('_')}.png" });
             return reference;
         }
+        if (type == typeof(ObjectItem.TransformSettings)) return new ObjectItem.TransformSettings { scale = 1 }; // Odin-serialized
         if (type == typeof(string) || type.IsAbstract || type.IsInterface || typeof(Delegate).IsAssignableFrom(type)) return null;
         if (type.IsClass && (type.Assembly == GameCode && type.IsSerializable || typeof(IEnumerable).IsAssignableFrom(type)) && type.GetConstructor(Type.EmptyTypes) != null)
             return Activator.CreateInstance(type);

@@ -75,6 +75,20 @@ public static class SdkViews
         Ui(content, "Tips", typeof(Text));
         history.AddComponent<CoreKit.Module.OrderHistoryPanel>();
         Engine.RegisterAsset("Assets/Resources/Prefabs/OrderHistoryPanel.prefab", history);
+
+        // The aggregated cashier's pay-way panel (Resources/Prefabs/GlobalAggregationPayWayPanel): cancel, one group a
+        // pay way with its button (shown for the pay ways the device has) and the "no pay way" tip.
+        var payWay = Engine.Prefab("GlobalAggregationPayWayPanel");
+        payWay.AddComponent<RectTransform>();
+        payWay.AddComponent<Canvas>();
+        var center = Ui(Ui(payWay, "PayPanel"), "Center");
+        Ui(center, "CancelBtn", typeof(Image), typeof(Button));
+        var ways = Ui(center, "content");
+        foreach (var way in new[] { "GooglePayPs", "VvPays", "PayerMaxPays" })
+            Ui(Ui(ways, way), "btn", typeof(Image), typeof(Button)).transform.parent.gameObject.SetActive(false);
+        Ui(ways, "NonePayWays", typeof(Text)).SetActive(false);
+        payWay.AddComponent<CoreKit.Module.GlobalAggregationPayWayPanel>();
+        Engine.RegisterAsset("Assets/Resources/Prefabs/GlobalAggregationPayWayPanel.prefab", payWay);
     }
 
     /// <summary>
@@ -123,6 +137,19 @@ public static class SdkViews
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
     public static void Managers(Func<string, GameObject> template) { }
+
+    /// <summary>
+    /// What the title scene (loaded once, at the start) holds for the SDK: the privacy consent line, a root object that
+    /// keeps itself across scenes (its hyperlinked text and the "I agree" toggle), and under it, kept with it, the SDK's
+    /// privacy manager (the consent line's agreement links come from its Resources "privacy").
+    /// </summary>
+    public static void Title()
+    {
+        var consent = new GameObject("StealthConsent", typeof(RectTransform));
+        Scenes.Add(Ui(consent, "PrivacyViewManager"), "BraroNia.Privacy.PrivacyViewManager");
+        Scenes.Add(consent, "StealthConsent", ("ContentText", Scenes.Add(Ui(consent, "Content"), "BraroNiaHyperlinkText")),
+            ("Toggle", Ui(consent, "ConsentToggle", typeof(Toggle)).GetComponent<Toggle>()));
+    }
 
     /// <summary>What the entrance scene holds besides the common set (canvas is its EntranceCanvas).</summary>
     public static void Entrance(GameObject canvas)

@@ -35,6 +35,7 @@ namespace BraroNia.Infra.Messaging
         private readonly List<MessagingReceiver> _receivers = new List<MessagingReceiver>();
         private readonly object _lock = new object();
         private IMqttClient _client;
+        private readonly System.Threading.SemaphoreSlim _connecting = new System.Threading.SemaphoreSlim(1, 1);
 
         public event Action OnConnectionSuccess;
 
@@ -49,8 +50,24 @@ namespace BraroNia.Infra.Messaging
 
         public bool IsConnected => _client != null && _client.IsConnected;
 
-        /// <summary>Connect as the user; subscriptions of an earlier connection are dropped (open them again after).</summary>
+        /// <summary>
+        /// Connect as the user; subscriptions of an earlier connection are dropped (open them again after). A call waits
+        /// for one still connecting (two connections under the user's one client id would take each other over).
+        /// </summary>
         public async Task ConnectAsUser(long userId, string token)
+        {
+            await _connecting.WaitAsync();
+            try
+            {
+                await ConnectOnce(userId, token);
+            }
+            finally
+            {
+                _connecting.Release();
+            }
+        }
+
+        private async Task ConnectOnce(long userId, string token)
         {
             lock (_lock) _receivers.Clear();
             await DisconnectAsync();
