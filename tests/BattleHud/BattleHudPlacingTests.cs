@@ -1,11 +1,13 @@
 using System.Linq;
+using HedgehogTeam.EasyTouch;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
 // B4 click-mode placing in the host's battle: the player picks "click" on the pause panel's game settings; a tap on a
 // card puts its tower at the view's centre (the home land, where nothing is built) with the placing panel, whose
-// confirm is off there and whose cancel takes the tower away, nothing paid.
+// confirm is off there; the finger drags the view onto a building land, the tower moves with it, and confirm builds it
+// at its price.
 [Collection("Game 6 battle HUD")]
 public class BattleHudPlacingTests
 {
@@ -13,7 +15,7 @@ public class BattleHudPlacingTests
     public BattleHudPlacingTests(Game game) => _game = game;
 
     [Fact]
-    public void B4_InClickModeATappedCardShowsThePlacingPanelWhoseCancelTakesTheTowerAway()
+    public void B4_InClickModeATappedCardMovesWithTheViewAndThePlacingPanelsConfirmBuildsIt()
     {
         _game.ToBattle();
         var mode = GameManager.Instance.placingMode.Value;
@@ -28,19 +30,38 @@ public class BattleHudPlacingTests
         var panel = UIManager.Instance.UIPlacingControlPanel;
         Assert.True(panel.bActive && bm.newBuilding);
 
-        // the view's centre is the home land, the player's own ground: no building there, so only cancel is offered
+        // the view's centre is the home land, the player's own ground: nothing is built there
         Assert.False(panel.confirmBdBtn.interactable);
-        Assert.True(_game.Press("cancelBdBtn"));
+
+        // a finger drags the view onto the first building land, holds still and lifts: the tower sits there
+        var land = LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0);
+        var look = UIManager.Instance.UILookAroundPanel.transform;
+        var cam = Camera.main;
+        var finger = new Vector2(Screen.width / 2f, Screen.height / 2f);
+        Touch(EasyTouch.EvtType.On_TouchStart, finger);
+        for (var i = 0; i < 40; i++)
+        {
+            var rest = land.CenterPos - look.position; // the view follows the finger's swipe, a cell at most a frame here
+            var step = rest.magnitude > 1 ? rest.normalized : rest;
+            Touch(EasyTouch.EvtType.On_TouchDown, finger, cam.WorldToScreenPoint(cam.ScreenToWorldPoint(Vector3.zero) - step));
+            _game.Step();
+        }
+        Touch(EasyTouch.EvtType.On_TouchUp, finger);
+        _game.Step(30);
+        Assert.True(panel.confirmBdBtn.interactable);
+        Assert.True(_game.Press("confirmBdBtn"));
         _game.Step(10);
         Assert.False(panel.bActive);
-        Assert.Equal(EPropId.none, bm.newBuildingId);
-        Assert.Empty(bm.PlacedBuildingsList);
-        Assert.Equal(coins, PlayerController.Instance.Coin.Value);
+        Assert.Single(bm.PlacedBuildingsList);
+        Assert.Equal(coins - 5, PlayerController.Instance.Coin.Value);                   // the card's price
         Assert.Equal(1f, Time.timeScale);
         PlacingMode("modeToggle" + (mode + 1)); // the player's own mode again
         _game.NoNewErrors();
         _game.ToCamp();
     }
+
+    static void Touch(EasyTouch.EvtType evt, Vector2 screen, Vector2 swipe = default) =>
+        EasyTouch.Raise(evt, new Gesture { fingerIndex = 0, position = screen, startPosition = screen, swipeVector = swipe });
 
     /// <summary>Picks a placing mode on the pause panel's game settings and resumes.</summary>
     void PlacingMode(string toggle)

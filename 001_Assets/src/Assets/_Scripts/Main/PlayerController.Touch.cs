@@ -75,9 +75,9 @@ public partial class PlayerController
 
         Vector3 mousePos = gesture.GetTouchToWorldPoint(10000f);
 
-        // 拖拽卡牌/技能，或按住放置中的建筑：跟随手指
+        // 拖拽卡牌/技能，或按住放置中的建筑：跟随手指（点击建造模式下建筑停在视野中心，手指拖动相机）
         bool placing = bm.newBuildingId != EPropId.none || skillCircle;
-        if (placing && (draggingCard || SkillManager.draggingSkill || bWantDragBuilding) && gestures.Count <= 1) {
+        if (placing && !gm.PlaceModeIsClick() && (draggingCard || SkillManager.draggingSkill || bWantDragBuilding) && gestures.Count <= 1) {
             screenMouseDownPos[finger] = gesture.position;
             isDrag = true;
             MovingNewBd(mousePos);
