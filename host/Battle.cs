@@ -12,11 +12,12 @@ using UnityEngine.UI.Extensions;
 /// </summary>
 public static class BattleLevel
 {
-    /// <summary>Layers as the project's settings name them: enemies on the ground, placed buildings, the home base.</summary>
-    public const int EnemyLayer = 19, BuildingLayer = 13, HomeBaseLayer = 26, PlacedBuildLayer = (int)ELayerEnum.PlacedBuildingLayer;
-    /// <summary>The first encounter's enemy (a sea crab) and the first team's cards.</summary>
-    public const EPropId Enemy = EPropId.enm_sea_crab_i;
-    public static readonly EPropId[] FirstTeamCards = { EPropId.bd_arrowTower_i, EPropId.bd_artillery_i };
+    /// <summary>Layers as the project's settings name them: enemies on the ground, buildings, servants, the home base.</summary>
+    public const int EnemyLayer = 19, BuildingLayer = 13, ServantLayer = 10, HomeBaseLayer = 26, PlacedBuildLayer = (int)ELayerEnum.PlacedBuildingLayer;
+    /// <summary>The first encounter's enemy (a sea crab) and the first team's cards (of those TeamManager's preset
+    /// names for the war masters: the artillery and the warriors' barracks, with the arrow tower), and the barracks' servant.</summary>
+    public const EPropId Enemy = EPropId.enm_sea_crab_i, Barracks = EPropId.pi_assemblyWarrior_i, Warrior = EPropId.sv_warrior_i;
+    public static readonly EPropId[] FirstTeamCards = { EPropId.bd_arrowTower_i, EPropId.bd_artillery_i, Barracks };
     const string Props = "Assets/Prefabs/Res/Props/";
 
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
@@ -31,7 +32,10 @@ public static class BattleLevel
 
         // PropManager's prop prefabs by path: the team's towers and the level's enemy.
         var props = template("GameManager").GetComponent<PropManager>();
-        foreach (var id in FirstTeamCards) Prefab(props, $"{Props}Building/{id}.prefab", Tower(id));
+        Prefab(props, $"{Props}Building/{EPropId.bd_arrowTower_i}.prefab", Tower(EPropId.bd_arrowTower_i));
+        Prefab(props, $"{Props}Building/{EPropId.bd_artillery_i}.prefab", ArtilleryPrefab());
+        Prefab(props, $"{Props}Building/{Barracks}.prefab", BarracksPrefab());
+        Prefab(props, $"{Props}Servant/{Warrior}.prefab", WarriorPrefab());
         Prefab(props, $"{Props}Enemy/{Enemy}.prefab", EnemyPrefab());
         // The road blocks a wave's land may carry (the land generator's barrier list), by their shapes.
         foreach (var (id, space) in new[] { (EPropId.pi_roadBlock_n, ESpace.oneOne), (EPropId.pi_roadBlock31_n, ESpace.threeOne),
@@ -141,7 +145,7 @@ public static class BattleLevel
         Scenes.Add(transit, "UITransitPanel");
         return Scenes.Add(go, "SceneManagerTowerDefense", ("_thisScene", EScene.sea_td),
             ("LevelWaveEnemyDict", new Dictionary<int, List<LevelWaveEnemyPreset>> { [1] = new() { Preset } }),
-            ("ovrdInitCard", new List<EPropId> { EPropId.bd_arrowTower_i }), ("randomCard", EPropId.none),
+            ("ovrdInitCard", FirstTeamCards.ToList()), ("randomCard", EPropId.none), // the team's cards, one of each
             ("InitPublicCardNum", 0), // the first encounter deals the team's cards only
             ("LandPrefabsList", new List<LandInfoBasic> { HomeLand(), Land("land_sea_1", true) }),
             ("BridgePrefabList", new List<BridgeInfoBasic> { Bridge("bridge_sea_h", false), Bridge("bridge_sea_v", true) }),
@@ -280,8 +284,24 @@ public static class BattleLevel
         return enemy;
     }
 
-    /// <summary>A card's tower: a 1×1 building at its price, searching the enemy layers and shooting arrows at them.</summary>
-    static Prop Tower(EPropId id)
+    /// <summary>A card's tower: a 1×1 building at its price (one copy in a deck), searching the enemy layers and
+    /// shooting arrows at them (special: a row before the attack, taken when its requirements hold).</summary>
+    static Prop Tower(EPropId id, FActionRequireInfo special = null)
+    {
+        var go = Building(id, 5);
+        var attack = new AIActionSpineAttack { actionId = 2, AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
+        var rows = new List<FActionRequireInfo> { Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
+            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, attack) };
+        if (special != null) rows.Insert(1, special);
+        var ai = AI(go, rows.ToArray());
+        ai.HitLayers = (1 << EnemyLayer) | (1 << 12);
+        ai.AtkRange = new Vector3(12, 12, 0);
+        ai.BaseAtk = 30;
+        return go.GetComponent<Building>();
+    }
+
+    /// <summary>A 1×1 building card at its price in coins, one copy in a deck, with HP, buffs and a skeleton.</summary>
+    static GameObject Building(EPropId id, int price)
     {
         var go = Engine.Prefab(id.ToString());
         go.layer = BuildingLayer;
@@ -289,18 +309,66 @@ public static class BattleLevel
         var building = go.AddComponent<Building>();
         building.id = id;
         building.space = ESpace.oneOne;
-        building.maxNum = 3; // copies of the card in a deck
-        building.contains = new[] { new FPropNum { id = EPropId.misc_coin, num = 5 } }; // its price
+        building.maxNum = 1;
+        building.contains = new[] { new FPropNum { id = EPropId.misc_coin, num = price } };
         go.AddComponent<HPComponent>().MaxHP = 100;
         go.AddComponent<BuffComponent>();
         Skeleton(go);
-        var attack = new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
-        var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
-            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, attack));
+        return go;
+    }
+
+    /// <summary>
+    /// The artillery: an arrow tower (its attack action 2) whose energy fills in two seconds; full, its special attack (action 1, its
+    /// Artillery behaviour's) fires a big stone that sends a rock push along its way, and empties the energy.
+    /// </summary>
+    static Prop ArtilleryPrefab()
+    {
+        var special = new AIActionSpineEnergyAttack { actionId = 1, AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0, bExitClearEnergy = true };
+        var tower = Tower(EPropId.bd_artillery_i, Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true }, new AIRequireEnergyMoreThan { percent = 1 } }, special));
+        var energy = tower.gameObject.AddComponent<EnergyComponent>();
+        (energy.MaxEnergy, energy.EnergyRecoverSpeed, energy.bHideSlider) = (100, 50, true);
+        var artillery = tower.gameObject.AddComponent<Artillery>();
+        (artillery.atkActionId, artillery.specialAtkActionId) = (2, 1);
+        artillery.rockPushDmg = Shot("rockPush", 1);
+        artillery.slowArea = Shot("slowArea", 0);
+        artillery.slowArea.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+        return tower;
+    }
+
+    /// <summary>The warriors' barracks: a building that keeps two warriors, each revived five seconds after it falls.</summary>
+    static Prop BarracksPrefab()
+    {
+        var go = Building(Barracks, 5);
+        var barracks = go.AddComponent<CraftBarrack>();
+        barracks.PropTimeNumDict[Warrior] = new FTimeNum { time = 5, num = 2 };
+        return go.GetComponent<Building>();
+    }
+
+    /// <summary>
+    /// The barracks' warrior: walks back to its rally point by its barracks while no crab is near, else searches
+    /// and strikes the crabs in reach.
+    /// </summary>
+    static Prop WarriorPrefab()
+    {
+        var go = Engine.Prefab(Warrior.ToString());
+        go.layer = ServantLayer;
+        go.AddComponent<Rigidbody2D>().drag = 10;
+        go.AddComponent<CircleCollider2D>().radius = 0.3f;
+        go.AddComponent<Pathfinding.Seeker>();
+        var servant = go.AddComponent<Servant>();
+        servant.id = Warrior;
+        go.AddComponent<HPComponent>().MaxHP = 50;
+        go.AddComponent<BuffComponent>();
+        Skeleton(go);
+        servant.skeleAnim = go.GetComponentInChildren<Spine.Unity.SkeletonAnimation>(true); // the body its barracks' card shows
+        var strike = new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
+        var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget(), new AIRequireFarFromRally { range = 0.5f } }, new AIActionGoRally { refreashPathTime = 1 }),
+            Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
+            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, strike));
         ai.HitLayers = (1 << EnemyLayer) | (1 << 12);
-        ai.AtkRange = new Vector3(12, 12, 0);
-        ai.BaseAtk = 30;
-        return building;
+        ai.AtkRange = new Vector3(3, 3, 0);
+        ai.BaseAtk = 10;
+        return servant;
     }
 
     /// <summary>A road block: a building of its shape on the blocking layer, with its own HP.</summary>
@@ -314,6 +382,18 @@ public static class BattleLevel
         building.space = space;
         go.AddComponent<HPComponent>().MaxHP = 50;
         return building;
+    }
+
+    /// <summary>A projectile of the artillery's big stone (damage ×mul of what its owner gives it).</summary>
+    static AttackProp Shot(string name, float mul)
+    {
+        var go = Engine.Prefab(name);
+        go.AddComponent<Rigidbody2D>();
+        go.AddComponent<CircleCollider2D>().isTrigger = true;
+        var shot = go.AddComponent<AttackProp>();
+        shot.AtkPrm = new FAtkParam(mul);
+        shot.MoveForce = 150;
+        return shot;
     }
 
     static GameObject _arrow;

@@ -22,12 +22,12 @@ public class BattleTests
         Assert.All(bm.InHandCards, c => Assert.Contains(c.id, Scenes.FirstTeamCards));
         foreach (var refused in new[] { new Vector3(1, 1), new Vector3(30, 30) }) // the home land (the player's own ground), the sea
         {
-            DragCard(refused, out var nothing);
+            DragCard(EPropId.bd_arrowTower_i, refused, out var nothing);
             Assert.Empty(bm.PlacedBuildingsList);
             Assert.Equal(0, nothing);
         }
 
-        var tower = DragCard(BuildLand().CenterPos, out var paid);
+        var tower = DragCard(EPropId.bd_arrowTower_i, BuildLand().CenterPos, out var paid);
         Assert.Equal(EPropId.bd_arrowTower_i, tower.id);
         Assert.Equal(5, paid);
         Assert.True(tower.bEstablished);
@@ -58,11 +58,14 @@ public class BattleTests
     {
         _game.ToBattle();
         var land = BuildLand();
-        DragCard(land.CenterPos + new Vector3(-1, 0));
-        DragCard(land.CenterPos + new Vector3(1, 0));
+        DragCard(EPropId.bd_arrowTower_i, land.CenterPos + new Vector3(-1, 0));
+        DragCard(EPropId.bd_artillery_i, land.CenterPos + new Vector3(1, 0));
         var scene = GameManager.Instance.SceneManager_TD;
         var wm = WaveManager.Instance;
         PressNextWave();
+        // the barracks as soon as the wave's coins pay for it
+        Assert.True(_game.Until(() => !PickCurse() && Object.FindObjectsOfType<BuildBtn>().Any(b => b.id == BattleLevel.Barracks && b.interactable), 60 * 60));
+        DragCard(BattleLevel.Barracks, land.CenterPos + new Vector3(0, 1));
         var killed = 0;
         wm.OnEnemyDie += _ => killed++;
         Assert.True(_game.Until(() => !PickCurse() && scene.bGameOver, 60 * 150), State());
@@ -105,14 +108,48 @@ public class BattleTests
     /// <summary>The land beside the home land the level starts with, to build on.</summary>
     static FLandInfo BuildLand() => LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0);
 
-    /// <summary>Drags the first card of the hand from the card bar to the world point, as a finger would (paid: the
+    // B8: the artillery's own behaviour (its Artillery class) hooks its special attack: with full energy the stone it
+    // fires sends a rock push of the artillery's along its way.
+    [Fact]
+    public void TheArtillerysBehaviourSendsARockPushWithItsSpecialStone()
+    {
+        _game.ToBattle();
+        PressNextWave();
+        Assert.True(_game.Until(() => !PickCurse() && WaveManager.Instance.WaveCount == 1), "wave 1 began");
+        var spawnLand = LandManager.Instance.posLandDict.Values.Single(l => l.spawnWave == 1); // by the crabs' way out
+        var artillery = new[] { new Vector3(-2, 2), new Vector3(2, -2), new Vector3(-2, -2), new Vector3(2, 2) } // a corner free of the way
+            .Select(corner => DragCard(EPropId.bd_artillery_i, spawnLand.CenterPos + corner)).First(built => built);
+        Assert.True(_game.Until(() => !PickCurse() && artillery.GetComponentsInChildren<AttackProp>().Any(p => p.name.StartsWith("rockPush")), 60 * 30), State());
+        _game.ToCamp();
+    }
+
+    // B9: the barracks card built keeps its two warriors, who walk to their rally points beside it; one that falls is
+    // revived at the barracks once its time has passed.
+    [Fact]
+    public void TheBarracksSpawnsItsWarriorsWhoRallyAndRevivesOneThatFalls()
+    {
+        _game.ToBattle();
+        var barracks = DragCard(BattleLevel.Barracks, BuildLand().CenterPos).GetComponent<CraftBarrack>();
+        Assert.Equal(2, barracks.containServants.Count);
+        var warrior = barracks.containServants[0];
+        var ai = warrior.GetComponent<AIController>();
+        Assert.True(_game.Until(() => Vector2.Distance(warrior.transform.position, ai.GetRallyPoint()) < 0.6f), "the warrior rallied");
+        var hp = warrior.GetComponent<HPComponent>();
+        hp.GetDamage(new FHitInfo { atkParam = new FAtkParam(0) { Damage = 100 }, sender = HomeBaseController.Instance.transform, reciever = warrior.transform });
+        Assert.True(_game.Until(() => !warrior.gameObject.activeSelf), "the warrior fell");
+        Assert.True(_game.Until(() => warrior.gameObject.activeSelf, 60 * 8), "and was revived");
+        Assert.Equal(hp.MaxHP, hp.HP);
+        _game.ToCamp();
+    }
+
+    /// <summary>Drags the card id of the hand from the card bar to the world point, as a finger would (paid: the
     /// coins the release cost).</summary>
-    Building DragCard(Vector3 world) => DragCard(world, out _);
-    Building DragCard(Vector3 world, out int paid)
+    Building DragCard(EPropId id, Vector3 world) => DragCard(id, world, out _);
+    Building DragCard(EPropId id, Vector3 world, out int paid)
     {
         var bm = BuildManager.Instance;
         var placed = bm.PlacedBuildingsList.Count;
-        var card = Object.FindObjectsOfType<BuildBtn>().First(b => b.gameObject.activeInHierarchy && b.interactable);
+        var card = Object.FindObjectsOfType<BuildBtn>().First(b => b.gameObject.activeInHierarchy && b.interactable && b.id == id);
         var drag = new PointerEventData(EventSystem.current) { position = new Vector2(0, 100000) }; // out of the bar
         card.OnBeginDrag(drag);
         card.OnDrag(drag);
