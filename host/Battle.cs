@@ -295,7 +295,7 @@ public static class BattleLevel
         if (special != null) rows.Insert(1, special);
         var ai = AI(go, rows.ToArray());
         ai.HitLayers = (1 << EnemyLayer) | (1 << 12);
-        ai.AtkRange = new Vector3(12, 12, 0);
+        ai.AtkRange = new Vector3(20, 20, 0);
         ai.BaseAtk = 30;
         return go.GetComponent<Building>();
     }
@@ -319,11 +319,11 @@ public static class BattleLevel
 
     /// <summary>
     /// The artillery: an arrow tower (its attack action 2) whose energy fills in two seconds; full, its special attack (action 1, its
-    /// Artillery behaviour's) fires a big stone that sends a rock push along its way, and empties the energy.
+    /// Artillery behaviour's) fires a big stone that sends a rock push along its way, spending the energy in half a second.
     /// </summary>
     static Prop ArtilleryPrefab()
     {
-        var special = new AIActionSpineEnergyAttack { actionId = 1, AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0, bExitClearEnergy = true };
+        var special = new AIActionSpineEnergyAttack { actionId = 1, AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0, costEnergy = 200, bExitClearEnergy = true };
         var tower = Tower(EPropId.bd_artillery_i, Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true }, new AIRequireEnergyMoreThan { percent = 1 } }, special));
         var energy = tower.gameObject.AddComponent<EnergyComponent>();
         (energy.MaxEnergy, energy.EnergyRecoverSpeed, energy.bHideSlider) = (100, 50, true);
