@@ -135,6 +135,7 @@ public static class CampPanels
         Building<TaskCenter>("TaskCenter", new Vector3(-4, 2, 0), ("InteractPanel", TaskPanel(window)),
             ("indicatorSprites", new List<Sprite> { Art<Sprite>("task_idle"), Art<Sprite>("task_claim") }));
         Building<Market>("Market", new Vector3(4, -3, 0), ("InteractPanel", MarketPanel(window)));
+        Building<Interactable>("Decoration", new Vector3(0, 3, 0), ("InteractPanel", DecorationPanel(window)));
     }
 
     /// <summary>The check-in panel's prefab (a UIView the daily reward button instantiates).</summary>
@@ -621,6 +622,32 @@ public static class CampPanels
         fields.Add(("leftBtnSg", left.AddComponent<Spine.Unity.SkeletonGraphic>()));
 
         var panel = Fill((UIMarketPanel)root.AddComponent(typeof(UIMarketPanel)), fields.ToArray());
+        Btn(t, "backBtn").onClick.AddListener(panel.Close);
+        root.SetActive(true); // shown in the scene; its Start hides it
+        return panel;
+    }
+
+    // ------------------------------------------------------------------ decoration panel
+
+    /// <summary>
+    /// The decoration board's panel (UIDecorationPanel): the camp scenes' list (a row template with its name and red
+    /// dot), the selected scene's picture with its locked mark, the unlock line, travel (confirm) and back.
+    /// </summary>
+    private static UIDecorationPanel DecorationPanel(GameObject window)
+    {
+        var root = Node(window.transform, "UIDecorationPanel");
+        root.SetActive(false);
+        var t = root.transform;
+        var list = Node(t, "sceneList");
+        var row = Btn(list.transform, "scene");
+        Node(row.transform, "name", typeof(Text));
+        Node(row.transform, "redDot").AddComponent<RedNoteBehaviour>();
+        var picture = Node(t, "sceneImg", typeof(Image));
+        Node(picture.transform, "locked", typeof(Text));
+        var confirm = Btn(t, "confirmBtn");
+        var panel = Fill((UIDecorationPanel)root.AddComponent(typeof(UIDecorationPanel)), ("sceneList", list.transform),
+            ("sceneImg", picture.GetComponent<Image>()), ("confirmBtn", confirm.transform), ("bWindowUI", true), ("bIndie", true));
+        confirm.onClick.AddListener(panel.Confirm);
         Btn(t, "backBtn").onClick.AddListener(panel.Close);
         root.SetActive(true); // shown in the scene; its Start hides it
         return panel;

@@ -611,7 +611,8 @@ namespace BraroNiaServer
                     if (o.Status == 1)
                     {
                         o.Status = 2;
-                        user.PendingItems.Add(new JObject { ["Tid"] = 1, ["Key"] = 0, ["Cnt"] = o.Quantity, ["sku"] = o.Sku });
+                        var item = ((string)JObject.Parse(Skus.FirstOrDefault(s => s.id.ToString() == o.Sku).config ?? "{}")["propId"] ?? "1_0").Split('_'); // the SKU's market row
+                        user.PendingItems.Add(new JObject { ["Tid"] = int.Parse(item[0]), ["Key"] = int.Parse(item[1]), ["Cnt"] = o.Quantity, ["sku"] = o.Sku });
                         Broker.Publish($"bird-camp/new-item/{user.UserId}", JsonConvert.SerializeObject(new { orderId = o.Id }));
                     }
 

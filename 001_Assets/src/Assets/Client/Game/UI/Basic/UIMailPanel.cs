@@ -149,7 +149,7 @@ public class UIMailPanel : UIInteractivePanel, UIKit.IUITableViewDataSource, UIK
 
         this.bgEmptyTxt.text = Lang.T("UI/Mail/EmptyMail", "暂无邮件");
         this.showEmptyTxt.text = Lang.T("UI/Mail/EmptyContent", "请选中邮件进行查阅");
-        this.showDeleteBtn.GetComponentInChildren<Text>().text = Lang.T("UI/Mail/Delete", "删除");
+        this.showDeleteBtn.GetComponentInChildren<Text>(true).text = Lang.T("UI/Mail/Delete", "删除");
         this.showClaimBtn.GetComponentInChildren<Text>(true).text = Lang.T("UI/Mail/Claim", "领取");
 
         showDeleteBtn.EasyVisible(selectedMail != null);
