@@ -67,6 +67,7 @@ public class MailPanelTests
         Assert.True(_game.Until(() => EnumDataTable.GetCntProperty(EPropId.misc_diamond).Value == diamonds + 7));
         Assert.True(_game.Until(() => UIManager.Instance.UIItemDisplayPanel.bActive)); // shown as a reward
         Assert.True(CampPanels.Press(UIManager.Instance.UIItemDisplayPanel.GetComponent<UnityEngine.UI.Button>()));
+        _game.Step(60); // the list reloads half a second after the claim
         Assert.True(CampPanels.Press(panel.transform.Find("backBtn").GetComponent<UnityEngine.UI.Button>()));
         _game.Step(30);
         _game.NoNewErrors();

@@ -156,8 +156,8 @@ public class UIMailPanel : UIInteractivePanel, UIKit.IUITableViewDataSource, UIK
         showClaimBtn.EasyVisible(selectedMail != null);
 
 
-        this.bgDeleteBtn.GetComponentInChildren<Text>().text = Lang.T("UI/Mail/DeleteAll", "全部删除");
-        this.bgReadBtn.GetComponentInChildren<Text>().text = Lang.T("UI/Mail/ClaimAll", "一键领取");
+        this.bgDeleteBtn.GetComponentInChildren<Text>(true).text = Lang.T("UI/Mail/DeleteAll", "全部删除");
+        this.bgReadBtn.GetComponentInChildren<Text>(true).text = Lang.T("UI/Mail/ClaimAll", "一键领取");
 
 
         if (selectedMail == null)
