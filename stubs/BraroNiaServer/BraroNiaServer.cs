@@ -393,11 +393,14 @@ namespace BraroNiaServer
                 case "player-data/notify-paid-items":
                 {
                     var user = User(h, BirdCampError("sign in first"));
-                    var ops = new JArray(user.PendingItems.Select(i => new JObject { ["item"] = i, ["op"] = 0 }));
+                    // each route hands over its own kind: accepted mail attachments, paid orders' items, gift codes' items
+                    var kind = route.EndsWith("claim-attachments") ? "mail" : route.EndsWith("paid-items") ? "sku" : null;
+                    var pending = user.PendingItems.Where(i => kind != null ? i[kind] != null : i["mail"] == null && i["sku"] == null).ToList();
+                    var ops = new JArray(pending.Select(i => new JObject { ["item"] = i, ["op"] = 0 }));
                     // what was handed over: the mails it came from and the attachments, as the claim response lists them
-                    var mailIds = new JArray(user.PendingItems.Select(i => (string)i["mail"]).Where(m => m != null).Distinct());
-                    var attachments = new JArray(user.PendingItems.Select(i => new JObject { ["id"] = $"{i["Tid"]}_{i["Key"]}", ["count"] = i["Cnt"] }));
-                    user.PendingItems.Clear();
+                    var mailIds = new JArray(pending.Select(i => (string)i["mail"]).Where(m => m != null).Distinct());
+                    var attachments = new JArray(pending.Select(i => new JObject { ["id"] = $"{i["Tid"]}_{i["Key"]}", ["count"] = i["Cnt"] }));
+                    user.PendingItems.RemoveAll(pending.Contains);
                     var claimed = (JObject)Operate(user, ops);
                     claimed["mailBoxIds"] = mailIds;
                     claimed["attachments"] = attachments;
