@@ -580,7 +580,8 @@ public class UIMailPanel : UIInteractivePanel, UIKit.IUITableViewDataSource, UIK
             .Select(t => t.MailBoxId)
             .ToList();
 
-        SendAcceptAttachmentsRequest(haveAttachmentMailsBoxIds);
+        if (haveAttachmentMailsBoxIds.Count > 0) // with none, its claim would wait on (and take) another claim's notice
+            SendAcceptAttachmentsRequest(haveAttachmentMailsBoxIds);
 
 
         var noReadMailBoxIds = localMails
