@@ -83,6 +83,32 @@ public class BattleFxShopTests
         Done();
     }
 
+    // B19: the curse shop given after the first wave offers two curses (UICurseSelectPanel); the one picked is added as
+    // the second wave begins (CurseShop.AddRemoveCursePreNextWaveBegin) and acts on its crabs.
+    [Fact]
+    public void B19_TheCurseShopsPickedCurseActsOnTheNextWave()
+    {
+        FirstWaveRewards();
+        var shop = (CurseShop)TapReward(EPropId.itr_curseShop);
+        var panel = UIManager.Instance.UICurseSelectPanel;
+        Assert.True(panel.bActive);
+        var picked = shop.pickList[0][0];
+        panel.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke();
+        Assert.True(_game.Until(() => !panel.bActive, 300));
+        Assert.DoesNotContain(picked, CurseManager.Instance.currentCurses);   // not before the next wave
+        CloseRewards();
+
+        BattleHudHandTests.Tap(Object.FindObjectsOfType<NextWaveBtn>().First(b => b.gameObject.activeInHierarchy).gameObject);
+        _game.Step(10);
+        Assert.Contains(picked, CurseManager.Instance.currentCurses);
+        if (panel.bActive) panel.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke(); // the level's own offer
+        Assert.True(_game.Until(() => WaveManager.Instance.WaveEnemyDict.TryGetValue(2, out var l) && l.Count > 0, 900));
+        var crab = WaveManager.Instance.WaveEnemyDict[2][0];
+        if (picked.curseMods[0] is EnemySpdMod) Assert.True(crab.GetComponent<AIController>().MoveSpeedMod >= 1.499f);
+        else Assert.True(crab.GetComponent<HPComponent>().ModedMaxHP >= crab.GetComponent<HPComponent>().MaxHP * 1.499f);
+        Done();
+    }
+
     int _errors;
 
     /// <summary>A fresh battle whose first wave has walked into the home base: its reward set shows on the reward bar.</summary>
@@ -106,6 +132,16 @@ public class BattleFxShopTests
 
     void Done()
     {
+        CloseRewards();
+        // This test's errors (a leak's heart flash, HomeBaseController.cs:279, looks for the heart text where the map
+        // panel holds none yet: the HUD's and the level's, not these jobs').
+        var errors = _game.Errors.Skip(_errors).Where(e => !e.Contains("HomeBaseController.OnTriggerStay2D")).ToList();
+        Assert.True(errors.Count == 0, string.Join("\n", errors));
+        _game.ToCamp();
+    }
+
+    void CloseRewards()
+    {
         // The windows of the other rewards open one after another (UIRewardPanel.GetNextInteractable): their first
         // offers (a skill upgrade other than the strike's damage) are taken until none is open.
         for (var i = 0; i < 5 && Object.FindObjectsOfType<UIInteractivePanel>().FirstOrDefault(p => p.bActive) is { } open; i++)
@@ -117,10 +153,5 @@ public class BattleFxShopTests
             _game.Until(() => !open.bActive, 300);
             _game.Step(10);
         }
-        // This test's errors (a leak's heart flash, HomeBaseController.cs:279, looks for the heart text where the map
-        // panel holds none yet: the HUD's and the level's, not these jobs').
-        var errors = _game.Errors.Skip(_errors).Where(e => !e.Contains("HomeBaseController.OnTriggerStay2D")).ToList();
-        Assert.True(errors.Count == 0, string.Join("\n", errors));
-        _game.ToCamp();
     }
 }

@@ -135,7 +135,7 @@ public class CurseShop : RewardShop
         {
             return;
         }
-        if (WaveManager.Instance.WaveCount + 1 == waveIndex)
+        if (WaveManager.Instance.WaveCount == waveIndex) // the shop after wave N (UIRewardPanel: waveIndex = N) acts as wave N + 1 begins
         {
             if (pickedIndex >= 0)
             {
