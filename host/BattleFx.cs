@@ -18,11 +18,22 @@ public static class BattleFx
         foreach (var land in battle.LandPrefabsList)
             if (!land.transform.Find("land").GetComponent<Collider2D>())
                 land.transform.Find("land").gameObject.AddComponent<UnityEngine.Tilemaps.TilemapCollider2D>().isTrigger = true;
+        // A land's second blue dot, free for the installation the level puts there (a land marks one dot for its spawner).
+        foreach (var land in battle.LandPrefabsList)
+            if (land.BlueDotPosList.Count == 1)
+            {
+                Child(land.transform.Find("blueDots").gameObject, "dot").transform.localPosition = new Vector3(-1, -1.5f);
+                land.SetupDotPos();
+            }
 
         // The level's wave selection preset (LevelWaveEnemyPreset.waveSelectionPool): the curse offered before each wave
         // and the reward sets offered when a wave is cleared.
         foreach (var presets in battle.LevelWaveEnemyDict.Values)
-            foreach (var preset in presets) preset.waveSelectionPool = new List<WaveSelectionPreset> { WaveSelection };
+            foreach (var preset in presets)
+            {
+                preset.waveSelectionPool = new List<WaveSelectionPreset> { WaveSelection };
+                preset.waveFixInstallationDict[0] = EPropId.ist_slotMachine; // the land beside the home land carries a slot machine on its blue dot
+            }
 
         // The skill shelf's panel: one card a pick (the skill's button, the upgrade's name and info, the enchants so
         // far, the pick button), and the give-up button.
@@ -174,6 +185,16 @@ public static class BattleFx
         Interactable<EnchantShop>(props, EPropId.itr_enchantShop_infinite).choiceNum = 3;
         Interactable<CurseShop>(props, EPropId.itr_curseShop);
 
+        // The installations a level's land brings on its blue dot (LandGenerator: waveFixInstallationDict, installationPool)
+        // with their rows in CraftManager.InstallationDatasDict. The slot machine takes 5 coins a pull and, by chance,
+        // pays its bonus pool out of its "coins" spout.
+        var slot = Interactable<SlotMachine>(props, EPropId.ist_slotMachine);
+        slot.GetComponent<BoxCollider2D>().size = Vector2.one;
+        (slot.successAnim, slot.failAnim) = ("success", "fail");
+        Child(slot.gameObject, "coins");
+        template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict[EPropId.ist_slotMachine] =
+            new SlotMachineData { interactCount = 2, bonusPool = 14, possibility = 0.4f };
+
         template("CurseManager").GetComponent<CurseManager>().curseDatas = Curses;
 
         // The interactive window's row (the prefab's, cloned per row): its card and its price button pick the row
@@ -300,7 +321,7 @@ public static class BattleFx
     {
         var body = go.AddComponent<Spine.Unity.SkeletonAnimation>();
         body.skeletonDataAsset = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
-        body.skeletonDataAsset.skeletonJSON = new TextAsset("{\"animations\":{\"idle\":{},\"show\":{},\"sell\":{},\"hi\":{},\"click\":{},\"turnoff\":{}}}");
+        body.skeletonDataAsset.skeletonJSON = new TextAsset("{\"animations\":{\"idle\":{},\"show\":{},\"sell\":{},\"hi\":{},\"click\":{},\"turnoff\":{},\"success\":{},\"fail\":{}}}");
     }
 
     private static GameObject Child(GameObject parent, string name, params Type[] components)
