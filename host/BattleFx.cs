@@ -32,7 +32,7 @@ public static class BattleFx
             foreach (var preset in presets)
             {
                 preset.waveSelectionPool = new List<WaveSelectionPreset> { WaveSelection };
-                preset.waveFixInstallationDict[0] = EPropId.ist_slotMachine; // the land beside the home land carries a slot machine on its blue dot
+                preset.waveFixInstallationDict[2] = EPropId.ist_slotMachine; // the second wave's land carries a slot machine on its free blue dot
             }
 
         // The skill shelf's panel: one card a pick (the skill's button, the upgrade's name and info, the enchants so

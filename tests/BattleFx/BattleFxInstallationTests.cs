@@ -12,13 +12,23 @@ public class BattleFxInstallationTests
     readonly Game _game;
     public BattleFxInstallationTests(Game game) => _game = game;
 
-    // B18: the land beside the home land carries a slot machine; its window offers a pull for 5 coins. Each pull takes the
+    // B18: the second wave's land carries a slot machine (it rises as the first wave is under way); its window offers a pull for 5 coins. Each pull takes the
     // coins and, won, pays the bonus pool out as coins that are collected; after its two pulls it goes.
     [Fact]
     public void B18_TheSlotMachineOnALandTakesCoinsAndPaysOut()
     {
         _game.ToBattle();
         var errors = _game.Errors.Count;
+        var curses = UIManager.Instance.UICurseSelectPanel;
+        for (var wave = 1; wave <= 2; wave++)   // the first and second waves started on their button
+        {
+            Assert.True(_game.Until(() => Object.FindObjectsOfType<NextWaveBtn>().Any(b => b.gameObject.activeInHierarchy), 60 * 30));
+            BattleHudHandTests.Tap(Object.FindObjectsOfType<NextWaveBtn>().First(b => b.gameObject.activeInHierarchy).gameObject);
+            _game.Step(10);
+            if (curses.bActive) curses.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke(); // the level's curse offer
+            Assert.True(_game.Until(() => WaveManager.Instance.WaveCount >= wave, 600));
+        }
+        Assert.True(_game.Until(() => Object.FindObjectsOfType<SlotMachine>().Any(), 60 * 10));
         var slot = Object.FindObjectsOfType<SlotMachine>().Single();
         var window = UIManager.Instance.UIInteractiveWindowPanel;
         var coin = PlayerController.Instance.Coin;

@@ -143,11 +143,11 @@ public class BattleFxShopTests
     void CloseRewards()
     {
         // The windows of the other rewards open one after another (UIRewardPanel.GetNextInteractable): their first
-        // offers (a skill upgrade other than the strike's damage) are taken until none is open.
+        // offers (the skill's range upgrade: its damage and cooldown stay as the skill test counts them) are taken until none is open.
         for (var i = 0; i < 5 && Object.FindObjectsOfType<UIInteractivePanel>().FirstOrDefault(p => p.bActive) is { } open; i++)
         {
             var first = open is UISkillUgPanel ug ? ug.cards.GetChild(((InfntSkillShelf)UIManager.Instance.UIRewardPanel.rewardPool.First(r => r.reward.propId == EPropId.itr_infntSkillShop).rewardShops[0]).pickList
-                    .FindIndex(p => SkillManager.Instance.SkillList[0].pssblUpgrades[p.upgradeIndex] is not AtkPropUpgrade)).GetComponent<SkillUgInfo>().btn
+                    .FindIndex(p => SkillManager.Instance.SkillList[0].pssblUpgrades[p.upgradeIndex] is RangeUpgrade)).GetComponent<SkillUgInfo>().btn
                 : open.transform.GetChild(2).GetChild(0).GetChild(0).GetComponent<Button>();
             first.onClick.Invoke();
             _game.Until(() => !open.bActive, 300);
