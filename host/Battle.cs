@@ -147,6 +147,7 @@ public static class BattleLevel
             ("LevelWaveEnemyDict", new Dictionary<int, List<LevelWaveEnemyPreset>> { [1] = new() { Preset } }),
             ("ovrdInitCard", FirstTeamCards.ToList()), ("randomCard", EPropId.none), // the team's cards, one of each
             ("InitPublicCardNum", 0), // the first encounter deals the team's cards only
+            ("bfRwdMultiplier", 1f), ("expectedClearMinutes", 5f), // a clear's bird food: 20 a minute of the five it is expected to take
             ("LandPrefabsList", new List<LandInfoBasic> { HomeLand(), Land("land_sea_1", true) }),
             ("BridgePrefabList", new List<BridgeInfoBasic> { Bridge("bridge_sea_h", false), Bridge("bridge_sea_v", true) }),
             ("EnemySpawner", Spawner()));
@@ -313,6 +314,7 @@ public static class BattleLevel
         building.contains = new[] { new FPropNum { id = EPropId.misc_coin, num = price } };
         go.AddComponent<HPComponent>().MaxHP = 100;
         go.AddComponent<BuffComponent>();
+        go.AddComponent<LevelComponent>(); // its card's level (the team's card levels), read by the clear time's reward
         Skeleton(go);
         return go;
     }

@@ -57,6 +57,7 @@ public class BattleTests
     public void TowersShootTheEnemiesAndClearingTheLastWaveWinsTheLevel()
     {
         _game.ToBattle();
+        _game.NoNewErrors();
         var land = BuildLand();
         DragCard(EPropId.bd_arrowTower_i, land.CenterPos + new Vector3(-1, 0));
         DragCard(EPropId.bd_artillery_i, land.CenterPos + new Vector3(1, 0));
@@ -76,6 +77,13 @@ public class BattleTests
         var stars = MissionManager.Instance.BestAdvanceClearInfoDict[0].Last().satisfiedStar;
         Assert.Contains(0, stars);
         Assert.Equal(HomeBaseController.Instance.LeakEnemy.Count == 0, stars.Contains(1));
+        // M19: the clear's rewards (its time's bird food, by the team's card levels) pop up, then the level's end panels
+        var ui = UIManager.Instance;
+        Assert.True(_game.Until(() => ui.UIItemDisplayPanel.bActive, 600), State());
+        // what its tap should call (the pop-up prefab's button calls UIPanel.Close, which is empty), once it has shown
+        Assert.True(_game.Until(() => { ui.UIItemDisplayPanel.ClosePanel(); return !ui.UIItemDisplayPanel.bActive; }, 300));
+        Assert.True(_game.Until(() => ui.UIGameOverPanel.bActive && ui.UIDataPanel.bActive, 300), State());
+        _game.NoNewErrors();
         _game.ToCamp();
     }
 
