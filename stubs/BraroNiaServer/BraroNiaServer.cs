@@ -86,9 +86,6 @@ namespace BraroNiaServer
         public string Url { get; }
         public string MqttUrl => Broker.Url;
 
-        /// <summary>The game's diamond item (its table's tid and key): what a paid SKU "diamond_N" gives, N of them.</summary>
-        public const int DiamondTid = 8, DiamondKey = 190;
-
         /// <summary>SKUs on sale: id, name, price (cents), and the item config the game reads (its market row, "tid_key").</summary>
         public List<(Guid id, string name, int price, string config)> Skus = new List<(Guid, string, int, string)>
         {
@@ -396,11 +393,14 @@ namespace BraroNiaServer
                 case "player-data/notify-paid-items":
                 {
                     var user = User(h, BirdCampError("sign in first"));
-                    var ops = new JArray(user.PendingItems.Select(i => new JObject { ["item"] = i, ["op"] = 0 }));
+                    // each route hands over its own kind: accepted mail attachments, paid orders' items, gift codes' items
+                    var kind = route.EndsWith("claim-attachments") ? "mail" : route.EndsWith("paid-items") ? "sku" : null;
+                    var pending = user.PendingItems.Where(i => kind != null ? i[kind] != null : i["mail"] == null && i["sku"] == null).ToList();
+                    var ops = new JArray(pending.Select(i => new JObject { ["item"] = i, ["op"] = 0 }));
                     // what was handed over: the mails it came from and the attachments, as the claim response lists them
-                    var mailIds = new JArray(user.PendingItems.Select(i => (string)i["mail"]).Where(m => m != null).Distinct());
-                    var attachments = new JArray(user.PendingItems.Select(i => new JObject { ["id"] = $"{i["Tid"]}_{i["Key"]}", ["count"] = i["Cnt"] }));
-                    user.PendingItems.Clear();
+                    var mailIds = new JArray(pending.Select(i => (string)i["mail"]).Where(m => m != null).Distinct());
+                    var attachments = new JArray(pending.Select(i => new JObject { ["id"] = $"{i["Tid"]}_{i["Key"]}", ["count"] = i["Cnt"] }));
+                    user.PendingItems.RemoveAll(pending.Contains);
                     var claimed = (JObject)Operate(user, ops);
                     claimed["mailBoxIds"] = mailIds;
                     claimed["attachments"] = attachments;
@@ -614,8 +614,8 @@ namespace BraroNiaServer
                     if (o.Status == 1)
                     {
                         o.Status = 2;
-                        var diamonds = int.Parse(Skus.First(k => k.id.ToString() == o.Sku).name.Split('_')[1]);
-                        user.PendingItems.Add(new JObject { ["Tid"] = DiamondTid, ["Key"] = DiamondKey, ["Cnt"] = diamonds * o.Quantity, ["sku"] = o.Sku });
+                        var item = ((string)JObject.Parse(Skus.FirstOrDefault(s => s.id.ToString() == o.Sku).config ?? "{}")["propId"] ?? "1_0").Split('_'); // the SKU's market row
+                        user.PendingItems.Add(new JObject { ["Tid"] = int.Parse(item[0]), ["Key"] = int.Parse(item[1]), ["Cnt"] = o.Quantity, ["sku"] = o.Sku });
                         Broker.Publish($"bird-camp/new-item/{user.UserId}", JsonConvert.SerializeObject(new { orderId = o.Id }));
                     }
 

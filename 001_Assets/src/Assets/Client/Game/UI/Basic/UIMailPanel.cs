@@ -149,15 +149,15 @@ public class UIMailPanel : UIInteractivePanel, UIKit.IUITableViewDataSource, UIK
 
         this.bgEmptyTxt.text = Lang.T("UI/Mail/EmptyMail", "暂无邮件");
         this.showEmptyTxt.text = Lang.T("UI/Mail/EmptyContent", "请选中邮件进行查阅");
-        this.showDeleteBtn.GetComponentInChildren<Text>().text = Lang.T("UI/Mail/Delete", "删除");
+        this.showDeleteBtn.GetComponentInChildren<Text>(true).text = Lang.T("UI/Mail/Delete", "删除");
         this.showClaimBtn.GetComponentInChildren<Text>(true).text = Lang.T("UI/Mail/Claim", "领取");
 
         showDeleteBtn.EasyVisible(selectedMail != null);
         showClaimBtn.EasyVisible(selectedMail != null);
 
 
-        this.bgDeleteBtn.GetComponentInChildren<Text>().text = Lang.T("UI/Mail/DeleteAll", "全部删除");
-        this.bgReadBtn.GetComponentInChildren<Text>().text = Lang.T("UI/Mail/ClaimAll", "一键领取");
+        this.bgDeleteBtn.GetComponentInChildren<Text>(true).text = Lang.T("UI/Mail/DeleteAll", "全部删除");
+        this.bgReadBtn.GetComponentInChildren<Text>(true).text = Lang.T("UI/Mail/ClaimAll", "一键领取");
 
 
         if (selectedMail == null)
@@ -580,7 +580,8 @@ public class UIMailPanel : UIInteractivePanel, UIKit.IUITableViewDataSource, UIK
             .Select(t => t.MailBoxId)
             .ToList();
 
-        SendAcceptAttachmentsRequest(haveAttachmentMailsBoxIds);
+        if (haveAttachmentMailsBoxIds.Count > 0) // with none, its claim would wait on (and take) another claim's notice
+            SendAcceptAttachmentsRequest(haveAttachmentMailsBoxIds);
 
 
         var noReadMailBoxIds = localMails
