@@ -24,7 +24,7 @@ public static class CampPanels
         Selectable(display, typeof(Button));
         var item = Node(display.transform, "item", typeof(Button));
         var panel = Fill(display.AddComponent<UIItemDisplayPanel>(), ("prefabsObjectItem", Fill((ObjectItem)item.AddComponent(typeof(ObjectItem)))));
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(display.GetComponent<Button>().onClick, panel.Close);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(display.GetComponent<Button>().onClick, panel.ClosePanel);
         Engine.RegisterAsset(UIItemDisplayPanel.path, display);
     }
 
