@@ -79,7 +79,8 @@ public class MarketTests
         Assert.True(CampPanels.Press(market.bgConfirmBtn));
         _game.Step(10);
         Assert.True(_game.Press("CancelBtn")); // a guest is asked to bind first: "pay directly"
-        Assert.True(_game.Until(() => _game.Press("CancelBtn"), 300), "the cashier has no pay way here: cancelled");
+        Assert.True(_game.Until(() => EntranceTests.Shown("NonePayWays") != null, 300), "the cashier has no pay way here");
+        EntranceTests.Tap("GlobalAggregationPayWayPanel", "PayPanel/Center/CancelBtn");
         _game.Step(120);
         Assert.Equal(orders + 1, _game.Server.Orders.Count);
         Assert.Equal(0, _game.Server.Orders.Last().Status); // unpaid
