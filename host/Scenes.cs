@@ -83,6 +83,7 @@ public static class Scenes
 
         // Each area's prefabs and data (one file an area).
         BattleLevel.Register();
+        BattleCards.Register();
         BattleFx.Register();
         BattleHud.Register();
         CampPanels.Register();
@@ -175,6 +176,7 @@ public static class Scenes
 
         // Each area's part of the managers' prefabs.
         BattleLevel.Managers(Template);
+        BattleCards.Managers(Template);
         BattleFx.Managers(Template);
         BattleHud.Managers(Template);
         CampPanels.Managers(Template);
@@ -304,6 +306,7 @@ public static class Scenes
         Add(manager, "SceneManagerCamp");
         var window = GameObject.Find("UIWindowCanvas");
         BattleLevel.Camp(window);
+        BattleCards.Camp(window);
         BattleFx.Camp(window);
         BattleHud.Camp(window);
         CampPanels.Camp(window);
@@ -413,6 +416,7 @@ public static class Scenes
 
         BattleManagerOn(new GameObject("SceneManagerTowerDefense"));
         BattleLevel.Battle(window);
+        BattleCards.Battle(window);
         BattleFx.Battle(window);
         BattleHud.Battle(window);
         CampPanels.Battle(window);
