@@ -1,21 +1,253 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
 /// The battle's other cards: each card class of the build on its prop prefab, with its servants, as the props'
 /// prefabs hold them. Scenes.cs calls these hooks while it builds the start's assets, the managers' prefabs and the scenes.
+/// A level offers them on its card giver (CardGiving, an installation the first wave's land brings): a tap on it, a
+/// card picked in its window, and the card is in the hand.
 /// </summary>
 public static class BattleCards
 {
+    /// <summary>The cards the card giver offers: the war masters' other towers and barracks (their preset's cards).</summary>
+    public static readonly EPropId[] Cards =
+        { EPropId.bd_flameTower_i, EPropId.bd_machineGunTower_i, EPropId.bd_stoneArtillery_i, EPropId.pi_assemblyArcher_i };
+    public const EPropId Giver = EPropId.ist_cardGiving, Archer = EPropId.sv_archer_i;
+    const string Props = "Assets/Prefabs/Res/Props/";
+
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
-    public static void Register() { }
+    public static void Register()
+    {
+        BattleLevel.Preset.waveFixInstallationDict[1] = Giver; // the first wave's land carries the card giver on its free blue dot
+    }
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
-    public static void Managers(Func<string, GameObject> template) { }
+    public static void Managers(Func<string, GameObject> template)
+    {
+        var props = template("GameManager").GetComponent<PropManager>();
+        Prefab(props, "Building", FlameTowerPrefab());
+        Prefab(props, "Building", MachineGunPrefab());
+        Prefab(props, "Building", StoneArtilleryPrefab());
+        Prefab(props, "Building", ArcherBarracksPrefab());
+        Prefab(props, "Servant", ArcherPrefab());
+
+        // The card giver: a 1×1 installation a tap opens (its window lists its cards, one taken a tap, each once).
+        var giver = Engine.Prefab(Giver.ToString());
+        giver.layer = (int)ELayer.PlayerInteract;
+        giver.AddComponent<BoxCollider2D>().size = Vector2.one;
+        giver.AddComponent<Building>().id = Giver;
+        Body(giver, "{\"animations\":{\"idle\":{},\"click\":{},\"turnoff\":{}}}");
+        var cards = giver.AddComponent<CardGiving>();
+        cards.availCardList = Cards.ToList();
+        cards.MaxInteractNum = Cards.Length;
+        cards.interactImgs = new List<Sprite> { (Sprite)Engine.Placeholder(typeof(Sprite), Giver.ToString()) };
+        props.idPropDict[Giver] = giver.GetComponent<Building>();
+        template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict[Giver] = new CardGivingData { id = Giver };
+
+        // The interactive window's row holds the picked card (hidden) that flies to the hand as the giver gives it.
+        var row = ((GameObject)Engine.LoadAsset(UIInteractiveWindowPanel.path, typeof(GameObject))).transform.GetChild(2).GetChild(0);
+        if (!row.GetComponentInChildren<BuildPrepBtn>(true)) PickedCard(row.gameObject).SetActive(false);
+    }
+
+    /// <summary>A card of the hand (BuildPrepBtn): frame by rarity, icon, skeleton, level mark, cost, buff marks, count.</summary>
+    static GameObject PickedCard(GameObject parent)
+    {
+        GameObject Ui(GameObject owner, string name, params Type[] types)
+        {
+            var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(types).ToArray());
+            go.transform.SetParent(owner.transform, false);
+            return go;
+        }
+        var card = Ui(parent, "card", typeof(UnityEngine.UI.Image));
+        var lv = Ui(card, "lvImg");
+        Ui(lv, "lv", typeof(UnityEngine.UI.Image));
+        var cost = Ui(card, "cost");
+        var btn = (BuildPrepBtn)Scenes.Add(card, "BuildPrepBtn", ("btnImg", Ui(card, "btnImg", typeof(UnityEngine.UI.Image)).GetComponent<RectTransform>()),
+            ("skeleImgSkeletonGraphic", Ui(card, "skeleImg", typeof(Spine.Unity.SkeletonGraphic)).GetComponent<Spine.Unity.SkeletonGraphic>()),
+            ("lvImg", lv.GetComponent<RectTransform>()), ("cost", cost.GetComponent<RectTransform>()),
+            ("costTextText", Ui(cost, "Text", typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>()),
+            ("buff", Ui(card, "buff").GetComponent<RectTransform>()), ("remainText", Ui(card, "remain", typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>()));
+        btn.image = card.GetComponent<UnityEngine.UI.Image>();
+        btn.btnImage = btn.btnImg.GetComponent<UnityEngine.UI.Image>();
+        btn.remainText.gameObject.SetActive(false); // shown for a card held more than once
+        for (var i = 0; i < 4; i++) btn.optImgList.Add((Sprite)Engine.Placeholder(typeof(Sprite), "card_rarity" + i));
+        return card;
+    }
 
     /// <summary>What the camp scene holds besides the common set (window is its UIWindowCanvas).</summary>
     public static void Camp(GameObject window) { }
 
-    /// <summary>What the battle scene holds besides the common set.</summary>
-    public static void Battle(GameObject window) { }
+    /// <summary>What the battle scene holds besides the common set: the card giver's card buffs (attack and range
+    /// offsets; BuffManager's table is the skills area's: added where missing).</summary>
+    public static void Battle(GameObject window)
+    {
+        foreach (var id in new[] { EBuffId.basebf_atkOffset, EBuffId.basebf_atkRangeOffset })
+            BuffManager.Instance.BuffDict.TryAdd(id, new FBuff { id = id, val = 0 });
+    }
+
+    static void Prefab(PropManager props, string folder, Prop prefab)
+    {
+        var path = $"{Props}{folder}/{prefab.id}.prefab";
+        props.idPropPathDict[prefab.id] = path;
+        Engine.RegisterAsset(path, prefab.gameObject);
+    }
+
+    // ---------------------------------------------------------------- towers
+
+    /// <summary>
+    /// The flame tower: arrows (action 2) while its energy fills (in two seconds); full, its flame (action 1, its
+    /// FlameTower's) burns what is in reach for as long as the energy lasts.
+    /// </summary>
+    static Prop FlameTowerPrefab()
+    {
+        var go = EnergyTower(EPropId.bd_flameTower_i, new AIActionSpineEnergyAttack { AtkProp = Shot("flame", 0.5f), costEnergy = 200, bExitClearEnergy = true });
+        var flame = go.AddComponent<FlameTower>();
+        (flame.atkActionId, flame.normalAtkActionId) = (1, 2);
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The machine gun: arrows (its normal attack); with full energy it opens fire (its special attack, a
+    /// one-second burst) whose bullets its MachineGunTower gives their splash.</summary>
+    static Prop MachineGunPrefab()
+    {
+        var go = EnergyTower(EPropId.bd_machineGunTower_i, new AIActionSpineAttackLoop { AtkProp = Shot("bullet", 0.3f), loopInterval = 1 });
+        go.AddComponent<MachineGunTower>();
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The stone artillery: arrows (action 2); with full energy a fire stone (action 1) whose fall its StoneArtillery
+    /// follows (a moving fire or ice stone once its card is enchanted so).</summary>
+    static Prop StoneArtilleryPrefab()
+    {
+        var go = EnergyTower(EPropId.bd_stoneArtillery_i, new AIActionSpineEnergyAttack { AtkProp = Shot("fireStone", 2), costEnergy = 200, bExitClearEnergy = true });
+        var stone = go.AddComponent<StoneArtillery>();
+        (stone.atkActionId, stone.specialAtkActionId) = (2, 1);
+        (stone.iceStone, stone.fireStoneMove, stone.iceStoneMove) = (Stone("iceStone", 2), Stone("fireStoneMove", 1), Stone("iceStoneMove", 1));
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>
+    /// A tower whose energy fills in two seconds (hidden bar): searching the enemies, its special attack (action 1,
+    /// taken with full energy) before its arrows (action 2).
+    /// </summary>
+    static GameObject EnergyTower(EPropId id, AIActionSpineAttack special)
+    {
+        var go = Building(id, 5);
+        (special.actionId, special.AnimationName, special.AtkPrm, special.MDmgMod, special.bSpecialAtk) = (1, "atk", new FAtkParam(0), 0, true);
+        var attack = new AIActionSpineAttack { actionId = 2, AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
+        var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
+            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true }, new AIRequireEnergyMoreThan { percent = 1 } }, special),
+            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, attack));
+        ai.HitLayers = (1 << BattleLevel.EnemyLayer) | (1 << 12);
+        ai.AtkRange = new Vector3(20, 20, 0);
+        ai.BaseAtk = 30;
+        var energy = go.AddComponent<EnergyComponent>();
+        (energy.MaxEnergy, energy.EnergyRecoverSpeed, energy.bHideSlider) = (100, 50, true);
+        return go;
+    }
+
+    // ---------------------------------------------------------------- barracks
+
+    /// <summary>The archers' barracks: two archers, each revived five seconds after it falls.</summary>
+    static Prop ArcherBarracksPrefab()
+    {
+        var go = Building(EPropId.pi_assemblyArcher_i, 5);
+        go.AddComponent<CraftBarrack>().PropTimeNumDict[Archer] = new FTimeNum { time = 5, num = 2 };
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>
+    /// The archer: back to its rally point while no crab is near, else an arrow rain (action 2, its ServantArcher's:
+    /// a stun once its card is enchanted so) on what is in reach.
+    /// </summary>
+    static Prop ArcherPrefab()
+    {
+        var go = Engine.Prefab(Archer.ToString());
+        go.layer = BattleLevel.ServantLayer;
+        go.AddComponent<Rigidbody2D>().drag = 10;
+        go.AddComponent<CircleCollider2D>().radius = 0.3f;
+        go.AddComponent<Pathfinding.Seeker>();
+        var servant = go.AddComponent<Servant>();
+        servant.id = Archer;
+        go.AddComponent<HPComponent>().MaxHP = 40;
+        go.AddComponent<BuffComponent>();
+        Skeleton(go);
+        servant.skeleAnim = go.GetComponentInChildren<Spine.Unity.SkeletonAnimation>(true);
+        var rain = new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
+        var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget(), new AIRequireFarFromRally { range = 0.5f } }, new AIActionGoRally { refreashPathTime = 1 }),
+            Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
+            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, rain));
+        ai.HitLayers = (1 << BattleLevel.EnemyLayer) | (1 << 12);
+        ai.AtkRange = new Vector3(6, 6, 0);
+        ai.BaseAtk = 8;
+        go.AddComponent<ServantArcher>().arrowRainActionId = 2; // its place in the table (AIController numbers its actions)
+        return servant;
+    }
+
+    // ---------------------------------------------------------------- parts (as host/Battle.cs makes them)
+
+    /// <summary>A 1×1 building card at its price in coins, one copy in a deck, with HP, buffs, its level and a skeleton.</summary>
+    static GameObject Building(EPropId id, int price)
+    {
+        var go = Engine.Prefab(id.ToString());
+        go.layer = BattleLevel.BuildingLayer;
+        go.AddComponent<BoxCollider2D>().size = new Vector2(0.9f, 0.9f);
+        var building = go.AddComponent<Building>();
+        building.id = id;
+        building.space = ESpace.oneOne;
+        building.maxNum = 1;
+        building.contains = new[] { new FPropNum { id = EPropId.misc_coin, num = price } };
+        go.AddComponent<HPComponent>().MaxHP = 100;
+        go.AddComponent<BuffComponent>();
+        go.AddComponent<LevelComponent>();
+        Skeleton(go);
+        return go;
+    }
+
+    /// <summary>A Spine skeleton (JSON export): idle, run, an attack firing "shoot" at 0.1 s, die.</summary>
+    static void Skeleton(GameObject owner)
+    {
+        var go = new GameObject("skeleton");
+        go.transform.SetParent(owner.transform, false);
+        go.SetActive(false);
+        Body(go, "{\"events\":{\"shoot\":{}},\"animations\":{\"idle\":{},\"run\":{},\"die\":{},\"ready\":{},"
+            + "\"atk\":{\"events\":[{\"time\":0.1,\"name\":\"shoot\"},{\"time\":0.3,\"name\":\"end\"}]}}}");
+        go.SetActive(true);
+    }
+
+    static void Body(GameObject go, string json)
+    {
+        var data = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+        data.skeletonJSON = new TextAsset(json);
+        go.AddComponent<Spine.Unity.SkeletonAnimation>().skeletonDataAsset = data;
+    }
+
+    static AIController AI(GameObject go, params FActionRequireInfo[] table)
+    {
+        var ai = go.AddComponent<AIController>();
+        ai.ActionRequirementList = table.ToList();
+        return ai;
+    }
+
+    static FActionRequireInfo Row(AIRequirement[] requirements, params AIAction[] actions) => new() { requirements = requirements, actions = actions };
+
+    /// <summary>A projectile passing on ×mul of its owner's attack, flying at its target.</summary>
+    static GameObject Shot(string name, float mul)
+    {
+        var go = Engine.Prefab(name);
+        go.AddComponent<Rigidbody2D>();
+        go.AddComponent<CircleCollider2D>().isTrigger = true;
+        var shot = go.AddComponent<AttackProp>();
+        shot.AtkPrm = new FAtkParam(mul);
+        shot.MoveForce = 150;
+        shot.bLockon = true;
+        return go;
+    }
+
+    static AttackProp Stone(string name, float mul) => Shot(name, mul).GetComponent<AttackProp>();
+
+    static GameObject _arrow;
+    static GameObject Arrow() => _arrow ? _arrow : _arrow = Shot("arrow", 1);
 }

@@ -1,0 +1,118 @@
+using System.Collections.Generic;
+using System.Linq;
+using HedgehogTeam.EasyTouch;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+// The battle's other cards as a player gets them in the host's first battle: the card giver on the first wave's land
+// (it rises with the first wave; a tap opens its window, a card's row puts the card in the hand), the card dragged onto the land and built; with the
+// next wave's crabs each card's class acts (B8), a barracks keeps its servants (B9).
+[Collection("Game")]
+public class CardsTests
+{
+    readonly Game _game;
+    public CardsTests(Game game) => _game = game;
+
+    [Fact]
+    public void EachCardOfTheCardGiverIsBuiltAndActs()
+    {
+        _game.ToBattle();
+        var errors = _game.Errors.Count;
+        PressNextWave();
+        Assert.True(_game.Until(() => !PickCurse() && Object.FindObjectOfType<CardGiving>()), "the card giver came with the first wave's land");
+        var giver = Object.FindObjectOfType<CardGiving>();
+        var land = LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0);
+        var spots = new Queue<Vector3>(new[] { new Vector3(-1, 0), new Vector3(1, 0), new Vector3(0, 1), new Vector3(0, -1),
+            new Vector3(-1, 1), new Vector3(1, 1), new Vector3(-1, -1), new Vector3(1, -1) }); // cells a road block may take
+        var built = new Dictionary<EPropId, Building>();
+        foreach (var card in BattleCards.Cards)
+        {
+            Take(giver, card);
+            Assert.Contains(BuildManager.Instance.InHandCards, c => c.id == card);
+            while (!built.GetValueOrDefault(card) && spots.Count > 0)
+            {
+                Assert.True(_game.Until(() => Play() && CardButton(card) is { interactable: true }, 60 * 60), $"{card} affordable: coins {PlayerController.Instance.Coin.Value} hand {string.Join(",", BuildManager.Instance.InHandCards.Select(c => c.id))} btns {string.Join(",", Object.FindObjectsOfType<BuildBtn>(true).Select(b => $"{b.id}:{b.gameObject.activeInHierarchy}:{b.interactable}"))} wave {WaveManager.Instance.WaveCount} placed {string.Join(",", BuildManager.Instance.PlacedBuildingsList.Select(b => b.id))} errs {string.Join("|", _game.Errors.Skip(errors).Take(2))}");
+                built[card] = DragCard(card, land.CenterPos + spots.Dequeue());
+            }
+            Assert.True(built[card] && built[card].bEstablished, $"{card} built");
+        }
+        var fired = new HashSet<EPropId>();
+        foreach (var (card, tower) in built.Where(b => b.Value.GetComponent<AIController>()))
+            ((AIActionSpineAttack)tower.GetComponent<AIController>().GetAtkAction(true)).OnSpawnAtkProp += p =>
+            {
+                if (card != EPropId.bd_machineGunTower_i || p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_attenuOffset)) fired.Add(card);
+            };
+        Assert.True(_game.Until(() => Play() && fired.Count == 3, 60 * 120), "fired: " + string.Join(",", fired));
+        var archers = built[EPropId.pi_assemblyArcher_i].GetComponent<CraftBarrack>().containServants;
+        Assert.Equal(2, archers.Count);
+        Assert.All(archers, a => Assert.NotNull(a.GetComponent<ServantArcher>()));
+        Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
+        _game.ToCamp();
+    }
+
+    /// <summary>Taps the card giver and the row of card in its window.</summary>
+    void Take(CardGiving giver, EPropId card)
+    {
+        var window = UIManager.Instance.UIInteractiveWindowPanel;
+        Assert.True(_game.Until(() => giver.canInteract, 300));
+        Touch(EasyTouch.EvtType.On_TouchStart, giver.transform.position);
+        _game.Step(2);
+        Touch(EasyTouch.EvtType.On_TouchUp, giver.transform.position);
+        Assert.True(_game.Until(() => window.bActive, 60), "its window");
+        var row = window.transform.GetChild(2).GetChild(giver.availCardList.IndexOf(card));
+        row.GetChild(0).GetComponent<Button>().onClick.Invoke();
+        Assert.True(_game.Until(() => !window.bActive, 300), string.Join("\n", _game.Errors.TakeLast(3)));
+    }
+
+    static BuildBtn CardButton(EPropId id) => Object.FindObjectsOfType<BuildBtn>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.id == id);
+
+    /// <summary>Drags the card id of the hand from the card bar to the world point, as a finger would.</summary>
+    Building DragCard(EPropId id, Vector3 world)
+    {
+        var bm = BuildManager.Instance;
+        var placed = bm.PlacedBuildingsList.Count(b => b.id == id);
+        var card = CardButton(id);
+        var drag = new PointerEventData(EventSystem.current) { position = new Vector2(0, 100000) }; // out of the bar
+        card.OnBeginDrag(drag);
+        card.OnDrag(drag);
+        Touch(EasyTouch.EvtType.On_TouchStart, card.transform.position, card.gameObject);
+        for (var f = 0; f <= 20; f++)
+        {
+            Touch(EasyTouch.EvtType.On_TouchDown, Vector3.Lerp(Vector3.zero, world, f / 20f));
+            _game.Step();
+        }
+        _game.Step(20);
+        Touch(EasyTouch.EvtType.On_TouchUp, world);
+        card.OnEndDrag(drag);
+        _game.Until(() => bm.PlacedBuildingsList.Count(b => b.id == id) > placed, 30);
+        return bm.PlacedBuildingsList.LastOrDefault(b => b.id == id && bm.PlacedBuildingsList.Count(p => p.id == id) > placed);
+    }
+
+    static void Touch(EasyTouch.EvtType evt, Vector3 world, GameObject ui = null) =>
+        EasyTouch.Raise(evt, new Gesture { fingerIndex = 0, position = Camera.main.WorldToScreenPoint(world), pickedUIElement = ui });
+
+    /// <summary>Presses the next wave's button if one shows.</summary>
+    static bool PressNextWave()
+    {
+        var btn = Object.FindObjectsOfType<NextWaveBtn>().FirstOrDefault(b => b.gameObject.activeInHierarchy);
+        if (!btn) return false;
+        var data = new PointerEventData(EventSystem.current);
+        ExecuteEvents.Execute(btn.gameObject, data, ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.Execute(btn.gameObject, data, ExecuteEvents.pointerUpHandler);
+        return true;
+    }
+
+    /// <summary>Plays on: a curse taken when offered, the next wave called when no crab is left; false while either shows.</summary>
+    static bool Play() => !PickCurse() && (Object.FindObjectsOfType<Enemy>().Length > 0 || !PressNextWave());
+
+    /// <summary>Takes the first curse when the level offers one before a wave; true when one was offered.</summary>
+    static bool PickCurse()
+    {
+        var panel = Object.FindObjectOfType<UICurseSelectPanel>();
+        if (!panel || !panel.gameObject.activeInHierarchy || !panel.bActive) return false;
+        panel.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke();
+        return true;
+    }
+}
