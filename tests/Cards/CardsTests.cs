@@ -116,3 +116,34 @@ public class CardsTests
         return true;
     }
 }
+
+// The card classes' enchant branches on the program's card prefabs, in the host's battle.
+[Collection("Game")]
+public class CardRuleTests
+{
+    readonly Game _game;
+    public CardRuleTests(Game game) => _game = game;
+
+    // StoneArtillery: an enchant that slows (its value below 1) turns its special attack's fire stone into the ice
+    // stone; one that does not slow keeps the fire stone; the ice enchant gone, the fire stone is back.
+    [Fact]
+    public void TheStoneArtillerysIceEnchantSwapsItsSpecialStoneWhileItSlows()
+    {
+        _game.ToBattle();
+        var errors = _game.Errors.Count;
+        var tower = GameManager.Instance.Spawn(PropManager.GetPropGO(EPropId.bd_stoneArtillery_i), new Vector3(60, 60)).GetComponent<StoneArtillery>();
+        var special = (AIActionSpineAttack)tower.GetComponent<AIController>().GetActionById(tower.specialAtkActionId);
+        var buffs = tower.GetComponent<BuffComponent>();
+        var fire = special.AtkProp;
+        var none = buffs.AddBuff(new FBuff { id = EBuffId.cardbf_stoneArtiIceStone, val = 1, duration = 999 });
+        Assert.Same(fire, special.AtkProp);
+        buffs.RemoveBuff(none);
+        var ice = buffs.AddBuff(new FBuff { id = EBuffId.cardbf_stoneArtiIceStone, val = 0.5f, duration = 999 });
+        Assert.Same(tower.iceStone.gameObject, special.AtkProp);
+        buffs.RemoveBuff(ice);
+        Assert.Same(fire, special.AtkProp);
+        GameManager.Instance.Despawn(tower.transform, 0);
+        Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
+        _game.ToCamp();
+    }
+}
