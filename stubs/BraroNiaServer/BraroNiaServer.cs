@@ -109,6 +109,8 @@ namespace BraroNiaServer
         public readonly Dictionary<string, string> SentCodes = new Dictionary<string, string>();
         /// <summary>Every request seen: route and its headers (tests read the language header from here).</summary>
         public readonly List<(string route, NameValueLike headers)> Requests = new List<(string, NameValueLike)>();
+        /// <summary>While set the server is out of reach (a lost connection): each request fails, 503 without a body.</summary>
+        public bool Down;
 
         public Server(int port = 0, int mqttPort = 0)
         {
@@ -227,6 +229,12 @@ namespace BraroNiaServer
 
         private void Handle(HttpListenerContext ctx)
         {
+            if (Down)
+            {
+                ctx.Response.StatusCode = 503;
+                ctx.Response.Close();
+                return;
+            }
             if (ctx.Request.Url.AbsolutePath.Trim('/') == "generate_204")
             {
                 ctx.Response.StatusCode = 204;

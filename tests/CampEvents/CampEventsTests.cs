@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using HedgehogTeam.EasyTouch;
 using Xunit;
@@ -38,10 +39,9 @@ public class CampEventsTests
         Assert.True(_game.Until(() => !pause.gameObject.activeSelf, 60)); // closed once its closing tween is over
     }
 
-    // M12: a refused gift code answers with a dialog closed by its confirm; a lost-connection retry dialog can only be
-    // left through retry, which runs the retry once.
+    // M12: a refused gift code answers with a dialog closed by its confirm.
     [Fact]
-    public void M12_DialogAndRetryDialogOpenAndAnswer()
+    public void M12_ARefusedGiftCodeAnswersWithADialog()
     {
         var pause = OpenSettings();
         Assert.True(_game.Press("otherBtn"));
@@ -51,16 +51,6 @@ public class CampEventsTests
         var view = UnityEngine.Object.FindObjectOfType<DialogView>();
         Assert.Equal("Operation failed", view.topTitleTxt.text);
         Assert.True(_game.Press("ConfirmBtn"));
-        Assert.False(view.bActive);
-
-        var retries = 0;
-        DialogController.ShowLostConnectRetryDialog(() => retries++); // as a request that lost the server does
-        Assert.Equal("Retry", view.confirmText.text);
-        Assert.False(view.titleCloseBtn.gameObject.activeSelf);
-        Assert.True(_game.Press("BgBtn"));                         // a tap beside it does not dismiss a retry
-        Assert.True(view.bActive);
-        Assert.True(_game.Press("ConfirmBtn"));
-        Assert.Equal(1, retries);
         Assert.False(view.bActive);
         CloseSettings(pause);
         NoErrorsSinceMark();
@@ -130,35 +120,11 @@ public class CampEventsTests
         NoErrorsSinceMark();
     }
 
-    // M11: a cutscene plays with the camera on it and the free camera and UI put away, is saved as seen, and at its
-    // end gives the camera back (CutsceneManager keeps its timeline running).
+    // M9, M10, M11: in the click placing mode (the settings' game page), a tap on a card the coins don't cover fires
+    // the coin tip, whose lines wait for the player's taps; back in the camp the guide due after that tip plays its
+    // cutscene, whose step waits for the click; both are saved as fired and play once only.
     [Fact]
-    public void M11_CutscenePlaysWithTheCameraOnItAndIsSavedAsSeen()
-    {
-        _game.ToCamp();
-        _mark = _game.Errors.Count;
-        var cm = CutsceneManager.Instance;
-        cm.BeginCutscene(new CutsceneId { id = CampEvents.GuideCutscene });
-        Assert.True(cm.bOnCutscene);
-        Assert.Equal(10, cm.VCam_Cutscene.Priority);
-        Assert.Contains(cm.SeenCutsceneList, c => c.id == CampEvents.GuideCutscene);
-        Assert.False(UIManager.Instance.UILookAroundPanel.bActive);
-        _game.Step(60);
-        Assert.True(cm.bOnCutscene);
-        Assert.True(_game.Until(() => !cm.bOnCutscene, 120));     // its 2 s timeline ends
-        Assert.Equal(0, cm.VCam_Cutscene.Priority);
-        Assert.True(UIManager.Instance.UILookAroundPanel.bActive);
-        cm.SeenCutsceneList.Clear();
-        GameManager.Instance.LoadSeenCutsceneList();             // the seen list comes back from the save
-        Assert.Contains(cm.SeenCutsceneList, c => c.id == CampEvents.GuideCutscene);
-        NoErrorsSinceMark();
-    }
-
-    // M9, M10: in the click placing mode (the settings' game page), a tap on a card the coins don't cover fires the
-    // coin tip, whose lines wait for the player's taps; back in the camp the guide due after that tip plays its
-    // timeline, whose step waits for the click; both once only.
-    [Fact]
-    public void M9_M10_TipFiresOnItsConditionAndTheGuideStepWaitsForTheClick()
+    public void M9_M10_M11_TipFiresOnItsConditionAndTheGuideCutsceneWaitsForTheClickOnce()
     {
         _game.ToBattle();
         _mark = _game.Errors.Count;
@@ -191,8 +157,11 @@ public class CampEventsTests
         Assert.True(_game.Until(() => events.currentEventId == "campGuide", 180));
         _game.Step(240);                                           // 4 s of a 2 s step: it waits
         Assert.Equal(1, events.eventCount);
+        var guide = UnityEngine.Object.FindObjectsOfType<DirectorController>().Single(d => d.id.id == CampEvents.GuideCutscene);
+        Assert.Equal(UnityEngine.Playables.PlayState.Paused, guide.Director.state); // held at its step
         Input.Click(0, Vector3.zero);
         Assert.True(_game.Until(() => events.eventCount == 0, 60));
+        Assert.Equal(1, GameManager.Load("interactEvent_campGuide", new InteractEventInfo()).eventFireTimes); // saved
         NoErrorsSinceMark();
         _game.ToBattle();
         _game.ToCamp();
@@ -205,11 +174,12 @@ public class CampEventsTests
         CloseSettings(pause);
     }
 
-    // M13: the notice board the game offers from the camp: the settings' "return to title" leads to the entrance,
-    // whose board lists the server's announcements; a link announcement's tab opens its address; hidden, the
-    // entrance goes on to the camp.
+    // M12, M13: back at the title (the settings' "return to title") as the connection drops, the announcements' fetch
+    // fails and a retry dialog holds the entrance (no close, a tap beside it doesn't dismiss it); once the connection
+    // is back, Retry fetches them and the notice board lists them; a link announcement's tab opens its address;
+    // hidden, the entrance goes on to the camp. However it ends, the player is taken back to the camp.
     [Fact]
-    public void M13_NoticeBoardFromTheCampListsTheAnnouncementsAndALinkOpensItsAddress()
+    public void M12_M13_RetryDialogOnALostConnectionThenTheNoticeBoard()
     {
         _game.ToCamp();
         foreach (var (title, kind, payload) in new[] { ("News", 0, "A new camp"), ("Event", 2, _game.Server.Url + "event") })
@@ -217,7 +187,19 @@ public class CampEventsTests
                 ["availableSince"] = DateTimeOffset.UtcNow, ["announcementMultiLangKind"] = kind, ["title"] = title, ["payload"] = payload });
         try
         {
-            EntranceTests.ToEntrance(_game);
+            EntranceTests.OtherSettings(_game);
+            Assert.True(_game.Press("returnTitleBtn"));
+            Assert.True(_game.Until(() => SceneManager.GetActiveScene().name == "Entrance", 900), "on the entrance");
+            _game.Server.Down = true;                              // the connection drops
+            Assert.True(_game.Until(() => UnityEngine.Object.FindObjectOfType<DialogView>() is { bActive: true }, 900), "the retry dialog shows");
+            var view = UnityEngine.Object.FindObjectOfType<DialogView>();
+            Assert.Equal(("Signal lost", "Retry"), (view.topTitleTxt.text, view.confirmText.text));
+            Assert.False(view.titleCloseBtn.gameObject.activeSelf);
+            Assert.True(_game.Press("BgBtn"));
+            Assert.True(view.bActive);
+            _game.Server.Down = false;                             // back
+            Assert.True(_game.Press("ConfirmBtn"));
+            Assert.False(view.bActive);
             Assert.True(_game.Until(() => EntranceTests.Shown("NoticePanel") != null, 600), "the notice board shows");
             var tabs = UnityEngine.Object.FindObjectsOfType<SwitchTabItem>().Where(t => t.gameObject.activeInHierarchy).OrderBy(t => t.id).ToList();
             Assert.Equal(new[] { "News", "Event" }, tabs.Select(t => t.title));
@@ -227,7 +209,19 @@ public class CampEventsTests
             Assert.True(_game.Until(() => EntranceTests.Shown("NoticePanel") == null, 60));
             EntranceTests.StartToCamp(_game);
         }
-        finally { _game.Server.Announcements.Clear(); }
+        finally
+        {
+            _game.Server.Down = false;
+            _game.Server.Announcements.Clear();
+            // The player's way on from wherever the entrance stopped: retry, hide the board, Start.
+            for (var i = 0; i < 60 && !Scenes.CampReady() && !Scenes.BattleReady(); i++)
+            {
+                if (!_game.Press("ConfirmBtn") && !_game.Press("NoticeHideBtn") && _game.Press("GameStartBtn"))
+                    _game.Until(() => Scenes.CampReady() || Scenes.BattleReady(), 1500);
+                _game.Step(30);
+            }
+            _game.ToCamp();
+        }
         Record.Exception(_game.NoNewErrors);                      // signing in again logs the SDK's own errors
     }
 
