@@ -49,14 +49,14 @@ public class EntranceTests
 
     /// <summary>
     /// From the camp to the entrance, as the settings' "return to title" takes the player, until the entrance has
-    /// signed the player in again and offers Start, or asks something first (a dialog).
+    /// signed the player in again and offers Start, or shows something first (the notice board, a dialog).
     /// </summary>
     internal static void ToEntrance(Game game)
     {
         OtherSettings(game);
         Assert.True(game.Press("returnTitleBtn"));
         Assert.True(game.Until(() => !Scenes.CampReady() && Shown("EntranceCanvas") != null
-            && (Shown("GameStartBtn") ?? Shown("DialogView") ?? Shown("UIWindowDialog")) != null, 900),
+            && (Shown("GameStartBtn") ?? Shown("NoticePanel") ?? Shown("DialogView") ?? Shown("UIWindowDialog")) != null, 900),
             "on the entrance: " + Scenes.Milestone() + " / " + string.Join("\n", game.Errors.TakeLast(3)));
     }
 
