@@ -11,10 +11,14 @@ using UnityEngine;
 /// </summary>
 public static class BattleCards
 {
-    /// <summary>The cards the card giver offers: the war masters' other towers and barracks (their preset's cards).</summary>
+    /// <summary>The cards the card giver offers: the war masters' other towers and barracks (their preset's cards), the
+    /// mist shadows' ninjas and hawks.</summary>
     public static readonly EPropId[] Cards =
-        { EPropId.bd_flameTower_i, EPropId.bd_machineGunTower_i, EPropId.bd_stoneArtillery_i, EPropId.pi_assemblyArcher_i };
-    public const EPropId Giver = EPropId.ist_cardGiving, Archer = EPropId.sv_archer_i;
+        {
+        EPropId.bd_flameTower_i, EPropId.bd_machineGunTower_i, EPropId.bd_stoneArtillery_i, EPropId.pi_assemblyArcher_i,
+        EPropId.pi_assemblyNinja_i, EPropId.pi_assemblyHawk_i,
+    };
+    public const EPropId Giver = EPropId.ist_cardGiving, Archer = EPropId.sv_archer_i, Ninja = EPropId.sv_ninja_i, Hawk = EPropId.sv_hawk_i;
     const string Props = "Assets/Prefabs/Res/Props/";
 
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
@@ -32,6 +36,10 @@ public static class BattleCards
         Prefab(props, "Building", StoneArtilleryPrefab());
         Prefab(props, "Building", ArcherBarracksPrefab());
         Prefab(props, "Servant", ArcherPrefab());
+        Prefab(props, "Building", NinjaBarracksPrefab());
+        Prefab(props, "Servant", NinjaPrefab());
+        Prefab(props, "Building", HawkBarracksPrefab());
+        Prefab(props, "Servant", HawkPrefab());
 
         // The card giver: a 1×1 installation a tap opens (its window lists its cards, one taken a tap, each once).
         var giver = Engine.Prefab(Giver.ToString());
@@ -79,11 +87,11 @@ public static class BattleCards
     /// <summary>What the camp scene holds besides the common set (window is its UIWindowCanvas).</summary>
     public static void Camp(GameObject window) { }
 
-    /// <summary>What the battle scene holds besides the common set: the card giver's card buffs (attack and range
-    /// offsets; BuffManager's table is the skills area's: added where missing).</summary>
+    /// <summary>What the battle scene holds besides the common set: the card buffs of the card giver (attack and range
+    /// offsets) of the ninjas (attack for good) and of the hawks (attack in per cent); BuffManager's table is the skills area's: added where missing.</summary>
     public static void Battle(GameObject window)
     {
-        foreach (var id in new[] { EBuffId.basebf_atkOffset, EBuffId.basebf_atkRangeOffset })
+        foreach (var id in new[] { EBuffId.basebf_atkOffset, EBuffId.basebf_atkRangeOffset, EBuffId.basebf_atkOffsetPermanent, EBuffId.basebf_atkPctgOffset })
             BuffManager.Instance.BuffDict.TryAdd(id, new FBuff { id = id, val = 0 });
     }
 
@@ -134,7 +142,7 @@ public static class BattleCards
     /// </summary>
     static GameObject EnergyTower(EPropId id, AIActionSpineAttack special)
     {
-        var go = Building(id, 5);
+        var go = Building(id, 3);
         (special.actionId, special.AnimationName, special.AtkPrm, special.MDmgMod, special.bSpecialAtk) = (1, "atk", new FAtkParam(0), 0, true);
         var attack = new AIActionSpineAttack { actionId = 2, AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
         var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
@@ -150,40 +158,83 @@ public static class BattleCards
 
     // ---------------------------------------------------------------- barracks
 
-    /// <summary>The archers' barracks: two archers, each revived five seconds after it falls.</summary>
-    static Prop ArcherBarracksPrefab()
+    /// <summary>A barracks card: a building that keeps two of its servants, each revived five seconds after it falls.</summary>
+    static Prop Barracks(EPropId id, EPropId servant)
     {
-        var go = Building(EPropId.pi_assemblyArcher_i, 5);
-        go.AddComponent<CraftBarrack>().PropTimeNumDict[Archer] = new FTimeNum { time = 5, num = 2 };
+        var go = Building(id, 3);
+        go.AddComponent<CraftBarrack>().PropTimeNumDict[servant] = new FTimeNum { time = 5, num = 2 };
         return go.GetComponent<Prop>();
     }
 
-    /// <summary>
-    /// The archer: back to its rally point while no crab is near, else an arrow rain (action 2, its ServantArcher's:
-    /// a stun once its card is enchanted so) on what is in reach.
-    /// </summary>
-    static Prop ArcherPrefab()
+    /// <summary>The archers' barracks.</summary>
+    static Prop ArcherBarracksPrefab() => Barracks(EPropId.pi_assemblyArcher_i, Archer);
+
+    /// <summary>The ninjas' barracks: each one built gives its card three attack for good (its NinjaBarrack).</summary>
+    static Prop NinjaBarracksPrefab()
     {
-        var go = Engine.Prefab(Archer.ToString());
+        var barracks = Barracks(EPropId.pi_assemblyNinja_i, Ninja);
+        barracks.gameObject.AddComponent<NinjaBarrack>().atkOffset = 3;
+        return barracks;
+    }
+
+    /// <summary>The hawks' barracks: with no other barracks in its hawks' reach, its AssemblyHawk gives it a fifth more attack.</summary>
+    static Prop HawkBarracksPrefab()
+    {
+        var barracks = Barracks(EPropId.pi_assemblyHawk_i, Hawk);
+        barracks.gameObject.AddComponent<AssemblyHawk>().BuffList.Add(new FBuffOvrdInfo { id = EBuffId.basebf_atkPctgOffset, ovrdVal = 0.2f, ovrdDuration = 999, ovrdPossibility = 1 });
+        return barracks;
+    }
+
+    /// <summary>
+    /// A servant: back to its rally point while no crab is near, else its attack (action 2 of its table) on what is in reach.
+    /// </summary>
+    static GameObject ServantPrefab(EPropId id, float range)
+    {
+        var go = Engine.Prefab(id.ToString());
         go.layer = BattleLevel.ServantLayer;
         go.AddComponent<Rigidbody2D>().drag = 10;
         go.AddComponent<CircleCollider2D>().radius = 0.3f;
         go.AddComponent<Pathfinding.Seeker>();
         var servant = go.AddComponent<Servant>();
-        servant.id = Archer;
+        servant.id = id;
         go.AddComponent<HPComponent>().MaxHP = 40;
         go.AddComponent<BuffComponent>();
+        go.AddComponent<EnergyComponent>().bHideSlider = true;
         Skeleton(go);
         servant.skeleAnim = go.GetComponentInChildren<Spine.Unity.SkeletonAnimation>(true);
-        var rain = new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
+        var strike = new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
         var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget(), new AIRequireFarFromRally { range = 0.5f } }, new AIActionGoRally { refreashPathTime = 1 }),
             Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
-            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, rain));
+            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, strike));
         ai.HitLayers = (1 << BattleLevel.EnemyLayer) | (1 << 12);
-        ai.AtkRange = new Vector3(6, 6, 0);
+        ai.AtkRange = new Vector3(range, range, 0);
         ai.BaseAtk = 8;
+        return go;
+    }
+
+    /// <summary>The archer: its strike is an arrow rain (its ServantArcher's: a stun once its card is enchanted so).</summary>
+    static Prop ArcherPrefab()
+    {
+        var go = ServantPrefab(Archer, 6);
         go.AddComponent<ServantArcher>().arrowRainActionId = 2; // its place in the table (AIController numbers its actions)
-        return servant;
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The ninja: a melee strike; its invisible and debut attacks (its Ninja's) come with its card's enchants.</summary>
+    static Prop NinjaPrefab()
+    {
+        var go = ServantPrefab(Ninja, 3);
+        var ninja = go.AddComponent<global::Ninja>();
+        (ninja.ivsbAtkActionId, ninja.debutAtkActionId, ninja.debutAtkRequireId) = (-1, -1, -1);
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The hawk: a shot from afar; its invisible attack's split shots (its Hawk's) come with its card's enchants.</summary>
+    static Prop HawkPrefab()
+    {
+        var go = ServantPrefab(Hawk, 6);
+        go.AddComponent<global::Hawk>().ivsbAtkActionId = -1;
+        return go.GetComponent<Prop>();
     }
 
     // ---------------------------------------------------------------- parts (as host/Battle.cs makes them)

@@ -7,8 +7,8 @@ using UnityEngine.UI;
 using Xunit;
 
 // The battle's other cards as a player gets them in the host's first battle: the card giver on the first wave's land
-// (it rises with the first wave; a tap opens its window, a card's row puts the card in the hand), the card dragged onto the land and built; with the
-// next wave's crabs each card's class acts (B8), a barracks keeps its servants (B9).
+// (it rises with the first wave; a tap opens its window, a card's row puts the card in the hand), the card dragged
+// onto the land and built; with the waves' crabs each tower's class acts (B8), each barracks keeps its servants (B9).
 [Collection("Game")]
 public class CardsTests
 {
@@ -25,29 +25,45 @@ public class CardsTests
         var giver = Object.FindObjectOfType<CardGiving>();
         var land = LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0);
         var spots = new Queue<Vector3>(new[] { new Vector3(-1, 0), new Vector3(1, 0), new Vector3(0, 1), new Vector3(0, -1),
-            new Vector3(-1, 1), new Vector3(1, 1), new Vector3(-1, -1), new Vector3(1, -1) }); // cells a road block may take
+            new Vector3(-1, 1), new Vector3(1, 1), new Vector3(-1, -1), new Vector3(1, -1), new Vector3(-2, 0), new Vector3(2, 0),
+            new Vector3(0, 2), new Vector3(0, -2), new Vector3(-2, 1), new Vector3(2, 1) }); // cells a road block may take
         var built = new Dictionary<EPropId, Building>();
-        foreach (var card in BattleCards.Cards)
+        void Build(EPropId card)
         {
             Take(giver, card);
             Assert.Contains(BuildManager.Instance.InHandCards, c => c.id == card);
             while (!built.GetValueOrDefault(card) && spots.Count > 0)
             {
-                Assert.True(_game.Until(() => Play() && CardButton(card) is { interactable: true }, 60 * 60), $"{card} affordable: coins {PlayerController.Instance.Coin.Value} hand {string.Join(",", BuildManager.Instance.InHandCards.Select(c => c.id))} btns {string.Join(",", Object.FindObjectsOfType<BuildBtn>(true).Select(b => $"{b.id}:{b.gameObject.activeInHierarchy}:{b.interactable}"))} wave {WaveManager.Instance.WaveCount} placed {string.Join(",", BuildManager.Instance.PlacedBuildingsList.Select(b => b.id))} errs {string.Join("|", _game.Errors.Skip(errors).Take(2))}");
+                Assert.True(_game.Until(() => Play() && CardButton(card) is { interactable: true }, 60 * 60), $"{card} affordable");
                 built[card] = DragCard(card, land.CenterPos + spots.Dequeue());
             }
             Assert.True(built[card] && built[card].bEstablished, $"{card} built");
         }
+
+        // B8: the towers' special attacks, each hooked by its class (the machine gun's bullets get their splash from it)
         var fired = new HashSet<EPropId>();
-        foreach (var (card, tower) in built.Where(b => b.Value.GetComponent<AIController>()))
-            ((AIActionSpineAttack)tower.GetComponent<AIController>().GetAtkAction(true)).OnSpawnAtkProp += p =>
+        foreach (var card in BattleCards.Cards.Where(c => !PropManager.GetProp(c).GetComponent<CraftBarrack>()))
+        {
+            Build(card);
+            ((AIActionSpineAttack)built[card].GetComponent<AIController>().GetAtkAction(true)).OnSpawnAtkProp += p =>
             {
                 if (card != EPropId.bd_machineGunTower_i || p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_attenuOffset)) fired.Add(card);
             };
+        }
         Assert.True(_game.Until(() => Play() && fired.Count == 3, 60 * 120), "fired: " + string.Join(",", fired));
-        var archers = built[EPropId.pi_assemblyArcher_i].GetComponent<CraftBarrack>().containServants;
-        Assert.Equal(2, archers.Count);
-        Assert.All(archers, a => Assert.NotNull(a.GetComponent<ServantArcher>()));
+        foreach (var card in BattleCards.Cards.Where(c => PropManager.GetProp(c).GetComponent<CraftBarrack>())) Build(card);
+        _game.Step(5);
+        // B9: each barracks keeps its two servants, with their classes; the ninjas' gives its card attack for good, the
+        // hawks' (no other barracks near) gives itself attack
+        foreach (var (barracks, servant) in new[] { (EPropId.pi_assemblyArcher_i, typeof(ServantArcher)), (EPropId.pi_assemblyNinja_i, typeof(Ninja)), (EPropId.pi_assemblyHawk_i, typeof(Hawk)) })
+        {
+            var servants = built[barracks].GetComponent<CraftBarrack>().containServants;
+            Assert.Equal(2, servants.Count);
+            Assert.All(servants, a => Assert.NotNull(a.GetComponent(servant)));
+        }
+        Assert.True(BuildManager.Instance.GetCardTypeInfo(EPropId.pi_assemblyNinja_i, out var ninjas));
+        Assert.Contains(ninjas.buffInfos, b => b.id == EBuffId.basebf_atkOffsetPermanent && b.ovrdVal == 3);
+        Assert.Contains(built[EPropId.pi_assemblyHawk_i].GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.basebf_atkPctgOffset && b.val == 0.2f);
         Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         _game.ToCamp();
     }
