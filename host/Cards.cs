@@ -16,9 +16,10 @@ public static class BattleCards
     public static readonly EPropId[] Cards =
         {
         EPropId.bd_flameTower_i, EPropId.bd_machineGunTower_i, EPropId.bd_stoneArtillery_i, EPropId.pi_assemblyArcher_i,
-        EPropId.pi_assemblyNinja_i, EPropId.pi_assemblyHawk_i,
+        EPropId.pi_assemblyHammer_i, EPropId.pi_assemblyNinja_i, EPropId.pi_assemblyHawk_i,
     };
-    public const EPropId Giver = EPropId.ist_cardGiving, Archer = EPropId.sv_archer_i, Ninja = EPropId.sv_ninja_i, Hawk = EPropId.sv_hawk_i;
+    public const EPropId Giver = EPropId.ist_cardGiving, Archer = EPropId.sv_archer_i, Ninja = EPropId.sv_ninja_i, Hawk = EPropId.sv_hawk_i,
+        Hammer = EPropId.sv_hammer_i;
     const string Props = "Assets/Prefabs/Res/Props/";
 
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
@@ -36,6 +37,8 @@ public static class BattleCards
         Prefab(props, "Building", StoneArtilleryPrefab());
         Prefab(props, "Building", ArcherBarracksPrefab());
         Prefab(props, "Servant", ArcherPrefab());
+        Prefab(props, "Building", HammerBarracksPrefab());
+        Prefab(props, "Servant", HammerPrefab());
         Prefab(props, "Building", NinjaBarracksPrefab());
         Prefab(props, "Servant", NinjaPrefab());
         Prefab(props, "Building", HawkBarracksPrefab());
@@ -169,6 +172,9 @@ public static class BattleCards
     /// <summary>The archers' barracks.</summary>
     static Prop ArcherBarracksPrefab() => Barracks(EPropId.pi_assemblyArcher_i, Archer);
 
+    /// <summary>The hammers' barracks.</summary>
+    static Prop HammerBarracksPrefab() => Barracks(EPropId.pi_assemblyHammer_i, Hammer);
+
     /// <summary>The ninjas' barracks: each one built gives its card three attack for good (its NinjaBarrack).</summary>
     static Prop NinjaBarracksPrefab()
     {
@@ -186,9 +192,10 @@ public static class BattleCards
     }
 
     /// <summary>
-    /// A servant: back to its rally point while no crab is near, else its attack (action 2 of its table) on what is in reach.
+    /// A servant: back to its rally point while no crab is near, else its attack (action 2 of its table, or 3 after a
+    /// special attack taken with full energy) on what is in reach.
     /// </summary>
-    static GameObject ServantPrefab(EPropId id, float range)
+    static GameObject ServantPrefab(EPropId id, float range, AIActionSpineAttack special = null)
     {
         var go = Engine.Prefab(id.ToString());
         go.layer = BattleLevel.ServantLayer;
@@ -203,9 +210,11 @@ public static class BattleCards
         Skeleton(go);
         servant.skeleAnim = go.GetComponentInChildren<Spine.Unity.SkeletonAnimation>(true);
         var strike = new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
-        var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget(), new AIRequireFarFromRally { range = 0.5f } }, new AIActionGoRally { refreashPathTime = 1 }),
+        var rows = new List<FActionRequireInfo> { Row(new AIRequirement[] { new AIRequireNoTarget(), new AIRequireFarFromRally { range = 0.5f } }, new AIActionGoRally { refreashPathTime = 1 }),
             Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
-            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, strike));
+            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, strike) };
+        if (special != null) rows.Insert(2, Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true }, new AIRequireEnergyMoreThan { percent = 1 } }, special));
+        var ai = AI(go, rows.ToArray());
         ai.HitLayers = (1 << BattleLevel.EnemyLayer) | (1 << 12);
         ai.AtkRange = new Vector3(range, range, 0);
         ai.BaseAtk = 8;
@@ -217,6 +226,20 @@ public static class BattleCards
     {
         var go = ServantPrefab(Archer, 6);
         go.AddComponent<ServantArcher>().arrowRainActionId = 2; // its place in the table (AIController numbers its actions)
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The hammer: each strike fills a fifth of its energy (its ServantHammer's); full, a heavy hammer (action 2)
+    /// whose fall sends shock waves once its card is enchanted so.</summary>
+    static Prop HammerPrefab()
+    {
+        var heavy = new AIActionSpineEnergyAttack { AnimationName = "atk", AtkProp = Shot("heavyHammer", 2), AtkPrm = new FAtkParam(0), MDmgMod = 0, costEnergy = 200, bExitClearEnergy = true, bSpecialAtk = true };
+        var go = ServantPrefab(Hammer, 3, heavy);
+        var energy = go.GetComponent<EnergyComponent>();
+        (energy.MaxEnergy, energy.EnergyRecoverSpeed) = (100, 0);
+        var hammer = go.AddComponent<ServantHammer>();
+        (hammer.atkActionId, hammer.specialAtkActionId, hammer.atkRcvEnergy) = (3, 2, 20);
+        (hammer.shockWave, hammer.shockWaveParam) = (Stone("shockWave", 1), new FAtkParam(1));
         return go.GetComponent<Prop>();
     }
 

@@ -55,7 +55,8 @@ public class CardsTests
         _game.Step(5);
         // B9: each barracks keeps its two servants, with their classes; the ninjas' gives its card attack for good, the
         // hawks' (no other barracks near) gives itself attack
-        foreach (var (barracks, servant) in new[] { (EPropId.pi_assemblyArcher_i, typeof(ServantArcher)), (EPropId.pi_assemblyNinja_i, typeof(Ninja)), (EPropId.pi_assemblyHawk_i, typeof(Hawk)) })
+        foreach (var (barracks, servant) in new[] { (EPropId.pi_assemblyArcher_i, typeof(ServantArcher)), (EPropId.pi_assemblyHammer_i, typeof(ServantHammer)),
+            (EPropId.pi_assemblyNinja_i, typeof(Ninja)), (EPropId.pi_assemblyHawk_i, typeof(Hawk)) })
         {
             var servants = built[barracks].GetComponent<CraftBarrack>().containServants;
             Assert.Equal(2, servants.Count);
