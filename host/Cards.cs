@@ -11,11 +11,12 @@ using UnityEngine;
 /// </summary>
 public static class BattleCards
 {
-    /// <summary>The cards the card giver offers: the war masters' other towers and barracks (their preset's cards), the
-    /// mist shadows' ninjas and hawks.</summary>
+    /// <summary>The cards the card giver offers: the war masters' other towers and barracks (their preset's cards), a
+    /// pair of tesla towers, the mist shadows' ninjas and hawks.</summary>
     public static readonly EPropId[] Cards =
         {
-        EPropId.bd_flameTower_i, EPropId.bd_machineGunTower_i, EPropId.bd_stoneArtillery_i, EPropId.pi_assemblyArcher_i,
+        EPropId.bd_flameTower_i, EPropId.bd_machineGunTower_i, EPropId.bd_stoneArtillery_i, EPropId.bd_teslaTower_i,
+        EPropId.bd_teslaTower_i, EPropId.pi_assemblyArcher_i,
         EPropId.pi_assemblyHammer_i, EPropId.pi_assemblyNinja_i, EPropId.pi_assemblyHawk_i,
     };
     public const EPropId Giver = EPropId.ist_cardGiving, Archer = EPropId.sv_archer_i, Ninja = EPropId.sv_ninja_i, Hawk = EPropId.sv_hawk_i,
@@ -35,6 +36,7 @@ public static class BattleCards
         Prefab(props, "Building", FlameTowerPrefab());
         Prefab(props, "Building", MachineGunPrefab());
         Prefab(props, "Building", StoneArtilleryPrefab());
+        Prefab(props, "Building", TeslaPrefab());
         Prefab(props, "Building", ArcherBarracksPrefab());
         Prefab(props, "Servant", ArcherPrefab());
         Prefab(props, "Building", HammerBarracksPrefab());
@@ -52,7 +54,7 @@ public static class BattleCards
         Body(giver, "{\"animations\":{\"idle\":{},\"click\":{},\"turnoff\":{}}}");
         var cards = giver.AddComponent<CardGiving>();
         cards.availCardList = Cards.ToList();
-        cards.MaxInteractNum = Cards.Length;
+        cards.MaxInteractNum = Cards.Length; // each of its cards once
         cards.interactImgs = new List<Sprite> { (Sprite)Engine.Placeholder(typeof(Sprite), Giver.ToString()) };
         props.idPropDict[Giver] = giver.GetComponent<Building>();
         template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict[Giver] = new CardGivingData { id = Giver };
@@ -140,6 +142,32 @@ public static class BattleCards
     }
 
     /// <summary>
+    /// The tesla tower: a shock around it (its first action, a shown attack) while a crab is in reach; built within reach
+    /// of another, its TeslaTower links the two with a beam (kept in the link) that strikes what crosses it.
+    /// </summary>
+    static Prop TeslaPrefab()
+    {
+        var go = Building(EPropId.bd_teslaTower_i, 3);
+        var link = Engine.Prefab("teslaLink");
+        link.AddComponent<CircleCollider2D>().isTrigger = true;
+        link.AddComponent<AttackProp>().AtkPrm = new FAtkParam(0.5f); // the shock around the tower
+        foreach (var end in new[] { "end0", "end1" }) new GameObject(end).transform.SetParent(link.transform, false);
+        var beam = new GameObject("beam");
+        beam.transform.SetParent(link.transform, false);
+        beam.AddComponent<BoxCollider2D>().isTrigger = true;
+        var strike = beam.AddComponent<AttackProp>();
+        (strike.AtkPrm, strike.bAtkPropChild) = (new FAtkParam(1), false);
+        var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, new AIActionShowAtkProp { AtkProp = link, AtkPrm = new FAtkParam(0), MDmgMod = 0 }),
+            Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()));
+        ai.HitLayers = (1 << BattleLevel.EnemyLayer) | (1 << 12);
+        ai.AtkRange = new Vector3(5, 5, 0);
+        ai.BaseAtk = 10;
+        new GameObject("firePoint").transform.SetParent(go.transform, false);
+        Scenes.Add(go, "TeslaTower", ("connectingHint", Engine.Prefab("teslaHint")));
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>
     /// A tower whose energy fills in two seconds (hidden bar): searching the enemies, its special attack (action 1,
     /// taken with full energy) before its arrows (action 2).
     /// </summary>
@@ -161,10 +189,10 @@ public static class BattleCards
 
     // ---------------------------------------------------------------- barracks
 
-    /// <summary>A barracks card: a building that keeps two of its servants, each revived five seconds after it falls.</summary>
+    /// <summary>A barracks card (two coins): a building that keeps two of its servants, each revived five seconds after it falls.</summary>
     static Prop Barracks(EPropId id, EPropId servant)
     {
-        var go = Building(id, 3);
+        var go = Building(id, 2);
         go.AddComponent<CraftBarrack>().PropTimeNumDict[servant] = new FTimeNum { time = 5, num = 2 };
         return go.GetComponent<Prop>();
     }

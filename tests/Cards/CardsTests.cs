@@ -15,46 +15,40 @@ public class CardsTests
     readonly Game _game;
     public CardsTests(Game game) => _game = game;
 
+    // B8: the towers' special attacks, each hooked by its class (the machine gun's bullets get their splash from it);
+    // the tesla towers, the second built in reach of the first, linked by their TeslaTowers with a beam.
     [Fact]
-    public void EachCardOfTheCardGiverIsBuiltAndActs()
+    public void EachTowerOfTheCardGiverIsBuiltAndItsClassActs()
     {
-        _game.ToBattle();
-        var errors = _game.Errors.Count;
-        PressNextWave();
-        Assert.True(_game.Until(() => !PickCurse() && Object.FindObjectOfType<CardGiving>()), "the card giver came with the first wave's land");
-        var giver = Object.FindObjectOfType<CardGiving>();
-        var land = LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0);
-        var spots = new Queue<Vector3>(new[] { new Vector3(-1, 0), new Vector3(1, 0), new Vector3(0, 1), new Vector3(0, -1),
-            new Vector3(-1, 1), new Vector3(1, 1), new Vector3(-1, -1), new Vector3(1, -1), new Vector3(-2, 0), new Vector3(2, 0),
-            new Vector3(0, 2), new Vector3(0, -2), new Vector3(-2, 1), new Vector3(2, 1) }); // cells a road block may take
-        var built = new Dictionary<EPropId, Building>();
-        void Build(EPropId card)
-        {
-            Take(giver, card);
-            Assert.Contains(BuildManager.Instance.InHandCards, c => c.id == card);
-            while (!built.GetValueOrDefault(card) && spots.Count > 0)
-            {
-                Assert.True(_game.Until(() => Play() && CardButton(card) is { interactable: true }, 60 * 60), $"{card} affordable");
-                built[card] = DragCard(card, land.CenterPos + spots.Dequeue());
-            }
-            Assert.True(built[card] && built[card].bEstablished, $"{card} built");
-        }
-
-        // B8: the towers' special attacks, each hooked by its class (the machine gun's bullets get their splash from it)
+        var errors = ToCardGiver();
         var fired = new HashSet<EPropId>();
-        foreach (var card in BattleCards.Cards.Where(c => !PropManager.GetProp(c).GetComponent<CraftBarrack>()))
+        foreach (var card in BattleCards.Cards.Where(c => PropManager.GetProp(c).GetComponent<EnergyComponent>()))
         {
-            Build(card);
-            ((AIActionSpineAttack)built[card].GetComponent<AIController>().GetAtkAction(true)).OnSpawnAtkProp += p =>
+            var tower = Build(card);
+            ((AIActionSpineAttack)tower.GetComponent<AIController>().GetAtkAction(true)).OnSpawnAtkProp += p =>
             {
                 if (card != EPropId.bd_machineGunTower_i || p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_attenuOffset)) fired.Add(card);
             };
         }
         Assert.True(_game.Until(() => Play() && fired.Count == 3, 60 * 120), "fired: " + string.Join(",", fired));
-        foreach (var card in BattleCards.Cards.Where(c => PropManager.GetProp(c).GetComponent<CraftBarrack>())) Build(card);
+        var teslas = new List<TeslaTower> { Build(EPropId.bd_teslaTower_i).GetComponent<TeslaTower>() };
+        _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(_land.CenterPos + s, teslas[0].transform.position))); // the nearest free cell
+        teslas.Add(Build(EPropId.bd_teslaTower_i).GetComponent<TeslaTower>());
         _game.Step(5);
-        // B9: each barracks keeps its two servants, with their classes; the ninjas' gives its card attack for good, the
-        // hawks' (no other barracks near) gives itself attack
+        Assert.True(teslas[0].cnntTeslaDict.TryGetValue(teslas[1], out var link) && teslas[1].cnntTeslaDict.ContainsKey(teslas[0]));
+        Assert.True(link.gameObject.activeInHierarchy && link.GetChild(2).GetComponent<AttackProp>());
+        Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
+        _game.ToCamp();
+    }
+
+    // B9: each barracks keeps its two servants, with their classes; the ninjas' gives its card attack for good, the
+    // hawks' (no other barracks near) gives itself attack.
+    [Fact]
+    public void EachBarracksOfTheCardGiverKeepsItsServants()
+    {
+        var errors = ToCardGiver();
+        var built = BattleCards.Cards.Where(c => PropManager.GetProp(c).GetComponent<CraftBarrack>()).ToDictionary(c => c, Build);
+        _game.Step(5);
         foreach (var (barracks, servant) in new[] { (EPropId.pi_assemblyArcher_i, typeof(ServantArcher)), (EPropId.pi_assemblyHammer_i, typeof(ServantHammer)),
             (EPropId.pi_assemblyNinja_i, typeof(Ninja)), (EPropId.pi_assemblyHawk_i, typeof(Hawk)) })
         {
@@ -67,6 +61,40 @@ public class CardsTests
         Assert.Contains(built[EPropId.pi_assemblyHawk_i].GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.basebf_atkPctgOffset && b.val == 0.2f);
         Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         _game.ToCamp();
+    }
+
+    CardGiving _giver;
+    FLandInfo _land;
+    Queue<Vector3> _spots;
+
+    /// <summary>A fresh battle, its first wave called: the card giver its land brings; answers the errors logged so far.</summary>
+    int ToCardGiver()
+    {
+        _game.ToBattle();
+        var errors = _game.Errors.Count;
+        PressNextWave();
+        Assert.True(_game.Until(() => !PickCurse() && Object.FindObjectOfType<CardGiving>()), "the card giver came with the first wave's land");
+        _giver = Object.FindObjectOfType<CardGiving>();
+        _land = LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0);
+        _spots = new Queue<Vector3>(new[] { new Vector3(-1, 0), new Vector3(1, 0), new Vector3(0, 1), new Vector3(0, -1),
+            new Vector3(-1, 1), new Vector3(1, 1), new Vector3(-1, -1), new Vector3(1, -1), new Vector3(-2, 0), new Vector3(2, 0),
+            new Vector3(0, 2), new Vector3(0, -2), new Vector3(-2, 1), new Vector3(2, 1) }); // cells a road block may take
+        return errors;
+    }
+
+    /// <summary>The card taken from the giver and built on a free cell of the land, as soon as the coins pay for it.</summary>
+    Building Build(EPropId card)
+    {
+        Take(_giver, card);
+        Assert.Contains(BuildManager.Instance.InHandCards, c => c.id == card);
+        Building building = null;
+        while (!building && _spots.Count > 0)
+        {
+            Assert.True(_game.Until(() => Play() && CardButton(card) is { interactable: true }, 60 * 60), $"{card} affordable");
+            building = DragCard(card, _land.CenterPos + _spots.Dequeue());
+        }
+        Assert.True(building && building.bEstablished, $"{card} built");
+        return building;
     }
 
     /// <summary>Taps the card giver and the row of card in its window.</summary>
