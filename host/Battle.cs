@@ -19,9 +19,11 @@ public static class BattleLevel
     public const EPropId Enemy = EPropId.enm_sea_crab_i, Barracks = EPropId.pi_assemblyWarrior_i, Warrior = EPropId.sv_warrior_i;
     public static readonly EPropId[] FirstTeamCards = { EPropId.bd_arrowTower_i, EPropId.bd_artillery_i, Barracks };
     const string Props = "Assets/Prefabs/Res/Props/";
+    /// <summary>The first infinity advance's battle manager prefab (AdvanceManager's infinity path list for advance 0).</summary>
+    public const string InfinityManager = "Assets/Prefabs/SceneManager/Infinity/sea_td_inf_0.prefab";
 
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
-    public static void Register() { }
+    public static void Register() => Engine.RegisterAsset(InfinityManager, InfinityManagerPrefab());
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
     public static void Managers(Func<string, GameObject> template)
@@ -52,6 +54,9 @@ public static class BattleLevel
         am.encounterStarRequirementList[0].AddRange(new StarRequirement[] { new GameClearStarRequirement(),
             new LeakEnemyStarRequirement { leakEnemyNum = 0 }, new GameTimeStarRequirement { requireGameTime = 600 } });
         am.encounterAllStarRewardList.Add(new FPropNum { id = EPropId.misc_coin, num = 50 });
+        // Its infinity advances: the first one's battle manager (loaded lazily from its path).
+        am.infinityAdvanceSceneManagerPathDict[0] = new List<string> { InfinityManager };
+        am.infinityAdvanceSceneManagerDict[0] = new List<SceneManagerTowerDefense>();
     }
 
     static void Prefab(PropManager props, string path, Prop prefab)
@@ -104,7 +109,6 @@ public static class BattleLevel
     /// </summary>
     static LevelWaveEnemyPreset LevelPreset()
     {
-        AnimationCurve Flat(float value) => new AnimationCurve(new Keyframe(0, value), new Keyframe(100, value));
         var preset = ScriptableObject.CreateInstance<LevelWaveEnemyPreset>();
         preset.hpMulCurve = preset.atkMulCurve = preset.spdMulCurve = preset.squadCountCurve = Flat(1);
         preset.doubleBpSqdPsbltCurve = preset.tripleBpSqdPsbltCurve = Flat(0);
@@ -137,20 +141,75 @@ public static class BattleLevel
         return preset;
     }
 
+    static AnimationCurve Flat(float value) => new AnimationCurve(new Keyframe(0, value), new Keyframe(100, value));
+
+    /// <summary>
+    /// The first infinity advance's level: endless waves made from one squad preset (crab squads of 3 to 6), no boss
+    /// wave, each next wave counting down 15 s after the last crab came out and then beginning on its own; one land to
+    /// build on, the spawner on it.
+    /// </summary>
+    static LevelWaveEnemyPreset InfinityPreset()
+    {
+        var preset = ScriptableObject.CreateInstance<LevelWaveEnemyPreset>();
+        preset.hpMulCurve = preset.atkMulCurve = preset.spdMulCurve = preset.squadCountCurve = Flat(1);
+        preset.doubleBpSqdPsbltCurve = preset.tripleBpSqdPsbltCurve = Flat(0);
+        preset.coinCurve = Flat(10);
+        preset.nextWavePrepTime = 15;
+        preset.lvClearRewards = new EPropId[0];
+        preset.waveSelectionPool = new List<WaveSelectionPreset> { BattleFx.WaveSelection };
+        var squads = ScriptableObject.CreateInstance<EnemySquadPreset>();
+        for (var n = 3; n <= 6; n++)
+            squads.enemySquadList.Add(new WaveManager.FEnemySquadInfo { enemies = Enumerable.Repeat(Enemy, n).ToList(), interval = 0.5f });
+        preset.wavePssbleEnemyList[1] = new List<EnemySquadPreset> { squads };
+        preset.waveLandCountDict[0] = 1;
+        preset.waveMajorShopRarity[0] = Preset.waveMajorShopRarity[0];
+        preset.landGenerator = Engine.Prefab("LandGenerator").AddComponent<LandGenerator>();
+        return preset;
+    }
+
+    /// <summary>
+    /// The infinity battle manager prefab: the encounter's fields with the infinity preset, its own next-wave button
+    /// (normal and "unclaimed reward" texts, the boss colour image, the countdown bar) and one spawner a wave, with no
+    /// reward after a wave.
+    /// </summary>
+    static GameObject InfinityManagerPrefab()
+    {
+        var prefab = Engine.Prefab("SceneManagerInfinity");
+        var canvas = Child(prefab, "canvas");
+        canvas.AddComponent<RectTransform>();
+        canvas.AddComponent<Canvas>();
+        var btn = Child(canvas, "InfNextWaveBtn");
+        btn.AddComponent<RectTransform>();
+        var button = btn.AddComponent<Button>();
+        button.targetGraphic = btn.AddComponent<Image>();
+        Child(btn, "normalTxt").AddComponent<Text>();
+        Child(btn, "specialTxt").AddComponent<Text>().gameObject.SetActive(false);
+        Child(btn, "img").AddComponent<Image>();
+        var bar = Child(btn, "time").AddComponent<Image>();
+        btn.AddComponent<InfPickEnemyBtn>();
+        var manager = ManagerOn(prefab, "SceneManagerInfinity", InfinityPreset(), ("nextWaveBtn", button), ("spawnEnemyTimeBar", bar),
+            ("spawnRewardCurve", Flat(0)), ("spawnBossRewardCurve", Flat(0)), ("spawnerCountWaveCurve", Flat(1)));
+        typeof(SceneManagerTowerDefense).GetField("missionType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .SetValue(manager, EMissionType.infinity); // its serialized mission type (a private field of the base class)
+        return prefab;
+    }
+
     /// <summary>The encounter's battle manager fields: scene, level presets, lands and bridges, the enemy spawner.</summary>
-    public static Component BattleManagerOn(GameObject go)
+    public static Component BattleManagerOn(GameObject go) => ManagerOn(go, "SceneManagerTowerDefense", Preset);
+
+    static Component ManagerOn(GameObject go, string type, LevelWaveEnemyPreset preset, params (string, object)[] more)
     {
         var transit = new GameObject("UITransitPanel", typeof(RectTransform));
         transit.transform.SetParent(go.transform, false);
         Scenes.Add(transit, "UITransitPanel");
-        return Scenes.Add(go, "SceneManagerTowerDefense", ("_thisScene", EScene.sea_td),
-            ("LevelWaveEnemyDict", new Dictionary<int, List<LevelWaveEnemyPreset>> { [1] = new() { Preset } }),
+        return Scenes.Add(go, type, new (string, object)[] { ("_thisScene", EScene.sea_td),
+            ("LevelWaveEnemyDict", new Dictionary<int, List<LevelWaveEnemyPreset>> { [1] = new() { preset } }),
             ("ovrdInitCard", FirstTeamCards.ToList()), ("randomCard", EPropId.none), // the team's cards, one of each
             ("InitPublicCardNum", 0), // the first encounter deals the team's cards only
             ("bfRwdMultiplier", 1f), ("expectedClearMinutes", 5f), // a clear's bird food: 20 a minute of the five it is expected to take
             ("LandPrefabsList", new List<LandInfoBasic> { HomeLand(), Land("land_sea_1", true) }),
             ("BridgePrefabList", new List<BridgeInfoBasic> { Bridge("bridge_sea_h", false), Bridge("bridge_sea_v", true) }),
-            ("EnemySpawner", Spawner()));
+            ("EnemySpawner", Spawner()) }.Concat(more).ToArray());
     }
 
     static LandInfoBasic _homeLand;

@@ -109,6 +109,66 @@ public class BattleTests
         _game.ToCamp();
     }
 
+    // B5 auto-next: the infinity mode, unlocked for the player (its mode and first advance sent by mail and claimed in
+    // the mail panel), chosen on the mission panel's mode switch; its first wave starts on its own button, the next
+    // counts down and begins by itself. Given up through the pause panel and its confirm dialog.
+    [Fact]
+    public void TheInfinityModeFromTheMissionPanelBeginsItsNextWaveOnItsOwn()
+    {
+        _game.ToCamp();
+        if (!SdkManager.Player.Exist(EMissionType.infinity))
+        {
+            var mode = EnumDataTable.GetServerItem(EMissionType.infinity);
+            var first = EnumDataTable.GetServerItem(EInfinityAdvanceLv.Lv0);
+            _game.Server.AddMail(SdkManager.userState.User.Id, "Infinity", ($"{mode.Tid}_{mode.Key}", 1), ($"{first.Tid}_{first.Key}", 1));
+            CampPanels.Tap(_game.Find("CampMail"));
+            var mails = _game.Find("UIMailPanel").GetComponent<UIMailPanel>();
+            MailCell Mail() => mails.contentEmailsMailTableView.GetComponentsInChildren<MailCell>().FirstOrDefault(c => c.bgTitleTxt.text == "Infinity");
+            Assert.True(_game.Until(() => Mail()));
+            Assert.True(CampPanels.Press(Mail().bgBtn));
+            _game.Step(30);
+            Assert.True(CampPanels.Press(mails.showClaimBtn));
+            Assert.True(_game.Until(() => SdkManager.Player.Exist(EMissionType.infinity)));
+            _game.Step(60);
+            Assert.True(CampPanels.Press(mails.transform.Find("backBtn").GetComponent<Button>()));
+            _game.Step(30);
+        }
+        CampPanels.Tap(_game.Find("MissionHub"));
+        var panel = UIMissionPanel.instance;
+        void Settle() => _game.Until(() => !panel.advanceOptionsListCurveLayout.animating && panel.advanceOptionsListCurveLayout.interactable, 600);
+        _game.Step(30);
+        Settle();
+        Assert.True(CampPanels.Press(panel.advanceSwitchBtn));
+        Assert.True(CampPanels.Press(panel.switchPanelInfinitySwitchBtn));
+        _game.Step(30);
+        Settle();
+        Assert.True(CampPanels.Press(panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().First(o => o.nameMaskNameTxt.text == "Infinity 0").GetComponent<Button>()));
+        Settle();
+        Assert.True(CampPanels.Press(panel.bottomChangeTeamBtn));
+        _game.Step(10);
+        Assert.True(CampPanels.Press(panel.teamList.GetComponentsInChildren<MissionTeamContainer>().First(c => c.teamId == ETeamId.warMaster).actualContent));
+        _game.Step(10);
+        Assert.True(CampPanels.Press(panel.bottomSelectedBtn));
+        Settle();
+        Assert.True(CampPanels.Press(panel.confirmBtn));
+        Assert.True(_game.Until(Scenes.BattleReady, 1500), "in the infinity battle");
+
+        var scene = Assert.IsType<SceneManagerInfinity>(GameManager.Instance.SceneManager_TD);
+        Assert.Equal(EMissionType.infinity, scene.MissionType);
+        var wm = WaveManager.Instance;
+        Assert.True(_game.Until(() => scene.nextWaveBtn.gameObject.activeInHierarchy, 120));
+        _game.Step(100); // the button takes one tap in 1.5 s
+        scene.nextWaveBtn.onClick.Invoke();
+        Assert.True(_game.Until(() => wm.WaveCount == 1 && FindEnemies().Length > 0), "wave 1 began on the button");
+        Assert.True(_game.Until(() => scene.PortionOfWaveNow > 0, 600), "the next wave counts down");
+        Assert.True(_game.Until(() => !PickCurse() && wm.WaveCount == 2, 60 * 40), "and begins on its own: " + State());
+        _game.NoNewErrors();
+        Assert.True(_game.Press("UIPauseBtn") && _game.Press("giveupBtn"));
+        _game.Step(10);
+        Assert.True(_game.Press("ConfirmBtn")); // the infinity run's "give up" dialog
+        Assert.True(_game.Until(Scenes.CampReady, 1500));
+    }
+
     static string State() => $"wave {WaveManager.Instance.WaveCount} hearts {HomeBaseController.Instance.Heart} time {Time.timeScale} over {GameManager.Instance.SceneManager_TD.bGameOver} enemies {FindEnemies().Length} buttons {string.Join(",", Object.FindObjectsOfType<Button>().Where(b => b.gameObject.activeInHierarchy).Select(b => b.name))}";
 
     static Enemy[] FindEnemies() => Object.FindObjectsOfType<Enemy>();
