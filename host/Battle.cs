@@ -31,6 +31,8 @@ public static class BattleLevel
         // GameManager's layers: what is an enemy (ground and sky).
         var gm = template("GameManager").GetComponent<GameManager>();
         gm.EnemyLayers = (1 << EnemyLayer) | (1 << 12);
+        // A revived home base rewinds the enemies for three seconds first (the revive's heart and count stay the upgrades' bonus, none).
+        gm.homebaseReviveRewindTime = new InstantlySaveLoadValue<float>("homebaseReviveRewindTime", 3, SyncMode.Save, null);
 
         // PropManager's prop prefabs by path: the team's towers and the level's enemy.
         var props = template("GameManager").GetComponent<PropManager>();
