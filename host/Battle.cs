@@ -68,7 +68,23 @@ public static class BattleLevel
     }
 
     /// <summary>What the camp scene holds besides the common set (window is its UIWindowCanvas).</summary>
-    public static void Camp(GameObject window) { }
+    public static void Camp(GameObject window) => Tips(window);
+
+    /// <summary>
+    /// The screen tip the window canvas's register hands UIManager (ShowInfo spawns its copies on the canvas): its
+    /// text and icon; the camp and the battles both hold it.
+    /// </summary>
+    static void Tips(GameObject window)
+    {
+        var go = Child(window, "UITips");
+        go.AddComponent<RectTransform>();
+        go.SetActive(false);
+        var tips = go.AddComponent<UITips>();
+        tips.infoTxt = Child(go, "info").AddComponent<Text>();
+        tips.iconImg = Child(go, "icon").AddComponent<Image>();
+        typeof(WindowCanvasRegister).GetField("UITips", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .SetValue(window.GetComponent<WindowCanvasRegister>(), tips);
+    }
 
     /// <summary>
     /// What the battle scene holds besides the common set: the wave manager's next-wave button prefabs, the land
@@ -76,6 +92,7 @@ public static class BattleLevel
     /// </summary>
     public static void Battle(GameObject window)
     {
+        Tips(window);
         var wm = UnityEngine.Object.FindObjectOfType<WaveManager>();
         wm.NextWaveBtnPrefab = NextWaveButton("NextWaveBtn");
         wm.NextWaveSpecialBtnPrefab = NextWaveButton("NextWaveSpecialBtn");

@@ -109,15 +109,31 @@ public class BattleTests
         _game.ToCamp();
     }
 
-    // B5 auto-next: the infinity mode, unlocked for the player (its mode and first advance sent by mail and claimed in
-    // the mail panel), chosen on the mission panel's mode switch; its first wave starts on its own button, the next
+    // B5 auto-next: the infinity mode on the mission panel's mode switch, locked (a tip names the encounter that unlocks
+    // it) until the player holds it (its mode and first advance sent by mail and claimed in the mail panel); its first wave starts on its own button, the next
     // counts down and begins by itself. Given up through the pause panel and its confirm dialog.
     [Fact]
     public void TheInfinityModeFromTheMissionPanelBeginsItsNextWaveOnItsOwn()
     {
         _game.ToCamp();
+        var panel = UIMissionPanel.instance;
+        void Settle() => _game.Until(() => !panel.advanceOptionsListCurveLayout.animating && panel.advanceOptionsListCurveLayout.interactable, 600);
+        void OpenMissions()
+        {
+            CampPanels.Tap(_game.Find("MissionHub"));
+            _game.Step(30);
+            Settle();
+            Assert.True(CampPanels.Press(panel.advanceSwitchBtn));
+            Assert.True(CampPanels.Press(panel.switchPanelInfinitySwitchBtn));
+            _game.Step(30);
+            Settle();
+        }
         if (!SdkManager.Player.Exist(EMissionType.infinity))
         {
+            OpenMissions(); // locked: a tip names the encounter that unlocks it (the server table's advance reward)
+            Assert.Contains(Object.FindObjectsOfType<UITips>(), t => t.bActive && t.infoTxt.text.StartsWith("Clear encounter 2 to unlock"));
+            Assert.True(CampPanels.Press(panel.backBtn));
+            _game.Step(30);
             var mode = EnumDataTable.GetServerItem(EMissionType.infinity);
             var first = EnumDataTable.GetServerItem(EInfinityAdvanceLv.Lv0);
             _game.Server.AddMail(SdkManager.userState.User.Id, "Infinity", ($"{mode.Tid}_{mode.Key}", 1), ($"{first.Tid}_{first.Key}", 1));
@@ -133,15 +149,7 @@ public class BattleTests
             Assert.True(CampPanels.Press(mails.transform.Find("backBtn").GetComponent<Button>()));
             _game.Step(30);
         }
-        CampPanels.Tap(_game.Find("MissionHub"));
-        var panel = UIMissionPanel.instance;
-        void Settle() => _game.Until(() => !panel.advanceOptionsListCurveLayout.animating && panel.advanceOptionsListCurveLayout.interactable, 600);
-        _game.Step(30);
-        Settle();
-        Assert.True(CampPanels.Press(panel.advanceSwitchBtn));
-        Assert.True(CampPanels.Press(panel.switchPanelInfinitySwitchBtn));
-        _game.Step(30);
-        Settle();
+        OpenMissions();
         Assert.True(CampPanels.Press(panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().First(o => o.nameMaskNameTxt.text == "Infinity 0").GetComponent<Button>()));
         Settle();
         Assert.True(CampPanels.Press(panel.bottomChangeTeamBtn));
