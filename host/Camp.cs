@@ -26,6 +26,19 @@ public static class CampPanels
         var panel = Fill(display.AddComponent<UIItemDisplayPanel>(), ("prefabsObjectItem", Fill((ObjectItem)item.AddComponent(typeof(ObjectItem)))));
         UnityEditor.Events.UnityEventTools.AddPersistentListener(display.GetComponent<Button>().onClick, panel.ClosePanel);
         Engine.RegisterAsset(UIItemDisplayPanel.path, display);
+
+        // The challenge panel (the data panel's challenge button after an encounter's last level): start or continue,
+        // give up with its tip, back to camp, the next level, hide and show, and the waves' rewards (a row template).
+        var challenge = Engine.Prefab("UIChallengePanel");
+        challenge.AddComponent<RectTransform>();
+        var rewards = Node(challenge.transform, "rewardList");
+        Fill(Node(rewards.transform, "reward").AddComponent<UIChallengeReward>());
+        var (start, go) = (Node(challenge.transform, "startBtns").transform, Node(challenge.transform, "continueBtns").transform);
+        var giveUp = Btn(go, "giveUpBtn");
+        Fill(challenge.AddComponent<UIChallengePanel>(), ("rewardList", rewards.transform), ("startBtns", start), ("continueBtns", go),
+            ("backCampBtn", Btn(start, "backCampBtn")), ("newLevelBtn", Btn(start, "newLevelBtn")), ("giveUpBtn", giveUp),
+            ("giveUpTip", Node(giveUp.transform, "giveUpTip", typeof(Text)).transform));
+        Engine.RegisterAsset(UIChallengePanel.path, challenge);
     }
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
@@ -34,6 +47,12 @@ public static class CampPanels
         // The prologue's four encounters and the first chapter's seven (4–10): their star requirements (none authored)
         // and the "no team" preset the mission list shows on an encounter never cleared.
         var advance = template("AdvanceManager").GetComponent<AdvanceManager>();
+        // Encounter 1's battle manager: the first encounter's level, and its challenge (the extra mission once the last
+        // level is won: the level's waves again; the server's challenge waves begin at encounter 1, the prologue has none).
+        var challenge = Engine.Prefab("SceneManagerTowerDefense");
+        ((SceneManagerTowerDefense)BattleLevel.BattleManagerOn(challenge)).extraWaveEnemyPreset = BattleLevel.Preset;
+        Engine.RegisterAsset(ChallengeManager, challenge);
+        advance.encounterAdvanceSceneManagerPathDict[1] = new List<string> { ChallengeManager };
         for (var i = 0; i < 11; i++) // the stories' other encounters play on the first encounter's battle manager here
         {
             if (!advance.encounterAdvanceSceneManagerPathDict.ContainsKey(i))
@@ -42,6 +61,8 @@ public static class CampPanels
                 advance.encounterAdvanceSceneManagerDict[i] = new List<SceneManagerTowerDefense>();
         }
         while (advance.encounterStarRequirementList.Count < 11) advance.encounterStarRequirementList.Add(new List<StarRequirement>());
+        while (advance.encounterClearRewardList.Count < 11) advance.encounterClearRewardList.Add(advance.encounterClearRewardList[0]); // as the first's
+        while (advance.encounterAllStarRewardList.Count < 11) advance.encounterAllStarRewardList.Add(advance.encounterAllStarRewardList[0]);
         Tasks(template("TaskManager").GetComponent<TaskManager>());
         // DecorationManager's camp scenes: the default camp, open from the start (the only camp scene EScene names).
         template("DecorationManager").GetComponent<DecorationManager>().CampSceneList.Add(new DecorationManager.FCampScene
@@ -82,6 +103,9 @@ public static class CampPanels
         template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.none] = new TeamManager.FTeamPreset
             { teamId = ETeamId.none, skill = ESkillId.none, cards = new List<EPropId>(), img = Art<Sprite>("team_none") };
     }
+
+    /// <summary>Encounter 1's battle manager prefab (the one with a challenge).</summary>
+    public const string ChallengeManager = "Assets/Prefabs/SceneManager/Encounter/sea_td_1.prefab";
 
     /// <summary>
     /// TaskManager's tasks: the first chapter's main tasks (set out with the war master once, then twice; the first unlocked), the main
