@@ -148,6 +148,14 @@ public static class CampPanels
         // Buildings the player taps (layer PlayerInteract, the layer the PlayerController's interact mask holds).
         ((PlayerController)UnityEngine.Object.FindObjectOfType(typeof(PlayerController))).InteractLayer = ELayer.PlayerInteract.AsMask();
         Hud(window);
+        // The bird food count the research and train camp prices refresh, on the window canvas's register.
+        var food = Node(window.transform, "UIBirdfoodPanel");
+        Node(food.transform, "count", typeof(Text));
+        Set(window.GetComponent<WindowCanvasRegister>(), "UIBirdfoodPanel", food.AddComponent<UIBirdfoodPanel>());
+        // The screen tip (an unlock's or an upgrade's line) UIManager clones for each info it shows.
+        var tip = Node(window.transform, "UITips");
+        tip.SetActive(false);
+        Set(window.GetComponent<WindowCanvasRegister>(), "UITips", Fill(tip.AddComponent<UITips>()));
         Building<MissionHub>("MissionHub", new Vector3(4, 2, 0), ("InteractPanel", MissionPanel(window)));
         var postman = Engine.Prefab("postman"); // the postman's animation the mail building's title shows
         postman.AddComponent<MeshRenderer>();
@@ -542,7 +550,7 @@ public static class CampPanels
         Btn(row, "indicator");
         Node(row, "infoParent");
         var materials = Node(row, "materials").transform;
-        for (var i = 0; i < 2; i++) Selectable(Node(materials, "material", typeof(Image)), typeof(ItemBtn));
+        for (var i = 0; i < 2; i++) Node(Selectable(Node(materials, "material", typeof(Image)), typeof(ItemBtn)).transform, "num", typeof(Text));
         Btn(row, "ugBtn");
         Node(Node(row, "hightlight", typeof(CanvasGroup)).transform, "light");
         var resources = Node(t, "resourcePage").transform;

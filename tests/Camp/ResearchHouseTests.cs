@@ -3,31 +3,53 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>M33: the research house's panel lists the player upgrades; one the player doesn't hold yet shows no upgrade button.</summary>
+/// <summary>M33: the research house's panel lists the player upgrades; one the player doesn't hold shows no upgrade
+/// button; once held (the debug console's item) it is upgraded at its price in bird food, and the next level's button
+/// takes no press while the bird food left doesn't pay for it.</summary>
 [Collection("Game 2 camp")]
 public class ResearchHouseTests
 {
     readonly Game _game;
     public ResearchHouseTests(Game game) => _game = game;
 
-    [Fact]
-    public void ALockedUpgradeIsListedWithoutItsUpgradeButton()
+    Transform Hearts()
     {
-        _game.ToCamp();
-        var errors = _game.Errors.Count;
         CampPanels.Tap(_game.Find("ResearchHouse"));
         _game.Step(30);
         var panel = UIResearchPanel.instance;
         Assert.True(panel.bActive);
-        Assert.False(SdkManager.Player.Exist(EPlayerUpgrade.homebaseHeart));
         var content = panel.playerUpgradePage.GetChild(0).GetChild(0);
-        var hearts = Enumerable.Range(0, content.childCount).Select(content.GetChild)
-            .Single(r => r.gameObject.activeSelf && r.Find("name")?.GetComponent<Text>().text == "Home base hearts");
-        Assert.False(hearts.Find("ugBtn").gameObject.activeSelf);
-        Assert.Equal(0, CraftManager.Instance.PlayerUpgradeDataDict[EPlayerUpgrade.homebaseHeart].lv);
-        Assert.True(CampPanels.Press(panel.transform.Find("backBtn").GetComponent<Button>()));
+        return Enumerable.Range(0, content.childCount).Select(content.GetChild)
+            .First(r => r.gameObject.activeSelf && r.Find("name")?.GetComponent<Text>().text == "Home base hearts");
+    }
+
+    void Close()
+    {
+        Assert.True(CampPanels.Press(UIResearchPanel.instance.transform.Find("backBtn").GetComponent<Button>()));
         _game.Step(30);
-        Assert.False(panel.bActive);
+        Assert.False(UIResearchPanel.instance.bActive);
+    }
+
+    [Fact]
+    public void ALockedUpgradeShowsNoButtonAndAHeldOneIsUpgradedAtItsPrice()
+    {
+        _game.ToCamp();
+        var errors = _game.Errors.Count;
+        Assert.False(SdkManager.Player.Exist(EPlayerUpgrade.homebaseHeart));
+        Assert.False(Hearts().Find("ugBtn").gameObject.activeSelf);
+        Close();
+
+        var heart = EnumDataTable.GetServerItem(EPlayerUpgrade.homebaseHeart);
+        Assert.Equal("AddItem done", Proxima.ProximaConsole.Run($"AddItem {heart.Tid}_{heart.Key}"));
+        Assert.Equal("AddBirdfood done", Proxima.ProximaConsole.Run($"AddBirdfood {System.Math.Max(0, 100 - ItemManager.birdFood.Value)}"));
+        _game.Step(30);
+        var food = ItemManager.birdFood.Value;
+        var button = Hearts().Find("ugBtn").GetComponent<Button>();
+        Assert.True(CampPanels.Press(button));
+        Assert.True(_game.Until(() => CraftManager.Instance.PlayerUpgradeDataDict[EPlayerUpgrade.homebaseHeart].lv == 1, 120));
+        Assert.Equal(food - 100, ItemManager.birdFood.Value);
+        Assert.Equal(ItemManager.birdFood.Value >= 200, button.interactable); // the next level's price
+        Close();
         Assert.Empty(_game.Errors.Skip(errors));
     }
 }
