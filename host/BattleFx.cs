@@ -59,6 +59,40 @@ public static class BattleFx
         info.effectUIParticle = Child(card, "effect", typeof(RectTransform), typeof(Coffee.UIExtensions.UIParticle)).GetComponent<Coffee.UIExtensions.UIParticle>();
         info.backEffectUIParticle = Child(card, "backEffect", typeof(RectTransform), typeof(Coffee.UIExtensions.UIParticle)).GetComponent<Coffee.UIExtensions.UIParticle>();
 
+        // The enchant shop's panel: one card an enchant (the card's button, the enchant's name and info, the card's
+        // enchants so far, the price, refresh and pick buttons), and the give-up button.
+        var enchant = Panel("UIEnchantPanel", UIEnchantPanel.path);
+        var enchantPanel = enchant.AddComponent<UIEnchantPanel>();
+        enchantPanel.bWindowUI = enchantPanel.bIndie = true;
+        enchantPanel.cards = (RectTransform)Child(enchant, "cards", typeof(RectTransform)).transform;
+        enchantPanel.giveupBtn = Button(enchant, "skipBtn");
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(enchantPanel.giveupBtn.onClick, enchantPanel.GiveUp);
+        var enchantCard = Child(enchantPanel.cards.gameObject, "card", typeof(RectTransform)).AddComponent<EnchantCardInfo>();
+        enchantCard.btn = Button(enchantCard.gameObject, "btn");
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(enchantCard.btn.onClick, enchantPanel.Interact, enchantCard.btn.transform);
+        enchantCard.refreshBtn = Button(enchantCard.gameObject, "refreshBtn");
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(enchantCard.refreshBtn.onClick, enchantPanel.RefreshCard, enchantCard.refreshBtn.transform);
+        enchantCard.buildPrepBtn = CardBtn(enchantCard.gameObject);
+        enchantCard.nameTxt = Child(enchantCard.gameObject, "name", typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+        enchantCard.infoTxt = Child(enchantCard.gameObject, "info", typeof(RectTransform), typeof(Text), typeof(ScrollableText)).GetComponent<Text>();
+        enchantCard.priceText = Child(enchantCard.gameObject, "price", typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+        enchantCard.priceImg = Child(enchantCard.gameObject, "priceImg", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+        enchantCard.enchantsContent = (RectTransform)Child(Child(Child(enchantCard.gameObject, "enchants", typeof(RectTransform)), "view", typeof(RectTransform)), "content", typeof(RectTransform)).transform;
+        Child(Child(enchantCard.enchantsContent.gameObject, "enchant", typeof(RectTransform), typeof(Text)), "icon", typeof(RectTransform), typeof(Image));
+        enchantCard.effectUIParticle = Child(enchantCard.gameObject, "effect", typeof(RectTransform), typeof(Coffee.UIExtensions.UIParticle)).GetComponent<Coffee.UIExtensions.UIParticle>();
+        enchantCard.backEffectUIParticle = Child(enchantCard.gameObject, "backEffect", typeof(RectTransform), typeof(Coffee.UIExtensions.UIParticle)).GetComponent<Coffee.UIExtensions.UIParticle>();
+
+        // The enchants a card may get (BuffManager's CardBuffDatas): the team's towers shoot faster or farther.
+        var cardBuffs = (CardBuffDatas)Engine.LoadAsset("Assets/Prefabs/Res/ScriptableObject/CardData/CardBuffDatas.asset", typeof(CardBuffDatas));
+        foreach (var tower in new[] { EPropId.bd_arrowTower_i, EPropId.bd_artillery_i })
+            cardBuffs.cardBuffDataDict[tower] = new List<CardBuffDatas.FCardBuffData>
+            {
+                new() { weight = 1, ugWeight = 1, maxStack = -1, buffOvrdInfo = new FBuffOvrdInfo { id = EBuffId.bdgbf_atkSpd, ovrdVal = 0.2f },
+                    ugBuffOvrdInfo = new FBuffOvrdInfo { id = EBuffId.bdgbf_atkSpd, ovrdVal = 0.4f } },
+                new() { weight = 1, ugWeight = 1, maxStack = -1, buffOvrdInfo = new FBuffOvrdInfo { id = EBuffId.bdgbf_atkRange, ovrdVal = 1 },
+                    ugBuffOvrdInfo = new FBuffOvrdInfo { id = EBuffId.bdgbf_atkRange, ovrdVal = 2 } },
+            };
+
         // The treasure supply's panel: the interactive window's rows, one a treasure.
         var tech = Panel("UITechBuffPanel", UITechBuffPanel.path);
         var techPanel = WindowRows<UITechBuffPanel>(tech);
@@ -72,6 +106,23 @@ public static class BattleFx
         prefab.AddComponent<RectTransform>();
         Engine.RegisterAsset(path, prefab);
         return prefab;
+    }
+
+    /// <summary>A card's button (BuildPrepBtn): its frame per rarity, icon, skeleton, level mark, buff marks, remaining count.</summary>
+    private static BuildPrepBtn CardBtn(GameObject parent)
+    {
+        var go = Child(parent, "BuildPrepBtn", typeof(RectTransform), typeof(Image));
+        var btn = go.AddComponent<BuildPrepBtn>();
+        btn.image = go.GetComponent<Image>();
+        btn.btnImage = Child(go, "btnImg", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+        btn.skeleImgSkeletonGraphic = Child(go, "skeleImg", typeof(RectTransform), typeof(Spine.Unity.SkeletonGraphic)).GetComponent<Spine.Unity.SkeletonGraphic>();
+        btn.lvImg = (RectTransform)Child(go, "lvImg", typeof(RectTransform)).transform;
+        Child(btn.lvImg.gameObject, "lv", typeof(RectTransform), typeof(Image));
+        btn.buff = (RectTransform)Child(go, "buff", typeof(RectTransform)).transform;
+        btn.remainText = Child(go, "remain", typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+        btn.remainText.gameObject.SetActive(false); // a single card's, no count
+        for (var i = 0; i < 4; i++) btn.optImgList.Add((Sprite)Engine.Placeholder(typeof(Sprite), "card_frame_" + i));
+        return btn;
     }
 
     private static Button Button(GameObject parent, string name)
@@ -148,8 +199,9 @@ public static class BattleFx
                 Set(EPropId.itr_curseShop),
             };
             _selection.bossRewardSetPool = _selection.rewardSetPool;
-            _selection.ovrdWaveReward = new Dictionary<int, List<RewardSet>> // after the first wave: a repair shop, a skill shelf, a treasure supply and a curse shop
-                { [1] = new() { Set(EPropId.itr_homebaseRprShop, EPropId.itr_infntSkillShop, EPropId.itr_treasureSupply_infinite, EPropId.itr_curseShop) } };
+            _selection.ovrdWaveReward = new Dictionary<int, List<RewardSet>> // after the first wave: a repair shop, a skill shelf, a treasure supply, a curse shop and an enchant shop
+                { [1] = new() { Set(EPropId.itr_homebaseRprShop, EPropId.itr_infntSkillShop, EPropId.itr_treasureSupply_infinite, EPropId.itr_curseShop,
+                    EPropId.itr_enchantShop_infinite) } };
             _selection.homebaseRprWeightCurve = _selection.treasureShopWeightCurve = _selection.majorCardShopWeightCurve =
                 _selection.cardRemoverWeightCurve = Flat(1);
             return _selection;
@@ -223,6 +275,8 @@ public static class BattleFx
             [EBuffId.tcbf_rcvHeart] = new FBuff { id = EBuffId.tcbf_rcvHeart, val = 1, duration = 999 },
             [EBuffId.dpct_tcbf_incSkillDmg] = new FBuff { id = EBuffId.dpct_tcbf_incSkillDmg, val = 1.5f, duration = 999 },
             [EBuffId.tcbf_quickStartGetCoin] = new FBuff { id = EBuffId.tcbf_quickStartGetCoin, val = 10, duration = 999 },
+            [EBuffId.bdgbf_atkSpd] = new FBuff { id = EBuffId.bdgbf_atkSpd, val = 0.2f, duration = 999 },
+            [EBuffId.bdgbf_atkRange] = new FBuff { id = EBuffId.bdgbf_atkRange, val = 1, duration = 999 },
         };
         foreach (var buff in buffs.BuffDict.Values) buff.icon = (Sprite)Engine.Placeholder(typeof(Sprite), buff.id.ToString());
 

@@ -19,13 +19,9 @@ public class BattleFxInstallationTests
     {
         _game.ToBattle();
         var errors = _game.Errors.Count;
-        var curses = UIManager.Instance.UICurseSelectPanel;
         for (var wave = 1; wave <= 2; wave++)   // the first and second waves started on their button
         {
-            Assert.True(_game.Until(() => Object.FindObjectsOfType<NextWaveBtn>().Any(b => b.gameObject.activeInHierarchy), 60 * 30));
-            BattleHudHandTests.Tap(Object.FindObjectsOfType<NextWaveBtn>().First(b => b.gameObject.activeInHierarchy).gameObject);
-            _game.Step(10);
-            if (curses.bActive) curses.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke(); // the level's curse offer
+            BattleFxPlay.NextWave(_game);
             Assert.True(_game.Until(() => WaveManager.Instance.WaveCount >= wave, 600));
         }
         Assert.True(_game.Until(() => Object.FindObjectsOfType<SlotMachine>().Any(), 60 * 10));

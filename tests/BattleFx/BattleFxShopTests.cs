@@ -96,12 +96,10 @@ public class BattleFxShopTests
         panel.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke();
         Assert.True(_game.Until(() => !panel.bActive, 300));
         Assert.DoesNotContain(picked, CurseManager.Instance.currentCurses);   // not before the next wave
-        CloseRewards();
+        BattleFxPlay.CloseRewards(_game);
 
-        BattleHudHandTests.Tap(Object.FindObjectsOfType<NextWaveBtn>().First(b => b.gameObject.activeInHierarchy).gameObject);
-        _game.Step(10);
+        BattleFxPlay.NextWave(_game);                                     // the level's own curse offer taken too
         Assert.Contains(picked, CurseManager.Instance.currentCurses);
-        if (panel.bActive) panel.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke(); // the level's own offer
         Assert.True(_game.Until(() => WaveManager.Instance.WaveEnemyDict.TryGetValue(2, out var l) && l.Count > 0, 900));
         var crab = WaveManager.Instance.WaveEnemyDict[2][0];
         if (picked.curseMods[0] is EnemySpdMod) Assert.True(crab.GetComponent<AIController>().MoveSpeedMod >= 1.499f);
@@ -109,49 +107,33 @@ public class BattleFxShopTests
         Done();
     }
 
+    // B18: the enchant shop's panel offers three enchants of the team's cards (the game paused); the one picked is added
+    // to its card (the card's enchants, BuildManager's card type info), the shop's one use is spent and the panel closes.
+    [Fact]
+    public void B18_TheEnchantShopsPickedEnchantGoesOnItsCard()
+    {
+        FirstWaveRewards();
+        var shop = (EnchantShop)TapReward(EPropId.itr_enchantShop_infinite);
+        var panel = UIManager.Instance.UIEnchantPanel;
+        Assert.True(panel.bActive);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal(3, panel.cards.Cast<Transform>().Count(c => c.gameObject.activeSelf));
+        var picked = shop.pickList[1];
+        var card = panel.cards.GetChild(1).GetComponent<EnchantCardInfo>();
+        Assert.Equal(BuffManager.GetBuffByInfo(picked.buffInfo).GetTranslatedName(), card.nameTxt.text);
+        var enchants = BuildManager.Instance.GetCardTypeInfo(picked.cardInfo.id).buffInfos;
+        var count = enchants.Count;
+
+        card.btn.onClick.Invoke();
+        Assert.True(_game.Until(() => !panel.bActive, 300));
+        Assert.Equal(count + 1, enchants.Count);
+        Assert.Same(picked.buffInfo, enchants.Last());
+        Assert.False(shop.gameObject.activeSelf);
+        Done();
+    }
+
     int _errors;
-
-    /// <summary>A fresh battle whose first wave has walked into the home base: its reward set shows on the reward bar.</summary>
-    void FirstWaveRewards()
-    {
-        _game.ToBattle();
-        _errors = _game.Errors.Count;
-        BattleHudHandTests.Tap(Object.FindObjectsOfType<NextWaveBtn>().First().gameObject);
-        Assert.True(_game.Until(() => UIManager.Instance.UIRewardPanel.AllActiveReward.Count >= 4, 60 * 40));
-    }
-
-    /// <summary>Taps the reward bar's button of the shop; answers the shop it opened.</summary>
-    Interactable TapReward(EPropId id)
-    {
-        var item = UIManager.Instance.UIRewardPanel.rewardPool.First(r => r.reward.propId == id && r.gameObject.activeSelf);
-        var shop = item.rewardShops[0];
-        item.gameObject.GetComponent<Button>().onClick.Invoke();
-        _game.Step(10);
-        return shop;
-    }
-
-    void Done()
-    {
-        CloseRewards();
-        // This test's errors (a leak's heart flash, HomeBaseController.cs:279, looks for the heart text where the map
-        // panel holds none yet: the HUD's and the level's, not these jobs').
-        var errors = _game.Errors.Skip(_errors).Where(e => !e.Contains("HomeBaseController.OnTriggerStay2D")).ToList();
-        Assert.True(errors.Count == 0, string.Join("\n", errors));
-        _game.ToCamp();
-    }
-
-    void CloseRewards()
-    {
-        // The windows of the other rewards open one after another (UIRewardPanel.GetNextInteractable): their first
-        // offers (the skill's range upgrade: its damage and cooldown stay as the skill test counts them) are taken until none is open.
-        for (var i = 0; i < 5 && Object.FindObjectsOfType<UIInteractivePanel>().FirstOrDefault(p => p.bActive) is { } open; i++)
-        {
-            var first = open is UISkillUgPanel ug ? ug.cards.GetChild(((InfntSkillShelf)UIManager.Instance.UIRewardPanel.rewardPool.First(r => r.reward.propId == EPropId.itr_infntSkillShop).rewardShops[0]).pickList
-                    .FindIndex(p => SkillManager.Instance.SkillList[0].pssblUpgrades[p.upgradeIndex] is RangeUpgrade)).GetComponent<SkillUgInfo>().btn
-                : open.transform.GetChild(2).GetChild(0).GetChild(0).GetComponent<Button>();
-            first.onClick.Invoke();
-            _game.Until(() => !open.bActive, 300);
-            _game.Step(10);
-        }
-    }
+    void FirstWaveRewards() => _errors = BattleFxPlay.FirstWaveRewards(_game);
+    Interactable TapReward(EPropId id) => BattleFxPlay.TapReward(_game, id);
+    void Done() => BattleFxPlay.Done(_game, _errors);
 }
