@@ -33,6 +33,7 @@ public static class BattleFx
             {
                 preset.waveSelectionPool = new List<WaveSelectionPreset> { WaveSelection };
                 preset.waveFixInstallationDict[2] = EPropId.ist_slotMachine; // the second wave's land carries a slot machine on its free blue dot
+                preset.waveFixInstallationDict[3] = EPropId.ist_piggyBank;   // and the third's a piggy bank
             }
 
         // The skill shelf's panel: one card a pick (the skill's button, the upgrade's name and info, the enchants so
@@ -246,6 +247,11 @@ public static class BattleFx
         Child(slot.gameObject, "coins");
         template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict[EPropId.ist_slotMachine] =
             new SlotMachineData { interactCount = 2, bonusPool = 14, possibility = 0.4f };
+
+        // The piggy bank: a deposit takes 8 coins and saves them with 2 more of interest, a withdrawal gives up to 12 back.
+        Interactable<PiggyBank>(props, EPropId.ist_piggyBank).GetComponent<BoxCollider2D>().size = Vector2.one;
+        template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict[EPropId.ist_piggyBank] =
+            new PiggyBankData { interactCount = 99, interest = 2 };
 
         template("CurseManager").GetComponent<CurseManager>().curseDatas = Curses;
 

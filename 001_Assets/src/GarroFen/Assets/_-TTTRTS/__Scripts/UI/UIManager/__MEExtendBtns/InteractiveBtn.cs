@@ -88,6 +88,7 @@ public class InteractiveBtn : PropBtn
         }
 
         prop = interactive.GetProp(transform);
+        price = interactive.GetPrice(transform);
 
         if (prop)
         {
