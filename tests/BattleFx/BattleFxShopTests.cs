@@ -39,6 +39,28 @@ public class BattleFxShopTests
         Done();
     }
 
+    // B14: the skill keeps its upgrades into the next battle, as the manager's skill (SkillManager.SkillDict) holds them:
+    // the range taken in one battle is the skill's range in the next.
+    [Fact]
+    public void B14_ASkillKeepsItsUpgradesIntoTheNextBattle()
+    {
+        FirstWaveRewards();
+        var shelf = (InfntSkillShelf)TapReward(EPropId.itr_infntSkillShop);
+        var skill = Assert.IsType<PlayerSkillPlaceSkill>(SkillManager.Instance.SkillList.Single());
+        var card = shelf.pickList.FindIndex(p => skill.pssblUpgrades[p.upgradeIndex] is RangeUpgrade);
+        var option = skill.pssblUpgrades[shelf.pickList[card].upgradeIndex];
+        UIManager.Instance.UISkillUgPanel.cards.GetChild(card).GetComponent<SkillUgInfo>().btn.onClick.Invoke();
+        Assert.True(_game.Until(() => !UIManager.Instance.UISkillUgPanel.bActive, 300));
+        var (range, count) = (skill.range, option.currentCount);
+        Done();
+
+        _game.ToBattle();
+        Assert.Same(skill, SkillManager.Instance.SkillList.Single());
+        Assert.Equal(range, skill.range);
+        Assert.Equal(count, option.currentCount);
+        _game.ToCamp();
+    }
+
     // B18: the repair shop's window offers its repair (free); a tap gives the leaked hearts back (4), the shop's one use
     // is spent and the window closes; the next reward's panel opens.
     [Fact]
