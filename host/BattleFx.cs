@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -93,6 +94,33 @@ public static class BattleFx
                 new() { weight = 1, ugWeight = 1, maxStack = -1, buffOvrdInfo = new FBuffOvrdInfo { id = EBuffId.bdgbf_atkRange, ovrdVal = 1 },
                     ugBuffOvrdInfo = new FBuffOvrdInfo { id = EBuffId.bdgbf_atkRange, ovrdVal = 2 } },
             };
+
+        // The card shop's panel (UIMajorShopPanel): the title, and one card an offer: [0] name, [1] count, [2] the card's
+        // button, [4] price, [6] space, [7] info, [8] the pick button, [9] refresh, [10] bonus and [11] new marks,
+        // [12-15] attack, attack speed, HP and range; the give-up button.
+        var major = Panel("UIMajorShopPanel", UIMajorShopPanel.path);
+        Child(major, "bg", typeof(RectTransform), typeof(Image));
+        Child(Child(major, "Title", typeof(RectTransform)), "Text", typeof(RectTransform), typeof(Text));
+        var offers = Child(major, "cards", typeof(RectTransform));
+        var giveup = Button(major, "giveupBtn");
+        var offer = Child(offers, "card", typeof(RectTransform), typeof(Image));
+        foreach (var part in new[] { "name", "num" }) Child(offer, part, typeof(RectTransform), typeof(Text));
+        CardBtn(offer);
+        Child(offer, "tag", typeof(RectTransform));
+        Child(Child(offer, "price", typeof(RectTransform)), "Text", typeof(RectTransform), typeof(Text));
+        Child(offer, "frame", typeof(RectTransform));
+        Child(offer, "space", typeof(RectTransform), typeof(Image));
+        Child(Child(Child(offer, "sim", typeof(RectTransform)), "view", typeof(RectTransform), typeof(ContentSizeFitter)), "info", typeof(RectTransform), typeof(Text), typeof(ScrollableText));
+        var pickCard = Button(offer, "pick");
+        var refreshCard = Button(offer, "refreshBtn");
+        foreach (var part in new[] { "bonusTag", "newMark" }) Child(offer, part, typeof(RectTransform));
+        foreach (var part in new[] { "atk", "atkSpd", "hp", "range" }) Child(Child(offer, part, typeof(RectTransform)), "Text", typeof(RectTransform), typeof(Text));
+        var majorPanel = (UIMajorShopPanel)Scenes.Add(major, "UIMajorShopPanel", ("cardContainer", offers.transform),
+            ("carBgImgList", Enum.GetNames(typeof(EPropRarity)).Select(r => (Sprite)Engine.Placeholder(typeof(Sprite), "card_bg_" + r)).ToList()));
+        majorPanel.bWindowUI = majorPanel.bIndie = true;
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(giveup.onClick, majorPanel.GiveUpCard);
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(pickCard.onClick, majorPanel.PickCard, pickCard.transform);
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(refreshCard.onClick, majorPanel.RefreshCard, refreshCard.transform);
 
         // The treasure supply's panel: the interactive window's rows, one a treasure.
         var tech = Panel("UITechBuffPanel", UITechBuffPanel.path);
@@ -200,9 +228,9 @@ public static class BattleFx
                 Set(EPropId.itr_curseShop),
             };
             _selection.bossRewardSetPool = _selection.rewardSetPool;
-            _selection.ovrdWaveReward = new Dictionary<int, List<RewardSet>> // after the first wave: a repair shop, a skill shelf, a treasure supply, a curse shop and an enchant shop
+            _selection.ovrdWaveReward = new Dictionary<int, List<RewardSet>> // after the first wave: a repair shop, a skill shelf, a treasure supply, a curse shop, an enchant shop and a card shop
                 { [1] = new() { Set(EPropId.itr_homebaseRprShop, EPropId.itr_infntSkillShop, EPropId.itr_treasureSupply_infinite, EPropId.itr_curseShop,
-                    EPropId.itr_enchantShop_infinite) } };
+                    EPropId.itr_enchantShop_infinite, EPropId.itr_majorBdShop_infinite) } };
             _selection.homebaseRprWeightCurve = _selection.treasureShopWeightCurve = _selection.majorCardShopWeightCurve =
                 _selection.cardRemoverWeightCurve = Flat(1);
             return _selection;
@@ -237,6 +265,9 @@ public static class BattleFx
         Interactable<TreasureBuffShop>(props, EPropId.itr_treasureSupply_infinite).choiceNum = 3;
         Interactable<EnchantShop>(props, EPropId.itr_enchantShop_infinite).choiceNum = 3;
         Interactable<CurseShop>(props, EPropId.itr_curseShop);
+        var majorShop = Interactable<MajorShop>(props, EPropId.itr_majorBdShop_infinite); // the team's cards, one to take
+        majorShop.choiceNum = 3;
+        majorShop.pssbleList.AddRange(BattleLevel.FirstTeamCards);
 
         // The installations a level's land brings on its blue dot (LandGenerator: waveFixInstallationDict, installationPool)
         // with their rows in CraftManager.InstallationDatasDict. The slot machine takes 5 coins a pull and, by chance,

@@ -26,7 +26,7 @@ static class BattleFxPlay
         game.ToBattle();
         var errors = game.Errors.Count;
         NextWave(game);
-        Assert.True(game.Until(() => UIManager.Instance.UIRewardPanel.AllActiveReward.Count >= 5, 60 * 40));
+        Assert.True(game.Until(() => UIManager.Instance.UIRewardPanel.AllActiveReward.Count >= 6, 60 * 40));
         return errors;
     }
 
@@ -53,6 +53,7 @@ static class BattleFxPlay
                 UISkillUgPanel ug => ug.cards.GetChild(((InfntSkillShelf)UIManager.Instance.UIRewardPanel.rewardPool.First(r => r.reward.propId == EPropId.itr_infntSkillShop).rewardShops[0]).pickList
                     .FindIndex(p => SkillManager.Instance.SkillList[0].pssblUpgrades[p.upgradeIndex] is RangeUpgrade)).GetComponent<SkillUgInfo>().btn,
                 UIEnchantPanel enchant => enchant.cards.GetChild(0).GetComponent<EnchantCardInfo>().btn,
+                UIMajorShopPanel => open.transform.GetChild(2).GetChild(0).GetChild(8).GetComponent<Button>(),
                 _ => open.transform.GetChild(2).GetChild(0).GetChild(0).GetComponent<Button>(),
             };
             first.onClick.Invoke();

@@ -154,6 +154,29 @@ public class BattleFxShopTests
         Done();
     }
 
+    // B18: the card shop's panel offers the team's three cards (the game paused); the one picked goes into the deck (as
+    // many copies as a deck holds), the shop's one use is spent and the panel closes.
+    [Fact]
+    public void B18_TheCardShopsPickedCardGoesIntoTheDeck()
+    {
+        FirstWaveRewards();
+        var shop = (MajorShop)TapReward(EPropId.itr_majorBdShop_infinite);
+        var panel = UIManager.Instance.UIMajorShopPanel;
+        Assert.True(panel.bActive);
+        Assert.Equal(0f, Time.timeScale);
+        var cards = panel.transform.GetChild(2);
+        Assert.Equal(3, cards.Cast<Transform>().Count(c => c.gameObject.activeSelf));
+        var picked = shop.pickList[2];
+        Assert.Equal(PropManager.GetProp(picked.id).GetTranslatedName(), cards.GetChild(2).GetChild(0).GetComponent<Text>().text);
+        var count = BuildManager.Instance.GetCardTypeInfo(picked.id).getCount;
+
+        cards.GetChild(2).GetChild(8).GetComponent<Button>().onClick.Invoke();
+        Assert.True(_game.Until(() => !panel.bActive, 300));
+        Assert.Equal(count + picked.GetMaxNum(), BuildManager.Instance.GetCardTypeInfo(picked.id).getCount);
+        Assert.False(shop.gameObject.activeSelf);
+        Done();
+    }
+
     int _errors;
     void FirstWaveRewards() => _errors = BattleFxPlay.FirstWaveRewards(_game);
     Interactable TapReward(EPropId id) => BattleFxPlay.TapReward(_game, id);

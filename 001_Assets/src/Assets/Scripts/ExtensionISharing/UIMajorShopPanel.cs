@@ -37,7 +37,7 @@ public class UIMajorShopPanel : UIInteractivePanel
 
         if (title == null)
         {
-            title = transform.Find("Title").GetComponentInChildren<Text>();
+            title = transform.Find("Title").GetComponentInChildren<Text>(true);
         }
 
         base.OnActivate(objs);
