@@ -122,6 +122,31 @@ public static class BattleFx
         UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(pickCard.onClick, majorPanel.PickCard, pickCard.transform);
         UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(refreshCard.onClick, majorPanel.RefreshCard, refreshCard.transform);
 
+        // The card remover's panel (UICardRemoverPanel): the deck's cards (a tap shows one in the detail), the card's
+        // detail with its use so far and the remove button (its price: the coins its placed buildings give back).
+        var remover = Panel("UICardRemoverPanel", UICardRemoverPanel.path);
+        var deck = Child(remover, "cards", typeof(RectTransform));
+        Child(CardBtn(deck).gameObject, "outline", typeof(RectTransform)).SetActive(false);
+        var removerGiveup = Button(remover, "giveupBtn");
+        var detail = Child(remover, "cardDetail", typeof(RectTransform));
+        detail.AddComponent<CardDetail>();
+        Child(detail, "name", typeof(RectTransform), typeof(Text));
+        Child(detail, "info", typeof(RectTransform), typeof(Text), typeof(ScrollableText));
+        CardBtn(detail);
+        Child(Child(detail, "cost", typeof(RectTransform)), "Text", typeof(RectTransform), typeof(Text));
+        Child(Child(detail, "space", typeof(RectTransform)), "Image", typeof(RectTransform), typeof(Image));
+        Child(Child(Child(detail, "enchants", typeof(RectTransform)), "enchant", typeof(RectTransform), typeof(Text)), "icon", typeof(RectTransform), typeof(Image));
+        var remove = Button(detail, "btn");
+        Child(Child(remove.gameObject, "coinIcon", typeof(RectTransform), typeof(Image)), "Text", typeof(RectTransform), typeof(Text));
+        Text Stat(string name) => Child(detail, name, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+        var removerPanel = remover.AddComponent<UICardRemoverPanel>();
+        removerPanel.bWindowUI = removerPanel.bIndie = true;
+        (removerPanel.cardContainer, removerPanel.cardDetail) = (deck.transform, detail.transform);
+        (removerPanel.detailMaxNumTxt, removerPanel.damageTxt, removerPanel.dpsTxt, removerPanel.killTxt, removerPanel.numTxt, removerPanel.removeMaxNumTxt) =
+            (Stat("maxNum"), Stat("damage"), Stat("dps"), Stat("kill"), Stat("useNum"), Stat("removeNum"));
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(removerGiveup.onClick, removerPanel.GiveUp);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(remove.onClick, removerPanel.OnBtnClick);
+
         // The treasure supply's panel: the interactive window's rows, one a treasure.
         var tech = Panel("UITechBuffPanel", UITechBuffPanel.path);
         var techPanel = WindowRows<UITechBuffPanel>(tech);
@@ -268,6 +293,8 @@ public static class BattleFx
         var majorShop = Interactable<MajorShop>(props, EPropId.itr_majorBdShop_infinite); // the team's cards, one to take
         majorShop.choiceNum = 3;
         majorShop.pssbleList.AddRange(BattleLevel.FirstTeamCards);
+        // The card remover (not offered yet: it finds a card's copies by the prop table's baseId, which the cards' rows lack).
+        Interactable<MajorMinorRemover>(props, EPropId.itr_majorMinorRemover);
 
         // The installations a level's land brings on its blue dot (LandGenerator: waveFixInstallationDict, installationPool)
         // with their rows in CraftManager.InstallationDatasDict. The slot machine takes 5 coins a pull and, by chance,
