@@ -420,9 +420,26 @@ public static class BattleHud
         var indicator = Engine.Prefab("ControlIndicator");
         indicator.AddComponent<RectTransform>();
         indicator.AddComponent<Canvas>();
-        var buttons = new[] { "Delete", "Cancel", "Interact", "Detail", "Confirm", "Right", "Up", "Left", "Down", "Clockwise", "Counterclockwise", "Drag" }
-            .Select(b => ("layout" + b + "Btn", (object)Btn(indicator, "layout" + b + "Btn"))).ToArray();
-        template("UIManager").GetComponent<UIManager>().controlIndicatorPrefab = (ControlIndicator)Scenes.Add(indicator, "ControlIndicator", buttons);
+        var names = new[] { "Delete", "Cancel", "Interact", "Detail", "Confirm", "Right", "Up", "Left", "Down", "Clockwise", "Counterclockwise", "Drag" };
+        var buttons = names.Select(b => ("layout" + b + "Btn", (object)Btn(indicator, "layout" + b + "Btn"))).ToArray();
+        var control = (ControlIndicator)Scenes.Add(indicator, "ControlIndicator", buttons);
+        foreach (var (field, btn) in buttons.Take(names.Length - 1)) // each button calls its On<X>ButtonClick, as the inspector wires it
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(((Button)btn).onClick, (UnityEngine.Events.UnityAction)Delegate.CreateDelegate(
+                typeof(UnityEngine.Events.UnityAction), control, "On" + field.Substring(6, field.Length - 9) + "ButtonClick"));
+        template("UIManager").GetComponent<UIManager>().controlIndicatorPrefab = control;
+
+        // The removal progress over a building held in remove mode (its time, bar, image and the card it gives back),
+        // and the dust each of its cells raises when it comes down.
+        var remove = Engine.Prefab("UIRemoveProgress");
+        remove.AddComponent<RectTransform>();
+        Ui<Text>(remove, "DetailText");
+        Ui<Image>(remove, "Bar");
+        Ui<Image>(remove, "Image");
+        ((BuildPrepBtn)PrepBtn(remove, "BuildPrepBtn")).remainText.gameObject.SetActive(false); // no count over a building
+        template("UIManager").GetComponent<UIManager>().UIRemoveProgressPrefab = remove.AddComponent<UICraftProgress>();
+        var dust = Engine.Prefab("RemoveBdFx");
+        new GameObject("Skeleton", typeof(Spine.Unity.SkeletonAnimation)).transform.SetParent(dust.transform, false);
+        template("GameManager").GetComponent<GameManager>().RemoveBdFx = dust;
     }
 
     /// <summary>What the camp scene holds besides the common set (window is its UIWindowCanvas).</summary>
@@ -554,5 +571,9 @@ public static class BattleHud
     }
 
     /// <summary>What the battle scene holds besides the common set (window is its UIWindowCanvas).</summary>
-    public static void Battle(GameObject window) { }
+    public static void Battle(GameObject window)
+    {
+        // The layers a touch finds a placed building on (to check or remove it): the towers' own besides the placing one.
+        UnityEngine.Object.FindObjectOfType<LandManager>().PlacedBuildLayer |= 1 << BattleLevel.BuildingLayer;
+    }
 }

@@ -1,23 +1,13 @@
 using System.Linq;
-using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
 // B3 the hand: in the host's battle the build panel shows a card button per dealt card, the coins, the refresh
 // button with its free redraw; a tap on it redraws the hand, spends the free redraw and shows the discard|pile count.
 [Collection("Game 6 battle HUD")]
-public class BattleHudHandTests
+public class BattleHudHandTests : BattleHudTest
 {
-    readonly Game _game;
-    public BattleHudHandTests(Game game) => _game = game;
-
-    public static void Tap(GameObject go)
-    {
-        var data = new PointerEventData(EventSystem.current);
-        ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
-        ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
-    }
+    public BattleHudHandTests(Game game) : base(game) { }
 
     [Fact]
     public void B3_TheHandShowsTheDealtCardsAndATapOnRefreshSpendsTheFreeRedraw()

@@ -1,17 +1,14 @@
 using System;
 using System.Linq;
-using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
 // M34 the map panel in the host's battle: its timer is hidden until the player starts the first wave, then shows the
 // battle's time (minutes:seconds) as it runs.
 [Collection("Game 6 battle HUD")]
-public class BattleHudMapTests
+public class BattleHudMapTests : BattleHudTest
 {
-    readonly Game _game;
-    public BattleHudMapTests(Game game) => _game = game;
+    public BattleHudMapTests(Game game) : base(game) { }
 
     [Fact]
     public void M34_TheMapPanelsTimerShowsWithTheFirstWaveAndCountsTheBattlesTime()
@@ -21,10 +18,7 @@ public class BattleHudMapTests
         var timer = _game.Find("TimeText");
         Assert.False(timer.activeSelf);
 
-        var next = UnityEngine.Object.FindObjectsOfType<NextWaveBtn>().First(b => b.gameObject.activeInHierarchy).gameObject;
-        var data = new PointerEventData(EventSystem.current);
-        ExecuteEvents.Execute(next, data, ExecuteEvents.pointerDownHandler);
-        ExecuteEvents.Execute(next, data, ExecuteEvents.pointerUpHandler);
+        NextWave();
         Assert.True(_game.Until(() => timer.activeSelf && GameManager.Instance.SceneManager_TD.GameTime > 2, 600));
         _game.Step();
         var time = TimeSpan.FromSeconds(MissionManager.Instance.AvailMissionList.Sum(m => (float)m.gameTime) + GameManager.Instance.SceneManager_TD.GameTime);

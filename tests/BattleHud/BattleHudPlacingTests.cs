@@ -1,7 +1,6 @@
 using System.Linq;
 using HedgehogTeam.EasyTouch;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 // B4 click-mode placing in the host's battle: the player picks "click" on the pause panel's game settings; a tap on a
@@ -9,10 +8,9 @@ using Xunit;
 // confirm is off there; the finger drags the view onto a building land, the tower moves with it, and confirm builds it
 // at its price.
 [Collection("Game 6 battle HUD")]
-public class BattleHudPlacingTests
+public class BattleHudPlacingTests : BattleHudTest
 {
-    readonly Game _game;
-    public BattleHudPlacingTests(Game game) => _game = game;
+    public BattleHudPlacingTests(Game game) : base(game) { }
 
     [Fact]
     public void B4_InClickModeATappedCardMovesWithTheViewAndThePlacingPanelsConfirmBuildsIt()
@@ -25,7 +23,7 @@ public class BattleHudPlacingTests
 
         var bm = BuildManager.Instance;
         var coins = PlayerController.Instance.Coin.Value;
-        BattleHudHandTests.Tap(UIManager.Instance.UIBuildPanel.GetComponentsInChildren<BuildBtn>().First().gameObject);
+        Tap(UIManager.Instance.UIBuildPanel.GetComponentsInChildren<BuildBtn>().First().gameObject);
         _game.Step(10);
         var panel = UIManager.Instance.UIPlacingControlPanel;
         Assert.True(panel.bActive && bm.newBuilding);
@@ -58,22 +56,5 @@ public class BattleHudPlacingTests
         PlacingMode("modeToggle" + (mode + 1)); // the player's own mode again
         _game.NoNewErrors();
         _game.ToCamp();
-    }
-
-    static void Touch(EasyTouch.EvtType evt, Vector2 screen, Vector2 swipe = default) =>
-        EasyTouch.Raise(evt, new Gesture { fingerIndex = 0, position = screen, startPosition = screen, swipeVector = swipe });
-
-    /// <summary>Picks a placing mode on the pause panel's game settings and resumes.</summary>
-    void PlacingMode(string toggle)
-    {
-        Assert.True(_game.Press("UIPauseBtn"));
-        _game.Step(30);
-        Assert.True(_game.Press("settingBtn"));
-        _game.Step(5);
-        Assert.True(_game.Press("gameBtn"));
-        _game.Step(5);
-        ExecuteEvents.Execute(_game.Find(toggle), new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-        Assert.True(_game.Press("SettingBackBtn"));
-        _game.Step(30);
     }
 }

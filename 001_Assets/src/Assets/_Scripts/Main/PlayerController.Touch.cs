@@ -44,6 +44,18 @@ public partial class PlayerController
         if (bTouchUI)
             return;
 
+        // 拆除模式下按住已放置的建筑：显示拆除进度，按满后拆除（抬起时放弃）
+        if (bm.bRemovingBd) {
+            var arr = EasyPhysics.OverlapBoxAll(mousePos, Vector2.one, 0f, lm.PlacedBuildLayer);
+            var removing = arr?.Where((t) => t != null).FirstOrDefault((h) => h.TryGetComponent(out Building bd) && bd.bEstablished);
+            EasyPhysics.Release(arr);
+            if (removing) {
+                bm.RemovingBuild(removing.transform);
+                screenMouseDownPos[finger] = gesture.position;
+                return;
+            }
+        }
+
         worldMouseDownPos[finger] = mousePos;
         viewportMouseDownPos[finger] = Camera.main.ScreenToViewportPoint(gesture.position);
 

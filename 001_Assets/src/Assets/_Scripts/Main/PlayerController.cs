@@ -577,7 +577,7 @@ public partial class PlayerController : SerializedMonoBehaviour
                 
                 EndDragSkill();
                 EndDragCard();
-            } else if (gm.PlaceModeIsDragClick()) {
+            } else if (gm.PlaceModeIsDragClick() && bm.newBuilding) {
                 // 拖拽点击建造模式
                 // 新建物体tmpBuilding移动到可放置位置，后续就是当点击建造（包括关于是否可移动，具体的添加部分等）
                 var bdInfo =  bm.newBuilding.GetComponent<Building>();
