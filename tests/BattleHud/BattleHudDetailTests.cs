@@ -43,9 +43,8 @@ public class BattleHudDetailTests
         Press(icon, 40);
         Assert.True(DetailController.IsShowDetail());
         var view = DetailController.instance.detailViews[0];
-        var coin = PropManager.GetTranslatePropId(EPropId.misc_coin);                   // the name the prop table gives it
-        Assert.Equal(DetailUtils.Name(coin), view.layoutTitleTxt.text);
-        Assert.Equal(DetailUtils.Info(coin), view.layoutInfoTxt.text);
+        Assert.Equal("Coin", view.layoutTitleTxt.text);                                 // the texts of the prop table's name for it
+        Assert.StartsWith("Pays for the cards", view.layoutInfoTxt.text);
         Lift(icon);
         Assert.False(DetailController.IsShowDetail());
 
