@@ -1,13 +1,13 @@
 using System.Linq;
 using HedgehogTeam.EasyTouch;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
-// B4 the drag-click placing mode and the remove button in the host's battle: a card dragged onto a building land waits
-// there with the control indicator (confirm, cancel); a finger holding the tower moves it a cell, the indicator's
-// confirm builds it at its price; with the remove button on, a finger held on the tower fills the removal progress and
-// tears it down, its card back in the pile and its refund paid (none before the camp's upgrade).
+// B4 (and B3's discard) the drag-click placing mode and the remove button in the host's battle: a card dragged onto a
+// building land waits there with the control indicator (confirm, cancel); a finger holding the tower moves it a cell,
+// the indicator's confirm builds it at its price and discards its card; with the remove button on, a finger held on the
+// tower fills the removal progress and tears it down, its card back in the pile and its refund paid (none before the
+// camp's upgrade).
 [Collection("Game 6 battle HUD")]
 public class BattleHudControlTests : BattleHudTest
 {
@@ -24,16 +24,7 @@ public class BattleHudControlTests : BattleHudTest
         var coins = PlayerController.Instance.Coin.Value;
 
         // the card dragged from the bar onto the first building land: the tower waits there with the indicator
-        var land = LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0).CenterPos;
-        var card = UIManager.Instance.UIBuildPanel.GetComponentsInChildren<BuildBtn>().First(b => b.id == EPropId.bd_arrowTower_i);
-        var drag = new PointerEventData(EventSystem.current) { position = new Vector2(0, 100000) }; // out of the bar
-        card.OnBeginDrag(drag);
-        card.OnDrag(drag);
-        Touch(EasyTouch.EvtType.On_TouchStart, card.transform.position, ui: card.gameObject);
-        for (var f = 0; f <= 20; f++, _game.Step()) Touch(EasyTouch.EvtType.On_TouchDown, OnScreen(Vector3.Lerp(Vector3.zero, land, f / 20f)));
-        Touch(EasyTouch.EvtType.On_TouchUp, OnScreen(land));
-        card.OnEndDrag(drag);
-        _game.Step(10);
+        DragCard(EPropId.bd_arrowTower_i, BuildLand());
         var indicator = UIManager.Instance.controlIndicator;
         Assert.True(indicator.gameObject.activeSelf && indicator.layoutConfirmBtn.gameObject.activeSelf && indicator.layoutCancelBtn.gameObject.activeSelf);
         var tower = bm.newBuilding;
@@ -51,6 +42,8 @@ public class BattleHudControlTests : BattleHudTest
         var built = Assert.Single(bm.PlacedBuildingsList);
         Assert.Equal(at + Vector3.right, built.transform.position);
         Assert.Equal(coins - 5, PlayerController.Instance.Coin.Value);
+        Assert.Equal(EPropId.bd_arrowTower_i, Assert.Single(bm.DiscardCards).id);         // B3: the played card discarded
+        Assert.Equal($"1|{bm.InPileCards.Count}", Remain());
 
         // the remove button on, a finger held on the tower: the progress fills and the tower comes down
         var refund = BuildManager.GetRemoveBdReturnPrice(built);
@@ -61,7 +54,9 @@ public class BattleHudControlTests : BattleHudTest
         Assert.True(bm.removingProgressBar.gameObject.activeInHierarchy);
         Assert.True(_game.Until(() => bm.PlacedBuildingsList.Count == 0, 120));
         Touch(EasyTouch.EvtType.On_TouchUp, OnScreen(at + Vector3.right));
-        Assert.Contains(bm.InPileCards, c => c.id == EPropId.bd_arrowTower_i);
+        Assert.Contains(bm.InPileCards, c => c.id == EPropId.bd_arrowTower_i);          // its card back in the pile
+        Assert.Empty(bm.DiscardCards);
+        Assert.Equal($"0|{bm.InPileCards.Count}", Remain());
         Assert.Equal(coins - 5 + refund, PlayerController.Instance.Coin.Value);
         _game.Step(70); // the remove button takes a second press after a second
         Tap(_game.Find("BuildRemoveBtn"));
@@ -71,4 +66,7 @@ public class BattleHudControlTests : BattleHudTest
         _game.NoNewErrors();
         _game.ToCamp();
     }
+
+    /// <summary>The refresh button's discard|pile count.</summary>
+    string Remain() => _game.Find("RefreshBdBtn").transform.Find("remain").GetComponent<UnityEngine.UI.Text>().text;
 }

@@ -27,6 +27,23 @@ public abstract class BattleHudTest
 
     protected static Vector2 OnScreen(Vector3 world) => Camera.main.WorldToScreenPoint(world);
 
+    /// <summary>The card id dragged from the card bar to a world point by the first finger, and let go there.</summary>
+    protected void DragCard(EPropId id, Vector3 world)
+    {
+        var card = UIManager.Instance.UIBuildPanel.GetComponentsInChildren<BuildBtn>().First(b => b.id == id && b.interactable);
+        var drag = new PointerEventData(EventSystem.current) { position = new Vector2(0, 100000) }; // out of the bar
+        card.OnBeginDrag(drag);
+        card.OnDrag(drag);
+        Touch(EasyTouch.EvtType.On_TouchStart, card.transform.position, ui: card.gameObject);
+        for (var f = 0; f <= 20; f++, _game.Step()) Touch(EasyTouch.EvtType.On_TouchDown, OnScreen(Vector3.Lerp(Vector3.zero, world, f / 20f)));
+        Touch(EasyTouch.EvtType.On_TouchUp, OnScreen(world));
+        card.OnEndDrag(drag);
+        _game.Step(10);
+    }
+
+    /// <summary>The land beside the home land the level starts with, to build on.</summary>
+    protected static Vector3 BuildLand() => LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0).CenterPos;
+
     /// <summary>Picks a placing mode on the pause panel's game settings and resumes.</summary>
     protected void PlacingMode(string toggle)
     {
