@@ -98,12 +98,13 @@ public static class BattleHud
         return item;
     }
 
-    /// <summary>The rewards pop-up: its item list (the cell template first) and the particles it plays.</summary>
+    /// <summary>The rewards pop-up: its item list (the cell template first), the particles it plays; a tap closes it.</summary>
     static void ItemDisplayPanel(GameObject p)
     {
         var items = Ui(p, "items");
         Ui(p, "particle", typeof(Coffee.UIExtensions.UIParticle));
-        Scenes.Add(p, "UIItemDisplayPanel", ("prefabsObjectItem", Item(p)), ("itemPanel", items.GetComponent<RectTransform>()));
+        var panel = (UIItemDisplayPanel)Scenes.Add(p, "UIItemDisplayPanel", ("prefabsObjectItem", Item(p)), ("itemPanel", items.GetComponent<RectTransform>()));
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(p.AddComponent<Button>().onClick, panel.ClosePanel);
     }
 
     /// <summary>The result banner behind the battle's end panels, with its button to the data panel.</summary>
