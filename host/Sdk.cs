@@ -63,7 +63,7 @@ public static class SdkViews
         Engine.RegisterAsset("Assets/Resources/Prefabs/PrivacyPopWindow.prefab", pop);
 
         // The payment library's order history (Resources/Prefabs/OrderHistoryPanel): the list with its item
-        // template (order id, date, state, product, check button) and the empty-list tip.
+        // template (order id, date, state, product, check button), the empty-list tip and the close button.
         var history = Engine.Prefab("OrderHistoryPanel");
         history.AddComponent<RectTransform>();
         var content = Ui(Ui(history, "ScrollRect", typeof(ScrollRect)), "Content", typeof(VerticalLayoutGroup));
@@ -73,7 +73,8 @@ public static class SdkViews
         Ui(item, "CheckButton", typeof(Image), typeof(Button));
         item.AddComponent<CoreKit.Module.OrderItem>();
         Ui(content, "Tips", typeof(Text));
-        history.AddComponent<CoreKit.Module.OrderHistoryPanel>();
+        var panel = history.AddComponent<CoreKit.Module.OrderHistoryPanel>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(Ui(history, "CloseBtn", typeof(Image), typeof(Button)).GetComponent<Button>().onClick, panel.OnClick_Close);
         Engine.RegisterAsset("Assets/Resources/Prefabs/OrderHistoryPanel.prefab", history);
 
         // The aggregated cashier's pay-way panel (Resources/Prefabs/GlobalAggregationPayWayPanel): cancel, one group a

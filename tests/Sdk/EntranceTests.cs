@@ -67,7 +67,8 @@ public class EntranceTests
     internal static void StartToCamp(Game game)
     {
         Assert.True(game.Until(() => game.Press("GameStartBtn"), 900), "Start shows");
-        Assert.True(game.Until(() => Scenes.CampReady() || Scenes.BattleReady(), 1500), "in the game");
+        Assert.True(game.Until(() => Scenes.CampReady() || Scenes.BattleReady(), 1500),
+            "in the game: " + Scenes.Milestone() + " / " + string.Join("\n", game.Errors.TakeLast(3)));
         game.ToCamp();
     }
 
@@ -85,11 +86,67 @@ public class EntranceTests
         Assert.True(game.Press("GuestLogin"));
     }
 
+    /// <summary>The device's guest, as the booted game signed in (where each of these tests starts and ends).</summary>
+    internal static long Guest;
+
+    /// <summary>Marks what earlier tests logged as theirs; the device's guest once signed in.</summary>
+    internal static void Begin(Game game)
+    {
+        Record.Exception(game.NoNewErrors);
+        if (Guest == 0) Guest = SdkManager.userState.User.Id;
+    }
+
+    /// <summary>Taps the shown button at path under the shown view; false when none shows.</summary>
+    static bool TapIfShown(string view, string path)
+    {
+        var button = Shown(view)?.transform.Find(path)?.GetComponent<Button>();
+        if (button == null || !button.gameObject.activeInHierarchy) return false;
+        button.onClick.Invoke();
+        return true;
+    }
+
+    /// <summary>
+    /// Where each of these tests ends, even one that failed midway: signed in as the device's guest, in the camp,
+    /// nothing open. From wherever it stopped, the player's presses get there: the cashier cancelled, dialogs and views
+    /// closed, the settings left, and on the entrance the guest signed in again and Start.
+    /// </summary>
+    internal static void BackInTheCamp(Game game) => Record.Exception(() =>
+    {
+        for (var i = 0; i < 10; i++)
+        {
+            var closed = TapIfShown("GlobalAggregationPayWayPanel", "PayPanel/Center/CancelBtn") || TapIfShown("OrderHistoryPanel", "CloseBtn")
+                || TapIfShown("UIWindowDialog", "DisAgreeBtn") || TapIfShown("UIWindowDialog", "AgreeBtn")
+                || TapIfShown("DialogView", "BottomItems/CancelBtn") || TapIfShown("DialogView", "BottomItems/ConfirmBtn")
+                || new[] { "BindView", "ChangePasswordView", "ChangeEmailView", "CloudSaveInfoView", "AccountInformationView" }.Any(v => TapIfShown(v, "ExitBtn"))
+                || TapIfShown("NoticePanel", "NoticeHideBtn") || game.Press("SettingBackBtn");
+            if (!closed) break;
+            game.Step(2);
+        }
+        if (Scenes.CampReady() || Scenes.BattleReady())
+        {
+            if (SdkManager.userState?.User.Id == Guest) { game.ToCamp(); return; }
+            ToEntrance(game);
+        }
+        game.Until(() => Shown("GameStartBtn") != null || Shown("AccountLoginView") != null || Shown("GuestLogin") != null, 300);
+        if (Shown("GameStartBtn") == null || SdkManager.userState?.User.Id != Guest)  // refused, or another account
+        {
+            if (SdkManager.userState != null) SignInAsGuest(game);
+            else
+            {
+                TapIfShown("AccountLoginView", "ExitBtn");
+                Assert.True(game.Until(() => Shown("GuestLogin") != null, 300));
+                StealthConsent.Instance.GetComponentInChildren<Toggle>().isOn = true;
+                game.Press("GuestLogin");
+            }
+        }
+        StartToCamp(game);
+    });
+
     /// <summary>
     /// The errors the game logs while a player signs in again on the entrance and is carried on (its tables and
     /// first-battle path after a sign-out, outside these jobs) are left to their areas: the error mark moves past them.
     /// </summary>
-    internal static void ForgetTheSignInAgainErrors(Game game, int mark) => Record.Exception(game.NoNewErrors);
+    internal static void ForgetTheSignInAgainErrors(Game game) => Record.Exception(game.NoNewErrors);
 
     /// <summary>
     /// A purchase of the SKU as the aggregated cashier takes it: its pay-way panel shows no pay way on this device and
@@ -121,8 +178,7 @@ public class EntranceTests
     [Fact]
     public void AnnouncementsShowOnTheBoardAfterTheNewerVersionsDialogAndTheEntranceGoesOn()
     {
-        Record.Exception(_game.NoNewErrors); // what earlier collections logged is theirs
-        var mark = _game.Errors.Count;
+        Begin(_game);
         foreach (var (title, text) in new[] { ("Update 1.1", "New towers"), ("Event", "Double coins") })
             Server.Announcements.Add(new JObject { ["id"] = Guid.NewGuid(), ["announcementKind"] = 1, ["availableSince"] = DateTimeOffset.UtcNow,
                 ["announcementMultiLangKind"] = 0, ["title"] = title, ["payload"] = text });
@@ -148,64 +204,65 @@ public class EntranceTests
         {
             Server.Announcements.Clear();
             Server.DynamicConfig = "{}";
+            BackInTheCamp(_game);
         }
-        ForgetTheSignInAgainErrors(_game, mark);
+        ForgetTheSignInAgainErrors(_game);
     }
 
     [Fact]
     public void GuestAndEmailSignInWorkAWrongPasswordIsRefusedAndTheAccountViewsOpen()
     {
-        Record.Exception(_game.NoNewErrors); // what earlier collections logged is theirs
-        var mark = _game.Errors.Count;
-        var guest = SdkManager.userState.User.Id;
+        Begin(_game);
         var email = EmailAccountWithTheGuestsProgress(_game, "k2@example.com", "secret1");
-        ToEntrance(_game);
+        try
+        {
+            ToEntrance(_game);
 
-        Assert.True(_game.Until(() => _game.Press("AccountButton"), 600), "the account button shows");
-        _game.Step(2);
-        Assert.Equal(guest.ToString(), Shown("AccountInformationView").transform.Find("PlayerIdInputField").GetComponent<InputField>().text);
-        SdkManager.accountSdk.ShowCloudSaveInfo();                      // as the SDK's cloud-save entry opens it
-        _game.Step(2);
-        Tap("CloudSaveInfoView", "ExitBtn");
-        Assert.Null(Shown("CloudSaveInfoView"));
+            Assert.True(_game.Until(() => _game.Press("AccountButton"), 600), "the account button shows");
+            _game.Step(2);
+            Assert.Equal(Guest.ToString(), Shown("AccountInformationView").transform.Find("PlayerIdInputField").GetComponent<InputField>().text);
+            SdkManager.accountSdk.ShowCloudSaveInfo();                      // as the SDK's cloud-save entry opens it
+            _game.Step(2);
+            Tap("CloudSaveInfoView", "ExitBtn");
+            Assert.Null(Shown("CloudSaveInfoView"));
 
-        Assert.True(_game.Until(() => _game.Press("AccountButton"), 60));
-        _game.Step(2);
-        Tap("AccountInformationView", "LogOutBtn");
-        Assert.True(_game.Until(() => Shown("AccountLoginView") != null && SdkManager.userState == null, 100));
-        Assert.Single(UnityEngine.Object.FindObjectsOfType<StealthConsent>(true)); // one consent line, however often the entrance shows
-        var links = StealthConsent.Instance.ContentText;                  // a tap on one of its agreements opens its page
-        var corners = new Vector3[4];
-        links.rectTransform.GetWorldCorners(corners);
-        Engine.OpenedUrls.Clear();
-        ExecuteEvents.Execute(links.gameObject, new PointerEventData(EventSystem.current) { position = (corners[0] + corners[3]) / 2 }, ExecuteEvents.pointerClickHandler);
-        Assert.Contains(Engine.OpenedUrls, url => url.StartsWith(Server.Url + "agreements/"));
-        StealthConsent.Instance.GetComponentInChildren<Toggle>().isOn = true; // the entrance's consent line (on top)
-        Type("AccountLoginView", "EmailInputField", "k2@example.com");
-        Type("AccountLoginView", "PasswordInputField", "wrong");
-        Tap("AccountLoginView", "LoginBtn");
-        Assert.True(_game.Until(() => Messages().Contains("wrong account or password"), 300), "the refusal shows");
-        Assert.Null(SdkManager.userState);
-        Type("AccountLoginView", "PasswordInputField", "secret1");
-        Tap("AccountLoginView", "LoginBtn");
-        Assert.True(_game.Until(() => SdkManager.userState != null, 600), "signed in");
-        Assert.Equal(email.UserId, SdkManager.userState.User.Id);
-        Assert.Null(Shown("AccountLoginView"));
-        StartToCamp(_game);
-        Assert.Equal(email.UserId, SdkManager.userState.User.Id);
-
-        ToEntrance(_game);
-        SignInAsGuest(_game);
-        StartToCamp(_game);
-        Assert.Equal(guest, SdkManager.userState.User.Id);
-        ForgetTheSignInAgainErrors(_game, mark);
+            Assert.True(_game.Until(() => _game.Press("AccountButton"), 60));
+            _game.Step(2);
+            Tap("AccountInformationView", "LogOutBtn");
+            Assert.True(_game.Until(() => Shown("AccountLoginView") != null && SdkManager.userState == null, 100));
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<StealthConsent>(true)); // one consent line, however often the entrance shows
+            var links = StealthConsent.Instance.ContentText;                  // a tap on one of its agreements opens its page
+            var corners = new Vector3[4];
+            links.rectTransform.GetWorldCorners(corners);
+            Engine.OpenedUrls.Clear();
+            ExecuteEvents.Execute(links.gameObject, new PointerEventData(EventSystem.current) { position = (corners[0] + corners[3]) / 2 }, ExecuteEvents.pointerClickHandler);
+            Assert.Contains(Engine.OpenedUrls, url => url.StartsWith(Server.Url + "agreements/"));
+            StealthConsent.Instance.GetComponentInChildren<Toggle>().isOn = true; // the entrance's consent line (on top)
+            Type("AccountLoginView", "EmailInputField", "k2@example.com");
+            Type("AccountLoginView", "PasswordInputField", "wrong");
+            Tap("AccountLoginView", "LoginBtn");
+            Assert.True(_game.Until(() => Messages().Contains("wrong account or password"), 300), "the refusal shows");
+            Assert.Null(SdkManager.userState);
+            Type("AccountLoginView", "PasswordInputField", "secret1");
+            Tap("AccountLoginView", "LoginBtn");
+            Assert.True(_game.Until(() => SdkManager.userState != null, 600), "signed in");
+            Assert.Equal(email.UserId, SdkManager.userState.User.Id);
+            Assert.Null(Shown("AccountLoginView"));
+            StartToCamp(_game);
+            Assert.Equal(email.UserId, SdkManager.userState.User.Id);
+        }
+        finally
+        {
+            BackInTheCamp(_game);                                       // as the device's guest again
+        }
+        Assert.Equal(Guest, SdkManager.userState.User.Id);
+        ForgetTheSignInAgainErrors(_game);
     }
 
     [Fact]
     public void AnUnverifiedPlayerSeesTheRefusalAndStaysOnTheEntrance()
     {
-        Record.Exception(_game.NoNewErrors); // what earlier collections logged is theirs
-        var mark = _game.Errors.Count;
+        Begin(_game);
         Server.RealNameVerified = false;
         try
         {
@@ -219,10 +276,9 @@ public class EntranceTests
         finally
         {
             Server.RealNameVerified = true;
+            BackInTheCamp(_game);                                       // signed out and in again as the guest
         }
-        SignInAsGuest(_game);
-        StartToCamp(_game);
-        ForgetTheSignInAgainErrors(_game, mark);
+        ForgetTheSignInAgainErrors(_game);
     }
 }
 

@@ -12,8 +12,8 @@ using UnityEngine;
 using Xunit;
 
 // The SDK's services as the booted game holds them (the title's container, signed in as the device's guest), against
-// the server stand-in the host starts: K1, K6–K8, K9 (an order is claimed only once paid), K10, K13, K15, K16, K18,
-// K20–K22. The jobs with views (K2–K5, K9's history, K11, K12, K14, K17, K19) are played in EntranceTests and AccountsTests.
+// the server stand-in the host starts: K1, K6–K8, K10, K13's refusals, K15, K16, K18, K20–K22. The jobs with views
+// (K2–K5, K9, K11, K12, K14, K17, K19) are played in EntranceTests and AccountsTests.
 [Collection("Game 8 accounts")]
 public class SdkServiceTests
 {
@@ -73,23 +73,6 @@ public class SdkServiceTests
         var board = Run(SdkManager.GetLeaderBoard(new SceneRequest { Scene = "sdk-test" }).ToTask()).Unwrap();
         Assert.Equal(42, board.Top100.Single().Score);
         Assert.Equal(UserId, board.Top100.Single().PlayerId);
-    }
-
-    static BraroNia.Services.Accounts.Features.Payment Payment =>
-        SdkManager.service.GetIntegration<BraroNia.Services.Accounts.Features.Payment>("Payment");
-
-    [Fact]
-    public void K9_AnOrderIsClaimedOnlyOnceItIsPaid()
-    {
-        var sku = Run(SdkManager.ListSku().Take(1).ToTask()).Unwrap()[0];
-        Assert.False(EntranceTests.PurchaseClosedAtTheCashier(_game, sku).IsOk());   // no pay way on this device: unpaid
-        var order = Server.Orders.OrderBy(o => o.Id).Last();
-        Assert.DoesNotContain(Run(Payment.ListUnclaimedOrder().ToTask()).Unwrap(), o => o.Id == order.Id);
-
-        Server.MarkOrderPaid(order.Id);
-        var unclaimed = Run(Payment.ListUnclaimedOrder().ToTask()).Unwrap().Single(o => o.Id == order.Id);
-        var claimed = Run(Payment.ClaimOrder(unclaimed).ToTask());
-        Assert.Equal(BraroNia.Payment.V1.OrderStatus.Shipped, claimed.Unwrap().Status);
     }
 
     [Fact]
