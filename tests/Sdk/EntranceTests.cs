@@ -1,14 +1,14 @@
 using System;
 using System.Linq;
 using BraroNia.Services.Accounts.Utils.UI;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// The entrance as a player comes back to it from the camp's settings (other page, return to title): the notice board
-// and the version dialog (M1, M13, K12, K17), the sign-in kinds and the account views (K2, K3), the real-name refusal (K19).
+// The entrance as a player comes back to it from the camp's settings (other page, return to title): the version dialog
+// (M1, K17; the notice board is played in CampEventsTests' M12_M13), the sign-in kinds and the account views (K2, K3),
+// the real-name refusal (K19).
 [Collection("Game 8 accounts")]
 public class EntranceTests
 {
@@ -176,12 +176,9 @@ public class EntranceTests
     }
 
     [Fact]
-    public void AnnouncementsShowOnTheBoardAfterTheNewerVersionsDialogAndTheEntranceGoesOn()
+    public void ANewerVersionShowsItsDialogAndLaterTheEntranceGoesOn()
     {
         Begin(_game);
-        foreach (var (title, text) in new[] { ("Update 1.1", "New towers"), ("Event", "Double coins") })
-            Server.Announcements.Add(new JObject { ["id"] = Guid.NewGuid(), ["announcementKind"] = 1, ["availableSince"] = DateTimeOffset.UtcNow,
-                ["announcementMultiLangKind"] = 0, ["title"] = title, ["payload"] = text });
         Server.DynamicConfig = "{\"Dynamic\":{\"appVersionInfos\":[{\"versionInfo\":\"1.1.0\",\"url\":\"https://store.example/bird-camp\"}]}}";
         try
         {
@@ -189,20 +186,10 @@ public class EntranceTests
             Assert.True(_game.Until(() => Shown("DialogView") != null, 900), "the version dialog shows");
             Assert.NotEmpty(Shown("DialogView").transform.Find("InfoText").GetComponent<Text>().text);
             Assert.True(_game.Press("CancelBtn"));                       // later: the entrance goes on
-
-            Assert.True(_game.Until(() => Shown("NoticePanel") != null, 600), "the notice board shows");
-            var tabs = UnityEngine.Object.FindObjectsOfType<SwitchTabItem>().Where(t => t.gameObject.activeInHierarchy).OrderBy(t => t.id).ToList();
-            Assert.Equal(new[] { "Update 1.1", "Event" }, tabs.Select(t => t.title));
-            var content = Shown("NoticeContent").GetComponent<TMPro.TMP_Text>();
-            Assert.Equal("New towers", content.text);
-            tabs[1].button.onClick.Invoke();
-            Assert.Equal("Double coins", content.text);
-            Assert.True(_game.Press("NoticeHideBtn"));
             StartToCamp(_game);
         }
         finally
         {
-            Server.Announcements.Clear();
             Server.DynamicConfig = "{}";
             BackInTheCamp(_game);
         }
