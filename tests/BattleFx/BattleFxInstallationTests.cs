@@ -41,9 +41,10 @@ public class BattleFxInstallationTests
             Click(price);
             Assert.True(_game.Until(() => !window.bActive, 300));
             Assert.Equal(before - 5, coin.Value);                           // the pull's price taken
-            Assert.True(_game.Until(() => slot.canInteract, 300));          // the reels have stopped
+            var won = false;                                                 // the pool paid out of its spout
+            Assert.True(_game.Until(() => { won |= Object.FindObjectsOfType<Item>().Any(); return slot.canInteract; }, 300)); // the reels have stopped
             Assert.True(_game.Until(() => Object.FindObjectsOfType<Item>().Length == 0, 300));
-            Assert.True(coin.Value == before - 5 || coin.Value >= before - 5 + 14); // lost, or won the pool (14, and each lost pull's price)
+            Assert.True(coin.Value >= before - 5 + (won ? 14 : 0));         // a win's pool (14, and each lost pull's price) collected; a wave's coins may come in too
         }
         Assert.True(_game.Until(() => !slot || !slot.gameObject.activeInHierarchy, 300));  // its two pulls spent
         Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
