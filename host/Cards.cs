@@ -14,10 +14,10 @@ public static class BattleCards
     /// <summary>The cards the card giver offers: the war masters' other towers and barracks (their preset's cards), a
     /// pair of tesla towers, the mist shadows' ninjas and hawks.</summary>
     public static readonly EPropId[] Cards =
-        {
+    {
         EPropId.bd_flameTower_i, EPropId.bd_machineGunTower_i, EPropId.bd_stoneArtillery_i, EPropId.bd_teslaTower_i,
-        EPropId.bd_teslaTower_i, EPropId.pi_assemblyArcher_i,
-        EPropId.pi_assemblyHammer_i, EPropId.pi_assemblyNinja_i, EPropId.pi_assemblyHawk_i,
+        EPropId.bd_teslaTower_i, EPropId.pi_assemblyArcher_i, EPropId.pi_assemblyHammer_i, EPropId.pi_assemblyNinja_i,
+        EPropId.pi_assemblyHawk_i,
     };
     public const EPropId Giver = EPropId.ist_cardGiving, Archer = EPropId.sv_archer_i, Ninja = EPropId.sv_ninja_i, Hawk = EPropId.sv_hawk_i,
         Hammer = EPropId.sv_hammer_i;
@@ -93,7 +93,8 @@ public static class BattleCards
     public static void Camp(GameObject window) { }
 
     /// <summary>What the battle scene holds besides the common set: the card buffs of the card giver (attack and range
-    /// offsets) of the ninjas (attack for good) and of the hawks (attack in per cent); BuffManager's table is the skills area's: added where missing.</summary>
+    /// offsets), of the ninjas (attack for good) and of the hawks (attack in per cent); BuffManager's table is the
+    /// skills area's: added where missing.</summary>
     public static void Battle(GameObject window)
     {
         foreach (var id in new[] { EBuffId.basebf_atkOffset, EBuffId.basebf_atkRangeOffset, EBuffId.basebf_atkOffsetPermanent, EBuffId.basebf_atkPctgOffset })

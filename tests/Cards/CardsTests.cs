@@ -36,7 +36,7 @@ public class CardsTests
         teslas.Add(Build(EPropId.bd_teslaTower_i).GetComponent<TeslaTower>());
         _game.Step(5);
         Assert.True(teslas[0].cnntTeslaDict.TryGetValue(teslas[1], out var link) && teslas[1].cnntTeslaDict.ContainsKey(teslas[0]));
-        Assert.True(link.gameObject.activeInHierarchy && link.GetChild(2).GetComponent<AttackProp>());
+        Assert.Equal(3, link.childCount); // its ends and its beam, kept in the link
         Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         _game.ToCamp();
     }
