@@ -576,5 +576,8 @@ public static class BattleHud
     {
         // The layers a touch finds a placed building on (to check or remove it): the towers' own besides the placing one.
         UnityEngine.Object.FindObjectOfType<LandManager>().PlacedBuildLayer |= 1 << BattleLevel.BuildingLayer;
+        // BuildManager's removal progress on the world canvas (it hides itself until a building is held in remove mode).
+        UnityEngine.Object.FindObjectOfType<BuildManager>().removingProgressBar =
+            UnityEngine.Object.Instantiate(UIManager.Instance.UIRemoveProgressPrefab, GameObject.Find("UIWorldCanvas_UI").transform);
     }
 }

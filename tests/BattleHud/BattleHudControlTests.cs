@@ -3,18 +3,18 @@ using HedgehogTeam.EasyTouch;
 using UnityEngine;
 using Xunit;
 
-// B4 (and B3's discard) the drag-click placing mode and the remove button in the host's battle: a card dragged onto a
-// building land waits there with the control indicator (confirm, cancel); a finger holding the tower moves it a cell,
+// B4 (and B3's discard) the drag-click placing mode and the remove controls in the host's battle: a card dragged onto
+// a building land waits there with the control indicator (confirm, cancel); a finger holding the tower moves it a cell,
 // the indicator's confirm builds it at its price and discards its card; with the remove button on, a finger held on the
 // tower fills the removal progress and tears it down, its card back in the pile and its refund paid (none before the
-// camp's upgrade).
+// camp's upgrade); a tap on a placed tower shows the indicator's check controls, and their delete tears it down.
 [Collection("Game 6 battle HUD")]
 public class BattleHudControlTests : BattleHudTest
 {
     public BattleHudControlTests(Game game) : base(game) { }
 
     [Fact]
-    public void B4_TheControlIndicatorMovesAndConfirmsATowerAndAHeldTouchInRemoveModeTearsItDown()
+    public void B4_TheControlIndicatorMovesConfirmsAndDeletesATowerAndAHeldTouchInRemoveModeTearsItDown()
     {
         _game.ToBattle();
         var mode = GameManager.Instance.placingMode.Value;
@@ -61,6 +61,18 @@ public class BattleHudControlTests : BattleHudTest
         _game.Step(70); // the remove button takes a second press after a second
         Tap(_game.Find("BuildRemoveBtn"));
         Assert.False(bm.bRemovingBd);
+
+        // a tap on a placed tower shows its check controls, whose delete tears it down too
+        DragCard(EPropId.bd_artillery_i, BuildLand());
+        Assert.True(_game.Press("layoutConfirmBtn"));
+        _game.Step(5);
+        var artillery = OnScreen(Assert.Single(bm.PlacedBuildingsList).transform.position);
+        Touch(EasyTouch.EvtType.On_TouchStart, artillery);
+        _game.Step(3);
+        Touch(EasyTouch.EvtType.On_TouchUp, artillery);
+        _game.Step(5);
+        Assert.True(_game.Press("layoutDeleteBtn"));
+        Assert.Empty(bm.PlacedBuildingsList);
         Assert.Equal(1f, Time.timeScale);
         PlacingMode("modeToggle" + (mode + 1)); // the player's own mode again
         _game.NoNewErrors();

@@ -408,7 +408,7 @@ public class BuildManager : SerializedMonoBehaviour
             this.removingProgressBar = UIManager.Instance.CreateRemoveProgress(bd, offset, buildingComp.id);
             this.removingProgressBar.SetImgSprite(null);
         }
-        this.removingProgressBar.GetComponentInChildren<BuildPrepBtn>().SetupBtn(buildingComp.id);
+        this.removingProgressBar.GetComponentInChildren<BuildPrepBtn>(true).SetupBtn(buildingComp.id);
         this.removingProgressBar.owner = bd;
         this.removingProgressBar.offset = offset;
         this.removingProgressBar.gameObject.SetActive(true);
