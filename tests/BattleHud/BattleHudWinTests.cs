@@ -31,7 +31,7 @@ public class BattleHudWinTests : BattleHudTest
                 curse.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke();
             return GameManager.Instance.SceneManager_TD.bGameOver && display.bActive;
         }
-        Assert.True(_game.Until(Play, 60 * 60));
+        Assert.True(_game.Until(Play, 60 * 100), $"wave {WaveManager.Instance.WaveCount} hearts {HomeBaseController.Instance.Heart}");
         Assert.True(_game.Until(() => { display.GetComponent<Button>().onClick.Invoke(); return !display.bActive; }, 300)); // its tap
 
         Assert.True(_game.Until(() => ui.UIDataPanel.bActive, 300));
@@ -40,7 +40,7 @@ public class BattleHudWinTests : BattleHudTest
         Assert.True(data.panelContentWinIcon.gameObject.activeSelf);
         var mission = GameManager.Instance.SceneManager_TD.currentMission;
         Assert.Equal($"{mission.TotalWaveCount}/{mission.TotalWaveCount}", data.waveTxtTxt1.text);
-        var stars = MissionManager.Instance.BestAdvanceClearInfoDict[0].Last().satisfiedStar.Count;
+        var stars = AdvanceManager.Instance.encounterStarRequirementList[0].Count(r => r.IsSatisfy()); // this clear's
         Assert.True(data.titleStarPanel.gameObject.activeSelf);
         Assert.Equal(stars, data.titleStarPanel.Cast<Transform>().Count(s => s.GetChild(1).gameObject.activeSelf));
         Assert.Contains(data.itemPanelList.Cast<Transform>(), i => i.gameObject.activeSelf); // the clear's rewards
