@@ -253,9 +253,9 @@ public static class BattleFx
                 Set(EPropId.itr_curseShop),
             };
             _selection.bossRewardSetPool = _selection.rewardSetPool;
-            _selection.ovrdWaveReward = new Dictionary<int, List<RewardSet>> // after the first wave: a repair shop, a skill shelf, a treasure supply, a curse shop, an enchant shop and a card shop
+            _selection.ovrdWaveReward = new Dictionary<int, List<RewardSet>> // after the first wave: a repair shop, a skill shelf, a treasure supply, a curse shop, an enchant shop, a card shop and a card remover
                 { [1] = new() { Set(EPropId.itr_homebaseRprShop, EPropId.itr_infntSkillShop, EPropId.itr_treasureSupply_infinite, EPropId.itr_curseShop,
-                    EPropId.itr_enchantShop_infinite, EPropId.itr_majorBdShop_infinite) } };
+                    EPropId.itr_enchantShop_infinite, EPropId.itr_majorBdShop_infinite, EPropId.itr_majorMinorRemover) } };
             _selection.homebaseRprWeightCurve = _selection.treasureShopWeightCurve = _selection.majorCardShopWeightCurve =
                 _selection.cardRemoverWeightCurve = Flat(1);
             return _selection;
@@ -293,7 +293,7 @@ public static class BattleFx
         var majorShop = Interactable<MajorShop>(props, EPropId.itr_majorBdShop_infinite); // the team's cards, one to take
         majorShop.choiceNum = 3;
         majorShop.pssbleList.AddRange(BattleLevel.FirstTeamCards);
-        // The card remover (not offered yet: it finds a card's copies by the prop table's baseId, which the cards' rows lack).
+        // The card remover: a card's copies in the deck (found by the prop table's baseId) go, with their placed buildings.
         Interactable<MajorMinorRemover>(props, EPropId.itr_majorMinorRemover);
 
         // The installations a level's land brings on its blue dot (LandGenerator: waveFixInstallationDict, installationPool)

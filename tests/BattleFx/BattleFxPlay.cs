@@ -26,7 +26,7 @@ static class BattleFxPlay
         game.ToBattle();
         var errors = game.Errors.Count;
         NextWave(game);
-        Assert.True(game.Until(() => UIManager.Instance.UIRewardPanel.AllActiveReward.Count >= 6, 60 * 40));
+        Assert.True(game.Until(() => UIManager.Instance.UIRewardPanel.AllActiveReward.Count >= 7, 60 * 40));
         return errors;
     }
 
@@ -46,7 +46,7 @@ static class BattleFxPlay
     /// </summary>
     public static void CloseRewards(Game game)
     {
-        for (var i = 0; i < 6 && Object.FindObjectsOfType<UIInteractivePanel>().FirstOrDefault(p => p.bActive) is { } open; i++)
+        for (var i = 0; i < 7 && Object.FindObjectsOfType<UIInteractivePanel>().FirstOrDefault(p => p.bActive) is { } open; i++)
         {
             var first = open switch
             {
@@ -54,6 +54,7 @@ static class BattleFxPlay
                     .FindIndex(p => SkillManager.Instance.SkillList[0].pssblUpgrades[p.upgradeIndex] is RangeUpgrade)).GetComponent<SkillUgInfo>().btn,
                 UIEnchantPanel enchant => enchant.cards.GetChild(0).GetComponent<EnchantCardInfo>().btn,
                 UIMajorShopPanel => open.transform.GetChild(2).GetChild(0).GetChild(8).GetComponent<Button>(),
+                UICardRemoverPanel => open.transform.GetChild(1).GetComponent<Button>(), // gives up (keeps the deck)
                 _ => open.transform.GetChild(2).GetChild(0).GetChild(0).GetComponent<Button>(),
             };
             first.onClick.Invoke();

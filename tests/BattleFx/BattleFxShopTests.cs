@@ -177,6 +177,30 @@ public class BattleFxShopTests
         Done();
     }
 
+    // B18: the card remover's panel lists the deck's cards; a card tapped shows in the detail, and the remove button takes
+    // all its copies out of the deck (hand, pile and discards, by the prop table's baseId) and the card out of the deck's list.
+    [Fact]
+    public void B18_TheCardRemoverTakesTheCardsCopiesOutOfTheDeck()
+    {
+        FirstWaveRewards();
+        var shop = (MajorMinorRemover)TapReward(EPropId.itr_majorMinorRemover);
+        var panel = UIManager.Instance.UICardRemoverPanel;
+        Assert.True(panel.bActive);
+        Assert.Equal(BuildManager.Instance.AllCardTypeInfo.Count, panel.cardContainer.Cast<Transform>().Count(c => c.gameObject.activeSelf));
+        var index = shop.pickList.FindIndex(c => c.id == BattleLevel.Barracks); // the towers keep their enchants for the enchant shop
+        var card = shop.pickList[index];
+        var copies = BuildManager.Instance.InHandCards.Concat(BuildManager.Instance.InPileCards).Concat(BuildManager.Instance.DiscardCards);
+        Assert.Equal(card.GetMaxNum(), copies.Count(c => c.id == card.id));
+
+        panel.cardContainer.GetChild(index).GetComponent<BuildPrepBtn>().onClick.Invoke();
+        Assert.Equal(card.id, panel.cardDetail.GetComponent<CardDetail>().inCardTypeInfo.id);
+        panel.cardDetail.Find("btn").GetComponent<Button>().onClick.Invoke();
+        Assert.True(_game.Until(() => !BuildManager.Instance.AllCardTypeInfo.ContainsKey(card.id), 300));
+        Assert.DoesNotContain(copies, c => c.id == card.id);
+        Assert.DoesNotContain(shop.pickList, c => c.id == card.id);
+        Done();
+    }
+
     int _errors;
     void FirstWaveRewards() => _errors = BattleFxPlay.FirstWaveRewards(_game);
     Interactable TapReward(EPropId id) => BattleFxPlay.TapReward(_game, id);
