@@ -529,9 +529,7 @@ public static class CampPanels
     /// </summary>
     private static UIResearchPanel ResearchPanel(GameObject window)
     {
-        var root = Node(window.transform, "UIResearchPanel");
-        root.SetActive(false);
-        var t = root.transform;
+        var t = Hidden(window, "UIResearchPanel");
         var pages = Node(t, "pageSelect");
         Btn(pages.transform, "playerUgBtn");
         Btn(pages.transform, "installationUgBtn");
@@ -555,11 +553,7 @@ public static class CampPanels
         Node(Node(row, "hightlight", typeof(CanvasGroup)).transform, "light");
         var resources = Node(t, "resourcePage").transform;
         for (var i = 0; i < 3; i++) Node(Selectable(Node(resources, "resource", typeof(Image)), typeof(ItemBtn)).transform, "num", typeof(Text));
-        var panel = Fill((UIResearchPanel)root.AddComponent(typeof(UIResearchPanel)), ("pageSelectTf", pages.transform),
-            ("playerUpgradePage", page.transform), ("resourcePage", resources), ("bWindowUI", true), ("bIndie", true));
-        Btn(t, "backBtn").onClick.AddListener(panel.Close);
-        root.SetActive(true); // shown in the scene; its Start hides it
-        return panel;
+        return Shown<UIResearchPanel>(t, ("pageSelectTf", pages.transform), ("playerUpgradePage", page.transform), ("resourcePage", resources));
     }
 
     // ------------------------------------------------------------------ market panel
@@ -571,9 +565,7 @@ public static class CampPanels
     /// </summary>
     private static UIMarketPanel MarketPanel(GameObject window)
     {
-        var root = Node(window.transform, "UIMarketPanel");
-        root.SetActive(false);
-        var t = root.transform;
+        var t = Hidden(window, "UIMarketPanel");
         var item = Engine.Prefab("PropItem"); // a resource in a page's bar: its icon and count
         item.AddComponent<RectTransform>();
         Node(Node(item.transform, "num").transform, "text", typeof(Text));
@@ -588,7 +580,7 @@ public static class CampPanels
         Transform Labelled(Transform row, int index) { Node(row.GetChild(index), "text", typeof(Text)); return row; }
 
         var pages = Node(t, "pageSelect").transform;
-        var fields = new List<(string, object)> { ("bWindowUI", true), ("bIndie", true), ("listenEscapeBtnEvent", true) };
+        var fields = new List<(string, object)> { ("listenEscapeBtnEvent", true) };
         for (var i = 0; i < 6; i++)
         {
             var page = Btn(pages, "pageSelectBtn" + i);
@@ -653,10 +645,7 @@ public static class CampPanels
         Selectable(left, typeof(Button));
         fields.Add(("leftBtnSg", left.AddComponent<Spine.Unity.SkeletonGraphic>()));
 
-        var panel = Fill((UIMarketPanel)root.AddComponent(typeof(UIMarketPanel)), fields.ToArray());
-        Btn(t, "backBtn").onClick.AddListener(panel.Close);
-        root.SetActive(true); // shown in the scene; its Start hides it
-        return panel;
+        return Shown<UIMarketPanel>(t, fields.ToArray());
     }
 
     // ------------------------------------------------------------------ decoration panel
@@ -667,9 +656,7 @@ public static class CampPanels
     /// </summary>
     private static UIDecorationPanel DecorationPanel(GameObject window)
     {
-        var root = Node(window.transform, "UIDecorationPanel");
-        root.SetActive(false);
-        var t = root.transform;
+        var t = Hidden(window, "UIDecorationPanel");
         var list = Node(t, "sceneList");
         var row = Btn(list.transform, "scene");
         Node(row.transform, "name", typeof(Text));
@@ -677,11 +664,8 @@ public static class CampPanels
         var picture = Node(t, "sceneImg", typeof(Image));
         Node(picture.transform, "locked", typeof(Text));
         var confirm = Btn(t, "confirmBtn");
-        var panel = Fill((UIDecorationPanel)root.AddComponent(typeof(UIDecorationPanel)), ("sceneList", list.transform),
-            ("sceneImg", picture.GetComponent<Image>()), ("confirmBtn", confirm.transform), ("bWindowUI", true), ("bIndie", true));
+        var panel = Shown<UIDecorationPanel>(t, ("sceneList", list.transform), ("sceneImg", picture.GetComponent<Image>()), ("confirmBtn", confirm.transform));
         confirm.onClick.AddListener(panel.Confirm);
-        Btn(t, "backBtn").onClick.AddListener(panel.Close);
-        root.SetActive(true); // shown in the scene; its Start hides it
         return panel;
     }
 
@@ -693,23 +677,35 @@ public static class CampPanels
     /// </summary>
     private static UIMailPanel MailPanel(GameObject window)
     {
-        var root = Node(window.transform, "UIMailPanel");
-        root.SetActive(false);
+        var t = Hidden(window, "UIMailPanel");
         var cell = Engine.Prefab("MailCell");
         cell.AddComponent<RectTransform>();
         Fill(cell.AddComponent<MailCell>(), ("names", Enum.GetValues(typeof(MailCell.MailIconType)).Cast<MailCell.MailIconType>()
             .ToDictionary(t => t, t => "MailUI_" + (int)t)));
-        var table = Table<MailTableView>(root.transform, "mailTable");
+        var table = Table<MailTableView>(t, "mailTable");
         table.cellPrefab = cell.GetComponent<MailCell>();
-        var layout = Node(root.transform, "showRewardLayout");
+        var layout = Node(t, "showRewardLayout");
         Fill((ObjectItem)Selectable(Node(layout.transform, "reward"), typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)));
-        var panel = Fill((UIMailPanel)root.AddComponent(typeof(UIMailPanel)), ("contentEmailsMailTableView", table),
-            ("showRewardLayout", layout.transform), ("bWindowUI", true), ("bIndie", true), ("listenEscapeBtnEvent", true));
+        var panel = Shown<UIMailPanel>(t, ("contentEmailsMailTableView", table), ("showRewardLayout", layout.transform), ("listenEscapeBtnEvent", true));
         foreach (var button in new[] { panel.showClaimBtn, panel.showDeleteBtn, panel.bgReadBtn, panel.bgDeleteBtn })
             Node(button.transform, "text", typeof(Text));
-        var back = Btn(root.transform, "backBtn");
-        back.onClick.AddListener(panel.Close);
-        root.SetActive(true); // shown in the scene; its Start hides it
+        return panel;
+    }
+
+    /// <summary>A window panel's root on the window canvas (named as its class), hidden while its parts are built.</summary>
+    private static Transform Hidden(GameObject window, string name)
+    {
+        var root = Node(window.transform, name);
+        root.SetActive(false);
+        return root.transform;
+    }
+
+    /// <summary>The window panel on its built root (indie, with its fields), its back button closing it; shown in the scene, its Start hides it.</summary>
+    private static T Shown<T>(Transform root, params (string field, object value)[] fields) where T : UIPanel
+    {
+        var panel = Fill((T)root.gameObject.AddComponent(typeof(T)), fields.Concat(new (string, object)[] { ("bWindowUI", true), ("bIndie", true) }).ToArray());
+        Btn(root, "backBtn").onClick.AddListener(panel.Close);
+        root.gameObject.SetActive(true);
         return panel;
     }
 

@@ -13,7 +13,7 @@ public class ChallengeTests
     readonly Game _game;
     public ChallengeTests(Game game) => _game = game;
 
-    int Food => SdkManager.Player.GetValue<EPropId>(EPropId.misc_birdfood);
+    static int Food => CampPlay.Count(EPropId.misc_birdfood);
 
     /// <summary>The next wave's button pressed (the curse offered before it taken), its wave's enemies killed by the
     /// console; true once the panel is back.</summary>

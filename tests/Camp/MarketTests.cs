@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine.UI;
 using Xunit;
+using static CampPlay;
 
 /// <summary>M17: the market building's panel: a chest bought with diamonds (refused without them) and opened; a diamond
 /// pack on the charge page left unpaid (billing answers unpaid).</summary>
@@ -10,23 +11,9 @@ public class MarketTests
     readonly Game _game;
     public MarketTests(Game game) => _game = game;
 
-    static int Count(EPropId id) => SdkManager.Player.GetValue<EPropId>(id);
+    UIMarketPanel Open() => CampPlay.Open(_game, "Market", () => UIManager.Instance.UIMarketPanel);
 
-    UIMarketPanel Open()
-    {
-        _game.ToCamp();
-        CampPanels.Tap(_game.Find("Market"));
-        _game.Step(30);
-        Assert.True(UIManager.Instance.UIMarketPanel.bActive);
-        return UIManager.Instance.UIMarketPanel;
-    }
-
-    void Close(UIMarketPanel market)
-    {
-        Assert.True(CampPanels.Press(market.transform.Find("backBtn").GetComponent<Button>()));
-        _game.Step(30);
-        Assert.False(market.bActive);
-    }
+    void Close(UIMarketPanel market) => CampPlay.Close(_game, market, market.transform.Find("backBtn").GetComponent<Button>());
 
     /// <summary>Opens one small chest: none held, so the exchange offers one for diamonds and confirm buys it.</summary>
     void BuyAndOpen(UIMarketPanel market)

@@ -14,21 +14,13 @@ public class ResearchHouseTests
 
     Transform Hearts()
     {
-        CampPanels.Tap(_game.Find("ResearchHouse"));
-        _game.Step(30);
-        var panel = UIResearchPanel.instance;
-        Assert.True(panel.bActive);
+        var panel = CampPlay.Open(_game, "ResearchHouse", () => UIResearchPanel.instance);
         var content = panel.playerUpgradePage.GetChild(0).GetChild(0);
         return Enumerable.Range(0, content.childCount).Select(content.GetChild)
             .First(r => r.gameObject.activeSelf && r.Find("name")?.GetComponent<Text>().text == "Home base hearts");
     }
 
-    void Close()
-    {
-        Assert.True(CampPanels.Press(UIResearchPanel.instance.transform.Find("backBtn").GetComponent<Button>()));
-        _game.Step(30);
-        Assert.False(UIResearchPanel.instance.bActive);
-    }
+    void Close() => CampPlay.Close(_game, UIResearchPanel.instance, UIResearchPanel.instance.transform.Find("backBtn").GetComponent<Button>());
 
     [Fact]
     public void ALockedUpgradeShowsNoButtonAndAHeldOneIsUpgradedAtItsPrice()
@@ -50,6 +42,7 @@ public class ResearchHouseTests
         Assert.Equal(food - 100, ItemManager.birdFood.Value);
         Assert.Equal(ItemManager.birdFood.Value >= 200, button.interactable); // the next level's price
         Close();
+        Assert.True(_game.Until(() => !Object.FindObjectsOfType<UITips>().Any(t => t.bActive), 300)); // the unlock's tip gone
         Assert.Empty(_game.Errors.Skip(errors));
     }
 }

@@ -10,20 +10,9 @@ public class TaskCenterTests
     readonly Game _game;
     public TaskCenterTests(Game game) => _game = game;
 
-    UIMainTaskPanel Open()
-    {
-        _game.ToCamp();
-        CampPanels.Tap(_game.Find("TaskCenter"));
-        _game.Step(30);
-        Assert.True(UIManager.Instance.UIMainTaskPanel.bActive);
-        return UIManager.Instance.UIMainTaskPanel;
-    }
+    UIMainTaskPanel Open() => CampPlay.Open(_game, "TaskCenter", () => UIManager.Instance.UIMainTaskPanel);
 
-    void Close(UIMainTaskPanel panel)
-    {
-        while (panel.bActive && CampPanels.Press(panel.backBtnImage.GetComponent<Button>())) _game.Step(30);
-        Assert.False(panel.bActive);
-    }
+    void Close(UIMainTaskPanel panel) => CampPlay.Close(_game, panel, panel.backBtnImage.GetComponent<Button>());
 
     [Fact]
     public void MainTaskSetOutWithTheWarMastersIsClaimedOnItsInfo()
