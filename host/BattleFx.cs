@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -33,6 +34,7 @@ public static class BattleFx
             {
                 preset.waveSelectionPool = new List<WaveSelectionPreset> { WaveSelection };
                 preset.waveFixInstallationDict[2] = EPropId.ist_slotMachine; // the second wave's land carries a slot machine on its free blue dot
+                preset.waveFixInstallationDict[3] = EPropId.ist_piggyBank;   // and the third's a piggy bank
             }
 
         // The skill shelf's panel: one card a pick (the skill's button, the upgrade's name and info, the enchants so
@@ -59,6 +61,92 @@ public static class BattleFx
         info.effectUIParticle = Child(card, "effect", typeof(RectTransform), typeof(Coffee.UIExtensions.UIParticle)).GetComponent<Coffee.UIExtensions.UIParticle>();
         info.backEffectUIParticle = Child(card, "backEffect", typeof(RectTransform), typeof(Coffee.UIExtensions.UIParticle)).GetComponent<Coffee.UIExtensions.UIParticle>();
 
+        // The enchant shop's panel: one card an enchant (the card's button, the enchant's name and info, the card's
+        // enchants so far, the price, refresh and pick buttons), and the give-up button.
+        var enchant = Panel("UIEnchantPanel", UIEnchantPanel.path);
+        var enchantPanel = enchant.AddComponent<UIEnchantPanel>();
+        enchantPanel.bWindowUI = enchantPanel.bIndie = true;
+        enchantPanel.cards = (RectTransform)Child(enchant, "cards", typeof(RectTransform)).transform;
+        enchantPanel.giveupBtn = Button(enchant, "skipBtn");
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(enchantPanel.giveupBtn.onClick, enchantPanel.GiveUp);
+        var enchantCard = Child(enchantPanel.cards.gameObject, "card", typeof(RectTransform)).AddComponent<EnchantCardInfo>();
+        enchantCard.btn = Button(enchantCard.gameObject, "btn");
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(enchantCard.btn.onClick, enchantPanel.Interact, enchantCard.btn.transform);
+        enchantCard.refreshBtn = Button(enchantCard.gameObject, "refreshBtn");
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(enchantCard.refreshBtn.onClick, enchantPanel.RefreshCard, enchantCard.refreshBtn.transform);
+        enchantCard.buildPrepBtn = CardBtn(enchantCard.gameObject);
+        enchantCard.nameTxt = Child(enchantCard.gameObject, "name", typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+        enchantCard.infoTxt = Child(enchantCard.gameObject, "info", typeof(RectTransform), typeof(Text), typeof(ScrollableText)).GetComponent<Text>();
+        enchantCard.priceText = Child(enchantCard.gameObject, "price", typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+        enchantCard.priceImg = Child(enchantCard.gameObject, "priceImg", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+        enchantCard.enchantsContent = (RectTransform)Child(Child(Child(enchantCard.gameObject, "enchants", typeof(RectTransform)), "view", typeof(RectTransform)), "content", typeof(RectTransform)).transform;
+        Child(Child(enchantCard.enchantsContent.gameObject, "enchant", typeof(RectTransform), typeof(Text)), "icon", typeof(RectTransform), typeof(Image));
+        enchantCard.effectUIParticle = Child(enchantCard.gameObject, "effect", typeof(RectTransform), typeof(Coffee.UIExtensions.UIParticle)).GetComponent<Coffee.UIExtensions.UIParticle>();
+        enchantCard.backEffectUIParticle = Child(enchantCard.gameObject, "backEffect", typeof(RectTransform), typeof(Coffee.UIExtensions.UIParticle)).GetComponent<Coffee.UIExtensions.UIParticle>();
+
+        // The enchants a card may get (BuffManager's CardBuffDatas): the team's towers shoot faster or farther.
+        var cardBuffs = (CardBuffDatas)Engine.LoadAsset("Assets/Prefabs/Res/ScriptableObject/CardData/CardBuffDatas.asset", typeof(CardBuffDatas));
+        foreach (var tower in new[] { EPropId.bd_arrowTower_i, EPropId.bd_artillery_i })
+            cardBuffs.cardBuffDataDict[tower] = new List<CardBuffDatas.FCardBuffData>
+            {
+                new() { weight = 1, ugWeight = 1, maxStack = -1, buffOvrdInfo = new FBuffOvrdInfo { id = EBuffId.bdgbf_atkSpd, ovrdVal = 0.2f },
+                    ugBuffOvrdInfo = new FBuffOvrdInfo { id = EBuffId.bdgbf_atkSpd, ovrdVal = 0.4f } },
+                new() { weight = 1, ugWeight = 1, maxStack = -1, buffOvrdInfo = new FBuffOvrdInfo { id = EBuffId.bdgbf_atkRange, ovrdVal = 1 },
+                    ugBuffOvrdInfo = new FBuffOvrdInfo { id = EBuffId.bdgbf_atkRange, ovrdVal = 2 } },
+            };
+
+        // The card shop's panel (UIMajorShopPanel): the title, and one card an offer: [0] name, [1] count, [2] the card's
+        // button, [4] price, [6] space, [7] info, [8] the pick button, [9] refresh, [10] bonus and [11] new marks,
+        // [12-15] attack, attack speed, HP and range; the give-up button.
+        var major = Panel("UIMajorShopPanel", UIMajorShopPanel.path);
+        Child(major, "bg", typeof(RectTransform), typeof(Image));
+        Child(Child(major, "Title", typeof(RectTransform)), "Text", typeof(RectTransform), typeof(Text));
+        var offers = Child(major, "cards", typeof(RectTransform));
+        var giveup = Button(major, "giveupBtn");
+        var offer = Child(offers, "card", typeof(RectTransform), typeof(Image));
+        foreach (var part in new[] { "name", "num" }) Child(offer, part, typeof(RectTransform), typeof(Text));
+        CardBtn(offer);
+        Child(offer, "tag", typeof(RectTransform));
+        Child(Child(offer, "price", typeof(RectTransform)), "Text", typeof(RectTransform), typeof(Text));
+        Child(offer, "frame", typeof(RectTransform));
+        Child(offer, "space", typeof(RectTransform), typeof(Image));
+        Child(Child(Child(offer, "sim", typeof(RectTransform)), "view", typeof(RectTransform), typeof(ContentSizeFitter)), "info", typeof(RectTransform), typeof(Text), typeof(ScrollableText));
+        var pickCard = Button(offer, "pick");
+        var refreshCard = Button(offer, "refreshBtn");
+        foreach (var part in new[] { "bonusTag", "newMark" }) Child(offer, part, typeof(RectTransform));
+        foreach (var part in new[] { "atk", "atkSpd", "hp", "range" }) Child(Child(offer, part, typeof(RectTransform)), "Text", typeof(RectTransform), typeof(Text));
+        var majorPanel = (UIMajorShopPanel)Scenes.Add(major, "UIMajorShopPanel", ("cardContainer", offers.transform),
+            ("carBgImgList", Enum.GetNames(typeof(EPropRarity)).Select(r => (Sprite)Engine.Placeholder(typeof(Sprite), "card_bg_" + r)).ToList()));
+        majorPanel.bWindowUI = majorPanel.bIndie = true;
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(giveup.onClick, majorPanel.GiveUpCard);
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(pickCard.onClick, majorPanel.PickCard, pickCard.transform);
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(refreshCard.onClick, majorPanel.RefreshCard, refreshCard.transform);
+
+        // The card remover's panel (UICardRemoverPanel): the deck's cards (a tap shows one in the detail), the card's
+        // detail with its use so far and the remove button (its price: the coins its placed buildings give back).
+        var remover = Panel("UICardRemoverPanel", UICardRemoverPanel.path);
+        var deck = Child(remover, "cards", typeof(RectTransform));
+        Child(CardBtn(deck).gameObject, "outline", typeof(RectTransform)).SetActive(false);
+        var removerGiveup = Button(remover, "giveupBtn");
+        var detail = Child(remover, "cardDetail", typeof(RectTransform));
+        detail.AddComponent<CardDetail>();
+        Child(detail, "name", typeof(RectTransform), typeof(Text));
+        Child(detail, "info", typeof(RectTransform), typeof(Text), typeof(ScrollableText));
+        CardBtn(detail);
+        Child(Child(detail, "cost", typeof(RectTransform)), "Text", typeof(RectTransform), typeof(Text));
+        Child(Child(detail, "space", typeof(RectTransform)), "Image", typeof(RectTransform), typeof(Image));
+        Child(Child(Child(detail, "enchants", typeof(RectTransform)), "enchant", typeof(RectTransform), typeof(Text)), "icon", typeof(RectTransform), typeof(Image));
+        var remove = Button(detail, "btn");
+        Child(Child(remove.gameObject, "coinIcon", typeof(RectTransform), typeof(Image)), "Text", typeof(RectTransform), typeof(Text));
+        Text Stat(string name) => Child(detail, name, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+        var removerPanel = remover.AddComponent<UICardRemoverPanel>();
+        removerPanel.bWindowUI = removerPanel.bIndie = true;
+        (removerPanel.cardContainer, removerPanel.cardDetail) = (deck.transform, detail.transform);
+        (removerPanel.detailMaxNumTxt, removerPanel.damageTxt, removerPanel.dpsTxt, removerPanel.killTxt, removerPanel.numTxt, removerPanel.removeMaxNumTxt) =
+            (Stat("maxNum"), Stat("damage"), Stat("dps"), Stat("kill"), Stat("useNum"), Stat("removeNum"));
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(removerGiveup.onClick, removerPanel.GiveUp);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(remove.onClick, removerPanel.OnBtnClick);
+
         // The treasure supply's panel: the interactive window's rows, one a treasure.
         var tech = Panel("UITechBuffPanel", UITechBuffPanel.path);
         var techPanel = WindowRows<UITechBuffPanel>(tech);
@@ -72,6 +160,23 @@ public static class BattleFx
         prefab.AddComponent<RectTransform>();
         Engine.RegisterAsset(path, prefab);
         return prefab;
+    }
+
+    /// <summary>A card's button (BuildPrepBtn): its frame per rarity, icon, skeleton, level mark, buff marks, remaining count.</summary>
+    private static BuildPrepBtn CardBtn(GameObject parent)
+    {
+        var go = Child(parent, "BuildPrepBtn", typeof(RectTransform), typeof(Image));
+        var btn = go.AddComponent<BuildPrepBtn>();
+        btn.image = go.GetComponent<Image>();
+        btn.btnImage = Child(go, "btnImg", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+        btn.skeleImgSkeletonGraphic = Child(go, "skeleImg", typeof(RectTransform), typeof(Spine.Unity.SkeletonGraphic)).GetComponent<Spine.Unity.SkeletonGraphic>();
+        btn.lvImg = (RectTransform)Child(go, "lvImg", typeof(RectTransform)).transform;
+        Child(btn.lvImg.gameObject, "lv", typeof(RectTransform), typeof(Image));
+        btn.buff = (RectTransform)Child(go, "buff", typeof(RectTransform)).transform;
+        btn.remainText = Child(go, "remain", typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+        btn.remainText.gameObject.SetActive(false); // a single card's, no count
+        for (var i = 0; i < 4; i++) btn.optImgList.Add((Sprite)Engine.Placeholder(typeof(Sprite), "card_frame_" + i));
+        return btn;
     }
 
     private static Button Button(GameObject parent, string name)
@@ -148,8 +253,9 @@ public static class BattleFx
                 Set(EPropId.itr_curseShop),
             };
             _selection.bossRewardSetPool = _selection.rewardSetPool;
-            _selection.ovrdWaveReward = new Dictionary<int, List<RewardSet>> // after the first wave: a repair shop, a skill shelf, a treasure supply and a curse shop
-                { [1] = new() { Set(EPropId.itr_homebaseRprShop, EPropId.itr_infntSkillShop, EPropId.itr_treasureSupply_infinite, EPropId.itr_curseShop) } };
+            _selection.ovrdWaveReward = new Dictionary<int, List<RewardSet>> // after the first wave: a repair shop, a skill shelf, a treasure supply, a curse shop, an enchant shop and a card shop
+                { [1] = new() { Set(EPropId.itr_homebaseRprShop, EPropId.itr_infntSkillShop, EPropId.itr_treasureSupply_infinite, EPropId.itr_curseShop,
+                    EPropId.itr_enchantShop_infinite, EPropId.itr_majorBdShop_infinite) } };
             _selection.homebaseRprWeightCurve = _selection.treasureShopWeightCurve = _selection.majorCardShopWeightCurve =
                 _selection.cardRemoverWeightCurve = Flat(1);
             return _selection;
@@ -184,6 +290,11 @@ public static class BattleFx
         Interactable<TreasureBuffShop>(props, EPropId.itr_treasureSupply_infinite).choiceNum = 3;
         Interactable<EnchantShop>(props, EPropId.itr_enchantShop_infinite).choiceNum = 3;
         Interactable<CurseShop>(props, EPropId.itr_curseShop);
+        var majorShop = Interactable<MajorShop>(props, EPropId.itr_majorBdShop_infinite); // the team's cards, one to take
+        majorShop.choiceNum = 3;
+        majorShop.pssbleList.AddRange(BattleLevel.FirstTeamCards);
+        // The card remover (not offered yet: it finds a card's copies by the prop table's baseId, which the cards' rows lack).
+        Interactable<MajorMinorRemover>(props, EPropId.itr_majorMinorRemover);
 
         // The installations a level's land brings on its blue dot (LandGenerator: waveFixInstallationDict, installationPool)
         // with their rows in CraftManager.InstallationDatasDict. The slot machine takes 5 coins a pull and, by chance,
@@ -194,6 +305,11 @@ public static class BattleFx
         Child(slot.gameObject, "coins");
         template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict[EPropId.ist_slotMachine] =
             new SlotMachineData { interactCount = 2, bonusPool = 14, possibility = 0.4f };
+
+        // The piggy bank: a deposit takes 8 coins and saves them with 2 more of interest, a withdrawal gives up to 12 back.
+        Interactable<PiggyBank>(props, EPropId.ist_piggyBank).GetComponent<BoxCollider2D>().size = Vector2.one;
+        template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict[EPropId.ist_piggyBank] =
+            new PiggyBankData { interactCount = 99, interest = 2 };
 
         template("CurseManager").GetComponent<CurseManager>().curseDatas = Curses;
 
@@ -223,6 +339,8 @@ public static class BattleFx
             [EBuffId.tcbf_rcvHeart] = new FBuff { id = EBuffId.tcbf_rcvHeart, val = 1, duration = 999 },
             [EBuffId.dpct_tcbf_incSkillDmg] = new FBuff { id = EBuffId.dpct_tcbf_incSkillDmg, val = 1.5f, duration = 999 },
             [EBuffId.tcbf_quickStartGetCoin] = new FBuff { id = EBuffId.tcbf_quickStartGetCoin, val = 10, duration = 999 },
+            [EBuffId.bdgbf_atkSpd] = new FBuff { id = EBuffId.bdgbf_atkSpd, val = 0.2f, duration = 999 },
+            [EBuffId.bdgbf_atkRange] = new FBuff { id = EBuffId.bdgbf_atkRange, val = 1, duration = 999 },
         };
         foreach (var buff in buffs.BuffDict.Values) buff.icon = (Sprite)Engine.Placeholder(typeof(Sprite), buff.id.ToString());
 
