@@ -1,22 +1,11 @@
 using Xunit;
 using static MetaJobs3World;
 
-// M7 challenge wave rewards and M33 camp upgrades (research, train camp) through SdkManager, answered by the local
-// server from the server config table as the battle scene and the camp panels ask it.
+// M33 camp upgrades (research, train camp) through SdkManager, answered by the local server from the server config
+// table as the camp panels ask it (the challenge's wave rewards run through the host: tests/Camp/ChallengeTests).
 [Collection("Engine")]
 public class MetaJobs3CampTests
 {
-    // M7: a challenge run's cleared waves are sent as the scene's game-over sends them; each wave pays its reward.
-    [Fact]
-    public void M7_ChallengeGameOverPaysTheRewardOfEachClearedWave()
-    {
-        Reset();
-        var request = new ItemOperateRequest("towerDefense_challenge");
-        for (var wave = 1; wave <= 2; wave++) request.ChallengeReward((EAdvanceEndGameWave)(wave + 10 * 1), 1);
-        Run(SdkManager.AdvanceGamePlay(request));
-        Assert.Equal(20 + 40, Count(EPropId.misc_birdfood));
-    }
-
     // M33: a research level and a train-camp level each cost their price and raise the item's level by one;
     // without the price the upgrade is refused and the level stays.
     [Fact]
