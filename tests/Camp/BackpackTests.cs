@@ -5,7 +5,7 @@ using Xunit;
 
 /// <summary>M16, M3, M26: past the prologue the backpack button opens the backpack: its tabs list the items of their kind
 /// in its grid; on the skin tab a skin the player holds is chosen for its team; a new item's red dots show on its tab and
-/// cell until its tab is seen.</summary>
+/// cell, the cell's until its tab is seen.</summary>
 [Collection("Game 9 camp past the prologue")]
 public class BackpackTests
 {
@@ -29,7 +29,7 @@ public class BackpackTests
     }
 
     [Fact]
-    public void ANewChestsRedDotsShowOnItsTabAndCellUntilItsTabIsSeen()
+    public void ANewChestsRedDotsShowOnItsTabAndItsCellsClearsOnceItsTabIsSeen()
     {
         PastThePrologue();
         var errors = _game.Errors.Count;
@@ -45,8 +45,7 @@ public class BackpackTests
         Assert.True(Cell().redDotRedNoteBehaviour.gameObject.activeSelf);
         Assert.True(CampPanels.Press(tab.bgBtn));
         _game.Step(30);
-        Assert.False(tab.GetComponentInChildren<RedNoteBehaviour>(true).gameObject.activeSelf);
-        Assert.False(Cell().redDotRedNoteBehaviour.gameObject.activeSelf);
+        Assert.False(Cell().redDotRedNoteBehaviour.gameObject.activeSelf); // seen (the tab's stays while another chest is new)
         Close(backpack);
         Assert.Empty(_game.Errors.Skip(errors));
     }
