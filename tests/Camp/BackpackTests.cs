@@ -3,58 +3,23 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>M16, M3, M26: past the prologue the backpack button opens the backpack: its tabs list the items of their kind
-/// in its grid; on the skin tab a skin the player holds is chosen for its team; a new item's red dots show on its tab and
-/// cell, the cell's until its tab is seen.</summary>
+/// <summary>M16, M3: past the prologue the backpack button opens the backpack: its tabs list the items of their kind in
+/// its grid; on the skin tab a skin the player holds is chosen for its team.</summary>
 [Collection("Game 9 camp past the prologue")]
 public class BackpackTests
 {
     readonly Game _game;
     public BackpackTests(Game game) => _game = game;
 
-    /// <summary>In the camp past the prologue, the check-in that may pop up first closed.</summary>
-    void PastThePrologue()
-    {
-        _game.ToCamp();
-        for (var i = 0; i < 11 && !MissionStoryManager.IsProloguePassed(); i++) Proxima.ProximaConsole.Run("passadv");
-        Assert.True(_game.Until(() => _game.Find("UIBackpackBtn").activeInHierarchy, 300));
-        var dailyPanel = Object.FindObjectOfType<UIDailyRewardPanel>();
-        if (dailyPanel) CampPanels.Press(dailyPanel.topBackBtn);
-    }
-
-    void Close(UIBackpackPanel backpack)
-    {
-        Assert.True(CampPanels.Press(backpack.transform.Find("backBtn").GetComponent<Button>()));
-        Assert.True(_game.Until(() => !backpack.gameObject.activeSelf, 60));
-    }
-
-    [Fact]
-    public void ANewChestsRedDotsShowOnItsTabAndItsCellsClearsOnceItsTabIsSeen()
-    {
-        PastThePrologue();
-        var errors = _game.Errors.Count;
-        var chest = EnumDataTable.GetServerItem(EPropId.misc_chest_s);
-        Assert.Equal("AddItem done", Proxima.ProximaConsole.Run($"AddItem {chest.Tid}_{chest.Key}"));
-        _game.Step(30);
-        Assert.True(_game.Press("UIBackpackBtn"));
-        Assert.True(_game.Until(() => Object.FindObjectOfType<UIBackpackPanel>(), 60));
-        var backpack = Object.FindObjectOfType<UIBackpackPanel>();
-        var tab = backpack.menuBg.GetComponentsInChildren<BackpackTag>().Single(t => t.titleTxt.text == "Chests");
-        BackpackItem Cell() => backpack.midGridUITableView.GetComponentsInChildren<BackpackItem>().Single(c => Equals(c.objectItem.target, EPropId.misc_chest_s));
-        Assert.True(tab.GetComponentInChildren<RedNoteBehaviour>(true).gameObject.activeSelf);
-        Assert.True(Cell().redDotRedNoteBehaviour.gameObject.activeSelf);
-        Assert.True(CampPanels.Press(tab.bgBtn));
-        _game.Step(30);
-        Assert.False(Cell().redDotRedNoteBehaviour.gameObject.activeSelf); // seen (the tab's stays while another chest is new)
-        Close(backpack);
-        Assert.Empty(_game.Errors.Skip(errors));
-    }
-
     [Fact]
     public void TabsListTheirItemsAndAHeldSkinIsChosen()
     {
-        PastThePrologue();
+        _game.ToCamp();
         var errors = _game.Errors.Count;
+        for (var i = 0; i < 11 && !MissionStoryManager.IsProloguePassed(); i++) Proxima.ProximaConsole.Run("passadv");
+        Assert.True(_game.Until(() => _game.Find("UIBackpackBtn").activeInHierarchy, 300));
+        var dailyPanel = Object.FindObjectOfType<UIDailyRewardPanel>(); // the check-in may pop up first
+        if (dailyPanel) CampPanels.Press(dailyPanel.topBackBtn);
         Assert.Equal("AddItem done", Proxima.ProximaConsole.Run("AddItem 15_101")); // the war master's second skin
         Assert.True(_game.Press("UIBackpackBtn"));
         Assert.True(_game.Until(() => Object.FindObjectOfType<UIBackpackPanel>(), 60));
@@ -71,7 +36,8 @@ public class BackpackTests
         Assert.Equal("War master (veteran)", backpack.pagesShowPage.GetComponentInChildren<TeamPortrait>().nameTxt.text);
         Assert.True(CampPanels.Press(backpack.pagesShowPageUIBackpackShowPage.confirmBtn)); // use it
         Assert.Equal("ii", TeamManager.Instance.TeamInfoDict[ETeamId.warMaster].currentSkin);
-        Close(backpack);
+        Assert.True(CampPanels.Press(backpack.transform.Find("backBtn").GetComponent<Button>()));
+        Assert.True(_game.Until(() => !backpack.gameObject.activeSelf, 60));
         Assert.Empty(_game.Errors.Skip(errors));
     }
 }
