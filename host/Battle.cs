@@ -333,14 +333,14 @@ public static class BattleLevel
         go.SetActive(true);
     }
 
-    static AIController AI(GameObject go, params FActionRequireInfo[] table)
+    internal static AIController AI(GameObject go, params FActionRequireInfo[] table)
     {
         var ai = go.AddComponent<AIController>();
         ai.ActionRequirementList = table.ToList();
         return ai;
     }
 
-    static FActionRequireInfo Row(AIRequirement[] requirements, params AIAction[] actions) => new() { requirements = requirements, actions = actions };
+    internal static FActionRequireInfo Row(AIRequirement[] requirements, params AIAction[] actions) => new() { requirements = requirements, actions = actions };
 
     /// <summary>The level's enemy: walks the path graph to the home base (its target), HP, buffs, a body on the enemy layer.</summary>
     static Prop EnemyPrefab()

@@ -17,16 +17,6 @@ public static class CampPanels
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
     public static void Register()
     {
-        // The reward pop-up (items shown as they come in; a tap anywhere closes it).
-        var display = Engine.Prefab("UIItemDisplayPanel");
-        display.AddComponent<RectTransform>();
-        Node(display.transform, "particle", typeof(Coffee.UIExtensions.UIParticle));
-        Selectable(display, typeof(Button));
-        var item = Node(display.transform, "item", typeof(Button));
-        var panel = Fill(display.AddComponent<UIItemDisplayPanel>(), ("prefabsObjectItem", Fill((ObjectItem)item.AddComponent(typeof(ObjectItem)))));
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(display.GetComponent<Button>().onClick, panel.ClosePanel);
-        Engine.RegisterAsset(UIItemDisplayPanel.path, display);
-
         // The challenge panel (the data panel's challenge button after an encounter's last level): start or continue,
         // give up with its tip, back to camp, the next level, hide and show, and the waves' rewards (a row template).
         var challenge = Engine.Prefab("UIChallengePanel");
@@ -152,10 +142,6 @@ public static class CampPanels
         var food = Node(window.transform, "UIBirdfoodPanel");
         Node(food.transform, "count", typeof(Text));
         Set(window.GetComponent<WindowCanvasRegister>(), "UIBirdfoodPanel", food.AddComponent<UIBirdfoodPanel>());
-        // The screen tip (an unlock's or an upgrade's line) UIManager clones for each info it shows.
-        var tip = Node(window.transform, "UITips");
-        tip.SetActive(false);
-        Set(window.GetComponent<WindowCanvasRegister>(), "UITips", Fill(tip.AddComponent<UITips>()));
         Building<MissionHub>("MissionHub", new Vector3(4, 2, 0), ("InteractPanel", MissionPanel(window)));
         var postman = Engine.Prefab("postman"); // the postman's animation the mail building's title shows
         postman.AddComponent<MeshRenderer>();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using static BattleLevel;
 
 /// <summary>
 /// The battle's other cards: each card class of the build on its prop prefab, with its servants, as the props'
@@ -326,15 +327,6 @@ public static class BattleCards
         data.skeletonJSON = new TextAsset(json);
         go.AddComponent<Spine.Unity.SkeletonAnimation>().skeletonDataAsset = data;
     }
-
-    static AIController AI(GameObject go, params FActionRequireInfo[] table)
-    {
-        var ai = go.AddComponent<AIController>();
-        ai.ActionRequirementList = table.ToList();
-        return ai;
-    }
-
-    static FActionRequireInfo Row(AIRequirement[] requirements, params AIAction[] actions) => new() { requirements = requirements, actions = actions };
 
     /// <summary>A projectile passing on ×mul of its owner's attack, flying at its target.</summary>
     static GameObject Shot(string name, float mul)

@@ -124,6 +124,8 @@ public static class Program
         // The first team and its cards, which the first encounter is played with.
         Hold(ETeamId.warMaster);
         foreach (var card in Scenes.FirstTeamCards) Hold(card);
+        // the default camp scene, where the player is
+        Hold(EScene.camp_default);
         // the cloud save (the game's ES3 save file as text) with the first encounter's clear record
         var save = new ES3Settings("ReturningPlayer.es3") { location = ES3.Location.Cache };
         var clear = new FMissionClearInfo { satisfiedStar = { 0 }, pickedTeams = { ETeamId.warMaster }, bFirstClearRecord = true, date = DateTime.UtcNow };

@@ -24,8 +24,8 @@ public class DecorationTests
         Assert.Equal(DecorationManager.Instance.GetCampById(EScene.camp_default).GetTranslatedName(), row.GetComponentInChildren<Text>().text);
         Assert.False(row.GetComponent<Button>().interactable); // the one shown
         Assert.False(panel.confirmBtn.gameObject.activeSelf);  // no travel to the camp the player is in
-        // the host's seeded player holds no EScene.camp_default item, so the board shows the default camp as locked
-        Assert.Equal(SdkManager.Player.Exist(EScene.camp_default), !panel.unlockTxt.gameObject.activeSelf);
+        Assert.True(SdkManager.Player.Exist(EScene.camp_default)); // held: shown unlocked
+        Assert.False(panel.unlockTxt.gameObject.activeSelf);
         Assert.True(CampPanels.Press(panel.transform.Find("backBtn").GetComponent<Button>()));
         _game.Step(30);
         Assert.False(panel.bActive);
