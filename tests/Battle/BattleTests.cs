@@ -226,6 +226,18 @@ public class BattleTests
         var bm = BuildManager.Instance;
         var placed = bm.PlacedBuildingsList.Count;
         var card = Object.FindObjectsOfType<BuildBtn>().First(b => b.gameObject.activeInHierarchy && b.interactable && b.id == id);
+        var cost = 0;
+        UnityEngine.Events.UnityAction<int> pay = amount => cost += amount;
+        Drag(_game, card, world, () => PlayerController.Instance.OnCostCoin += pay);
+        _game.Step(10);
+        PlayerController.Instance.OnCostCoin -= pay;
+        paid = cost;
+        return bm.PlacedBuildingsList.Count > placed ? bm.PlacedBuildingsList.Last() : null;
+    }
+
+    /// <summary>A finger takes the card out of the bar, moves it to the world point and lets go (beforeRelease runs just before).</summary>
+    internal static void Drag(Game game, BuildBtn card, Vector3 world, System.Action beforeRelease = null)
+    {
         var drag = new PointerEventData(EventSystem.current) { position = new Vector2(0, 100000) }; // out of the bar
         card.OnBeginDrag(drag);
         card.OnDrag(drag);
@@ -233,18 +245,12 @@ public class BattleTests
         for (var f = 0; f <= 20; f++)
         {
             Touch(EasyTouch.EvtType.On_TouchDown, Vector3.Lerp(Vector3.zero, world, f / 20f));
-            _game.Step();
+            game.Step();
         }
-        _game.Step(20);
-        var cost = 0;
-        UnityEngine.Events.UnityAction<int> pay = amount => cost += amount;
-        PlayerController.Instance.OnCostCoin += pay;
+        game.Step(20);
+        beforeRelease?.Invoke();
         Touch(EasyTouch.EvtType.On_TouchUp, world);
         card.OnEndDrag(drag);
-        _game.Step(10);
-        PlayerController.Instance.OnCostCoin -= pay;
-        paid = cost;
-        return bm.PlacedBuildingsList.Count > placed ? bm.PlacedBuildingsList.Last() : null;
     }
 
     static void Touch(EasyTouch.EvtType evt, Vector3 world, GameObject ui = null) =>

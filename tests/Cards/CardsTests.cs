@@ -119,18 +119,7 @@ public class CardsTests
         var bm = BuildManager.Instance;
         var placed = bm.PlacedBuildingsList.Count(b => b.id == id);
         var card = CardButton(id);
-        var drag = new PointerEventData(EventSystem.current) { position = new Vector2(0, 100000) }; // out of the bar
-        card.OnBeginDrag(drag);
-        card.OnDrag(drag);
-        Touch(EasyTouch.EvtType.On_TouchStart, card.transform.position, card.gameObject);
-        for (var f = 0; f <= 20; f++)
-        {
-            Touch(EasyTouch.EvtType.On_TouchDown, Vector3.Lerp(Vector3.zero, world, f / 20f));
-            _game.Step();
-        }
-        _game.Step(20);
-        Touch(EasyTouch.EvtType.On_TouchUp, world);
-        card.OnEndDrag(drag);
+        BattleTests.Drag(_game, card, world);
         _game.Until(() => bm.PlacedBuildingsList.Count(b => b.id == id) > placed, 30);
         return bm.PlacedBuildingsList.LastOrDefault(b => b.id == id && bm.PlacedBuildingsList.Count(p => p.id == id) > placed);
     }
