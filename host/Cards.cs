@@ -18,8 +18,10 @@ public static class BattleCards
     {
         EPropId.bd_flameTower_i, EPropId.bd_machineGunTower_i, EPropId.bd_stoneArtillery_i, EPropId.bd_teslaTower_i,
         EPropId.bd_teslaTower_i, EPropId.pi_assemblyArcher_i, EPropId.pi_assemblyHammer_i, EPropId.pi_assemblyNinja_i,
-        EPropId.pi_assemblyHawk_i,
+        EPropId.pi_assemblyHawk_i, Crossbow,
     };
+    /// <summary>The crossbow tower as the giver offers it (facing right); a tap on its card turns it a quarter clockwise.</summary>
+    public const EPropId Crossbow = EPropId.bd_crossbowTower21_RT_i;
     public const EPropId Giver = EPropId.ist_cardGiving, Archer = EPropId.sv_archer_i, Ninja = EPropId.sv_ninja_i, Hawk = EPropId.sv_hawk_i,
         Hammer = EPropId.sv_hammer_i;
     const string Props = "Assets/Prefabs/Res/Props/";
@@ -46,6 +48,9 @@ public static class BattleCards
         Prefab(props, "Servant", NinjaPrefab());
         Prefab(props, "Building", HawkBarracksPrefab());
         Prefab(props, "Servant", HawkPrefab());
+        foreach (var (id, space, dir) in new[] { (Crossbow, ESpace.twoOne, EDir.RT), (EPropId.bd_crossbowTower12_DN_i, ESpace.oneTwo, EDir.DN),
+            (EPropId.bd_crossbowTower21_LF_i, ESpace.twoOne, EDir.LF), (EPropId.bd_crossbowTower12_UP_i, ESpace.oneTwo, EDir.UP) })
+            Prefab(props, "Building", CrossbowPrefab(id, space, dir));
 
         // The card giver: a 1×1 installation a tap opens (its window lists its cards, one taken a tap, each once).
         var giver = Engine.Prefab(Giver.ToString());
@@ -95,9 +100,11 @@ public static class BattleCards
 
     /// <summary>What the battle scene holds besides the common set: the card buffs of the card giver (attack and range
     /// offsets), of the ninjas (attack for good) and of the hawks (attack in per cent); BuffManager's table is the
-    /// skills area's: added where missing.</summary>
+    /// skills area's: added where missing. BuildManager's tower bases under a 2×1 and a 1×2 building (blank art).</summary>
     public static void Battle(GameObject window)
     {
+        GameObject.Find("BuildManager").GetComponent<BuildManager>().TowerBaseSprite =
+            new List<Sprite> { (Sprite)Engine.Placeholder(typeof(Sprite), "towerBase21"), (Sprite)Engine.Placeholder(typeof(Sprite), "towerBase12") };
         foreach (var id in new[] { EBuffId.basebf_atkOffset, EBuffId.basebf_atkRangeOffset, EBuffId.basebf_atkOffsetPermanent, EBuffId.basebf_atkPctgOffset })
             BuffManager.Instance.BuffDict.TryAdd(id, new FBuff { id = id, val = 0 });
     }
@@ -167,6 +174,27 @@ public static class BattleCards
         new GameObject("firePoint").transform.SetParent(go.transform, false);
         Scenes.Add(go, "TeslaTower", ("connectingHint", Engine.Prefab("teslaHint")));
         return go.GetComponent<Prop>();
+    }
+
+    /// <summary>
+    /// The crossbow tower, one prefab a facing (a card the player turns before he builds it, the prop table ringing the
+    /// four): its arrows; its CrossbowTower adds parallel arrows along its facing once its card is enchanted so.
+    /// </summary>
+    static Prop CrossbowPrefab(EPropId id, ESpace space, EDir dir)
+    {
+        var go = Building(id, 3);
+        var building = go.GetComponent<Building>();
+        (building.space, building.dir) = (space, dir);
+        var size = building.GetWidthHeight();
+        var box = go.GetComponent<BoxCollider2D>();
+        (box.size, box.offset) = (size - new Vector2(0.1f, 0.1f), (size - Vector2.one) / 2);
+        var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
+            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 }));
+        ai.HitLayers = (1 << BattleLevel.EnemyLayer) | (1 << 12);
+        ai.AtkRange = new Vector3(20, 20, 0);
+        ai.BaseAtk = 20;
+        go.AddComponent<CrossbowTower>();
+        return building;
     }
 
     /// <summary>

@@ -63,6 +63,25 @@ public class CardsTests
         _game.ToCamp();
     }
 
+    // B4 rotate: the crossbow tower's card (2×1, facing right) tapped in the hand turns a quarter clockwise, to the
+    // prop table's next of its ring (1×2, facing down); dragged onto the land, the turned tower stands there.
+    [Fact]
+    public void TheCrossbowsCardTurnsAtATapAndItsTurnedTowerStands()
+    {
+        var errors = ToCardGiver();
+        Take(_giver, BattleCards.Crossbow);
+        var card = CardButton(BattleCards.Crossbow);
+        var data = new PointerEventData(EventSystem.current);
+        ExecuteEvents.Execute(card.gameObject, data, ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.Execute(card.gameObject, data, ExecuteEvents.pointerUpHandler);
+        Assert.Equal(EPropId.bd_crossbowTower12_DN_i, card.id);
+        var tower = Place(card.id);
+        Assert.Equal((ESpace.oneTwo, EDir.DN), (tower.space, tower.dir));
+        Assert.NotNull(tower.GetComponent<CrossbowTower>());
+        Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
+        _game.ToCamp();
+    }
+
     CardGiving _giver;
     FLandInfo _land;
     Queue<Vector3> _spots;
@@ -82,11 +101,17 @@ public class CardsTests
         return errors;
     }
 
-    /// <summary>The card taken from the giver and built on a free cell of the land, as soon as the coins pay for it.</summary>
+    /// <summary>The card taken from the giver and built.</summary>
     Building Build(EPropId card)
     {
         Take(_giver, card);
         Assert.Contains(BuildManager.Instance.InHandCards, c => c.id == card);
+        return Place(card);
+    }
+
+    /// <summary>The card of the hand built on a free cell of the land, as soon as the coins pay for it.</summary>
+    Building Place(EPropId card)
+    {
         Building building = null;
         while (!building && _spots.Count > 0)
         {
