@@ -12,15 +12,29 @@ using static BattleLevel;
 /// </summary>
 public static class BattleCards
 {
-    /// <summary>The cards the card giver offers: the war masters' other towers and barracks (their preset's cards), a
-    /// pair of tesla towers, the mist shadows' ninjas and hawks.</summary>
-    public static readonly EPropId[] Cards =
+    /// <summary>The towers the card giver offers: the war masters' other towers, the crossbow tower (facing right; a tap on
+    /// its card turns it a quarter clockwise), the cannon and the wind tower (each a turning card too), the flak cannon
+    /// and the electric tower.</summary>
+    public static readonly EPropId[] Towers =
     {
-        EPropId.bd_flameTower_i, EPropId.bd_machineGunTower_i, EPropId.bd_stoneArtillery_i, EPropId.bd_teslaTower_i,
-        EPropId.bd_teslaTower_i, EPropId.pi_assemblyArcher_i, EPropId.pi_assemblyHammer_i, EPropId.pi_assemblyNinja_i,
-        EPropId.pi_assemblyHawk_i, Crossbow,
+        EPropId.bd_flameTower_i, EPropId.bd_machineGunTower_i, EPropId.bd_stoneArtillery_i, EPropId.bd_crossbowTower21_RT_i,
+        EPropId.bd_cannon21_RT_i, EPropId.bd_windTower21_RT_i, EPropId.bd_flakCannon_i, EPropId.bd_electricTower_i,
     };
-    /// <summary>The crossbow tower as the giver offers it (facing right); a tap on its card turns it a quarter clockwise.</summary>
+    /// <summary>The barracks it offers, each with its servant: the war masters' archers and hammers, the mist shadows'
+    /// ninjas and hawks, and the other barracks whose servants have a class of their own.</summary>
+    public static readonly (EPropId barracks, EPropId servant)[] Barracks =
+    {
+        (EPropId.pi_assemblyArcher_i, EPropId.sv_archer_i), (EPropId.pi_assemblyHammer_i, EPropId.sv_hammer_i),
+        (EPropId.pi_assemblyNinja_i, EPropId.sv_ninja_i), (EPropId.pi_assemblyHawk_i, EPropId.sv_hawk_i),
+        (EPropId.pi_assemblyCrossbower_i, EPropId.sv_crossbower_i), (EPropId.pi_assemblyArmorMaster_i, EPropId.sv_armorMaster_i),
+        (EPropId.pi_assemblyKiller_i, EPropId.sv_killer_i), (EPropId.pi_assemblyAssassin_i, EPropId.sv_assassin_i),
+        (EPropId.pi_assemblyWarlock_i, EPropId.sv_warlock_i), (EPropId.pi_assemblyThief_i, EPropId.sv_thief_i),
+        (EPropId.pi_assemblyFencer_i, EPropId.sv_fencer_i), (EPropId.pi_assemblyFuriousWarrior_i, EPropId.sv_furiousWarrior_i),
+        (EPropId.pi_assemblyGladiator_i, EPropId.sv_gladiator_i), (EPropId.pi_assemblySwordsman_i, EPropId.sv_swordsman_i),
+    };
+    /// <summary>The cards the card giver offers: its towers, a pair of tesla towers, its barracks.</summary>
+    public static readonly EPropId[] Cards = Towers.Concat(new[] { EPropId.bd_teslaTower_i, EPropId.bd_teslaTower_i }).Concat(Barracks.Select(b => b.barracks)).ToArray();
+    /// <summary>The crossbow tower as the giver offers it (facing right).</summary>
     public const EPropId Crossbow = EPropId.bd_crossbowTower21_RT_i;
     public const EPropId Giver = EPropId.ist_cardGiving, Archer = EPropId.sv_archer_i, Ninja = EPropId.sv_ninja_i, Hawk = EPropId.sv_hawk_i,
         Hammer = EPropId.sv_hammer_i;
@@ -48,9 +62,15 @@ public static class BattleCards
         Prefab(props, "Servant", NinjaPrefab());
         Prefab(props, "Building", HawkBarracksPrefab());
         Prefab(props, "Servant", HawkPrefab());
-        foreach (var (id, space, dir) in new[] { (Crossbow, ESpace.twoOne, EDir.RT), (EPropId.bd_crossbowTower12_DN_i, ESpace.oneTwo, EDir.DN),
-            (EPropId.bd_crossbowTower21_LF_i, ESpace.twoOne, EDir.LF), (EPropId.bd_crossbowTower12_UP_i, ESpace.oneTwo, EDir.UP) })
-            Prefab(props, "Building", CrossbowPrefab(id, space, dir));
+        foreach (var (stem, type) in new[] { ("crossbowTower", typeof(CrossbowTower)), ("cannon", typeof(Cannon)), ("windTower", typeof(WindTower)) })
+            foreach (var (id, space, dir) in Facings(stem)) Prefab(props, "Building", Facing(id, space, dir, type));
+        Prefab(props, "Building", FlakCannonPrefab());
+        Prefab(props, "Building", ElectricTowerPrefab());
+        foreach (var (barracks, servant) in Barracks.Skip(4))
+        {
+            Prefab(props, "Building", Barrack(barracks, servant));
+            Prefab(props, "Servant", OtherServant(servant));
+        }
 
         // The card giver: a 1×1 installation a tap opens (its window lists its cards, one taken a tap, each once).
         var giver = Engine.Prefab(Giver.ToString());
@@ -176,25 +196,59 @@ public static class BattleCards
         return go.GetComponent<Prop>();
     }
 
+    /// <summary>The four facings of a turning tower's card, clockwise (2×1 right, 1×2 down, 2×1 left, 1×2 up), one
+    /// prefab each, the prop table ringing them.</summary>
+    static (EPropId id, ESpace space, EDir dir)[] Facings(string stem) => new[] { ("21", EDir.RT), ("12", EDir.DN), ("21", EDir.LF), ("12", EDir.UP) }
+        .Select(f => ((EPropId)Enum.Parse(typeof(EPropId), $"bd_{stem}{f.Item1}_{f.Item2}_i"), f.Item1 == "21" ? ESpace.twoOne : ESpace.oneTwo, f.Item2)).ToArray();
+
     /// <summary>
-    /// The crossbow tower, one prefab a facing (a card the player turns before he builds it, the prop table ringing the
-    /// four): its arrows; its CrossbowTower adds parallel arrows along its facing once its card is enchanted so.
+    /// A turning tower facing dir (its class: the crossbow tower's parallel arrows, the cannon's jumping and healing
+    /// balls, the wind tower's parallel gusts along its facing, once its card is enchanted so).
     /// </summary>
-    static Prop CrossbowPrefab(EPropId id, ESpace space, EDir dir)
+    static Prop Facing(EPropId id, ESpace space, EDir dir, Type type)
     {
-        var go = Building(id, 3);
+        var go = PlainTower(id, Shot(type.Name + "Shot", 1));
         var building = go.GetComponent<Building>();
         (building.space, building.dir) = (space, dir);
         var size = building.GetWidthHeight();
         var box = go.GetComponent<BoxCollider2D>();
         (box.size, box.offset) = (size - new Vector2(0.1f, 0.1f), (size - Vector2.one) / 2);
+        var behaviour = go.AddComponent(type);
+        if (behaviour is Cannon cannon) (cannon.healAtkProp, cannon.healParam) = (Stone("healCannon", 1), new FAtkParam(1));
+        return building;
+    }
+
+    /// <summary>The flak cannon: its FlakCannon doubles the first action of its table (its shot) once its card is enchanted so.</summary>
+    static Prop FlakCannonPrefab()
+    {
+        var go = PlainTower(EPropId.bd_flakCannon_i, Shot("flak", 1));
+        go.AddComponent<FlakCannon>();
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The electric tower: its ElectricTower keeps an electric field at its elecPoint (renewed each 0.8 s) that
+    /// strikes the paralysed crabs in reach, its spark shown while one is struck.</summary>
+    static Prop ElectricTowerPrefab()
+    {
+        var go = PlainTower(EPropId.bd_electricTower_i, Arrow());
+        new GameObject("elecPoint").transform.SetParent(go.transform, false);
+        var field = Shot("elecField", 1);
+        field.GetComponent<AttackProp>().MoveForce = 0;
+        Scenes.Add(go, "ElectricTower", ("atkProp", field), ("elecVFX", Engine.Prefab("elecVFX")), ("AtkPrm", new FAtkParam(1)),
+            ("layerMask", (LayerMask)(1 << BattleLevel.EnemyLayer)));
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>A tower (one coin) searching the crabs in reach and shooting them (its one attack, the action its class hooks).</summary>
+    static GameObject PlainTower(EPropId id, GameObject shot)
+    {
+        var go = Building(id, 1);
         var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
-            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 }));
+            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, new AIActionSpineAttack { actionId = 1, AnimationName = "atk", AtkProp = shot, AtkPrm = new FAtkParam(0), MDmgMod = 0 }));
         ai.HitLayers = (1 << BattleLevel.EnemyLayer) | (1 << 12);
         ai.AtkRange = new Vector3(20, 20, 0);
         ai.BaseAtk = 20;
-        go.AddComponent<CrossbowTower>();
-        return building;
+        return go;
     }
 
     /// <summary>
@@ -220,7 +274,7 @@ public static class BattleCards
     // ---------------------------------------------------------------- barracks
 
     /// <summary>A barracks card (two coins): a building that keeps two of its servants, each revived five seconds after it falls.</summary>
-    static Prop Barracks(EPropId id, EPropId servant)
+    static Prop Barrack(EPropId id, EPropId servant)
     {
         var go = Building(id, 2);
         go.AddComponent<CraftBarrack>().PropTimeNumDict[servant] = new FTimeNum { time = 5, num = 2 };
@@ -228,15 +282,15 @@ public static class BattleCards
     }
 
     /// <summary>The archers' barracks.</summary>
-    static Prop ArcherBarracksPrefab() => Barracks(EPropId.pi_assemblyArcher_i, Archer);
+    static Prop ArcherBarracksPrefab() => Barrack(EPropId.pi_assemblyArcher_i, Archer);
 
     /// <summary>The hammers' barracks.</summary>
-    static Prop HammerBarracksPrefab() => Barracks(EPropId.pi_assemblyHammer_i, Hammer);
+    static Prop HammerBarracksPrefab() => Barrack(EPropId.pi_assemblyHammer_i, Hammer);
 
     /// <summary>The ninjas' barracks: each one built gives its card three attack for good (its NinjaBarrack).</summary>
     static Prop NinjaBarracksPrefab()
     {
-        var barracks = Barracks(EPropId.pi_assemblyNinja_i, Ninja);
+        var barracks = Barrack(EPropId.pi_assemblyNinja_i, Ninja);
         barracks.gameObject.AddComponent<NinjaBarrack>().atkOffset = 3;
         return barracks;
     }
@@ -244,7 +298,7 @@ public static class BattleCards
     /// <summary>The hawks' barracks: with no other barracks in its hawks' reach, its AssemblyHawk gives it a fifth more attack.</summary>
     static Prop HawkBarracksPrefab()
     {
-        var barracks = Barracks(EPropId.pi_assemblyHawk_i, Hawk);
+        var barracks = Barrack(EPropId.pi_assemblyHawk_i, Hawk);
         barracks.gameObject.AddComponent<AssemblyHawk>().BuffList.Add(new FBuffOvrdInfo { id = EBuffId.basebf_atkPctgOffset, ovrdVal = 0.2f, ovrdDuration = 999, ovrdPossibility = 1 });
         return barracks;
     }
@@ -276,7 +330,60 @@ public static class BattleCards
         ai.HitLayers = (1 << BattleLevel.EnemyLayer) | (1 << 12);
         ai.AtkRange = new Vector3(range, range, 0);
         ai.BaseAtk = 8;
+        var n = 0;
+        foreach (var action in rows.SelectMany(r => r.actions)) action.actionId = n++; // as AIController numbers them
         return go;
+    }
+
+    /// <summary>
+    /// A servant of the other barracks with its class, hooked to its strike (action 2) or, for the warlock and the
+    /// gladiator, to its strike (3) and its special attack (2, taken with full energy); the invisible attacks, shock
+    /// waves and fears of the assassins, killers and thieves come with their cards' enchants.
+    /// </summary>
+    static Prop OtherServant(EPropId id)
+    {
+        var special = id is EPropId.sv_warlock_i or EPropId.sv_gladiator_i
+            ? new AIActionSpineEnergyAttack { AnimationName = "atk", AtkProp = Shot(id + "Special", 2), AtkPrm = new FAtkParam(0), MDmgMod = 0, costEnergy = 200, bExitClearEnergy = true, bSpecialAtk = true }
+            : null;
+        var go = ServantPrefab(id, 3, special);
+        var energy = go.GetComponent<EnergyComponent>();
+        (energy.MaxEnergy, energy.EnergyRecoverSpeed) = (100, 20);
+        switch (id)
+        {
+            case EPropId.sv_crossbower_i: go.AddComponent<Crossbower>(); break;
+            case EPropId.sv_armorMaster_i:
+                var armor = go.AddComponent<ArmorMaster>();
+                (armor.atkActionId, armor.addArmorToSelfActionId, armor.addArmorToFriendActionId) = (2, -1, -1);
+                (armor.enmFxAtkProp, armor.enmFxAtkParam) = (Stone("armorFx", 1), new FAtkParam(1));
+                break;
+            case EPropId.sv_killer_i:
+                var killer = go.AddComponent<ServantKiller>();
+                (killer.ivsbAtkActionId, killer.shockWave, killer.fear) = (-1, Stone("killerWave", 1), Stone("killerFear", 0));
+                break;
+            case EPropId.sv_assassin_i:
+                var assassin = go.AddComponent<ServantAssasin>();
+                (assassin.atkActionId, assassin.shockWaveAtkProp) = (2, Stone("assassinWave", 1));
+                break;
+            case EPropId.sv_warlock_i:
+                var warlock = go.AddComponent<Warlock>();
+                (warlock.atkActionId, warlock.specialAtkActionId) = (3, 2);
+                break;
+            case EPropId.sv_thief_i:
+                var thief = go.AddComponent<Thief>();
+                (thief.ivsbAtkActionId, thief.diffusionAtkProp) = (-1, Stone("thiefDiffusion", 1));
+                break;
+            case EPropId.sv_fencer_i: go.AddComponent<Fencer>().atkActionId = 2; break;
+            case EPropId.sv_furiousWarrior_i:
+                var furious = go.AddComponent<FuriousWarrior>();
+                (furious.atkActionId, furious.manicAtkProp, furious.extraManicAtkProp, furious.manicParam) = (2, Stone("manic", 1), Stone("extraManic", 1), new FAtkParam(1));
+                break;
+            case EPropId.sv_gladiator_i:
+                var gladiator = go.AddComponent<Gladiator>();
+                (gladiator.atkActionId, gladiator.specialAtkActionId) = (3, 2);
+                break;
+            case EPropId.sv_swordsman_i: go.AddComponent<SwordsMan>().atkActionId = 2; break;
+        }
+        return go.GetComponent<Prop>();
     }
 
     /// <summary>The archer: its strike is an arrow rain (its ServantArcher's: a stun once its card is enchanted so).</summary>

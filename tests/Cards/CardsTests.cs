@@ -15,28 +15,36 @@ public class CardsTests
     readonly Game _game;
     public CardsTests(Game game) => _game = game;
 
-    // B8: the towers' special attacks, each hooked by its class (the machine gun's bullets get their splash from it);
+    // B8: each tower's class hooked to its attack: the energy towers' special attacks (the machine gun's bullets get
+    // their splash from its class), the other towers' shots (the electric tower's field kept at its elecPoint besides);
     // the tesla towers, the second built in reach of the first, linked by their TeslaTowers with a beam.
     [Fact]
     public void EachTowerOfTheCardGiverIsBuiltAndItsClassActs()
     {
         var errors = ToCardGiver();
         var fired = new HashSet<EPropId>();
-        foreach (var card in BattleCards.Cards.Where(c => PropManager.GetProp(c).GetComponent<EnergyComponent>()))
+        var built = new List<Building>();
+        foreach (var card in BattleCards.Towers)
         {
             var tower = Build(card);
-            ((AIActionSpineAttack)tower.GetComponent<AIController>().GetAtkAction(true)).OnSpawnAtkProp += p =>
+            built.Add(tower);
+            var ai = tower.GetComponent<AIController>();
+            var energy = (bool)tower.GetComponent<EnergyComponent>();
+            ((AIActionSpineAttack)(energy ? ai.GetAtkAction(true) : ai.GetActionOfType<AIActionSpineAttack>())).OnSpawnAtkProp += p =>
             {
                 if (card != EPropId.bd_machineGunTower_i || p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_attenuOffset)) fired.Add(card);
             };
         }
-        Assert.True(_game.Until(() => Play() && fired.Count == 3, 60 * 120), "fired: " + string.Join(",", fired));
         var teslas = new List<TeslaTower> { Build(EPropId.bd_teslaTower_i).GetComponent<TeslaTower>() };
-        _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(_land.CenterPos + s, teslas[0].transform.position))); // the nearest free cell
+        _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(s, teslas[0].transform.position))); // the nearest free cell
         teslas.Add(Build(EPropId.bd_teslaTower_i).GetComponent<TeslaTower>());
         _game.Step(5);
         Assert.True(teslas[0].cnntTeslaDict.TryGetValue(teslas[1], out var link) && teslas[1].cnntTeslaDict.ContainsKey(teslas[0]));
         Assert.Equal(3, link.childCount); // its ends and its beam, kept in the link
+        Assert.True(_game.Until(() => Play() && fired.Count == BattleCards.Towers.Length, 60 * 120), "fired: " + string.Join(",", fired));
+        var classes = new[] { typeof(FlameTower), typeof(MachineGunTower), typeof(StoneArtillery), typeof(CrossbowTower), typeof(Cannon), typeof(WindTower), typeof(FlakCannon), typeof(ElectricTower) };
+        Assert.All(built.Zip(classes), t => Assert.NotNull(t.First.GetComponent(t.Second)));
+        Assert.True(built.Single(b => b.GetComponent<ElectricTower>()).transform.Find("elecPoint").childCount > 0, "the electric tower's spark at its elecPoint");
         Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         _game.ToCamp();
     }
@@ -47,14 +55,18 @@ public class CardsTests
     public void EachBarracksOfTheCardGiverKeepsItsServants()
     {
         var errors = ToCardGiver();
-        var built = BattleCards.Cards.Where(c => PropManager.GetProp(c).GetComponent<CraftBarrack>()).ToDictionary(c => c, Build);
+        var built = BattleCards.Barracks.ToDictionary(b => b.barracks, b => Build(b.barracks));
         _game.Step(5);
-        foreach (var (barracks, servant) in new[] { (EPropId.pi_assemblyArcher_i, typeof(ServantArcher)), (EPropId.pi_assemblyHammer_i, typeof(ServantHammer)),
-            (EPropId.pi_assemblyNinja_i, typeof(Ninja)), (EPropId.pi_assemblyHawk_i, typeof(Hawk)) })
+        var classes = new Dictionary<EPropId, System.Type> { [EPropId.sv_archer_i] = typeof(ServantArcher), [EPropId.sv_hammer_i] = typeof(ServantHammer),
+            [EPropId.sv_ninja_i] = typeof(Ninja), [EPropId.sv_hawk_i] = typeof(Hawk), [EPropId.sv_crossbower_i] = typeof(Crossbower),
+            [EPropId.sv_armorMaster_i] = typeof(ArmorMaster), [EPropId.sv_killer_i] = typeof(ServantKiller), [EPropId.sv_assassin_i] = typeof(ServantAssasin),
+            [EPropId.sv_warlock_i] = typeof(Warlock), [EPropId.sv_thief_i] = typeof(Thief), [EPropId.sv_fencer_i] = typeof(Fencer),
+            [EPropId.sv_furiousWarrior_i] = typeof(FuriousWarrior), [EPropId.sv_gladiator_i] = typeof(Gladiator), [EPropId.sv_swordsman_i] = typeof(SwordsMan) };
+        foreach (var (barracks, servant) in BattleCards.Barracks)
         {
             var servants = built[barracks].GetComponent<CraftBarrack>().containServants;
             Assert.Equal(2, servants.Count);
-            Assert.All(servants, a => Assert.NotNull(a.GetComponent(servant)));
+            Assert.All(servants, a => Assert.NotNull(a.GetComponent(classes[servant])));
         }
         Assert.True(BuildManager.Instance.GetCardTypeInfo(EPropId.pi_assemblyNinja_i, out var ninjas));
         Assert.Contains(ninjas.buffInfos, b => b.id == EBuffId.basebf_atkOffsetPermanent && b.ovrdVal == 3);
@@ -95,9 +107,9 @@ public class CardsTests
         Assert.True(_game.Until(() => !PickCurse() && Object.FindObjectOfType<CardGiving>()), "the card giver came with the first wave's land");
         _giver = Object.FindObjectOfType<CardGiving>();
         _land = LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0);
-        _spots = new Queue<Vector3>(new[] { new Vector3(-1, 0), new Vector3(1, 0), new Vector3(0, 1), new Vector3(0, -1),
-            new Vector3(-1, 1), new Vector3(1, 1), new Vector3(-1, -1), new Vector3(1, -1), new Vector3(-2, 0), new Vector3(2, 0),
-            new Vector3(0, 2), new Vector3(0, -2), new Vector3(-2, 1), new Vector3(2, 1) }); // cells a road block may take
+        _spots = new Queue<Vector3>(LandManager.Instance.posLandDict.Values.Distinct().Where(l => l.spawnWave == 0).OrderBy(l => l != _land)
+            .SelectMany(l => Enumerable.Range(0, 25).Select(i => l.CenterPos + new Vector3(i % 5 - 2, i / 5 - 2)))
+            .Where(p => Vector3.Distance(p, _giver.transform.position) > 0.5f)); // the cells of the lands (a road's are refused)
         return errors;
     }
 
@@ -115,8 +127,8 @@ public class CardsTests
         Building building = null;
         while (!building && _spots.Count > 0)
         {
-            Assert.True(_game.Until(() => Play() && CardButton(card) is { interactable: true }, 60 * 60), $"{card} affordable");
-            building = DragCard(card, _land.CenterPos + _spots.Dequeue());
+            Assert.True(_game.Until(() => Play() && CardButton(card) is { interactable: true }, 60 * 60), $"{card} affordable ({PlayerController.Instance.Coin.Value} coins, level over: {GameManager.Instance.SceneManager_TD.bGameOver})");
+            building = DragCard(card, _spots.Dequeue());
         }
         Assert.True(building && building.bEstablished, $"{card} built");
         return building;
