@@ -31,6 +31,10 @@ public static class BattleCards
         (EPropId.pi_assemblyWarlock_i, EPropId.sv_warlock_i), (EPropId.pi_assemblyThief_i, EPropId.sv_thief_i),
         (EPropId.pi_assemblyFencer_i, EPropId.sv_fencer_i), (EPropId.pi_assemblyFuriousWarrior_i, EPropId.sv_furiousWarrior_i),
         (EPropId.pi_assemblyGladiator_i, EPropId.sv_gladiator_i), (EPropId.pi_assemblySwordsman_i, EPropId.sv_swordsman_i),
+        (EPropId.pi_assemblyBeliever_i, EPropId.sv_believer_i), (EPropId.pi_assemblyRedSparrow_i, EPropId.sv_redSparrow_i),
+        (EPropId.pi_assemblyDarter_i, EPropId.sv_darter_i), (EPropId.pi_assemblyPostman_i, EPropId.sv_postman_i),
+        (EPropId.pi_assemblySentry_i, EPropId.sv_sentry_i), (EPropId.pi_assemblyCommander_i, EPropId.sv_commander_i),
+        (EPropId.pi_assemblyArchimage_i, EPropId.sv_archimage_i),
     };
     /// <summary>The cards the card giver offers: its towers, a pair of tesla towers, its barracks.</summary>
     public static readonly EPropId[] Cards = Towers.Concat(new[] { EPropId.bd_teslaTower_i, EPropId.bd_teslaTower_i }).Concat(Barracks.Select(b => b.barracks)).ToArray();
@@ -68,9 +72,10 @@ public static class BattleCards
         Prefab(props, "Building", ElectricTowerPrefab());
         foreach (var (barracks, servant) in Barracks.Skip(4))
         {
-            Prefab(props, "Building", Barrack(barracks, servant));
+            Prefab(props, "Building", OtherBarracks(barracks, servant));
             Prefab(props, "Servant", OtherServant(servant));
         }
+        Prefab(props, "Servant", ServantPrefab(EPropId.ssv_commanderSidekick_i, 3).GetComponent<Prop>()); // the commander's sidekick (its card's related prop)
 
         // The card giver: a 1×1 installation a tap opens (its window lists its cards, one taken a tap, each once).
         var giver = Engine.Prefab(Giver.ToString());
@@ -119,13 +124,14 @@ public static class BattleCards
     public static void Camp(GameObject window) { }
 
     /// <summary>What the battle scene holds besides the common set: the card buffs of the card giver (attack and range
-    /// offsets), of the ninjas (attack for good) and of the hawks (attack in per cent); BuffManager's table is the
+    /// offsets), of the ninjas (attack for good), of the hawks (attack in per cent) and of the sentries (reach); BuffManager's table is the
     /// skills area's: added where missing. BuildManager's tower bases under a 2×1 and a 1×2 building (blank art).</summary>
     public static void Battle(GameObject window)
     {
         GameObject.Find("BuildManager").GetComponent<BuildManager>().TowerBaseSprite =
             new List<Sprite> { (Sprite)Engine.Placeholder(typeof(Sprite), "towerBase21"), (Sprite)Engine.Placeholder(typeof(Sprite), "towerBase12") };
-        foreach (var id in new[] { EBuffId.basebf_atkOffset, EBuffId.basebf_atkRangeOffset, EBuffId.basebf_atkOffsetPermanent, EBuffId.basebf_atkPctgOffset })
+        foreach (var id in new[] { EBuffId.basebf_atkOffset, EBuffId.basebf_atkRangeOffset, EBuffId.basebf_atkOffsetPermanent, EBuffId.basebf_atkPctgOffset,
+            EBuffId.cardbf_atkOrSearchRangeOffset })
             BuffManager.Instance.BuffDict.TryAdd(id, new FBuff { id = id, val = 0 });
     }
 
@@ -330,19 +336,43 @@ public static class BattleCards
         ai.HitLayers = (1 << BattleLevel.EnemyLayer) | (1 << 12);
         ai.AtkRange = new Vector3(range, range, 0);
         ai.BaseAtk = 8;
-        var n = 0;
-        foreach (var action in rows.SelectMany(r => r.actions)) action.actionId = n++; // as AIController numbers them
         return go;
+    }
+
+    /// <summary>
+    /// The other barracks (one coin); the sentries' (its AssemblySentry: a bound shown over a building being placed in
+    /// its reach, which then gains reach), the commanders' (its Commander: its rally flag's followers get its buff) and
+    /// the archimages' (its AssemblyArchimage: a skill cast gives its wizards energy) carry their class themselves.
+    /// </summary>
+    static Prop OtherBarracks(EPropId id, EPropId servant)
+    {
+        var barracks = Barrack(id, servant);
+        var go = barracks.gameObject;
+        barracks.contains[0].num = 1;
+        switch (id)
+        {
+            case EPropId.pi_assemblySentry_i:
+                var bound = new GameObject("checkBound");
+                bound.transform.SetParent(go.transform, false);
+                bound.transform.SetSiblingIndex(0); // the first child, as its class takes it
+                bound.SetActive(false);
+                go.AddComponent<AssemblySentry>();
+                break;
+            case EPropId.pi_assemblyCommander_i: (go.AddComponent<Commander>().modFollowIDRange, go.GetComponent<Commander>().buffVal) = (3, 1); break;
+            case EPropId.pi_assemblyArchimage_i: go.AddComponent<AssemblyArchimage>(); break;
+        }
+        return barracks;
     }
 
     /// <summary>
     /// A servant of the other barracks with its class, hooked to its strike (action 2) or, for the warlock and the
     /// gladiator, to its strike (3) and its special attack (2, taken with full energy); the invisible attacks, shock
-    /// waves and fears of the assassins, killers and thieves come with their cards' enchants.
+    /// waves and fears of the assassins, killers and thieves come with their cards' enchants. The believer taunts (2)
+    /// and strikes (3), the darter's special attack (2) paralyses, the postman's strike (2) slows once enchanted so.
     /// </summary>
     static Prop OtherServant(EPropId id)
     {
-        var special = id is EPropId.sv_warlock_i or EPropId.sv_gladiator_i
+        var special = id is EPropId.sv_warlock_i or EPropId.sv_gladiator_i or EPropId.sv_believer_i or EPropId.sv_darter_i
             ? new AIActionSpineEnergyAttack { AnimationName = "atk", AtkProp = Shot(id + "Special", 2), AtkPrm = new FAtkParam(0), MDmgMod = 0, costEnergy = 200, bExitClearEnergy = true, bSpecialAtk = true }
             : null;
         var go = ServantPrefab(id, 3, special);
@@ -382,6 +412,16 @@ public static class BattleCards
                 (gladiator.atkActionId, gladiator.specialAtkActionId) = (3, 2);
                 break;
             case EPropId.sv_swordsman_i: go.AddComponent<SwordsMan>().atkActionId = 2; break;
+            case EPropId.sv_believer_i:
+                var believer = go.AddComponent<Believer>();
+                (believer.tauntActionId, believer.atkActionId, believer.enemyEnrage, believer.fightBackAtkProp) = (2, 3, Stone("enrage", 0), Stone("fightBack", 1));
+                break;
+            case EPropId.sv_redSparrow_i: go.AddComponent<RedSparrow>().ivsbAtkActionId = -1; break;
+            case EPropId.sv_darter_i:
+                var darter = go.AddComponent<Darter>();
+                (darter.searchTgtActId, darter.specialAtkActId, darter.normalAtkActId) = (-1, 2, 3);
+                break;
+            case EPropId.sv_postman_i: (go.AddComponent<Postman>().atkActId, go.GetComponent<Postman>().skillActId) = (2, -1); break;
         }
         return go.GetComponent<Prop>();
     }

@@ -49,29 +49,33 @@ public class CardsTests
         _game.ToCamp();
     }
 
-    // B9: each barracks keeps its two servants, with their classes; the ninjas' gives its card attack for good, the
+    // B9: each barracks keeps its two servants, with their classes (or its own: sentries, commanders, archimages); the ninjas' gives its card attack for good, the
     // hawks' (no other barracks near) gives itself attack.
     [Fact]
     public void EachBarracksOfTheCardGiverKeepsItsServants()
     {
-        var errors = ToCardGiver();
-        var built = BattleCards.Barracks.ToDictionary(b => b.barracks, b => Build(b.barracks));
-        _game.Step(5);
-        var classes = new Dictionary<EPropId, System.Type> { [EPropId.sv_archer_i] = typeof(ServantArcher), [EPropId.sv_hammer_i] = typeof(ServantHammer),
-            [EPropId.sv_ninja_i] = typeof(Ninja), [EPropId.sv_hawk_i] = typeof(Hawk), [EPropId.sv_crossbower_i] = typeof(Crossbower),
-            [EPropId.sv_armorMaster_i] = typeof(ArmorMaster), [EPropId.sv_killer_i] = typeof(ServantKiller), [EPropId.sv_assassin_i] = typeof(ServantAssasin),
-            [EPropId.sv_warlock_i] = typeof(Warlock), [EPropId.sv_thief_i] = typeof(Thief), [EPropId.sv_fencer_i] = typeof(Fencer),
-            [EPropId.sv_furiousWarrior_i] = typeof(FuriousWarrior), [EPropId.sv_gladiator_i] = typeof(Gladiator), [EPropId.sv_swordsman_i] = typeof(SwordsMan) };
-        foreach (var (barracks, servant) in BattleCards.Barracks)
+        var classes = new[] { typeof(ServantArcher), typeof(ServantHammer), typeof(Ninja), typeof(Hawk), typeof(Crossbower), typeof(ArmorMaster),
+            typeof(ServantKiller), typeof(ServantAssasin), typeof(Warlock), typeof(Thief), typeof(Fencer), typeof(FuriousWarrior), typeof(Gladiator),
+            typeof(SwordsMan), typeof(Believer), typeof(RedSparrow), typeof(Darter), typeof(Postman), typeof(AssemblySentry), typeof(Commander), typeof(AssemblyArchimage) };
+        foreach (var half in BattleCards.Barracks.Zip(classes).Chunk(11)) // a battle's coins pay for about half of them
         {
-            var servants = built[barracks].GetComponent<CraftBarrack>().containServants;
-            Assert.Equal(2, servants.Count);
-            Assert.All(servants, a => Assert.NotNull(a.GetComponent(classes[servant])));
+            var errors = ToCardGiver();
+            var built = half.ToDictionary(b => b.First.barracks, b => Build(b.First.barracks));
+            _game.Step(5);
+            foreach (var ((barracks, _), type) in half)
+            {
+                var servants = built[barracks].GetComponent<CraftBarrack>().containServants;
+                Assert.Equal(2, servants.Count);
+                Assert.True(built[barracks].GetComponent(type) || servants.All(a => a.GetComponent(type)), $"{barracks}: its {type}");
+            }
+            if (built.TryGetValue(EPropId.pi_assemblyHawk_i, out var hawks))
+            {
+                Assert.True(BuildManager.Instance.GetCardTypeInfo(EPropId.pi_assemblyNinja_i, out var ninjas));
+                Assert.Contains(ninjas.buffInfos, b => b.id == EBuffId.basebf_atkOffsetPermanent && b.ovrdVal == 3);
+                Assert.Contains(hawks.GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.basebf_atkPctgOffset && b.val == 0.2f);
+            }
+            Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         }
-        Assert.True(BuildManager.Instance.GetCardTypeInfo(EPropId.pi_assemblyNinja_i, out var ninjas));
-        Assert.Contains(ninjas.buffInfos, b => b.id == EBuffId.basebf_atkOffsetPermanent && b.ovrdVal == 3);
-        Assert.Contains(built[EPropId.pi_assemblyHawk_i].GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.basebf_atkPctgOffset && b.val == 0.2f);
-        Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         _game.ToCamp();
     }
 
@@ -127,7 +131,7 @@ public class CardsTests
         Building building = null;
         while (!building && _spots.Count > 0)
         {
-            Assert.True(_game.Until(() => Play() && CardButton(card) is { interactable: true }, 60 * 60), $"{card} affordable ({PlayerController.Instance.Coin.Value} coins, level over: {GameManager.Instance.SceneManager_TD.bGameOver})");
+            Assert.True(_game.Until(() => Play() && CardButton(card) is { interactable: true }, 60 * 60), $"{card} affordable ({PlayerController.Instance.Coin.Value} coins, wave {WaveManager.Instance.WaveCount})");
             building = DragCard(card, _spots.Dequeue());
         }
         Assert.True(building && building.bEstablished, $"{card} built");
@@ -175,8 +179,8 @@ public class CardsTests
         return true;
     }
 
-    /// <summary>Plays on: a curse taken when offered, the next wave called when no crab is left; false while either shows.</summary>
-    static bool Play() => !PickCurse() && (Object.FindObjectsOfType<Enemy>().Length > 0 || !PressNextWave());
+    /// <summary>Plays on: a curse taken when offered, the next wave called as soon as its button shows; false while either shows.</summary>
+    static bool Play() => !PickCurse() && !PressNextWave();
 
     /// <summary>Takes the first curse when the level offers one before a wave; true when one was offered.</summary>
     static bool PickCurse()
