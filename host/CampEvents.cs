@@ -66,20 +66,41 @@ public static class CampEvents
     /// <summary>The camp's guide cutscene (CutsceneManager.CutsceneDict): its timeline holds a step that waits for a click.</summary>
     public const string GuideCutscene = "camp_guide";
 
-    static DirectorController GuideDirector()
+    /// <summary>The camp's story cutscene, the main task progress point's reward: the camera takes in its director
+    /// beside its speaker, the speaker's line of dialog (Cutscene/camp_story/0), then the dialog put away.</summary>
+    public const string StoryCutscene = "camp_story";
+
+    /// <summary>A cutscene prefab: its director plays a timeline whose "DirectorController" track (bound to it) holds clips.</summary>
+    static DirectorController Cutscene(string id, Action<UnityEngine.Timeline.TrackAsset> clips, params Transform[] actors)
     {
-        var prefab = Engine.Prefab(GuideCutscene);
+        var prefab = Engine.Prefab(id);
         var timeline = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
-        var track = timeline.CreateTrack<UnityEngine.Timeline.PlayableTrack>(null, "DirectorController");
-        track.CreateClip<SkipByClick>().duration = 2; // the guide step: the timeline holds until the player clicks
+        clips(timeline.CreateTrack<UnityEngine.Timeline.PlayableTrack>(null, "DirectorController"));
         var director = prefab.AddComponent<UnityEngine.Playables.PlayableDirector>();
         director.playOnAwake = false;
         director.playableAsset = timeline;
         var controller = prefab.AddComponent<DirectorController>();
-        controller.id = new CutsceneId { id = GuideCutscene };
-        controller.actors = new List<Transform>();
+        controller.id = new CutsceneId { id = id };
+        foreach (var actor in actors) actor.SetParent(prefab.transform, false);
+        controller.actors = actors.ToList();
         return controller;
     }
+
+    /// <summary>A Timeline Ez Events clip of the track: as it starts it calls the bound DirectorController's method.</summary>
+    static void Event(UnityEngine.Timeline.TrackAsset track, double duration, string method, params object[] arguments)
+    {
+        var clip = track.CreateClip<Bizzini.TimelineEzEvents.EzEventsClip>();
+        clip.duration = duration;
+        var ez = (Bizzini.TimelineEzEvents.EzEventsClip)clip.asset;
+        (ez.LinkedTimelineClip, ez.methodName, ez.arguments) = (clip, method, arguments);
+    }
+
+    static DirectorController StoryDirector() => Cutscene(StoryCutscene, track =>
+    {
+        Event(track, 0.5, "FocusMainActor");
+        Event(track, 2, "SetInfo", 0);
+        Event(track, 0.5, "DisableInfo");
+    }, new GameObject("speaker").transform);
 
     /// <summary>The confirm / retry pop-up DialogController spawns on the dialog canvas.</summary>
     static GameObject DialogViewPrefab()
@@ -357,7 +378,11 @@ public static class CampEvents
         var bars = Ui(template("CutsceneManager"), "CinematicCanvas", typeof(Canvas));
         cutscenes.UpperBound = Ui(bars, "UpperBound", typeof(Image)).GetComponent<RectTransform>();
         cutscenes.BottomBound = Ui(bars, "BottomBound", typeof(Image)).GetComponent<RectTransform>();
-        cutscenes.CutsceneDict[GuideCutscene] = GuideDirector();
+        cutscenes.CutsceneDict[GuideCutscene] = Cutscene(GuideCutscene, track => track.CreateClip<SkipByClick>().duration = 2); // the guide step: the timeline holds until the player clicks
+        cutscenes.CutsceneDict[StoryCutscene] = StoryDirector();
+        // The main task progress point's reward plays the story cutscene as it is claimed (then its diamonds).
+        var point = template("TaskManager").GetComponent<TaskManager>().mainTaskProgress[0];
+        point.rewards = point.rewards.Prepend(new PlayCutscene { id = new CutsceneId { id = StoryCutscene } }).ToArray();
 
         // AudioManager: its music and effect sources (its first and second child) and a blank clip for each sound.
         var audio = template("AudioManager");

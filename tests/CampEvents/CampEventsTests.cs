@@ -120,11 +120,11 @@ public class CampEventsTests
         NoErrorsSinceMark();
     }
 
-    // M9, M10, M11: in the click placing mode (the settings' game page), a tap on a card the coins don't cover fires
+    // M9, M10: in the click placing mode (the settings' game page), a tap on a card the coins don't cover fires
     // the coin tip, whose lines wait for the player's taps; back in the camp the guide due after that tip plays its
-    // cutscene, whose step waits for the click; both are saved as fired and play once only.
+    // timeline, whose step waits for the click; both are saved as fired and play once only.
     [Fact]
-    public void M9_M10_M11_TipFiresOnItsConditionAndTheGuideCutsceneWaitsForTheClickOnce()
+    public void M9_M10_TipFiresOnItsConditionAndTheGuideWaitsForTheClickOnce()
     {
         _game.ToBattle();
         _mark = _game.Errors.Count;
@@ -172,6 +172,59 @@ public class CampEventsTests
         _game.Step(2);
         Part<Toggle>("modeToggle2").isOn = true;                   // back to dragging
         CloseSettings(pause);
+    }
+
+    // M11: claimed in the task center, the main task progress point's reward plays the story cutscene: its timeline
+    // takes the camera in (its director beside its speaker) and shows the speaker's line, with the UI put away; it is
+    // saved as seen; at its end the camera and UI come back, and the claimed point doesn't play it again.
+    [Fact]
+    public void M11_ATaskRewardPlaysItsCutsceneOnceAndItIsSavedAsSeen()
+    {
+        var first = TaskManager.Instance.allTasks[0][0];
+        if (!first.bGotRewards) _game.ToBattle();                 // the first main task: set out with the war masters
+        var panel = CampPlay.Open(_game, "TaskCenter", () => UIManager.Instance.UIMainTaskPanel);
+        _mark = _game.Errors.Count;
+        Assert.True(CampPanels.Press(panel.mainTaskBtn));
+        _game.Step(20);
+        if (!first.bGotRewards)                                   // claimed on its info, as the player does
+        {
+            Assert.True(CampPanels.Press(panel.taskList.GetChild(0).GetComponent<Button>()));
+            _game.Step(20);
+            Assert.True(CampPanels.Press(panel.mainTaskPanelTaskInfoPanelRwdBtn.GetComponent<Button>()));
+            Assert.True(_game.Until(() => first.bGotRewards, 120));
+        }
+        var cm = CutsceneManager.Instance;
+        var point = panel.barPanelHorizontalPanelList0.GetChild(0).GetChild(1).GetComponent<Button>();
+        Assert.True(CampPanels.Press(point));                     // the progress point's reward
+        Assert.True(cm.bOnCutscene);
+        var story = cm.directorCtrl;
+        Assert.Equal(CampEvents.StoryCutscene, story.id.id);
+        Assert.Contains(cm.SeenCutsceneList, c => c.id == CampEvents.StoryCutscene);
+        Assert.Equal(10, cm.VCam_Cutscene.Priority);
+        Assert.False(UIManager.Instance.UILookAroundPanel.bActive);
+        // The camera on its director (the timeline's focus event, as it starts) and on its speaker (its actor).
+        Assert.Equal(new[] { story.transform, story.actors[0] }, cm.TargetGroup.m_Targets.Select(t => t.target));
+        _game.Step(60);                                            // then the speaker's line
+        var dialog = UIManager.Instance.UIDialogPanel;
+        Assert.True(dialog.bActive);
+        Assert.Equal("Captain, the camp grows stronger with every task!", dialog.GetComponentInChildren<Text>().text);
+        Assert.True(_game.Until(() => !cm.bOnCutscene, 240));    // its 3 s timeline ends
+        Assert.False(dialog.bActive);
+        Assert.Equal(0, cm.VCam_Cutscene.Priority);
+        Assert.True(UIManager.Instance.UILookAroundPanel.bActive);
+        var progress = TaskManager.Instance.mainTaskProgress[0];
+        Assert.True(_game.Until(() => progress.bGotRewards, 120));
+        cm.SeenCutsceneList.Clear();
+        GameManager.Instance.LoadSeenCutsceneList();              // the seen list comes back from the save
+        Assert.Contains(cm.SeenCutsceneList, c => c.id == CampEvents.StoryCutscene);
+
+        if (!panel.bActive) panel = CampPlay.Open(_game, "TaskCenter", () => UIManager.Instance.UIMainTaskPanel);
+        Assert.True(CampPanels.Press(panel.mainTaskBtn));
+        _game.Step(20);
+        Assert.False(CampPanels.Press(panel.barPanelHorizontalPanelList0.GetChild(0).GetChild(1).GetComponent<Button>())); // claimed: not again
+        Assert.False(cm.bOnCutscene);
+        CampPlay.Close(_game, panel, panel.backBtnImage.GetComponent<Button>());
+        NoErrorsSinceMark();
     }
 
     // M12, M13: back at the title (the settings' "return to title") as the connection drops, the announcements' fetch
