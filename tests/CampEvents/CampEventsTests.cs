@@ -58,7 +58,7 @@ public class CampEventsTests
 
     // M21, M29: the audio page's sliders and mute toggles set the mixer and are saved (a slider moved while muted only
     // keeps its volume for the unmute), a toggle's tap plays the click effect; the camp plays its music; the graphics
-    // and game pages save their choices.
+    // page (quality, frame rate) and the game page (placing mode and scale, camera, drag offset, tutorials) save their choices.
     [Fact]
     public void M21_M29_SettingsChangeAndAreSaved()
     {
@@ -87,19 +87,42 @@ public class CampEventsTests
         var music = audio.transform.GetChild(0).GetComponent<AudioSource>();
         Assert.Equal(("camp_music", true), (music.clip.name, music.isPlaying)); // the camp's music since arrival
 
+        // Each choice of the graphics and game pages is taken at once and saved (read back from the save).
+        var gm = GameManager.Instance;
+        T Saved<T>(string key, T none) => GameManager.Load(key, none);
         Assert.True(_game.Press("graphyBtn"));
         _game.Step(2);
         Part<Toggle>("graphyToggle2").isOn = true;
-        Assert.Equal(1, GameManager.Instance.optimizeLv.Value);
+        Assert.Equal((1, 1), (gm.optimizeLv.Value, Saved("optimizeLv", -1)));
         Part<Toggle>("graphyToggle1").isOn = true;
-        Assert.Equal(0, GameManager.Instance.optimizeLv.Value);
+        Assert.Equal((0, 0), (gm.optimizeLv.Value, Saved("optimizeLv", -1)));
+        Part<Toggle>("fpsToggle1").isOn = true;
+        Assert.Equal((30, 30, 30), (gm.fps.Value, Saved("fps", -1), Application.targetFrameRate));
+        Part<Toggle>("fpsToggle2").isOn = true;
+        Assert.Equal((60, 60), (gm.fps.Value, Saved("fps", -1)));
         Assert.True(_game.Press("gameBtn"));
         _game.Step(2);
         Part<Toggle>("modeToggle1").isOn = true;
-        Assert.Equal(0, GameManager.Instance.placingMode.Value);
+        Assert.Equal((0, 0), (gm.placingMode.Value, Saved("placingMode", -1)));
         Assert.False(_game.Find("placeScale").activeSelf);
         Part<Toggle>("modeToggle2").isOn = true;                   // back to dragging, the default
-        Assert.Equal(1, GameManager.Instance.placingMode.Value);
+        Assert.Equal((1, 1), (gm.placingMode.Value, Saved("placingMode", -1)));
+        var scale = gm.placingScaleMode.Value;
+        Part<Toggle>("scaleToggle3").isOn = true;
+        Assert.Equal((2, 2), (gm.placingScaleMode.Value, Saved("placingScaleMode", -1)));
+        Part<Toggle>("scaleToggle" + (scale + 1)).isOn = true;
+        Part<Toggle>("cameraModeToggle1").isOn = true;             // the camera no longer follows by itself
+        Assert.Equal((false, false, false), (gm.cameraMode.Value, Saved("cameraMode", true), PlayerController.Instance.disableAutoCamMove));
+        Part<Toggle>("cameraModeToggle2").isOn = true;
+        Assert.Equal((true, true), (gm.cameraMode.Value, Saved("cameraMode", false)));
+        var offset = gm.dragOffset.Value;
+        Part<Toggle>(offset ? "dragOffsetToggle2" : "dragOffsetToggle1").isOn = true;
+        Assert.Equal((!offset, !offset), (gm.dragOffset.Value, Saved("dragOffset", offset)));
+        Part<Toggle>(offset ? "dragOffsetToggle1" : "dragOffsetToggle2").isOn = true;
+        Part<Toggle>("tutoToggle").isOn = true;                    // skip the tutorials
+        Assert.Equal((false, false), (gm.enableTuto.Value, Saved("enableTuto", true)));
+        Part<Toggle>("tutoToggle").isOn = false;
+        Assert.True(Saved("enableTuto", false));
         CloseSettings(pause);
         NoErrorsSinceMark();
     }
