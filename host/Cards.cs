@@ -13,12 +13,13 @@ using static BattleLevel;
 public static class BattleCards
 {
     /// <summary>The towers the card giver offers: the war masters' other towers, the crossbow tower (facing right; a tap on
-    /// its card turns it a quarter clockwise), the cannon and the wind tower (each a turning card too), the flak cannon
-    /// and the electric tower.</summary>
+    /// its card turns it a quarter clockwise), the cannon, the wind tower, the colossus and the holy flame (each a
+    /// turning card too), the flak cannon and the electric tower.</summary>
     public static readonly EPropId[] Towers =
     {
         EPropId.bd_flameTower_i, EPropId.bd_machineGunTower_i, EPropId.bd_stoneArtillery_i, EPropId.bd_crossbowTower21_RT_i,
         EPropId.bd_cannon21_RT_i, EPropId.bd_windTower21_RT_i, EPropId.bd_flakCannon_i, EPropId.bd_electricTower_i,
+        EPropId.bd_colossusTower_RT_i, EPropId.bd_holyFlameTower21_RT_i,
     };
     /// <summary>The barracks it offers, each with its servant: the war masters' archers and hammers, the mist shadows'
     /// ninjas and hawks, and the other barracks whose servants have a class of their own.</summary>
@@ -66,7 +67,8 @@ public static class BattleCards
         Prefab(props, "Servant", NinjaPrefab());
         Prefab(props, "Building", HawkBarracksPrefab());
         Prefab(props, "Servant", HawkPrefab());
-        foreach (var (stem, type) in new[] { ("crossbowTower", typeof(CrossbowTower)), ("cannon", typeof(Cannon)), ("windTower", typeof(WindTower)) })
+        foreach (var (stem, type) in new[] { ("crossbowTower", typeof(CrossbowTower)), ("cannon", typeof(Cannon)), ("windTower", typeof(WindTower)),
+            ("colossusTower", typeof(ColossusTower)), ("holyFlameTower", typeof(HolyFlame)) })
             foreach (var (id, space, dir) in Facings(stem)) Prefab(props, "Building", Facing(id, space, dir, type));
         Prefab(props, "Building", FlakCannonPrefab());
         Prefab(props, "Building", ElectricTowerPrefab());
@@ -131,8 +133,10 @@ public static class BattleCards
         GameObject.Find("BuildManager").GetComponent<BuildManager>().TowerBaseSprite =
             new List<Sprite> { (Sprite)Engine.Placeholder(typeof(Sprite), "towerBase21"), (Sprite)Engine.Placeholder(typeof(Sprite), "towerBase12") };
         foreach (var id in new[] { EBuffId.basebf_atkOffset, EBuffId.basebf_atkRangeOffset, EBuffId.basebf_atkOffsetPermanent, EBuffId.basebf_atkPctgOffset,
-            EBuffId.cardbf_atkOrSearchRangeOffset })
+            EBuffId.cardbf_atkOrSearchRangeOffset, EBuffId.atkprpbf_reflectByBarrier })
             BuffManager.Instance.BuffDict.TryAdd(id, new FBuff { id = id, val = 0 });
+        foreach (var id in new[] { EBuffId.cardbf_bdIntensify, EBuffId.cardbf_bdOverload }) // the holy flame's beam boosts: attack and reach
+            BuffManager.Instance.BuffDict.TryAdd(id, new FMultiBuff { id = id, subBuffs = { new FBuff { id = EBuffId.basebf_atkPctgOffset }, new FBuff { id = EBuffId.basebf_atkRangeOffset } } });
     }
 
     static void Prefab(PropManager props, string folder, Prop prefab)
@@ -202,14 +206,16 @@ public static class BattleCards
         return go.GetComponent<Prop>();
     }
 
-    /// <summary>The four facings of a turning tower's card, clockwise (2×1 right, 1×2 down, 2×1 left, 1×2 up), one
-    /// prefab each, the prop table ringing them.</summary>
+    /// <summary>The four facings of a turning tower's card, clockwise (2×1 right, 1×2 down, 2×1 left, 1×2 up; the
+    /// colossus's 1×1), one prefab each, the prop table ringing them.</summary>
     static (EPropId id, ESpace space, EDir dir)[] Facings(string stem) => new[] { ("21", EDir.RT), ("12", EDir.DN), ("21", EDir.LF), ("12", EDir.UP) }
-        .Select(f => ((EPropId)Enum.Parse(typeof(EPropId), $"bd_{stem}{f.Item1}_{f.Item2}_i"), f.Item1 == "21" ? ESpace.twoOne : ESpace.oneTwo, f.Item2)).ToArray();
+        .Select(f => Enum.TryParse<EPropId>($"bd_{stem}{f.Item1}_{f.Item2}_i", out var id) ? (id, f.Item1 == "21" ? ESpace.twoOne : ESpace.oneTwo, f.Item2)
+            : ((EPropId)Enum.Parse(typeof(EPropId), $"bd_{stem}_{f.Item2}_i"), ESpace.oneOne, f.Item2)).ToArray();
 
     /// <summary>
     /// A turning tower facing dir (its class: the crossbow tower's parallel arrows, the cannon's jumping and healing
-    /// balls, the wind tower's parallel gusts along its facing, once its card is enchanted so).
+    /// balls, the wind tower's parallel gusts along its facing, the holy flame's reflected, intensified or overloaded
+    /// beams, once its card is enchanted so; the colossus's narrower beam on each shot).
     /// </summary>
     static Prop Facing(EPropId id, ESpace space, EDir dir, Type type)
     {
@@ -221,6 +227,8 @@ public static class BattleCards
         (box.size, box.offset) = (size - new Vector2(0.1f, 0.1f), (size - Vector2.one) / 2);
         var behaviour = go.AddComponent(type);
         if (behaviour is Cannon cannon) (cannon.healAtkProp, cannon.healParam) = (Stone("healCannon", 1), new FAtkParam(1));
+        if (behaviour is ColossusTower colossus) colossus.atkActionId = 1;
+        if (behaviour is HolyFlame holy) holy.reflectLaser = Stone("reflectLaser", 1);
         return building;
     }
 

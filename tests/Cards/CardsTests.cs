@@ -16,7 +16,7 @@ public class CardsTests
     public CardsTests(Game game) => _game = game;
 
     // B8: each tower's class hooked to its attack: the energy towers' special attacks (the machine gun's bullets get
-    // their splash from its class), the other towers' shots (the electric tower's field kept at its elecPoint besides);
+    // their splash from its class), the other towers' shots (the colossus's narrowed by its class) (the electric tower's field kept at its elecPoint besides);
     // the tesla towers, the second built in reach of the first, linked by their TeslaTowers with a beam.
     [Fact]
     public void EachTowerOfTheCardGiverIsBuiltAndItsClassActs()
@@ -32,7 +32,9 @@ public class CardsTests
             var energy = (bool)tower.GetComponent<EnergyComponent>();
             ((AIActionSpineAttack)(energy ? ai.GetAtkAction(true) : ai.GetActionOfType<AIActionSpineAttack>())).OnSpawnAtkProp += p =>
             {
-                if (card != EPropId.bd_machineGunTower_i || p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_attenuOffset)) fired.Add(card);
+                if (card switch { EPropId.bd_machineGunTower_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_attenuOffset),
+                        EPropId.bd_colossusTower_RT_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_laserWidthOffset), _ => true })
+                    fired.Add(card);
             };
         }
         var teslas = new List<TeslaTower> { Build(EPropId.bd_teslaTower_i).GetComponent<TeslaTower>() };
@@ -42,7 +44,8 @@ public class CardsTests
         Assert.True(teslas[0].cnntTeslaDict.TryGetValue(teslas[1], out var link) && teslas[1].cnntTeslaDict.ContainsKey(teslas[0]));
         Assert.Equal(3, link.childCount); // its ends and its beam, kept in the link
         Assert.True(_game.Until(() => Play() && fired.Count == BattleCards.Towers.Length, 60 * 120), "fired: " + string.Join(",", fired));
-        var classes = new[] { typeof(FlameTower), typeof(MachineGunTower), typeof(StoneArtillery), typeof(CrossbowTower), typeof(Cannon), typeof(WindTower), typeof(FlakCannon), typeof(ElectricTower) };
+        var classes = new[] { typeof(FlameTower), typeof(MachineGunTower), typeof(StoneArtillery), typeof(CrossbowTower), typeof(Cannon), typeof(WindTower), typeof(FlakCannon), typeof(ElectricTower),
+            typeof(ColossusTower), typeof(HolyFlame) };
         Assert.All(built.Zip(classes), t => Assert.NotNull(t.First.GetComponent(t.Second)));
         Assert.True(built.Single(b => b.GetComponent<ElectricTower>()).transform.Find("elecPoint").childCount > 0, "the electric tower's spark at its elecPoint");
         Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
