@@ -224,7 +224,7 @@ public static class BattleCards
         (building.space, building.dir) = (space, dir);
         var size = building.GetWidthHeight();
         var box = go.GetComponent<BoxCollider2D>();
-        (box.size, box.offset) = (size - new Vector2(0.1f, 0.1f), (size - Vector2.one) / 2);
+        (box.size, box.offset) = (size - new Vector2(0.1f, 0.1f), new Vector2(size.x - 1, size.y) / 2); // over its cells, as BuildManager probes them
         var behaviour = go.AddComponent(type);
         if (behaviour is Cannon cannon) (cannon.healAtkProp, cannon.healParam) = (Stone("healCannon", 1), new FAtkParam(1));
         if (behaviour is ColossusTower colossus) colossus.atkActionId = 1;
