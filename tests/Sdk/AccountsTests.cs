@@ -98,7 +98,7 @@ public class AccountsTests
             Assert.True(SdkManager.IsGuestBind());
 
             Assert.True(_game.Press("returnTitleBtn"));                  // on to the entrance's account view
-            Assert.True(_game.Until(() => Shown("GameStartBtn") != null, 900), "signed in again");
+            Assert.True(_game.Until(StartShows, 900), "signed in again");
             Assert.True(_game.Press("AccountButton"));
             _game.Step(2);
             Tap("AccountInformationView", "ChangePhoneBtn");

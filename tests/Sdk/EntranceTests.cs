@@ -21,6 +21,12 @@ public class EntranceTests
     internal static GameObject Shown(string name) => UnityEngine.Object.FindObjectsOfType<Transform>()
         .Select(t => t.gameObject).FirstOrDefault(g => (g.name == name || g.name == name + "(Clone)") && g.activeInHierarchy);
 
+    /// <summary>
+    /// Start shows once the sign-in's loading is over: the loading pop-up gone and the managers made again (until
+    /// then the pop-up covers the entrance, and a Start left from an earlier sign-in is not the player's way on).
+    /// </summary>
+    internal static bool StartShows() => GameManager.Instance && !Loading.IsShow() && Shown("GameStartBtn") != null;
+
     internal static void Tap(string view, string button)
     {
         var go = Shown(view).transform.Find(button).gameObject;
@@ -56,7 +62,7 @@ public class EntranceTests
         OtherSettings(game);
         Assert.True(game.Press("returnTitleBtn"));
         Assert.True(game.Until(() => !Scenes.CampReady() && Shown("EntranceCanvas") != null
-            && (Shown("GameStartBtn") ?? Shown("NoticePanel") ?? Shown("DialogView") ?? Shown("UIWindowDialog")) != null, 900),
+            && (StartShows() || (Shown("NoticePanel") ?? Shown("DialogView") ?? Shown("UIWindowDialog")) != null), 900),
             "on the entrance: " + Scenes.Milestone() + " / " + string.Join("\n", game.Errors.TakeLast(3)));
     }
 
@@ -66,7 +72,7 @@ public class EntranceTests
     /// </summary>
     internal static void StartToCamp(Game game)
     {
-        Assert.True(game.Until(() => game.Press("GameStartBtn"), 900), "Start shows");
+        Assert.True(game.Until(() => StartShows() && game.Press("GameStartBtn"), 900), "Start shows");
         Assert.True(game.Until(() => Scenes.CampReady() || Scenes.BattleReady(), 1500),
             "in the game: " + Scenes.Milestone() + " / " + string.Join("\n", game.Errors.TakeLast(3)));
         game.ToCamp();
@@ -76,6 +82,7 @@ public class EntranceTests
     internal static void SignInAsGuest(Game game)
     {
         Assert.True(game.Until(() => SdkManager.userState != null, 900), "signed in");
+        game.Until(StartShows, 600);                                     // a sign-in's loading covers the entrance (a refused one shows no Start)
         Assert.True(game.Until(() => game.Press("AccountButton"), 600), "the account button shows");
         game.Step(2);
         Tap("AccountInformationView", "LogOutBtn");
@@ -127,7 +134,7 @@ public class EntranceTests
             if (SdkManager.userState?.User.Id == Guest) { game.ToCamp(); return; }
             ToEntrance(game);
         }
-        game.Until(() => Shown("GameStartBtn") != null || Shown("AccountLoginView") != null || Shown("GuestLogin") != null, 300);
+        game.Until(() => StartShows() || Shown("AccountLoginView") != null || Shown("GuestLogin") != null, 300);
         if (Shown("GameStartBtn") == null || SdkManager.userState?.User.Id != Guest)  // refused, or another account
         {
             if (SdkManager.userState != null) SignInAsGuest(game);
