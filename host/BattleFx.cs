@@ -19,11 +19,13 @@ public static class BattleFx
         foreach (var land in battle.LandPrefabsList)
             if (!land.transform.Find("land").GetComponent<Collider2D>())
                 land.transform.Find("land").gameObject.AddComponent<UnityEngine.Tilemaps.TilemapCollider2D>().isTrigger = true;
-        // A land's second blue dot, free for the installation the level puts there (a land marks one dot for its spawner).
+        // A land's second and third blue dots, free for the installations the level puts there (a land marks one dot for
+        // its spawner): the wave's own and an enemy installation.
         foreach (var land in battle.LandPrefabsList)
             if (land.BlueDotPosList.Count == 1)
             {
                 Child(land.transform.Find("blueDots").gameObject, "dot").transform.localPosition = new Vector3(-1, -1.5f);
+                Child(land.transform.Find("blueDots").gameObject, "dot").transform.localPosition = new Vector3(1, -1.5f);
                 land.SetupDotPos();
             }
 
@@ -35,6 +37,8 @@ public static class BattleFx
                 preset.waveSelectionPool = new List<WaveSelectionPreset> { WaveSelection };
                 preset.waveFixInstallationDict[2] = EPropId.ist_slotMachine; // the second wave's land carries a slot machine on its free blue dot
                 preset.waveFixInstallationDict[3] = EPropId.ist_piggyBank;   // and the third's a piggy bank
+                // and each land rising with a wave a war banner on its other free dot (the level's enemy installation)
+                (preset.enemyInstallationPool, preset.enemyInstallationPssblt) = (new List<EPropId> { EPropId.ist_landBuff_incDmg }, 1);
             }
 
         // The skill shelf's panel: one card a pick (the skill's button, the upgrade's name and info, the enchants so
@@ -311,6 +315,17 @@ public static class BattleFx
         template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict[EPropId.ist_piggyBank] =
             new PiggyBankData { interactCount = 99, interest = 2 };
 
+        // The war banner (a land buff): while it stands, what is built on its land hits half as hard again (its detector
+        // covers the land and buffs the buildings placed from cards that enter it, until they leave).
+        var banner = Interactable<LandBuffInstallation>(props, EPropId.ist_landBuff_incDmg);
+        banner.GetComponent<BoxCollider2D>().size = Vector2.one;
+        (banner.range, banner.bCoverLand, banner.AffectLayers) = (2.5f, true, 1 << BattleLevel.BuildingLayer);
+        (banner.idleAnimName, banner.activeAnimName) = ("idle", "show");
+        var detector = Child(banner.gameObject, "detector", typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(LandBuffDetector));
+        detector.GetComponent<BoxCollider2D>().isTrigger = detector.GetComponent<Rigidbody2D>().isKinematic = true;
+        template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict[EPropId.ist_landBuff_incDmg] =
+            new LandBuffInstallationData { buffInfo = new FBuffOvrdInfo { id = EBuffId.basebf_atkMod, ovrdVal = 1.5f, ovrdDuration = 999 } };
+
         template("CurseManager").GetComponent<CurseManager>().curseDatas = Curses;
 
         // The interactive window's row (the prefab's, cloned per row): its card and its price button pick the row
@@ -332,6 +347,9 @@ public static class BattleFx
         {
             [EBuffId.basebf_moveSpdMod] = new FBuff { id = EBuffId.basebf_moveSpdMod, val = 1, duration = 999 },
             [EBuffId.basebf_sandStorm] = new FBuff { id = EBuffId.basebf_sandStorm, val = 0.05f, duration = 3, interval = 1, stackType = FBuff.StackType.keepLonger },
+            [EBuffId.basebf_atkMod] = new FBuff { id = EBuffId.basebf_atkMod, val = 1, duration = 999 },
+            [EBuffId.dbf_burn] = new FBuff { id = EBuffId.dbf_burn, val = 0.2f, duration = 3, interval = 1, stackType = FBuff.StackType.keepLonger },
+            [EBuffId.skbf_ivsbByFog] = new FBuff { id = EBuffId.skbf_ivsbByFog, val = 1, duration = 5 },
             [EBuffId.dbf_poison] = new FBuff { id = EBuffId.dbf_poison, val = 0.5f, duration = 3, interval = 1, stackType = FBuff.StackType.keepLonger },
             [EBuffId.bf_invincible] = new FBuff { id = EBuffId.bf_invincible, duration = 1 },
             [EBuffId.dbf_homebaseRevive] = new FBuff { id = EBuffId.dbf_homebaseRevive, duration = 2 }, // a revived base pushes the enemies back
@@ -352,7 +370,7 @@ public static class BattleFx
         {
             coolDown = new ModableValue { baseValue = 4 }, duration = 1, range = new Vector2(3, 3), interval = 999, bCenterOnly = true,
             activeLayer = 1 << 9, // the land tilemaps
-            SkillEffects = { new PlayerSkill.PropParamPair { atkProp = Strike("ap_thunder"), atkParam = new FAtkParam { MDamage = 12 } } },
+            SkillEffects = { new PlayerSkill.PropParamPair { atkProp = Strike("ap_thunder", Shock), atkParam = new FAtkParam { MDamage = 12 } } },
             pssblUpgrades =
             {
                 new CDUpgrade { cdMultiplier = 0.8f, valueType = SkillUpgradeOption.UpgradeValType.second },
@@ -360,6 +378,48 @@ public static class BattleFx
                 new AtkPropUpgrade { atkParamOffset = new FAtkParam { MDamage = 10 } },
             },
         };
+
+        // The other skills the code names, each with its own class; a team, a tower or the debug console's AddSkill
+        // gives them. The place skills strike where they are dragged like the thunder: the fire column burns, the
+        // freeze slows to a crawl, the star drop hits hardest; the orb lightning and the hurricane are what two
+        // strikes cast together merge into (SkillManager.SkillMerge), the vapor summons. The tapped ones act on all
+        // placed buildings for 5 s (the war master's faster shots, the mist's fog cover, the eagle eyes' longer reach),
+        // on the barracks (their fallen revived, reinforced, or fearless) or on the deck (a single-use trap card).
+        // The item skills build their item where they are dragged; the rocket bomb and the golem come with their tower.
+        PlayerSkillPlaceSkill Place(PlayerSkillPlaceSkill skill, string strike, float damage, FBuffOvrdInfo buff, float cd)
+        {
+            (skill.coolDown, skill.duration, skill.range, skill.interval, skill.bCenterOnly, skill.activeLayer) =
+                (new ModableValue { baseValue = cd }, 1, new Vector2(3, 3), 999, true, 1 << 9);
+            skill.SkillEffects.Add(new PlayerSkill.PropParamPair { atkProp = Strike(strike, buff), atkParam = new FAtkParam { MDamage = damage } });
+            return skill;
+        }
+        skills[ESkillId.ps_plsFireColumn] = Place(new PlayerSkillPlaceSkill(), "ap_fireColumn", 8, new FBuffOvrdInfo { id = EBuffId.dbf_burn, ovrdVal = 0.2f, ovrdDuration = 3 }, 6);
+        skills[ESkillId.crs_plsFreeze] = Place(new PlayerSkillPlaceSkill(), "ap_freeze", 4, new FBuffOvrdInfo { id = EBuffId.basebf_moveSpdMod, ovrdVal = 0.2f, ovrdDuration = 3 }, 6);
+        skills[ESkillId.ps_plsStarDrop] = Place(new PlayerSkillStarDrop(), "ap_starDrop", 20, Shock, 8);
+        skills[ESkillId.crs_orbLightning] = Place(new PlayerSkillPlaceSkill(), "ap_orbLightning", 20, Shock, 6);
+        skills[ESkillId.crs_hurricane] = Place(new PlayerSkillPlaceSkill(), "ap_hurricane", 10, Shock, 6);
+        skills[ESkillId.crs_vapor] = Place(new PlayerSkillPlaceSummon { summonID = BattleLevel.Warrior, summonInterval = 1 }, "ap_vapor", 2, Shock, 6);
+        PlayerSkill All(EBuffId buff, float val) => new PlayerSkillAllBuff { buffId = buff, ovrdVal = val, ovrdDrtn = 5, duration = 5, coolDown = new ModableValue { baseValue = 10 } };
+        skills[ESkillId.crs_increaseSpdRange] = All(EBuffId.bdgbf_atkSpd, 0.5f);
+        skills[ESkillId.crs_foggyCover] = All(EBuffId.skbf_ivsbByFog, 1);
+        skills[ESkillId.crs_increaseAtkRng] = All(EBuffId.bdgbf_atkRange, 1);
+        skills[ESkillId.ps_rcvHp] = new PlayerSkillAllRevive { coolDown = new ModableValue { baseValue = 10 } };
+        skills[ESkillId.crs_reinforcement] = new PlayerSkillReinforcement { coolDown = new ModableValue { baseValue = 10 }, range = new Vector2(3, 3), activeLayer = 1 << 9, maxCount = 1 };
+        skills[ESkillId.crs_fearlessSuicide] = new PlayerSkillSuicide { coolDown = new ModableValue { baseValue = 10 }, range = new Vector2(3, 3), activeLayer = 1 << 9 };
+        skills[ESkillId.crs_trapDrawer] = new PlayerSkillTrapDrawer { coolDown = new ModableValue { baseValue = 10 }, pssbleTraps = { EPropId.pi_trapClip_i, EPropId.pi_spike21_i } };
+        PlayerSkill Item(PlayerSkillPlaceItem skill, EPropId item)
+        {
+            (skill.itemId, skill.coolDown) = (item, new ModableValue { baseValue = 10 });
+            return skill;
+        }
+        skills[ESkillId.ps_setRallyFlag] = Item(new PlayerSkillPlaceItem(), EPropId.pi_rallyFlag);
+        skills[ESkillId.ps_setRallyFlagNPC] = Item(new PlayerSkillPlaceItem(), EPropId.pi_rallyFlagNPC);
+        skills[ESkillId.ps_lightningRod] = Item(new PlayerSkillPlaceItem(), EPropId.none); // the torch relay's, whose items no prop names
+        skills[ESkillId.ps_windShield] = Item(new PlayerSkillPlaceItem(), EPropId.none);
+        skills[ESkillId.ps_torch] = Item(new PlayerSkillPlaceTorch(), EPropId.pi_torch_relay);
+        skills[ESkillId.ps_roadBlock] = Item(new PlayerSkillPlaceRoadBlocks(), EPropId.pi_roadBlock_i);
+        skills[ESkillId.its_rocketBomb] = new PlayerSkillRocketBomb { coolDown = new ModableValue { baseValue = 10 } };
+        skills[ESkillId.ps_summonGolem] = new PlayerSkillSummonGolem { coolDown = new ModableValue { baseValue = 10 } };
     }
 
     /// <summary>What the camp scene holds besides the common set (window is its UIWindowCanvas).</summary>
@@ -402,8 +462,11 @@ public static class BattleFx
         bar.position = GameObject.Find("Main Camera").GetComponent<Camera>().ViewportToWorldPoint(new Vector3(0.9f, 0.08f, 0));
     }
 
-    /// <summary>A strike a skill drops: a trigger that hits what it touches once and goes back to the pool.</summary>
-    private static GameObject Strike(string name)
+    /// <summary>The thunder's shock: it slows what it hits to half its speed for 2 s.</summary>
+    private static readonly FBuffOvrdInfo Shock = new() { id = EBuffId.basebf_moveSpdMod, ovrdVal = 0.5f, ovrdDuration = 2 };
+
+    /// <summary>A strike a skill drops: a trigger that hits what it touches once (adding its buff) and goes back to the pool.</summary>
+    private static GameObject Strike(string name, FBuffOvrdInfo buff)
     {
         var prefab = Engine.Prefab(name);
         prefab.AddComponent<CircleCollider2D>().isTrigger = true;
@@ -414,7 +477,7 @@ public static class BattleFx
         strike.MaxTargetNum = 99;
         strike.bAtkPropChild = false;
         strike.bPointToTarget = false;
-        strike.AtkPropBuffInfoList.Add(new FBuffOvrdInfo { id = EBuffId.basebf_moveSpdMod, ovrdVal = 0.5f, ovrdDuration = 2 }); // the shock slows what it hits for 2 s
+        strike.AtkPropBuffInfoList.Add(buff);
         prefab.AddComponent<AutoDespawn>().DespawnAfterSecond = 0.2f;
         return prefab;
     }

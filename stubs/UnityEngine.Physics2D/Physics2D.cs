@@ -173,7 +173,7 @@ namespace UnityEngine
         }
 
         // ---- simulation: run after each fixed step ----
-        private static readonly Dictionary<(Collider2D, Collider2D), bool> s_Touching = new Dictionary<(Collider2D, Collider2D), bool>();
+        private static readonly Dictionary<(Collider2D, Collider2D), int> s_Touching = new Dictionary<(Collider2D, Collider2D), int>(); // pair -> its layers
         // from the first use on, the engine's fixed step drives the simulation; Engine.Reset clears the physics state
         static Physics2D()
         {
@@ -220,6 +220,13 @@ namespace UnityEngine
 
             foreach (var pair in now)
             {
+                // a layer change refilters the pair, as Unity's does: its contact ends and begins again
+                if (s_Touching.TryGetValue(pair, out var layers) && layers != Layers(pair))
+                {
+                    Send(pair.Item1, "OnTriggerExit2D", pair.Item2);
+                    Send(pair.Item2, "OnTriggerExit2D", pair.Item1);
+                    s_Touching.Remove(pair);
+                }
                 bool stay = s_Touching.ContainsKey(pair);
                 string msg = stay ? "OnTriggerStay2D" : "OnTriggerEnter2D";
                 Send(pair.Item1, msg, pair.Item2);
@@ -232,8 +239,10 @@ namespace UnityEngine
                 Send(pair.Item2, "OnTriggerExit2D", pair.Item1);
             }
             s_Touching.Clear();
-            foreach (var pair in now) s_Touching[pair] = true;
+            foreach (var pair in now) s_Touching[pair] = Layers(pair);
         }
+
+        private static int Layers((Collider2D, Collider2D) pair) => pair.Item1.gameObject.layer * 32 + pair.Item2.gameObject.layer;
 
         private static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
 

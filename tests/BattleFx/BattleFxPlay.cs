@@ -1,4 +1,6 @@
 using System.Linq;
+using HedgehogTeam.EasyTouch;
+using UnityEngine.EventSystems;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -16,9 +18,36 @@ static class BattleFxPlay
         Assert.True(game.Until(() => Object.FindObjectsOfType<NextWaveBtn>().Any(b => b.gameObject.activeInHierarchy), 60 * 30));
         BattleHudHandTests.Tap(Object.FindObjectsOfType<NextWaveBtn>().First(b => b.gameObject.activeInHierarchy).gameObject);
         game.Step(10);
-        var curses = UIManager.Instance.UICurseSelectPanel;
-        if (curses.bActive) curses.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke();
+        PickCurse(game);
     }
+
+    /// <summary>Picks the first curse when the level offers its curses (the game waits paused); true when it did.</summary>
+    public static bool PickCurse(Game game)
+    {
+        var curses = UIManager.Instance.UICurseSelectPanel;
+        if (!curses.bActive) return false;
+        curses.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke();
+        game.Step(10);
+        return true;
+    }
+
+    /// <summary>Drags the card of id out of the hand onto world point at and lifts the finger there: the building placed, or null.</summary>
+    public static Building Build(Game game, EPropId id, Vector3 at)
+    {
+        var card = Object.FindObjectsOfType<BuildBtn>().First(b => b.id == id && b.gameObject.activeInHierarchy);
+        var drag = new PointerEventData(EventSystem.current) { position = new Vector2(0, 100000) };   // out of the card bar
+        card.OnBeginDrag(drag);
+        card.OnDrag(drag);
+        for (var f = 0; f <= 20; f++) { Touch(EasyTouch.EvtType.On_TouchDown, Vector3.Lerp(Vector3.zero, at, f / 20f)); game.Step(); }
+        game.Step(20);
+        Touch(EasyTouch.EvtType.On_TouchUp, at);
+        card.OnEndDrag(drag);
+        game.Step(10);
+        return BuildManager.Instance.PlacedBuildingsList.Select(t => t.GetComponent<Building>()).FirstOrDefault(b => b.id == id);
+    }
+
+    public static void Touch(EasyTouch.EvtType evt, Vector3 world) =>
+        EasyTouch.Raise(evt, new Gesture { fingerIndex = 0, position = Camera.main.WorldToScreenPoint(world) });
 
     /// <summary>A fresh battle whose first wave has walked into the home base: its reward set shows on the reward bar.</summary>
     public static int FirstWaveRewards(Game game)

@@ -69,39 +69,83 @@ public class BattleFxSkillTests
         Done();
     }
 
-    // B12 weather: 20 s into the first level the sand storm sweeps over the map (SpawnStorm -> SandStorm.Fire); the
-    // tower the player built is hit (5 magic damage) and worn by the storm's buff, which ends after its 3 s.
+    // B12 land buff and weather: each land rising with a wave comes with a war banner on it (the level's enemy
+    // installation, a land buff: LandBuffInstallation, its LandBuffDetector covering the land); the artillery built on
+    // the first wave's land hits half as hard again, the arrow tower built on the land beside the home land does not.
+    // 20 s into the level the sand storm sweeps over the map (SpawnStorm -> SandStorm.Fire) and hits both (5 magic
+    // damage), wearing them with its buff, which ends after its 3 s.
     [Fact]
-    public void B12_TheSandStormWearsDownABuiltTower()
+    public void B12_AWarBannerBuffsWhatIsBuiltOnItsLandAndTheSandStormWearsItDown()
     {
         _game.ToBattle();
         _errors = _game.Errors.Count;
         _mode = GameManager.Instance.placingMode.Value;
-        var land = LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0);
-        var card = Object.FindObjectsOfType<BuildBtn>().First(b => b.gameObject.activeInHierarchy && b.interactable);
-        var drag = new PointerEventData(EventSystem.current) { position = new Vector2(0, 100000) };   // out of the card bar
-        card.OnBeginDrag(drag);
-        card.OnDrag(drag);
-        for (var f = 0; f <= 20; f++) { Touch(EasyTouch.EvtType.On_TouchDown, Vector3.Lerp(Vector3.zero, land.CenterPos, f / 20f)); _game.Step(); }
-        _game.Step(20);
-        Touch(EasyTouch.EvtType.On_TouchUp, land.CenterPos);
-        card.OnEndDrag(drag);
-        _game.Step(10);
-        var tower = Assert.Single(BuildManager.Instance.PlacedBuildingsList).GetComponent<HPComponent>();
-        var storm = Object.FindObjectOfType<SandStorm>(true);
+        var arrow = BattleFxPlay.Build(_game, EPropId.bd_arrowTower_i, LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0).CenterPos);
+        BattleFxPlay.NextWave(_game);
+        Assert.True(_game.Until(() => WaveManager.Instance.WaveCount >= 1, 600));
+        var land = LandManager.Instance.posLandDict.Values.Single(l => l.spawnWave == 1);
+        Assert.Single(Object.FindObjectsOfType<LandBuffInstallation>(), b => b.GetComponent<Building>().OnLand == land);
+        var artillery = new[] { new Vector3(-2, 2), new Vector3(2, -2), new Vector3(2, 2), new Vector3(-2, -2) }   // a corner free of the crabs' way
+            .Select(corner => BattleFxPlay.Build(_game, EPropId.bd_artillery_i, land.CenterPos + corner)).First(built => built);
+        _game.Step(5);
+        Assert.Equal(1.5f, artillery.GetComponent<AIController>().AtkScale, 3);
+        Assert.Contains(artillery.GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.basebf_atkMod);
+        Assert.Equal(1f, arrow.GetComponent<AIController>().AtkScale, 3);
 
-        Assert.True(_game.Until(() => tower.HP < tower.ModedMaxHP, 60 * 30));
+        var storm = Object.FindObjectOfType<SandStorm>(true);
+        var towers = new[] { arrow, artillery }.Select(t => t.GetComponent<HPComponent>()).ToList();
+        Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && towers.All(t => t.HP < t.ModedMaxHP), 60 * 30));
         Assert.True(storm.gameObject.activeInHierarchy);
-        Assert.True(tower.ModedMaxHP - tower.HP >= 5);
-        Assert.Contains(tower.GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.basebf_sandStorm);
-        Assert.True(_game.Until(() => !tower.GetComponent<BuffComponent>().InBuff.Any(b => b.id == EBuffId.basebf_sandStorm), 60 * 6));
+        foreach (var tower in towers)
+        {
+            Assert.True(tower.ModedMaxHP - tower.HP >= 5);
+            Assert.Contains(tower.GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.basebf_sandStorm);
+        }
+        Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && !towers.Any(t => t.GetComponent<BuffComponent>().InBuff.Any(b => b.id == EBuffId.basebf_sandStorm)), 60 * 6),
+            string.Join(";", towers.SelectMany(t => t.GetComponent<BuffComponent>().InBuff.Select(b => $"{t.name} {b.id} {b.duration}"))));
+        Assert.Equal(1.5f, artillery.GetComponent<AIController>().AtkScale, 3);   // the banner's stays
         Done();
     }
 
-    static void Touch(EasyTouch.EvtType evt, Vector3 world) =>
-        EasyTouch.Raise(evt, new Gesture { fingerIndex = 0, position = Camera.main.WorldToScreenPoint(world) });
+    // B13, B12: the other skills, each its own class, given in the battle by the debug console's AddSkill (as a team
+    // preset or a tower would): each gets its button on the skill bar. The fire column dragged onto a crab strikes it (8
+    // magic damage) and sets it burning; the war master's tapped skill makes an arrow tower built shoot faster for its
+    // 5 s and cools down (a second tap is refused), then the buff ends.
+    [Fact]
+    public void B13_TheOtherSkillsGetTheirButtonsAndAreCast()
+    {
+        var crab = FirstCrab();
+        foreach (var id in new[] { ESkillId.ps_plsFireColumn, ESkillId.crs_increaseSpdRange })
+            Assert.Equal("AddSkill done", Proxima.ProximaConsole.Run("AddSkill " + id));
+        _game.Step(5);
+        Assert.All(System.Enum.GetValues<ESkillId>().Skip(1), id => Assert.NotNull(SkillManager.Instance.GetSkillById(id)));   // each id the code names has its skill
+        var skills = SkillManager.Instance.SkillList;
+        Assert.Equal(new[] { typeof(PlayerSkillPlaceSkill), typeof(PlayerSkillPlaceSkill), typeof(PlayerSkillAllBuff) }, skills.Select(s => s.GetType()));
+        Assert.Equal(3, UIManager.Instance.UISkillPanel.GetComponentsInChildren<SkillBtn>().Length);
 
-    SkillBtn Btn => _game.Find("SkillBtn").GetComponent<SkillBtn>();
+        var hp = crab.GetComponent<HPComponent>();
+        var before = hp.HP;
+        Assert.True(Drag(crab.position, 1));
+        Assert.True(hp.HP <= before - 8);
+        Assert.Contains(crab.GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.dbf_burn);
+
+        var tower = BattleFxPlay.Build(_game, EPropId.bd_arrowTower_i, LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0).CenterPos);
+        var faster = skills[2];
+        BattleHudHandTests.Tap(Button(2).gameObject);
+        _game.Step(2);
+        Assert.True(faster.bActive && faster.bCooldown);
+        Assert.Single(tower.GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.bdgbf_atkSpd);
+        BattleHudHandTests.Tap(Button(2).gameObject);                      // refused during the cooldown
+        _game.Step(2);
+        Assert.Single(tower.GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.bdgbf_atkSpd);
+        Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && !faster.bActive, 60 * 40), $"{faster.lastUseTime} {faster.bCooldown} {WaveManager.Instance.WaveCount} {WaveManager.Instance.breaking} {Time.timeScale}");   // 5 s of a wave
+        Assert.DoesNotContain(tower.GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.bdgbf_atkSpd);
+        Done();
+    }
+
+    SkillBtn Btn => Button(0);
+
+    static SkillBtn Button(int index) => UIManager.Instance.UISkillPanel.transform.GetChild(index).GetComponentInChildren<SkillBtn>();
 
     /// <summary>A fresh battle in drag-to-place mode, its first wave started, the first crab come into view.</summary>
     Transform FirstCrab()
@@ -130,12 +174,12 @@ public class BattleFxSkillTests
     }
 
     /// <summary>Drags the skill button out to world point at and lifts the finger there; true when the skill was cast.</summary>
-    bool Drag(Vector3 at)
+    bool Drag(Vector3 at, int index = 0)
     {
-        var skill = SkillManager.Instance.SkillList.Single();
+        var skill = SkillManager.Instance.SkillList[index];
         var before = SkillManager.Instance.skillUseCount.GetValueOrDefault(skill.id);
         var screen = (Vector2)Camera.main.WorldToScreenPoint(at);
-        Btn.OnDrag(new PointerEventData(EventSystem.current) { position = screen });
+        Button(index).OnDrag(new PointerEventData(EventSystem.current) { position = screen });
         EasyTouch.Raise(EasyTouch.EvtType.On_TouchDown, new Gesture { fingerIndex = 0, position = screen });
         _game.Step(3);
         EasyTouch.Raise(EasyTouch.EvtType.On_TouchUp, new Gesture { fingerIndex = 0, position = screen });

@@ -40,7 +40,7 @@ public class PlayerSkillAllBuff : PlayerSkill
         foreach (var item in AffectedDict)
         {
             if (item.Key)
-                item.Key.GetComponent<BuffComponent>().RemoveBuff(item.Value);
+                item.Key.GetComponent<BuffComponent>()?.RemoveBuff(item.Value);
         }
 
         AffectedDict.Clear();
