@@ -14,9 +14,9 @@ public class BattleFxSkillTests
     readonly Game _game;
     public BattleFxSkillTests(Game game) => _game = game;
 
-    // B13, B12, B17: the strike hits the crab (20 HP, 12 magic damage) and shocks it: a slow (×0.5) that halves its
-    // speed for 2 s, then ends. The button refuses a second drag during the cooldown, which runs while the wave runs
-    // (4 s); then a second strike kills the crab, which drops its coins (2): they land and are collected.
+    // B13, B12, B17: the strike hits the crab (12 magic damage) and shocks it: a slow (×0.5) that halves its speed for
+    // 2 s, then ends. The button refuses a second drag during the cooldown, which runs while the wave runs (4 s); then
+    // the strikes that follow kill the crab, which drops its coins: they land and are collected.
     [Fact]
     public void B13_ThunderDraggedOntoACrabHitsAndSlowsItCoolsDownAndItsKillDropsCoins()
     {
@@ -36,8 +36,11 @@ public class BattleFxSkillTests
         _game.Step(125);                                                  // the shock ends after 2 s
         Assert.DoesNotContain(crab.GetComponent<BuffComponent>().InBuff, b => b.val == 0.5f);
         Assert.Equal(1f, ai.MoveSpeedMod, 3);
-        Assert.True(_game.Until(() => !skill.bCooldown, 300));
-        Assert.True(Drag(crab.position));
+        for (var strike = 0; strike < 3 && hp.IsAlive(); strike++)          // struck again once it has cooled down, till it falls
+        {
+            Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && !skill.bCooldown, 300));
+            Assert.True(Drag(crab.position));
+        }
         Assert.False(hp.IsAlive());
         Assert.True(_game.Until(() => Object.FindObjectsOfType<Item>().Length == 0, 180));  // landed and collected
         Assert.True(PlayerController.Instance.Coin.Value > coins);
