@@ -4,7 +4,8 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>M16, M3: past the prologue the backpack button opens the backpack: its tabs list the items of their kind in
-/// its grid; on the skin tab a skin the player holds is chosen for its team.</summary>
+/// its grid; on the skin tab a skin the player holds is chosen for its team (M26: the new skin's red dot shows on the
+/// skin tab until the tab is seen).</summary>
 [Collection("Game 9 camp past the prologue")]
 public class BackpackTests
 {
@@ -31,7 +32,11 @@ public class BackpackTests
         Assert.True(CampPanels.Press(tabs["Chests"].bgBtn));
         Assert.All(backpack.itemStatusList, i => Assert.True(((EPropId)i.Key).IsChestItem()));
 
+        bool SkinsDot() => tabs["Skins"].transform.Find("redDot").gameObject.activeSelf;
+        Assert.True(SkinsDot());
         Assert.True(CampPanels.Press(tabs["Skins"].bgBtn));
+        _game.Step(10);
+        Assert.False(SkinsDot()); // seen
         Assert.False(backpack.pagesStorePage.gameObject.activeSelf);
         Assert.Equal("War master (veteran)", backpack.pagesShowPage.GetComponentInChildren<TeamPortrait>().nameTxt.text);
         Assert.True(CampPanels.Press(backpack.pagesShowPageUIBackpackShowPage.confirmBtn)); // use it

@@ -2,8 +2,8 @@ using System.Linq;
 using Xunit;
 using static MetaJobs3World;
 
-// M6 achievements, M8 7-day check-in, M16 open a chest and M17 market buying through SdkManager, answered by the local
-// server from the server config table (serverdatatable.bytes) as the panels ask it.
+// M6 achievements and M8 7-day check-in through SdkManager, answered by the local server from the server config table
+// (serverdatatable.bytes) as the panels ask it (a chest bought and opened in the market: tests/Camp/MarketTests).
 [Collection("Engine")]
 public class MetaJobs3ServerConfigTests
 {
@@ -54,38 +54,5 @@ public class MetaJobs3ServerConfigTests
         Assert.True(days[1].IsClaimable());
         Run(new ItemOperateRequest("dailyCheckIn").DailyCheckInComplete(EDailyCheckIn.Day2));
         Assert.Equal(30, Count(EPropId.misc_diamond));
-    }
-
-    // M16: opening a chest from the backpack uses it up and gives one of the rewards the chest lists.
-    [Fact]
-    public void M16_OpeningAChestUsesItAndGivesOneOfItsRewards()
-    {
-        Reset();
-        Give(EPropId.misc_chest_s, 2);
-        Run(new ItemOperateRequest("luckyRoll").MarketOpenChest(EPropId.misc_chest_s, 1));
-        Assert.Equal(1, Count(EPropId.misc_chest_s));
-        var (food, diamond) = (Count(EPropId.misc_birdfood), Count(EPropId.misc_diamond));
-        Assert.True(food == 100 && diamond == 0 || food == 0 && diamond == 10, $"{food} bird food, {diamond} diamonds");
-    }
-
-    // M17: a market stock is bought with its price item (diamond chest, token shop); without enough of it the request
-    // fails and the player keeps what they had.
-    [Fact]
-    public void M17_MarketStocksAreBoughtWithTheirPriceAndRefusedWithoutIt()
-    {
-        Reset();
-        DebugCommands.AddDiamond(60);
-        Run(new ItemOperateRequest("market").MarketBuy(EMarketId.diamond2chest_s_1, 1));
-        Assert.Equal(10, Count(EPropId.misc_diamond));
-        Assert.Equal(1, Count(EPropId.misc_chest_s));
-
-        Assert.ThrowsAny<System.Exception>(() => Run(new ItemOperateRequest("market").MarketBuy(EMarketId.diamond2chest_s_1, 1)));
-        Assert.Equal(10, Count(EPropId.misc_diamond));
-        Assert.Equal(1, Count(EPropId.misc_chest_s));
-
-        Give(EPropId.misc_token, 6);
-        Run(new ItemOperateRequest("tokenShop").MarketBuy(EMarketId.token2diamond_1, 1));
-        Assert.Equal(0, Count(EPropId.misc_token));
-        Assert.Equal(70, Count(EPropId.misc_diamond));
     }
 }
