@@ -90,8 +90,31 @@ public static class CampPanels
         foreach (var preset in template("TeamManager").GetComponent<TeamManager>().TeamPresetDict.Values)
             preset.skinList = Enum.GetValues(typeof(ETeamSkin)).Cast<ETeamSkin>().Where(k => k.ToTeamId() == preset.teamId)
                 .Select(k => new TeamManager.FSkinInfo { name = k.ToSkinString(), skin = k, img = Art<Sprite>(k.ToString()) }).ToList();
-        template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.none] = new TeamManager.FTeamPreset
-            { teamId = ETeamId.none, skill = ESkillId.none, cards = new List<EPropId>(), img = Art<Sprite>("team_none") };
+        // The "no team" preset: the shared cards (as the editor's TeamManager.SetupTeamPreset bakes them), the train camp's
+        // first list; each a plain card prefab (its icon) where no battle prefab stands.
+        var teams = template("TeamManager").GetComponent<TeamManager>();
+        teams.TeamPresetDict[ETeamId.none] = new TeamManager.FTeamPreset { teamId = ETeamId.none, skill = ESkillId.none, price = 1000, img = Art<Sprite>("team_none"),
+            cards = new List<EPropId> { EPropId.pi_landmine_i, EPropId.pi_roadBlock_i, EPropId.pi_roadBlock21_i, EPropId.pi_spike21_i, EPropId.pi_fan12_RT_i,
+                EPropId.pi_net21_i, EPropId.po_patchLand, EPropId.po_patchLand_ii, EPropId.bdbf_atkRange_i, EPropId.bdbf_hpRvr_i, EPropId.bdbf_addSv_i,
+                EPropId.bdbf_atkDmg_i, EPropId.bdbf_atkSpd_i, EPropId.bddbf_decDmg_i, EPropId.bddbf_decMovSpd_i, EPropId.bddbf_vulnerable_i,
+                EPropId.bdbf_burnAndDecDmg_i, EPropId.bdbf_poisonAndDecDmg_i } };
+        foreach (var id in teams.TeamPresetDict[ETeamId.none].cards.Where(i => !props.idPropPathDict.ContainsKey(i) && !props.idPropDict.ContainsKey(i)))
+        {
+            var prop = Engine.Prefab(id.ToString()).AddComponent<Prop>();
+            (prop.id, prop.Image, prop.contains) = (id, Art<Sprite>(id.ToString()), new FPropNum[0]);
+            props.idPropPathDict[id] = $"Assets/Prefabs/Props/Card/{id}.prefab";
+            Engine.RegisterAsset(props.idPropPathDict[id], prop.gameObject);
+        }
+        // The train camp's card levels: each level's price (the server's train prices), its level icon, no encounter
+        // requirement on a level.
+        teams.lvUpgradeCost = new[] { 1, 2, 3 }.Select(n => new List<FPropNum> { new FPropNum { id = EPropId.misc_scroll_s, num = n } }).ToList();
+        teams.lvSprites = Enumerable.Range(0, teams.lvUpgradeCost.Count + 1).Select(l => Art<Sprite>("card_lv" + l)).ToList();
+        var requirements = typeof(TeamManager).GetField("ugRqrAdvData", BindingFlags.NonPublic | BindingFlags.Instance);
+        requirements.SetValue(teams, Activator.CreateInstance(requirements.FieldType));
+        // The warrior barracks' servant carries its card's level too (the train camp sets the card's level on its related
+        // props; AIController reads it): the war master's warrior prefab (host/Battle.cs) has no LevelComponent yet.
+        var warrior = (GameObject)Engine.LoadAsset(props.idPropPathDict[EPropId.sv_warrior_i], typeof(GameObject));
+        if (!warrior.GetComponent<LevelComponent>()) warrior.AddComponent<LevelComponent>();
     }
 
     /// <summary>Encounter 1's battle manager prefab (the one with a challenge).</summary>
@@ -154,6 +177,7 @@ public static class CampPanels
             ("indicatorSprites", new List<Sprite> { Art<Sprite>("task_idle"), Art<Sprite>("task_claim") }));
         Building<Market>("Market", new Vector3(4, -3, 0), ("InteractPanel", MarketPanel(window)));
         Building<Interactable>("Decoration", new Vector3(0, 3, 0), ("InteractPanel", DecorationPanel(window)));
+        Building<TrainCamp>("TrainCamp", new Vector3(-6, 0, 0), ("InteractPanel", TrainCampPanel(window)));
     }
 
     /// <summary>The check-in panel's prefab (a UIView the daily reward button instantiates).</summary>
@@ -422,6 +446,7 @@ public static class CampPanels
         var card = Node(parent, name, typeof(Image), typeof(Outline));
         var button = Fill((BuildPrepBtn)Selectable(card, typeof(BuildPrepBtn)), ("optImgList", Enumerable.Range(0, 5).Select(r => Art<Sprite>("card_rarity" + r)).ToList())); // by rarity
         button.remainText.gameObject.SetActive(false); // shown for a card held more than once
+        Node(button.lvImg, "lv", typeof(Image)); // the card's level icon (a card trained past its first level)
     }
 
     // ------------------------------------------------------------------ task panel
@@ -653,6 +678,56 @@ public static class CampPanels
         var panel = Shown<UIDecorationPanel>(t, ("sceneList", list.transform), ("sceneImg", picture.GetComponent<Image>()), ("confirmBtn", confirm.transform));
         confirm.onClick.AddListener(panel.Confirm);
         return panel;
+    }
+
+    // ------------------------------------------------------------------ train camp panel
+
+    /// <summary>
+    /// The train camp's panel (UITrainCampPanel): the card list (a card button template) and the team list (a team
+    /// button: its image and name) behind the team switch, the selected card's picture, name and level blocks, its
+    /// details (a DetailInfo in its train camp style: the property rows, the level blocks) and the upgrade button held
+    /// down (ButtonLongPress) with the level's price line (icon and count) and its lock mask.
+    /// </summary>
+    private static UITrainCampPanel TrainCampPanel(GameObject window)
+    {
+        var t = Hidden(window, "UITrainCampPanel");
+        var cards = Node(t, "cardPanelCard", typeof(ScrollRect));
+        var cardList = Node(cards.transform, "cardList");
+        CardButton(cardList.transform, "card");
+        var teams = Node(t, "cardPanelTeam", typeof(ScrollRect));
+        var teamList = Node(teams.transform, "teamList");
+        var team = Btn(teamList.transform, "team");
+        Node(team.transform, "image", typeof(Image), typeof(Outline));
+        Node(team.transform, "name", typeof(Text));
+        var layout = Node(t, "layout").transform;
+        var upgrade = (ButtonLongPress)Selectable(Node(layout, "bg", typeof(Image)), typeof(ButtonLongPress));
+        var materials = Node(layout, "materials").transform;
+        var material = Node(materials, "material").transform;
+        Node(material, "icon", typeof(Image));
+        Node(material, "num", typeof(Text));
+        var mask = Node(layout, "ugBtnMask");
+        Node(mask.transform, "text", typeof(Text));
+        var picture = Node(t, "imgPanel").transform;
+        var skeleton = Node(picture, "skeleImg", typeof(Spine.Unity.SkeletonGraphic), typeof(SkeletonAnimationController));
+        Transform Blocks(Transform parent) // the level blocks, one a level of the server's train prices
+        {
+            var blocks = Node(parent, "levelProgressBlocks").transform;
+            for (var i = 0; i < TeamManager.Instance.lvUpgradeCost.Count; i++) Node(blocks, "block" + i, typeof(Image));
+            return blocks;
+        }
+        var detail = Node(t, "rightDetailInfo");
+        var properties = Node(detail.transform, "properties");
+        var texts = new List<(string, object)>();
+        foreach (var property in new[] { "hp", "atkSpd", "dmg", "def", "range", "heal" })
+            texts.Add((property + "Text", Node(Node(Node(properties.transform, property + "Row").transform, property).transform, "val", typeof(Text)).GetComponent<Text>()));
+        var info = Fill(detail.AddComponent<DetailInfo>(), texts.Concat(new (string, object)[] { ("style", DetailInfoStyle.TrainDetail),
+            ("levelProgressBlocks", Blocks(detail.transform)), ("properties", properties.GetComponent<RectTransform>()) }).ToArray());
+        Node(info.cardTypeParent, "CardType", typeof(Text));
+        return Shown<UITrainCampPanel>(t, ("cardPanelCard", cards.GetComponent<RectTransform>()), ("cardList", cardList.GetComponent<RectTransform>()),
+            ("cardPanelTeam", teams.GetComponent<RectTransform>()), ("teamList", teamList.GetComponent<RectTransform>()),
+            ("layoutBgBtn", upgrade), ("layoutMaterialsLayout", materials.GetComponent<RectTransform>()), ("ugBtnMask", mask),
+            ("imgPanelSkeleImgSg", skeleton.GetComponent<Spine.Unity.SkeletonGraphic>()), ("levelProgressBlocks", Blocks(picture)),
+            ("rightDetailInfo", info));
     }
 
     // ------------------------------------------------------------------ mail panel

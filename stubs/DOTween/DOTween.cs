@@ -236,7 +236,7 @@ namespace DG.Tweening
             duration += interval; lastAppendStart += interval;
             return this;
         }
-        public Sequence AppendCallback(TweenCallback callback) { lastAppendStart = duration; AddCallback(duration, callback); return this; }
+        public Sequence AppendCallback(TweenCallback callback) { if (callback == null) return this; lastAppendStart = duration; AddCallback(duration, callback); return this; }
 
         internal override void Apply(float p, int loop)
         {

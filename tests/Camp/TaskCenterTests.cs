@@ -36,17 +36,25 @@ public class TaskCenterTests
     }
 
     [Fact]
-    public void AchievementsListTheirRowsAndAnUnearnedOneIsNotClaimed()
+    public void AnAchievementEarnedOnOneHeartIsClaimedOnItsRowAndAnUnearnedOneIsNot()
     {
+        _game.ToBattle();
+        Assert.Equal("HomeHeartValue done", Proxima.ProximaConsole.Run("HomeHeartValue 1"));
+        _game.ToCamp(); // the battle over on one heart
         var panel = Open();
         Assert.True(CampPanels.Press(panel.achieveTaskBtn));
         _game.Step(30);
+        var configs = ServerDataTable.GetConfigs("Achievement");
+        var earned = configs.Single(c => c.trigger.e.Equals(EAchievement.LowHeartPassed));
+        Assert.True(earned.IsClaimable());
+        var diamonds = CampPlay.Count(EPropId.misc_diamond);
         var rows = panel.contentAchvmtContentAchievementTableView.GetComponentsInChildren<Achievement>();
         Assert.Equal(2, rows.Length);
-        Assert.True(CampPanels.Press(rows[0].bgBtn)); // not earned yet: it opens its steps, claims nothing
-        _game.Step(30);
-        Assert.DoesNotContain(ServerDataTable.GetConfigs("Achievement"), c => c.IsClaimed());
-        Assert.Equal("Achievements done 0 / 2", panel.bottomTitleTxt.text);
+        foreach (var row in rows) Assert.True(CampPanels.Press(row.bgBtn)); // the earned one claims, the other opens its steps
+        Assert.True(_game.Until(earned.IsClaimed, 120));
+        Assert.Equal(diamonds + earned.rewards.Single().cnt, CampPlay.Count(EPropId.misc_diamond));
+        Assert.Single(configs, c => c.IsClaimed());
+        Assert.Equal("Achievements done 1 / 2", panel.bottomTitleTxt.text);
         Close(panel);
     }
 

@@ -33,5 +33,6 @@ public class MetaJobsMissionStoryTests
         Assert.Equal(4, shown.curInfo.index);
         shown.preInfo.showPassed = true;                      // the panel played it
         Assert.Null(stories.CheckShowPassed(EMissionType.encounter));
+        MetaJobsWorld.Reset(); // a new player again (the booted game reads the local save)
     }
 }

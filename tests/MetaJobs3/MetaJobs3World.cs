@@ -20,13 +20,6 @@ static class MetaJobs3World
 
     public static int Count(Enum id) => SdkManager.Player.GetValue(id);
 
-    /// <summary>Adds items to the player as the debug console does.</summary>
-    public static void Give(Enum id, int cnt)
-    {
-        var item = id.ToServer(0);
-        DebugCommands.AddItem($"{item.Tid}_{item.Key}", cnt);
-    }
-
     public static T Run<T>(IObservable<T> request) => Run(request.ToTask());
 
     public static T Run<T>(Task<T> task)
