@@ -21,7 +21,9 @@ public class CheckInTests
         var errors = _game.Errors.Count;
         for (var i = 0; i < 11 && !MissionStoryManager.IsProloguePassed(); i++) Assert.Equal("passadv done", Proxima.ProximaConsole.Run("passadv"));
         Assert.True(_game.Until(() => _game.Find("UIDailyRewardBtn").activeInHierarchy, 300));
-        Assert.True(_game.Until(() => Object.FindObjectOfType<UIDailyRewardPanel>(), 120)); // it pops up with the day to claim
+        if (!_game.Until(() => Object.FindObjectOfType<UIDailyRewardPanel>(), 120)) // it pops up with the day to claim
+            Assert.True(_game.Press("UIDailyRewardBtn")); // (closed by an earlier test: its button opens it)
+        Assert.True(_game.Until(() => Object.FindObjectOfType<UIDailyRewardPanel>(), 60));
         var configs = ServerDataTable.GetConfigs(nameof(DailyCheckIn));
         var (claimed, diamonds) = (configs.Count(c => c.IsClaimed()), SdkManager.Player.GetValue<EPropId>(EPropId.misc_diamond));
         var day = Object.FindObjectsOfType<DailyReward>().First(d => d.bgBtn.gameObject.activeInHierarchy);
