@@ -40,13 +40,16 @@ public class TaskCenterTests
     {
         _game.ToBattle();
         Assert.Equal("HomeHeartValue done", Proxima.ProximaConsole.Run("HomeHeartValue 1"));
-        _game.ToCamp(); // the battle over on one heart
+        Assert.Equal("GameClear done", Proxima.ProximaConsole.Run("GameClear")); // won on one heart
+        var display = UIManager.Instance.UIItemDisplayPanel; // its rewards tapped away
+        if (_game.Until(() => display.bActive, 300)) Assert.True(_game.Until(() => { CampPanels.Press(display.GetComponent<Button>()); return !display.bActive; }, 300));
+        _game.ToCamp();
+        var configs = ServerDataTable.GetConfigs("Achievement");
+        var earned = configs.Single(c => c.trigger.e.Equals(EAchievement.LowHeartPassed));
+        Assert.True(_game.Until(earned.IsClaimable, 300), $"{AchieveManager.lowHeartPassed.Value} low-heart passes"); // once the server has the count
         var panel = Open();
         Assert.True(CampPanels.Press(panel.achieveTaskBtn));
         _game.Step(30);
-        var configs = ServerDataTable.GetConfigs("Achievement");
-        var earned = configs.Single(c => c.trigger.e.Equals(EAchievement.LowHeartPassed));
-        Assert.True(earned.IsClaimable());
         var diamonds = CampPlay.Count(EPropId.misc_diamond);
         var rows = panel.contentAchvmtContentAchievementTableView.GetComponentsInChildren<Achievement>();
         Assert.Equal(2, rows.Length);
