@@ -36,17 +36,28 @@ public class TaskCenterTests
     }
 
     [Fact]
-    public void AchievementsListTheirRowsAndAnUnearnedOneIsNotClaimed()
+    public void AnAchievementEarnedOnOneHeartIsClaimedOnItsRowAndAnUnearnedOneIsNot()
     {
+        _game.ToBattle();
+        Assert.Equal("HomeHeartValue done", Proxima.ProximaConsole.Run("HomeHeartValue 1"));
+        Assert.Equal("GameClear done", Proxima.ProximaConsole.Run("GameClear")); // won on one heart
+        var display = UIManager.Instance.UIItemDisplayPanel; // its rewards tapped away
+        if (_game.Until(() => display.bActive, 300)) Assert.True(_game.Until(() => { CampPanels.Press(display.GetComponent<Button>()); return !display.bActive; }, 300));
+        _game.ToCamp();
+        var configs = ServerDataTable.GetConfigs("Achievement");
+        var earned = configs.Single(c => c.trigger.e.Equals(EAchievement.LowHeartPassed));
+        Assert.True(_game.Until(earned.IsClaimable, 300), $"{AchieveManager.lowHeartPassed.Value} low-heart passes"); // once the server has the count
         var panel = Open();
         Assert.True(CampPanels.Press(panel.achieveTaskBtn));
         _game.Step(30);
+        var diamonds = CampPlay.Count(EPropId.misc_diamond);
         var rows = panel.contentAchvmtContentAchievementTableView.GetComponentsInChildren<Achievement>();
         Assert.Equal(2, rows.Length);
-        Assert.True(CampPanels.Press(rows[0].bgBtn)); // not earned yet: it opens its steps, claims nothing
-        _game.Step(30);
-        Assert.DoesNotContain(ServerDataTable.GetConfigs("Achievement"), c => c.IsClaimed());
-        Assert.Equal("Achievements done 0 / 2", panel.bottomTitleTxt.text);
+        foreach (var row in rows) Assert.True(CampPanels.Press(row.bgBtn)); // the earned one claims, the other opens its steps
+        Assert.True(_game.Until(earned.IsClaimed, 120));
+        Assert.Equal(diamonds + earned.rewards.Single().cnt, CampPlay.Count(EPropId.misc_diamond));
+        Assert.Single(configs, c => c.IsClaimed());
+        Assert.Equal("Achievements done 1 / 2", panel.bottomTitleTxt.text);
         Close(panel);
     }
 
