@@ -439,6 +439,7 @@ public static class BattleLevel
         servant.id = Warrior;
         go.AddComponent<HPComponent>().MaxHP = 50;
         go.AddComponent<BuffComponent>();
+        go.AddComponent<LevelComponent>(); // its card's level (the train camp sets it on the card's related props; AIController reads it)
         Skeleton(go);
         servant.skeleAnim = go.GetComponentInChildren<Spine.Unity.SkeletonAnimation>(true); // the body its barracks' card shows
         var strike = new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };

@@ -111,10 +111,6 @@ public static class CampPanels
         teams.lvSprites = Enumerable.Range(0, teams.lvUpgradeCost.Count + 1).Select(l => Art<Sprite>("card_lv" + l)).ToList();
         var requirements = typeof(TeamManager).GetField("ugRqrAdvData", BindingFlags.NonPublic | BindingFlags.Instance);
         requirements.SetValue(teams, Activator.CreateInstance(requirements.FieldType));
-        // The warrior barracks' servant carries its card's level too (the train camp sets the card's level on its related
-        // props; AIController reads it): the war master's warrior prefab (host/Battle.cs) has no LevelComponent yet.
-        var warrior = (GameObject)Engine.LoadAsset(props.idPropPathDict[EPropId.sv_warrior_i], typeof(GameObject));
-        if (!warrior.GetComponent<LevelComponent>()) warrior.AddComponent<LevelComponent>();
     }
 
     /// <summary>Encounter 1's battle manager prefab (the one with a challenge).</summary>
