@@ -86,6 +86,7 @@ public static class Scenes
         BattleCards.Register();
         BattleFx.Register();
         BattleHud.Register();
+        Teams.Register();
         CampPanels.Register();
         CampEvents.Register();
         SdkViews.Register();
@@ -178,6 +179,7 @@ public static class Scenes
         BattleLevel.Managers(Template);
         BattleCards.Managers(Template);
         BattleFx.Managers(Template);
+        Teams.Managers(Template);
         BattleHud.Managers(Template);
         CampPanels.Managers(Template);
         CampEvents.Managers(Template);

@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The teams the TeamManager prefab holds besides the first (TeamManager.SetupTeamPreset bakes each team's skill and
+/// cards into it in the editor); a team reaches the player once the server holds it as an item. Scenes.cs calls
+/// these hooks while it builds the start's assets and the managers' prefabs.
+/// </summary>
+public static class Teams
+{
+    /// <summary>
+    /// The rewards pop-up's item cell (its prefab, host/BattleUI.cs) shows a team as its prefab holds it: the team's
+    /// scale and turn of its mask and frame (ObjectItem.teamTransformSettings, an Odin-serialized field).
+    /// </summary>
+    public static void Register()
+    {
+        var display = ((GameObject)Engine.LoadAsset(UIItemDisplayPanel.path, typeof(GameObject))).GetComponent<UIItemDisplayPanel>();
+        display.prefabsObjectItem.teamTransformSettings = new ObjectItem.TransformSettings { scale = 1 };
+    }
+
+    /// <summary>
+    /// TeamManager's presets: the mist shadow, its fog cover skill (every building hidden for 5 s) and the cards of it
+    /// that have their prefabs (the hawk's and the ninja's barracks), as many as the first team's: the mission panel
+    /// lays out that many card slots, then the skill (UIMissionPanel.ShowSkin); the hawk's comes again in the third
+    /// until another of the team's cards has its prefab.
+    /// </summary>
+    public static void Managers(Func<string, GameObject> template)
+    {
+        template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.mistShadow] = new TeamManager.FTeamPreset
+        {
+            teamId = ETeamId.mistShadow, skill = ESkillId.crs_foggyCover, price = 1000,
+            cards = new List<EPropId> { EPropId.pi_assemblyHawk_i, EPropId.pi_assemblyNinja_i, EPropId.pi_assemblyHawk_i },
+            img = (Sprite)Engine.Placeholder(typeof(Sprite), "team_mistShadow"),
+        };
+    }
+}
