@@ -15,50 +15,88 @@ public class CardsTests
     readonly Game _game;
     public CardsTests(Game game) => _game = game;
 
-    // B8: the towers' special attacks, each hooked by its class (the machine gun's bullets get their splash from it);
+    // B8: each tower's class hooked to its attack: the energy towers' special attacks (the machine gun's bullets get
+    // their splash from its class), the other towers' shots (the colossus's narrowed by its class) (the electric tower's field kept at its elecPoint besides);
     // the tesla towers, the second built in reach of the first, linked by their TeslaTowers with a beam.
     [Fact]
     public void EachTowerOfTheCardGiverIsBuiltAndItsClassActs()
     {
         var errors = ToCardGiver();
         var fired = new HashSet<EPropId>();
-        foreach (var card in BattleCards.Cards.Where(c => PropManager.GetProp(c).GetComponent<EnergyComponent>()))
+        var built = new List<Building>();
+        foreach (var card in BattleCards.Towers)
         {
             var tower = Build(card);
-            ((AIActionSpineAttack)tower.GetComponent<AIController>().GetAtkAction(true)).OnSpawnAtkProp += p =>
+            built.Add(tower);
+            var ai = tower.GetComponent<AIController>();
+            var energy = (bool)tower.GetComponent<EnergyComponent>();
+            ((AIActionSpineAttack)(energy ? ai.GetAtkAction(true) : ai.GetActionOfType<AIActionSpineAttack>())).OnSpawnAtkProp += p =>
             {
-                if (card != EPropId.bd_machineGunTower_i || p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_attenuOffset)) fired.Add(card);
+                if (card switch { EPropId.bd_machineGunTower_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_attenuOffset),
+                        EPropId.bd_colossusTower_RT_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_laserWidthOffset), _ => true })
+                    fired.Add(card);
             };
         }
-        Assert.True(_game.Until(() => Play() && fired.Count == 3, 60 * 120), "fired: " + string.Join(",", fired));
         var teslas = new List<TeslaTower> { Build(EPropId.bd_teslaTower_i).GetComponent<TeslaTower>() };
-        _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(_land.CenterPos + s, teslas[0].transform.position))); // the nearest free cell
+        _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(s, teslas[0].transform.position))); // the nearest free cell
         teslas.Add(Build(EPropId.bd_teslaTower_i).GetComponent<TeslaTower>());
         _game.Step(5);
         Assert.True(teslas[0].cnntTeslaDict.TryGetValue(teslas[1], out var link) && teslas[1].cnntTeslaDict.ContainsKey(teslas[0]));
         Assert.Equal(3, link.childCount); // its ends and its beam, kept in the link
+        Assert.True(_game.Until(() => Play() && fired.Count == BattleCards.Towers.Length, 60 * 120), "fired: " + string.Join(",", fired));
+        var classes = new[] { typeof(FlameTower), typeof(MachineGunTower), typeof(StoneArtillery), typeof(CrossbowTower), typeof(Cannon), typeof(WindTower), typeof(FlakCannon), typeof(ElectricTower),
+            typeof(ColossusTower), typeof(HolyFlame) };
+        Assert.All(built.Zip(classes), t => Assert.NotNull(t.First.GetComponent(t.Second)));
+        Assert.True(built.Single(b => b.GetComponent<ElectricTower>()).transform.Find("elecPoint").childCount > 0, "the electric tower's spark at its elecPoint");
         Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         _game.ToCamp();
     }
 
-    // B9: each barracks keeps its two servants, with their classes; the ninjas' gives its card attack for good, the
+    // B9: each barracks keeps its two servants, with their classes (or its own: sentries, commanders, archimages); the ninjas' gives its card attack for good, the
     // hawks' (no other barracks near) gives itself attack.
     [Fact]
     public void EachBarracksOfTheCardGiverKeepsItsServants()
     {
-        var errors = ToCardGiver();
-        var built = BattleCards.Cards.Where(c => PropManager.GetProp(c).GetComponent<CraftBarrack>()).ToDictionary(c => c, Build);
-        _game.Step(5);
-        foreach (var (barracks, servant) in new[] { (EPropId.pi_assemblyArcher_i, typeof(ServantArcher)), (EPropId.pi_assemblyHammer_i, typeof(ServantHammer)),
-            (EPropId.pi_assemblyNinja_i, typeof(Ninja)), (EPropId.pi_assemblyHawk_i, typeof(Hawk)) })
+        var classes = new[] { typeof(ServantArcher), typeof(ServantHammer), typeof(Ninja), typeof(Hawk), typeof(Crossbower), typeof(ArmorMaster),
+            typeof(ServantKiller), typeof(ServantAssasin), typeof(Warlock), typeof(Thief), typeof(Fencer), typeof(FuriousWarrior), typeof(Gladiator),
+            typeof(SwordsMan), typeof(Believer), typeof(RedSparrow), typeof(Darter), typeof(Postman), typeof(AssemblySentry), typeof(Commander), typeof(AssemblyArchimage) };
+        foreach (var half in BattleCards.Barracks.Zip(classes).Chunk(11)) // a battle's coins pay for about half of them
         {
-            var servants = built[barracks].GetComponent<CraftBarrack>().containServants;
-            Assert.Equal(2, servants.Count);
-            Assert.All(servants, a => Assert.NotNull(a.GetComponent(servant)));
+            var errors = ToCardGiver();
+            var built = half.ToDictionary(b => b.First.barracks, b => Build(b.First.barracks));
+            _game.Step(5);
+            foreach (var ((barracks, _), type) in half)
+            {
+                var servants = built[barracks].GetComponent<CraftBarrack>().containServants;
+                Assert.Equal(2, servants.Count);
+                Assert.True(built[barracks].GetComponent(type) || servants.All(a => a.GetComponent(type)), $"{barracks}: its {type}");
+            }
+            if (built.TryGetValue(EPropId.pi_assemblyHawk_i, out var hawks))
+            {
+                Assert.True(BuildManager.Instance.GetCardTypeInfo(EPropId.pi_assemblyNinja_i, out var ninjas));
+                Assert.Contains(ninjas.buffInfos, b => b.id == EBuffId.basebf_atkOffsetPermanent && b.ovrdVal == 3);
+                Assert.Contains(hawks.GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.basebf_atkPctgOffset && b.val == 0.2f);
+            }
+            Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         }
-        Assert.True(BuildManager.Instance.GetCardTypeInfo(EPropId.pi_assemblyNinja_i, out var ninjas));
-        Assert.Contains(ninjas.buffInfos, b => b.id == EBuffId.basebf_atkOffsetPermanent && b.ovrdVal == 3);
-        Assert.Contains(built[EPropId.pi_assemblyHawk_i].GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.basebf_atkPctgOffset && b.val == 0.2f);
+        _game.ToCamp();
+    }
+
+    // B4 rotate: the crossbow tower's card (2×1, facing right) tapped in the hand turns a quarter clockwise, to the
+    // prop table's next of its ring (1×2, facing down); dragged onto the land, the turned tower stands there.
+    [Fact]
+    public void TheCrossbowsCardTurnsAtATapAndItsTurnedTowerStands()
+    {
+        var errors = ToCardGiver();
+        Take(_giver, BattleCards.Crossbow);
+        var card = CardButton(BattleCards.Crossbow);
+        var data = new PointerEventData(EventSystem.current);
+        ExecuteEvents.Execute(card.gameObject, data, ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.Execute(card.gameObject, data, ExecuteEvents.pointerUpHandler);
+        Assert.Equal(EPropId.bd_crossbowTower12_DN_i, card.id);
+        var tower = Place(card.id);
+        Assert.Equal((ESpace.oneTwo, EDir.DN), (tower.space, tower.dir));
+        Assert.NotNull(tower.GetComponent<CrossbowTower>());
         Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         _game.ToCamp();
     }
@@ -76,22 +114,28 @@ public class CardsTests
         Assert.True(_game.Until(() => !PickCurse() && Object.FindObjectOfType<CardGiving>()), "the card giver came with the first wave's land");
         _giver = Object.FindObjectOfType<CardGiving>();
         _land = LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0);
-        _spots = new Queue<Vector3>(new[] { new Vector3(-1, 0), new Vector3(1, 0), new Vector3(0, 1), new Vector3(0, -1),
-            new Vector3(-1, 1), new Vector3(1, 1), new Vector3(-1, -1), new Vector3(1, -1), new Vector3(-2, 0), new Vector3(2, 0),
-            new Vector3(0, 2), new Vector3(0, -2), new Vector3(-2, 1), new Vector3(2, 1) }); // cells a road block may take
+        _spots = new Queue<Vector3>(LandManager.Instance.posLandDict.Values.Distinct().Where(l => l.spawnWave == 0).OrderBy(l => l != _land)
+            .SelectMany(l => Enumerable.Range(0, 25).Select(i => l.CenterPos + new Vector3(i % 5 - 2, i / 5 - 2)))
+            .Where(p => Vector3.Distance(p, _giver.transform.position) > 0.5f)); // the cells of the lands (a road's are refused)
         return errors;
     }
 
-    /// <summary>The card taken from the giver and built on a free cell of the land, as soon as the coins pay for it.</summary>
+    /// <summary>The card taken from the giver and built.</summary>
     Building Build(EPropId card)
     {
         Take(_giver, card);
         Assert.Contains(BuildManager.Instance.InHandCards, c => c.id == card);
+        return Place(card);
+    }
+
+    /// <summary>The card of the hand built on a free cell of the land, as soon as the coins pay for it.</summary>
+    Building Place(EPropId card)
+    {
         Building building = null;
         while (!building && _spots.Count > 0)
         {
-            Assert.True(_game.Until(() => Play() && CardButton(card) is { interactable: true }, 60 * 60), $"{card} affordable");
-            building = DragCard(card, _land.CenterPos + _spots.Dequeue());
+            Assert.True(_game.Until(() => Play() && CardButton(card) is { interactable: true }, 60 * 60), $"{card} affordable ({PlayerController.Instance.Coin.Value} coins, wave {WaveManager.Instance.WaveCount})");
+            building = DragCard(card, _spots.Dequeue());
         }
         Assert.True(building && building.bEstablished, $"{card} built");
         return building;
@@ -138,8 +182,8 @@ public class CardsTests
         return true;
     }
 
-    /// <summary>Plays on: a curse taken when offered, the next wave called when no crab is left; false while either shows.</summary>
-    static bool Play() => !PickCurse() && (Object.FindObjectsOfType<Enemy>().Length > 0 || !PressNextWave());
+    /// <summary>Plays on: a curse taken when offered, the next wave called as soon as its button shows; false while either shows.</summary>
+    static bool Play() => !PickCurse() && !PressNextWave();
 
     /// <summary>Takes the first curse when the level offers one before a wave; true when one was offered.</summary>
     static bool PickCurse()
