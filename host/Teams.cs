@@ -20,17 +20,16 @@ public static class Teams
     }
 
     /// <summary>
-    /// TeamManager's presets: the mist shadow, its fog cover skill (every building hidden for 5 s) and the cards of it
-    /// that have their prefabs (the hawk's and the ninja's barracks), as many as the first team's: the mission panel
-    /// lays out that many card slots, then the skill (UIMissionPanel.ShowSkin); the hawk's comes again in the third
-    /// until another of the team's cards has its prefab.
+    /// TeamManager's presets: the mist shadow, its fog cover skill (every building hidden for 5 s) and its first cards
+    /// (the assassin's, the red sparrow's and the killer's barracks), as many as the first team's: the mission panel
+    /// lays out that many card slots, then the skill (UIMissionPanel.ShowSkin).
     /// </summary>
     public static void Managers(Func<string, GameObject> template)
     {
         template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.mistShadow] = new TeamManager.FTeamPreset
         {
             teamId = ETeamId.mistShadow, skill = ESkillId.crs_foggyCover, price = 1000,
-            cards = new List<EPropId> { EPropId.pi_assemblyHawk_i, EPropId.pi_assemblyNinja_i, EPropId.pi_assemblyHawk_i },
+            cards = new List<EPropId> { EPropId.pi_assemblyAssassin_i, EPropId.pi_assemblyRedSparrow_i, EPropId.pi_assemblyKiller_i },
             img = (Sprite)Engine.Placeholder(typeof(Sprite), "team_mistShadow"),
         };
     }

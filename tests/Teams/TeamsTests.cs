@@ -16,12 +16,12 @@ public class TeamsTests
     public void AGiftedTeamIsChosenOnTheMissionPanelAndItsSkillIsCastInTheBattle()
     {
         var errors = _game.Errors.Count;
-        var (team, hawk, ninja) = (ETeamId.mistShadow.ToServer(1), EPropId.pi_assemblyHawk_i.ToServer(1), EPropId.pi_assemblyNinja_i.ToServer(1));
-        _game.Server.GiftCodes["MISTSHADOW"] = string.Join(",", new[] { team, hawk, ninja }.Select(i => $"{i.Tid}:{i.Key}:1"));
+        var (team, assassin, sparrow) = (ETeamId.mistShadow.ToServer(1), EPropId.pi_assemblyAssassin_i.ToServer(1), EPropId.pi_assemblyRedSparrow_i.ToServer(1));
+        _game.Server.GiftCodes["MISTSHADOW"] = string.Join(",", new[] { team, assassin, sparrow }.Select(i => $"{i.Tid}:{i.Key}:1"));
         EntranceTests.OtherSettings(_game);
         _game.Find("giftCodeInput").GetComponent<InputField>().text = "MISTSHADOW";
         Assert.True(_game.Press("giftCodeBtn"));
-        Assert.True(_game.Until(() => SdkManager.Player.Exist(ETeamId.mistShadow) && SdkManager.Player.Exist(EPropId.pi_assemblyNinja_i), 600));
+        Assert.True(_game.Until(() => SdkManager.Player.Exist(ETeamId.mistShadow) && SdkManager.Player.Exist(EPropId.pi_assemblyRedSparrow_i), 600));
         var display = UIManager.Instance.UIItemDisplayPanel;
         Assert.True(_game.Until(() => { display.ClosePanel(); return !display.bActive; }, 300));   // the rewards pop-up, tapped away
         var pause = Object.FindObjectOfType<UIPausePanel>();
