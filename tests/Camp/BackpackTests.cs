@@ -27,8 +27,8 @@ public class BackpackTests
         var backpack = Object.FindObjectOfType<UIBackpackPanel>();
         var tabs = backpack.menuBg.GetComponentsInChildren<BackpackTag>().ToDictionary(t => t.titleTxt.text);
         Assert.True(CampPanels.Press(tabs["Teams"].bgBtn));
-        Assert.Equal(ETeamId.warMaster, (ETeamId)Assert.Single(backpack.itemStatusList).Key);
-        Assert.Single(backpack.midGridUITableView.GetComponentsInChildren<BackpackItem>()); // its grid cell
+        Assert.Contains(backpack.itemStatusList, i => (ETeamId)i.Key == ETeamId.warMaster);     // the teams held (a gifted one too)
+        Assert.Equal(backpack.itemStatusList.Count, backpack.midGridUITableView.GetComponentsInChildren<BackpackItem>().Length); // a grid cell each
         Assert.True(CampPanels.Press(tabs["Chests"].bgBtn));
         Assert.All(backpack.itemStatusList, i => Assert.True(((EPropId)i.Key).IsChestItem()));
 
