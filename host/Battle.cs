@@ -210,6 +210,8 @@ public static class BattleLevel
             ("spawnRewardCurve", Flat(0)), ("spawnBossRewardCurve", Flat(0)), ("spawnerCountWaveCurve", Flat(1)));
         typeof(SceneManagerTowerDefense).GetField("missionType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
             .SetValue(manager, EMissionType.infinity); // its serialized mission type (a private field of the base class)
+        var boat = prefab.AddComponent<SpawnPirateBoat>(); // a pirate boat comes as the first wave begins
+        (boat.spawnMinWave, boat.pirateBoatSpawnPossibility, boat.spawnOnWaveBegin) = (1, 1, true);
         return prefab;
     }
 
@@ -322,7 +324,7 @@ public static class BattleLevel
     // ---------------------------------------------------------------- units
 
     /// <summary>A Spine skeleton (JSON export): idle, run, an attack firing "shoot" at 0.1 s, die.</summary>
-    static void Skeleton(GameObject owner)
+    internal static void Skeleton(GameObject owner)
     {
         var go = Child(owner, "skeleton");
         go.SetActive(false);

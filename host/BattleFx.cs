@@ -328,6 +328,42 @@ public static class BattleFx
 
         template("CurseManager").GetComponent<CurseManager>().curseDatas = Curses;
 
+        // The pirate boat the infinity level brings (SpawnPirateBoat): it lies off a land, and every 10 s its crew
+        // sends a gull out from its fire point (AIActionSpineSummon).
+        var boat = Engine.Prefab(EPropId.mt_pirateBoat.ToString());
+        boat.layer = BattleLevel.EnemyLayer;
+        boat.AddComponent<BoxCollider2D>().isTrigger = true;
+        boat.AddComponent<Rigidbody2D>().isKinematic = true;
+        props.idPropDict[EPropId.mt_pirateBoat] = boat.AddComponent<Prop>();
+        props.idPropDict[EPropId.mt_pirateBoat].id = EPropId.mt_pirateBoat;
+        var boatHp = boat.AddComponent<HPComponent>();
+        (boatHp.MaxHP, boatHp.isEnemy) = (300, true);
+        boat.AddComponent<BuffComponent>();
+        boat.AddComponent<PirateBoat>();
+        Child(boat, "firePoint");
+        Child(boat, "ikTarget"); // where its summon aims
+        BattleLevel.Skeleton(boat);
+        BattleLevel.AI(boat, BattleLevel.Row(new AIRequirement[] { new AIRequireHomebaseAlive() },
+            new AIActionSpineSummon { AnimationName = "atk", spawnList = { EPropId.mt_gull }, SpawnAt = AIActionSpineSummon.ESpawnPos.firepoint })).BaseAtkSpd = 2;
+
+        // The gull: flies to the home base, steals up to 5 coins there (AIActionStealCoin) and flies back to where it
+        // first reached land; shot down it drops what it stole (Gull.HpComp_OnDie).
+        var gull = Engine.Prefab(EPropId.mt_gull.ToString());
+        gull.layer = 12; // the sky
+        gull.AddComponent<Rigidbody2D>().drag = 10;
+        gull.AddComponent<CircleCollider2D>().isTrigger = true;
+        gull.AddComponent<Pathfinding.Seeker>();
+        props.idPropDict[EPropId.mt_gull] = gull.AddComponent<Gull>();
+        props.idPropDict[EPropId.mt_gull].id = EPropId.mt_gull;
+        (gull.GetComponent<Gull>().hpBuffVal, gull.GetComponent<Gull>().spdBuffVal) = (1, 1);
+        var gullHp = gull.AddComponent<HPComponent>();
+        (gullHp.MaxHP, gullHp.isEnemy) = (20, true);
+        gull.AddComponent<BuffComponent>();
+        BattleLevel.Skeleton(gull);
+        BattleLevel.AI(gull, BattleLevel.Row(new AIRequirement[] { new AIRequireGullStealCoin { bOpposite = true }, new AIRequireFarFromRally { range = 1 } }, new AIActionGoRally { refreashPathTime = 1 }),
+            BattleLevel.Row(new AIRequirement[] { new AIRequireGullStealCoin { bOpposite = true } }, new AIActionStealCoin()),
+            BattleLevel.Row(new AIRequirement[] { new AIRequireGullStealCoin(), new AIRequireFarFromRally { range = 0.5f } }, new AIActionGoRally { refreashPathTime = 1 }));
+
         // The interactive window's row (the prefab's, cloned per row): its card and its price button pick the row
         // (inspector listeners UIInteractiveWindowPanel.OnBtnClick(the button)).
         var window = ((GameObject)Engine.LoadAsset(UIInteractiveWindowPanel.path, typeof(GameObject))).GetComponent<UIInteractiveWindowPanel>();
