@@ -1,0 +1,83 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The gull thieves of the infinity level (camp → mission panel → infinity mode): its pirate boat (SpawnPirateBoat on the
+// level's battle manager) lies off a land as the first wave begins and sends gulls out (AIActionSpineSummon).
+[Collection("Game 5 battle skills")]
+public class BattleFxGullTests
+{
+    readonly Game _game;
+    public BattleFxGullTests(Game game) => _game = game;
+
+    // B17: a gull flies to the home base and steals 5 coins (AIActionStealCoin), flies back to where it reached land;
+    // an arrow tower then built shoots it down and it drops the stolen coins (Gull.HpComp_OnDie). Given up back to camp.
+    [Fact]
+    public void B17_APirateBoatsGullStealsCoinsAndDropsThemShotDown()
+    {
+        _game.ToCamp();
+        var panel = UIMissionPanel.instance;
+        void Settle() => _game.Until(() => !panel.advanceOptionsListCurveLayout.animating && panel.advanceOptionsListCurveLayout.interactable, 600);
+        if (!SdkManager.Player.Exist(EMissionType.infinity)) // the mode and its first advance, mailed and claimed
+        {
+            var (mode, first) = (EnumDataTable.GetServerItem(EMissionType.infinity), EnumDataTable.GetServerItem(EInfinityAdvanceLv.Lv0));
+            _game.Server.AddMail(SdkManager.userState.User.Id, "Infinity", ($"{mode.Tid}_{mode.Key}", 1), ($"{first.Tid}_{first.Key}", 1));
+            CampPanels.Tap(_game.Find("CampMail"));
+            var mails = _game.Find("UIMailPanel").GetComponent<UIMailPanel>();
+            MailCell Mail() => mails.contentEmailsMailTableView.GetComponentsInChildren<MailCell>().FirstOrDefault(c => c.bgTitleTxt.text == "Infinity");
+            Assert.True(_game.Until(() => Mail()) && CampPanels.Press(Mail().bgBtn));
+            _game.Step(30);
+            Assert.True(CampPanels.Press(mails.showClaimBtn) && _game.Until(() => SdkManager.Player.Exist(EMissionType.infinity)));
+            _game.Step(60);
+            Assert.True(CampPanels.Press(mails.transform.Find("backBtn").GetComponent<Button>()));
+            _game.Step(30);
+        }
+        CampPanels.Tap(_game.Find("MissionHub"));
+        _game.Step(30);
+        Settle();
+        Assert.True(CampPanels.Press(panel.advanceSwitchBtn) && CampPanels.Press(panel.switchPanelInfinitySwitchBtn));
+        _game.Step(30);
+        Settle();
+        Assert.True(CampPanels.Press(panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().First(o => o.nameMaskNameTxt.text == "Infinity 0").GetComponent<Button>()));
+        Settle();
+        Assert.True(CampPanels.Press(panel.bottomChangeTeamBtn));
+        _game.Step(10);
+        Assert.True(CampPanels.Press(panel.teamList.GetComponentsInChildren<MissionTeamContainer>().First(c => c.teamId == ETeamId.warMaster).actualContent));
+        _game.Step(10);
+        Assert.True(CampPanels.Press(panel.bottomSelectedBtn));
+        Settle();
+        Assert.True(CampPanels.Press(panel.confirmBtn) && _game.Until(Scenes.BattleReady, 1500), "in the infinity battle");
+        var errors = _game.Errors.Count;
+
+        var scene = Assert.IsType<SceneManagerInfinity>(GameManager.Instance.SceneManager_TD);
+        Assert.True(_game.Until(() => scene.nextWaveBtn.gameObject.activeInHierarchy, 120));
+        _game.Step(100); // the button takes one tap in 1.5 s
+        scene.nextWaveBtn.onClick.Invoke();
+        Assert.True(_game.Until(() => Object.FindObjectOfType<PirateBoat>()), "the boat came with the first wave");
+        bool Rewards() { if (Time.timeScale > 0) return false; BattleFxPlay.CloseRewards(_game); return false; } // a cleared wave's reward windows
+        Gull Thief() => Object.FindObjectsOfType<Gull>().FirstOrDefault(g => g.actualSteal > 0);
+        Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && Thief(), 60 * 15), "a gull stole at the home base");
+        var gull = Thief();
+        Assert.Equal(5, gull.actualSteal);
+        Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && gull.landingPos != default && Vector2.Distance(gull.transform.position, gull.landingPos) < 0.6f, 60 * 10), "and flew back");
+
+        var land = LandManager.Instance.posLandDict.Values.First(l => l.id != 0);
+        Assert.True(new[] { new Vector3(-2, 2), new Vector3(2, -2), new Vector3(-2, -2), new Vector3(2, 2) }
+            .Any(corner => BattleFxPlay.Build(_game, EPropId.bd_arrowTower_i, land.CenterPos + corner)), "an arrow tower built");
+        // (the tower may shoot at the boat first)
+        Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && !Rewards() && !gull.GetComponent<HPComponent>().IsAlive(), 60 * 40), $"shot down: gull {gull.gameObject.activeSelf} {gull.transform.position} hp {gull.GetComponent<HPComponent>().HP} time {Time.timeScale} over {scene.bGameOver} towers "
+            + string.Join(",", BuildManager.Instance.PlacedBuildingsList.Select(t => $"{t.name} {t.transform.position} {t.GetComponent<AIController>()?.aiInfo.target?.name} {t.GetComponent<AIController>()?.currentAction?.GetType().Name}")));
+        var dropped = Object.FindObjectsOfType<Item>().Count(i => i.id == EPropId.misc_coin && Vector2.Distance(i.transform.position, gull.transform.position) < 2);
+        Assert.True(dropped >= 5, $"it dropped the stolen coins: {dropped}");
+        _game.Step(10);
+        BattleFxPlay.PickCurse(_game);
+        var fresh = _game.Errors.Skip(errors).Where(e => !e.Contains("HomeBaseController.OnTriggerStay2D")).ToList();
+        Assert.True(fresh.Count == 0, string.Join("\n", fresh));
+
+        Assert.True(_game.Press("UIPauseBtn") && _game.Press("giveupBtn"));
+        _game.Step(10);
+        Assert.True(_game.Press("ConfirmBtn")); // the infinity run's "give up" dialog
+        Assert.True(_game.Until(Scenes.CampReady, 1500));
+    }
+}
