@@ -14,12 +14,12 @@ public static class BattleCards
 {
     /// <summary>The towers the card giver offers: the war masters' other towers, the crossbow tower (facing right; a tap on
     /// its card turns it a quarter clockwise), the cannon, the wind tower, the colossus and the holy flame (each a
-    /// turning card too), the flak cannon and the electric tower.</summary>
+    /// turning card too), the flak cannon, the electric tower, the rocket tower and the necromancer's tower.</summary>
     public static readonly EPropId[] Towers =
     {
         EPropId.bd_flameTower_i, EPropId.bd_machineGunTower_i, EPropId.bd_stoneArtillery_i, EPropId.bd_crossbowTower21_RT_i,
         EPropId.bd_cannon21_RT_i, EPropId.bd_windTower21_RT_i, EPropId.bd_flakCannon_i, EPropId.bd_electricTower_i,
-        EPropId.bd_colossusTower_RT_i, EPropId.bd_holyFlameTower21_RT_i,
+        EPropId.bd_colossusTower_RT_i, EPropId.bd_holyFlameTower21_RT_i, EPropId.bd_rocketTower_i, EPropId.bd_necroTower_i,
     };
     /// <summary>The barracks it offers, each with its servant: the war masters' archers and hammers, the mist shadows'
     /// ninjas and hawks, and the other barracks whose servants have a class of their own.</summary>
@@ -72,6 +72,8 @@ public static class BattleCards
             foreach (var (id, space, dir) in Facings(stem)) Prefab(props, "Building", Facing(id, space, dir, type));
         Prefab(props, "Building", FlakCannonPrefab());
         Prefab(props, "Building", ElectricTowerPrefab());
+        Prefab(props, "Building", RocketTowerPrefab());
+        Prefab(props, "Building", NecroTowerPrefab());
         foreach (var (barracks, servant) in Barracks.Skip(4))
         {
             Prefab(props, "Building", OtherBarracks(barracks, servant));
@@ -250,6 +252,39 @@ public static class BattleCards
         field.GetComponent<AttackProp>().MoveForce = 0;
         Scenes.Add(go, "ElectricTower", ("atkProp", field), ("elecVFX", Engine.Prefab("elecVFX")), ("AtkPrm", new FAtkParam(1)),
             ("layerMask", (LayerMask)(1 << BattleLevel.EnemyLayer)));
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The rocket tower: its rocket (the first action of its table, never taken by itself) is what the rocket bomb
+    /// skill fires; built, its RocketTower gives the player that skill and readies the tower each five seconds.</summary>
+    static Prop RocketTowerPrefab()
+    {
+        var go = Building(EPropId.bd_rocketTower_i, 1);
+        AI(go, Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } },
+            new AIActionSpineAttack { AnimationName = "atk", AtkProp = Shot("rocket", 2), AtkPrm = new FAtkParam(0), MDmgMod = 0 })).HitLayers = 1 << BattleLevel.EnemyLayer;
+        go.AddComponent<RocketTower>().interval = 5;
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>
+    /// The necromancer's tower: it searches one crab more for each soul it holds (action 0) and shoots them (1); its
+    /// NecroTower takes a soul (up to three) from each ally falling near it (its SurroundUnitDieCounter's reach is its
+    /// own) and, tapped, sends them at the crabs in reach.
+    /// </summary>
+    static Prop NecroTowerPrefab()
+    {
+        var go = Building(EPropId.bd_necroTower_i, 1);
+        var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchMultiTarget { targetNum = 1 }),
+            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, new AIActionSpineAttack { AnimationName = "atk", AtkProp = Shot("necroShot", 1), AtkPrm = new FAtkParam(0), MDmgMod = 0 }));
+        ai.HitLayers = (1 << BattleLevel.EnemyLayer) | (1 << 12);
+        ai.AtkRange = new Vector3(20, 20, 0);
+        ai.BaseAtk = 20;
+        var counter = go.AddComponent<SurroundUnitDieCounter>();
+        (counter.bUseAtkRange, counter.UnitLayers) = (true, (1 << BattleLevel.BuildingLayer) | (1 << BattleLevel.ServantLayer));
+        new GameObject("firePoint").transform.SetParent(go.transform, false);
+        var necro = go.AddComponent<NecroTower>();
+        (necro.searchActionId, necro.atkActionId, necro.maxSoulCount) = (0, 1, 3);
+        (necro.soulObj, necro.soulAtkProp, necro.getSoulVFX) = (Engine.Prefab("soul"), Stone("soulShot", 1), Engine.Prefab("getSoulVFX").AddComponent<ParticleSystem>());
         return go.GetComponent<Prop>();
     }
 

@@ -17,38 +17,53 @@ public class CardsTests
 
     // B8: each tower's class hooked to its attack: the energy towers' special attacks (the machine gun's bullets get
     // their splash from its class), the other towers' shots (the colossus's narrowed by its class) (the electric tower's field kept at its elecPoint besides);
-    // the tesla towers, the second built in reach of the first, linked by their TeslaTowers with a beam.
+    // the rocket tower, built, gives the player the rocket bomb skill and is ready to fire it;
+    // the tesla towers, the second built in reach of the first, linked by their TeslaTowers with a beam (over two battles: a battle's coins pay for about half).
     [Fact]
     public void EachTowerOfTheCardGiverIsBuiltAndItsClassActs()
     {
-        var errors = ToCardGiver();
-        var fired = new HashSet<EPropId>();
-        var built = new List<Building>();
-        foreach (var card in BattleCards.Towers)
-        {
-            var tower = Build(card);
-            built.Add(tower);
-            var ai = tower.GetComponent<AIController>();
-            var energy = (bool)tower.GetComponent<EnergyComponent>();
-            ((AIActionSpineAttack)(energy ? ai.GetAtkAction(true) : ai.GetActionOfType<AIActionSpineAttack>())).OnSpawnAtkProp += p =>
-            {
-                if (card switch { EPropId.bd_machineGunTower_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_attenuOffset),
-                        EPropId.bd_colossusTower_RT_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_laserWidthOffset), _ => true })
-                    fired.Add(card);
-            };
-        }
-        var teslas = new List<TeslaTower> { Build(EPropId.bd_teslaTower_i).GetComponent<TeslaTower>() };
-        _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(s, teslas[0].transform.position))); // the nearest free cell
-        teslas.Add(Build(EPropId.bd_teslaTower_i).GetComponent<TeslaTower>());
-        _game.Step(5);
-        Assert.True(teslas[0].cnntTeslaDict.TryGetValue(teslas[1], out var link) && teslas[1].cnntTeslaDict.ContainsKey(teslas[0]));
-        Assert.Equal(3, link.childCount); // its ends and its beam, kept in the link
-        Assert.True(_game.Until(() => Play() && fired.Count == BattleCards.Towers.Length, 60 * 120), "fired: " + string.Join(",", fired));
         var classes = new[] { typeof(FlameTower), typeof(MachineGunTower), typeof(StoneArtillery), typeof(CrossbowTower), typeof(Cannon), typeof(WindTower), typeof(FlakCannon), typeof(ElectricTower),
-            typeof(ColossusTower), typeof(HolyFlame) };
-        Assert.All(built.Zip(classes), t => Assert.NotNull(t.First.GetComponent(t.Second)));
-        Assert.True(built.Single(b => b.GetComponent<ElectricTower>()).transform.Find("elecPoint").childCount > 0, "the electric tower's spark at its elecPoint");
-        Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
+            typeof(ColossusTower), typeof(HolyFlame), typeof(RocketTower), typeof(NecroTower) };
+        foreach (var part in BattleCards.Towers.Zip(classes).Chunk(6)) // a battle's coins pay for about half of them and the teslas
+        {
+            var errors = ToCardGiver();
+            var fired = new HashSet<EPropId>();
+            var built = new List<Building>();
+            foreach (var (card, _) in part)
+            {
+                var tower = Build(card);
+                built.Add(tower);
+                if (card == EPropId.bd_rocketTower_i) continue; // fired by its skill, not by itself
+                var ai = tower.GetComponent<AIController>();
+                var energy = (bool)tower.GetComponent<EnergyComponent>();
+                ((AIActionSpineAttack)(energy ? ai.GetAtkAction(true) : ai.GetActionOfType<AIActionSpineAttack>())).OnSpawnAtkProp += p =>
+                {
+                    if (card switch { EPropId.bd_machineGunTower_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_attenuOffset),
+                            EPropId.bd_colossusTower_RT_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_laserWidthOffset), _ => true })
+                        fired.Add(card);
+                };
+            }
+            if (part[0].First == BattleCards.Towers[0])
+            {
+                var teslas = new List<TeslaTower> { Build(EPropId.bd_teslaTower_i).GetComponent<TeslaTower>() };
+                _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(s, teslas[0].transform.position))); // the nearest free cell
+                teslas.Add(Build(EPropId.bd_teslaTower_i).GetComponent<TeslaTower>());
+                _game.Step(5);
+                Assert.True(teslas[0].cnntTeslaDict.TryGetValue(teslas[1], out var link) && teslas[1].cnntTeslaDict.ContainsKey(teslas[0]));
+                Assert.Equal(3, link.childCount); // its ends and its beam, kept in the link
+            }
+            Assert.True(_game.Until(() => Play() && fired.Count == part.Count(p => p.First != EPropId.bd_rocketTower_i), 60 * 120), "fired: " + string.Join(",", fired));
+            Assert.All(built.Zip(part), t => Assert.NotNull(t.First.GetComponent(t.Second.Second)));
+            if (built.SingleOrDefault(b => b.GetComponent<ElectricTower>()) is { } electric)
+                Assert.True(electric.transform.Find("elecPoint").childCount > 0, "the electric tower's spark at its elecPoint");
+            if (built.SingleOrDefault(b => b.GetComponent<RocketTower>()) is { } rocket)
+            {
+                Assert.Contains(SkillManager.Instance.SkillDict[ESkillId.its_rocketBomb], SkillManager.Instance.SkillList);
+                Assert.True(_game.Until(() => SkillManager.Instance.ReadyRocketTowerList.Contains(rocket.GetComponent<RocketTower>()), 60 * 6),
+                    $"the rocket tower ready ({rocket.GetComponent<RocketTower>().lastUseTime} s, fired {SkillManager.Instance.FiredRocketTowerList.Count})");
+            }
+            Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
+        }
         _game.ToCamp();
     }
 
