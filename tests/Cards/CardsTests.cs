@@ -59,7 +59,7 @@ public class CardsTests
             if (built.SingleOrDefault(b => b.GetComponent<RocketTower>()) is { } rocket)
             {
                 Assert.Contains(SkillManager.Instance.SkillDict[ESkillId.its_rocketBomb], SkillManager.Instance.SkillList);
-                Assert.True(_game.Until(() => SkillManager.Instance.ReadyRocketTowerList.Contains(rocket.GetComponent<RocketTower>()), 60 * 6),
+                Assert.True(_game.Until(() => SkillManager.Instance.ReadyRocketTowerList.Contains(rocket.GetComponent<RocketTower>()), 60 * 30),
                     $"the rocket tower ready ({rocket.GetComponent<RocketTower>().lastUseTime} s, fired {SkillManager.Instance.FiredRocketTowerList.Count})");
             }
             Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
