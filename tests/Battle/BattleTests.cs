@@ -115,53 +115,7 @@ public class BattleTests
     [Fact]
     public void TheInfinityModeFromTheMissionPanelBeginsItsNextWaveOnItsOwn()
     {
-        _game.ToCamp();
-        var panel = UIMissionPanel.instance;
-        void Settle() => _game.Until(() => !panel.advanceOptionsListCurveLayout.animating && panel.advanceOptionsListCurveLayout.interactable, 600);
-        void OpenMissions()
-        {
-            CampPanels.Tap(_game.Find("MissionHub"));
-            _game.Step(30);
-            Settle();
-            Assert.True(CampPanels.Press(panel.advanceSwitchBtn));
-            Assert.True(CampPanels.Press(panel.switchPanelInfinitySwitchBtn));
-            _game.Step(30);
-            Settle();
-        }
-        if (!SdkManager.Player.Exist(EMissionType.infinity))
-        {
-            OpenMissions(); // locked: a tip names the encounter that unlocks it (the server table's advance reward)
-            Assert.Contains(Object.FindObjectsOfType<UITips>(), t => t.bActive && t.infoTxt.text.StartsWith("Clear encounter 2 to unlock"));
-            Assert.True(CampPanels.Press(panel.backBtn));
-            _game.Step(30);
-            var mode = EnumDataTable.GetServerItem(EMissionType.infinity);
-            var first = EnumDataTable.GetServerItem(EInfinityAdvanceLv.Lv0);
-            _game.Server.AddMail(SdkManager.userState.User.Id, "Infinity", ($"{mode.Tid}_{mode.Key}", 1), ($"{first.Tid}_{first.Key}", 1));
-            CampPanels.Tap(_game.Find("CampMail"));
-            var mails = _game.Find("UIMailPanel").GetComponent<UIMailPanel>();
-            MailCell Mail() => mails.contentEmailsMailTableView.GetComponentsInChildren<MailCell>().FirstOrDefault(c => c.bgTitleTxt.text == "Infinity");
-            Assert.True(_game.Until(() => Mail()));
-            Assert.True(CampPanels.Press(Mail().bgBtn));
-            _game.Step(30);
-            Assert.True(CampPanels.Press(mails.showClaimBtn));
-            Assert.True(_game.Until(() => SdkManager.Player.Exist(EMissionType.infinity)));
-            _game.Step(60);
-            Assert.True(CampPanels.Press(mails.transform.Find("backBtn").GetComponent<Button>()));
-            _game.Step(30);
-        }
-        OpenMissions();
-        Assert.True(CampPanels.Press(panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().First(o => o.nameMaskNameTxt.text == "Infinity 0").GetComponent<Button>()));
-        Settle();
-        Assert.True(CampPanels.Press(panel.bottomChangeTeamBtn));
-        _game.Step(10);
-        Assert.True(CampPanels.Press(panel.teamList.GetComponentsInChildren<MissionTeamContainer>().First(c => c.teamId == ETeamId.warMaster).actualContent));
-        _game.Step(10);
-        Assert.True(CampPanels.Press(panel.bottomSelectedBtn));
-        Settle();
-        Assert.True(CampPanels.Press(panel.confirmBtn));
-        Assert.True(_game.Until(Scenes.BattleReady, 1500), "in the infinity battle");
-
-        var scene = Assert.IsType<SceneManagerInfinity>(GameManager.Instance.SceneManager_TD);
+        var scene = ToInfinityBattle(_game);
         Assert.Equal(EMissionType.infinity, scene.MissionType);
         var wm = WaveManager.Instance;
         Assert.True(_game.Until(() => scene.nextWaveBtn.gameObject.activeInHierarchy, 120));
@@ -171,10 +125,71 @@ public class BattleTests
         Assert.True(_game.Until(() => scene.PortionOfWaveNow > 0, 600), "the next wave counts down");
         Assert.True(_game.Until(() => !PickCurse() && wm.WaveCount == 2, 60 * 40), "and begins on its own: " + State());
         _game.NoNewErrors();
-        Assert.True(_game.Press("UIPauseBtn") && _game.Press("giveupBtn"));
-        _game.Step(10);
-        Assert.True(_game.Press("ConfirmBtn")); // the infinity run's "give up" dialog
-        Assert.True(_game.Until(Scenes.CampReady, 1500));
+        GiveUpInfinity(_game);
+    }
+
+    /// <summary>
+    /// From the camp into the infinity mode's first battle, as a player gets there: the mode on the mission panel's
+    /// switch, locked until held (its mode and first advance mailed and claimed), Infinity 0 with the war masters.
+    /// </summary>
+    internal static SceneManagerInfinity ToInfinityBattle(Game game)
+    {
+        game.ToCamp();
+        var panel = UIMissionPanel.instance;
+        void Settle() => game.Until(() => !panel.advanceOptionsListCurveLayout.animating && panel.advanceOptionsListCurveLayout.interactable, 600);
+        void OpenMissions()
+        {
+            CampPanels.Tap(game.Find("MissionHub"));
+            game.Step(30);
+            Settle();
+            Assert.True(CampPanels.Press(panel.advanceSwitchBtn));
+            Assert.True(CampPanels.Press(panel.switchPanelInfinitySwitchBtn));
+            game.Step(30);
+            Settle();
+        }
+        if (!SdkManager.Player.Exist(EMissionType.infinity))
+        {
+            OpenMissions(); // locked: a tip names the encounter that unlocks it (the server table's advance reward)
+            Assert.Contains(Object.FindObjectsOfType<UITips>(), t => t.bActive && t.infoTxt.text.StartsWith("Clear encounter 2 to unlock"));
+            Assert.True(CampPanels.Press(panel.backBtn));
+            game.Step(30);
+            var mode = EnumDataTable.GetServerItem(EMissionType.infinity);
+            var first = EnumDataTable.GetServerItem(EInfinityAdvanceLv.Lv0);
+            game.Server.AddMail(SdkManager.userState.User.Id, "Infinity", ($"{mode.Tid}_{mode.Key}", 1), ($"{first.Tid}_{first.Key}", 1));
+            CampPanels.Tap(game.Find("CampMail"));
+            var mails = game.Find("UIMailPanel").GetComponent<UIMailPanel>();
+            MailCell Mail() => mails.contentEmailsMailTableView.GetComponentsInChildren<MailCell>().FirstOrDefault(c => c.bgTitleTxt.text == "Infinity");
+            Assert.True(game.Until(() => Mail()));
+            Assert.True(CampPanels.Press(Mail().bgBtn));
+            game.Step(30);
+            Assert.True(CampPanels.Press(mails.showClaimBtn));
+            Assert.True(game.Until(() => SdkManager.Player.Exist(EMissionType.infinity)));
+            game.Step(60);
+            Assert.True(CampPanels.Press(mails.transform.Find("backBtn").GetComponent<Button>()));
+            game.Step(30);
+        }
+        OpenMissions();
+        Assert.True(CampPanels.Press(panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().First(o => o.nameMaskNameTxt.text == "Infinity 0").GetComponent<Button>()));
+        Settle();
+        Assert.True(CampPanels.Press(panel.bottomChangeTeamBtn));
+        game.Step(10);
+        Assert.True(CampPanels.Press(panel.teamList.GetComponentsInChildren<MissionTeamContainer>().First(c => c.teamId == ETeamId.warMaster).actualContent));
+        game.Step(10);
+        Assert.True(CampPanels.Press(panel.bottomSelectedBtn));
+        Settle();
+        Assert.True(CampPanels.Press(panel.confirmBtn));
+        Assert.True(game.Until(Scenes.BattleReady, 1500), "in the infinity battle");
+        return Assert.IsType<SceneManagerInfinity>(GameManager.Instance.SceneManager_TD);
+
+    }
+
+    /// <summary>The infinity run given up through the pause panel and its confirm dialog, back to the camp.</summary>
+    internal static void GiveUpInfinity(Game game)
+    {
+        Assert.True(game.Press("UIPauseBtn") && game.Press("giveupBtn"));
+        game.Step(10);
+        Assert.True(game.Press("ConfirmBtn")); // the infinity run's "give up" dialog
+        Assert.True(game.Until(Scenes.CampReady, 1500));
     }
 
     static string State() => $"wave {WaveManager.Instance.WaveCount} hearts {HomeBaseController.Instance.Heart} time {Time.timeScale} over {GameManager.Instance.SceneManager_TD.bGameOver} enemies {FindEnemies().Length} buttons {string.Join(",", Object.FindObjectsOfType<Button>().Where(b => b.gameObject.activeInHierarchy).Select(b => b.name))}";

@@ -16,41 +16,8 @@ public class BattleFxGullTests
     [Fact]
     public void B17_APirateBoatsGullStealsCoinsAndDropsThemShotDown()
     {
-        _game.ToCamp();
-        var panel = UIMissionPanel.instance;
-        void Settle() => _game.Until(() => !panel.advanceOptionsListCurveLayout.animating && panel.advanceOptionsListCurveLayout.interactable, 600);
-        if (!SdkManager.Player.Exist(EMissionType.infinity)) // the mode and its first advance, mailed and claimed
-        {
-            var (mode, first) = (EnumDataTable.GetServerItem(EMissionType.infinity), EnumDataTable.GetServerItem(EInfinityAdvanceLv.Lv0));
-            _game.Server.AddMail(SdkManager.userState.User.Id, "Infinity", ($"{mode.Tid}_{mode.Key}", 1), ($"{first.Tid}_{first.Key}", 1));
-            CampPanels.Tap(_game.Find("CampMail"));
-            var mails = _game.Find("UIMailPanel").GetComponent<UIMailPanel>();
-            MailCell Mail() => mails.contentEmailsMailTableView.GetComponentsInChildren<MailCell>().FirstOrDefault(c => c.bgTitleTxt.text == "Infinity");
-            Assert.True(_game.Until(() => Mail()) && CampPanels.Press(Mail().bgBtn));
-            _game.Step(30);
-            Assert.True(CampPanels.Press(mails.showClaimBtn) && _game.Until(() => SdkManager.Player.Exist(EMissionType.infinity)));
-            _game.Step(60);
-            Assert.True(CampPanels.Press(mails.transform.Find("backBtn").GetComponent<Button>()));
-            _game.Step(30);
-        }
-        CampPanels.Tap(_game.Find("MissionHub"));
-        _game.Step(30);
-        Settle();
-        Assert.True(CampPanels.Press(panel.advanceSwitchBtn) && CampPanels.Press(panel.switchPanelInfinitySwitchBtn));
-        _game.Step(30);
-        Settle();
-        Assert.True(CampPanels.Press(panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().First(o => o.nameMaskNameTxt.text == "Infinity 0").GetComponent<Button>()));
-        Settle();
-        Assert.True(CampPanels.Press(panel.bottomChangeTeamBtn));
-        _game.Step(10);
-        Assert.True(CampPanels.Press(panel.teamList.GetComponentsInChildren<MissionTeamContainer>().First(c => c.teamId == ETeamId.warMaster).actualContent));
-        _game.Step(10);
-        Assert.True(CampPanels.Press(panel.bottomSelectedBtn));
-        Settle();
-        Assert.True(CampPanels.Press(panel.confirmBtn) && _game.Until(Scenes.BattleReady, 1500), "in the infinity battle");
+        var scene = BattleTests.ToInfinityBattle(_game);
         var errors = _game.Errors.Count;
-
-        var scene = Assert.IsType<SceneManagerInfinity>(GameManager.Instance.SceneManager_TD);
         Assert.True(_game.Until(() => scene.nextWaveBtn.gameObject.activeInHierarchy, 120));
         _game.Step(100); // the button takes one tap in 1.5 s
         scene.nextWaveBtn.onClick.Invoke();
@@ -75,9 +42,6 @@ public class BattleFxGullTests
         var fresh = _game.Errors.Skip(errors).Where(e => !e.Contains("HomeBaseController.OnTriggerStay2D")).ToList();
         Assert.True(fresh.Count == 0, string.Join("\n", fresh));
 
-        Assert.True(_game.Press("UIPauseBtn") && _game.Press("giveupBtn"));
-        _game.Step(10);
-        Assert.True(_game.Press("ConfirmBtn")); // the infinity run's "give up" dialog
-        Assert.True(_game.Until(Scenes.CampReady, 1500));
+        BattleTests.GiveUpInfinity(_game);
     }
 }
