@@ -475,7 +475,7 @@ public static class BattleLevel
         go.AddComponent<CircleCollider2D>().isTrigger = true;
         var shot = go.AddComponent<AttackProp>();
         shot.AtkPrm = new FAtkParam(mul);
-        shot.MoveForce = 150;
+        shot.MoveForce = 50; // a collider width a physics step at most: faster, it would pass through its target between two steps
         return shot;
     }
 
@@ -489,7 +489,7 @@ public static class BattleLevel
         _arrow.AddComponent<CircleCollider2D>().isTrigger = true;
         var shot = _arrow.AddComponent<AttackProp>();
         shot.AtkPrm = new FAtkParam(1);
-        shot.MoveForce = 150; // fast, and turning after its target
+        shot.MoveForce = 50; // fast (as the stone, not through its target between two steps), and turning after its target
         shot.bLockon = true;
         return _arrow;
     }

@@ -554,7 +554,7 @@ public static class BattleCards
         go.AddComponent<CircleCollider2D>().isTrigger = true;
         var shot = go.AddComponent<AttackProp>();
         shot.AtkPrm = new FAtkParam(mul);
-        shot.MoveForce = 150;
+        shot.MoveForce = 50; // as BattleLevel's shots: not through its target between two steps
         shot.bLockon = true;
         return go;
     }

@@ -18,30 +18,37 @@ public class BattleFxGullTests
     {
         var scene = BattleTests.ToInfinityBattle(_game);
         var errors = _game.Errors.Count;
-        Assert.True(_game.Until(() => scene.nextWaveBtn.gameObject.activeInHierarchy, 120));
-        _game.Step(100); // the button takes one tap in 1.5 s
-        scene.nextWaveBtn.onClick.Invoke();
-        Assert.True(_game.Until(() => Object.FindObjectOfType<PirateBoat>()), "the boat came with the first wave");
-        bool Rewards() { if (Time.timeScale > 0) return false; BattleFxPlay.CloseRewards(_game); return false; } // a cleared wave's reward windows
-        Gull Thief() => Object.FindObjectsOfType<Gull>().FirstOrDefault(g => g.actualSteal > 0);
-        Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && Thief(), 60 * 15), "a gull stole at the home base");
-        var gull = Thief();
-        Assert.Equal(5, gull.actualSteal);
-        Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && gull.landingPos != default && Vector2.Distance(gull.transform.position, gull.landingPos) < 0.6f, 60 * 10), "and flew back");
+        try
+        {
+            Assert.True(_game.Until(() => scene.nextWaveBtn.gameObject.activeInHierarchy, 120));
+            _game.Step(100); // the button takes one tap in 1.5 s
+            scene.nextWaveBtn.onClick.Invoke();
+            Assert.True(_game.Until(() => Object.FindObjectOfType<PirateBoat>()), "the boat came with the first wave");
+            bool Rewards() { if (Time.timeScale > 0) return false; BattleFxPlay.CloseRewards(_game); return false; } // a cleared wave's reward windows
+            Gull Thief() => Object.FindObjectsOfType<Gull>().FirstOrDefault(g => g.actualSteal > 0);
+            Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && Thief(), 60 * 15), "a gull stole at the home base");
+            var gull = Thief();
+            Assert.Equal(5, gull.actualSteal);
+            Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && gull.landingPos != default && Vector2.Distance(gull.transform.position, gull.landingPos) < 0.6f, 60 * 10), "and flew back");
 
-        var land = LandManager.Instance.posLandDict.Values.First(l => l.id != 0);
-        Assert.True(new[] { new Vector3(-2, 2), new Vector3(2, -2), new Vector3(-2, -2), new Vector3(2, 2) }
-            .Any(corner => BattleFxPlay.Build(_game, EPropId.bd_arrowTower_i, land.CenterPos + corner)), "an arrow tower built");
-        // (the tower may shoot at the boat first)
-        Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && !Rewards() && !gull.GetComponent<HPComponent>().IsAlive(), 60 * 40), $"shot down: gull {gull.gameObject.activeSelf} {gull.transform.position} hp {gull.GetComponent<HPComponent>().HP} time {Time.timeScale} over {scene.bGameOver} towers "
-            + string.Join(",", BuildManager.Instance.PlacedBuildingsList.Select(t => $"{t.name} {t.transform.position} {t.GetComponent<AIController>()?.aiInfo.target?.name} {t.GetComponent<AIController>()?.currentAction?.GetType().Name}")));
-        var dropped = Object.FindObjectsOfType<Item>().Count(i => i.id == EPropId.misc_coin && Vector2.Distance(i.transform.position, gull.transform.position) < 2);
-        Assert.True(dropped >= 5, $"it dropped the stolen coins: {dropped}");
-        _game.Step(10);
-        BattleFxPlay.PickCurse(_game);
-        var fresh = _game.Errors.Skip(errors).Where(e => !e.Contains("HomeBaseController.OnTriggerStay2D")).ToList();
-        Assert.True(fresh.Count == 0, string.Join("\n", fresh));
-
-        BattleTests.GiveUpInfinity(_game);
+            Rewards();
+            var cells = from x in Enumerable.Range(-2, 5) from y in Enumerable.Range(-2, 5) where x != 0 || y != 0 orderby x * x + y * y select new Vector3(x, y);
+            Assert.True(cells.Any(cell => BattleFxPlay.Build(_game, EPropId.bd_arrowTower_i, gull.landingPos + cell)), "an arrow tower built beside where the gull waits");
+            // (the tower may shoot at the boat first)
+            Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && !Rewards() && !gull.GetComponent<HPComponent>().IsAlive(), 60 * 40), $"shot down: gull {gull.gameObject.activeSelf} {gull.transform.position} hp {gull.GetComponent<HPComponent>().HP} time {Time.timeScale} hearts {HomeBaseController.Instance.Heart} over {scene.bGameOver} towers "
+                + string.Join(",", BuildManager.Instance.PlacedBuildingsList.Select(t => $"{t.name} {t.transform.position} {t.GetComponent<AIController>()?.aiInfo.target?.name} {t.GetComponent<AIController>()?.currentAction?.GetType().Name}")));
+            var dropped = Object.FindObjectsOfType<Item>().Count(i => i.id == EPropId.misc_coin && Vector2.Distance(i.transform.position, gull.transform.position) < 2);
+            Assert.True(dropped >= 5, $"it dropped the stolen coins: {dropped}");
+            _game.Step(10);
+            BattleFxPlay.PickCurse(_game);
+            var fresh = _game.Errors.Skip(errors).Where(e => !e.Contains("HomeBaseController.OnTriggerStay2D")).ToList();
+            Assert.True(fresh.Count == 0, string.Join("\n", fresh));
+        }
+        finally
+        {
+            BattleFxPlay.CloseRewards(_game);
+            BattleFxPlay.PickCurse(_game);
+            BattleTests.GiveUpInfinity(_game);
+        }
     }
 }
