@@ -14,12 +14,14 @@ public static class BattleCards
 {
     /// <summary>The towers the card giver offers: the war masters' other towers, the crossbow tower (facing right; a tap on
     /// its card turns it a quarter clockwise), the cannon, the wind tower, the colossus and the holy flame (each a
-    /// turning card too), the flak cannon, the electric tower, the rocket tower and the necromancer's tower.</summary>
+    /// turning card too), the flak cannon, the electric tower, the rocket tower and the necromancer's tower; the mine tower,
+    /// the mail box, the united statue, the bishops' and the robots' barracks and the trap tower.</summary>
     public static readonly EPropId[] Towers =
     {
         EPropId.bd_flameTower_i, EPropId.bd_machineGunTower_i, EPropId.bd_stoneArtillery_i, EPropId.bd_crossbowTower21_RT_i,
         EPropId.bd_cannon21_RT_i, EPropId.bd_windTower21_RT_i, EPropId.bd_flakCannon_i, EPropId.bd_electricTower_i,
         EPropId.bd_colossusTower_RT_i, EPropId.bd_holyFlameTower21_RT_i, EPropId.bd_rocketTower_i, EPropId.bd_necroTower_i,
+        EPropId.bd_mineTower_i, EPropId.bd_mailBox_i, EPropId.bd_unitedStatue_i, EPropId.pi_assemblyBishop_i, EPropId.pi_assemblySRobot_iii, EPropId.bd_trapTower_i,
     };
     /// <summary>The barracks it offers, each with its servant: the war masters' archers and hammers, the mist shadows'
     /// ninjas and hawks, and the other barracks whose servants have a class of their own.</summary>
@@ -74,6 +76,16 @@ public static class BattleCards
         Prefab(props, "Building", ElectricTowerPrefab());
         Prefab(props, "Building", RocketTowerPrefab());
         Prefab(props, "Building", NecroTowerPrefab());
+        Prefab(props, "Building", TrapTowerPrefab());
+        Prefab(props, "Building", MineTowerPrefab());
+        Prefab(props, "Servant", TowerMinePrefab());
+        Prefab(props, "Building", MailBoxPrefab());
+        Prefab(props, "Building", Barrack(EPropId.pi_assemblySRobot_iii, Robots[0]));
+        foreach (var robot in Robots) Prefab(props, "Servant", RobotPrefab(robot));
+        Prefab(props, "Building", Barrack(EPropId.pi_assemblyBishop_i, EPropId.sv_bishop_i));
+        Prefab(props, "Servant", BishopPrefab());
+        Prefab(props, "Servant", DecoyPrefab());
+        Prefab(props, "Building", UnitedStatuePrefab());
         foreach (var (barracks, servant) in Barracks.Skip(4))
         {
             Prefab(props, "Building", OtherBarracks(barracks, servant));
@@ -505,6 +517,125 @@ public static class BattleCards
     {
         var go = ServantPrefab(Hawk, 6);
         go.AddComponent<global::Hawk>().ivsbAtkActionId = -1;
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>Friends (buildings, servants) in a tower's reach, counted by its SurroundUnitCounter.</summary>
+    static void Counter(GameObject go)
+    {
+        var counter = go.AddComponent<SurroundUnitCounter>();
+        (counter.bUseAtkRange, counter.UnitLayers) = (true, (1 << BattleLevel.BuildingLayer) | (1 << BattleLevel.ServantLayer));
+    }
+
+    /// <summary>The trap tower: traps (action 2); its energy fills only as the units in its reach spend theirs (its
+    /// TrapTower's: half of it a cost), full, a big trap (action 1).</summary>
+    static Prop TrapTowerPrefab()
+    {
+        var go = EnergyTower(EPropId.bd_trapTower_i, new AIActionSpineEnergyAttack { AtkProp = Shot("bigTrap", 1), costEnergy = 200, bExitClearEnergy = true });
+        ((AIActionSpineAttack)go.GetComponent<AIController>().ActionRequirementList[2].actions[0]).AtkProp = Shot("trap", 1);
+        go.GetComponent<EnergyComponent>().EnergyRecoverSpeed = 0;
+        Counter(go);
+        var trap = go.AddComponent<TrapTower>();
+        (trap.atkActionId, trap.specialAtkActionId, trap.energyRcvByOtherCostEnergy) = (2, 1, 50);
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The mine tower: its MineTower keeps the free land cells of its reach (3×3), on each of which it lays a mine
+    /// (its summon, action 0), its own until a building covers it.</summary>
+    static Prop MineTowerPrefab()
+    {
+        var go = Building(EPropId.bd_mineTower_i, 1);
+        var ai = AI(go, Row(new AIRequirement[] { new AIRequireAvailMinePos() },
+            new AIActionSpineSummon { AnimationName = "atk", SpawnAt = AIActionSpineSummon.ESpawnPos.mineTowerSurround, spawnList = { EPropId.pi_towerMine_i } }));
+        ai.HitLayers = (1 << BattleLevel.EnemyLayer) | (1 << 12);
+        ai.AtkRange = new Vector3(3, 3, 0);
+        new GameObject("ikTarget").transform.SetParent(go.transform, false); // where its summon aims
+        go.AddComponent<MineTower>();
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The mine tower's mine: blows up (once) at a crab in its reach.</summary>
+    static Prop TowerMinePrefab()
+    {
+        var go = Engine.Prefab(EPropId.pi_towerMine_i.ToString());
+        go.AddComponent<Prop>().id = EPropId.pi_towerMine_i;
+        go.AddComponent<SServant>();
+        go.AddComponent<HPComponent>().MaxHP = 10;
+        go.AddComponent<BuffComponent>();
+        Skeleton(go);
+        var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
+            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, new AIActionSpineAttackOnce { AnimationName = "atk", AtkProp = Shot("mineBlast", 2), AtkPrm = new FAtkParam(0), MDmgMod = 0 }));
+        ai.HitLayers = (1 << BattleLevel.EnemyLayer) | (1 << 12);
+        ai.AtkRange = new Vector3(2, 2, 0);
+        ai.BaseAtk = 20;
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The mail box: letters (action 2); with full energy its blades (action 1), which its MailBox sends bouncing
+    /// once (its own bounce: the AIController's skillPropBounceTime).</summary>
+    static Prop MailBoxPrefab()
+    {
+        var blade = Shot("mailBlade", 1);
+        blade.GetComponent<AttackProp>().bBounce = true;
+        var go = EnergyTower(EPropId.bd_mailBox_i, new AIActionSpineEnergyAttack { AtkProp = blade, costEnergy = 200, bExitClearEnergy = true });
+        go.GetComponent<AIController>().skillPropBounceTime = 1;
+        var mail = go.AddComponent<MailBox>();
+        (mail.atkActId, mail.skillAtkActId, mail.stunInterval) = (2, 1, 1);
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The robots' levels: a building torn down gives each robot energy (its SRobot's), full, it is swapped for the next.</summary>
+    static readonly EPropId[] Robots = { EPropId.sv_sRobot_i, EPropId.sv_sRobot_ii, EPropId.sv_sRobot_iii };
+
+    /// <summary>A robot of the robots' barracks (its energy filled by five, the price of a one-coin building torn down).</summary>
+    static Prop RobotPrefab(EPropId id)
+    {
+        var go = ServantPrefab(id, 3);
+        (go.GetComponent<EnergyComponent>().MaxEnergy, go.GetComponent<EnergyComponent>().EnergyRecoverSpeed) = (5, 0);
+        var robot = go.AddComponent<SRobot>();
+        (robot.atkActionId, robot.machineFist) = (2, Stone("machineFist", 1));
+        robot.sRobotList.AddRange(Robots);
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The bishop: a strike (action 4); with full energy a decoy summoned beside it (action 1, its energy spent
+    /// by action 2), whose fall its Bishop turns into a blast, a blinding or energy once its card is enchanted so.</summary>
+    static Prop BishopPrefab()
+    {
+        var go = ServantPrefab(EPropId.sv_bishop_i, 3);
+        go.GetComponent<EnergyComponent>().EnergyRecoverSpeed = 50;
+        go.GetComponent<EnergyComponent>().MaxEnergy = 100;
+        go.GetComponent<AIController>().ActionRequirementList.Insert(1, Row(new AIRequirement[] { new AIRequireEnergyMoreThan { percent = 1 } },
+            new AIActionSpineSummon { AnimationName = "atk", SpawnAt = AIActionSpineSummon.ESpawnPos.surrounding, spawnList = { EPropId.ssv_bishopDecoy_i } }, new AIActionRecoverEnergy { revEnergy = -100 }));
+        new GameObject("ikTarget").transform.SetParent(go.transform, false);
+        var bishop = go.AddComponent<Bishop>();
+        (bishop.atkActionId, bishop.summonActionId, bishop.decoyExplode, bishop.decoyBlind) = (4, 1, Stone("decoyExplode", 1), Stone("decoyBlind", 0));
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The bishop's decoy: a servant without attack that lives five seconds.</summary>
+    static Prop DecoyPrefab()
+    {
+        var go = Engine.Prefab(EPropId.ssv_bishopDecoy_i.ToString());
+        go.layer = BattleLevel.ServantLayer;
+        go.AddComponent<CircleCollider2D>().radius = 0.3f;
+        var decoy = go.AddComponent<Servant>();
+        (decoy.id, decoy.AliveTime) = (EPropId.ssv_bishopDecoy_i, 5);
+        go.AddComponent<HPComponent>().MaxHP = 40;
+        go.AddComponent<BuffComponent>();
+        Skeleton(go);
+        return decoy;
+    }
+
+    /// <summary>The united statue: stones (action 2); with full energy a big stone (action 1) that its UnitedStatue makes a
+    /// tenth stronger for each friend in its reach (up to five).</summary>
+    static Prop UnitedStatuePrefab()
+    {
+        var go = EnergyTower(EPropId.bd_unitedStatue_i, new AIActionSpineEnergyAttack { AtkProp = Shot("statueStone", 2), costEnergy = 200, bExitClearEnergy = true });
+        Counter(go);
+        var statue = go.AddComponent<UnitedStatue>();
+        (statue.atkActId, statue.skillActId, statue.maxStack, statue.atkOffsetPerUnit, statue.fullIdle) = (2, 1, 5, 0.1f, "idle");
+        statue.randomAtkPropImg = new[] { (Sprite)Engine.Placeholder(typeof(Sprite), "statueStone") };
         return go.GetComponent<Prop>();
     }
 

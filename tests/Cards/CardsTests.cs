@@ -19,11 +19,15 @@ public class CardsTests
     // their splash from its class), the other towers' shots (the colossus's narrowed by its class) (the electric tower's field kept at its elecPoint besides);
     // the rocket tower, built, gives the player the rocket bomb skill and is ready to fire it;
     // the tesla towers, the second built in reach of the first, linked by their TeslaTowers with a beam (over two battles: a battle's coins pay for about half).
+    // The mine tower lays mines around it, the mail box's blades bounce, the united statue's big stone counts its friends, a bishop's
+    // decoy is its Bishop's; a building torn down swaps the robots for the next level, and their spent energy fills the trap tower's.
     [Fact]
     public void EachTowerOfTheCardGiverIsBuiltAndItsClassActs()
     {
         var classes = new[] { typeof(FlameTower), typeof(MachineGunTower), typeof(StoneArtillery), typeof(CrossbowTower), typeof(Cannon), typeof(WindTower), typeof(FlakCannon), typeof(ElectricTower),
-            typeof(ColossusTower), typeof(HolyFlame), typeof(RocketTower), typeof(NecroTower) };
+            typeof(ColossusTower), typeof(HolyFlame), typeof(RocketTower), typeof(NecroTower),
+            typeof(MineTower), typeof(MailBox), typeof(UnitedStatue), typeof(Bishop), typeof(SRobot), typeof(TrapTower) };
+        static bool Fires(EPropId card) => card is not (EPropId.bd_rocketTower_i or EPropId.bd_mineTower_i or EPropId.pi_assemblyBishop_i or EPropId.pi_assemblySRobot_iii or EPropId.bd_trapTower_i);
         foreach (var part in BattleCards.Towers.Zip(classes).Chunk(6)) // a battle's coins pay for about half of them and the teslas
         {
             var errors = ToCardGiver();
@@ -33,13 +37,15 @@ public class CardsTests
             {
                 var tower = Build(card);
                 built.Add(tower);
-                if (card == EPropId.bd_rocketTower_i) continue; // fired by its skill, not by itself
                 var ai = tower.GetComponent<AIController>();
+                if (!ai || card is EPropId.bd_rocketTower_i or EPropId.bd_mineTower_i) continue; // the rocket fired by its skill, not by itself
                 var energy = (bool)tower.GetComponent<EnergyComponent>();
                 ((AIActionSpineAttack)(energy ? ai.GetAtkAction(true) : ai.GetActionOfType<AIActionSpineAttack>())).OnSpawnAtkProp += p =>
                 {
                     if (card switch { EPropId.bd_machineGunTower_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_attenuOffset),
-                            EPropId.bd_colossusTower_RT_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_laserWidthOffset), _ => true })
+                            EPropId.bd_colossusTower_RT_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_laserWidthOffset),
+                            EPropId.bd_mailBox_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.basebf_modAtkPropBounceNumOffset),
+                            EPropId.bd_unitedStatue_i => tower.GetComponent<UnitedStatue>().friendInRangeUnitCount > 1, _ => true })
                         fired.Add(card);
                 };
             }
@@ -52,8 +58,8 @@ public class CardsTests
                 Assert.True(teslas[0].cnntTeslaDict.TryGetValue(teslas[1], out var link) && teslas[1].cnntTeslaDict.ContainsKey(teslas[0]));
                 Assert.Equal(3, link.childCount); // its ends and its beam, kept in the link
             }
-            Assert.True(_game.Until(() => Play() && fired.Count == part.Count(p => p.First != EPropId.bd_rocketTower_i), 60 * 120), "fired: " + string.Join(",", fired));
-            Assert.All(built.Zip(part), t => Assert.NotNull(t.First.GetComponent(t.Second.Second)));
+            Assert.True(_game.Until(() => Play() && part.All(p => !Fires(p.First) || fired.Contains(p.First)), 60 * 120), "fired: " + string.Join(",", fired));
+            Assert.All(built.Zip(part), t => Assert.True(t.First.GetComponent(t.Second.Second) || t.First.GetComponent<CraftBarrack>().containServants.Any(s => s.GetComponent(t.Second.Second))));
             if (built.SingleOrDefault(b => b.GetComponent<ElectricTower>()) is { } electric)
                 Assert.True(electric.transform.Find("elecPoint").childCount > 0, "the electric tower's spark at its elecPoint");
             if (built.SingleOrDefault(b => b.GetComponent<RocketTower>()) is { } rocket)
@@ -61,6 +67,21 @@ public class CardsTests
                 Assert.Contains(SkillManager.Instance.SkillDict[ESkillId.its_rocketBomb], SkillManager.Instance.SkillList);
                 Assert.True(_game.Until(() => SkillManager.Instance.ReadyRocketTowerList.Contains(rocket.GetComponent<RocketTower>()), 60 * 30),
                     $"the rocket tower ready ({rocket.GetComponent<RocketTower>().lastUseTime} s, fired {SkillManager.Instance.FiredRocketTowerList.Count})");
+            }
+            if (built.SingleOrDefault(b => b.GetComponent<MineTower>()) is { } mines)
+                Assert.True(_game.Until(() => mines.GetComponent<MineTower>().sservants.Count > 0, 60 * 10), "the mine tower's mines on the free cells of its reach");
+            if (built.SingleOrDefault(b => b.id == EPropId.pi_assemblyBishop_i) is { } bishops)
+            {
+                var barrack = bishops.GetComponent<CraftBarrack>();
+                Assert.True(_game.Until(() => Play() && barrack.containServants.Any(s => s.id == EPropId.ssv_bishopDecoy_i), 60 * 120), "a bishop's decoy");
+                Assert.Contains(barrack.containServants.First(s => s.id == EPropId.ssv_bishopDecoy_i).GetComponent<HPComponent>().OnDie.GetInvocationList(), d => d.Target is Bishop);
+            }
+            if (built.SingleOrDefault(b => b.id == EPropId.pi_assemblySRobot_iii) is { } robots)
+            {
+                Remove(built.First(b => !b.GetComponent<CraftBarrack>() && !b.GetComponent<TrapTower>()));
+                Assert.True(_game.Until(() => robots.GetComponent<CraftBarrack>().containServants.Count(s => s.id == EPropId.sv_sRobot_ii) == 2, 60), "the robots swapped");
+                if (built.Any(b => b.id == EPropId.bd_trapTower_i)) // their swaps' energy fill the trap tower's
+                    Assert.True(_game.Until(() => Play() && fired.Contains(EPropId.bd_trapTower_i), 60 * 60), "the trap tower's big trap");
             }
             Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         }
@@ -168,6 +189,17 @@ public class CardsTests
         var row = window.transform.GetChild(2).GetChild(giver.availCardList.IndexOf(card));
         row.GetChild(0).GetComponent<Button>().onClick.Invoke();
         Assert.True(_game.Until(() => !window.bActive, 300), string.Join("\n", _game.Errors.TakeLast(3)));
+    }
+
+    /// <summary>Tears the building down as a player does: the remove button on, a finger held on it, the button off.</summary>
+    void Remove(Building building)
+    {
+        BattleHudTest.Tap(_game.Find("BuildRemoveBtn"));
+        Touch(EasyTouch.EvtType.On_TouchStart, building.transform.position);
+        Assert.True(_game.Until(() => !BuildManager.Instance.PlacedBuildingsList.Contains(building), 120), "torn down");
+        Touch(EasyTouch.EvtType.On_TouchUp, building.transform.position);
+        _game.Step(70);
+        BattleHudTest.Tap(_game.Find("BuildRemoveBtn"));
     }
 
     static BuildBtn CardButton(EPropId id) => Object.FindObjectsOfType<BuildBtn>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.id == id);
