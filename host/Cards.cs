@@ -20,6 +20,7 @@ public static class BattleCards
         EPropId.bd_flameTower_i, EPropId.bd_machineGunTower_i, EPropId.bd_stoneArtillery_i, EPropId.bd_crossbowTower21_RT_i,
         EPropId.bd_cannon21_RT_i, EPropId.bd_windTower21_RT_i, EPropId.bd_flakCannon_i, EPropId.bd_electricTower_i,
         EPropId.bd_colossusTower_RT_i, EPropId.bd_holyFlameTower21_RT_i, EPropId.bd_rocketTower_i, EPropId.bd_necroTower_i,
+        EPropId.bd_soulTower12_i, EPropId.bd_fort_i, EPropId.bd_bouncyTower_i, EPropId.bd_sentryTower21_i, // the soul tower, the fort, the bouncy tower, the sentry tower
     };
     /// <summary>The barracks it offers, each with its servant: the war masters' archers and hammers, the mist shadows'
     /// ninjas and hawks, and the other barracks whose servants have a class of their own.</summary>
@@ -74,6 +75,11 @@ public static class BattleCards
         Prefab(props, "Building", ElectricTowerPrefab());
         Prefab(props, "Building", RocketTowerPrefab());
         Prefab(props, "Building", NecroTowerPrefab());
+        Prefab(props, "Building", SoulTowerPrefab());
+        Prefab(props, "Building", FortPrefab());
+        Prefab(props, "Building", BouncyTowerPrefab());
+        Prefab(props, "Servant", DronePrefab());
+        Prefab(props, "Building", SentryTowerPrefab());
         foreach (var (barracks, servant) in Barracks.Skip(4))
         {
             Prefab(props, "Building", OtherBarracks(barracks, servant));
@@ -139,6 +145,8 @@ public static class BattleCards
             BuffManager.Instance.BuffDict.TryAdd(id, new FBuff { id = id, val = 0 });
         foreach (var id in new[] { EBuffId.cardbf_bdIntensify, EBuffId.cardbf_bdOverload }) // the holy flame's beam boosts: attack and reach
             BuffManager.Instance.BuffDict.TryAdd(id, new FMultiBuff { id = id, subBuffs = { new FBuff { id = EBuffId.basebf_atkPctgOffset }, new FBuff { id = EBuffId.basebf_atkRangeOffset } } });
+        foreach (var id in new[] { EBuffId.dbf_taunt, EBuffId.basebf_maxHpOffset }) // the fort's taunt and the HP its servants in give it
+            BuffManager.Instance.BuffDict.TryAdd(id, new FBuff { id = id, val = 0 });
     }
 
     static void Prefab(PropManager props, string folder, Prop prefab)
@@ -506,6 +514,110 @@ public static class BattleCards
         var go = ServantPrefab(Hawk, 6);
         go.AddComponent<global::Hawk>().ivsbAtkActionId = -1;
         return go.GetComponent<Prop>();
+    }
+
+    /// <summary>
+    /// The soul tower (1×2): its beam (action 1) widened, and reflected once per two souls once its card is enchanted
+    /// so, by its SoulTower; a servant of a barracks in its reach falling gives it a soul (up to three, circling it) and a
+    /// harder beam until the servant is revived.
+    /// </summary>
+    static Prop SoulTowerPrefab()
+    {
+        var beam = Shot("soulBeam", 1);
+        beam.GetComponent<AttackProp>().VfxDelayDespawn = new List<GameObject>(); // its trail, chosen at each shot
+        var go = PlainTower(EPropId.bd_soulTower12_i, beam);
+        var building = go.GetComponent<Building>();
+        building.space = ESpace.oneTwo;
+        (go.GetComponent<BoxCollider2D>().size, go.GetComponent<BoxCollider2D>().offset) = (new Vector2(0.9f, 1.9f), new Vector2(0, 1)); // over its cells, as Facing's
+        var soul = go.AddComponent<SoulTower>();
+        (soul.atkActionId, soul.maxSoulCount, soul.laserWidthOffset, soul.soulRotateSpd) = (1, 3, 0.2f, 2);
+        (soul.soulObj, soul.bulletTrail, soul.bulletTrailWithAoeDmg) = (Engine.Prefab("soul"), Engine.Prefab("soulTrail"), Engine.Prefab("soulTrailAoe"));
+        return building;
+    }
+
+    /// <summary>
+    /// The fort: its Fort calls in the servants of the barracks in its reach (its SurroundUnitCounter's, over the
+    /// buildings' layer) to its entrance (its Contactable's), two at most; each one in gives it half its attack and HP,
+    /// and loaded it taunts the crabs near it. A grid of marks over it (one mark, its dot filled per servant in) shows its load;
+    /// its skeleton holds the empty fort's animations (idleNone, atkNone) its class turns to as the last servant leaves.
+    /// </summary>
+    static Prop FortPrefab()
+    {
+        var go = PlainTower(EPropId.bd_fort_i, Arrow());
+        var data = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+        data.skeletonJSON = new TextAsset("{\"events\":{\"shoot\":{}},\"animations\":{\"idle\":{},\"idleNone\":{},\"die\":{},"
+            + "\"atk\":{\"events\":[{\"time\":0.1,\"name\":\"shoot\"},{\"time\":0.3,\"name\":\"end\"}]},\"atkNone\":{\"events\":[{\"time\":0.1,\"name\":\"shoot\"},{\"time\":0.3,\"name\":\"end\"}]}}}");
+        go.GetComponentInChildren<Spine.Unity.SkeletonAnimation>(true).skeletonDataAsset = data;
+        new GameObject("entrance").transform.SetParent(go.transform, false);
+        go.AddComponent<Contactable>();
+        var counter = go.AddComponent<SurroundUnitCounter>();
+        (counter.bUseAtkRange, counter.UnitLayers) = (true, 1 << BattleLevel.BuildingLayer);
+        var marks = Engine.Prefab("fortLoad");
+        marks.AddComponent<UnityEngine.UI.GridLayoutGroup>();
+        var mark = new GameObject("mark");
+        mark.transform.SetParent(marks.transform, false);
+        new GameObject("dot").transform.SetParent(mark.transform, false);
+        var fort = go.AddComponent<Fort>();
+        (fort.tauntEnemyLayer, fort.loadIndicator, fort.indicatorOffset, fort.indicatorSize, fort.indicatorDetailLayer) =
+            (1 << BattleLevel.EnemyLayer, marks, Vector3.up, 1, 1);
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>
+    /// The bouncy tower: with a crab in reach and its energy full (in two seconds, its bar shown), it summons a drone
+    /// (action 1) around it and spends the energy; its BouncyTower gives each drone its buffs and stops the energy at three drones.
+    /// </summary>
+    static Prop BouncyTowerPrefab()
+    {
+        var go = Building(EPropId.bd_bouncyTower_i, 1);
+        go.AddComponent<Master>();
+        new GameObject("ikTarget").transform.SetParent(go.transform, false); // where its summoning aims
+        var energy = go.AddComponent<EnergyComponent>();
+        (energy.MaxEnergy, energy.EnergyRecoverSpeed) = (100, 50);
+        var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
+            Row(new AIRequirement[] { new AIRequireEnergyMoreThan { percent = 1 } }, new AIActionSpineSummon { AnimationName = "atk", spawnList = { EPropId.ssv_bouncyDrone_i },
+                SpawnAt = AIActionSpineSummon.ESpawnPos.surrounding }, new AIActionRecoverEnergy { revEnergy = -100 }));
+        ai.HitLayers = (1 << BattleLevel.EnemyLayer) | (1 << 12);
+        ai.AtkRange = new Vector3(20, 20, 0);
+        go.AddComponent<BouncyTower>();
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The bouncy tower's drone: it shoots the crabs in its reach.</summary>
+    static Prop DronePrefab()
+    {
+        var go = Engine.Prefab(EPropId.ssv_bouncyDrone_i.ToString());
+        go.layer = BattleLevel.ServantLayer;
+        go.AddComponent<CircleCollider2D>().radius = 0.3f;
+        go.AddComponent<Prop>().id = EPropId.ssv_bouncyDrone_i;
+        go.AddComponent<SServant>();
+        go.AddComponent<HPComponent>().MaxHP = 30;
+        go.AddComponent<BuffComponent>();
+        Skeleton(go);
+        var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
+            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 }));
+        ai.HitLayers = (1 << BattleLevel.EnemyLayer) | (1 << 12);
+        ai.AtkRange = new Vector3(8, 8, 0);
+        ai.BaseAtk = 8;
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>
+    /// The sentry tower (2×1): a tower (layer 13) shooting the crabs in reach; tapped, its SentryTower turns it into a trap
+    /// (layer 22, under what walks over it, striking only over its own cells) and back at the next tap; each turn plays (its
+    /// ready animation) before it can be tapped again (its first row).
+    /// </summary>
+    static Prop SentryTowerPrefab()
+    {
+        var go = PlainTower(EPropId.bd_sentryTower21_i, Arrow());
+        var building = go.GetComponent<Building>();
+        building.space = ESpace.twoOne;
+        (go.GetComponent<BoxCollider2D>().size, go.GetComponent<BoxCollider2D>().offset) = (new Vector2(1.9f, 0.9f), new Vector2(0.5f, 0.5f)); // over its cells, as Facing's
+        go.GetComponent<AIController>().ActionRequirementList.Insert(0, Row(new AIRequirement[] { new AIRequireCanInteract { bOpposite = true } }, new AIActionSetCanInteract { val = true }));
+        go.AddComponent<UnityEngine.Rendering.SortingGroup>();
+        var sentry = go.AddComponent<SentryTower>();
+        (sentry.TransformAction, sentry.RestoreAction) = (new AIActionPlayAnim { AnimationName = "ready" }, new AIActionPlayAnim { AnimationName = "ready" });
+        return building;
     }
 
     // ---------------------------------------------------------------- parts (as host/Battle.cs makes them)

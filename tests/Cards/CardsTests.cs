@@ -19,27 +19,38 @@ public class CardsTests
     // their splash from its class), the other towers' shots (the colossus's narrowed by its class) (the electric tower's field kept at its elecPoint besides);
     // the rocket tower, built, gives the player the rocket bomb skill and is ready to fire it;
     // the tesla towers, the second built in reach of the first, linked by their TeslaTowers with a beam (over two battles: a battle's coins pay for about half).
+    // The soul tower's beams get its reflection, the fort takes in an archer of a barracks built beside it (gaining its HP), the bouncy tower's drones get its buffs.
     [Fact]
     public void EachTowerOfTheCardGiverIsBuiltAndItsClassActs()
     {
         var classes = new[] { typeof(FlameTower), typeof(MachineGunTower), typeof(StoneArtillery), typeof(CrossbowTower), typeof(Cannon), typeof(WindTower), typeof(FlakCannon), typeof(ElectricTower),
-            typeof(ColossusTower), typeof(HolyFlame), typeof(RocketTower), typeof(NecroTower) };
+            typeof(ColossusTower), typeof(HolyFlame), typeof(RocketTower), typeof(NecroTower),
+            typeof(SoulTower), typeof(Fort), typeof(BouncyTower), typeof(SentryTower) };
         foreach (var part in BattleCards.Towers.Zip(classes).Chunk(6)) // a battle's coins pay for about half of them and the teslas
         {
             var errors = ToCardGiver();
             var fired = new HashSet<EPropId>();
             var built = new List<Building>();
+            List<Servant> archers = null;
             foreach (var (card, _) in part)
             {
                 var tower = Build(card);
                 built.Add(tower);
-                if (card == EPropId.bd_rocketTower_i) continue; // fired by its skill, not by itself
+                if (card == EPropId.bd_fort_i) // an archers' barracks beside it
+                {
+                    _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(s, tower.transform.position)));
+                    archers = Build(EPropId.pi_assemblyArcher_i).GetComponent<CraftBarrack>().containServants;
+                }
+                if (card == EPropId.bd_bouncyTower_i) // its drones, given its buffs (the card giver's reach offset)
+                    tower.GetComponent<Master>().OnSpawnSSV += d => { if (d.GetComponent<BuffComponent>().InBuff.Any(b => b.id == EBuffId.basebf_atkRangeOffset)) fired.Add(card); };
+                if (card is EPropId.bd_rocketTower_i or EPropId.bd_bouncyTower_i) continue; // fired by its skill, by its drones
                 var ai = tower.GetComponent<AIController>();
                 var energy = (bool)tower.GetComponent<EnergyComponent>();
                 ((AIActionSpineAttack)(energy ? ai.GetAtkAction(true) : ai.GetActionOfType<AIActionSpineAttack>())).OnSpawnAtkProp += p =>
                 {
                     if (card switch { EPropId.bd_machineGunTower_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_attenuOffset),
-                            EPropId.bd_colossusTower_RT_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_laserWidthOffset), _ => true })
+                            EPropId.bd_colossusTower_RT_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_laserWidthOffset),
+                            EPropId.bd_soulTower12_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_laserReflectCountOffset), _ => true })
                         fired.Add(card);
                 };
             }
@@ -62,6 +73,8 @@ public class CardsTests
                 Assert.True(_game.Until(() => SkillManager.Instance.ReadyRocketTowerList.Contains(rocket.GetComponent<RocketTower>()), 60 * 30),
                     $"the rocket tower ready ({rocket.GetComponent<RocketTower>().lastUseTime} s, fired {SkillManager.Instance.FiredRocketTowerList.Count})");
             }
+            if (built.SingleOrDefault(b => b.GetComponent<Fort>()) is { } fort)
+                Assert.True(_game.Until(() => Play() && archers.Any(a => !a.gameObject.activeSelf) && fort.GetComponent<BuffComponent>().InBuff.Any(b => b.id == EBuffId.basebf_maxHpOffset), 60 * 30), "an archer in the fort");
             Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         }
         _game.ToCamp();
