@@ -467,7 +467,8 @@ public static class BattleFx
         // The player's own attacker: the owner of skill strikes, hitting the enemies' layer.
         var player = GameObject.Find("PlayerController");
         player.AddComponent<AIController>().HitLayers = GameManager.Instance.EnemyLayers;
-        player.GetComponent<PlayerController>().InteractLayer = 1 << (int)ELayer.PlayerInteract;
+        // A tap picks the installations and the towers that are Interactables (the sentry tower: layer 13, 22 turned to a trap).
+        player.GetComponent<PlayerController>().InteractLayer = (1 << (int)ELayer.PlayerInteract) | (1 << BattleLevel.BuildingLayer) | (1 << 22);
 
         // The weather: a sand storm sweeping over the map (scaled to its bound) 20 s into the first level and every 20 s
         // after, wearing down the placed buildings it passes over (5 magic damage).

@@ -21,31 +21,42 @@ public class CardsTests
     // the tesla towers, the second built in reach of the first, linked by their TeslaTowers with a beam (over two battles: a battle's coins pay for about half).
     // The mine tower lays mines around it, the mail box's blades bounce, the united statue's big stone counts its friends, a bishop's
     // decoy is its Bishop's; a building torn down swaps the robots for the next level, and their spent energy fills the trap tower's.
+    // The soul tower's beams get its reflection, the fort takes in an archer of a barracks built beside it (gaining its HP), the bouncy tower's drones get its buffs, a tap turns the sentry tower to a trap.
     [Fact]
     public void EachTowerOfTheCardGiverIsBuiltAndItsClassActs()
     {
         var classes = new[] { typeof(FlameTower), typeof(MachineGunTower), typeof(StoneArtillery), typeof(CrossbowTower), typeof(Cannon), typeof(WindTower), typeof(FlakCannon), typeof(ElectricTower),
             typeof(ColossusTower), typeof(HolyFlame), typeof(RocketTower), typeof(NecroTower),
-            typeof(MineTower), typeof(MailBox), typeof(UnitedStatue), typeof(Bishop), typeof(SRobot), typeof(TrapTower) };
+            typeof(MineTower), typeof(MailBox), typeof(UnitedStatue), typeof(Bishop), typeof(SRobot), typeof(TrapTower),
+            typeof(SoulTower), typeof(Fort), typeof(BouncyTower), typeof(SentryTower) };
         static bool Fires(EPropId card) => card is not (EPropId.bd_rocketTower_i or EPropId.bd_mineTower_i or EPropId.pi_assemblyBishop_i or EPropId.pi_assemblySRobot_iii or EPropId.bd_trapTower_i);
         foreach (var part in BattleCards.Towers.Zip(classes).Chunk(6)) // a battle's coins pay for about half of them and the teslas
         {
             var errors = ToCardGiver();
             var fired = new HashSet<EPropId>();
             var built = new List<Building>();
+            List<Servant> archers = null;
             foreach (var (card, _) in part)
             {
                 var tower = Build(card);
                 built.Add(tower);
+                if (card == EPropId.bd_fort_i) // an archers' barracks beside it
+                {
+                    _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(s, tower.transform.position)));
+                    archers = Build(EPropId.pi_assemblyArcher_i).GetComponent<CraftBarrack>().containServants;
+                }
+                if (card == EPropId.bd_bouncyTower_i) // its drones, given its buffs (the card giver's reach offset)
+                    tower.GetComponent<Master>().OnSpawnSSV += d => { if (d.GetComponent<BuffComponent>().InBuff.Any(b => b.id == EBuffId.basebf_atkRangeOffset)) fired.Add(card); };
                 var ai = tower.GetComponent<AIController>();
-                if (!ai || card is EPropId.bd_rocketTower_i or EPropId.bd_mineTower_i) continue; // the rocket fired by its skill, not by itself
+                if (!ai || card is EPropId.bd_rocketTower_i or EPropId.bd_mineTower_i or EPropId.bd_bouncyTower_i) continue; // the rocket fired by its skill, not by itself; the bouncy tower by its drones
                 var energy = (bool)tower.GetComponent<EnergyComponent>();
                 ((AIActionSpineAttack)(energy ? ai.GetAtkAction(true) : ai.GetActionOfType<AIActionSpineAttack>())).OnSpawnAtkProp += p =>
                 {
                     if (card switch { EPropId.bd_machineGunTower_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_attenuOffset),
                             EPropId.bd_colossusTower_RT_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_laserWidthOffset),
                             EPropId.bd_mailBox_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.basebf_modAtkPropBounceNumOffset),
-                            EPropId.bd_unitedStatue_i => tower.GetComponent<UnitedStatue>().friendInRangeUnitCount > 1, _ => true })
+                            EPropId.bd_unitedStatue_i => tower.GetComponent<UnitedStatue>().friendInRangeUnitCount > 1,
+                            EPropId.bd_soulTower12_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_laserReflectCountOffset), _ => true })
                         fired.Add(card);
                 };
             }
@@ -82,6 +93,15 @@ public class CardsTests
                 Assert.True(_game.Until(() => robots.GetComponent<CraftBarrack>().containServants.Count(s => s.id == EPropId.sv_sRobot_ii) == 2, 60), "the robots swapped");
                 if (built.Any(b => b.id == EPropId.bd_trapTower_i)) // their swaps' energy fill the trap tower's
                     Assert.True(_game.Until(() => Play() && fired.Contains(EPropId.bd_trapTower_i), 60 * 60), "the trap tower's big trap");
+            }
+            if (built.SingleOrDefault(b => b.GetComponent<Fort>()) is { } fort)
+                Assert.True(_game.Until(() => Play() && archers.Any(a => !a.gameObject.activeSelf) && fort.GetComponent<BuffComponent>().InBuff.Any(b => b.id == EBuffId.basebf_maxHpOffset), 60 * 30), "an archer in the fort");
+            if (built.SingleOrDefault(b => b.GetComponent<SentryTower>()) is { } sentry) // a tap turns it into a trap (its SentryTower)
+            {
+                Touch(EasyTouch.EvtType.On_TouchStart, sentry.transform.position);
+                _game.Step(2);
+                Touch(EasyTouch.EvtType.On_TouchUp, sentry.transform.position);
+                Assert.True(_game.Until(() => Play() && sentry.gameObject.layer == 22, 60 * 5), "the sentry tower turned to a trap");
             }
             Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         }
