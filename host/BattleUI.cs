@@ -98,12 +98,17 @@ public static class BattleHud
         return item;
     }
 
-    /// <summary>The rewards pop-up: its item list (the cell template first), the particles it plays; a tap closes it.</summary>
+    /// <summary>
+    /// The rewards pop-up: its item list (the cell template first, showing a team with the scale and turn of its mask and
+    /// frame: ObjectItem.teamTransformSettings, an Odin-serialized field), the particles it plays; a tap closes it.
+    /// </summary>
     static void ItemDisplayPanel(GameObject p)
     {
         var items = Ui(p, "items");
         Ui(p, "particle", typeof(Coffee.UIExtensions.UIParticle));
-        var panel = (UIItemDisplayPanel)Scenes.Add(p, "UIItemDisplayPanel", ("prefabsObjectItem", Item(p)), ("itemPanel", items.GetComponent<RectTransform>()));
+        var cell = Item(p);
+        cell.teamTransformSettings = new ObjectItem.TransformSettings { scale = 1 };
+        var panel = (UIItemDisplayPanel)Scenes.Add(p, "UIItemDisplayPanel", ("prefabsObjectItem", cell), ("itemPanel", items.GetComponent<RectTransform>()));
         UnityEditor.Events.UnityEventTools.AddPersistentListener(p.AddComponent<Button>().onClick, panel.ClosePanel);
     }
 

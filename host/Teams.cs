@@ -9,15 +9,7 @@ using UnityEngine;
 /// </summary>
 public static class Teams
 {
-    /// <summary>
-    /// The rewards pop-up's item cell (its prefab, host/BattleUI.cs) shows a team as its prefab holds it: the team's
-    /// scale and turn of its mask and frame (ObjectItem.teamTransformSettings, an Odin-serialized field).
-    /// </summary>
-    public static void Register()
-    {
-        var display = ((GameObject)Engine.LoadAsset(UIItemDisplayPanel.path, typeof(GameObject))).GetComponent<UIItemDisplayPanel>();
-        display.prefabsObjectItem.teamTransformSettings = new ObjectItem.TransformSettings { scale = 1 };
-    }
+    public static void Register() { }
 
     /// <summary>
     /// TeamManager's presets: the mist shadow, its fog cover skill (every building hidden for 5 s) and its first cards
