@@ -53,7 +53,7 @@ public static class CampPanels
         while (advance.encounterStarRequirementList.Count < 11) advance.encounterStarRequirementList.Add(new List<StarRequirement>());
         while (advance.encounterClearRewardList.Count < 11) advance.encounterClearRewardList.Add(advance.encounterClearRewardList[0]); // as the first's
         while (advance.encounterAllStarRewardList.Count < 11) advance.encounterAllStarRewardList.Add(advance.encounterAllStarRewardList[0]);
-        Tasks(template("TaskManager").GetComponent<TaskManager>());
+        Tasks((s_Tasks = template("TaskManager")).GetComponent<TaskManager>());
         // DecorationManager's camp scenes: the default camp, open from the start (the only camp scene EScene names).
         template("DecorationManager").GetComponent<DecorationManager>().CampSceneList.Add(new DecorationManager.FCampScene
             { scene = EScene.camp_default, bUnlocked = true, img = Art<Sprite>("camp_default") });
@@ -157,6 +157,7 @@ public static class CampPanels
         // Buildings the player taps (layer PlayerInteract, the layer the PlayerController's interact mask holds).
         ((PlayerController)UnityEngine.Object.FindObjectOfType(typeof(PlayerController))).InteractLayer = ELayer.PlayerInteract.AsMask();
         Hud(window);
+        UnityEngine.Object.Instantiate(s_Tasks); // the TaskManager prefab's instance (see Battle)
         // The bird food count the research and train camp prices refresh, on the window canvas's register.
         var food = Node(window.transform, "UIBirdfoodPanel");
         Node(food.transform, "count", typeof(Text));
@@ -268,8 +269,15 @@ public static class CampPanels
     /// <summary>The backpack panel's prefab path (the backpack button's view).</summary>
     public const string BackpackPanel = "Assets/Prefabs/UI/Backpack/UIBackpackPanel.prefab";
 
-    /// <summary>What the battle scene holds besides the common set (window is its UIWindowCanvas).</summary>
-    public static void Battle(GameObject window) { }
+    /// <summary>
+    /// What the battle scene holds besides the common set (window is its UIWindowCanvas): an instance of the TaskManager
+    /// prefab, as the camp holds one (its Awake takes over from the one before; its Start loads the saved tasks): the
+    /// day's tasks listen only to a manager started in a battle (TaskManager.DailyTask.OnAssign).
+    /// </summary>
+    public static void Battle(GameObject window) => UnityEngine.Object.Instantiate(s_Tasks);
+
+    /// <summary>The TaskManager prefab the camp and the battle scene hold an instance of.</summary>
+    private static GameObject s_Tasks;
 
     // ------------------------------------------------------------------ buildings
 
