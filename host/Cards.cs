@@ -20,7 +20,10 @@ public static class BattleCards
         EPropId.bd_flameTower_i, EPropId.bd_machineGunTower_i, EPropId.bd_stoneArtillery_i, EPropId.bd_crossbowTower21_RT_i,
         EPropId.bd_cannon21_RT_i, EPropId.bd_windTower21_RT_i, EPropId.bd_flakCannon_i, EPropId.bd_electricTower_i,
         EPropId.bd_colossusTower_RT_i, EPropId.bd_holyFlameTower21_RT_i, EPropId.bd_rocketTower_i, EPropId.bd_necroTower_i,
+        EPropId.bd_fireTower_i, EPropId.bd_danceTower_i, EPropId.bd_phoenixTower_i, EPropId.bd_stoneGolemTower_i, // the magicians' fire, dance and phoenix towers, the stone golem tower
     };
+    /// <summary>The magicians' towers of the giver: three of a card in each other's reach draw a magic circle (their MagicCircleDots).</summary>
+    public static readonly EPropId[] Circles = { EPropId.bd_fireTower_i, EPropId.bd_danceTower_i, EPropId.bd_phoenixTower_i };
     /// <summary>The barracks it offers, each with its servant: the war masters' archers and hammers, the mist shadows'
     /// ninjas and hawks, and the other barracks whose servants have a class of their own.</summary>
     public static readonly (EPropId barracks, EPropId servant)[] Barracks =
@@ -37,8 +40,8 @@ public static class BattleCards
         (EPropId.pi_assemblySentry_i, EPropId.sv_sentry_i), (EPropId.pi_assemblyCommander_i, EPropId.sv_commander_i),
         (EPropId.pi_assemblyArchimage_i, EPropId.sv_archimage_i),
     };
-    /// <summary>The cards the card giver offers: its towers, a pair of tesla towers, its barracks.</summary>
-    public static readonly EPropId[] Cards = Towers.Concat(new[] { EPropId.bd_teslaTower_i, EPropId.bd_teslaTower_i }).Concat(Barracks.Select(b => b.barracks)).ToArray();
+    /// <summary>The cards the card giver offers: its towers, a pair of tesla towers, two more of each magicians' tower, its barracks.</summary>
+    public static readonly EPropId[] Cards = Towers.Concat(new[] { EPropId.bd_teslaTower_i, EPropId.bd_teslaTower_i }).Concat(Circles).Concat(Circles).Concat(Barracks.Select(b => b.barracks)).ToArray();
     /// <summary>The crossbow tower as the giver offers it (facing right).</summary>
     public const EPropId Crossbow = EPropId.bd_crossbowTower21_RT_i;
     public const EPropId Giver = EPropId.ist_cardGiving, Archer = EPropId.sv_archer_i, Ninja = EPropId.sv_ninja_i, Hawk = EPropId.sv_hawk_i,
@@ -74,6 +77,12 @@ public static class BattleCards
         Prefab(props, "Building", ElectricTowerPrefab());
         Prefab(props, "Building", RocketTowerPrefab());
         Prefab(props, "Building", NecroTowerPrefab());
+        Prefab(props, "Building", FireTowerPrefab());
+        Prefab(props, "Building", DanceTowerPrefab());
+        Prefab(props, "Building", PhoenixTowerPrefab());
+        Prefab(props, "Servant", ServantPrefab(EPropId.sv_phoenix_i, 3).GetComponent<Prop>()); // the phoenix tower's summon
+        Prefab(props, "Building", GolemTowerPrefab());
+        Prefab(props, "Servant", ServantPrefab(EPropId.sv_stoneGolem_stone, 3).GetComponent<Prop>()); // the golem its skill summons
         foreach (var (barracks, servant) in Barracks.Skip(4))
         {
             Prefab(props, "Building", OtherBarracks(barracks, servant));
@@ -505,6 +514,71 @@ public static class BattleCards
     {
         var go = ServantPrefab(Hawk, 6);
         go.AddComponent<global::Hawk>().ivsbAtkActionId = -1;
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>
+    /// A magicians' tower: its shot (action spineId) while its class's energy (hidden, off until its magic circle is
+    /// drawn) fills by ten a shot of each tower of the circle; its MagicCircleDot draws the circle (a blank disc) with
+    /// two more of its card in reach and shows a hint line to them while it is dragged. With special, the energy full,
+    /// that special's row comes first, the energy spent after it.
+    /// </summary>
+    static GameObject CircleTower(EPropId id, int spineId, AIAction special = null)
+    {
+        var go = Building(id, 1);
+        var shot = new AIActionSpineAttack { AnimationName = "atk", AtkProp = Shot(id + "Shot", 1), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
+        var rows = new List<FActionRequireInfo> { Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, shot), Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()) };
+        if (special != null) rows.Insert(0, Row(new AIRequirement[] { new AIRequireEnergyMoreThan { percent = 1 } }, special, new AIActionRecoverEnergy { revEnergy = -100 }));
+        var ai = AI(go, rows.ToArray());
+        ai.HitLayers = (1 << BattleLevel.EnemyLayer) | (1 << 12);
+        ai.AtkRange = new Vector3(20, 20, 0);
+        ai.BaseAtk = 20;
+        var energy = go.AddComponent<EnergyComponent>();
+        (energy.MaxEnergy, energy.bHideSlider, energy.enabled) = (100, true, false);
+        var dot = go.AddComponent<MagicCircleDot>();
+        (dot.magicCirclePrefab, dot.connectingHint) = (Engine.Prefab("magicCircle"), Engine.Prefab("magicCircleHint"));
+        return go;
+    }
+
+    /// <summary>The fire tower (its shot action 0): its FireTower, the circle's energy full, burns tiles of the land in its circle for four seconds.</summary>
+    static Prop FireTowerPrefab()
+    {
+        var go = CircleTower(EPropId.bd_fireTower_i, 0);
+        var tile = Shot("burnTile", 1);
+        tile.GetComponent<AttackProp>().MoveForce = 0;
+        (go.AddComponent<FireTower>().burnTileAtkProp, go.GetComponent<FireTower>().burnTileAtkPrm) = (tile, new FAtkParam(1));
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The dance tower: the circle's energy full, its strike (action 0) lands on the whole circle (its DanceTower's); its shot is action 2.</summary>
+    static Prop DanceTowerPrefab()
+    {
+        var area = Shot("danceArea", 1);
+        area.GetComponent<AttackProp>().MoveForce = 0;
+        var go = CircleTower(EPropId.bd_danceTower_i, 2, new AIActionAttack { bAnimation = false, AtkProp = area, AtkPrm = new FAtkParam(0), MDmgMod = 0, bSpecialAtk = true });
+        go.AddComponent<DanceTower>();
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The phoenix tower: the circle's energy full, it calls a phoenix (action 0, its PhoenixTower's) into the circle; its shot is action 2.</summary>
+    static Prop PhoenixTowerPrefab()
+    {
+        var go = CircleTower(EPropId.bd_phoenixTower_i, 2, new AIActionSpawnPhoenix { AnimationName = "atk" });
+        go.AddComponent<PhoenixTower>();
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The stone golem tower: built, its GolemTower gives the player the summon golem skill (a stone golem) and
+    /// readies the tower each five seconds; its skeleton holds the summoning and the waiting idle.</summary>
+    static Prop GolemTowerPrefab()
+    {
+        var go = Building(EPropId.bd_stoneGolemTower_i, 1);
+        var data = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+        data.skeletonJSON = new TextAsset("{\"animations\":{\"idle\":{},\"idle2\":{},\"summon\":{},\"die\":{}}}");
+        go.GetComponentInChildren<Spine.Unity.SkeletonAnimation>(true).skeletonDataAsset = data;
+        AI(go);
+        var golem = go.AddComponent<GolemTower>();
+        (golem.interval, golem.SummonList) = (5, new List<EPropId> { EPropId.sv_stoneGolem_stone });
         return go.GetComponent<Prop>();
     }
 

@@ -23,19 +23,22 @@ public class CardsTests
     public void EachTowerOfTheCardGiverIsBuiltAndItsClassActs()
     {
         var classes = new[] { typeof(FlameTower), typeof(MachineGunTower), typeof(StoneArtillery), typeof(CrossbowTower), typeof(Cannon), typeof(WindTower), typeof(FlakCannon), typeof(ElectricTower),
-            typeof(ColossusTower), typeof(HolyFlame), typeof(RocketTower), typeof(NecroTower) };
+            typeof(ColossusTower), typeof(HolyFlame), typeof(RocketTower), typeof(NecroTower),
+            typeof(FireTower), typeof(DanceTower), typeof(PhoenixTower), typeof(GolemTower) };
         foreach (var part in BattleCards.Towers.Zip(classes).Chunk(6)) // a battle's coins pay for about half of them and the teslas
         {
             var errors = ToCardGiver();
             var fired = new HashSet<EPropId>();
             var built = new List<Building>();
+            var circles = new Dictionary<EPropId, List<MagicCircleDot>>();
             foreach (var (card, _) in part)
             {
                 var tower = Build(card);
                 built.Add(tower);
-                if (card == EPropId.bd_rocketTower_i) continue; // fired by its skill, not by itself
+                if (BattleCards.Circles.Contains(card)) circles[card] = Circle(tower);
+                if (card is EPropId.bd_rocketTower_i or EPropId.bd_stoneGolemTower_i) continue; // fired by its skill, not by itself
                 var ai = tower.GetComponent<AIController>();
-                var energy = (bool)tower.GetComponent<EnergyComponent>();
+                var energy = tower.GetComponent<EnergyComponent>() && !tower.GetComponent<MagicCircleDot>(); // a magic circle's energy fills by its shots
                 ((AIActionSpineAttack)(energy ? ai.GetAtkAction(true) : ai.GetActionOfType<AIActionSpineAttack>())).OnSpawnAtkProp += p =>
                 {
                     if (card switch { EPropId.bd_machineGunTower_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_attenuOffset),
@@ -52,7 +55,7 @@ public class CardsTests
                 Assert.True(teslas[0].cnntTeslaDict.TryGetValue(teslas[1], out var link) && teslas[1].cnntTeslaDict.ContainsKey(teslas[0]));
                 Assert.Equal(3, link.childCount); // its ends and its beam, kept in the link
             }
-            Assert.True(_game.Until(() => Play() && fired.Count == part.Count(p => p.First != EPropId.bd_rocketTower_i), 60 * 120), "fired: " + string.Join(",", fired));
+            Assert.True(_game.Until(() => Play() && fired.Count == part.Count(p => p.First is not (EPropId.bd_rocketTower_i or EPropId.bd_stoneGolemTower_i)), 60 * 120), "fired: " + string.Join(",", fired));
             Assert.All(built.Zip(part), t => Assert.NotNull(t.First.GetComponent(t.Second.Second)));
             if (built.SingleOrDefault(b => b.GetComponent<ElectricTower>()) is { } electric)
                 Assert.True(electric.transform.Find("elecPoint").childCount > 0, "the electric tower's spark at its elecPoint");
@@ -61,6 +64,19 @@ public class CardsTests
                 Assert.Contains(SkillManager.Instance.SkillDict[ESkillId.its_rocketBomb], SkillManager.Instance.SkillList);
                 Assert.True(_game.Until(() => SkillManager.Instance.ReadyRocketTowerList.Contains(rocket.GetComponent<RocketTower>()), 60 * 30),
                     $"the rocket tower ready ({rocket.GetComponent<RocketTower>().lastUseTime} s, fired {SkillManager.Instance.FiredRocketTowerList.Count})");
+            }
+            Assert.All(circles.Values, c => Assert.True(c.All(d => d.activatingDot.Count == 3 && d.magicCircle), "the magic circle of " + c[0].name));
+            // each circle's energy, filled by its shots: the fire towers burn tiles, the dance towers strike the circle, the phoenix towers call a phoenix
+            var struck = !circles.ContainsKey(EPropId.bd_danceTower_i);
+            foreach (var d in circles.GetValueOrDefault(EPropId.bd_danceTower_i, new()))
+                ((AIActionBaseAttack)d.GetComponent<AIController>().GetActionById(0)).OnSpawnAtkProp += p => struck |= p.transform.position == d.magicCircle.position;
+            bool burnt = !circles.ContainsKey(EPropId.bd_fireTower_i), phoenix = !circles.ContainsKey(EPropId.bd_phoenixTower_i);
+            Assert.True(_game.Until(() => Play() & (burnt |= Object.FindObjectsOfType<AttackProp>().Any(p => p.name.StartsWith("burnTile")))
+                & (phoenix |= Object.FindObjectsOfType<Servant>().Any(s => s.id == EPropId.sv_phoenix_i)) && struck, 60 * 60), $"burnt {burnt}, struck {struck}, phoenix {phoenix}, game over {GameManager.Instance.SceneManager_TD.bGameOver}");
+            if (built.SingleOrDefault(b => b.GetComponent<GolemTower>()) is { } golem)
+            {
+                Assert.Contains(SkillManager.Instance.SkillDict[ESkillId.ps_summonGolem], SkillManager.Instance.SkillList);
+                Assert.True(_game.Until(() => SkillManager.Instance.ReadyGolemTowerList.Contains(golem.GetComponent<GolemTower>()), 60 * 30), "the golem tower ready");
             }
             Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         }
@@ -141,6 +157,17 @@ public class CardsTests
         Take(_giver, card);
         Assert.Contains(BuildManager.Instance.InHandCards, c => c.id == card);
         return Place(card);
+    }
+
+    /// <summary>Two more of the magicians' tower built beside it, off its row: the three draw their magic circle.</summary>
+    List<MagicCircleDot> Circle(Building first)
+    {
+        var p = first.transform.position;
+        _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(s, p))); // the nearest free cells
+        var second = Build(first.id).transform.position;
+        _spots = new Queue<Vector3>(_spots.OrderBy(s => Mathf.Abs(Vector3.Cross(second - p, s - p).z) < 0.5f).ThenBy(s => Vector3.Distance(s, p)));
+        Build(first.id);
+        return BuildManager.Instance.PlacedBuildingsList.Where(b => b.id == first.id).Select(b => b.GetComponent<MagicCircleDot>()).ToList();
     }
 
     /// <summary>The card of the hand built on a free cell of the land, as soon as the coins pay for it.</summary>
