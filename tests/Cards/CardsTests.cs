@@ -28,14 +28,17 @@ public class CardsTests
         var classes = new[] { typeof(FlameTower), typeof(MachineGunTower), typeof(StoneArtillery), typeof(CrossbowTower), typeof(Cannon), typeof(WindTower), typeof(FlakCannon), typeof(ElectricTower),
             typeof(ColossusTower), typeof(HolyFlame), typeof(RocketTower), typeof(NecroTower),
             typeof(MineTower), typeof(MailBox), typeof(UnitedStatue), typeof(Bishop), typeof(SRobot), typeof(TrapTower),
-            typeof(SoulTower), typeof(Fort), typeof(BouncyTower), typeof(SentryTower) };
-        static bool Fires(EPropId card) => card is not (EPropId.bd_rocketTower_i or EPropId.bd_mineTower_i or EPropId.pi_assemblyBishop_i or EPropId.pi_assemblySRobot_iii or EPropId.bd_trapTower_i);
+            typeof(SoulTower), typeof(Fort), typeof(BouncyTower), typeof(SentryTower),
+            typeof(FireTower), typeof(DanceTower), typeof(PhoenixTower), typeof(GolemTower) };
+
+        static bool Fires(EPropId card) => card is not (EPropId.bd_rocketTower_i or EPropId.bd_mineTower_i or EPropId.pi_assemblyBishop_i or EPropId.pi_assemblySRobot_iii or EPropId.bd_trapTower_i or EPropId.bd_stoneGolemTower_i);
         foreach (var part in BattleCards.Towers.Zip(classes).Chunk(6)) // a battle's coins pay for about half of them and the teslas
         {
             var errors = ToCardGiver();
             var fired = new HashSet<EPropId>();
             var built = new List<Building>();
             List<Servant> archers = null;
+            var circles = new Dictionary<EPropId, List<MagicCircleDot>>();
             foreach (var (card, _) in part)
             {
                 var tower = Build(card);
@@ -47,9 +50,10 @@ public class CardsTests
                 }
                 if (card == EPropId.bd_bouncyTower_i) // its drones, given its buffs (the card giver's reach offset)
                     tower.GetComponent<Master>().OnSpawnSSV += d => { if (d.GetComponent<BuffComponent>().InBuff.Any(b => b.id == EBuffId.basebf_atkRangeOffset)) fired.Add(card); };
+                if (BattleCards.Circles.Contains(card)) circles[card] = Circle(tower);
                 var ai = tower.GetComponent<AIController>();
-                if (!ai || card is EPropId.bd_rocketTower_i or EPropId.bd_mineTower_i or EPropId.bd_bouncyTower_i) continue; // the rocket fired by its skill, not by itself; the bouncy tower by its drones
-                var energy = (bool)tower.GetComponent<EnergyComponent>();
+                if (!ai || card is EPropId.bd_rocketTower_i or EPropId.bd_mineTower_i or EPropId.bd_bouncyTower_i or EPropId.bd_stoneGolemTower_i) continue; // the rocket and the golem tower act by their skills; the bouncy tower by its drones
+                var energy = tower.GetComponent<EnergyComponent>() && !tower.GetComponent<MagicCircleDot>(); // a magic circle's energy fills by its shots
                 ((AIActionSpineAttack)(energy ? ai.GetAtkAction(true) : ai.GetActionOfType<AIActionSpineAttack>())).OnSpawnAtkProp += p =>
                 {
                     if (card switch { EPropId.bd_machineGunTower_i => p.AtkPropModBuffList.Any(b => b.id == EBuffId.atkprpbf_attenuOffset),
@@ -102,6 +106,19 @@ public class CardsTests
                 _game.Step(2);
                 Touch(EasyTouch.EvtType.On_TouchUp, sentry.transform.position);
                 Assert.True(_game.Until(() => Play() && sentry.gameObject.layer == 22, 60 * 5), "the sentry tower turned to a trap");
+            }
+            Assert.All(circles.Values, c => Assert.True(c.All(d => d.activatingDot.Count == 3 && d.magicCircle), "the magic circle of " + c[0].name));
+            // each circle's energy, filled by its shots: the fire towers burn tiles, the dance towers strike the circle, the phoenix towers call a phoenix
+            var struck = !circles.ContainsKey(EPropId.bd_danceTower_i);
+            foreach (var d in circles.GetValueOrDefault(EPropId.bd_danceTower_i, new()))
+                ((AIActionBaseAttack)d.GetComponent<AIController>().GetActionById(0)).OnSpawnAtkProp += p => struck |= p.transform.position == d.magicCircle.position;
+            bool burnt = !circles.ContainsKey(EPropId.bd_fireTower_i), phoenix = !circles.ContainsKey(EPropId.bd_phoenixTower_i);
+            Assert.True(_game.Until(() => Play() & (burnt |= Object.FindObjectsOfType<AttackProp>().Any(p => p.name.StartsWith("burnTile")))
+                & (phoenix |= Object.FindObjectsOfType<Servant>().Any(s => s.id == EPropId.sv_phoenix_i)) && struck, 60 * 60), $"burnt {burnt}, struck {struck}, phoenix {phoenix}, game over {GameManager.Instance.SceneManager_TD.bGameOver}");
+            if (built.SingleOrDefault(b => b.GetComponent<GolemTower>()) is { } golem)
+            {
+                Assert.Contains(SkillManager.Instance.SkillDict[ESkillId.ps_summonGolem], SkillManager.Instance.SkillList);
+                Assert.True(_game.Until(() => SkillManager.Instance.ReadyGolemTowerList.Contains(golem.GetComponent<GolemTower>()), 60 * 30), "the golem tower ready");
             }
             Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         }
@@ -182,6 +199,17 @@ public class CardsTests
         Take(_giver, card);
         Assert.Contains(BuildManager.Instance.InHandCards, c => c.id == card);
         return Place(card);
+    }
+
+    /// <summary>Two more of the magicians' tower built beside it, off its row: the three draw their magic circle.</summary>
+    List<MagicCircleDot> Circle(Building first)
+    {
+        var p = first.transform.position;
+        _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(s, p))); // the nearest free cells
+        var second = Build(first.id).transform.position;
+        _spots = new Queue<Vector3>(_spots.OrderBy(s => Mathf.Abs(Vector3.Cross(second - p, s - p).z) < 0.5f).ThenBy(s => Vector3.Distance(s, p)));
+        Build(first.id);
+        return BuildManager.Instance.PlacedBuildingsList.Where(b => b.id == first.id).Select(b => b.GetComponent<MagicCircleDot>()).ToList();
     }
 
     /// <summary>The card of the hand built on a free cell of the land, as soon as the coins pay for it.</summary>
