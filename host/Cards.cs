@@ -36,6 +36,7 @@ public static class BattleCards
         (EPropId.pi_assemblyDarter_i, EPropId.sv_darter_i), (EPropId.pi_assemblyPostman_i, EPropId.sv_postman_i),
         (EPropId.pi_assemblySentry_i, EPropId.sv_sentry_i), (EPropId.pi_assemblyCommander_i, EPropId.sv_commander_i),
         (EPropId.pi_assemblyArchimage_i, EPropId.sv_archimage_i),
+        (EPropId.pi_assemblySniper_i, EPropId.sv_sniper_i), (EPropId.pi_assemblyAirforce_i, EPropId.sv_airforce_i), (EPropId.pi_assemblyBlastWizard_i, EPropId.sv_blastWizard_i), (EPropId.pi_assemblySlingshooter_i, EPropId.sv_slingshooter_i), (EPropId.pi_assemblyPigeonStar_i, EPropId.sv_pigeonStar_i), (EPropId.pi_assemblyTrapMaster_i, EPropId.sv_trapMaster_i), (EPropId.pi_assemblyRainSwallow_i, EPropId.sv_rainSwallow_i),
     };
     /// <summary>The cards the card giver offers: its towers, a pair of tesla towers, its barracks.</summary>
     public static readonly EPropId[] Cards = Towers.Concat(new[] { EPropId.bd_teslaTower_i, EPropId.bd_teslaTower_i }).Concat(Barracks.Select(b => b.barracks)).ToArray();
@@ -79,6 +80,8 @@ public static class BattleCards
             Prefab(props, "Building", OtherBarracks(barracks, servant));
             Prefab(props, "Servant", OtherServant(servant));
         }
+        foreach (var prefab in new[] { SniperPrefab(), AirforcePrefab(), BlastWizardPrefab(), SlingshooterPrefab(), PigeonStarPrefab(), TrapMasterPrefab(), RainSwallowPrefab() })
+            Prefab(props, "Servant", prefab); // over the plain servants the loop above made for them
         Prefab(props, "Servant", ServantPrefab(EPropId.ssv_commanderSidekick_i, 3).GetComponent<Prop>()); // the commander's sidekick (its card's related prop)
 
         // The card giver: a 1×1 installation a tap opens (its window lists its cards, one taken a tap, each once).
@@ -139,6 +142,7 @@ public static class BattleCards
             BuffManager.Instance.BuffDict.TryAdd(id, new FBuff { id = id, val = 0 });
         foreach (var id in new[] { EBuffId.cardbf_bdIntensify, EBuffId.cardbf_bdOverload }) // the holy flame's beam boosts: attack and reach
             BuffManager.Instance.BuffDict.TryAdd(id, new FMultiBuff { id = id, subBuffs = { new FBuff { id = EBuffId.basebf_atkPctgOffset }, new FBuff { id = EBuffId.basebf_atkRangeOffset } } });
+        BuffManager.Instance.BuffDict.TryAdd(EBuffId.dbf_fear, new FBuff { id = EBuffId.dbf_fear, val = 1, duration = 2 }); // the sniper's fear: its crab runs back
     }
 
     static void Prefab(PropManager props, string folder, Prop prefab)
@@ -505,6 +509,123 @@ public static class BattleCards
     {
         var go = ServantPrefab(Hawk, 6);
         go.AddComponent<global::Hawk>().ivsbAtkActionId = -1;
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>A servant whose table, after its return to the rally point (action 0) and its search (1), is the given rows
+    /// (its actions numbered on from 2, as its class names them); energy fills in five seconds. It reaches as far as a tower (20).</summary>
+    static GameObject TableServant(EPropId id, params FActionRequireInfo[] rows)
+    {
+        var go = ServantPrefab(id, 20);
+        var table = go.GetComponent<AIController>().ActionRequirementList;
+        table.RemoveAt(2);
+        table.AddRange(rows);
+        var energy = go.GetComponent<EnergyComponent>();
+        (energy.MaxEnergy, energy.EnergyRecoverSpeed) = (100, 20);
+        return go;
+    }
+
+    static AIRequirement Targeted() => new AIRequireNoTarget { bOpposite = true };
+
+    static AIActionSpineAttack Strike(GameObject shot, bool special = false) =>
+        new() { AnimationName = "atk", AtkProp = shot, AtkPrm = new FAtkParam(0), MDmgMod = 0, bSpecialAtk = special };
+
+    /// <summary>The sniper: at times (requirement 6, three in ten) a shot that fears its crab (action 3), else it aims
+    /// (4) and shoots, aims (6) and shoots again; its ServantSniper's enchants raise the fear and shorten the aim.</summary>
+    static Prop SniperPrefab()
+    {
+        var go = TableServant(EPropId.sv_sniper_i,
+            Row(new[] { Targeted(), new AIRequirePossibility { requireId = 6, possibility = 0.3f } }, Strike(Arrow()),
+                new AIActionAddBuffImmediately { buffTo = AIActionAddBuffImmediately.EBuffPos.target, buffId = EBuffId.dbf_fear, ovrdDuration = 2 }),
+            Row(new[] { Targeted() }, new AIActionPlayAnim { AnimationName = "ready", Interval = 1 }, Strike(Arrow()),
+                new AIActionPlayAnim { AnimationName = "ready", Interval = 1 }, Strike(Arrow())));
+        go.AddComponent<ServantSniper>();
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The airforce: with half its energy (requirements 4 and 6) it pays it (action 3) for a bomb (4) that bursts
+    /// where it hits, its ServantAirforce's burst fearing once its card is enchanted so; short of it (21), an arrow.</summary>
+    static Prop AirforcePrefab()
+    {
+        var bomb = Shot("airforceBomb", 2).GetComponent<AttackProp>();
+        (bomb.SubAttackProp, bomb.bSubAtkOnHit) = (Shot("airforceBurst", 1), true);
+        AIRequirement Energy(int id, bool opposite = false) => new AIRequireEnergyMoreThan { requireId = id, percent = 0.5f, bOpposite = opposite };
+        var go = TableServant(EPropId.sv_airforce_i, Row(new[] { Targeted(), Energy(21, true) }, Strike(Arrow())),
+            Row(new[] { Targeted(), Energy(4), Energy(6) }, new AIActionRecoverEnergy { revEnergy = -50 }, Strike(bomb.gameObject, true)));
+        go.AddComponent<ServantAirforce>();
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The blast wizard: each strike (action 3) followed by a search for up to three crabs (4); every three seconds
+    /// a blast (2) at each of them; its BlastWizard's enchants add targets and the blast's explosions.</summary>
+    static Prop BlastWizardPrefab()
+    {
+        var go = TableServant(EPropId.sv_blastWizard_i,
+            Row(new[] { Targeted(), new AIRequirePassTime { IntervalRange = new Vector2(3, 3) } },
+                new AIActionSpineAttackMultiTgt { AnimationName = "atk", AtkProp = Shot("blast", 2), AtkPrm = new FAtkParam(0), MDmgMod = 0, bSpecialAtk = true }),
+            Row(new[] { Targeted() }, Strike(Arrow()), new AIActionSearchMultiTarget { targetNum = 3 }));
+        go.AddComponent<BlastWizard>();
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The slingshooter: its search (a one-crab multi-search, more once enchanted), then the farther its crab the
+    /// likelier (requirement 1) its heavy sling stone (action 2), else an arrow; its ServantSlingshooter's enchants.</summary>
+    static Prop SlingshooterPrefab()
+    {
+        var go = TableServant(EPropId.sv_slingshooter_i,
+            Row(new[] { Targeted(), new AIrequirePossibilityByDist { requireId = 1, maxDist = 8 } },
+                new AIActionSpineAttackMultiTgt { AnimationName = "atk", AtkProp = Shot("slingStone", 2), AtkPrm = new FAtkParam(0), MDmgMod = 0, bSpecialAtk = true }),
+            Row(new[] { Targeted() }, Strike(Arrow())));
+        go.GetComponent<AIController>().ActionRequirementList[1].actions = new AIAction[] { new AIActionSearchMultiTarget { targetNum = 1 } };
+        go.AddComponent<ServantSlingshooter>();
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The pigeon star: every four seconds a call (action 2, at its "shoot" event) whose PigeonStar summons two
+    /// pigeon fans (half its HP and attack, eight seconds each, kept by its Master), else an arrow (3).</summary>
+    static Prop PigeonStarPrefab()
+    {
+        var go = TableServant(EPropId.sv_pigeonStar_i,
+            Row(new[] { Targeted(), new AIRequirePassTime { IntervalRange = new Vector2(4, 4) } }, new AIActionPlayAnimWithEvent { AnimationName = "atk", eventName = "shoot", Interval = 1 }),
+            Row(new[] { Targeted() }, Strike(Arrow())));
+        go.AddComponent<Master>();
+        var star = go.AddComponent<PigeonStar>();
+        (star.summonActId, star.normalAtkActId, star.summonCount, star.inheritPctg, star.fanLifetime) = (2, 3, 2, 0.5f, 8);
+        var fan = star.summonObj = Engine.Prefab(EPropId.ssv_pigeonFan_i.ToString());
+        fan.layer = BattleLevel.ServantLayer;
+        fan.AddComponent<Rigidbody2D>().drag = 10;
+        fan.AddComponent<CircleCollider2D>().radius = 0.3f;
+        fan.AddComponent<HPComponent>().MaxHP = 20;
+        fan.AddComponent<BuffComponent>();
+        Skeleton(fan);
+        var ai = AI(fan, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()), Row(new[] { Targeted() }, Strike(Arrow())));
+        (ai.HitLayers, ai.AtkRange) = ((1 << BattleLevel.EnemyLayer) | (1 << 12), new Vector3(3, 3, 0));
+        fan.AddComponent<SServant>();
+        fan.AddComponent<AutoDespawn>();
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The trap master: while it stands (on the servants' layer) its TrapMaster boosts the traps around its barracks.</summary>
+    static Prop TrapMasterPrefab()
+    {
+        var go = ServantPrefab(EPropId.sv_trapMaster_i, 20);
+        go.AddComponent<TrapMaster>().range = new Vector2(3, 3);
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>The rain swallow: an arrow (action 2); full of energy (it starts so, refills in five seconds) with an ally
+    /// of another kind near whose energy is below half, its RainSwallow calls (its "ready") a five-second rain over its barracks.</summary>
+    static Prop RainSwallowPrefab()
+    {
+        var go = ServantPrefab(EPropId.sv_rainSwallow_i, 20);
+        var energy = go.GetComponent<EnergyComponent>();
+        (energy.MaxEnergy, energy.EnergyRecoverSpeed) = (100, 20);
+        go.GetComponent<AIController>().HealLayers = (1 << BattleLevel.ServantLayer) | (1 << BattleLevel.BuildingLayer);
+        var rain = Stone("rain", 0);
+        (rain.MoveForce, rain.bLockon) = (0, false);
+        var swallow = go.AddComponent<RainSwallow>();
+        (swallow.atkActionId, swallow.rainDuration, swallow.atkRainDuration, swallow.rain, swallow.rainParam, swallow.thunder) = (2, 5, 2, rain, new FAtkParam(0), Stone("thunder", 1));
+        swallow.rainAnimAction = new AIActionPlayAnim { AnimationName = "ready", Interval = 1 };
         return go.GetComponent<Prop>();
     }
 

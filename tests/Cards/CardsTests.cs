@@ -68,24 +68,36 @@ public class CardsTests
     }
 
     // B9: each barracks keeps its two servants, with their classes (or its own: sentries, commanders, archimages); the ninjas' gives its card attack for good, the
-    // hawks' (no other barracks near) gives itself attack.
+    // hawks' (no other barracks near) gives itself attack; with the waves' crabs the snipers fear, the airforces bomb, the blast wizards blast, the
+    // slingshooters sling, the pigeon stars summon their fans and the rain swallows call their rain.
     [Fact]
     public void EachBarracksOfTheCardGiverKeepsItsServants()
     {
         var classes = new[] { typeof(ServantArcher), typeof(ServantHammer), typeof(Ninja), typeof(Hawk), typeof(Crossbower), typeof(ArmorMaster),
             typeof(ServantKiller), typeof(ServantAssasin), typeof(Warlock), typeof(Thief), typeof(Fencer), typeof(FuriousWarrior), typeof(Gladiator),
-            typeof(SwordsMan), typeof(Believer), typeof(RedSparrow), typeof(Darter), typeof(Postman), typeof(AssemblySentry), typeof(Commander), typeof(AssemblyArchimage) };
-        foreach (var half in BattleCards.Barracks.Zip(classes).Chunk(11)) // a battle's coins pay for about half of them
+            typeof(SwordsMan), typeof(Believer), typeof(RedSparrow), typeof(Darter), typeof(Postman), typeof(AssemblySentry), typeof(Commander), typeof(AssemblyArchimage),
+            typeof(ServantSniper), typeof(ServantAirforce), typeof(BlastWizard), typeof(ServantSlingshooter), typeof(PigeonStar), typeof(TrapMaster), typeof(RainSwallow) };
+                var specials = new Dictionary<System.Type, int> { [typeof(ServantSniper)] = 3, [typeof(ServantAirforce)] = 4, [typeof(BlastWizard)] = 2, [typeof(ServantSlingshooter)] = 2 };
+        foreach (var half in BattleCards.Barracks.Zip(classes).Chunk(10)) // a battle's coins pay for about a third of them
         {
             var errors = ToCardGiver();
             var built = half.ToDictionary(b => b.First.barracks, b => Build(b.First.barracks));
             _game.Step(5);
+            var acted = new HashSet<System.Type>();
             foreach (var ((barracks, _), type) in half)
             {
                 var servants = built[barracks].GetComponent<CraftBarrack>().containServants;
                 Assert.Equal(2, servants.Count);
                 Assert.True(built[barracks].GetComponent(type) || servants.All(a => a.GetComponent(type)), $"{barracks}: its {type}");
+                foreach (var ai in servants.Select(s => s.GetComponent<AIController>()))
+                {
+                    if (specials.TryGetValue(type, out var id)) ai.OnSetNewAction += a => { if (a.actionId == id) acted.Add(type); };
+                    if (ai.GetComponent<RainSwallow>() is { } swallow) ai.OnSetNewAction += a => { if (a == swallow.rainAnimAction) acted.Add(type); };
+                    if (ai.GetComponent<PigeonStar>()) ai.GetComponent<Master>().OnSpawnSSV += _ => acted.Add(type); // its pigeon fans summoned
+                }
             }
+            var expected = half.Select(h => h.Second).Where(t => specials.ContainsKey(t) || t == typeof(RainSwallow) || t == typeof(PigeonStar)).ToList();
+            Assert.True(_game.Until(() => Play() && expected.All(acted.Contains), 60 * 120), "acted: " + string.Join(",", acted));
             if (built.TryGetValue(EPropId.pi_assemblyHawk_i, out var hawks))
             {
                 Assert.True(BuildManager.Instance.GetCardTypeInfo(EPropId.pi_assemblyNinja_i, out var ninjas));
