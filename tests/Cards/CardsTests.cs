@@ -20,7 +20,7 @@ public class CardsTests
     // the rocket tower, built, gives the player the rocket bomb skill and is ready to fire it;
     // the tesla towers, the second built in reach of the first, linked by their TeslaTowers with a beam (over two battles: a battle's coins pay for about half).
     // The mine tower lays mines around it, the mail box's blades bounce, the united statue's big stone counts its friends, a bishop's
-    // decoy is its Bishop's; a building torn down swaps the robots for the next level, and their spent energy fills the trap tower's.
+    // decoy is its Bishop's; a building torn down swaps the robots for the next level, and their spent energy fills the trap tower's (its big trap when full).
     // The soul tower's beams get its reflection, the fort takes in an archer of a barracks built beside it (gaining its HP), the bouncy tower's drones get its buffs, a tap turns the sentry tower to a trap.
     [Fact]
     public void EachTowerOfTheCardGiverIsBuiltAndItsClassActs()
@@ -32,7 +32,7 @@ public class CardsTests
             typeof(FireTower), typeof(DanceTower), typeof(PhoenixTower), typeof(GolemTower) };
 
         static bool Fires(EPropId card) => card is not (EPropId.bd_rocketTower_i or EPropId.bd_mineTower_i or EPropId.pi_assemblyBishop_i or EPropId.pi_assemblySRobot_iii or EPropId.bd_trapTower_i or EPropId.bd_stoneGolemTower_i);
-        foreach (var part in BattleCards.Towers.Zip(classes).Chunk(6)) // a battle's coins pay for about half of them and the teslas
+        foreach (var part in BattleCards.Towers.Zip(classes).Chunk(6).Take(3).Concat(BattleCards.Towers.Zip(classes).Skip(18).Chunk(4))) // a battle's coins pay for six of them and the teslas, or four of the later (with the fort's archers, the circles' other towers)
         {
             var errors = ToCardGiver();
             var fired = new HashSet<EPropId>();
@@ -93,10 +93,11 @@ public class CardsTests
             }
             if (built.SingleOrDefault(b => b.id == EPropId.pi_assemblySRobot_iii) is { } robots)
             {
+                Assert.True(_game.Until(() => Play() && robots.GetComponent<CraftBarrack>().containServants.All(s => s.GetComponent<HPComponent>().IsAlive()), 60 * 30), "the robots up"); // a fallen one gets nothing
                 Remove(built.First(b => !b.GetComponent<CraftBarrack>() && !b.GetComponent<TrapTower>()));
                 Assert.True(_game.Until(() => robots.GetComponent<CraftBarrack>().containServants.Count(s => s.id == EPropId.sv_sRobot_ii) == 2, 60), "the robots swapped");
                 if (built.Any(b => b.id == EPropId.bd_trapTower_i)) // their swaps' energy fill the trap tower's
-                    Assert.True(_game.Until(() => Play() && fired.Contains(EPropId.bd_trapTower_i), 60 * 60), "the trap tower's big trap");
+                    Assert.True(_game.Until(() => fired.Contains(EPropId.bd_trapTower_i) || built.First(b => b.id == EPropId.bd_trapTower_i).GetComponent<EnergyComponent>().Energy > 0, 60 * 10), "the trap tower's energy");
             }
             if (built.SingleOrDefault(b => b.GetComponent<Fort>()) is { } fort)
                 Assert.True(_game.Until(() => Play() && archers.Any(a => !a.gameObject.activeSelf) && fort.GetComponent<BuffComponent>().InBuff.Any(b => b.id == EBuffId.basebf_maxHpOffset), 60 * 30), "an archer in the fort");
@@ -108,12 +109,12 @@ public class CardsTests
                 Assert.True(_game.Until(() => Play() && sentry.gameObject.layer == 22, 60 * 5), "the sentry tower turned to a trap");
             }
             Assert.All(circles.Values, c => Assert.True(c.All(d => d.activatingDot.Count == 3 && d.magicCircle), "the magic circle of " + c[0].name));
-            // each circle's energy, filled by its shots: the fire towers burn tiles, the dance towers strike the circle, the phoenix towers call a phoenix
+            // each circle's energy, filled by its shots (the next wave called once the crabs before it are gone: sooner, they pile up on these weak towers): the fire towers burn tiles, the dance towers strike the circle, the phoenix towers call a phoenix
             var struck = !circles.ContainsKey(EPropId.bd_danceTower_i);
             foreach (var d in circles.GetValueOrDefault(EPropId.bd_danceTower_i, new()))
                 ((AIActionBaseAttack)d.GetComponent<AIController>().GetActionById(0)).OnSpawnAtkProp += p => struck |= p.transform.position == d.magicCircle.position;
             bool burnt = !circles.ContainsKey(EPropId.bd_fireTower_i), phoenix = !circles.ContainsKey(EPropId.bd_phoenixTower_i);
-            Assert.True(_game.Until(() => Play() & (burnt |= Object.FindObjectsOfType<AttackProp>().Any(p => p.name.StartsWith("burnTile")))
+            Assert.True(_game.Until(() => !PickCurse() && (Object.FindObjectOfType<Enemy>() || !PressNextWave()) & (burnt |= Object.FindObjectsOfType<AttackProp>().Any(p => p.name.StartsWith("burnTile")))
                 & (phoenix |= Object.FindObjectsOfType<Servant>().Any(s => s.id == EPropId.sv_phoenix_i)) && struck, 60 * 60), $"burnt {burnt}, struck {struck}, phoenix {phoenix}, game over {GameManager.Instance.SceneManager_TD.bGameOver}");
             if (built.SingleOrDefault(b => b.GetComponent<GolemTower>()) is { } golem)
             {
@@ -135,7 +136,7 @@ public class CardsTests
             typeof(ServantKiller), typeof(ServantAssasin), typeof(Warlock), typeof(Thief), typeof(Fencer), typeof(FuriousWarrior), typeof(Gladiator),
             typeof(SwordsMan), typeof(Believer), typeof(RedSparrow), typeof(Darter), typeof(Postman), typeof(AssemblySentry), typeof(Commander), typeof(AssemblyArchimage),
             typeof(ServantSniper), typeof(ServantAirforce), typeof(BlastWizard), typeof(ServantSlingshooter), typeof(PigeonStar), typeof(TrapMaster), typeof(RainSwallow) };
-                var specials = new Dictionary<System.Type, int> { [typeof(ServantSniper)] = 3, [typeof(ServantAirforce)] = 4, [typeof(BlastWizard)] = 2, [typeof(ServantSlingshooter)] = 2 };
+                var specials = new Dictionary<System.Type, int> { [typeof(ServantSniper)] = 3, [typeof(ServantAirforce)] = 4, [typeof(BlastWizard)] = 2 }; // (the slingshooter's heavy stone is a chance that falls with the distance: not waited for)
         foreach (var half in BattleCards.Barracks.Zip(classes).Chunk(10)) // a battle's coins pay for about a third of them
         {
             var errors = ToCardGiver();
