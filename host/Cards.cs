@@ -165,12 +165,11 @@ public static class BattleCards
         GameObject.Find("BuildManager").GetComponent<BuildManager>().TowerBaseSprite =
             new List<Sprite> { (Sprite)Engine.Placeholder(typeof(Sprite), "towerBase21"), (Sprite)Engine.Placeholder(typeof(Sprite), "towerBase12") };
         foreach (var id in new[] { EBuffId.basebf_atkOffset, EBuffId.basebf_atkRangeOffset, EBuffId.basebf_atkOffsetPermanent, EBuffId.basebf_atkPctgOffset,
-            EBuffId.cardbf_atkOrSearchRangeOffset, EBuffId.atkprpbf_reflectByBarrier })
+            EBuffId.cardbf_atkOrSearchRangeOffset, EBuffId.atkprpbf_reflectByBarrier,
+            EBuffId.dbf_taunt, EBuffId.basebf_maxHpOffset }) // (the last two: the fort's taunt and the HP its servants in give it)
             BuffManager.Instance.BuffDict.TryAdd(id, new FBuff { id = id, val = 0 });
         foreach (var id in new[] { EBuffId.cardbf_bdIntensify, EBuffId.cardbf_bdOverload }) // the holy flame's beam boosts: attack and reach
             BuffManager.Instance.BuffDict.TryAdd(id, new FMultiBuff { id = id, subBuffs = { new FBuff { id = EBuffId.basebf_atkPctgOffset }, new FBuff { id = EBuffId.basebf_atkRangeOffset } } });
-        foreach (var id in new[] { EBuffId.dbf_taunt, EBuffId.basebf_maxHpOffset }) // the fort's taunt and the HP its servants in give it
-            BuffManager.Instance.BuffDict.TryAdd(id, new FBuff { id = id, val = 0 });
         BuffManager.Instance.BuffDict.TryAdd(EBuffId.dbf_fear, new FBuff { id = EBuffId.dbf_fear, val = 1, duration = 2 }); // the sniper's fear: its crab runs back
     }
 
