@@ -33,6 +33,7 @@ public class CardsTests
 
         static bool Fires(EPropId card) => card is not (EPropId.bd_rocketTower_i or EPropId.bd_mineTower_i or EPropId.pi_assemblyBishop_i or EPropId.pi_assemblySRobot_iii or EPropId.bd_trapTower_i or EPropId.bd_stoneGolemTower_i);
         foreach (var part in BattleCards.Towers.Zip(classes).Chunk(6).Take(3).Concat(BattleCards.Towers.Zip(classes).Skip(18).Chunk(4))) // a battle's coins pay for six of them and the teslas, or four of the later (with the fort's archers, the circles' other towers)
+        OverBattles(() =>
         {
             var errors = ToCardGiver();
             var fired = new HashSet<EPropId>();
@@ -41,11 +42,12 @@ public class CardsTests
             var circles = new Dictionary<EPropId, List<MagicCircleDot>>();
             foreach (var (card, _) in part)
             {
+                if (card == EPropId.bd_trapTower_i) Beside(built.First(b => b.id == EPropId.pi_assemblySRobot_iii)); // the robots' swaps spend the energy it takes in
                 var tower = Build(card);
                 built.Add(tower);
                 if (card == EPropId.bd_fort_i) // an archers' barracks beside it
                 {
-                    _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(s, tower.transform.position)));
+                    Beside(tower);
                     archers = Build(EPropId.pi_assemblyArcher_i).GetComponent<CraftBarrack>().containServants;
                 }
                 if (card == EPropId.bd_bouncyTower_i) // its drones, given its buffs (the card giver's reach offset)
@@ -67,7 +69,7 @@ public class CardsTests
             if (part[0].First == BattleCards.Towers[0])
             {
                 var teslas = new List<TeslaTower> { Build(EPropId.bd_teslaTower_i).GetComponent<TeslaTower>() };
-                _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(s, teslas[0].transform.position))); // the nearest free cell
+                Beside(teslas[0].GetComponent<Building>()); // the nearest free cell
                 teslas.Add(Build(EPropId.bd_teslaTower_i).GetComponent<TeslaTower>());
                 _game.Step(5);
                 Assert.True(teslas[0].cnntTeslaDict.TryGetValue(teslas[1], out var link) && teslas[1].cnntTeslaDict.ContainsKey(teslas[0]));
@@ -80,11 +82,11 @@ public class CardsTests
             if (built.SingleOrDefault(b => b.GetComponent<RocketTower>()) is { } rocket)
             {
                 Assert.Contains(SkillManager.Instance.SkillDict[ESkillId.its_rocketBomb], SkillManager.Instance.SkillList);
-                Assert.True(_game.Until(() => SkillManager.Instance.ReadyRocketTowerList.Contains(rocket.GetComponent<RocketTower>()), 60 * 30),
+                Assert.True(_game.Until(() => Play() && SkillManager.Instance.ReadyRocketTowerList.Contains(rocket.GetComponent<RocketTower>()), 60 * 30),
                     $"the rocket tower ready ({rocket.GetComponent<RocketTower>().lastUseTime} s, fired {SkillManager.Instance.FiredRocketTowerList.Count})");
             }
             if (built.SingleOrDefault(b => b.GetComponent<MineTower>()) is { } mines)
-                Assert.True(_game.Until(() => mines.GetComponent<MineTower>().sservants.Count > 0, 60 * 10), "the mine tower's mines on the free cells of its reach");
+                Assert.True(_game.Until(() => Play() && mines.GetComponent<MineTower>().sservants.Count > 0, 60 * 10), "the mine tower's mines on the free cells of its reach");
             if (built.SingleOrDefault(b => b.id == EPropId.pi_assemblyBishop_i) is { } bishops)
             {
                 var barrack = bishops.GetComponent<CraftBarrack>();
@@ -95,9 +97,9 @@ public class CardsTests
             {
                 Assert.True(_game.Until(() => Play() && robots.GetComponent<CraftBarrack>().containServants.All(s => s.GetComponent<HPComponent>().IsAlive()), 60 * 30), "the robots up"); // a fallen one gets nothing
                 Remove(built.First(b => !b.GetComponent<CraftBarrack>() && !b.GetComponent<TrapTower>()));
-                Assert.True(_game.Until(() => robots.GetComponent<CraftBarrack>().containServants.Count(s => s.id == EPropId.sv_sRobot_ii) == 2, 60), "the robots swapped");
+                Assert.True(_game.Until(() => Play() && robots.GetComponent<CraftBarrack>().containServants.Count(s => s.id == EPropId.sv_sRobot_ii) == 2, 60), "the robots swapped");
                 if (built.Any(b => b.id == EPropId.bd_trapTower_i)) // their swaps' energy fill the trap tower's
-                    Assert.True(_game.Until(() => fired.Contains(EPropId.bd_trapTower_i) || built.First(b => b.id == EPropId.bd_trapTower_i).GetComponent<EnergyComponent>().Energy > 0, 60 * 10), "the trap tower's energy");
+                    Assert.True(_game.Until(() => Play() && fired.Contains(EPropId.bd_trapTower_i) || built.First(b => b.id == EPropId.bd_trapTower_i).GetComponent<EnergyComponent>().Energy > 0, 60 * 10), "the trap tower's energy");
             }
             if (built.SingleOrDefault(b => b.GetComponent<Fort>()) is { } fort)
                 Assert.True(_game.Until(() => Play() && archers.Any(a => !a.gameObject.activeSelf) && fort.GetComponent<BuffComponent>().InBuff.Any(b => b.id == EBuffId.basebf_maxHpOffset), 60 * 30), "an archer in the fort");
@@ -114,15 +116,15 @@ public class CardsTests
             foreach (var d in circles.GetValueOrDefault(EPropId.bd_danceTower_i, new()))
                 ((AIActionBaseAttack)d.GetComponent<AIController>().GetActionById(0)).OnSpawnAtkProp += p => struck |= p.transform.position == d.magicCircle.position;
             bool burnt = !circles.ContainsKey(EPropId.bd_fireTower_i), phoenix = !circles.ContainsKey(EPropId.bd_phoenixTower_i);
-            Assert.True(_game.Until(() => !PickCurse() && (Object.FindObjectOfType<Enemy>() || !PressNextWave()) & (burnt |= Object.FindObjectsOfType<AttackProp>().Any(p => p.name.StartsWith("burnTile")))
+            Assert.True(_game.Until(() => Calm() & (burnt |= Object.FindObjectsOfType<AttackProp>().Any(p => p.name.StartsWith("burnTile")))
                 & (phoenix |= Object.FindObjectsOfType<Servant>().Any(s => s.id == EPropId.sv_phoenix_i)) && struck, 60 * 60), $"burnt {burnt}, struck {struck}, phoenix {phoenix}, game over {GameManager.Instance.SceneManager_TD.bGameOver}");
             if (built.SingleOrDefault(b => b.GetComponent<GolemTower>()) is { } golem)
             {
                 Assert.Contains(SkillManager.Instance.SkillDict[ESkillId.ps_summonGolem], SkillManager.Instance.SkillList);
-                Assert.True(_game.Until(() => SkillManager.Instance.ReadyGolemTowerList.Contains(golem.GetComponent<GolemTower>()), 60 * 30), "the golem tower ready");
+                Assert.True(_game.Until(() => Play() && SkillManager.Instance.ReadyGolemTowerList.Contains(golem.GetComponent<GolemTower>()), 60 * 30), "the golem tower ready");
             }
             Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
-        }
+        });
         _game.ToCamp();
     }
 
@@ -138,9 +140,15 @@ public class CardsTests
             typeof(ServantSniper), typeof(ServantAirforce), typeof(BlastWizard), typeof(ServantSlingshooter), typeof(PigeonStar), typeof(TrapMaster), typeof(RainSwallow) };
                 var specials = new Dictionary<System.Type, int> { [typeof(ServantSniper)] = 3, [typeof(ServantAirforce)] = 4, [typeof(BlastWizard)] = 2 }; // (the slingshooter's heavy stone is a chance that falls with the distance: not waited for)
         foreach (var half in BattleCards.Barracks.Zip(classes).Chunk(10)) // a battle's coins pay for about a third of them
+        OverBattles(() =>
         {
             var errors = ToCardGiver();
-            var built = half.ToDictionary(b => b.First.barracks, b => Build(b.First.barracks));
+            var built = new Dictionary<EPropId, Building>();
+            foreach (var ((barracks, _), _) in half)
+            {
+                if (barracks == EPropId.pi_assemblyRainSwallow_i) Beside(built[EPropId.pi_assemblyAirforce_i]); // its rain wants an ally short of energy: the airforce's bombs spend it
+                built[barracks] = Build(barracks);
+            }
             _game.Step(5);
             var acted = new HashSet<System.Type>();
             foreach (var ((barracks, _), type) in half)
@@ -151,12 +159,11 @@ public class CardsTests
                 foreach (var ai in servants.Select(s => s.GetComponent<AIController>()))
                 {
                     if (specials.TryGetValue(type, out var id)) ai.OnSetNewAction += a => { if (a.actionId == id) acted.Add(type); };
-                    if (ai.GetComponent<RainSwallow>() is { } swallow) ai.OnSetNewAction += a => { if (a == swallow.rainAnimAction) acted.Add(type); };
                     if (ai.GetComponent<PigeonStar>()) ai.GetComponent<Master>().OnSpawnSSV += _ => acted.Add(type); // its pigeon fans summoned
                 }
             }
             var expected = half.Select(h => h.Second).Where(t => specials.ContainsKey(t) || t == typeof(RainSwallow) || t == typeof(PigeonStar)).ToList();
-            Assert.True(_game.Until(() => Play() && expected.All(acted.Contains), 60 * 120), "acted: " + string.Join(",", acted));
+            Assert.True(_game.Until(() => Calm() && expected.All(t => acted.Contains(t) || t == typeof(RainSwallow) && Object.FindObjectsOfType<AttackProp>().Any(p => p.name.StartsWith("rain")) && acted.Add(t)), 60 * 120), $"acted: {string.Join(",", acted)}, wave {WaveManager.Instance.WaveCount}, game over {GameManager.Instance.SceneManager_TD.bGameOver}");
             if (built.TryGetValue(EPropId.pi_assemblyHawk_i, out var hawks))
             {
                 Assert.True(BuildManager.Instance.GetCardTypeInfo(EPropId.pi_assemblyNinja_i, out var ninjas));
@@ -164,7 +171,7 @@ public class CardsTests
                 Assert.Contains(hawks.GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.basebf_atkPctgOffset && b.val == 0.2f);
             }
             Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
-        }
+        });
         _game.ToCamp();
     }
 
@@ -214,11 +221,23 @@ public class CardsTests
         return Place(card);
     }
 
+    /// <summary>A part of a test played in a fresh battle, and again (twice at most) when the battle was over before all it
+    /// waits for was seen: three waves of crabs are all that a battle has.</summary>
+    void OverBattles(System.Action part)
+    {
+        for (var tries = 0; ; tries++)
+            try { part(); return; }
+            catch (Xunit.Sdk.XunitException) when (tries < 2 && GameManager.Instance.SceneManager_TD.bGameOver) { }
+    }
+
+    /// <summary>The next cards built on the free cells nearest the building.</summary>
+    void Beside(Building building) => _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(s, building.transform.position)));
+
     /// <summary>Two more of the magicians' tower built beside it, off its row: the three draw their magic circle.</summary>
     List<MagicCircleDot> Circle(Building first)
     {
         var p = first.transform.position;
-        _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(s, p))); // the nearest free cells
+        Beside(first); // the nearest free cells
         var second = Build(first.id).transform.position;
         _spots = new Queue<Vector3>(_spots.OrderBy(s => Mathf.Abs(Vector3.Cross(second - p, s - p).z) < 0.5f).ThenBy(s => Vector3.Distance(s, p)));
         Build(first.id);
@@ -292,6 +311,9 @@ public class CardsTests
 
     /// <summary>Plays on: a curse taken when offered, the next wave called as soon as its button shows; false while either shows.</summary>
     static bool Play() => !PickCurse() && !PressNextWave();
+
+    /// <summary>Plays on as Play does, but calls the next wave only once the crabs before it are gone.</summary>
+    static bool Calm() => !PickCurse() && (Object.FindObjectOfType<Enemy>() || !PressNextWave());
 
     /// <summary>Takes the first curse when the level offers one before a wave; true when one was offered.</summary>
     static bool PickCurse()

@@ -66,9 +66,10 @@ public class Game
     {
         if (Scenes.CampReady()) return;
         if (GameObject.Find("giveupBtn") || Press("UIPauseBtn")) Press("giveupBtn");
-        // a battle over (its panels up, no pause button): back to town, as its next-level panel takes the player
+        // a battle over (its panels up, no pause button): back to town by its next-level panel's button
+        else if (UIManager.Instance && UIManager.Instance.UINextLevelPanel is { bActive: true } end) end.backTownBtn.GetComponent<Button>().onClick.Invoke();
         else if (HomeBaseController.Instance) HomeBaseController.Instance.BackTown(true);
-        Assert.True(Until(Scenes.CampReady, 1500), "back in the camp");
+        Assert.True(Until(Scenes.CampReady, 1500), "back in the camp\n" + string.Join("\n", s_Errors.TakeLast(2)));
     }
 
     /// <summary>In a fresh battle of the first encounter, chosen on the camp's mission panel.</summary>
