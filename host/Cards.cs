@@ -110,6 +110,7 @@ public static class BattleCards
         foreach (var prefab in new[] { SniperPrefab(), AirforcePrefab(), BlastWizardPrefab(), SlingshooterPrefab(), PigeonStarPrefab(), TrapMasterPrefab(), RainSwallowPrefab() })
             Prefab(props, "Servant", prefab); // over the plain servants the loop above made for them
         Prefab(props, "Servant", ServantPrefab(EPropId.ssv_commanderSidekick_i, 3).GetComponent<Prop>()); // the commander's sidekick (its card's related prop)
+        LightArmy(props);
 
         // The card giver: a 1×1 installation a tap opens (its window lists its cards, one taken a tap, each once).
         var giver = Engine.Prefab(Giver.ToString());
@@ -943,6 +944,17 @@ public static class BattleCards
         (swallow.atkActionId, swallow.rainDuration, swallow.atkRainDuration, swallow.rain, swallow.rainParam, swallow.thunder) = (2, 5, 2, rain, new FAtkParam(0), Stone("thunder", 1));
         swallow.rainAnimAction = new AIActionPlayAnim { AnimationName = "ready", Interval = 1 };
         return go.GetComponent<Prop>();
+    }
+
+    // ---------------------------------------------------------------- the light army's cards
+
+    /// <summary>The light army's first cards that have no class of their own: the magic tower (a plain tower) and the
+    /// guardians' barracks (plain barracks) with its guardian.</summary>
+    static void LightArmy(PropManager props)
+    {
+        Prefab(props, "Building", PlainTower(EPropId.bd_magicTower_i, Arrow()).GetComponent<Prop>());
+        Prefab(props, "Building", Barrack(EPropId.pi_assemblyGuardian_i, EPropId.sv_guardian_i));
+        Prefab(props, "Servant", ServantPrefab(EPropId.sv_guardian_i, 3).GetComponent<Prop>());
     }
 
     // ---------------------------------------------------------------- parts (as host/Battle.cs makes them)
