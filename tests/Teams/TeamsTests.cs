@@ -6,10 +6,12 @@ using UnityEngine.UI;
 using Xunit;
 
 // Teams besides the first reach the player as the code grants items: a gift code typed in the settings brings the
-// contracts of the mist shadow, the eagle eyes and the death squad, and two cards of each (the
-// rewards pop-up shows them); the mission panel's team list then offers each, and the battle entered with
-// it holds its skill: the fog cover and the longer reach, tapped, land on every building; the suicide, dragged onto
-// the barracks' warriors, fells them.
+// contracts of the mist shadow, the eagle eyes, the death squad, the magician, the trick master, the light army and
+// the dove team, and two cards of each (the rewards pop-up shows them); the mission panel's team list then offers
+// each, and the battle entered with it holds its skill: the fog cover and the longer reach, tapped, land on every
+// building; the star drop, dragged onto the first crab, strikes it; the trap drawer, tapped, deals a single-use trap
+// card (once the program holds its traps' props); the suicide, dragged onto the barracks' warriors, fells them; the
+// reinforcement shields them and duplicates one; the recovery, tapped, revives a fallen one and heals a hurt one.
 [Collection("Game")]
 public class TeamsTests
 {
@@ -20,7 +22,7 @@ public class TeamsTests
     public void GiftedTeamsAreChosenOnTheMissionPanelAndTheirSkillsAreCastInTheBattle()
     {
         var errors = _game.Errors.Count;
-        var teams = new[] { ETeamId.mistShadow, ETeamId.eagleEyes, ETeamId.deathSquad };
+        var teams = new[] { ETeamId.mistShadow, ETeamId.eagleEyes, ETeamId.deathSquad, ETeamId.magician, ETeamId.trickMaster, ETeamId.lightArmy, ETeamId.doveTeam };
         var cards = teams.SelectMany(t => TeamManager.Instance.TeamPresetDict[t].cards.Take(2)).ToList();   // a deal needs two held
         var gifts = teams.Select(t => t.ToServer(1)).Concat(cards.Select(c => c.ToServer(1)));
         _game.Server.GiftCodes["TEAMS"] = string.Join(",", gifts.Select(i => $"{i.Tid}:{i.Key}:1"));
@@ -45,19 +47,51 @@ public class TeamsTests
                 var skill = SkillManager.Instance.SkillList.Single();
                 Assert.Equal(TeamManager.Instance.TeamPresetDict[id].skill, skill.id);
                 var button = UIManager.Instance.UISkillPanel.GetComponentInChildren<SkillBtn>();
-                if (skill is PlayerSkillAllBuff all)
+                switch (skill)
                 {
-                    BattleHudHandTests.Tap(button.gameObject);
-                    _game.Step(2);
-                    Assert.Contains(HomeBaseController.Instance.transform, all.AffectedDict.Keys);   // every building, the home base too
-                }
-                else
-                {
-                    var warrior = BattleFxPlay.Build(_game, BattleLevel.Barracks, LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0).CenterPos).GetComponent<CraftBarrack>().containServants[0];
-                    var ai = warrior.GetComponent<AIController>();
-                    Assert.True(_game.Until(() => Vector2.Distance(warrior.transform.position, ai.GetRallyPoint()) < 0.6f), "the warrior rallied");
-                    Drag(button, warrior.transform.position);
-                    Assert.True(_game.Until(() => !warrior.gameObject.activeSelf, 60), "the warrior fell");
+                    case PlayerSkillAllBuff all:
+                        BattleHudHandTests.Tap(button.gameObject);
+                        _game.Step(2);
+                        Assert.Contains(HomeBaseController.Instance.transform, all.AffectedDict.Keys);   // every building, the home base too
+                        break;
+                    case PlayerSkillStarDrop:
+                        BattleFxPlay.NextWave(_game);
+                        Assert.True(_game.Until(() => WaveManager.Instance.WaveEnemyDict.TryGetValue(1, out var l) && l.Count > 0, 600));
+                        var crab = WaveManager.Instance.WaveEnemyDict[1][0].GetComponent<HPComponent>();
+                        Assert.True(_game.Until(() => Mathf.Abs(crab.transform.position.x) < 6.5f && Mathf.Abs(crab.transform.position.y) < 3.5f, 900));   // in view
+                        var before = crab.HP;
+                        Drag(button, crab.transform.position);
+                        Assert.True(crab.HP <= before - 20 || !crab.IsAlive(), $"the crab struck: {before} -> {crab.HP}");
+                        break;
+                    case PlayerSkillTrapDrawer drawer:
+                        if (!drawer.pssbleTraps.All(t => PropManager.GetProp(t))) { _game.ToCamp(); continue; }   // its traps not yet in the program
+                        BattleHudHandTests.Tap(button.gameObject);
+                        _game.Step(2);
+                        Assert.Contains(BuildManager.Instance.InHandCards, c => c.bSingleUse && drawer.pssbleTraps.Contains(c.id));
+                        break;
+                    default:                                                                           // the barracks' skills
+                        var barracks = BattleFxPlay.Build(_game, BattleLevel.Barracks, LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0).CenterPos).GetComponent<CraftBarrack>();
+                        var (warrior, other) = (barracks.containServants[0], barracks.containServants[1]);
+                        var ai = warrior.GetComponent<AIController>();
+                        Assert.True(_game.Until(() => Vector2.Distance(warrior.transform.position, ai.GetRallyPoint()) < 0.6f), "the warrior rallied");
+                        if (skill is PlayerSkillAllRevive)
+                        {
+                            var hp = warrior.GetComponent<HPComponent>();
+                            foreach (var (sv, damage) in new[] { (warrior, 10), (other, 1000) })
+                                sv.GetComponent<HPComponent>().GetDamage(new FHitInfo { atkParam = new FAtkParam(0) { Damage = damage }, sender = HomeBaseController.Instance.transform, reciever = sv.transform });
+                            Assert.True(_game.Until(() => !other.gameObject.activeSelf, 60) && hp.HP < hp.ModedMaxHP, "one fell, one hurt");
+                            BattleHudHandTests.Tap(button.gameObject);
+                            Assert.True(_game.Until(() => other.gameObject.activeSelf, 10) && hp.HP == hp.ModedMaxHP, "revived and healed");
+                            break;
+                        }
+                        Drag(button, warrior.transform.position);
+                        if (skill is PlayerSkillSuicide) Assert.True(_game.Until(() => !warrior.gameObject.activeSelf, 60), "the warrior fell");
+                        else
+                        {
+                            Assert.True(_game.Until(() => barracks.containServants.Any(s => s.isDuplication), 60), "a warrior duplicated");
+                            Assert.Contains(warrior.GetComponent<BuffComponent>().InBuff, b => b.id == EBuffId.basebf_addShield);
+                        }
+                        break;
                 }
                 Assert.True(skill.bCooldown && SkillManager.Instance.skillUseCount[skill.id] == 1, $"{id} cast");
                 _game.ToCamp();
