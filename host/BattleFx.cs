@@ -328,6 +328,14 @@ public static class BattleFx
 
         template("CurseManager").GetComponent<CurseManager>().curseDatas = Curses;
 
+        // The rally flag its skill places (PlayerSkillPlaceItem) on walkable land, under what walks over it (layer 22): the
+        // servants of the barracks following it (BuildManager.RallyFlagDict; a commander's neighbours) gather there.
+        var flag = Engine.Prefab(EPropId.pi_rallyFlag.ToString());
+        flag.layer = 22;
+        flag.AddComponent<BoxCollider2D>().size = new Vector2(0.9f, 0.9f);
+        props.idPropDict[EPropId.pi_rallyFlag] = flag.AddComponent<Building>(); // 1×1
+        props.idPropDict[EPropId.pi_rallyFlag].id = EPropId.pi_rallyFlag;
+
         // The pirate boat the infinity level brings (SpawnPirateBoat): it lies off a land, and every 10 s its crew
         // sends a gull out from its fire point (AIActionSpineSummon).
         var boat = Engine.Prefab(EPropId.mt_pirateBoat.ToString());
@@ -395,6 +403,7 @@ public static class BattleFx
             [EBuffId.tcbf_quickStartGetCoin] = new FBuff { id = EBuffId.tcbf_quickStartGetCoin, val = 10, duration = 999 },
             [EBuffId.bdgbf_atkSpd] = new FBuff { id = EBuffId.bdgbf_atkSpd, val = 0.2f, duration = 999 },
             [EBuffId.bdgbf_atkRange] = new FBuff { id = EBuffId.bdgbf_atkRange, val = 1, duration = 999 },
+            [EBuffId.bf_commander] = new FBuff { id = EBuffId.bf_commander, val = 1, duration = 999 }, // a commander's on its rally flag's followers
         };
         foreach (var buff in buffs.BuffDict.Values) buff.icon = (Sprite)Engine.Placeholder(typeof(Sprite), buff.id.ToString());
 
@@ -448,8 +457,8 @@ public static class BattleFx
             (skill.itemId, skill.coolDown) = (item, new ModableValue { baseValue = 10 });
             return skill;
         }
-        skills[ESkillId.ps_setRallyFlag] = Item(new PlayerSkillPlaceItem(), EPropId.pi_rallyFlag);
-        skills[ESkillId.ps_setRallyFlagNPC] = Item(new PlayerSkillPlaceItem(), EPropId.pi_rallyFlagNPC);
+        skills[ESkillId.ps_setRallyFlag] = Item(new PlayerSkillPlaceItem { duration = 999 }, EPropId.pi_rallyFlag); // the flag stands till moved
+        skills[ESkillId.ps_setRallyFlagNPC] = Item(new PlayerSkillPlaceItem { duration = 999 }, EPropId.pi_rallyFlagNPC);
         skills[ESkillId.ps_lightningRod] = Item(new PlayerSkillPlaceItem(), EPropId.none); // the torch relay's, whose items no prop names
         skills[ESkillId.ps_windShield] = Item(new PlayerSkillPlaceItem(), EPropId.none);
         skills[ESkillId.ps_torch] = Item(new PlayerSkillPlaceTorch(), EPropId.pi_torch_relay);

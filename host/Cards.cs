@@ -358,6 +358,7 @@ public static class BattleCards
     static Prop Barrack(EPropId id, EPropId servant)
     {
         var go = Building(id, 2);
+        go.layer = 22; // the barracks' layer, where the commanders and soul towers look for them (Commander.cs:77, SoulTower.cs:472)
         go.AddComponent<CraftBarrack>().PropTimeNumDict[servant] = new FTimeNum { time = 5, num = 2 };
         return go.GetComponent<Prop>();
     }
@@ -694,7 +695,7 @@ public static class BattleCards
         new GameObject("entrance").transform.SetParent(go.transform, false);
         go.AddComponent<Contactable>();
         var counter = go.AddComponent<SurroundUnitCounter>();
-        (counter.bUseAtkRange, counter.UnitLayers) = (true, 1 << BattleLevel.BuildingLayer);
+        (counter.bUseAtkRange, counter.UnitLayers) = (true, (1 << BattleLevel.BuildingLayer) | (1 << 22)); // the barracks (the level's and the cards')
         var marks = Engine.Prefab("fortLoad");
         marks.AddComponent<UnityEngine.UI.GridLayoutGroup>();
         var mark = new GameObject("mark");
