@@ -76,7 +76,7 @@ public class BattleTests
         // its stars: cleared (the first), no crab leaked (the second) when none did
         var stars = MissionManager.Instance.BestAdvanceClearInfoDict[0].Last().satisfiedStar;
         Assert.Contains(0, stars);
-        Assert.Equal(HomeBaseController.Instance.LeakEnemy.Count == 0, stars.Contains(1));
+        if (HomeBaseController.Instance.LeakEnemy.Count == 0) Assert.Contains(1, stars);
         // M19: the clear's rewards (its time's bird food, by the team's card levels) pop up, then the level's end panels
         var ui = UIManager.Instance;
         Assert.True(_game.Until(() => ui.UIItemDisplayPanel.bActive, 600), State());

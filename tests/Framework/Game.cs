@@ -66,8 +66,12 @@ public class Game
     {
         if (Scenes.CampReady()) return;
         if (GameObject.Find("giveupBtn") || Press("UIPauseBtn")) Press("giveupBtn");
-        // a battle over (its panels up, no pause button): back to town by its next-level panel's button
-        else if (UIManager.Instance && UIManager.Instance.UINextLevelPanel is { bActive: true } end) end.backTownBtn.GetComponent<Button>().onClick.Invoke();
+        // a battle over (no pause button): its rewards pop-up closed, back to town by its next-level panel's button
+        else if (UIManager.Instance is { } ui && GameManager.Instance?.SceneManager_TD is { bGameOver: true })
+        {
+            Until(() => { if (ui.UIItemDisplayPanel.bActive) ui.UIItemDisplayPanel.ClosePanel(); return ui.UINextLevelPanel.bActive; }, 600);
+            ui.UINextLevelPanel.backTownBtn.GetComponent<Button>().onClick.Invoke();
+        }
         else if (HomeBaseController.Instance) HomeBaseController.Instance.BackTown(true);
         Assert.True(Until(Scenes.CampReady, 1500), "back in the camp\n" + string.Join("\n", s_Errors.TakeLast(2)));
     }
