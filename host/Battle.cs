@@ -455,7 +455,7 @@ public static class BattleLevel
     }
 
     /// <summary>A road block: a building of its shape on the blocking layer, with its own HP.</summary>
-    static Prop RoadBlock(EPropId id, ESpace space)
+    internal static Prop RoadBlock(EPropId id, ESpace space)
     {
         var go = Engine.Prefab(id.ToString());
         go.layer = BuildingLayer;

@@ -44,8 +44,13 @@ public static class BattleCards
         (EPropId.pi_assemblyArchimage_i, EPropId.sv_archimage_i),
         (EPropId.pi_assemblySniper_i, EPropId.sv_sniper_i), (EPropId.pi_assemblyAirforce_i, EPropId.sv_airforce_i), (EPropId.pi_assemblyBlastWizard_i, EPropId.sv_blastWizard_i), (EPropId.pi_assemblySlingshooter_i, EPropId.sv_slingshooter_i), (EPropId.pi_assemblyPigeonStar_i, EPropId.sv_pigeonStar_i), (EPropId.pi_assemblyTrapMaster_i, EPropId.sv_trapMaster_i), (EPropId.pi_assemblyRainSwallow_i, EPropId.sv_rainSwallow_i),
     };
+    /// <summary>The shared cards of the "no team" preset (TeamManager.SetupTeamPreset) and the trick master's trap clip,
+    /// which the giver offers too.</summary>
+    public static readonly EPropId[] Traps = { EPropId.pi_roadBlock_i, EPropId.pi_roadBlock21_i, EPropId.pi_landmine_i, EPropId.pi_spike21_i,
+        EPropId.pi_fan12_RT_i, EPropId.pi_net21_i, EPropId.po_patchLand, EPropId.po_patchLand_ii, EPropId.pi_trapClip_i };
     /// <summary>The cards the card giver offers: its towers, a pair of tesla towers, two more of each magicians' tower, its barracks.</summary>
-    public static readonly EPropId[] Cards = Towers.Concat(new[] { EPropId.bd_teslaTower_i, EPropId.bd_teslaTower_i }).Concat(Circles).Concat(Circles).Concat(Barracks.Select(b => b.barracks)).ToArray();
+    public static readonly EPropId[] Cards = Towers.Concat(new[] { EPropId.bd_teslaTower_i, EPropId.bd_teslaTower_i }).Concat(Circles).Concat(Circles).Concat(Barracks.Select(b => b.barracks))
+        .Concat(Traps).ToArray(); // (and the shared traps)
     /// <summary>The crossbow tower as the giver offers it (facing right).</summary>
     public const EPropId Crossbow = EPropId.bd_crossbowTower21_RT_i;
     public const EPropId Giver = EPropId.ist_cardGiving, Archer = EPropId.sv_archer_i, Ninja = EPropId.sv_ninja_i, Hawk = EPropId.sv_hawk_i,
@@ -110,6 +115,7 @@ public static class BattleCards
         foreach (var prefab in new[] { SniperPrefab(), AirforcePrefab(), BlastWizardPrefab(), SlingshooterPrefab(), PigeonStarPrefab(), TrapMasterPrefab(), RainSwallowPrefab() })
             Prefab(props, "Servant", prefab); // over the plain servants the loop above made for them
         Prefab(props, "Servant", ServantPrefab(EPropId.ssv_commanderSidekick_i, 3).GetComponent<Prop>()); // the commander's sidekick (its card's related prop)
+        foreach (var trap in TrapPrefabs()) Prefab(props, "Building", trap);
 
         // The card giver: a 1×1 installation a tap opens (its window lists its cards, one taken a tap, each once).
         var giver = Engine.Prefab(Giver.ToString());
@@ -171,6 +177,8 @@ public static class BattleCards
         foreach (var id in new[] { EBuffId.cardbf_bdIntensify, EBuffId.cardbf_bdOverload }) // the holy flame's beam boosts: attack and reach
             BuffManager.Instance.BuffDict.TryAdd(id, new FMultiBuff { id = id, subBuffs = { new FBuff { id = EBuffId.basebf_atkPctgOffset }, new FBuff { id = EBuffId.basebf_atkRangeOffset } } });
         BuffManager.Instance.BuffDict.TryAdd(EBuffId.dbf_fear, new FBuff { id = EBuffId.dbf_fear, val = 1, duration = 2 }); // the sniper's fear: its crab runs back
+        BuffManager.Instance.BuffDict.TryAdd(EBuffId.dbf_push, new FBuff { id = EBuffId.dbf_push, duration = 0.5f }); // the fan's gust carries its crab
+        BuffManager.Instance.BuffDict.TryAdd(EBuffId.bf_trapMaster, new FBuff { id = EBuffId.bf_trapMaster, val = 1.5f, duration = 999 }); // the trap master's boost
     }
 
     static void Prefab(PropManager props, string folder, Prop prefab)
@@ -943,6 +951,73 @@ public static class BattleCards
         (swallow.atkActionId, swallow.rainDuration, swallow.atkRainDuration, swallow.rain, swallow.rainParam, swallow.thunder) = (2, 5, 2, rain, new FAtkParam(0), Stone("thunder", 1));
         swallow.rainAnimAction = new AIActionPlayAnim { AnimationName = "ready", Interval = 1 };
         return go.GetComponent<Prop>();
+    }
+
+    // ---------------------------------------------------------------- the shared traps
+
+    /// <summary>
+    /// The shared cards and the trap clip (one coin each). The road blocks (BattleLevel's): the 1×1 one (a place-out
+    /// item) stands on a cell outside the land's walls, the 2×1 one on the land; both block the path. The traps lie on
+    /// the grounded layer (22, under what walks over it, the trap master's) and strike what steps on their cells: the
+    /// landmine blows up once, the spikes stab, the fan's gust (facing right) carries its crab away, the net slows and
+    /// the trap clip holds its crab (for longer by the trap master's boost). The patch land: a land cell (layer 9) its
+    /// PatchLand walls round where it stands off the land.
+    /// </summary>
+    static IEnumerable<Prop> TrapPrefabs()
+    {
+        foreach (var (id, space) in new[] { (EPropId.pi_roadBlock_i, ESpace.oneOne), (EPropId.pi_roadBlock21_i, ESpace.twoOne) })
+        {
+            var block = RoadBlock(id, space);
+            block.contains = new[] { new FPropNum { id = EPropId.misc_coin, num = 1 } };
+            Cells(block.gameObject, space);
+            yield return block;
+        }
+        AttackProp Hit(string name, FBuffOvrdInfo buff = null)
+        {
+            var hit = Stone(name, 1);
+            (hit.MoveForce, hit.bLockon, hit.MaxTargetNum) = (0, false, 9);
+            if (buff != null) hit.AtkPropBuffInfoList.Add(buff);
+            hit.gameObject.AddComponent<AutoDespawn>().DespawnAfterSecond = 0.2f;
+            return hit;
+        }
+        yield return Trap(EPropId.pi_landmine_i, ESpace.oneOne, new AIActionSpineAttackOnce { AnimationName = "atk", AtkProp = Shot("landmineBlast", 3), AtkPrm = new FAtkParam(0), MDmgMod = 0 });
+        yield return Trap(EPropId.pi_spike21_i, ESpace.twoOne, Strike(Hit("spikes").gameObject));
+        var gust = Stone("fanGust", 0);
+        (gust.MoveForce, gust.bLockon, gust.bPointToTarget, gust.MaxTargetNum) = (5, false, false, 9);
+        gust.AtkPropBuffInfoList.Add(new FBuffOvrdInfo { id = EBuffId.dbf_push, ovrdDuration = 0.5f });
+        gust.gameObject.AddComponent<AutoDespawn>().DespawnAfterSecond = 0.5f;
+        var fan = Trap(EPropId.pi_fan12_RT_i, ESpace.oneTwo, Strike(gust.gameObject));
+        fan.GetComponent<Building>().dir = EDir.RT;
+        yield return fan;
+        yield return Trap(EPropId.pi_net21_i, ESpace.twoOne, Strike(Hit("net", new FBuffOvrdInfo { id = EBuffId.basebf_moveSpdMod, ovrdVal = 0.3f, ovrdDuration = 3 }).gameObject));
+        yield return Trap(EPropId.pi_trapClip_i, ESpace.oneOne, Strike(Hit("trapClip", new FBuffOvrdInfo { id = EBuffId.basebf_moveSpdMod, ovrdVal = 0, ovrdDuration = 2 }).gameObject));
+        foreach (var id in new[] { EPropId.po_patchLand, EPropId.po_patchLand_ii })
+        {
+            var patch = Building(id, 1);
+            patch.layer = (int)ELayer.Land;
+            patch.AddComponent<PatchLand>();
+            yield return patch.GetComponent<Prop>();
+        }
+    }
+
+    /// <summary>A trap of its shape (one coin) on the grounded layer: it finds a crab on its cells and strikes it.</summary>
+    static Prop Trap(EPropId id, ESpace space, AIActionSpineAttack strike)
+    {
+        var go = Building(id, 1);
+        go.layer = 22;
+        go.GetComponent<Building>().space = space;
+        var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()), Row(new[] { Targeted() }, strike));
+        (ai.HitLayers, ai.AtkRange, ai.BaseAtk) = ((1 << BattleLevel.EnemyLayer) | (1 << 12), Cells(go, space), 10);
+        return go.GetComponent<Prop>();
+    }
+
+    /// <summary>Sizes a 2×1 or 1×2 collider over the cells of its shape (as Facing's); answers their size.</summary>
+    static Vector2 Cells(GameObject go, ESpace space)
+    {
+        var size = space == ESpace.twoOne ? new Vector2(2, 1) : space == ESpace.oneTwo ? new Vector2(1, 2) : Vector2.one;
+        var box = go.GetComponent<BoxCollider2D>();
+        if (space != ESpace.oneOne) (box.size, box.offset) = (size - new Vector2(0.1f, 0.1f), new Vector2(size.x - 1, size.y) / 2);
+        return size;
     }
 
     // ---------------------------------------------------------------- parts (as host/Battle.cs makes them)

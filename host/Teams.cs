@@ -17,7 +17,8 @@ public static class Teams
     /// (UIMissionPanel.ShowSkin). The mist shadow: its fog cover (every building hidden for 5 s), the assassin's, the red
     /// sparrow's and the killer's barracks; the death squad: its fearless suicide (the servants where it is dragged blow
     /// up and come back), the swordsman's, the furious warrior's and the fencer's barracks; the eagle eyes: their longer
-    /// reach (every building's range for 5 s), the flak cannon, the crossbower's and the sentry's barracks.
+    /// reach (every building's range for 5 s), the flak cannon, the crossbower's and the sentry's barracks; the strange team:
+    /// its road blocks (placed where dragged), the crossbow tower, the believer's and the robots' barracks.
     /// </summary>
     public static void Managers(Func<string, GameObject> template)
     {
@@ -27,6 +28,7 @@ public static class Teams
             (ETeamId.mistShadow, ESkillId.crs_foggyCover, new[] { EPropId.pi_assemblyAssassin_i, EPropId.pi_assemblyRedSparrow_i, EPropId.pi_assemblyKiller_i }),
             (ETeamId.deathSquad, ESkillId.crs_fearlessSuicide, new[] { EPropId.pi_assemblySwordsman_i, EPropId.pi_assemblyFuriousWarrior_i, EPropId.pi_assemblyFencer_i }),
             (ETeamId.eagleEyes, ESkillId.crs_increaseAtkRng, new[] { EPropId.bd_flakCannon_i, EPropId.pi_assemblyCrossbower_i, EPropId.pi_assemblySentry_i }),
+            (ETeamId.strangeTeam, ESkillId.ps_roadBlock, new[] { EPropId.bd_crossbowTower21_RT_i, EPropId.pi_assemblyBeliever_i, EPropId.pi_assemblySRobot_iii }),
         })
             presets[team] = new TeamManager.FTeamPreset
             {

@@ -187,12 +187,12 @@ public class CardsTests
         _game.ToCamp();
     }
 
-    CardGiving _giver;
+    internal CardGiving _giver;
     FLandInfo _land;
-    Queue<Vector3> _spots;
+    internal Queue<Vector3> _spots;
 
     /// <summary>A fresh battle, its first wave called: the card giver its land brings; answers the errors logged so far.</summary>
-    int ToCardGiver()
+    internal int ToCardGiver()
     {
         _game.ToBattle();
         var errors = _game.Errors.Count;
@@ -207,7 +207,7 @@ public class CardsTests
     }
 
     /// <summary>The card taken from the giver and built.</summary>
-    Building Build(EPropId card)
+    internal Building Build(EPropId card)
     {
         Take(_giver, card);
         Assert.Contains(BuildManager.Instance.InHandCards, c => c.id == card);
@@ -239,7 +239,7 @@ public class CardsTests
     }
 
     /// <summary>Taps the card giver and the row of card in its window.</summary>
-    void Take(CardGiving giver, EPropId card)
+    internal void Take(CardGiving giver, EPropId card)
     {
         var window = UIManager.Instance.UIInteractiveWindowPanel;
         Assert.True(_game.Until(() => giver.canInteract, 300));
@@ -266,7 +266,7 @@ public class CardsTests
     static BuildBtn CardButton(EPropId id) => Object.FindObjectsOfType<BuildBtn>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.id == id);
 
     /// <summary>Drags the card id of the hand from the card bar to the world point, as a finger would.</summary>
-    Building DragCard(EPropId id, Vector3 world)
+    internal Building DragCard(EPropId id, Vector3 world)
     {
         var bm = BuildManager.Instance;
         var placed = bm.PlacedBuildingsList.Count(b => b.id == id);
@@ -291,10 +291,10 @@ public class CardsTests
     }
 
     /// <summary>Plays on: a curse taken when offered, the next wave called as soon as its button shows; false while either shows.</summary>
-    static bool Play() => !PickCurse() && !PressNextWave();
+    internal static bool Play() => !PickCurse() && !PressNextWave();
 
     /// <summary>Takes the first curse when the level offers one before a wave; true when one was offered.</summary>
-    static bool PickCurse()
+    internal static bool PickCurse()
     {
         var panel = Object.FindObjectOfType<UICurseSelectPanel>();
         if (!panel || !panel.gameObject.activeInHierarchy || !panel.bActive) return false;
