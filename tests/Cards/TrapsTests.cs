@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The shared cards of the "no team" preset and the trap clip, as the card giver offers them in the host's first battle
@@ -55,5 +56,42 @@ public class TrapsTests
             }
         }
         finally { _game.ToCamp(); }
+    }
+
+    // The strange team comes by a gift code (with two of its cards) and is chosen on the mission panel; its road block
+    // skill, dragged out of the skill bar, carries its road block under the finger.
+    [Fact]
+    public void TheStrangeTeamIsGiftedAndItsRoadBlockSkillIsDragged()
+    {
+        var errors = _game.Errors.Count;
+        const ETeamId team = ETeamId.strangeTeam;
+        var gifts = new[] { team.ToServer(1) }.Concat(TeamManager.Instance.TeamPresetDict[team].cards.Take(2).Select(c => c.ToServer(1)));
+        _game.Server.GiftCodes["STRANGE"] = string.Join(",", gifts.Select(i => $"{i.Tid}:{i.Key}:1"));
+        EntranceTests.OtherSettings(_game);
+        _game.Find("giftCodeInput").GetComponent<InputField>().text = "STRANGE";
+        Assert.True(_game.Press("giftCodeBtn"));
+        Assert.True(_game.Until(() => SdkManager.Player.Exist(team), 600));
+        var display = UIManager.Instance.UIItemDisplayPanel;
+        Assert.True(_game.Until(() => { display.ClosePanel(); return !display.bActive; }, 300));
+        var pause = Object.FindObjectOfType<UIPausePanel>();
+        Assert.True(_game.Press("SettingBackBtn"));
+        Assert.True(_game.Until(() => !pause.gameObject.activeSelf, 60));
+        try
+        {
+            CampPanels.ChooseMission(0, team);
+            Assert.True(_game.Until(Scenes.BattleReady, 1500), "in the battle with the strange team");
+            var skill = Assert.IsType<PlayerSkillPlaceRoadBlocks>(SkillManager.Instance.SkillList.Single());
+            var at = LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0).CenterPos;
+            var begun = EPropId.none;
+            BuildManager.Instance.OnBeginBuild += (id, _) => begun = id;
+            new TeamsTests(_game).Drag(UIManager.Instance.UISkillPanel.GetComponentInChildren<SkillBtn>(), at);
+            Assert.Equal(EPropId.pi_roadBlock_i, begun);   // its road block followed the finger out of the skill bar
+            // A place-out item stands only on a cell outside the walls (tag barrier, BuildManager.IsAvailBuildPos); the
+            // level's lands have none, so the land cell refuses it and the skill keeps its two blocks ready.
+            Assert.DoesNotContain(BuildManager.Instance.PlacedBuildingsList, b => b.id == EPropId.pi_roadBlock_i);
+            Assert.True(!skill.bCooldown && skill.GetReadyNum() == skill.GetMaxReadyNum(), "the skill not spent");
+        }
+        finally { _game.ToCamp(); }
+        Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
     }
 }

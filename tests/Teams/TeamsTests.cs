@@ -71,7 +71,7 @@ public class TeamsTests
     }
 
     /// <summary>Drags the skill's button out onto world point at, a finger moving there and lifted.</summary>
-    void Drag(SkillBtn button, Vector3 at)
+    internal void Drag(SkillBtn button, Vector3 at)
     {
         button.OnDrag(new PointerEventData(EventSystem.current) { position = Camera.main.WorldToScreenPoint(at) });
         for (var f = 0; f <= 10; f++) { BattleFxPlay.Touch(EasyTouch.EvtType.On_TouchDown, at); _game.Step(); }
