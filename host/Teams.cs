@@ -22,7 +22,8 @@ public static class Teams
     /// master: its trap drawer (a single-use trap card to the hand), the trap master's barracks, the mine tower, the sentry
     /// tower; the light army: its recovery (every barracks' servants revived and healed), the magic tower, the guardian's
     /// and the commander's barracks; the dove team: its reinforcement (a servant where it is dragged shielded and
-    /// duplicated), the mail box, the postman's and the pigeon star's barracks.
+    /// duplicated), the mail box, the postman's and the pigeon star's barracks; the strange team: its road blocks (placed
+    /// where dragged), the crossbow tower, the believer's and the robots' barracks.
     /// </summary>
     public static void Managers(Func<string, GameObject> template)
     {
@@ -36,6 +37,7 @@ public static class Teams
             (ETeamId.trickMaster, ESkillId.crs_trapDrawer, new[] { EPropId.pi_assemblyTrapMaster_i, EPropId.bd_mineTower_i, EPropId.bd_sentryTower21_i }),
             (ETeamId.lightArmy, ESkillId.ps_rcvHp, new[] { EPropId.bd_magicTower_i, EPropId.pi_assemblyGuardian_i, EPropId.pi_assemblyCommander_i }),
             (ETeamId.doveTeam, ESkillId.crs_reinforcement, new[] { EPropId.bd_mailBox_i, EPropId.pi_assemblyPostman_i, EPropId.pi_assemblyPigeonStar_i }),
+            (ETeamId.strangeTeam, ESkillId.ps_roadBlock, new[] { EPropId.bd_crossbowTower21_RT_i, EPropId.pi_assemblyBeliever_i, EPropId.pi_assemblySRobot_iii }),
         })
             presets[team] = new TeamManager.FTeamPreset
             {
