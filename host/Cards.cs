@@ -44,8 +44,14 @@ public static class BattleCards
         (EPropId.pi_assemblyArchimage_i, EPropId.sv_archimage_i),
         (EPropId.pi_assemblySniper_i, EPropId.sv_sniper_i), (EPropId.pi_assemblyAirforce_i, EPropId.sv_airforce_i), (EPropId.pi_assemblyBlastWizard_i, EPropId.sv_blastWizard_i), (EPropId.pi_assemblySlingshooter_i, EPropId.sv_slingshooter_i), (EPropId.pi_assemblyPigeonStar_i, EPropId.sv_pigeonStar_i), (EPropId.pi_assemblyTrapMaster_i, EPropId.sv_trapMaster_i), (EPropId.pi_assemblyRainSwallow_i, EPropId.sv_rainSwallow_i),
     };
-    /// <summary>The cards the card giver offers: its towers, a pair of tesla towers, two more of each magicians' tower, its barracks.</summary>
-    public static readonly EPropId[] Cards = Towers.Concat(new[] { EPropId.bd_teslaTower_i, EPropId.bd_teslaTower_i }).Concat(Circles).Concat(Circles).Concat(Barracks.Select(b => b.barracks)).ToArray();
+    /// <summary>The magicians' wizard barracks it offers (three of each, for their magic circles), each with its wizard.</summary>
+    public static readonly (EPropId barracks, EPropId servant)[] Wizards =
+    {
+        (EPropId.pi_assemblyFrogWizard_i, EPropId.sv_frogWizard_i), (EPropId.pi_assemblyFreezeWizard_i, EPropId.sv_freezeWizard_i), (EPropId.pi_assemblyTimeWizard_i, EPropId.sv_timeWizard_i),
+    };
+    /// <summary>The cards the card giver offers: its towers, a pair of tesla towers, two more of each magicians' tower, its barracks, three of each wizard barracks.</summary>
+    public static readonly EPropId[] Cards = Towers.Concat(new[] { EPropId.bd_teslaTower_i, EPropId.bd_teslaTower_i }).Concat(Circles).Concat(Circles).Concat(Barracks.Select(b => b.barracks))
+        .Concat(Wizards.SelectMany(w => Enumerable.Repeat(w.barracks, 3))).ToArray();
     /// <summary>The crossbow tower as the giver offers it (facing right).</summary>
     public const EPropId Crossbow = EPropId.bd_crossbowTower21_RT_i;
     public const EPropId Giver = EPropId.ist_cardGiving, Archer = EPropId.sv_archer_i, Ninja = EPropId.sv_ninja_i, Hawk = EPropId.sv_hawk_i,
@@ -110,6 +116,11 @@ public static class BattleCards
         foreach (var prefab in new[] { SniperPrefab(), AirforcePrefab(), BlastWizardPrefab(), SlingshooterPrefab(), PigeonStarPrefab(), TrapMasterPrefab(), RainSwallowPrefab() })
             Prefab(props, "Servant", prefab); // over the plain servants the loop above made for them
         Prefab(props, "Servant", ServantPrefab(EPropId.ssv_commanderSidekick_i, 3).GetComponent<Prop>()); // the commander's sidekick (its card's related prop)
+        foreach (var (barracks, servant) in Wizards)
+        {
+            Prefab(props, "Building", WizardBarracks(barracks, servant));
+            Prefab(props, "Servant", Wizard(servant));
+        }
 
         // The card giver: a 1×1 installation a tap opens (its window lists its cards, one taken a tap, each once).
         var giver = Engine.Prefab(Giver.ToString());
@@ -171,6 +182,10 @@ public static class BattleCards
         foreach (var id in new[] { EBuffId.cardbf_bdIntensify, EBuffId.cardbf_bdOverload }) // the holy flame's beam boosts: attack and reach
             BuffManager.Instance.BuffDict.TryAdd(id, new FMultiBuff { id = id, subBuffs = { new FBuff { id = EBuffId.basebf_atkPctgOffset }, new FBuff { id = EBuffId.basebf_atkRangeOffset } } });
         BuffManager.Instance.BuffDict.TryAdd(EBuffId.dbf_fear, new FBuff { id = EBuffId.dbf_fear, val = 1, duration = 2 }); // the sniper's fear: its crab runs back
+        foreach (var buff in new[] { new FBuff { id = EBuffId.dbf_beFrog, duration = 3 }, new FBuff { id = EBuffId.dbf_freeze, duration = 1.5f }, new FBuff { id = EBuffId.dbf_rewind, val = 1, duration = 1 } })
+            BuffManager.Instance.BuffDict.TryAdd(buff.id, buff); // the wizards' spells: a frog (a plain row: its FFrogBuff's skeleton swap needs a SkeletonUtility the crab lacks), a freeze, a rewind
+        if (SkillManager.Instance.SkillDict.GetValueOrDefault(ESkillId.ps_summonGolem) is PlayerSkillPlaceSkill golem && golem.activeLayer == 0) // the skills area's row names no land to cast it on
+            (golem.range, golem.activeLayer, golem.bCenterOnly, golem.interval) = (Vector2.one, 1 << 9, true, 999); // the golem tower's summon: its golems stand where it is cast on the land
     }
 
     static void Prefab(PropManager props, string folder, Prop prefab)
@@ -942,6 +957,57 @@ public static class BattleCards
         var swallow = go.AddComponent<RainSwallow>();
         (swallow.atkActionId, swallow.rainDuration, swallow.atkRainDuration, swallow.rain, swallow.rainParam, swallow.thunder) = (2, 5, 2, rain, new FAtkParam(0), Stone("thunder", 1));
         swallow.rainAnimAction = new AIActionPlayAnim { AnimationName = "ready", Interval = 1 };
+        return go.GetComponent<Prop>();
+    }
+
+    // ---------------------------------------------------------------- the magicians' wizard barracks
+
+    /// <summary>Each wizard barracks' class and its wizards' spell: the frog wizards' frog (3 s), the freeze wizards' freeze (1.5 s), the time wizards' rewind (1 s).</summary>
+    static (Type type, EBuffId buff, float duration) Spell(EPropId servant) => servant switch
+    {
+        EPropId.sv_frogWizard_i => (typeof(AssemblyFrogWizard), EBuffId.dbf_beFrog, 3),
+        EPropId.sv_freezeWizard_i => (typeof(AssemblyFreezeWizard), EBuffId.dbf_freeze, 1.5f),
+        _ => (typeof(AssemblyTimeWizard), EBuffId.dbf_rewind, 1),
+    };
+
+    /// <summary>
+    /// A wizard barracks (one coin, two wizards): its MagicCircleDot draws a magic circle (a blank disc) with two more of its
+    /// card in reach; the circle's lead fills its energy (hidden, off until the circle is drawn) by ten a strike of their
+    /// wizards, or at once by a skill cast inside the circle; full, its circle strike (action 0, a disc its class lays over
+    /// the circle) and the energy spent. The frogs' and freezes' disc casts their spell (the freezes' lasting four seconds,
+    /// its AutoDespawn's); the time wizards' shortens the revival in the barracks grounded in the circle.
+    /// </summary>
+    static Prop WizardBarracks(EPropId id, EPropId servant)
+    {
+        var (type, buff, duration) = Spell(servant);
+        var barracks = Barrack(id, servant);
+        var go = barracks.gameObject;
+        barracks.contains[0].num = 1;
+        var disc = Stone(id + "Circle", 1);
+        disc.MoveForce = 0;
+        if (type != typeof(AssemblyTimeWizard)) disc.AtkPropBuffInfoList.Add(new FBuffOvrdInfo { id = buff });
+        if (type == typeof(AssemblyFreezeWizard)) disc.gameObject.AddComponent<AutoDespawn>();
+        AI(go, Row(new AIRequirement[] { new AIRequireEnergyMoreThan { percent = 1 } },
+            new AIActionAttack { bAnimation = false, AtkProp = disc.gameObject, AtkPrm = new FAtkParam(0) { buffDuration = duration }, MDmgMod = 0, bSpecialAtk = true },
+            new AIActionRecoverEnergy { revEnergy = -100 })).AtkRange = new Vector3(20, 20, 0);
+        var energy = go.AddComponent<EnergyComponent>();
+        (energy.MaxEnergy, energy.bHideSlider, energy.enabled) = (100, true, false);
+        var dot = go.AddComponent<MagicCircleDot>();
+        (dot.magicCirclePrefab, dot.connectingHint) = (Engine.Prefab("magicCircle"), Engine.Prefab("magicCircleHint"));
+        go.AddComponent(type);
+        return barracks;
+    }
+
+    /// <summary>A wizard: with full energy its spell (action 2, a shot casting its buff) and the energy spent (3), else an
+    /// arrow (4); its barracks' class hooks both strikes.</summary>
+    static Prop Wizard(EPropId id)
+    {
+        var (_, buff, duration) = Spell(id);
+        var spell = Strike(Shot(id + "Spell", 1), true);
+        spell.AtkPrm.buffDuration = duration;
+        spell.AtkProp.GetComponent<AttackProp>().AtkPropBuffInfoList.Add(new FBuffOvrdInfo { id = buff });
+        var go = TableServant(id, Row(new[] { Targeted(), new AIRequireEnergyMoreThan { percent = 1 } }, spell, new AIActionRecoverEnergy { revEnergy = -100 }),
+            Row(new[] { Targeted() }, Strike(Arrow())));
         return go.GetComponent<Prop>();
     }
 
