@@ -192,7 +192,7 @@ public class CardsTests
     Queue<Vector3> _spots;
 
     /// <summary>A fresh battle, its first wave called: the card giver its land brings; answers the errors logged so far.</summary>
-    int ToCardGiver()
+    internal int ToCardGiver()
     {
         _game.ToBattle();
         var errors = _game.Errors.Count;
@@ -207,7 +207,7 @@ public class CardsTests
     }
 
     /// <summary>The card taken from the giver and built.</summary>
-    Building Build(EPropId card)
+    internal Building Build(EPropId card)
     {
         Take(_giver, card);
         Assert.Contains(BuildManager.Instance.InHandCards, c => c.id == card);
@@ -215,7 +215,7 @@ public class CardsTests
     }
 
     /// <summary>Two more of the magicians' tower built beside it, off its row: the three draw their magic circle.</summary>
-    List<MagicCircleDot> Circle(Building first)
+    internal List<MagicCircleDot> Circle(Building first)
     {
         var p = first.transform.position;
         _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(s, p))); // the nearest free cells
@@ -280,7 +280,7 @@ public class CardsTests
         EasyTouch.Raise(evt, new Gesture { fingerIndex = 0, position = Camera.main.WorldToScreenPoint(world), pickedUIElement = ui });
 
     /// <summary>Presses the next wave's button if one shows.</summary>
-    static bool PressNextWave()
+    internal static bool PressNextWave()
     {
         var btn = Object.FindObjectsOfType<NextWaveBtn>().FirstOrDefault(b => b.gameObject.activeInHierarchy);
         if (!btn) return false;
@@ -291,10 +291,10 @@ public class CardsTests
     }
 
     /// <summary>Plays on: a curse taken when offered, the next wave called as soon as its button shows; false while either shows.</summary>
-    static bool Play() => !PickCurse() && !PressNextWave();
+    internal static bool Play() => !PickCurse() && !PressNextWave();
 
     /// <summary>Takes the first curse when the level offers one before a wave; true when one was offered.</summary>
-    static bool PickCurse()
+    internal static bool PickCurse()
     {
         var panel = Object.FindObjectOfType<UICurseSelectPanel>();
         if (!panel || !panel.gameObject.activeInHierarchy || !panel.bActive) return false;
