@@ -464,7 +464,7 @@ public static class BattleFx
         skills[ESkillId.ps_torch] = Item(new PlayerSkillPlaceTorch(), EPropId.pi_torch_relay);
         skills[ESkillId.ps_roadBlock] = Item(new PlayerSkillPlaceRoadBlocks(), EPropId.pi_roadBlock_i);
         skills[ESkillId.its_rocketBomb] = new PlayerSkillRocketBomb { coolDown = new ModableValue { baseValue = 10 } };
-        skills[ESkillId.ps_summonGolem] = new PlayerSkillSummonGolem { coolDown = new ModableValue { baseValue = 10 } };
+        skills[ESkillId.ps_summonGolem] = new PlayerSkillSummonGolem { coolDown = new ModableValue { baseValue = 10 }, range = Vector2.one, activeLayer = 1 << 9, bCenterOnly = true, interval = 999 }; // its golems stand where it is cast on the land
     }
 
     /// <summary>What the camp scene holds besides the common set (window is its UIWindowCanvas).</summary>

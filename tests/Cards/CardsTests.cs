@@ -223,7 +223,7 @@ public class CardsTests
 
     /// <summary>A part of a test played in a fresh battle, and again (twice at most) when the battle was over before all it
     /// waits for was seen: three waves of crabs are all that a battle has.</summary>
-    void OverBattles(System.Action part)
+    internal void OverBattles(System.Action part)
     {
         for (var tries = 0; ; tries++)
             try { part(); return; }
@@ -234,7 +234,7 @@ public class CardsTests
     void Beside(Building building) => _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(s, building.transform.position)));
 
     /// <summary>Two more of the magicians' tower built beside it, off its row: the three draw their magic circle.</summary>
-    List<MagicCircleDot> Circle(Building first)
+    internal List<MagicCircleDot> Circle(Building first)
     {
         var p = first.transform.position;
         Beside(first); // the nearest free cells
@@ -299,7 +299,7 @@ public class CardsTests
         EasyTouch.Raise(evt, new Gesture { fingerIndex = 0, position = Camera.main.WorldToScreenPoint(world), pickedUIElement = ui });
 
     /// <summary>Presses the next wave's button if one shows.</summary>
-    static bool PressNextWave()
+    internal static bool PressNextWave()
     {
         var btn = Object.FindObjectsOfType<NextWaveBtn>().FirstOrDefault(b => b.gameObject.activeInHierarchy);
         if (!btn) return false;
@@ -313,7 +313,7 @@ public class CardsTests
     internal static bool Play() => !PickCurse() && !PressNextWave();
 
     /// <summary>Plays on as Play does, but calls the next wave only once the crabs before it are gone.</summary>
-    static bool Calm() => !PickCurse() && (Object.FindObjectOfType<Enemy>() || !PressNextWave());
+    internal static bool Calm() => !PickCurse() && (Object.FindObjectOfType<Enemy>() || !PressNextWave());
 
     /// <summary>Takes the first curse when the level offers one before a wave; true when one was offered.</summary>
     internal static bool PickCurse()
