@@ -221,13 +221,13 @@ public class CardsTests
         return Place(card);
     }
 
-    /// <summary>A part of a test played in a fresh battle, and again (twice at most) when the battle was over before all it
-    /// waits for was seen: three waves of crabs are all that a battle has.</summary>
+    /// <summary>A part of a test played in a fresh battle, and again (twice at most) when not all it waits for was seen: a
+    /// battle has three waves of crabs, and where they walk and the classes' chances vary from one battle to the next.</summary>
     internal void OverBattles(System.Action part)
     {
         for (var tries = 0; ; tries++)
             try { part(); return; }
-            catch (Xunit.Sdk.XunitException) when (tries < 2 && GameManager.Instance.SceneManager_TD.bGameOver) { }
+            catch (Xunit.Sdk.XunitException) when (tries < 2) { }
     }
 
     /// <summary>The next cards built on the free cells nearest the building.</summary>

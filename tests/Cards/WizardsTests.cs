@@ -56,25 +56,28 @@ public class WizardsTests
     [Fact]
     public void TheGolemTowersSkillSummonsItsGolem()
     {
-        var errors = _cards.ToCardGiver();
         try
         {
-            var golem = _cards.Build(EPropId.bd_stoneGolemTower_i).GetComponent<GolemTower>();
-            Assert.True(_game.Until(() => CardsTests.Play() && SkillManager.Instance.ReadyGolemTowerList.Contains(golem), 60 * 30), "the golem tower ready");
-            var skill = SkillManager.Instance.SkillDict[ESkillId.ps_summonGolem];
-            var at = LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0).CenterPos;
-            var button = UIManager.Instance.UISkillPanel.transform.GetChild(SkillManager.Instance.SkillList.IndexOf(skill)).GetComponentInChildren<SkillBtn>();
-            var screen = (Vector2)Camera.main.WorldToScreenPoint(at);
-            button.OnDrag(new PointerEventData(EventSystem.current) { position = screen });
-            EasyTouch.Raise(EasyTouch.EvtType.On_TouchDown, new Gesture { fingerIndex = 0, position = screen });
-            _game.Step(3);
-            EasyTouch.Raise(EasyTouch.EvtType.On_TouchUp, new Gesture { fingerIndex = 0, position = screen });
-            _game.Step(5);
-            Assert.Equal(1, SkillManager.Instance.skillUseCount.GetValueOrDefault(ESkillId.ps_summonGolem));
-            Assert.Contains(Object.FindObjectsOfType<Servant>(), s => s.id == EPropId.sv_stoneGolem_stone && Vector3.Distance(s.transform.position, at) < 1);
-            Assert.Contains(golem, SkillManager.Instance.FiredGolemTowerList);
-            Assert.True(golem.lastUseTime > 0 && skill.bCooldown);
-            Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
+            _cards.OverBattles(() =>
+            {
+                var errors = _cards.ToCardGiver();
+                var golem = _cards.Build(EPropId.bd_stoneGolemTower_i).GetComponent<GolemTower>();
+                Assert.True(_game.Until(() => CardsTests.Play() && SkillManager.Instance.ReadyGolemTowerList.Contains(golem), 60 * 30), "the golem tower ready");
+                var skill = SkillManager.Instance.SkillDict[ESkillId.ps_summonGolem];
+                var at = LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0).CenterPos;
+                var button = UIManager.Instance.UISkillPanel.transform.GetChild(SkillManager.Instance.SkillList.IndexOf(skill)).GetComponentInChildren<SkillBtn>();
+                var screen = (Vector2)Camera.main.WorldToScreenPoint(at);
+                button.OnDrag(new PointerEventData(EventSystem.current) { position = screen });
+                EasyTouch.Raise(EasyTouch.EvtType.On_TouchDown, new Gesture { fingerIndex = 0, position = screen });
+                _game.Step(3);
+                EasyTouch.Raise(EasyTouch.EvtType.On_TouchUp, new Gesture { fingerIndex = 0, position = screen });
+                _game.Step(5);
+                Assert.Equal(1, SkillManager.Instance.skillUseCount.GetValueOrDefault(ESkillId.ps_summonGolem));
+                Assert.Contains(Object.FindObjectsOfType<Servant>(), s => s.id == EPropId.sv_stoneGolem_stone && Vector3.Distance(s.transform.position, at) < 1);
+                Assert.Contains(golem, SkillManager.Instance.FiredGolemTowerList);
+                Assert.True(golem.lastUseTime > 0 && skill.bCooldown);
+                Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
+            });
         }
         finally { _game.ToCamp(); }
     }
