@@ -333,8 +333,9 @@ public static class BattleFx
         var flag = Engine.Prefab(EPropId.pi_rallyFlag.ToString());
         flag.layer = 22;
         flag.AddComponent<BoxCollider2D>().size = new Vector2(0.9f, 0.9f);
-        props.idPropDict[EPropId.pi_rallyFlag] = flag.AddComponent<Building>(); // 1×1
-        props.idPropDict[EPropId.pi_rallyFlag].id = EPropId.pi_rallyFlag;
+        var rally = flag.AddComponent<Building>(); // 1×1
+        rally.id = EPropId.pi_rallyFlag;
+        props.idPropDict[rally.id] = rally;
 
         // The pirate boat the infinity level brings (SpawnPirateBoat): it lies off a land, and every 10 s its crew
         // sends a gull out from its fire point (AIActionSpineSummon).

@@ -277,9 +277,7 @@ public static class BattleCards
         var go = PlainTower(id, Shot(type.Name + "Shot", 1));
         var building = go.GetComponent<Building>();
         (building.space, building.dir) = (space, dir);
-        var size = building.GetWidthHeight();
-        var box = go.GetComponent<BoxCollider2D>();
-        (box.size, box.offset) = (size - new Vector2(0.1f, 0.1f), new Vector2(size.x - 1, size.y) / 2); // over its cells, as BuildManager probes them
+        Cells(go);
         var behaviour = go.AddComponent(type);
         if (behaviour is Cannon cannon) (cannon.healAtkProp, cannon.healParam) = (Stone("healCannon", 1), new FAtkParam(1));
         if (behaviour is ColossusTower colossus) colossus.atkActionId = 1;
@@ -693,7 +691,7 @@ public static class BattleCards
         var go = PlainTower(EPropId.bd_soulTower12_i, beam);
         var building = go.GetComponent<Building>();
         building.space = ESpace.oneTwo;
-        (go.GetComponent<BoxCollider2D>().size, go.GetComponent<BoxCollider2D>().offset) = (new Vector2(0.9f, 1.9f), new Vector2(0, 1)); // over its cells, as Facing's
+        Cells(go);
         var soul = go.AddComponent<SoulTower>();
         (soul.atkActionId, soul.maxSoulCount, soul.laserWidthOffset, soul.soulRotateSpd) = (1, 3, 0.2f, 2);
         (soul.soulObj, soul.bulletTrail, soul.bulletTrailWithAoeDmg) = (Engine.Prefab("soul"), Engine.Prefab("soulTrail"), Engine.Prefab("soulTrailAoe"));
@@ -777,7 +775,7 @@ public static class BattleCards
         var go = PlainTower(EPropId.bd_sentryTower21_i, Arrow());
         var building = go.GetComponent<Building>();
         building.space = ESpace.twoOne;
-        (go.GetComponent<BoxCollider2D>().size, go.GetComponent<BoxCollider2D>().offset) = (new Vector2(1.9f, 0.9f), new Vector2(0.5f, 0.5f)); // over its cells, as Facing's
+        Cells(go);
         go.GetComponent<AIController>().ActionRequirementList.Insert(0, Row(new AIRequirement[] { new AIRequireCanInteract { bOpposite = true } }, new AIActionSetCanInteract { val = true }));
         go.AddComponent<UnityEngine.Rendering.SortingGroup>();
         var sentry = go.AddComponent<SentryTower>();
@@ -994,7 +992,7 @@ public static class BattleCards
         {
             var block = RoadBlock(id, space);
             block.contains = new[] { new FPropNum { id = EPropId.misc_coin, num = 1 } };
-            Cells(block.gameObject, space);
+            Cells(block.gameObject);
             yield return block;
         }
         AttackProp Hit(string name, FBuffOvrdInfo buff = null)
@@ -1032,16 +1030,17 @@ public static class BattleCards
         go.layer = 22;
         go.GetComponent<Building>().space = space;
         var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()), Row(new[] { Targeted() }, strike));
-        (ai.HitLayers, ai.AtkRange, ai.BaseAtk) = ((1 << BattleLevel.EnemyLayer) | (1 << 12), Cells(go, space), 10);
+        (ai.HitLayers, ai.AtkRange, ai.BaseAtk) = ((1 << BattleLevel.EnemyLayer) | (1 << 12), Cells(go), 10);
         return go.GetComponent<Prop>();
     }
 
-    /// <summary>Sizes a 2×1 or 1×2 collider over the cells of its shape (as Facing's); answers their size.</summary>
-    static Vector2 Cells(GameObject go, ESpace space)
+    /// <summary>Sizes a building's collider over the cells of its shape, as BuildManager probes them (a 1×1 keeps its
+    /// own); answers their size.</summary>
+    static Vector2 Cells(GameObject go)
     {
-        var size = space == ESpace.twoOne ? new Vector2(2, 1) : space == ESpace.oneTwo ? new Vector2(1, 2) : Vector2.one;
+        Vector2 size = go.GetComponent<Building>().GetWidthHeight();
         var box = go.GetComponent<BoxCollider2D>();
-        if (space != ESpace.oneOne) (box.size, box.offset) = (size - new Vector2(0.1f, 0.1f), new Vector2(size.x - 1, size.y) / 2);
+        if (size != Vector2.one) (box.size, box.offset) = (size - new Vector2(0.1f, 0.1f), new Vector2(size.x - 1, size.y) / 2);
         return size;
     }
 

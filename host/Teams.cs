@@ -22,8 +22,8 @@ public static class Teams
     /// master: its trap drawer (a single-use trap card to the hand), the trap master's barracks, the mine tower, the sentry
     /// tower; the light army: its recovery (every barracks' servants revived and healed), the magic tower, the guardian's
     /// and the commander's barracks; the dove team: its reinforcement (a servant where it is dragged shielded and
-    /// duplicated), the mail box, the postman's and the pigeon star's barracks; the strange team: its road blocks (placed
-    /// where dragged), the crossbow tower, the believer's and the robots' barracks.
+    /// duplicated), the mail box, the postman's and the pigeon star's barracks; the strange team: its road blocks (a place-out
+    /// item, refused on the level's lands, which have no barrier cell), the crossbow tower, the believer's and the robots' barracks.
     /// </summary>
     public static void Managers(Func<string, GameObject> template)
     {
