@@ -65,13 +65,14 @@ public class Game
     public void ToCamp()
     {
         if (Scenes.CampReady()) return;
-        if (GameObject.Find("giveupBtn") || Press("UIPauseBtn")) Press("giveupBtn");
-        // a battle over (no pause button): its rewards pop-up closed, back to town by its next-level panel's button
-        else if (UIManager.Instance is { } ui && GameManager.Instance?.SceneManager_TD is { bGameOver: true })
+        // a battle over (its pause button may still show): its rewards pop-up closed, back to town by its next-level
+        // panel's button (a give-up would leave the level's end to open that panel as the camp loads)
+        if (UIManager.Instance is { } ui && GameManager.Instance?.SceneManager_TD is { bGameOver: true })
         {
-            Until(() => { if (ui.UIItemDisplayPanel.bActive) ui.UIItemDisplayPanel.ClosePanel(); return ui.UINextLevelPanel.bActive; }, 600);
+            Until(() => { if (ui.UIItemDisplayPanel.bActive) ui.UIItemDisplayPanel.ClosePanel(); return ui.UINextLevelPanel.bActive; }, 1500);
             ui.UINextLevelPanel.backTownBtn.GetComponent<Button>().onClick.Invoke();
         }
+        else if (GameObject.Find("giveupBtn") || Press("UIPauseBtn")) Press("giveupBtn");
         else if (HomeBaseController.Instance) HomeBaseController.Instance.BackTown(true);
         Assert.True(Until(Scenes.CampReady, 1500), "back in the camp\n" + string.Join("\n", s_Errors.TakeLast(2)));
     }
