@@ -192,6 +192,7 @@ public static class BattleCards
         BuffManager.Instance.BuffDict.TryAdd(EBuffId.bf_trapMaster, new FBuff { id = EBuffId.bf_trapMaster, val = 1.5f, duration = 999 }); // the trap master's boost
         foreach (var buff in new[] { new FBuff { id = EBuffId.dbf_beFrog, duration = 3 }, new FBuff { id = EBuffId.dbf_freeze, duration = 1.5f }, new FBuff { id = EBuffId.dbf_rewind, val = 1, duration = 1 } })
             BuffManager.Instance.BuffDict.TryAdd(buff.id, buff); // the wizards' spells: a frog (a plain row: its FFrogBuff's skeleton swap needs a SkeletonUtility the crab lacks), a freeze, a rewind
+        BuffManager.Instance.BuffDict.TryAdd(EBuffId.bf_decReviveTime, new FBuff { id = EBuffId.bf_decReviveTime }); // the time wizards' circle strike: a barracks' revival under way shortened (AssemblyTimeWizard.cs:172)
     }
 
     static void Prefab(PropManager props, string folder, Prop prefab)
@@ -1083,14 +1084,15 @@ public static class BattleCards
     }
 
     /// <summary>A wizard: with full energy its spell (action 2, a shot casting its buff) and the energy spent (3), else an
-    /// arrow (4); its barracks' class hooks both strikes.</summary>
+    /// arrow (4); its barracks' class hooks both strikes. A frog wizard's one strike is its frog (2), the one its class hooks.</summary>
     static Prop Wizard(EPropId id)
     {
         var (_, buff, duration) = Spell(id);
         var spell = Strike(Shot(id + "Spell", 1), true);
         spell.AtkPrm.buffDuration = duration;
         spell.AtkProp.GetComponent<AttackProp>().AtkPropBuffInfoList.Add(new FBuffOvrdInfo { id = buff });
-        var go = TableServant(id, Row(new[] { Targeted(), new AIRequireEnergyMoreThan { percent = 1 } }, spell, new AIActionRecoverEnergy { revEnergy = -100 }),
+        var go = id == EPropId.sv_frogWizard_i ? TableServant(id, Row(new[] { Targeted() }, spell))
+            : TableServant(id, Row(new[] { Targeted(), new AIRequireEnergyMoreThan { percent = 1 } }, spell, new AIActionRecoverEnergy { revEnergy = -100 }),
             Row(new[] { Targeted() }, Strike(Arrow())));
         return go.GetComponent<Prop>();
     }
