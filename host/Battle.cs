@@ -98,11 +98,12 @@ public static class BattleLevel
         wm.NextWaveSpecialBtnPrefab = NextWaveButton("NextWaveSpecialBtn");
         wm.NextWaveBtnForSpawner = NextWaveButton("NextWaveBtnForSpawner");
         var lm = UnityEngine.Object.FindObjectOfType<LandManager>();
-        lm.BlockMoveLayer = 1 << BuildingLayer;
+        lm.WallMap.gameObject.layer = (int)ETilemapTag.barrier; // the lands' walls it takes over (LandManager.SetupLandCellTag) block the way
+        lm.BlockMoveLayer = (1 << BuildingLayer) | (1 << (int)ETilemapTag.barrier);
         lm.PlacedBuildLayer = 1 << PlacedBuildLayer;
         var graph = (Pathfinding.GridGraph)AstarPath.active?.data.graphs.FirstOrDefault()
                     ?? (Pathfinding.GridGraph)UnityEngine.Object.FindObjectOfType<AstarPath>().data.graphs[0];
-        graph.collision.mask = 1 << BuildingLayer;
+        graph.collision.mask = 1 << BuildingLayer; // not the walls: the gulls fly over them, walkers keep off the sea by its penalty (LandManager.UpdateGraphs)
 
         // The wave multipliers every spawned enemy gets (BuffManager's table is the skills area's: added where missing).
         foreach (var id in new[] { EBuffId.basebf_maxHpScale, EBuffId.bf_modDmg, EBuffId.basebf_moveSpdMod })
@@ -238,21 +239,26 @@ public static class BattleLevel
     public static LandInfoBasic HomeLand() => _homeLand ??= Land("land_sea_0", false);
 
     static readonly Dictionary<string, LandInfoBasic> Lands = new();
-    /// <summary>A 5×5 sea land prefab; blueDots: the spawner's mark a wave's land carries.</summary>
+    /// <summary>
+    /// A 5×5 sea land prefab; blueDots: the spawner's mark a wave's land carries. Its "wall" tilemap (Barrier layer 11)
+    /// also rings the land one cell out: LandManager.SetupLandCellTag makes those cells barrier cells (walls; a bridge
+    /// laid there takes its walls away), where a place-out item stands.
+    /// </summary>
     static LandInfoBasic Land(string name, bool blueDots)
     {
         if (Lands.TryGetValue(name, out var made)) return made;
         var prefab = Engine.Prefab(name);
         var wallMap = Child(prefab, "wall").AddComponent<Tilemap>();
+        wallMap.gameObject.layer = (int)ETilemapTag.barrier;
         var land = Child(prefab, "land");
         land.layer = (int)ELayer.Land;
         var landMap = land.AddComponent<Tilemap>();
         land.AddComponent<TilemapRenderer>();
         var tile = ScriptableObject.CreateInstance<Tile>();
-        for (var x = -2; x <= 2; x++)
-            for (var y = -2; y <= 2; y++)
+        for (var x = -3; x <= 3; x++)
+            for (var y = -3; y <= 3; y++)
             {
-                landMap.SetTile(new Vector3Int(x, y, 0), tile);
+                if (Math.Abs(x) < 3 && Math.Abs(y) < 3) landMap.SetTile(new Vector3Int(x, y, 0), tile);
                 wallMap.SetTile(new Vector3Int(x, y, 0), tile);
             }
         var blue = Child(prefab, "blueDots");
@@ -267,16 +273,18 @@ public static class BattleLevel
     }
 
     static readonly Dictionary<string, BridgeInfoBasic> Bridges = new();
-    /// <summary>A bridge over the one-cell gap between two lands: five cells across (ud: between lands above and below).</summary>
+    /// <summary>A bridge over the one-cell gap between two lands: five cells across (ud: between lands above and below), its
+    /// "wall" tilemap under them.</summary>
     static BridgeInfoBasic Bridge(string name, bool ud)
     {
         if (Bridges.TryGetValue(name, out var made)) return made;
         var prefab = Engine.Prefab(name);
-        Child(prefab, "wall").AddComponent<Tilemap>();
+        var wallMap = Child(prefab, "wall").AddComponent<Tilemap>();
         var land = Child(prefab, "land");
         land.layer = (int)ELayer.Bridge;
         var map = land.AddComponent<Tilemap>();
         land.AddComponent<TilemapRenderer>();
+        land.AddComponent<TilemapCollider2D>().isTrigger = true; // its cells tagged the bridge's (LandManager.UpdateTGSCellTag)
         var bridge = prefab.AddComponent<BridgeInfoBasic>();
         bridge.ud = ud;
         var tile = ScriptableObject.CreateInstance<Tile>();
@@ -285,6 +293,7 @@ public static class BattleLevel
             var pos = ud ? new Vector2(i, 0) : new Vector2(0, i);
             bridge.availPos.Add(pos);
             map.SetTile(new Vector3Int((int)pos.x, (int)pos.y, 0), tile);
+            wallMap.SetTile(new Vector3Int((int)pos.x, (int)pos.y, 0), tile); // under it: the lands' walls there give way (SetupLandCellTag)
         }
         Engine.RegisterAsset($"Assets/Prefabs/Res/Lands/sea/{name}.prefab", prefab); // a bridge info loads it by path
         return Bridges[name] = bridge;

@@ -23,7 +23,7 @@ public static class Teams
     /// tower; the light army: its recovery (every barracks' servants revived and healed), the magic tower, the guardian's
     /// and the commander's barracks; the dove team: its reinforcement (a servant where it is dragged shielded and
     /// duplicated), the mail box, the postman's and the pigeon star's barracks; the strange team: its road blocks (a place-out
-    /// item, refused on the level's lands, which have no barrier cell), the crossbow tower, the believer's and the robots' barracks.
+    /// item: it stands on a barrier cell, the wall ringing a land), the crossbow tower, the believer's and the robots' barracks.
     /// </summary>
     public static void Managers(Func<string, GameObject> template)
     {
