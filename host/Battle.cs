@@ -284,7 +284,6 @@ public static class BattleLevel
         land.layer = (int)ELayer.Bridge;
         var map = land.AddComponent<Tilemap>();
         land.AddComponent<TilemapRenderer>();
-        land.AddComponent<TilemapCollider2D>().isTrigger = true; // its cells tagged the bridge's (LandManager.UpdateTGSCellTag)
         var bridge = prefab.AddComponent<BridgeInfoBasic>();
         bridge.ud = ud;
         var tile = ScriptableObject.CreateInstance<Tile>();
@@ -379,6 +378,7 @@ public static class BattleLevel
     static Prop Tower(EPropId id, FActionRequireInfo special = null)
     {
         var go = Building(id, 5);
+        Child(go, "ikTarget"); // where its shots aim (AIActionSpineAttack), so they leave towards the target
         var attack = new AIActionSpineAttack { actionId = 2, AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
         var rows = new List<FActionRequireInfo> { Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
             Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, attack) };
