@@ -101,9 +101,11 @@ public static class BattleLevel
         lm.WallMap.gameObject.layer = (int)ETilemapTag.barrier; // the lands' walls it takes over (LandManager.SetupLandCellTag) block the way
         lm.BlockMoveLayer = (1 << BuildingLayer) | (1 << (int)ETilemapTag.barrier);
         lm.PlacedBuildLayer = 1 << PlacedBuildLayer;
-        var graph = (Pathfinding.GridGraph)AstarPath.active?.data.graphs.FirstOrDefault()
-                    ?? (Pathfinding.GridGraph)UnityEngine.Object.FindObjectOfType<AstarPath>().data.graphs[0];
-        graph.collision.mask = 1 << BuildingLayer; // not the walls: the gulls fly over them, walkers keep off the sea by its penalty (LandManager.UpdateGraphs)
+        var graphs = (AstarPath.active ?? UnityEngine.Object.FindObjectOfType<AstarPath>()).data.graphs;
+        var graph = (Pathfinding.GridGraph)graphs[0];
+        graph.collision.mask = lm.BlockMoveLayer;
+        graph.collision.diameter = 0.9f; // a node's own cell only, not its neighbour's wall
+        ((Pathfinding.GridGraph)graphs[1]).collision.mask = 1 << BuildingLayer; // over the walls: the gulls fly there
 
         // The wave multipliers every spawned enemy gets (BuffManager's table is the skills area's: added where missing).
         foreach (var id in new[] { EBuffId.basebf_maxHpScale, EBuffId.bf_modDmg, EBuffId.basebf_moveSpdMod })

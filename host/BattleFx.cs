@@ -361,7 +361,7 @@ public static class BattleFx
         gull.layer = 12; // the sky
         gull.AddComponent<Rigidbody2D>().drag = 10;
         gull.AddComponent<CircleCollider2D>().isTrigger = true;
-        gull.AddComponent<Pathfinding.Seeker>();
+        gull.AddComponent<Pathfinding.Seeker>().graphMask = 1 << 1; // it flies over the lands' walls (graph 1)
         props.idPropDict[EPropId.mt_gull] = gull.AddComponent<Gull>();
         props.idPropDict[EPropId.mt_gull].id = EPropId.mt_gull;
         (gull.GetComponent<Gull>().hpBuffVal, gull.GetComponent<Gull>().spdBuffVal) = (1, 1);

@@ -407,6 +407,7 @@ public static class Scenes
         }
 
         GameObject.Find("AstarPath").GetComponent<AstarPath>().data.AddGraph(typeof(Pathfinding.GridGraph));
+        GameObject.Find("AstarPath").GetComponent<AstarPath>().data.AddGraph(typeof(Pathfinding.GridGraph)); // graph 1 (AIActionGoRally's ConstrainableGraphMask): what the walls don't block
 
         BattleHud.Hud(window);
 

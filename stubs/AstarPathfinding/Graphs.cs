@@ -18,6 +18,7 @@ namespace Pathfinding
         public override string ToString() => $"({x}, {y}, {z})";
     }
 
+    [Serializable]
     public struct GraphMask
     {
         public int value;
