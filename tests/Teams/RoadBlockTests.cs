@@ -2,7 +2,6 @@ using System.Linq;
 using HedgehogTeam.EasyTouch;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
 
 // The strange team, brought by a gift code, carries its road blocks into the battle: dragged onto a land cell the road
@@ -19,16 +18,7 @@ public class RoadBlockTests
     {
         var errors = _game.Errors.Count;
         var team = ETeamId.strangeTeam;
-        var gifts = new[] { team.ToServer(1) }.Concat(TeamManager.Instance.TeamPresetDict[team].cards.Take(2).Select(c => c.ToServer(1)));
-        _game.Server.GiftCodes["STRANGE"] = string.Join(",", gifts.Select(i => $"{i.Tid}:{i.Key}:1"));
-        EntranceTests.OtherSettings(_game);
-        _game.Find("giftCodeInput").GetComponent<InputField>().text = "STRANGE";
-        Assert.True(_game.Press("giftCodeBtn"));
-        Assert.True(_game.Until(() => SdkManager.Player.Exist(team), 600));
-        var display = UIManager.Instance.UIItemDisplayPanel;
-        Assert.True(_game.Until(() => { display.ClosePanel(); return !display.bActive; }, 300));
-        Assert.True(_game.Press("SettingBackBtn"));
-        _game.Step(30);
+        TeamsTests.Gift(_game, "STRANGE", new[] { team });
         try
         {
             CampPanels.ChooseMission(0, team);

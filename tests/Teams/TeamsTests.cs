@@ -23,19 +23,7 @@ public class TeamsTests
     {
         var errors = _game.Errors.Count;
         var teams = new[] { ETeamId.mistShadow, ETeamId.eagleEyes, ETeamId.deathSquad, ETeamId.magician, ETeamId.trickMaster, ETeamId.lightArmy, ETeamId.doveTeam };
-        var cards = teams.SelectMany(t => TeamManager.Instance.TeamPresetDict[t].cards.Take(2)).ToList();   // a deal needs two held
-        var gifts = teams.Select(t => t.ToServer(1)).Concat(cards.Select(c => c.ToServer(1)));
-        _game.Server.GiftCodes["TEAMS"] = string.Join(",", gifts.Select(i => $"{i.Tid}:{i.Key}:1"));
-        EntranceTests.OtherSettings(_game);
-        _game.Find("giftCodeInput").GetComponent<InputField>().text = "TEAMS";
-        Assert.True(_game.Press("giftCodeBtn"));
-        Assert.True(_game.Until(() => teams.All(t => SdkManager.Player.Exist(t)) && cards.All(c => SdkManager.Player.Exist(c)), 600));
-        var display = UIManager.Instance.UIItemDisplayPanel;
-        Assert.True(_game.Until(() => { display.ClosePanel(); return !display.bActive; }, 300));   // the rewards pop-up, tapped away
-        var pause = Object.FindObjectOfType<UIPausePanel>();
-        Assert.True(_game.Press("SettingBackBtn"));
-        Assert.True(_game.Until(() => !pause.gameObject.activeSelf, 60));
-        Assert.All(teams, t => Assert.Contains(t, TeamManager.Instance.TeamInfoDict.Keys));
+        Gift(_game, "TEAMS", teams);
 
         try
         {
@@ -102,6 +90,25 @@ public class TeamsTests
         }
         finally { _game.ToCamp(); }
         Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
+    }
+
+    /// <summary>Gives the teams' contracts and two cards of each (a deal needs two held) by a gift code typed in the
+    /// settings, the rewards pop-up tapped away and the settings closed.</summary>
+    internal static void Gift(Game game, string code, ETeamId[] teams)
+    {
+        var cards = teams.SelectMany(t => TeamManager.Instance.TeamPresetDict[t].cards.Take(2)).ToList();
+        var gifts = teams.Select(t => t.ToServer(1)).Concat(cards.Select(c => c.ToServer(1)));
+        game.Server.GiftCodes[code] = string.Join(",", gifts.Select(i => $"{i.Tid}:{i.Key}:1"));
+        EntranceTests.OtherSettings(game);
+        game.Find("giftCodeInput").GetComponent<InputField>().text = code;
+        Assert.True(game.Press("giftCodeBtn"));
+        Assert.True(game.Until(() => teams.All(t => SdkManager.Player.Exist(t)) && cards.All(c => SdkManager.Player.Exist(c)), 600));
+        var display = UIManager.Instance.UIItemDisplayPanel;
+        Assert.True(game.Until(() => { display.ClosePanel(); return !display.bActive; }, 300));   // the rewards pop-up, tapped away
+        var pause = Object.FindObjectOfType<UIPausePanel>();
+        Assert.True(game.Press("SettingBackBtn"));
+        Assert.True(game.Until(() => !pause.gameObject.activeSelf, 60));
+        Assert.All(teams, t => Assert.Contains(t, TeamManager.Instance.TeamInfoDict.Keys));
     }
 
     /// <summary>Drags the skill's button out onto world point at, a finger moving there and lifted.</summary>
