@@ -341,7 +341,10 @@ public static class BattleLevel
         var data = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
         data.skeletonJSON = new TextAsset("{\"events\":{\"shoot\":{}},\"animations\":{\"idle\":{},\"run\":{},\"die\":{},"
             + "\"atk\":{\"events\":[{\"time\":0.1,\"name\":\"shoot\"},{\"time\":0.3,\"name\":\"end\"}]}}}");
-        go.AddComponent<Spine.Unity.SkeletonAnimation>().skeletonDataAsset = data;
+        var body = go.AddComponent<Spine.Unity.SkeletonAnimation>();
+        body.skeletonDataAsset = data;
+        if (owner.TryGetComponent(out Prop prop)) prop.skeleAnim = body; // the body its prop shows (a frog spell's end puts it back from the prefab's)
+        go.AddComponent<Spine.Unity.SkeletonUtility>().boneRoot = Child(go, "bones").transform; // its bones, hidden while a frog spell swaps the body
         go.SetActive(true);
     }
 
@@ -454,7 +457,6 @@ public static class BattleLevel
         go.AddComponent<BuffComponent>();
         go.AddComponent<LevelComponent>(); // its card's level (the train camp sets it on the card's related props; AIController reads it)
         Skeleton(go);
-        servant.skeleAnim = go.GetComponentInChildren<Spine.Unity.SkeletonAnimation>(true); // the body its barracks' card shows
         var strike = new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
         var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget(), new AIRequireFarFromRally { range = 0.5f } }, new AIActionGoRally { refreashPathTime = 1 }),
             Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),

@@ -13,7 +13,7 @@ public class WizardsTests
     readonly CardsTests _cards;
     public WizardsTests(Game game) => (_game, _cards) = (game, new CardsTests(game));
 
-    // B9: three of each wizard barracks draw their magic circle; their wizards' spells frog, freeze and rewind the crabs, their
+    // B9: three of each wizard barracks draw their magic circle; their wizards' spells frog (biting nothing), freeze and rewind the crabs, their
     // strikes fill the circle's energy, full, the lead barracks lays its circle strike over the circle (the freezes' for four seconds).
     [Fact]
     public void TheWizardsCirclesStrikeAndTheirSpellsLand()
@@ -41,11 +41,14 @@ public class WizardsTests
                     foreach (var sv in BuildManager.Instance.PlacedBuildingsList.Where(b => b.id == barracks).SelectMany(b => b.GetComponent<CraftBarrack>().containServants))
                         ((AIActionSpineAttack)sv.GetComponent<AIController>().GetActionById(2)).OnSpawnAtkProp += p => shots[barracks] = shots.GetValueOrDefault(barracks) + 1;
                 var cast = new[] { EBuffId.dbf_beFrog, EBuffId.dbf_freeze, EBuffId.dbf_rewind };
+                var unchanged = 0; // frames a frogged crab kept its bite (a frog bites nothing)
                 Assert.True(_game.Until(() =>
                 {
                     spells.UnionWith(Object.FindObjectsOfType<Enemy>().SelectMany(e => e.GetComponent<BuffComponent>().InBuff).Select(b => b.id).Intersect(cast));
+                    unchanged += Object.FindObjectsOfType<Enemy>().Count(e => e.GetComponent<BuffComponent>().InBuff.Any(b => b.id == EBuffId.dbf_beFrog) && e.GetComponent<AIController>().HitLayers != 0);
                     return CardsTests.Calm() && laid.Count == 3 && shots.Count == 3 && spells.Count > 0;
                 }, 60 * 120), $"laid {string.Join(",", laid)}; spells cast {string.Join(",", shots.Keys)}, seen {string.Join(",", spells)}; game over {GameManager.Instance.SceneManager_TD.bGameOver}, time scale {Time.timeScale}, dialog {(bool)Object.FindObjectOfType<DialogView>()}");
+                Assert.Equal(0, unchanged);
                 Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
             });
         }
