@@ -406,8 +406,9 @@ public static class Scenes
             return go;
         }
 
-        GameObject.Find("AstarPath").GetComponent<AstarPath>().data.AddGraph(typeof(Pathfinding.GridGraph));
-        GameObject.Find("AstarPath").GetComponent<AstarPath>().data.AddGraph(typeof(Pathfinding.GridGraph)); // graph 1 (AIActionGoRally's ConstrainableGraphMask): what the walls don't block
+        var graphs = GameObject.Find("AstarPath").GetComponent<AstarPath>().data;
+        graphs.AddGraph(typeof(Pathfinding.GridGraph));
+        graphs.AddGraph(typeof(Pathfinding.GridGraph)); // graph 1 (AIActionGoRally's ConstrainableGraphMask): what the walls don't block
 
         BattleHud.Hud(window);
 
