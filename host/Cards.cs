@@ -984,8 +984,8 @@ public static class BattleCards
     /// item) stands on a cell outside the land's walls, the 2×1 one on the land; both block the path. The traps lie on
     /// the grounded layer (22, under what walks over it, the trap master's) and strike what steps on their cells: the
     /// landmine blows up once, the spikes stab, the fan's gust (facing right) carries its crab away, the net slows and
-    /// the trap clip holds its crab (for longer by the trap master's boost). The patch lands: a building on the land
-    /// layer (9) with its PatchLand (which fills a chasm cell).
+    /// the trap clip holds its crab (for longer by the trap master's boost). The patch lands: a place-out item on the land
+    /// layer (9) with its PatchLand, which turns the wall cell it is laid on into land (a chasm cell too, had a level one).
     /// </summary>
     static IEnumerable<Prop> TrapPrefabs()
     {

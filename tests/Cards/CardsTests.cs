@@ -282,7 +282,7 @@ public class CardsTests
         BattleHudTest.Tap(_game.Find("BuildRemoveBtn"));
     }
 
-    static BuildBtn CardButton(EPropId id) => Object.FindObjectsOfType<BuildBtn>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.id == id);
+    internal static BuildBtn CardButton(EPropId id) => Object.FindObjectsOfType<BuildBtn>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.id == id);
 
     /// <summary>Drags the card id of the hand from the card bar to the world point, as a finger would.</summary>
     internal Building DragCard(EPropId id, Vector3 world)

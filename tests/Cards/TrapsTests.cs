@@ -57,4 +57,31 @@ public class TrapsTests
         }
         finally { _game.ToCamp(); }
     }
+
+    // The patch land card of the giver, refused on a land cell, laid on the wall one cell out of a first wave's land (its
+    // far side, off the home's area): the wall goes, its cell is land, and the team's arrow tower is built on it.
+    [Fact]
+    public void ThePatchLandOnTheWallBesideALandIsLandATowerStandsOn()
+    {
+        var cards = new CardsTests(_game);
+        try
+        {
+            var errors = cards.ToCardGiver();
+            var lm = LandManager.Instance;
+            var land = lm.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0).CenterPos;
+            cards.Take(cards._giver, EPropId.po_patchLand);
+            bool Ready(EPropId card) => _game.Until(() => !CardsTests.PickCurse() && CardsTests.CardButton(card) is { interactable: true }, 60 * 60);
+            Assert.True(Ready(EPropId.po_patchLand), "the patch land in hand");
+            Assert.Null(cards.DragCard(EPropId.po_patchLand, cards._spots.Peek()));
+            var wall = Enumerable.Range(0, 81).Select(i => land + new Vector3(i % 9 - 4, i / 9 - 4))
+                .Where(c => lm.GetCellTag(c) == (int)ETilemapTag.barrier && c.magnitude > land.magnitude + 2).OrderBy(c => Vector3.Distance(c, land)).First();
+            var patch = cards.DragCard(EPropId.po_patchLand, wall);
+            Assert.True(patch && patch.bEstablished, $"the patch land laid on the wall {wall}");
+            Assert.Equal((int)ETilemapTag.land, lm.GetCellTag(wall));
+            Assert.True(Ready(EPropId.bd_arrowTower_i), "the arrow tower affordable");
+            Assert.True(cards.DragCard(EPropId.bd_arrowTower_i, wall) is { bEstablished: true }, "the arrow tower built on the patch");
+            Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
+        }
+        finally { _game.ToCamp(); }
+    }
 }
