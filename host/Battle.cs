@@ -334,7 +334,7 @@ public static class BattleLevel
     // ---------------------------------------------------------------- units
 
     /// <summary>A Spine skeleton (JSON export): idle, run, an attack firing "shoot" at 0.1 s, die.</summary>
-    internal static void Skeleton(GameObject owner)
+    internal static Spine.Unity.SkeletonAnimation Skeleton(GameObject owner)
     {
         var go = Child(owner, "skeleton");
         go.SetActive(false);
@@ -343,9 +343,9 @@ public static class BattleLevel
             + "\"atk\":{\"events\":[{\"time\":0.1,\"name\":\"shoot\"},{\"time\":0.3,\"name\":\"end\"}]}}}");
         var body = go.AddComponent<Spine.Unity.SkeletonAnimation>();
         body.skeletonDataAsset = data;
-        if (owner.TryGetComponent(out Prop prop)) prop.skeleAnim = body; // the body its prop shows (a frog spell's end puts it back from the prefab's)
         go.AddComponent<Spine.Unity.SkeletonUtility>().boneRoot = Child(go, "bones").transform; // its bones, hidden while a frog spell swaps the body
         go.SetActive(true);
+        return body;
     }
 
     internal static AIController AI(GameObject go, params FActionRequireInfo[] table)
@@ -371,7 +371,7 @@ public static class BattleLevel
         enemy.id = Enemy;
         go.AddComponent<HPComponent>().MaxHP = 30;
         go.AddComponent<BuffComponent>();
-        Skeleton(go);
+        enemy.skeleAnim = Skeleton(go); // its body, which a frog spell's end puts back from the prefab's
         var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSetTargetHomebase()),
             Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, new AIActionGoPath { refreashPathTime = 1 }));
         ai.HitLayers = 1 << HomeBaseLayer;
@@ -457,6 +457,7 @@ public static class BattleLevel
         go.AddComponent<BuffComponent>();
         go.AddComponent<LevelComponent>(); // its card's level (the train camp sets it on the card's related props; AIController reads it)
         Skeleton(go);
+        servant.skeleAnim = go.GetComponentInChildren<Spine.Unity.SkeletonAnimation>(true); // the body its barracks' card shows
         var strike = new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
         var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget(), new AIRequireFarFromRally { range = 0.5f } }, new AIActionGoRally { refreashPathTime = 1 }),
             Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),

@@ -351,7 +351,7 @@ public static class BattleFx
         boat.AddComponent<PirateBoat>();
         Child(boat, "firePoint");
         Child(boat, "ikTarget"); // where its summon aims
-        BattleLevel.Skeleton(boat);
+        props.idPropDict[EPropId.mt_pirateBoat].skeleAnim = BattleLevel.Skeleton(boat); // its body, which a frog spell's end puts back
         BattleLevel.AI(boat, BattleLevel.Row(new AIRequirement[] { new AIRequireHomebaseAlive() },
             new AIActionSpineSummon { AnimationName = "atk", spawnList = { EPropId.mt_gull }, SpawnAt = AIActionSpineSummon.ESpawnPos.firepoint })).BaseAtkSpd = 2;
 
@@ -368,7 +368,7 @@ public static class BattleFx
         var gullHp = gull.AddComponent<HPComponent>();
         (gullHp.MaxHP, gullHp.isEnemy) = (20, true);
         gull.AddComponent<BuffComponent>();
-        BattleLevel.Skeleton(gull);
+        props.idPropDict[EPropId.mt_gull].skeleAnim = BattleLevel.Skeleton(gull); // its body, which a frog spell's end puts back
         BattleLevel.AI(gull, BattleLevel.Row(new AIRequirement[] { new AIRequireGullStealCoin { bOpposite = true }, new AIRequireFarFromRally { range = 1 } }, new AIActionGoRally { refreashPathTime = 1 }),
             BattleLevel.Row(new AIRequirement[] { new AIRequireGullStealCoin { bOpposite = true } }, new AIActionStealCoin()),
             BattleLevel.Row(new AIRequirement[] { new AIRequireGullStealCoin(), new AIRequireFarFromRally { range = 0.5f } }, new AIActionGoRally { refreashPathTime = 1 }));
