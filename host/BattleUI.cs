@@ -199,6 +199,7 @@ public static class BattleHud
         var row = Ui(Ui(p, "content"), "row");
         var btn = Ui(row, "InteractiveBtn", typeof(Image));
         Ui(btn, "btnImg", typeof(Image));
+        Ui(btn, "skeleImg", typeof(Spine.Unity.SkeletonGraphic)); // a choice without an icon shows its prop's skeleton (a barracks' servant)
         var interactive = (PropBtn)Scenes.Add(btn, "InteractiveBtn");
         interactive.image = btn.GetComponent<Image>();
         for (var i = 0; i <= 10; i++) interactive.optImgList.Add(Blank("choice_frame_" + i)); // frames by rarity, and the plain one

@@ -215,7 +215,7 @@ public class BattleTests
     }
 
     // B9: the barracks card built keeps its two warriors, who walk to their rally points beside it; one that falls is
-    // revived at the barracks once its time has passed.
+    // revived at the barracks once its time has passed; a tap on the barracks opens its window with its warrior.
     [Fact]
     public void TheBarracksSpawnsItsWarriorsWhoRallyAndRevivesOneThatFalls()
     {
@@ -230,6 +230,11 @@ public class BattleTests
         Assert.True(_game.Until(() => !warrior.gameObject.activeSelf), "the warrior fell");
         Assert.True(_game.Until(() => warrior.gameObject.activeSelf, 60 * 8), "and was revived");
         Assert.Equal(hp.MaxHP, hp.HP);
+        Touch(EasyTouch.EvtType.On_TouchStart, barracks.transform.position); // a tap opens its window: its warrior's row
+        _game.Step(3);
+        Touch(EasyTouch.EvtType.On_TouchUp, barracks.transform.position);
+        var row = UIManager.Instance.UIInteractiveWindowPanel.transform.GetChild(2).GetChild(0).GetComponentInChildren<InteractiveBtn>();
+        Assert.True(UIManager.Instance.UIInteractiveWindowPanel.bActive && row.id == BattleLevel.Warrior, "its window shows its warrior");
         _game.ToCamp();
     }
 
