@@ -343,7 +343,9 @@ public static class BattleLevel
             + "\"atk\":{\"events\":[{\"time\":0.1,\"name\":\"shoot\"},{\"time\":0.3,\"name\":\"end\"}]}}}");
         var body = go.AddComponent<Spine.Unity.SkeletonAnimation>();
         body.skeletonDataAsset = data;
-        go.AddComponent<Spine.Unity.SkeletonUtility>().boneRoot = Child(go, "bones").transform; // its bones, hidden while a frog spell swaps the body
+        var bones = Child(go, "bones");
+        Child(bones, "ikTarget"); // its aim bone, which AIActionSpineAttack moves onto the target: its shots leave towards it
+        go.AddComponent<Spine.Unity.SkeletonUtility>().boneRoot = bones.transform; // its bones, hidden while a frog spell swaps the body
         go.SetActive(true);
         return body;
     }
@@ -383,7 +385,6 @@ public static class BattleLevel
     static Prop Tower(EPropId id, FActionRequireInfo special = null)
     {
         var go = Building(id, 5);
-        Child(go, "ikTarget"); // where its shots aim (AIActionSpineAttack), so they leave towards the target
         var attack = new AIActionSpineAttack { actionId = 2, AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
         var rows = new List<FActionRequireInfo> { Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
             Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, attack) };

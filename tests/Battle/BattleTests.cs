@@ -59,7 +59,9 @@ public class BattleTests
         _game.ToBattle();
         _game.NoNewErrors();
         var land = BuildLand();
-        DragCard(EPropId.bd_arrowTower_i, land.CenterPos + new Vector3(-1, 0));
+        var ai = DragCard(EPropId.bd_arrowTower_i, land.CenterPos + new Vector3(-1, 0)).GetComponent<AIController>();
+        var away = 0; // arrows leaving away from their target (their aim bone missing, towards the world's origin)
+        ((AIActionSpineAttack)ai.GetActionOfType<AIActionSpineAttack>()).OnSpawnAtkProp += p => away += Vector2.Dot(p.GetComponent<Rigidbody2D>().velocity, ai.aiInfo.target.transform.position - p.transform.position) < 0 ? 1 : 0;
         DragCard(EPropId.bd_artillery_i, land.CenterPos + new Vector3(1, 0));
         var scene = GameManager.Instance.SceneManager_TD;
         var wm = WaveManager.Instance;
@@ -71,6 +73,7 @@ public class BattleTests
         wm.OnEnemyDie += _ => killed++;
         Assert.True(_game.Until(() => !PickCurse() && scene.bGameOver, 60 * 150), State());
         Assert.True(killed > 0);
+        Assert.Equal(0, away);
         Assert.True(HomeBaseController.Instance.Heart > 0);
         Assert.Equal(3, wm.WaveCount);
         // its stars: cleared (the first), no crab leaked (the second) when none did
