@@ -1125,7 +1125,6 @@ public static class BattleCards
         go.SetActive(false);
         Body(go, "{\"events\":{\"shoot\":{}},\"animations\":{\"idle\":{},\"run\":{},\"die\":{},\"ready\":{},"
             + "\"atk\":{\"events\":[{\"time\":0.1,\"name\":\"shoot\"},{\"time\":0.3,\"name\":\"end\"}]}}}");
-        new GameObject("ikTarget").transform.SetParent(go.transform, false); // its aim bone, as BattleLevel's: its shots leave towards the target
         go.SetActive(true);
     }
 
