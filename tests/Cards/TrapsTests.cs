@@ -73,8 +73,7 @@ public class TrapsTests
             bool Ready(EPropId card) => _game.Until(() => !CardsTests.PickCurse() && CardsTests.CardButton(card) is { interactable: true }, 60 * 60);
             Assert.True(Ready(EPropId.po_patchLand), "the patch land in hand");
             Assert.Null(cards.DragCard(EPropId.po_patchLand, cards._spots.Peek()));
-            var wall = Enumerable.Range(0, 81).Select(i => land + new Vector3(i % 9 - 4, i / 9 - 4))
-                .Where(c => lm.GetCellTag(c) == (int)ETilemapTag.barrier && c.magnitude > land.magnitude + 2).OrderBy(c => Vector3.Distance(c, land)).First();
+            var wall = RoadBlockTests.Barrier().Where(c => c.magnitude > land.magnitude + 2).OrderBy(c => Vector3.Distance(c, land)).First();
             var patch = cards.DragCard(EPropId.po_patchLand, wall);
             Assert.True(patch && patch.bEstablished, $"the patch land laid on the wall {wall}");
             Assert.Equal((int)ETilemapTag.land, lm.GetCellTag(wall));

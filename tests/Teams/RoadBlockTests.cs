@@ -50,7 +50,7 @@ public class RoadBlockTests
     }
 
     /// <summary>The barrier cells (as a building stands on them) around the lands, nearest the home land first.</summary>
-    static System.Collections.Generic.List<Vector3> Barrier() => LandManager.Instance.posLandDict.Values.Distinct()
+    internal static System.Collections.Generic.List<Vector3> Barrier() => LandManager.Instance.posLandDict.Values.Distinct()
         .SelectMany(l => Enumerable.Range(0, 81).Select(i => l.CenterPos + new Vector3(i % 9 - 4, i / 9 - 4))).Distinct()
         .Where(c => LandManager.Instance.GetCellTag(c) == (int)ETilemapTag.barrier).OrderBy(c => c.magnitude).ToList();
 }
