@@ -190,8 +190,8 @@ public static class BattleCards
         BuffManager.Instance.BuffDict.TryAdd(EBuffId.dbf_fear, new FBuff { id = EBuffId.dbf_fear, val = 1, duration = 2 }); // the sniper's fear: its crab runs back
         BuffManager.Instance.BuffDict.TryAdd(EBuffId.dbf_push, new FBuff { id = EBuffId.dbf_push, duration = 0.5f }); // the fan's gust carries its crab
         BuffManager.Instance.BuffDict.TryAdd(EBuffId.bf_trapMaster, new FBuff { id = EBuffId.bf_trapMaster, val = 1.5f, duration = 999 }); // the trap master's boost
-        foreach (var buff in new[] { new FFrogBuff { id = EBuffId.dbf_beFrog, duration = 3, skeleton = Data("{\"animations\":{\"idle\":{},\"run\":{},\"die\":{}}}") }, new FBuff { id = EBuffId.dbf_freeze, duration = 1.5f }, new FBuff { id = EBuffId.dbf_rewind, val = 1, duration = 1 } })
-            BuffManager.Instance.BuffDict.TryAdd(buff.id, buff); // the wizards' spells: a frog (its body a frog's skeleton, which hops and dies), a freeze, a rewind
+        foreach (var buff in new[] { new FFrogBuff { id = EBuffId.dbf_beFrog, duration = 3, stackType = FBuff.StackType.keepLonger, skeleton = Data("{\"animations\":{\"idle\":{},\"run\":{},\"die\":{}}}") }, new FBuff { id = EBuffId.dbf_freeze, duration = 1.5f }, new FBuff { id = EBuffId.dbf_rewind, val = 1, duration = 1 } })
+            BuffManager.Instance.BuffDict.TryAdd(buff.id, buff); // the wizards' spells: a frog (its body a frog's skeleton, which hops and dies; a second frog keeps the longer one, its end gives the body back once), a freeze, a rewind
         BuffManager.Instance.BuffDict.TryAdd(EBuffId.bf_decReviveTime, new FBuff { id = EBuffId.bf_decReviveTime }); // the time wizards' circle strike: a barracks' revival under way shortened (AssemblyTimeWizard.cs:172)
     }
 
