@@ -334,16 +334,23 @@ public static class CampPanels
         Settle();
         var name = new I2Term($"Advance/Encounter{encounter}/Name").GetTranslationFormat(encounter);
         AdvanceOption Option() => panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().FirstOrDefault(o => o.nameMaskNameTxt.text == name);
-        while (!Option() && Press(panel.storyBtnLBtn)) Settle(); // an earlier story: the story list's left page button
-        var option = Option();
-        var pressed = Press(option.GetComponent<Button>());
-        Settle();
+        bool Pick() // the encounter's card, on an earlier story's page if need be (the story list's left page button)
+        {
+            while (!Option() && Press(panel.storyBtnLBtn)) Settle();
+            var picked = Press(Option().GetComponent<Button>());
+            Settle();
+            return picked;
+        }
+        var pressed = Pick();
         pressed &= Press(panel.bottomChangeTeamBtn);
         Engine.Step(10);
         pressed &= Press(panel.teamList.GetComponentsInChildren<MissionTeamContainer>().First(c => c.teamId == team).actualContent);
         Engine.Step(10);
         pressed &= Press(panel.bottomSelectedBtn);
         Settle();
+        // back from the teams the panel shows the card its clock says was chosen last: another one, the encounter's tapped again
+        var cards = panel.advanceOptionsListCurveLayout;
+        if (cards.children[cards.index] != Option()?.transform) pressed &= Pick();
         pressed &= Press(panel.confirmBtn);
         Console.WriteLine($"host: {(pressed ? "pressed" : "could not press")} the mission, the team and confirm; curve animating {panel.advanceOptionsListCurveLayout.animating}");
     }
