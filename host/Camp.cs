@@ -326,9 +326,9 @@ public static class CampPanels
         Console.WriteLine($"host: choosing encounter {encounter} with team {team}");
         Tap(GameObject.Find("MissionHub"));
         var panel = UIMissionPanel.instance;
+        var cards = panel.advanceOptionsListCurveLayout;
         void Settle() // the mission cards come to rest (a newly passed encounter plays its unlock first)
         {
-            var cards = panel.advanceOptionsListCurveLayout;
             for (var i = 0; i < 600 && (i < 30 || cards.animating || !cards.interactable); i++) Engine.Step();
         }
         Settle();
@@ -349,10 +349,9 @@ public static class CampPanels
         pressed &= Press(panel.bottomSelectedBtn);
         Settle();
         // back from the teams the panel shows the card its clock says was chosen last: another one, the encounter's tapped again
-        var cards = panel.advanceOptionsListCurveLayout;
         if (cards.children[cards.index] != Option()?.transform) pressed &= Pick();
         pressed &= Press(panel.confirmBtn);
-        Console.WriteLine($"host: {(pressed ? "pressed" : "could not press")} the mission, the team and confirm; curve animating {panel.advanceOptionsListCurveLayout.animating}");
+        Console.WriteLine($"host: {(pressed ? "pressed" : "could not press")} the mission, the team and confirm; curve animating {cards.animating}");
     }
 
     // ------------------------------------------------------------------ mission panel
