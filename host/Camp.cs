@@ -111,6 +111,7 @@ public static class CampPanels
         teams.lvSprites = Enumerable.Range(0, teams.lvUpgradeCost.Count + 1).Select(l => Art<Sprite>("card_lv" + l)).ToList();
         var requirements = typeof(TeamManager).GetField("ugRqrAdvData", BindingFlags.NonPublic | BindingFlags.Instance);
         requirements.SetValue(teams, Activator.CreateInstance(requirements.FieldType));
+        Encyclopedia(template, props);
     }
 
     /// <summary>Encounter 1's battle manager prefab (the one with a challenge).</summary>
@@ -175,6 +176,7 @@ public static class CampPanels
         Building<Market>("Market", new Vector3(4, -3, 0), ("InteractPanel", MarketPanel(window)));
         Building<Interactable>("Decoration", new Vector3(0, 3, 0), ("InteractPanel", DecorationPanel(window)));
         Building<TrainCamp>("TrainCamp", new Vector3(-6, 0, 0), ("InteractPanel", TrainCampPanel(window)));
+        Building<Library>("Library", new Vector3(6, 0, 0), ("InteractPanel", EncyclopediaPanel(window)));
     }
 
     /// <summary>The check-in panel's prefab (a UIView the daily reward button instantiates).</summary>
@@ -879,5 +881,81 @@ public static class CampPanels
         if (type.IsClass && (type.Assembly == GameCode && type.IsSerializable || typeof(IEnumerable).IsAssignableFrom(type)) && type.GetConstructor(Type.EmptyTypes) != null)
             return Activator.CreateInstance(type);
         return null;
+    }
+
+    // ------------------------------------------------------------------ library (encyclopedia)
+
+    /// <summary>
+    /// What the library's encyclopedia reads from the managers' prefabs: StageManager's stages (each its picture; the
+    /// sea, the first stage, open from the start), the camp's assistant (NpcManager's NPC every camp holds) as a prop
+    /// prefab, and the installations' rows (BattleFx.cs, Cards.cs) as found in every stage.
+    /// </summary>
+    private static void Encyclopedia(Func<string, GameObject> template, PropManager props)
+    {
+        var stages = template("StageManager").GetComponent<StageManager>();
+        foreach (var stage in new[] { EStage.all, EStage.sea, EStage.desert, EStage.snowfield, EStage.swamp })
+            stages.StageInfoDict[stage] = new EStageInfo { img = Art<Sprite>("stage_" + stage), bgImg = Art<Sprite>("stage_bg_" + stage) };
+        stages.UnlockedStage = new List<EStage> { EStage.sea };
+        var npc = Engine.Prefab(EPropId.npc_assistant.ToString()).AddComponent<Prop>();
+        (npc.id, npc.Image, npc.contains) = (EPropId.npc_assistant, Art<Sprite>(EPropId.npc_assistant.ToString()), new FPropNum[0]);
+        props.idPropPathDict[npc.id] = $"Assets/Prefabs/Props/Npc/{npc.id}.prefab";
+        Engine.RegisterAsset(props.idPropPathDict[npc.id], npc.gameObject);
+        foreach (var data in template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict.Values.Where(d => d.stage == EStage.none))
+            data.stage = EStage.all;
+    }
+
+    /// <summary>
+    /// The library's panel (UIEncyclopediaPanel): the pick page (a title, then the cards, enemies, installations and
+    /// NPCs buttons) and the four pages, each with its top bar (its back button goes to the pick page; the page's name).
+    /// </summary>
+    private static UIEncyclopediaPanel EncyclopediaPanel(GameObject window)
+    {
+        var t = Hidden(window, "UIEncyclopediaPanel");
+        var pick = Node(t, "pickPanel");
+        Node(pick.transform, "title", typeof(Text));
+        foreach (var page in new[] { "cardsBtn", "enemiesBtn", "installationsBtn", "npcsBtn" }) Node(Btn(pick.transform, page).transform, "text", typeof(Text));
+        var fields = new List<(string, object)> { ("pickPanel", pick.transform), ("listenEscapeBtnEvent", true) };
+        foreach (var (page, types, items) in new[] { ("card", "team", "card"), ("enemy", "stage", "enemy"), ("installation", "stage", "installation"), ("npc", null, "npc") })
+        {
+            var panel = EncyclopediaPage(t, page + "Panel", types, items);
+            var top = Fill(Node(panel, "top").AddComponent<UIPanelTop>(), ("targetPanel", panel), ("labelTerm", new I2Term("UI/Encyclopedia/Title")));
+            fields.Add((page + "Panel", panel));
+            fields.Add((page + "UIPanelTop", top));
+        }
+        return Shown<UIEncyclopediaPanel>(t, fields.ToArray());
+    }
+
+    /// <summary>
+    /// An encyclopedia page: its type list (teams or stages, an item template: image with outline, name) and its item
+    /// list (a card button template) behind the switch (its question mark, picture, icon, name, info and button), the
+    /// pages' numbers (a template), the selected item's name, picture (art, background, level mark, skeleton) and the
+    /// encounters or camp scenes it is found in (a line template).
+    /// </summary>
+    private static Transform EncyclopediaPage(Transform parent, string name, string types, string items)
+    {
+        var page = Node(parent, name).transform;
+        if (types != null)
+        {
+            var type = Btn(Node(Node(page, types).transform, types + "List").transform, "type");
+            Node(type.transform, "image", typeof(Image), typeof(Outline));
+            Node(type.transform, "name", typeof(Text));
+            var toggle = Node(page, "switch").transform;
+            foreach (var part in new[] { "question", "image", "icon" }) Node(toggle, part, typeof(Image));
+            foreach (var part in new[] { "name", "info" }) Node(toggle, part, typeof(Text));
+            Btn(toggle, "switchBtn");
+        }
+        CardButton(Node(Node(Node(page, items).transform, items + "List").transform, "list").transform, "item");
+        Node(Node(page, "pagination").transform, "number", typeof(Text), typeof(Button));
+        var title = Node(page, "namePanel").transform;
+        Node(title, "bg", typeof(Image));
+        Node(title, "name", typeof(Text));
+        var picture = Node(page, "imgPanel").transform;
+        Node(picture, "cardDetailImgBg", typeof(Image));
+        Node(picture, "img", typeof(Image));
+        Node(Node(picture, "lvBg").transform, "lv", typeof(Image));
+        Node(picture, "skeleImg", typeof(Spine.Unity.SkeletonGraphic), typeof(SkeletonAnimationController));
+        Node(Node(Node(page, "right").transform, "unlocks").transform, "line", typeof(Text));
+        page.gameObject.SetActive(false);
+        return page;
     }
 }

@@ -1,0 +1,36 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>M33: the library opens the encyclopedia; each of its pages opens from the pick page with its rows (the
+/// shared cards, the sea's crab, the installations, the camp's assistant) and its top bar goes back to the pick page.</summary>
+[Collection("Game 2 camp")]
+public class LibraryTests
+{
+    readonly Game _game;
+    public LibraryTests(Game game) => _game = game;
+
+    [Fact]
+    public void EachPageOpensWithItsRowsAndGoesBack()
+    {
+        var panel = CampPlay.Open(_game, "Library", () => Object.FindObjectOfType<UIEncyclopediaPanel>());
+        var errors = _game.Errors.Count;
+        var pages = new[] { (panel.cardPanel, panel.cardUIPanelTop), (panel.enemyPanel, panel.enemyUIPanelTop),
+            (panel.installationPanel, panel.installationUIPanelTop), (panel.npcPanel, panel.npcUIPanelTop) };
+        var rows = new EPropId[][] { TeamManager.Instance.TeamPresetDict[ETeamId.none].cards.Take(9).ToArray(), new[] { EPropId.enm_sea_crab_i },
+            CraftManager.Instance.InstallationDatasDict.Keys.ToArray(), new[] { EPropId.npc_assistant } };
+        for (var i = 0; i < pages.Length; i++)
+        {
+            Assert.True(CampPanels.Press(panel.pickPanel.GetChild(i + 1).GetComponent<Button>()));
+            _game.Step(30);
+            Assert.Equal(rows[i], pages[i].Item1.GetComponentsInChildren<BuildPrepBtn>().Select(b => b.id));
+            Assert.True(CampPanels.Press(pages[i].Item2.backBtn));
+            _game.Step(30);
+            Assert.True(panel.pickPanel.gameObject.activeInHierarchy && !pages[i].Item1.gameObject.activeInHierarchy);
+        }
+        Assert.Equal("Assistant", panel.npcPanel.Find("namePanel/name").GetComponent<Text>().text);
+        CampPlay.Close(_game, panel, panel.transform.Find("backBtn").GetComponent<Button>());
+        Assert.Empty(_game.Errors.Skip(errors));
+    }
+}
