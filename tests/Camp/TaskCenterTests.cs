@@ -27,9 +27,11 @@ public class TaskCenterTests
         Assert.True(item.Find("getRwdText").gameObject.activeSelf);
         Assert.True(CampPanels.Press(item.GetComponent<Button>()));
         _game.Step(20);
+        var diamonds = CampPlay.Count(EPropId.misc_diamond);
         Assert.True(CampPanels.Press(panel.mainTaskPanelTaskInfoPanelRwdBtn.GetComponent<Button>()));
         _game.Step(30);
         Assert.True(task.bGotRewards);
+        Assert.Equal(diamonds + 10, CampPlay.Count(EPropId.misc_diamond)); // what its info shows, from the server's row
         Assert.True(item.Find("acvIndicator").gameObject.activeSelf);
         Assert.True(GameManager.Instance.LoadTask(task.ID).bGotRewards);
         Close(panel);
@@ -55,9 +57,23 @@ public class TaskCenterTests
         Assert.Equal(2, rows.Length);
         foreach (var row in rows) Assert.True(CampPanels.Press(row.bgBtn)); // the earned one claims, the other opens its steps
         Assert.True(_game.Until(earned.IsClaimed, 120));
-        Assert.Equal(diamonds + earned.rewards.Single().cnt, CampPlay.Count(EPropId.misc_diamond));
+        Assert.Equal(diamonds + earned.itemRewards.Single().cnt, CampPlay.Count(EPropId.misc_diamond));
         Assert.Single(configs, c => c.IsClaimed());
         Assert.Equal("Achievements done 1 / 2", panel.bottomTitleTxt.text);
+        Close(panel);
+
+        // M6 quick claim: the boss beaten three times (set up by the debug console), the tab opened again claims it at once
+        Assert.Equal("AddItem done", Proxima.ProximaConsole.Run("AddItem 2_3 3"));
+        var other = configs.Single(c => c.trigger.e.Equals(EAchievement.DefeatBossTimes));
+        Assert.True(_game.Until(other.IsClaimable, 60));
+        panel = Open();
+        Assert.True(CampPanels.Press(panel.achieveTaskBtn));
+        _game.Step(30);
+        diamonds = CampPlay.Count(EPropId.misc_diamond);
+        Assert.True(CampPanels.Press(panel.achieveTaskPanelQuickClaimedBtn));
+        Assert.True(_game.Until(other.IsClaimed, 120));
+        Assert.Equal(diamonds + other.itemRewards.Single().cnt, CampPlay.Count(EPropId.misc_diamond));
+        Assert.Equal("Achievements done 2 / 2", panel.bottomTitleTxt.text);
         Close(panel);
     }
 

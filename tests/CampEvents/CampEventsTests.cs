@@ -218,6 +218,7 @@ public class CampEventsTests
         }
         var cm = CutsceneManager.Instance;
         var point = panel.barPanelHorizontalPanelList0.GetChild(0).GetChild(1).GetComponent<Button>();
+        var diamonds = CampPlay.Count(EPropId.misc_diamond);
         Assert.True(CampPanels.Press(point));                     // the progress point's reward
         Assert.True(cm.bOnCutscene);
         var story = cm.directorCtrl;
@@ -237,6 +238,7 @@ public class CampEventsTests
         Assert.True(UIManager.Instance.UILookAroundPanel.bActive);
         var progress = TaskManager.Instance.mainTaskProgress[0];
         Assert.True(_game.Until(() => progress.bGotRewards, 120));
+        Assert.Equal(diamonds + 20, CampPlay.Count(EPropId.misc_diamond)); // and its diamonds, from the server's row
         cm.SeenCutsceneList.Clear();
         GameManager.Instance.LoadSeenCutsceneList();              // the seen list comes back from the save
         Assert.Contains(cm.SeenCutsceneList, c => c.id == CampEvents.StoryCutscene);
@@ -330,6 +332,15 @@ public class CampEventsTests
         Assert.True(_game.Press("QuestionnaireOpenBtn1"));
         Assert.Contains(questionnaire.orgQuestionnaireUrl1, Engine.OpenedUrls);
         Assert.False(questionnaire.confirmPanel1.bActive);
+        // a minute after it was opened it counts as answered: its reward dot, then its reward claimed (100 diamonds).
+        // A minute of the game's clock, which the server's time may set back meanwhile: bounded by the wall clock.
+        var wall = System.Diagnostics.Stopwatch.StartNew();
+        _game.Until(() => questionnaire.rewardRedDot.gameObject.activeSelf || wall.Elapsed.TotalMinutes > 3, int.MaxValue);
+        Assert.True(questionnaire.rewardRedDot.gameObject.activeSelf);
+        Assert.True(_game.Press("QuestionnaireBtn"));
+        var diamonds = CampPlay.Count(EPropId.misc_diamond);
+        Assert.True(_game.Press("QuestionnaireRewardBtn1"));
+        Assert.True(_game.Until(() => CampPlay.Count(EPropId.misc_diamond) == diamonds + 100, 60));
 
         GameManager.Instance.PopEvaluatePanel = false;
         Proxima.ProximaConsole.Run("OpenEvaluatePanel");
