@@ -582,7 +582,8 @@ public static class CampPanels
     /// <summary>
     /// The market's panel (UIMarketPanel): its page buttons; the chest page (three chests to pick, their odds list,
     /// open one or ten, the diamond exchange that buys the chests lacking) with the diamond shop's chest stock; the
-    /// charge page (the store's SKUs as cards, the buy confirm); each page's resource bar.
+    /// charge page (the store's SKUs as cards, the buy confirm); the token shop (the monthly card, the token rows), the
+    /// bird food shop, the diamond exchange and the recovery, each with its rows and buy sheet; each page's resource bar.
     /// </summary>
     private static UIMarketPanel MarketPanel(GameObject window)
     {
@@ -656,12 +657,79 @@ public static class CampPanels
             ("chargePage", charge), ("gameObjectBgsTsfTsfTsfTsfTsf4", bg), ("scrollListTsfTsf1", cards), ("chargePageExchange", buy),
             ("bgCloseBtn", Btn(buy, "closeBtn")), ("bgConfirmBtn", Btn(buy, "confirmBtn")), ("chargePagePropComponent", Bar(charge)),
         });
-        foreach (var page in new[] { "tokenShopPage", "birdFoodPage", "diamondExchangePage", "recoveryPage" })
+        Transform Page(string page) // a page with its resource bar
         {
             var p = Node(t, page).transform;
             fields.Add((page, p));
             fields.Add((page + "PropComponent", Bar(p)));
+            return p;
         }
+        Transform Stock(Transform list) // a list with its stock row: name (2), stock line (3), item (4), price (5: icon, count), free sign (6)
+        {
+            var row = Row(list, "row", null, null, typeof(Text), typeof(Text), null, null, null);
+            Selectable(row.gameObject, typeof(Button));
+            Fill((ObjectItem)Selectable(row.GetChild(4).gameObject, typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)));
+            Node(row.GetChild(5), "icon", typeof(Image));
+            Node(row.GetChild(5), "num", typeof(Text));
+            return list;
+        }
+        Transform Exchange(Transform page, string close, string confirm) // the buy sheet: count picker (6), item bought (7), cost (8)
+        {
+            var exchange = Node(page, "exchange").transform;
+            var sheet = Row(exchange, "sheet", null, null, null, null, null, null, null, null, typeof(Text));
+            var picker = sheet.GetChild(6);
+            picker.gameObject.AddComponent<MultipleCmp>(); // finds its buttons and slider by name
+            Btn(picker, "AddBtn");
+            Btn(picker, "SubBtn");
+            Node(picker, "Slider", typeof(Slider));
+            Node(sheet.GetChild(7), "icon", typeof(Image));
+            Node(sheet.GetChild(7), "num", typeof(Text));
+            Node(sheet.GetChild(8), "icon", typeof(Image));
+            fields.AddRange(new (string, object)[] { (close, Btn(sheet, "closeBtn")), (confirm, Btn(sheet, "confirmBtn")) });
+            return exchange;
+        }
+
+        // the token shop: the monthly card (its remaining days, buy with its price and double sign, the card's diamonds
+        // button), the token rows and the buy sheet
+        var token = Page("tokenShopPage");
+        var gifts = Node(Node(token, "gifts").transform, "content").transform;
+        var monthly = Node(gifts, "monthCard").transform;
+        Node(Node(monthly, "days").transform, "text", typeof(Text));
+        var buyCard = Btn(monthly, "buyBtn").transform;
+        Node(buyCard, "bg");
+        var cost = Node(buyCard, "price").transform;
+        Node(Node(cost, "num", typeof(Text)).transform, "icon", typeof(Image));
+        Node(cost, "double");
+        var diamonds = Node(Btn(monthly, "diamondsBtn").transform, "diamonds").transform;
+        for (var i = 0; i < 3; i++) Node(diamonds, "part" + i);
+        var tokens = Node(token, "list").transform;
+        // a token row: item (1), name (2), price (3: icon, count), free (4), remaining time (5), first sign (6), sold out (7), red dot (8)
+        var row = Row(tokens, "row", null, null, typeof(Text), null, null, typeof(Text), null, null, null);
+        Selectable(row.gameObject, typeof(Button));
+        Fill((ObjectItem)Selectable(row.GetChild(1).gameObject, typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)));
+        Node(row.GetChild(3), "icon", typeof(Image));
+        Node(row.GetChild(3), "num", typeof(Text));
+        var sold = Node(token, "exchange").transform;
+        fields.AddRange(new (string, object)[] { ("contentGiftList", gifts), ("scrollListTsf0", tokens), ("tokenShopPageExchange", sold),
+            ("diamondLvSprites", Enumerable.Range(0, 7).Select(i => Art<Sprite>("diamond_lv" + i)).ToList()), // a diamond row's picture by its count
+            ("bgTokenCloseBtn", Btn(sold, "closeBtn")), ("bgTokenConfirmBtn", Btn(sold, "confirmBtn")) });
+
+        // the bird food shop, the diamond exchange and the recovery (its tip line; a row's held count with its icon)
+        var food = Page("birdFoodPage");
+        fields.AddRange(new (string, object)[] { ("scrollListBirdFood", Stock(Node(food, "list").transform)),
+            ("birdFoodPageExchange", Exchange(food, "bgCloseBtn0", "bgConfirmBtn0")) });
+        var diamond = Page("diamondExchangePage");
+        fields.AddRange(new (string, object)[] { ("scrollListDiamond", Stock(Node(diamond, "list").transform)),
+            ("diamondExchangePageExchange", Exchange(diamond, "diamondBgCloseBtn", "diamondBgConfirmBtn")) });
+        var recovery = Page("recoveryPage");
+        var recovered = Stock(Node(recovery, "list").transform);
+        var bgs = Row(recovery, "bgs", null, null);
+        Node(bgs.GetChild(1), "title");
+        Node(bgs.GetChild(1), "tip", typeof(Text));
+        Node(recovered.GetChild(0).GetChild(3), "label");
+        Node(Node(recovered.GetChild(0).GetChild(3), "own", typeof(Text)).transform, "icon", typeof(Image));
+        fields.AddRange(new (string, object)[] { ("scrollListRecovery", recovered), ("recoveryPanelBgs", bgs),
+            ("recoveryPageExchange", Exchange(recovery, "diamondBgCloseBtn1", "diamondBgConfirmBtn1")) });
         var left = Node(t, "leftBtn", typeof(Image));
         Selectable(left, typeof(Button));
         fields.Add(("leftBtnSg", left.AddComponent<Spine.Unity.SkeletonGraphic>()));

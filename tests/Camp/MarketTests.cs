@@ -1,10 +1,12 @@
 using System.Linq;
+using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static CampPlay;
 
 /// <summary>M17: the market building's panel: a chest bought with diamonds (refused without them) and opened; a diamond
-/// pack on the charge page left unpaid (billing answers unpaid).</summary>
+/// pack on the charge page left unpaid (billing answers unpaid), the built-in list shown before the SKU list comes; the
+/// token shop, the bird food shop, the diamond exchange and the recovery with their rows.</summary>
 [Collection("Game 2 camp")]
 public class MarketTests
 {
@@ -56,6 +58,7 @@ public class MarketTests
     public void ADiamondPackIsLeftUnpaid()
     {
         var market = Open();
+        var errors = _game.Errors.Count;
         var (tokens, orders) = (Count(EPropId.misc_token), _game.Server.Orders.Count);
         Assert.True(CampPanels.Press(market.pageSelectBtn2.GetComponent<Button>())); // the charge page
         _game.Step(10);
@@ -72,6 +75,63 @@ public class MarketTests
         Assert.Equal(orders + 1, _game.Server.Orders.Count);
         Assert.Equal(0, _game.Server.Orders.Last().Status); // unpaid
         Assert.Equal(tokens, Count(EPropId.misc_token));
+
+        var stocks = market.chargeStocks.ToList(); // as before the SKU list comes (or when it comes empty): the built-in list
+        market.chargeStocks.Clear();
+        Assert.True(CampPanels.Press(market.pageSelectBtn2.GetComponent<Button>()));
+        _game.Step(10);
+        Assert.Equal(4, market.scrollListTsfTsf1.Cast<Transform>().Count(c => c.gameObject.activeSelf));
+        Assert.Equal("---", market.scrollListTsfTsf1.GetChild(3).GetChild(3).GetComponentInChildren<Text>().text);
+        market.chargeStocks = stocks;
         Close(market);
+        Assert.Empty(_game.Errors.Skip(errors));
+    }
+
+    /// <summary>The token shop: the ad's free diamonds (no ad ready), a token row and the monthly card refused without
+    /// tokens; the bird food shop and the diamond exchange offer their buy sheet only when the price is held; the recovery
+    /// trades a small scroll (the debug console's) for bird food.</summary>
+    [Fact]
+    public void TheOtherPagesShowTheirRowsAndTakeAPress()
+    {
+        var market = Open();
+        var errors = _game.Errors.Count;
+        Transform Press(RectTransform page, Transform list) // the page's first row pressed
+        {
+            Assert.True(CampPanels.Press(page.GetComponent<Button>()));
+            _game.Step(10);
+            Assert.True(CampPanels.Press(list.GetChild(0).GetComponent<Button>()));
+            _game.Step(10);
+            return list.GetChild(0);
+        }
+
+        var (tokens, diamonds) = (Count(EPropId.misc_token), Count(EPropId.misc_diamond));
+        Assert.True(tokens < 6, $"{tokens} tokens");
+        Press(market.pageSelectBtn1, market.scrollListTsf0); // the ad's free diamonds: no ad ready
+        Assert.Equal(2, market.scrollListTsf0.Cast<Transform>().Count(r => r.gameObject.activeSelf)); // and 60 diamonds for 6 tokens
+        foreach (var button in new[] { market.scrollListTsf0.GetChild(1), market.contentGiftList.GetChild(0).GetChild(1) })
+        {
+            Assert.True(CampPanels.Press(button.GetComponent<Button>()));
+            _game.Step(10);
+            Assert.False(market.tokenShopPageExchange.gameObject.activeSelf);
+        }
+        Assert.Equal((tokens, diamonds), (Count(EPropId.misc_token), Count(EPropId.misc_diamond)));
+
+        Press(market.pageSelectBtn3, market.scrollListBirdFood); // a small chest for 500 bird food
+        Assert.Equal(Count(EPropId.misc_birdfood) >= 500, market.birdFoodPageExchange.gameObject.activeSelf);
+        Press(market.pageSelectBtn4, market.scrollListDiamond); // a small chest for 50 diamonds
+        Assert.Equal(Count(EPropId.misc_diamond) >= 50, market.diamondExchangePageExchange.gameObject.activeSelf);
+        CampPanels.Press(market.diamondBgCloseBtn);
+
+        Assert.Equal("AddItem done", Proxima.ProximaConsole.Run("AddItem 8_289 1")); // a small scroll
+        _game.Step(30);
+        var food = Count(EPropId.misc_birdfood);
+        Press(market.pageSelectBtn5, market.scrollListRecovery); // 10 bird food for it
+        Assert.True(CampPanels.Press(market.diamondBgConfirmBtn1));
+        Assert.True(_game.Until(() => Count(EPropId.misc_birdfood) == food + 10, 600));
+        var display = UIManager.Instance.UIItemDisplayPanel;
+        if (_game.Until(() => display.bActive, 60)) CampPanels.Press(display.GetComponent<Button>());
+        _game.Step(30);
+        Close(market);
+        Assert.Empty(_game.Errors.Skip(errors));
     }
 }

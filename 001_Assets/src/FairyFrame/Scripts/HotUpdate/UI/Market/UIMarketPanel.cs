@@ -480,8 +480,8 @@ public class UIMarketPanel : UIInteractivePanel
         item.SetData(stock.item.id, stock.item.num, ObjectItem.ObjectItemStyle.Reward);
         btn.GetChild(2).GetComponent<Text>().text = !string.IsNullOrEmpty(stock.ovrdTitle) ? stock.ovrdTitle : prop.GetTranslatedName();
         
-        SetCostSprite(btn.GetChild(5).GetComponentInChildren<Image>(), PropManager.GetProp(stock.price.id).Image, _costIconMaxHeight);
-        btn.GetChild(5).GetComponentInChildren<Text>().text = stock.price.num.ToString();
+        SetCostSprite(btn.GetChild(5).GetComponentInChildren<Image>(true), PropManager.GetProp(stock.price.id).Image, _costIconMaxHeight);
+        btn.GetChild(5).GetComponentInChildren<Text>(true).text = stock.price.num.ToString();
         btn.GetChild(5).gameObject.SetActive(stock.price.num > 0);
         btn.GetChild(6).gameObject.SetActive(stock.price.num <= 0);
 
@@ -879,7 +879,7 @@ public class UIMarketPanel : UIInteractivePanel
         firstSignImg.SetActive(firstToken);
         if (firstToken)
         {
-            firstSignImg.GetComponentInChildren<Text>().text = Lang.T(kChargeFirst, kChargeReplaceFirst);
+            firstSignImg.GetComponentInChildren<Text>(true).text = Lang.T(kChargeFirst, kChargeReplaceFirst);
         }
 
         GameObject extraObj = btn.GetChild(8).gameObject;
@@ -889,7 +889,7 @@ public class UIMarketPanel : UIInteractivePanel
         {
             string extraRewardName = PropManager.GetProp(stock.rewards[1].id).GetTranslatedName();
             int extraRewardNum = stock.rewards[1].num;
-            extraObj.GetComponentInChildren<Text>().text =
+            extraObj.GetComponentInChildren<Text>(true).text =
                  string.Format(Lang.T(kChargeExtraReward, kChargeExtraRewardDesc).Replace("\\n", "\n"), extraRewardName, extraRewardNum);
         }
 
@@ -2095,8 +2095,8 @@ public class UIMarketPanel : UIInteractivePanel
         btn.GetChild(2).GetComponent<Text>().text =
             !string.IsNullOrEmpty(stock.ovrdTitle) ? stock.ovrdTitle : name;
 
-        SetCostSprite(btn.GetChild(5).GetComponentInChildren<Image>(), PropManager.GetProp(stock.price.id).Image, _costIconMaxHeight);
-        btn.GetChild(5).GetComponentInChildren<Text>().text = stock.price.num.ToString();
+        SetCostSprite(btn.GetChild(5).GetComponentInChildren<Image>(true), PropManager.GetProp(stock.price.id).Image, _costIconMaxHeight);
+        btn.GetChild(5).GetComponentInChildren<Text>(true).text = stock.price.num.ToString();
         btn.GetChild(5).gameObject.SetActive(stock.price.num > 0);
         btn.GetChild(6).gameObject.SetActive(stock.price.num <= 0);
         btn.GetChild(1).gameObject.SetActive(stock.maxExchange > 0);
@@ -2507,8 +2507,8 @@ public class UIMarketPanel : UIInteractivePanel
         btn.GetChild(2).GetComponent<Text>().text =
             !string.IsNullOrEmpty(stock.ovrdTitle) ? stock.ovrdTitle : prop.GetTranslatedName();
 
-        SetCostSprite(btn.GetChild(5).GetComponentInChildren<Image>(), PropManager.GetProp(stock.price.id).Image, _costIconMaxHeight);
-        btn.GetChild(5).GetComponentInChildren<Text>().text = stock.price.num.ToString();
+        SetCostSprite(btn.GetChild(5).GetComponentInChildren<Image>(true), PropManager.GetProp(stock.price.id).Image, _costIconMaxHeight);
+        btn.GetChild(5).GetComponentInChildren<Text>(true).text = stock.price.num.ToString();
         btn.GetChild(5).gameObject.SetActive(stock.price.num > 0);
         btn.GetChild(6).gameObject.SetActive(stock.price.num <= 0);
 
@@ -2928,9 +2928,9 @@ public class UIMarketPanel : UIInteractivePanel
         Sprite source = GetDiamondNumToSprite(stock);
         item.SetRewardSprite(source, 56);
         btn.GetChild(2).GetComponent<Text>().text = GetTokenShopItemName(stock, prop, true);
-        btn.GetChild(3).GetComponentInChildren<Image>().sprite =
+        btn.GetChild(3).GetComponentInChildren<Image>(true).sprite =
             stock.price.num > 0 ? PropManager.GetProp(stock.price.id).Image : null;
-        btn.GetChild(3).GetComponentInChildren<Text>().text = stock.price.num.ToString();
+        btn.GetChild(3).GetComponentInChildren<Text>(true).text = stock.price.num.ToString();
         btn.GetChild(3).gameObject.SetActive(stock.price.num > 0);
         btn.GetChild(4).gameObject.SetActive(stock.price.num <= 0);
         btn.GetChild(5).GetComponent<Text>().text = GetTokenRemainTime(stock);
