@@ -466,6 +466,7 @@ public static class BattleFx
         skills[ESkillId.ps_roadBlock] = Item(new PlayerSkillPlaceRoadBlocks(), EPropId.pi_roadBlock_i);
         skills[ESkillId.its_rocketBomb] = new PlayerSkillRocketBomb { coolDown = new ModableValue { baseValue = 10 } };
         skills[ESkillId.ps_summonGolem] = new PlayerSkillSummonGolem { coolDown = new ModableValue { baseValue = 10 }, range = Vector2.one, activeLayer = 1 << 9, bCenterOnly = true, interval = 999 }; // its golems stand where it is cast on the land
+        foreach (var (id, skill) in skills) skill.img = (Sprite)Engine.Placeholder(typeof(Sprite), id.ToString()); // each skill's icon (blank art)
     }
 
     /// <summary>What the camp scene holds besides the common set (window is its UIWindowCanvas).</summary>

@@ -491,8 +491,8 @@ public static class BattleHud
             foreach (var part in new[] { "buff", "improve", "rotateBtn" }) Ui(card, part);
             var buildBtn = (BuildBtn)Scenes.Add(card, "BuildBtn");
             buildBtn.image = card.GetComponent<Image>();
-            foreach (var rarity in Enum.GetNames(typeof(ERarity))) // the card frame per rarity (blank art)
-                buildBtn.optImgList.Add(Blank("card_" + rarity));
+            foreach (int rarity in Enum.GetValues(typeof(ERarity))) // the card frame per rarity (blank art), named as the frames a
+                buildBtn.optImgList.Add(Blank(Detail.ignores[rarity])); // long press's detail looks through to the card's icon (btnImg)
         }
 
         // The refresh button: its discard|pile count, its cooldown bar in a mask, its free refreshes left.

@@ -98,6 +98,7 @@ public class BattleFxShopTests
         Assert.Equal(3, rows.Cast<Transform>().Count(r => r.gameObject.activeSelf));
         var picked = shop.pickList[1];
         Assert.Equal(BuffManager.Instance.GetBuffById(picked).GetTranslatedName(), rows.GetChild(1).GetChild(2).GetChild(0).GetComponent<Text>().text);
+        Assert.NotEqual(picked.ToString(), rows.GetChild(1).GetChild(2).GetChild(0).GetComponent<Text>().text);    // its name, not its id
 
         rows.GetChild(1).GetChild(0).GetComponent<Button>().onClick.Invoke();
         Assert.True(_game.Until(() => !panel.bActive, 300));
@@ -143,6 +144,7 @@ public class BattleFxShopTests
         var picked = shop.pickList[1];
         var card = panel.cards.GetChild(1).GetComponent<EnchantCardInfo>();
         Assert.Equal(BuffManager.GetBuffByInfo(picked.buffInfo).GetTranslatedName(), card.nameTxt.text);
+        Assert.NotEqual(picked.buffInfo.id.ToString(), card.nameTxt.text);                // its name, not its id
         var enchants = BuildManager.Instance.GetCardTypeInfo(picked.cardInfo.id).buffInfos;
         var count = enchants.Count;
 
@@ -168,6 +170,7 @@ public class BattleFxShopTests
         Assert.Equal(3, cards.Cast<Transform>().Count(c => c.gameObject.activeSelf));
         var picked = shop.pickList[2];
         Assert.Equal(PropManager.GetProp(picked.id).GetTranslatedName(), cards.GetChild(2).GetChild(0).GetComponent<Text>().text);
+        Assert.NotEqual(picked.id.ToString(), cards.GetChild(2).GetChild(0).GetComponent<Text>().text);   // its name, not its id
         var count = BuildManager.Instance.GetCardTypeInfo(picked.id).getCount;
 
         cards.GetChild(2).GetChild(8).GetComponent<Button>().onClick.Invoke();

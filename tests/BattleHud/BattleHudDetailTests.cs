@@ -1,9 +1,10 @@
+using System.Linq;
 using HedgehogTeam.EasyTouch;
 using UnityEngine;
 using Xunit;
 
-// M25 detail pop-ups in the host's battle: a long press on the top bar's coin icon shows the coin's name and info
-// (DetailViewAssets maps the icon to its prop) until the finger lifts; a short press, or one on an
+// M25 detail pop-ups in the host's battle: a long press on the top bar's coin icon, a card or the skill button shows its
+// name and info (DetailViewAssets maps the icon to its prop or skill) until the finger lifts; a short press, or one on an
 // icon the assets don't map (the pause button), shows nothing.
 [Collection("Game 6 battle HUD")]
 public class BattleHudDetailTests
@@ -47,6 +48,18 @@ public class BattleHudDetailTests
         Assert.StartsWith("Pays for the cards", view.layoutInfoTxt.text);
         Lift(icon);
         Assert.False(DetailController.IsShowDetail());
+
+        // a card of the hand (the deck's three are dealt) and the skill button: looked up by the card's icon, the skill's
+        foreach (var (target, name, info) in new[] {
+            (Object.FindObjectsOfType<BuildBtn>().First(b => b.id == EPropId.bd_arrowTower_i).gameObject, "Arrow tower", "Shoots arrows"),
+            (_game.Find("SkillBtn"), "Thunder strike", "Strikes and shocks") })
+        {
+            Press(target, 40);
+            Assert.True(DetailController.IsShowDetail());
+            Assert.Equal(name, view.layoutTitleTxt.text);
+            Assert.StartsWith(info, view.layoutInfoTxt.text);
+            Lift(target);
+        }
 
         var pause = _game.Find("UIPauseBtn");                                           // nothing to tell of it
         Press(pause, 40);
