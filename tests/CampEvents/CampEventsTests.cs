@@ -39,19 +39,24 @@ public class CampEventsTests
         Assert.True(_game.Until(() => !pause.gameObject.activeSelf, 60)); // closed once its closing tween is over
     }
 
-    // M12: a refused gift code answers with a dialog closed by its confirm.
+    // M12, K13: a refused gift code answers with a dialog saying why (a wrong code, a code used already), closed by its confirm.
     [Fact]
     public void M12_ARefusedGiftCodeAnswersWithADialog()
     {
         var pause = OpenSettings();
         Assert.True(_game.Press("otherBtn"));
-        Part<InputField>("giftCodeInput").text = "NOSUCHCODE";
-        Assert.True(_game.Press("giftCodeBtn"));
-        Assert.True(_game.Until(() => UnityEngine.Object.FindObjectOfType<DialogView>() is { bActive: true }, 600));
-        var view = UnityEngine.Object.FindObjectOfType<DialogView>();
-        Assert.Equal("Operation failed", view.topTitleTxt.text);
-        Assert.True(_game.Press("ConfirmBtn"));
-        Assert.False(view.bActive);
+        _game.Server.GiftCodes["USEDCODE"] = "";
+        _game.Server.UsedGiftCodes.Add(("USEDCODE", SdkManager.userState.User.Id));
+        foreach (var (code, why) in new[] { ("NOSUCHCODE", "This code does not exist, please check it"), ("USEDCODE", "This code has already been used") })
+        {
+            Part<InputField>("giftCodeInput").text = code;
+            Assert.True(_game.Press("giftCodeBtn"));
+            Assert.True(_game.Until(() => UnityEngine.Object.FindObjectOfType<DialogView>() is { bActive: true }, 600));
+            var view = UnityEngine.Object.FindObjectOfType<DialogView>();
+            Assert.Equal(("Operation failed", why), (view.topTitleTxt.text, view.bottomInfoTxt.text));
+            Assert.True(_game.Press("ConfirmBtn"));
+            Assert.False(view.bActive);
+        }
         CloseSettings(pause);
         NoErrorsSinceMark();
     }
