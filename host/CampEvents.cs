@@ -413,13 +413,17 @@ public static class CampEvents
         var thumbnail = Ui(feedback, "thumbnail", typeof(Image)); // the screenshot's thumbnail (tap: full size)
         Btn(thumbnail, "thumbnailBtn");
         var button = Btn(window, "FeedbackBtn");
-        Scenes.Add(feedback, "FeedbackFormController", ("feedbackBtn", button.gameObject), ("form", formGo),
+        var title = Ui<InputField>(formGo, "title");
+        var controller = (FeedbackFormController)Scenes.Add(feedback, "FeedbackFormController", ("feedbackBtn", button.gameObject), ("form", formGo),
             ("userId", Ui<Text>(formGo, "userId")), ("thumbnailImage", thumbnail.GetComponent<Image>()),
-            ("versionIdText", Ui<Text>(formGo, "version")), ("inputField", Ui<InputField>(formGo, "title")));
+            ("versionIdText", Ui<Text>(formGo, "version")), ("inputField", title));
         var form = feedback.AddComponent<EasyFeedback.FeedbackForm>();
         form.Form = formGo;
+        title.onValueChanged.AddListener(text => form.CurrentReport.Title = text); // the title field is the report's title
         button.onClick.AddListener(form.Show);
-        Btn(formGo, "FeedbackSubmitBtn").onClick.AddListener(form.Submit);
+        var submit = Btn(formGo, "FeedbackSubmitBtn"); // it signs the title with the player's id, then submits
+        submit.onClick.AddListener(controller.AttachUidToTitle);
+        submit.onClick.AddListener(form.Submit);
         Btn(formGo, "FeedbackCloseBtn").onClick.AddListener(form.Hide);
     }
 

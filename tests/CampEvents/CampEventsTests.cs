@@ -301,7 +301,7 @@ public class CampEventsTests
         Record.Exception(_game.NoNewErrors);                      // signing in again logs the SDK's own errors
     }
 
-    // M31: the feedback button opens the form (the game pauses), submitting sends the report with the save attached
+    // M31: the feedback button opens the form (the game pauses), submitting sends the report (its title the typed one) with the save attached
     // and closes it; the rate-the-game prompt opened from the console stays away without a store to rate in.
     [Fact]
     public void M31_FeedbackFormAndRatePromptOpen()
@@ -309,7 +309,8 @@ public class CampEventsTests
         _game.ToCamp();
         _mark = _game.Errors.Count;
         var sent = EasyFeedback.FeedbackForm.Submitted.Count;
-        var form = UnityEngine.Object.FindObjectOfType<FeedbackFormController>().form;
+        var controller = UnityEngine.Object.FindObjectOfType<FeedbackFormController>();
+        var form = controller.form;
         Assert.True(_game.Press("FeedbackBtn"));
         Assert.True(form.activeSelf);
         Assert.False(_game.Find("FeedbackBtn").activeSelf);
@@ -318,6 +319,7 @@ public class CampEventsTests
         _game.Step(2);
         Assert.Equal(sent + 1, EasyFeedback.FeedbackForm.Submitted.Count);
         Assert.Contains("SaveFile.es3.gz", EasyFeedback.FeedbackForm.Submitted[^1].Attachments.Keys);
+        Assert.Equal("the camp is lovely>>>BY " + controller.userId.text, EasyFeedback.FeedbackForm.Submitted[^1].Title); // signed with the id
         Assert.False(form.activeSelf);
         Assert.True(_game.Find("FeedbackBtn").activeSelf);
 
