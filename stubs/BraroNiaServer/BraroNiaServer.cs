@@ -376,8 +376,9 @@ namespace BraroNiaServer
                 case "kv/set-string":
                     User(h, BirdCampError("sign in first")).Save[(string)body["key"]] = (string)body["value"];
                     return new { };
-                case "leaderboard/report":
-                    Scores.Add(((string)body["scene"], User(h, BirdCampError("sign in first")).UserId, (int)body["score"]));
+                case "leaderboard/report": // a scene's board per team set: "scene#team_team" (the report's items are its teams)
+                    Scores.Add(((string)body["scene"] + (body["items"] is JArray { Count: > 0 } teams ? "#" + string.Join("_", teams) : ""),
+                        User(h, BirdCampError("sign in first")).UserId, (int)body["score"]));
                     return new { };
                 case "leaderboard/get":
                     return Board((string)body["scene"]);
