@@ -21,9 +21,16 @@ public static class BattleLevel
     const string Props = "Assets/Prefabs/Res/Props/";
     /// <summary>The first infinity advance's battle manager prefab (AdvanceManager's infinity path list for advance 0).</summary>
     public const string InfinityManager = "Assets/Prefabs/SceneManager/Infinity/sea_td_inf_0.prefab";
+    /// <summary>The infinity advances (EInfinityAdvanceLv's Lv0 to Lv11; those of 8 on report their scores to the
+    /// leaderboard), each the first one's level, its battle manager prefab at its own path.</summary>
+    public const int InfinityAdvances = 12;
+    static string InfinityManagerOf(int advance) => InfinityManager.Replace("_0.prefab", $"_{advance}.prefab");
 
     /// <summary>Prefabs and ScriptableObjects registered at the start, at the paths the code loads them by.</summary>
-    public static void Register() => Engine.RegisterAsset(InfinityManager, InfinityManagerPrefab());
+    public static void Register()
+    {
+        for (var advance = 0; advance < InfinityAdvances; advance++) Engine.RegisterAsset(InfinityManagerOf(advance), InfinityManagerPrefab());
+    }
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>
     public static void Managers(Func<string, GameObject> template)
@@ -56,9 +63,14 @@ public static class BattleLevel
         am.encounterStarRequirementList[0].AddRange(new StarRequirement[] { new GameClearStarRequirement(),
             new LeakEnemyStarRequirement { leakEnemyNum = 0 }, new GameTimeStarRequirement { requireGameTime = 600 } });
         am.encounterAllStarRewardList.Add(new FPropNum { id = EPropId.misc_coin, num = 50 });
-        // Its infinity advances: the first one's battle manager (loaded lazily from its path).
-        am.infinityAdvanceSceneManagerPathDict[0] = new List<string> { InfinityManager };
-        am.infinityAdvanceSceneManagerDict[0] = new List<SceneManagerTowerDefense>();
+        // Its infinity advances: each one's battle manager (loaded lazily from its path).
+        for (var advance = 0; advance < InfinityAdvances; advance++)
+        {
+            am.infinityAdvanceSceneManagerPathDict[advance] = new List<string> { InfinityManagerOf(advance) };
+            am.infinityAdvanceSceneManagerDict[advance] = new List<SceneManagerTowerDefense>();
+        }
+        // (the mission panel reads an infinity card without records the star lines at its index: none)
+        while (am.encounterStarRequirementList.Count < InfinityAdvances) am.encounterStarRequirementList.Add(new List<StarRequirement>());
     }
 
     static void Prefab(PropManager props, string path, Prop prefab)

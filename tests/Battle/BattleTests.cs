@@ -132,10 +132,10 @@ public class BattleTests
     }
 
     /// <summary>
-    /// From the camp into the infinity mode's first battle, as a player gets there: the mode on the mission panel's
+    /// From the camp into the infinity mode's battle (of its first advance unless told), as a player gets there: the mode on the mission panel's
     /// switch, locked until held (its mode and first advance mailed and claimed), Infinity 0 with the war masters.
     /// </summary>
-    internal static SceneManagerInfinity ToInfinityBattle(Game game)
+    internal static SceneManagerInfinity ToInfinityBattle(Game game, int advance = 0)
     {
         game.ToCamp();
         var panel = UIMissionPanel.instance;
@@ -172,7 +172,7 @@ public class BattleTests
             game.Step(30);
         }
         OpenMissions();
-        Assert.True(CampPanels.Press(panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().First(o => o.nameMaskNameTxt.text == "Infinity 0").GetComponent<Button>()));
+        Assert.True(CampPanels.Press(panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().First(o => o.nameMaskNameTxt.text == $"Infinity {advance}").GetComponent<Button>()));
         Settle();
         Assert.True(CampPanels.Press(panel.bottomChangeTeamBtn));
         game.Step(10);

@@ -1,7 +1,8 @@
 using System.Linq;
 using Xunit;
 
-/// <summary>M32, M14: the mission hub's panel lists the first story's encounters and the team; taps choose and start one.</summary>
+/// <summary>M32, M14: the mission hub's panel lists the first story's encounters and the team; taps choose and start one.
+/// K8: an infinity card of advance 8 on shows its team's leaderboard.</summary>
 [Collection("Game 2 camp")]
 public class MissionPanelTests
 {
@@ -33,5 +34,43 @@ public class MissionPanelTests
         Assert.Equal(0, AdvanceManager.Instance.selectedEncounterAdvance.Value);
         Assert.Equal(new[] { ETeamId.warMaster }, TeamManager.Instance.SelectedTeams);
         _game.ToCamp();
+    }
+
+    // K8: a run of infinity advance 8 (unlocked from the debug console) ends when the base falls (no ad to revive by:
+    // declined); its cleared waves go to its team's board, which the mission panel's card shows with the player's rank.
+    [Fact]
+    public void AnInfinityRunOfAdvance8ReportsItsScoreAndItsCardShowsTheBoard()
+    {
+        _game.ToCamp();
+        var errors = _game.Errors.Count;
+        var lv8 = EnumDataTable.GetServerItem(EInfinityAdvanceLv.Lv8);
+        Proxima.ProximaConsole.Run($"AddItem {lv8.Tid}_{lv8.Key} 1");
+        Assert.True(_game.Until(() => SdkManager.Player.Exist(EInfinityAdvanceLv.Lv8)));
+        var scene = BattleTests.ToInfinityBattle(_game, 8);
+        Assert.Equal(8, scene.currentMission.advance);
+        Assert.True(_game.Until(() => scene.nextWaveBtn.gameObject.activeInHierarchy, 120));
+        _game.Step(100); // the button takes one tap in 1.5 s
+        scene.nextWaveBtn.onClick.Invoke(); // then the waves come on their own: the curses offered taken, the revive declined
+        Assert.True(_game.Until(() => !_game.Press("pickBtn") && _game.Press("CancelBtn"), 60 * 120), "the revive offered: hearts " + HomeBaseController.Instance.Heart);
+        Assert.True(_game.Until(() => scene.bGameOver, 600));
+        var waves = WaveManager.Instance.ClearedWaveCount;
+        _game.ToCamp();
+        Assert.True(_game.Until(() => _game.Server.Scores.Contains(("8#1", SdkManager.userState.User.Id, waves))));
+
+        var panel = UIMissionPanel.instance;
+        CampPanels.Tap(_game.Find("MissionHub"));
+        _game.Step(30);
+        Assert.True(CampPanels.Press(panel.advanceSwitchBtn) && CampPanels.Press(panel.switchPanelInfinitySwitchBtn));
+        _game.Step(30);
+        var card = panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().First(o => o.nameMaskNameTxt.text == "Infinity 8");
+        var record = card.recordPanelRecords.GetChild(0);
+        Assert.True(_game.Until(() => record.GetChild(1).GetChild(0).gameObject.activeSelf));
+        Assert.Equal(waves.ToString(), record.GetChild(1).GetChild(0).GetComponent<UnityEngine.UI.Text>().text); // the board's top
+        Assert.EndsWith("(1)</color>", record.GetChild(2).GetChild(0).GetComponent<UnityEngine.UI.Text>().text); // first on it
+        Assert.True(CampPanels.Press(panel.advanceSwitchBtn) && CampPanels.Press(panel.switchPanelEnocunterSwitchBtn)); // as it was
+        _game.Step(60);
+        Assert.True(CampPanels.Press(panel.backBtn));
+        _game.Step(30);
+        Assert.Empty(_game.Errors.Skip(errors));
     }
 }

@@ -9,7 +9,7 @@ using Proxima;
 /// <summary>
 /// 任务剧情管理器
 /// </summary>
-[Serializable, Version(10)]
+[Serializable, Version(11)]
 public class MissionStoryManager : ES3SingletonClass<MissionStoryManager>
 {
     public List<MissionStoryModel> encounterStories;
@@ -519,6 +519,11 @@ public class MissionStoryManager : ES3SingletonClass<MissionStoryManager>
                 }
             },
         };
+
+        // 无尽4-11: 由无尽{n-4}通过50波解锁 (ValueListener), 8起的成绩登上排行榜
+        for (var i = 4; i <= (int)EInfinityAdvanceLv.Lv11; i++)
+            infinityStories[0].missions.Add(new MissionInfo { index = i, missionType = EMissionType.infinity,
+                name = new I2Term($"Advance/Infinity{i}/Name"), info = new I2Term($"Advance/Infinity{i}/Info") });
 
         simulateTrainingStories = new List<MissionStoryModel>()
         {
