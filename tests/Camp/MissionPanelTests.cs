@@ -43,9 +43,12 @@ public class MissionPanelTests
     {
         _game.ToCamp();
         var errors = _game.Errors.Count;
-        var lv8 = EnumDataTable.GetServerItem(EInfinityAdvanceLv.Lv8);
-        Proxima.ProximaConsole.Run($"AddItem {lv8.Tid}_{lv8.Key} 1");
-        Assert.True(_game.Until(() => SdkManager.Player.Exist(EInfinityAdvanceLv.Lv8)));
+        foreach (var held in new System.Enum[] { EMissionType.infinity, EInfinityAdvanceLv.Lv0, EInfinityAdvanceLv.Lv8 }) // the mode, its first advance, the 8th
+        {
+            var item = EnumDataTable.GetServerItem(held);
+            Proxima.ProximaConsole.Run($"AddItem {item.Tid}_{item.Key} 1");
+            Assert.True(_game.Until(() => SdkManager.Player.Exist(held)));
+        }
         var scene = BattleTests.ToInfinityBattle(_game, 8);
         Assert.Equal(8, scene.currentMission.advance);
         Assert.True(_game.Until(() => scene.nextWaveBtn.gameObject.activeInHierarchy, 120));
