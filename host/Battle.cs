@@ -69,7 +69,7 @@ public static class BattleLevel
             am.infinityAdvanceSceneManagerPathDict[advance] = new List<string> { InfinityManagerOf(advance) };
             am.infinityAdvanceSceneManagerDict[advance] = new List<SceneManagerTowerDefense>();
         }
-        // (the mission panel reads an infinity card without records the star lines at its index: none)
+        // An infinity card with no record yet reads its star lines from the encounters' list at its index: none.
         while (am.encounterStarRequirementList.Count < InfinityAdvances) am.encounterStarRequirementList.Add(new List<StarRequirement>());
     }
 
