@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 /// and prints every scene load, the signed-in account and every error Unity would log. It starts the BraroNia server
 /// stand-in on loopback first and points the game's server settings at it. From there the game's own code runs:
 /// NoHotfixEntry → AssetsLoader.InitializeThenPatch → PatchManager → Title → Entrance → Start → camp.
-/// Usage: dotnet run --project host [-- --frames N]
+/// Usage: dotnet run --project host [-- --frames N] [--new-player]
 /// </summary>
 public static class Program
 {
@@ -20,6 +20,7 @@ public static class Program
         var frames = 600;
         for (var i = 0; i + 1 < args.Length; i++)
             if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
+        var newPlayer = args.Contains("--new-player");
 
         // Unity's console already shows every log line (the stand-in echoes them); the host collects the errors
         // through Application.logMessageReceived, as a crash reporter would, and lists them at the end.
@@ -33,7 +34,7 @@ public static class Program
 
         using var server = new BraroNiaServer.Server();
         Console.WriteLine($"server stand-in at {server.Url}");
-        Start(server);
+        Start(server, newPlayer);
 
         // Each line typed on standard input goes to the debug console (Proxima's) between frames.
         var typed = new System.Collections.Concurrent.ConcurrentQueue<string>();
@@ -69,15 +70,19 @@ public static class Program
 
     /// <summary>
     /// Unity's part before the first frame: the game's server settings point at the stand-in, the scenes and
-    /// prefabs are registered, and the boot scene's object (the real NoHotfixEntry) is created and awakened.
+    /// prefabs are registered, and the boot scene's object (the real NoHotfixEntry) is created and awakened. With
+    /// newPlayer the device's player is left as the server holds him (on a new device, a first-time player).
     /// </summary>
-    public static void Start(BraroNiaServer.Server server)
+    public static void Start(BraroNiaServer.Server server, bool newPlayer = false)
     {
         Environment.SetEnvironmentVariable("BRARONIA_SERVER_URL", server.Url);
         Environment.SetEnvironmentVariable("BRARONIA_MSG_URL", server.MqttUrl);
         // the server keeps its players across starts, in a file beside the device's persistent data
         server.KeepIn(System.IO.Path.Combine(Application.persistentDataPath, "BraroNiaServer.json"));
-        HoldReturningPlayer(server);
+        // What a new player starts with: the first team and its cards, which the first encounter is played with, and
+        // the default camp scene, where the player is.
+        server.StartingItems = new[] { Item(ETeamId.warMaster), Item(EScene.camp_default) }.Concat(Scenes.FirstTeamCards.Select(c => Item(c))).ToList();
+        if (!newPlayer) HoldReturningPlayer(server);
         Scenes.Register();
         Scenes.Add(new GameObject("BuiltinEntry"), "NoHotfixEntry");
     }
@@ -96,8 +101,8 @@ public static class Program
 
     /// <summary>
     /// The server holds this device's player as a returning one who has cleared the first encounter (the entrance
-    /// sends a first-time player into the story video and the first battle instead of the camp), holding the first
-    /// team and its cards, and the cloud save of that clear (BestMissionInfoDict). The device's guest
+    /// sends a first-time player into the story video and the first battle instead of the camp; --new-player leaves
+    /// him one): encounter 1 open and the cloud save of that clear (BestMissionInfoDict). The device's guest
     /// account is made the way the SDK's guest sign-in makes it (the credential is the device id); one the server
     /// already keeps from an earlier start stays as it is.
     /// </summary>
@@ -114,18 +119,9 @@ public static class Program
         var userId = (long)Newtonsoft.Json.Linq.JObject.Parse(reply.Content.ReadAsStringAsync().Result)["user"]["userId"];
         var player = server.AccountOf(userId);
         if (!player.IsNewPlayer) return;
-        void Hold<T>(T item, int cnt = 1) where T : Enum
-        {
-            int tid = ClientExtension.GetServerTid<T>(), key = Convert.ToInt32(item);
-            player.Items[(tid, key)] = new Newtonsoft.Json.Linq.JObject { ["Tid"] = tid, ["Key"] = key, ["Cnt"] = cnt };
-        }
         // encounter 1 unlocked (advance x, level y held as x * 10 + y: AdvanceManager.maxEncounterAdvanceLv)
-        Hold(EMaxAdvanceLv.Encounter, 10);
-        // The first team and its cards, which the first encounter is played with.
-        Hold(ETeamId.warMaster);
-        foreach (var card in Scenes.FirstTeamCards) Hold(card);
-        // the default camp scene, where the player is
-        Hold(EScene.camp_default);
+        var encounter = Item(EMaxAdvanceLv.Encounter, 10);
+        player.Items[((int)encounter["Tid"], (int)encounter["Key"])] = encounter;
         // the cloud save (the game's ES3 save file as text) with the first encounter's clear record
         var save = new ES3Settings("ReturningPlayer.es3") { location = ES3.Location.Cache };
         var clear = new FMissionClearInfo { satisfiedStar = { 0 }, pickedTeams = { ETeamId.warMaster }, bFirstClearRecord = true, date = DateTime.UtcNow };
@@ -135,4 +131,8 @@ public static class Program
         player.IsNewPlayer = false;
         server.Store();
     }
+
+    /// <summary>A server item: the enum value's item kind and key, and its count.</summary>
+    private static Newtonsoft.Json.Linq.JObject Item<T>(T item, int cnt = 1) where T : Enum =>
+        new Newtonsoft.Json.Linq.JObject { ["Tid"] = ClientExtension.GetServerTid<T>(), ["Key"] = Convert.ToInt32(item), ["Cnt"] = cnt };
 }

@@ -166,8 +166,10 @@ public static class Scenes
             new GameObject(part, typeof(RectTransform), typeof(Image)).transform.SetParent(hit.transform, false);
         ui.UIHomebaseHitIndicatorPrefab = hit.AddComponent<UIHomebaseHitIndicator>();
 
-        // AdvanceManager's star requirements per encounter (encounter 0 asks for none here).
+        // AdvanceManager's star requirements per encounter (encounter 0 asks for none here), and what opens each
+        // encounter: the first is open, the next opens once the first is cleared (no stars asked).
         Template("AdvanceManager").GetComponent<AdvanceManager>().encounterStarRequirementList.Add(new List<StarRequirement>());
+        Template("AdvanceManager").GetComponent<AdvanceManager>().encounterUnlockRequireList.AddRange(new[] { new AdvanceManager.EncounterUnlockRequirement(), new AdvanceManager.EncounterUnlockRequirement() });
 
         // AdvanceManager's encounter list (encounter 0: one battle manager prefab) and TeamManager's team presets
         // (the first team: its skill and cards).
@@ -289,6 +291,11 @@ public static class Scenes
         Add(camera, "Cinemachine.CinemachineBrain");
         new GameObject("UICamera", typeof(Camera)).transform.SetParent(camera.transform, false);
 
+        // The home base the story video's end sets up for the first encounter (MissionManager.SetupHomeBase saves its
+        // hearts and level): disabled, as no level runs on the entrance.
+        var homeBase = new GameObject("HomeBase").AddComponent<HomeBaseController>();
+        homeBase.enabled = false;
+
         var persistence = new GameObject("PersistenceObjectManager");
         Add(persistence, "PersistenceObjectManager", ("persistenceObjs", PersistentTemplates()));
         SdkViews.Entrance(canvas);
@@ -358,13 +365,14 @@ public static class Scenes
         Add(new GameObject("TerrainGridSystem"), "TGS.TerrainGridSystem");
         Add(new GameObject("AstarPath"), "AstarPath");
 
+        // The player and the build manager wake before the canvases' widgets, which hook into them as they wake.
+        Add(new GameObject("PlayerController"), "PlayerController", ("detailLayerByZoom", new List<float>()));
+        Add(new GameObject("BuildManager"), "BuildManager");
+
         // The scene's canvases register themselves with the persistent UIManager.
         var window = new GameObject("UIWindowCanvas", typeof(RectTransform), typeof(Canvas));
         var world = new GameObject("UIWorldCanvas_UI", typeof(RectTransform), typeof(Canvas));
         Add(world, "WorldCanvasRegister");
-
-        Add(new GameObject("PlayerController"), "PlayerController", ("detailLayerByZoom", new List<float>()));
-        Add(new GameObject("BuildManager"), "BuildManager");
         // The home base (the mission panel resets it when a mission is confirmed) and the wave manager it listens to.
         Add(new GameObject("WaveManager"), "WaveManager");
         // Its children: the skeleton and the ground sprite; its levels (a broken first level that repairs to the first).

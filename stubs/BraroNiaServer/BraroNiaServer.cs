@@ -2,7 +2,8 @@
 // announcements, agreement, questionnaire, server time, dynamic config, real name / anti-addiction) and its MQTT
 // push broker. A plain in-memory HTTP server on 127.0.0.1 answering the routes the SDK's own clients call
 // (listed in 003_Runtime/src/Services/Clients/JsonHttp.cs). Payment: an order stays unpaid unless the test marks
-// it paid (MarkOrderPaid). Sign-in accepts the accounts it holds (AddAccount) and guests by credential.
+// it paid (MarkOrderPaid). Sign-in accepts the accounts it holds (AddAccount) and guests by credential; a new account
+// holds the StartingItems the host gives it.
 // Verification codes: auth/sms/send issues one per account (SentCodes); password reset and e-mail change need it.
 // Item operations the game computes itself (ValueDebug.clientServer) come replayed with their result (request.resp):
 // the stand-in takes that state as it is. KeepIn(file) keeps accounts, items, saves and mails across starts.
@@ -135,7 +136,7 @@ namespace BraroNiaServer
         {
             lock (_lock)
             {
-                var a = new Account { UserId = _nextUserId++, Name = name, Password = password };
+                var a = new Account { UserId = _nextUserId++, Name = name, Password = password, Items = StartingItemsOfANewAccount() };
                 _byName[name] = a;
                 Store();
                 return a.UserId;
@@ -174,6 +175,12 @@ namespace BraroNiaServer
                 }.ToString());
             }
         }
+
+        /// <summary>The items every new account holds from its creation (the backend's new-player items: Tid, Key, Cnt).</summary>
+        public List<JObject> StartingItems = new List<JObject>();
+
+        private Dictionary<(int, int), JObject> StartingItemsOfANewAccount() =>
+            StartingItems.ToDictionary(i => ((int)i["Tid"], (int)i["Key"]), i => (JObject)i.DeepClone());
 
         public Account AccountOf(long userId)
         {
@@ -311,7 +318,7 @@ namespace BraroNiaServer
                     if (!_byToken.TryGetValue(credential, out var a) && !_byCredential.TryGetValue(credential, out a))
                     {
                         if (credential.Length == 0) throw new HttpError(401, new { error = "Unauthenticated", detail = "no credential" });
-                        a = _byCredential[credential] = new Account { UserId = _nextUserId++, Name = "guest-" + credential, Credential = credential };
+                        a = _byCredential[credential] = new Account { UserId = _nextUserId++, Name = "guest-" + credential, Credential = credential, Items = StartingItemsOfANewAccount() };
                     }
 
                     return Login(a, (int)body["type"]);

@@ -37,7 +37,7 @@ public class AccountsTests
             Assert.True(_game.Until(() => _game.Press("AccountButton"), 600));
             _game.Step(2);
             Tap("AccountInformationView", "LogOutBtn");
-            Assert.True(_game.Until(() => Shown("AccountLoginView") != null && SdkManager.userState == null, 100));
+            Assert.True(_game.Until(SignedOut, 100));
             StealthConsent.Instance.GetComponentInChildren<Toggle>().isOn = true;
             Type("AccountLoginView", "EmailInputField", "k4@example.com");
             Type("AccountLoginView", "PasswordInputField", "secret1");
@@ -124,6 +124,8 @@ public class AccountsTests
         Begin(_game);
         try
         {
+            _game.ToCamp();
+            _game.Step(90);                                             // the player's time in the camp (its entry checks wait 1 s)
             OtherSettings(_game);
             Assert.True(_game.Press("cancellationBtn"));
             _game.Step(2);
@@ -135,7 +137,7 @@ public class AccountsTests
         {
             BackInTheCamp(_game);
         }
-        ForgetTheSignInAgainErrors(_game);
+        _game.NoNewErrors();
     }
 
     [Fact]

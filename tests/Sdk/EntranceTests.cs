@@ -8,12 +8,11 @@ using Xunit;
 
 // The entrance as a player comes back to it from the camp's settings (other page, return to title): the version dialog
 // (M1, K17; the notice board is played in CampEventsTests' M12_M13), the sign-in kinds and the account views (K2, K3),
-// the real-name refusal (K19).
+// the real-name refusal (K19), and a first-time player's start (S1, M14: the story video and the first battle).
 [Collection("Game 8 accounts")]
-public class EntranceTests
+public class EntranceTests : BattleHudTest
 {
-    readonly Game _game;
-    public EntranceTests(Game game) => _game = game;
+    public EntranceTests(Game game) : base(game) { }
 
     BraroNiaServer.Server Server => _game.Server;
 
@@ -33,6 +32,12 @@ public class EntranceTests
         Assert.True(go.activeInHierarchy, $"{view}/{button} shows");
         go.GetComponent<Button>().onClick.Invoke();
     }
+
+    /// <summary>
+    /// Signed out on the entrance: the login view shows, and so do the entrance's sign-in options (its sign-out
+    /// handler looks every 50 ms: a sign-in typed before it has seen the sign-out leaves it waiting for the next one).
+    /// </summary>
+    internal static bool SignedOut() => Shown("AccountLoginView") != null && SdkManager.userState == null && Shown("SdkLogin") != null;
 
     internal static void Type(string view, string field, string text) => Shown(view).transform.Find(field).GetComponent<InputField>().text = text;
 
@@ -182,6 +187,67 @@ public class EntranceTests
         return email;
     }
 
+    /// <summary>
+    /// S1, M14: a first-time player (a new account signed in on the entrance) presses Start: the story video plays to its
+    /// end and the first encounter's battle follows; he wins it (two towers dragged, the first wave called, the curses
+    /// offered picked) and goes back to the camp with the next encounter open. His next Start leads to the camp directly.
+    /// </summary>
+    [Fact]
+    public void AFirstTimePlayerSeesTheStoryVideoWinsTheFirstBattleAndNextStartsInTheCamp()
+    {
+        Begin(_game);
+        var id = Server.AddAccount("s1@example.com", "secret1");
+        try
+        {
+            ToEntrance(_game);
+            Assert.True(_game.Until(() => _game.Press("AccountButton"), 600), "the account button shows");
+            _game.Step(2);
+            Tap("AccountInformationView", "LogOutBtn");
+            Assert.True(_game.Until(SignedOut, 100));
+            StealthConsent.Instance.GetComponentInChildren<Toggle>().isOn = true;
+            Type("AccountLoginView", "EmailInputField", "s1@example.com");
+            Type("AccountLoginView", "PasswordInputField", "secret1");
+            Tap("AccountLoginView", "LoginBtn");
+            Assert.True(_game.Until(() => StartShows() && SdkManager.userState?.User.Id == id, 900), "signed in as the new player");
+            _game.NoNewErrors();
+
+            var story = Shown("Storyboard").GetComponent<CanvasGroup>();
+            Assert.True(_game.Press("GameStartBtn"));
+            Assert.True(_game.Until(() => story.alpha == 0, 300), "the story video plays to its end");
+            Assert.True(_game.Until(Scenes.BattleReady, 1500), "the first battle: " + Scenes.Milestone());
+            Assert.Equal(0, GameManager.Instance.SceneManager_TD.currentMission.advance);
+            DragCard(EPropId.bd_arrowTower_i, BuildLand() + Vector3.left);
+            DragCard(EPropId.bd_artillery_i, BuildLand() + Vector3.right);
+            NextWave();
+            Tap(_game.Find("SpeedUpBtn"));
+            var ui = UIManager.Instance;
+            Assert.True(_game.Until(() =>
+            {
+                if (ui.UICurseSelectPanel is { bActive: true } curse && curse.gameObject.activeInHierarchy)
+                    curse.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke();
+                return GameManager.Instance.SceneManager_TD.bGameOver && ui.UIItemDisplayPanel.bActive;
+            }, 60 * 100), "the battle is over");
+            Assert.True(_game.Until(() => { ui.UIItemDisplayPanel.GetComponent<Button>().onClick.Invoke(); return ui.UIDataPanel.bActive; }, 300));
+            Assert.True(ui.UIDataPanel.panelContentWinIcon.gameObject.activeSelf, "won");
+            Assert.True(_game.Press("backCampBtn"));
+            Assert.True(_game.Until(Scenes.CampReady, 1500), "in the camp");
+            Assert.Equal(1, AdvanceManager.maxEncounterAdvanceLv.Value.x);
+            _game.NoNewErrors();
+
+            ToEntrance(_game);                                          // signed in again as this player
+            Assert.Equal(id, SdkManager.userState.User.Id);
+            Assert.True(_game.Press("GameStartBtn"));
+            Assert.True(_game.Until(() => Scenes.CampReady() || Scenes.BattleReady(), 1500));
+            Assert.True(Scenes.CampReady(), "the camp directly");
+            _game.NoNewErrors();
+        }
+        finally
+        {
+            BackInTheCamp(_game);                                       // as the device's guest again
+        }
+        ForgetTheSignInAgainErrors(_game);
+    }
+
     [Fact]
     public void ANewerVersionShowsItsDialogAndLaterTheEntranceGoesOn()
     {
@@ -223,7 +289,7 @@ public class EntranceTests
             Assert.True(_game.Until(() => _game.Press("AccountButton"), 60));
             _game.Step(2);
             Tap("AccountInformationView", "LogOutBtn");
-            Assert.True(_game.Until(() => Shown("AccountLoginView") != null && SdkManager.userState == null, 100));
+            Assert.True(_game.Until(SignedOut, 100));
             Assert.Single(UnityEngine.Object.FindObjectsOfType<StealthConsent>(true)); // one consent line, however often the entrance shows
             var links = StealthConsent.Instance.ContentText;                  // a tap on one of its agreements opens its page
             var corners = new Vector3[4];
