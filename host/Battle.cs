@@ -116,7 +116,11 @@ public static class BattleLevel
         fx.AddComponent<RectTransform>();
         fx.AddComponent<CanvasGroup>();
         Child(fx, "Text").AddComponent<Text>();
-        UnityEngine.Object.FindObjectOfType<HomeBaseController>().decHeartFx = fx;
+        var homeBase = UnityEngine.Object.FindObjectOfType<HomeBaseController>();
+        homeBase.decHeartFx = fx;
+        // Its body: a blank skeleton (placeholder art) that plays its landing, hit and, on a loss, its "coverBreakdown",
+        // whose end lets the lost level show its panels.
+        homeBase.transform.Find("skeleton").gameObject.AddComponent<Spine.Unity.SkeletonAnimation>();
     }
 
     // ---------------------------------------------------------------- the level
@@ -359,7 +363,11 @@ public static class BattleLevel
 
     internal static FActionRequireInfo Row(AIRequirement[] requirements, params AIAction[] actions) => new() { requirements = requirements, actions = actions };
 
-    /// <summary>The level's enemy: walks the path graph to the home base (its target), HP, buffs, a body on the enemy layer.</summary>
+    /// <summary>
+    /// The level's enemy: walks the path graph to the home base (its target), HP, buffs, a body on the enemy layer. A
+    /// servant's strike turns it on that servant, which it bites (twice a second, two bites fell a warrior) while they fight each other; a
+    /// fallen servant's crab walks on to the home base (its walk breaks off for that).
+    /// </summary>
     static Prop EnemyPrefab()
     {
         var go = Engine.Prefab(Enemy.ToString());
@@ -374,9 +382,13 @@ public static class BattleLevel
         go.AddComponent<HPComponent>().MaxHP = 30;
         go.AddComponent<BuffComponent>();
         enemy.skeleAnim = Skeleton(go); // its body, which a frog spell's end puts back from the prefab's
-        var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSetTargetHomebase()),
-            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, new AIActionGoPath { refreashPathTime = 1 }));
+        var bite = new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0, keepTgt = true };
+        var ai = AI(go, Row(new AIRequirement[] { new AIRequireHitSenderInCertainLayer { layer = 1 << ServantLayer } }, new AIActionChangeTargetOnGetHit()),
+            Row(new AIRequirement[] { new AIRequireBattleEachOther() }, bite),
+            Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSetTargetHomebase()),
+            Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, new AIActionGoPath { refreashPathTime = 1, canBreak = true }));
         ai.HitLayers = 1 << HomeBaseLayer;
+        (ai.BaseAtk, ai.BaseAtkSpd) = (30, 40); // two bites a second
         return enemy;
     }
 

@@ -217,21 +217,32 @@ public class BattleTests
         _game.ToCamp();
     }
 
-    // B9: the barracks card built keeps its two warriors, who walk to their rally points beside it; one that falls is
-    // revived at the barracks once its time has passed; a tap on the barracks opens its window with its warrior.
+    // B9: the barracks card built (by the first wave's crabs' way out) keeps its two warriors, who walk to
+    // their rally points beside it and fight the crabs; one that falls to a crab's bite is revived at the barracks once
+    // its time has passed; a tap on the barracks opens its window with its warrior.
     [Fact]
     public void TheBarracksSpawnsItsWarriorsWhoRallyAndRevivesOneThatFalls()
     {
         _game.ToBattle();
-        var barracks = DragCard(BattleLevel.Barracks, BuildLand().CenterPos).GetComponent<CraftBarrack>();
+        PressNextWave();
+        Assert.True(_game.Until(() => !PickCurse() && WaveManager.Instance.WaveCount == 1), "wave 1 began");
+        var path = Pathfinding.ABPath.Construct(EnemySpawner.WaveSpawnerDict[1][0].transform.position, HomeBaseController.Instance.transform.position);
+        AstarPath.StartPath(path);
+        path.BlockUntilCalculated();
+        var way = path.vectorPath.Select(p => new Vector3(Mathf.Floor(p.x) + 0.5f, Mathf.Floor(p.y) + 0.5f)).Distinct().ToList();
+        var barracks = way.Take(4).SelectMany(c => new[] { Vector3.up, Vector3.down, Vector3.left, Vector3.right }.Select(d => c + d)) // beside the crabs' way out,
+            .Where(c => !way.Contains(c) && LandManager.Instance.GetCellTag(c) == (int)ELayer.Land                                        // away from the installations
+                && Object.FindObjectsOfType<Interactable>().All(i => Vector2.Distance(i.transform.position, c) > 1.6f))
+            .Select(c => DragCard(BattleLevel.Barracks, c)).First(built => built).GetComponent<CraftBarrack>();
         Assert.Equal(2, barracks.containServants.Count);
-        var warrior = barracks.containServants[0];
-        var ai = warrior.GetComponent<AIController>();
-        Assert.True(_game.Until(() => Vector2.Distance(warrior.transform.position, ai.GetRallyPoint()) < 0.6f), "the warrior rallied");
+        var ai = barracks.containServants[0].GetComponent<AIController>();
+        Assert.True(_game.Until(() => Vector2.Distance(ai.transform.position, ai.GetRallyPoint()) < 0.6f), "the warrior rallied");
+        Servant warrior = null;
+        foreach (var w in barracks.containServants)
+            w.GetComponent<HPComponent>().OnDie += hit => warrior ??= hit.sender && hit.sender.GetComponent<Enemy>() ? w : null;
+        Assert.True(_game.Until(() => !PickCurse() && warrior && !warrior.gameObject.activeSelf, 60 * 30), "a warrior fell to a crab: " + State());
+        Assert.True(_game.Until(() => !PickCurse() && warrior.gameObject.activeSelf, 60 * 8), "and was revived");
         var hp = warrior.GetComponent<HPComponent>();
-        hp.GetDamage(new FHitInfo { atkParam = new FAtkParam(0) { Damage = 100 }, sender = HomeBaseController.Instance.transform, reciever = warrior.transform });
-        Assert.True(_game.Until(() => !warrior.gameObject.activeSelf), "the warrior fell");
-        Assert.True(_game.Until(() => warrior.gameObject.activeSelf, 60 * 8), "and was revived");
         Assert.Equal(hp.MaxHP, hp.HP);
         Touch(EasyTouch.EvtType.On_TouchStart, barracks.transform.position); // a tap opens its window: its warrior's row
         _game.Step(3);

@@ -2,9 +2,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// B16 a lost battle (the debug console's "GG", the battle has no enemies to lose to yet): the result banner, the
-// next-level bar and the data panel open with the battle's waves and leaked enemies; the data panel's back-to-camp
-// takes the player to the camp, no error logged.
+// B16 a battle lost by leaks (the home base's breakdown played): the result banner, the next-level bar and the data
+// panel open with the battle's waves and leaked enemies; the data panel's back-to-camp takes the player to the camp,
+// no error logged.
 [Collection("Game 6 battle HUD")]
 public class BattleHudGameOverTests
 {
@@ -16,9 +16,9 @@ public class BattleHudGameOverTests
     {
         _game.ToBattle();
         _game.NoNewErrors();
-        DebugCommands.GG(); // what the console runs for the typed "GG"
+        LoseByLeaks(_game);
         var ui = UIManager.Instance;
-        Assert.True(_game.Until(() => ui.UIDataPanel.bActive, 300));
+        Assert.True(_game.Until(() => ui.UIDataPanel.bActive, 600));
         Assert.True(ui.UIGameOverPanel.bActive && ui.UINextLevelPanel.bActive);
         Assert.True(ui.UIGameOverPanel.dataBtn.gameObject.activeSelf);                  // a loss offers the data panel
         var mission = GameManager.Instance.SceneManager_TD.currentMission;
@@ -31,6 +31,19 @@ public class BattleHudGameOverTests
         Assert.True(_game.Until(Scenes.CampReady, 1500));
         Assert.Equal(1f, Time.timeScale);
         _game.NoNewErrors();
+    }
+
+    /// <summary>
+    /// Loses the level by play: one heart left (the console's "HomeHeartValue 1"), the waves called by their button
+    /// until a crab leaks it away, the free revive taken, then the next leak.
+    /// </summary>
+    static void LoseByLeaks(Game game)
+    {
+        DebugCommands.HomeHeartValue(1);
+        bool Play(System.Func<bool> until) => game.Until(() => { if (!CardsTests.PickCurse()) CardsTests.PressNextWave(); return until(); }, 60 * 120);
+        Assert.True(Play(() => GameObject.Find("ConfirmBtn") is { activeInHierarchy: true }), "the free revive offered");
+        Assert.True(game.Press("ConfirmBtn"));
+        Assert.True(Play(() => GameManager.Instance.SceneManager_TD.bGameOver), "the level lost");
     }
 
     /// <summary>The next-level bar's button, tapped as the player would (shown and enabled).</summary>
@@ -48,15 +61,15 @@ public class BattleHudGameOverTests
         _game.NoNewErrors();
         UINextLevelPanel Bar() => UIManager.Instance.UINextLevelPanel; // the battle scene's own (a retry loads a new one)
         var lost = GameManager.Instance.SceneManager_TD;
-        DebugCommands.GG();
-        Assert.True(_game.Until(() => Bar().bActive, 300));
+        LoseByLeaks(_game);
+        Assert.True(_game.Until(() => Bar().bActive, 600));
         Tap(Bar().retryBtn);
         Assert.True(_game.Until(() => GameManager.Instance.SceneManager_TD != lost && Scenes.BattleReady(), 1500));
         Assert.False(GameManager.Instance.SceneManager_TD.bGameOver);
         Assert.Equal(0, WaveManager.Instance.WaveCount);
 
-        DebugCommands.GG();
-        Assert.True(_game.Until(() => Bar().bActive, 300));
+        LoseByLeaks(_game);
+        Assert.True(_game.Until(() => Bar().bActive, 600));
         Tap(Bar().backTownBtn);
         Assert.True(_game.Until(Scenes.CampReady, 1500));
         Assert.Equal(1f, Time.timeScale);
