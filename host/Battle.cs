@@ -365,8 +365,9 @@ public static class BattleLevel
 
     /// <summary>
     /// The level's enemy: walks the path graph to the home base (its target), HP, buffs, a body on the enemy layer. A
-    /// servant's strike turns it on that servant, which it bites (twice a second, two bites fell a warrior) while they fight each other; a
-    /// fallen servant's crab walks on to the home base (its walk breaks off for that).
+    /// servant's strike turns it on that servant, which it bites (twice a second, two bites fell a warrior) while they
+    /// fight each other in its reach; a servant out of its reach it leaves, a fallen one's crab walks on to the home base
+    /// (its walk breaks off for that).
     /// </summary>
     static Prop EnemyPrefab()
     {
@@ -384,11 +385,13 @@ public static class BattleLevel
         enemy.skeleAnim = Skeleton(go); // its body, which a frog spell's end puts back from the prefab's
         var bite = new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0, keepTgt = true };
         var ai = AI(go, Row(new AIRequirement[] { new AIRequireHitSenderInCertainLayer { layer = 1 << ServantLayer } }, new AIActionChangeTargetOnGetHit()),
-            Row(new AIRequirement[] { new AIRequireBattleEachOther() }, bite),
+            Row(new AIRequirement[] { new AIRequireBattleEachOther(), new AIRequireTargetInMaxRange() }, bite),
+            Row(new AIRequirement[] { new AIRequireTargetInCertainLayer { targetLayer = 1 << ServantLayer }, new AIRequireTargetInMaxRange { bOpposite = true } }, new AIActionRemoveTarget()),
             Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSetTargetHomebase()),
             Row(new AIRequirement[] { new AIRequireNoTarget { bOpposite = true } }, new AIActionGoPath { refreashPathTime = 1, canBreak = true }));
         ai.HitLayers = 1 << HomeBaseLayer;
         (ai.BaseAtk, ai.BaseAtkSpd) = (30, 40); // two bites a second
+        ai.AtkRange = new Vector3(3, 3, 0); // its reach (a warrior's)
         return enemy;
     }
 

@@ -224,6 +224,7 @@ public class BattleTests
     public void TheBarracksSpawnsItsWarriorsWhoRallyAndRevivesOneThatFalls()
     {
         _game.ToBattle();
+        _game.NoNewErrors();
         PressNextWave();
         Assert.True(_game.Until(() => !PickCurse() && WaveManager.Instance.WaveCount == 1), "wave 1 began");
         var path = Pathfinding.ABPath.Construct(EnemySpawner.WaveSpawnerDict[1][0].transform.position, HomeBaseController.Instance.transform.position);
@@ -249,6 +250,7 @@ public class BattleTests
         Touch(EasyTouch.EvtType.On_TouchUp, barracks.transform.position);
         var row = UIManager.Instance.UIInteractiveWindowPanel.transform.GetChild(2).GetChild(0).GetComponentInChildren<InteractiveBtn>();
         Assert.True(UIManager.Instance.UIInteractiveWindowPanel.bActive && row.id == BattleLevel.Warrior, "its window shows its warrior");
+        _game.NoNewErrors();
         _game.ToCamp();
     }
 
