@@ -391,7 +391,7 @@ public static class BattleLevel
         body.isTrigger = true; // it touches the home base's body (a leak) instead of being stopped by it
         go.AddComponent<Pathfinding.Seeker>();
         var enemy = go.AddComponent<Enemy>();
-        enemy.id = Enemy;
+        (enemy.id, enemy.contains) = (Enemy, new FPropNum[0]); // no price (the encyclopedia reads it once met)
         go.AddComponent<HPComponent>().MaxHP = 30;
         go.AddComponent<BuffComponent>();
         enemy.skeleAnim = Skeleton(go); // its body, which a frog spell's end puts back from the prefab's

@@ -17,6 +17,13 @@ static class CampPlay
         return panel();
     }
 
+    /// <summary>The reward pop-up (the item display) that a claim shows, tapped away as the player does.</summary>
+    public static void TapAwayRewards(Game game)
+    {
+        var display = UIManager.Instance.UIItemDisplayPanel;
+        if (game.Until(() => display.bActive, 120)) Assert.True(game.Until(() => { CampPanels.Press(display.GetComponent<Button>()); return !display.bActive; }, 300));
+    }
+
     /// <summary>The panel's back button pressed (again while it stays, as a page goes back first) until it has closed.</summary>
     public static void Close(Game game, UIPanel panel, Button back)
     {

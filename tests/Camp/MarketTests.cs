@@ -36,15 +36,17 @@ public class MarketTests
         var price = market.diamondShopStocks.Single(s => s.marketId == EMarketId.diamond2chest_s_1).price.num;
         Assert.Equal(0, Count(EPropId.misc_chest_s));
         var (diamonds, food) = (Count(EPropId.misc_diamond), Count(EPropId.misc_birdfood));
-        Assert.True(diamonds < price, $"{diamonds} diamonds");
-        BuyAndOpen(market);
-        Assert.Equal(diamonds, Count(EPropId.misc_diamond)); // refused
-        Assert.False(market.chestOpenPageExchange.gameObject.activeInHierarchy);
-
-        Assert.Equal("AddDiamond done", Proxima.ProximaConsole.Run($"AddDiamond {price}")); // the debug console's diamonds
+        if (diamonds < price) // no other job has paid the price yet: refused, then the debug console's diamonds
+        {
+            BuyAndOpen(market);
+            Assert.Equal(diamonds, Count(EPropId.misc_diamond)); // refused
+            Assert.False(market.chestOpenPageExchange.gameObject.activeInHierarchy);
+            Assert.Equal("AddDiamond done", Proxima.ProximaConsole.Run($"AddDiamond {price}"));
+            diamonds += price;
+        }
         BuyAndOpen(market);
         Assert.Equal(0, Count(EPropId.misc_chest_s)); // bought, then opened: 100 bird food or 10 diamonds
-        var got = (Count(EPropId.misc_birdfood) - food, Count(EPropId.misc_diamond) - diamonds);
+        var got = (Count(EPropId.misc_birdfood) - food, Count(EPropId.misc_diamond) - (diamonds - price));
         Assert.True(got == (100, 0) || got == (0, 10), $"{got} bird food and diamonds from the chest");
         var display = UIManager.Instance.UIItemDisplayPanel;
         Assert.True(display.bActive); // the rewards shown

@@ -34,6 +34,7 @@ public class TaskCenterTests
         Assert.Equal(diamonds + 10, CampPlay.Count(EPropId.misc_diamond)); // what its info shows, from the server's row
         Assert.True(item.Find("acvIndicator").gameObject.activeSelf);
         Assert.True(GameManager.Instance.LoadTask(task.ID).bGotRewards);
+        CampPlay.TapAwayRewards(_game);
         Close(panel);
     }
 
@@ -60,6 +61,7 @@ public class TaskCenterTests
         Assert.Equal(diamonds + earned.itemRewards.Single().cnt, CampPlay.Count(EPropId.misc_diamond));
         Assert.Single(configs, c => c.IsClaimed());
         Assert.Equal("Achievements done 1 / 2", panel.bottomTitleTxt.text);
+        CampPlay.TapAwayRewards(_game);
         Close(panel);
 
         // M6 quick claim: the boss beaten three times (set up by the debug console), the tab opened again claims it at once
@@ -74,6 +76,7 @@ public class TaskCenterTests
         Assert.True(_game.Until(other.IsClaimed, 120));
         Assert.Equal(diamonds + other.itemRewards.Single().cnt, CampPlay.Count(EPropId.misc_diamond));
         Assert.Equal("Achievements done 2 / 2", panel.bottomTitleTxt.text);
+        CampPlay.TapAwayRewards(_game);
         Close(panel);
     }
 
