@@ -130,8 +130,7 @@ public class MarketTests
         Press(market.pageSelectBtn5, market.scrollListRecovery); // 10 bird food for it
         Assert.True(CampPanels.Press(market.diamondBgConfirmBtn1));
         Assert.True(_game.Until(() => Count(EPropId.misc_birdfood) == food + 10, 600));
-        var display = UIManager.Instance.UIItemDisplayPanel;
-        if (_game.Until(() => display.bActive, 60)) CampPanels.Press(display.GetComponent<Button>());
+        CampPlay.TapAwayRewards(_game);
         _game.Step(30);
         Close(market);
         Assert.Empty(_game.Errors.Skip(errors));

@@ -33,15 +33,7 @@ public class AccountsTests
         var id = EmailAccountWithTheGuestsProgress(_game, "k4@example.com", "secret1").UserId;
         try
         {
-            ToEntrance(_game);
-            Assert.True(_game.Until(() => _game.Press("AccountButton"), 600));
-            _game.Step(2);
-            Tap("AccountInformationView", "LogOutBtn");
-            Assert.True(_game.Until(SignedOut, 100));
-            StealthConsent.Instance.GetComponentInChildren<Toggle>().isOn = true;
-            Type("AccountLoginView", "EmailInputField", "k4@example.com");
-            Type("AccountLoginView", "PasswordInputField", "secret1");
-            Tap("AccountLoginView", "LoginBtn");
+            SignInWithEmail(_game, "k4@example.com", "secret1");
             Assert.True(_game.Until(() => SdkManager.userState != null, 600), "signed in");
 
             Assert.True(_game.Press("AccountButton"));

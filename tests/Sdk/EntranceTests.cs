@@ -83,6 +83,20 @@ public class EntranceTests : BattleHudTest
         game.ToCamp();
     }
 
+    /// <summary>From the camp to the entrance, signed out there and in again with an e-mail account, the consent ticked.</summary>
+    internal static void SignInWithEmail(Game game, string email, string password)
+    {
+        ToEntrance(game);
+        Assert.True(game.Until(() => game.Press("AccountButton"), 600), "the account button shows");
+        game.Step(2);
+        Tap("AccountInformationView", "LogOutBtn");
+        Assert.True(game.Until(SignedOut, 100));
+        StealthConsent.Instance.GetComponentInChildren<Toggle>().isOn = true;
+        Type("AccountLoginView", "EmailInputField", email);
+        Type("AccountLoginView", "PasswordInputField", password);
+        Tap("AccountLoginView", "LoginBtn");
+    }
+
     /// <summary>On the entrance: signs out from the account view and back in as the guest, ticking the consent again.</summary>
     internal static void SignInAsGuest(Game game)
     {
@@ -199,15 +213,7 @@ public class EntranceTests : BattleHudTest
         var id = Server.AddAccount("s1@example.com", "secret1");
         try
         {
-            ToEntrance(_game);
-            Assert.True(_game.Until(() => _game.Press("AccountButton"), 600), "the account button shows");
-            _game.Step(2);
-            Tap("AccountInformationView", "LogOutBtn");
-            Assert.True(_game.Until(SignedOut, 100));
-            StealthConsent.Instance.GetComponentInChildren<Toggle>().isOn = true;
-            Type("AccountLoginView", "EmailInputField", "s1@example.com");
-            Type("AccountLoginView", "PasswordInputField", "secret1");
-            Tap("AccountLoginView", "LoginBtn");
+            SignInWithEmail(_game, "s1@example.com", "secret1");
             Assert.True(_game.Until(() => StartShows() && SdkManager.userState?.User.Id == id, 900), "signed in as the new player");
             _game.NoNewErrors();
 
