@@ -245,11 +245,17 @@ public class BattleTests
         Assert.True(_game.Until(() => !PickCurse() && warrior.gameObject.activeSelf, 60 * 8), "and was revived");
         var hp = warrior.GetComponent<HPComponent>();
         Assert.Equal(hp.MaxHP, hp.HP);
-        Touch(EasyTouch.EvtType.On_TouchStart, barracks.transform.position); // a tap opens its window: its warrior's row
-        _game.Step(3);
-        Touch(EasyTouch.EvtType.On_TouchUp, barracks.transform.position);
-        var row = UIManager.Instance.UIInteractiveWindowPanel.transform.GetChild(2).GetChild(0).GetComponentInChildren<InteractiveBtn>();
-        Assert.True(UIManager.Instance.UIInteractiveWindowPanel.bActive && row.id == BattleLevel.Warrior, "its window shows its warrior");
+        var window = UIManager.Instance.UIInteractiveWindowPanel;
+        Assert.True(_game.Until(() => // a tap opens its window (tapped again once a curse offered meanwhile is taken)
+        {
+            if (PickCurse()) return false;
+            Touch(EasyTouch.EvtType.On_TouchStart, barracks.transform.position);
+            _game.Step(3);
+            Touch(EasyTouch.EvtType.On_TouchUp, barracks.transform.position);
+            return window.bActive;
+        }, 30), "its window opens: " + State());
+        var row = window.transform.GetChild(2).GetChild(0).GetComponentInChildren<InteractiveBtn>();
+        Assert.True(row.id == BattleLevel.Warrior, "its window shows its warrior");
         _game.NoNewErrors();
         _game.ToCamp();
     }
