@@ -76,7 +76,7 @@ public class BattleFxSkillTests
     // installation, a land buff: LandBuffInstallation, its LandBuffDetector covering the land); the artillery built on
     // the first wave's land hits half as hard again, the arrow tower built on the land beside the home land does not.
     // 20 s into the level the sand storm sweeps over the map (SpawnStorm -> SandStorm.Fire) and hits both (5 magic
-    // damage), wearing them with its buff, which ends after its 3 s.
+    // damage), wearing them with its buff, which ends after its 3 s. Tapped, the banner's window tells its buff (×1.5).
     [Fact]
     public void B12_AWarBannerBuffsWhatIsBuiltOnItsLandAndTheSandStormWearsItDown()
     {
@@ -107,6 +107,17 @@ public class BattleFxSkillTests
         Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && !towers.Any(t => t.GetComponent<BuffComponent>().InBuff.Any(b => b.id == EBuffId.basebf_sandStorm)), 60 * 6),
             string.Join(";", towers.SelectMany(t => t.GetComponent<BuffComponent>().InBuff.Select(b => $"{t.name} {b.id} {b.duration}"))));
         Assert.Equal(1.5f, artillery.GetComponent<AIController>().AtkScale, 3);   // the banner's stays
+
+        var banner = Object.FindObjectsOfType<LandBuffInstallation>().Single(b => b.GetComponent<Building>().OnLand == land);
+        BattleFxPlay.Touch(EasyTouch.EvtType.On_TouchStart, banner.transform.position);   // tapped, its window tells its buff
+        _game.Step(2);
+        BattleFxPlay.Touch(EasyTouch.EvtType.On_TouchUp, banner.transform.position);
+        var window = UIManager.Instance.UIInteractiveWindowPanel;
+        Assert.True(_game.Until(() => window.bActive, 60));
+        var row = window.transform.GetChild(2).GetChild(0);
+        Assert.Contains("1.5", row.GetChild(2).GetChild(1).GetComponent<UnityEngine.UI.Text>().text);
+        row.GetChild(0).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.True(_game.Until(() => !window.bActive, 300));
         Done();
     }
 
