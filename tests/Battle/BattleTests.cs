@@ -231,7 +231,7 @@ public class BattleTests
         AstarPath.StartPath(path);
         path.BlockUntilCalculated();
         var way = path.vectorPath.Select(p => new Vector3(Mathf.Floor(p.x) + 0.5f, Mathf.Floor(p.y) + 0.5f)).Distinct().ToList();
-        var barracks = way.Take(4).SelectMany(c => new[] { Vector3.up, Vector3.down, Vector3.left, Vector3.right }.Select(d => c + d)) // beside the crabs' way out,
+        var barracks = way.Skip(1).SelectMany(c => new[] { Vector3.up, Vector3.down, Vector3.left, Vector3.right }.Select(d => c + d)) // beside the crabs' way out (ahead of them, not behind their spawner),
             .Where(c => !way.Contains(c) && LandManager.Instance.GetCellTag(c) == (int)ELayer.Land                                        // away from the installations
                 && Object.FindObjectsOfType<Interactable>().All(i => Vector2.Distance(i.transform.position, c) > 1.6f))
             .Select(c => DragCard(BattleLevel.Barracks, c)).First(built => built).GetComponent<CraftBarrack>();
