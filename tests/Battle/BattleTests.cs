@@ -254,8 +254,8 @@ public class BattleTests
             Touch(EasyTouch.EvtType.On_TouchUp, barracks.transform.position);
             return window.bActive;
         }, 30), "its window opens: " + State());
-        var row = window.transform.GetChild(2).GetChild(0).GetComponentInChildren<InteractiveBtn>();
-        Assert.True(row.id == BattleLevel.Warrior, "its window shows its warrior");
+        Assert.True(_game.Until(() => window.transform.GetChild(2).GetChild(0).GetComponentInChildren<InteractiveBtn>()?.id == BattleLevel.Warrior, 30),
+            "its window shows its warrior");
         _game.NoNewErrors();
         _game.ToCamp();
     }
