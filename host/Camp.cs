@@ -99,12 +99,7 @@ public static class CampPanels
                 EPropId.bdbf_atkDmg_i, EPropId.bdbf_atkSpd_i, EPropId.bddbf_decDmg_i, EPropId.bddbf_decMovSpd_i, EPropId.bddbf_vulnerable_i,
                 EPropId.bdbf_burnAndDecDmg_i, EPropId.bdbf_poisonAndDecDmg_i } };
         foreach (var id in teams.TeamPresetDict[ETeamId.none].cards.Where(i => !props.idPropPathDict.ContainsKey(i) && !props.idPropDict.ContainsKey(i)))
-        {
-            var prop = Engine.Prefab(id.ToString()).AddComponent<Prop>();
-            (prop.id, prop.Image, prop.contains) = (id, Art<Sprite>(id.ToString()), new FPropNum[0]);
-            props.idPropPathDict[id] = $"Assets/Prefabs/Props/Card/{id}.prefab";
-            Engine.RegisterAsset(props.idPropPathDict[id], prop.gameObject);
-        }
+            PlainProp(props, id, "Card");
         // The train camp's card levels: each level's price (the server's train prices), its level icon, no encounter
         // requirement on a level.
         teams.lvUpgradeCost = new[] { 1, 2, 3 }.Select(n => new List<FPropNum> { new FPropNum { id = EPropId.misc_scroll_s, num = n } }).ToList();
@@ -964,12 +959,18 @@ public static class CampPanels
         foreach (var stage in new[] { EStage.all, EStage.sea, EStage.desert, EStage.snowfield, EStage.swamp })
             stages.StageInfoDict[stage] = new EStageInfo { img = Art<Sprite>("stage_" + stage), bgImg = Art<Sprite>("stage_bg_" + stage) };
         stages.UnlockedStage = new List<EStage> { EStage.sea };
-        var npc = Engine.Prefab(EPropId.npc_assistant.ToString()).AddComponent<Prop>();
-        (npc.id, npc.Image, npc.contains) = (EPropId.npc_assistant, Art<Sprite>(EPropId.npc_assistant.ToString()), new FPropNum[0]);
-        props.idPropPathDict[npc.id] = $"Assets/Prefabs/Props/Npc/{npc.id}.prefab";
-        Engine.RegisterAsset(props.idPropPathDict[npc.id], npc.gameObject);
+        PlainProp(props, EPropId.npc_assistant, "Npc");
         foreach (var data in template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict.Values.Where(d => d.stage == EStage.none))
             data.stage = EStage.all;
+    }
+
+    /// <summary>A plain prop prefab (its icon, no price) registered at its path in PropManager's folder.</summary>
+    private static void PlainProp(PropManager props, EPropId id, string folder)
+    {
+        var prop = Engine.Prefab(id.ToString()).AddComponent<Prop>();
+        (prop.id, prop.Image, prop.contains) = (id, Art<Sprite>(id.ToString()), new FPropNum[0]);
+        props.idPropPathDict[id] = $"Assets/Prefabs/Props/{folder}/{id}.prefab";
+        Engine.RegisterAsset(props.idPropPathDict[id], prop.gameObject);
     }
 
     /// <summary>
