@@ -396,7 +396,8 @@ public static class BattleLevel
         go.AddComponent<BuffComponent>();
         enemy.skeleAnim = Skeleton(go); // its body, which a frog spell's end puts back from the prefab's
         var bite = new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0, keepTgt = true };
-        var ai = AI(go, Row(new AIRequirement[] { new AIRequireHitSenderInCertainLayer { layer = 1 << ServantLayer } }, new AIActionChangeTargetOnGetHit()),
+        var ai = AI(go, Row(new AIRequirement[] { new AIRequireHitSenderInCertainLayer { layer = 1 << ServantLayer },
+                new AIRequireHasBuff { buffId = EBuffId.dbf_beFrog, bOpposite = true } }, new AIActionChangeTargetOnGetHit()), // a frog (its spell cleared its target) turns on no one
             Row(new AIRequirement[] { new AIRequireBattleEachOther(), new AIRequireTargetInMaxRange() }, bite),
             Row(new AIRequirement[] { new AIRequireTargetInCertainLayer { targetLayer = 1 << ServantLayer }, new AIRequireTargetInMaxRange { bOpposite = true } }, new AIActionRemoveTarget()),
             Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSetTargetHomebase()),

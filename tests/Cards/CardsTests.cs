@@ -230,6 +230,9 @@ public class CardsTests
             catch (Xunit.Sdk.XunitException) when (tries < 2) { }
     }
 
+    /// <summary>How the test plays on while the coins don't pay for its next card: Play unless a test sets another.</summary>
+    internal System.Func<bool> Pace = Play;
+
     /// <summary>The next cards built on the free cells nearest the building.</summary>
     void Beside(Building building) => _spots = new Queue<Vector3>(_spots.OrderBy(s => Vector3.Distance(s, building.transform.position)));
 
@@ -250,7 +253,7 @@ public class CardsTests
         Building building = null;
         while (!building && _spots.Count > 0)
         {
-            Assert.True(_game.Until(() => Play() && CardButton(card) is { interactable: true }, 60 * 60), $"{card} affordable ({PlayerController.Instance.Coin.Value} coins, wave {WaveManager.Instance.WaveCount})");
+            Assert.True(_game.Until(() => Pace() && CardButton(card) is { interactable: true }, 60 * 60), $"{card} affordable ({PlayerController.Instance.Coin.Value} coins, wave {WaveManager.Instance.WaveCount})");
             building = DragCard(card, _spots.Dequeue());
         }
         Assert.True(building && building.bEstablished, $"{card} built");
@@ -351,6 +354,28 @@ public class CardRuleTests
         buffs.RemoveBuff(ice);
         Assert.Same(fire, special.AtkProp);
         GameManager.Instance.Despawn(tower.transform, 0);
+        Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
+        _game.ToCamp();
+    }
+
+    // The crab's AI rows: frogged (a frog's body, which has no bite), a warrior's strikes turn it on no one; the spell
+    // over, the next strike turns it on that warrior.
+    [Fact]
+    public void AFroggedCrabTurnsOnNoServantUntilTheSpellEnds()
+    {
+        _game.ToBattle();
+        var errors = _game.Errors.Count;
+        var crab = GameManager.Instance.Spawn(PropManager.GetPropGO(BattleLevel.Enemy), new Vector3(60, 60)).GetComponent<AIController>();
+        var hp = crab.GetComponent<HPComponent>();
+        hp.MaxHP = hp.HP = 10000; // lives through the strikes
+        var warrior = GameManager.Instance.Spawn(PropManager.GetPropGO(BattleLevel.Warrior), new Vector3(61, 60)).GetComponent<HPComponent>();
+        var struck = 0;
+        hp.OnPostGetDamage += i => struck += i.sender == warrior.transform ? 1 : 0;
+        crab.GetComponent<BuffComponent>().AddCertainBuff(BuffManager.Instance.GetBuffById(EBuffId.dbf_beFrog));
+        bool Frog() => crab.GetComponent<BuffComponent>().InBuff.Any(b => b.id == EBuffId.dbf_beFrog);
+        Assert.True(_game.Until(() => !Frog() || crab.aiInfo.target == warrior, 60 * 5) && struck > 0, $"struck {struck}");
+        Assert.False(Frog() && crab.aiInfo.target == warrior);
+        Assert.True(_game.Until(() => crab.aiInfo.target == warrior, 60 * 5), "turned on the warrior once a crab again");
         Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         _game.ToCamp();
     }

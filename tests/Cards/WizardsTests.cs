@@ -23,11 +23,15 @@ public class WizardsTests
             _cards.OverBattles(() =>
             {
                 var errors = _cards.ToCardGiver();
+                // played as a player who lets the wizards work: the next wave called once the crabs before it are gone and every wizard's energy is full
+                bool Ready() => BuildManager.Instance.PlacedBuildingsList.Where(b => b.GetComponent<MagicCircleDot>()).SelectMany(b => b.GetComponent<CraftBarrack>().containServants)
+                    .All(s => s.GetComponent<EnergyComponent>().Energy >= s.GetComponent<EnergyComponent>().MaxEnergy);
+                _cards.Pace = () => !CardsTests.PickCurse() && (Object.FindObjectOfType<Enemy>() || !Ready() || !CardsTests.PressNextWave());
                 var laid = new HashSet<EPropId>();
                 foreach (var (barracks, _) in BattleCards.Wizards)
                 {
                     var dots = _cards.Circle(_cards.Build(barracks));
-                    Assert.True(_game.Until(() => CardsTests.Play() && dots.All(d => d.activatingDot.Count == 3 && d.magicCircle), 120), "the magic circle of " + barracks);
+                    Assert.True(_game.Until(() => _cards.Pace() && dots.All(d => d.activatingDot.Count == 3 && d.magicCircle), 120), "the magic circle of " + barracks);
                     foreach (var d in dots)
                         ((AIActionAttack)d.GetComponent<AIController>().GetActionById(0)).OnSpawnAtkProp += p =>
                         {
@@ -46,7 +50,7 @@ public class WizardsTests
                 {
                     spells.UnionWith(Object.FindObjectsOfType<Enemy>().SelectMany(e => e.GetComponent<BuffComponent>().InBuff).Select(b => b.id).Intersect(cast));
                     unchanged += Object.FindObjectsOfType<Enemy>().Count(e => e.GetComponent<BuffComponent>().InBuff.Any(b => b.id == EBuffId.dbf_beFrog) && e.GetComponent<AIController>().HitLayers != 0);
-                    return CardsTests.Calm() && laid.Count == 3 && shots.Count == 3 && spells.Count > 0;
+                    return _cards.Pace() && laid.Count == 3 && shots.Count == 3 && spells.Count > 0;
                 }, 60 * 120), $"laid {string.Join(",", laid)}; spells cast {string.Join(",", shots.Keys)}, seen {string.Join(",", spells)}; game over {GameManager.Instance.SceneManager_TD.bGameOver}, time scale {Time.timeScale}, dialog {(bool)Object.FindObjectOfType<DialogView>()}");
                 Assert.Equal(0, unchanged);
                 Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
