@@ -600,10 +600,11 @@ public static class CampPanels
 
         var pages = Node(t, "pageSelect").transform;
         var fields = new List<(string, object)> { ("listenEscapeBtnEvent", true) };
+        var labels = new[] { "ChestPage", "TokenShopPage", "ChargePage", "BirdFoodPage", "DiamondExchangePage", "RecoveryPage" }; // the tabs' terms
         for (var i = 0; i < 6; i++)
         {
             var page = Btn(pages, "pageSelectBtn" + i);
-            Node(page.transform, "text", typeof(Text));
+            Node(page.transform, "text", typeof(Text)).AddComponent<I2.Loc.Localize>().Term = "UI/Market/" + labels[i];
             fields.Add(("pageSelectBtn" + i, page.GetComponent<RectTransform>()));
         }
         var count = Node(Node(pages.GetChild(0), "count").transform, "num", typeof(Text));
@@ -698,6 +699,7 @@ public static class CampPanels
         Node(Node(cost, "num", typeof(Text)).transform, "icon", typeof(Image));
         Node(cost, "double");
         var diamonds = Node(Btn(monthly, "diamondsBtn").transform, "diamonds").transform;
+        Node(monthly, "title", typeof(Text)).AddComponent<I2.Loc.Localize>().Term = "UI/Market/token2monthCard"; // after the children read by index
         for (var i = 0; i < 3; i++) Node(diamonds, "part" + i);
         var tokens = Node(token, "list").transform;
         // a token row: item (1), name (2), price (3: icon, count), free (4), remaining time (5), first sign (6), sold out (7), red dot (8)
@@ -951,7 +953,8 @@ public static class CampPanels
     /// <summary>
     /// What the library's encyclopedia reads from the managers' prefabs: StageManager's stages (each its picture; the
     /// sea, the first stage, open from the start), the camp's assistant (NpcManager's NPC every camp holds) as a prop
-    /// prefab, and the installations' rows (BattleFx.cs, Cards.cs) as found in every stage.
+    /// prefab, and the installations' rows (BattleFx.cs, Cards.cs) with their stage: the war banner the sea's own (the
+    /// sea's land buff), the others found in every stage.
     /// </summary>
     private static void Encyclopedia(Func<string, GameObject> template, PropManager props)
     {
@@ -960,8 +963,8 @@ public static class CampPanels
             stages.StageInfoDict[stage] = new EStageInfo { img = Art<Sprite>("stage_" + stage), bgImg = Art<Sprite>("stage_bg_" + stage) };
         stages.UnlockedStage = new List<EStage> { EStage.sea };
         PlainProp(props, EPropId.npc_assistant, "Npc");
-        foreach (var data in template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict.Values.Where(d => d.stage == EStage.none))
-            data.stage = EStage.all;
+        foreach (var (id, data) in template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict.Where(d => d.Value.stage == EStage.none))
+            data.stage = id == EPropId.ist_landBuff_incDmg ? EStage.sea : EStage.all;
     }
 
     /// <summary>A plain prop prefab (its icon, no price) registered at its path in PropManager's folder.</summary>

@@ -1109,6 +1109,7 @@ public static class BattleCards
         building.id = id;
         building.space = ESpace.oneOne;
         building.maxNum = 1;
+        building.Image = (Sprite)Engine.Placeholder(typeof(Sprite), id.ToString()); // its card's icon (blank art)
         building.contains = new[] { new FPropNum { id = EPropId.misc_coin, num = price } };
         go.AddComponent<HPComponent>().MaxHP = 100;
         go.AddComponent<BuffComponent>();

@@ -45,7 +45,9 @@ public static class SdkViews
         View<CloudSaveInfoView>("CloudSaveInfoView");
         View<AccountChangePasswordView>(nameof(AccountViewName.ChangePasswordView));
         View<ChangeEmailView>(nameof(AccountViewName.ChangeEmailView));
-        View<UIWindowDialog>("UIWindowDialog");
+        var dialog = View<UIWindowDialog>("UIWindowDialog").GetComponent<UIWindowDialog>();
+        foreach (var (button, term) in new[] { (dialog.AgreeBtn, "Common/Confirm"), (dialog.DisAgreeBtn, "Common/Cancel") })
+            Ui(button.gameObject, "Text", typeof(Text)).AddComponent<I2.Loc.Localize>().Term = term; // its label, unless the caller names one
         View<CommonPhoneVerifyView>("BindView");
 
         // The privacy library's first-run pop-up (Resources/Prefabs/PrivacyPopWindow): its buttons and texts by path.

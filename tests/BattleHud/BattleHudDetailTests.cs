@@ -12,7 +12,7 @@ public class BattleHudDetailTests
     readonly Game _game;
     public BattleHudDetailTests(Game game) => _game = game;
 
-    void Press(GameObject target, int frames)
+    internal void Press(GameObject target, int frames)
     {
         var touch = new Gesture { fingerIndex = 0, pickedUIElement = target };
         EasyTouch.Raise(EasyTouch.EvtType.On_TouchStart, touch);
@@ -24,7 +24,7 @@ public class BattleHudDetailTests
         _game.Step();
     }
 
-    void Lift(GameObject target)
+    internal void Lift(GameObject target)
     {
         EasyTouch.Raise(EasyTouch.EvtType.On_TouchUp, new Gesture { fingerIndex = 0, pickedUIElement = target });
         _game.Step();

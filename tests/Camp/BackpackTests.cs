@@ -22,6 +22,7 @@ public class BackpackTests
         var dailyPanel = Object.FindObjectOfType<UIDailyRewardPanel>(); // the check-in may pop up first
         if (dailyPanel) CampPanels.Press(dailyPanel.topBackBtn);
         Assert.Equal("AddItem done", Proxima.ProximaConsole.Run("AddItem 15_101")); // the war master's second skin
+        Assert.Equal("AddItem done", Proxima.ProximaConsole.Run($"AddItem 8_{(int)EPropId.misc_chest_m}")); // and a medium chest
         Assert.True(_game.Press("UIBackpackBtn"));
         Assert.True(_game.Until(() => Object.FindObjectOfType<UIBackpackPanel>(), 60));
         var backpack = Object.FindObjectOfType<UIBackpackPanel>();
@@ -29,8 +30,15 @@ public class BackpackTests
         Assert.True(CampPanels.Press(tabs["Teams"].bgBtn));
         Assert.Contains(backpack.itemStatusList, i => (ETeamId)i.Key == ETeamId.warMaster);     // the teams held (a gifted one too)
         Assert.Equal(backpack.itemStatusList.Count, backpack.midGridUITableView.GetComponentsInChildren<BackpackItem>().Length); // a grid cell each
+        string Tapped() // the first cell tapped: its name and count line, as its info shows them
+        {
+            Assert.True(CampPanels.Press(backpack.midGridUITableView.GetComponentInChildren<BackpackItem>().objectItem.GetComponent<Button>()));
+            return backpack.contentTitleTxt.text + " " + backpack.imageCollectionText.text;
+        }
+        Assert.Matches(@" \[Collected: \d+/3\]$", Tapped());
         Assert.True(CampPanels.Press(tabs["Chests"].bgBtn));
         Assert.All(backpack.itemStatusList, i => Assert.True(((EPropId)i.Key).IsChestItem()));
+        Assert.Matches(@"^\w+ chest Owned: \d+$", Tapped());
 
         bool SkinsDot() => tabs["Skins"].transform.Find("redDot").gameObject.activeSelf;
         Assert.True(SkinsDot());

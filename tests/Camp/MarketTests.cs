@@ -68,8 +68,10 @@ public class MarketTests
         Assert.Equal("¥6.00", card.GetChild(3).GetComponentInChildren<Text>().text);
         Assert.True(CampPanels.Press(card.GetComponent<Button>()));
         _game.Step(10);
+        Assert.Equal("Buy ¥6.00", market.confirmText1.text);
         Assert.True(CampPanels.Press(market.bgConfirmBtn));
         _game.Step(10);
+        Assert.Equal("Purchase notice", Object.FindObjectOfType<DialogView>().topTitleTxt.text);
         Assert.True(_game.Press("CancelBtn")); // a guest is asked to bind first: "pay directly"
         Assert.True(_game.Until(() => EntranceTests.Shown("NonePayWays") != null, 300), "the cashier has no pay way here");
         EntranceTests.Tap("GlobalAggregationPayWayPanel", "PayPanel/Center/CancelBtn");
@@ -106,9 +108,12 @@ public class MarketTests
             return list.GetChild(0);
         }
 
+        var tabs = market.transform.Find("pageSelect").Cast<Transform>().Select(p => p.GetComponentInChildren<Text>().text);
+        Assert.Equal("Chests Token shop Top up Bird food Exchange Recovery", string.Join(" ", tabs)); // the tabs' labels
         var (tokens, diamonds) = (Count(EPropId.misc_token), Count(EPropId.misc_diamond));
         Assert.True(tokens < 6, $"{tokens} tokens");
         Press(market.pageSelectBtn1, market.scrollListTsf0); // the ad's free diamonds: no ad ready
+        Assert.Equal("Monthly card", market.contentGiftList.GetChild(0).Find("title").GetComponent<Text>().text);
         Assert.Equal(2, market.scrollListTsf0.Cast<Transform>().Count(r => r.gameObject.activeSelf)); // and 60 diamonds for 6 tokens
         foreach (var button in new[] { market.scrollListTsf0.GetChild(1), market.contentGiftList.GetChild(0).GetChild(1) })
         {

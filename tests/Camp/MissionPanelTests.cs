@@ -2,7 +2,7 @@ using System.Linq;
 using Xunit;
 
 /// <summary>M32, M14: the mission hub's panel lists the first story's encounters and the team; taps choose and start one.
-/// K8: an infinity card of advance 8 on shows its team's leaderboard.</summary>
+/// K8: an infinity card of advance 8 on shows its team's leaderboard; a locked advance's confirm shows how it unlocks.</summary>
 [Collection("Game 2 camp")]
 public class MissionPanelTests
 {
@@ -19,7 +19,7 @@ public class MissionPanelTests
         var panel = UIMissionPanel.instance;
         Assert.True(panel.bActive);
         var missions = panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().Select(o => o.nameMaskNameTxt.text);
-        Assert.Equal(new[] { "Encounter 0", "Encounter 1", "Encounter 2", "Encounter 3" }, missions);
+        Assert.Equal(new[] { "Encounter 1", "Encounter 2", "Encounter 3", "Encounter 4" }, missions);
         Assert.Single(panel.mainPanelTeamList.GetComponentsInChildren<MissionTeamContainer>());
         Assert.True(CampPanels.Press(panel.backBtn));
         _game.Step(30);
@@ -70,6 +70,13 @@ public class MissionPanelTests
         Assert.True(_game.Until(() => record.GetChild(1).GetChild(0).gameObject.activeSelf));
         Assert.Equal(waves.ToString(), record.GetChild(1).GetChild(0).GetComponent<UnityEngine.UI.Text>().text); // the board's top
         Assert.EndsWith("(1)</color>", record.GetChild(2).GetChild(0).GetComponent<UnityEngine.UI.Text>().text); // first on it
+        // Advance 9, not held: its card and confirm show its tip (the server table's row for it), no battle.
+        void Settle() => _game.Until(() => !panel.advanceOptionsListCurveLayout.animating && panel.advanceOptionsListCurveLayout.interactable, 600);
+        Settle();
+        Assert.True(CampPanels.Press(panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().First(o => o.nameMaskNameTxt.text == "Infinity 9").GetComponent<UnityEngine.UI.Button>()));
+        Settle();
+        Assert.True(CampPanels.Press(panel.confirmBtn));
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<UITips>(), t => t.bActive && t.infoTxt.text == "Clear encounter 12 to unlock");
         Assert.True(CampPanels.Press(panel.advanceSwitchBtn) && CampPanels.Press(panel.switchPanelEnocunterSwitchBtn)); // as it was
         _game.Step(60);
         Assert.True(CampPanels.Press(panel.backBtn));

@@ -55,7 +55,7 @@ public class TaskCenterTests
         _game.Step(30);
         var diamonds = CampPlay.Count(EPropId.misc_diamond);
         var rows = panel.contentAchvmtContentAchievementTableView.GetComponentsInChildren<Achievement>();
-        Assert.Equal(2, rows.Length);
+        Assert.Equal(new[] { "Win with one heart left", "Defeat 3 bosses" }, rows.Select(r => r.nameTxt.text)); // their names' terms
         foreach (var row in rows) Assert.True(CampPanels.Press(row.bgBtn)); // the earned one claims, the other opens its steps
         Assert.True(_game.Until(earned.IsClaimed, 120));
         Assert.Equal(diamonds + earned.itemRewards.Single().cnt, CampPlay.Count(EPropId.misc_diamond));

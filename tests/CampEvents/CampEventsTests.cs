@@ -57,6 +57,22 @@ public class CampEventsTests
             Assert.True(_game.Press("ConfirmBtn"));
             Assert.False(view.bActive);
         }
+        Assert.True(_game.Press("languageBtn"));                  // in Russian, its confirm button too
+        _game.Step(2);
+        Part<Toggle>("languageToggle3").isOn = true;
+        try
+        {
+            Assert.True(_game.Press("otherBtn"));
+            Assert.True(_game.Press("giftCodeBtn"));
+            Assert.True(_game.Until(() => UnityEngine.Object.FindObjectOfType<DialogView>() is { bActive: true }, 600));
+            Assert.Equal("Подтвердить", UnityEngine.Object.FindObjectOfType<DialogView>().confirmText.text);
+            Assert.True(_game.Press("ConfirmBtn"));
+        }
+        finally
+        {
+            Assert.True(_game.Press("languageBtn"));
+            Part<Toggle>("languageToggle2").isOn = true;
+        }
         CloseSettings(pause);
         NoErrorsSinceMark();
     }

@@ -119,8 +119,14 @@ public class AccountsTests
             _game.ToCamp();
             _game.Step(90);                                             // the player's time in the camp (its entry checks wait 1 s)
             OtherSettings(_game);
+            Assert.True(_game.Press("logOutBtn"));                      // the sign-out's dialog (the SDK's texts), cancelled
+            _game.Step(2);
+            var dialog = Shown("UIWindowDialog").GetComponent<UIWindowDialog>();
+            Assert.Equal("Sign out of this account? Confirm Cancel", string.Join(" ", dialog.GetComponentsInChildren<Text>().Select(t => t.text)).Trim());
+            dialog.DisAgreeBtn.onClick.Invoke();
             Assert.True(_game.Press("cancellationBtn"));
             _game.Step(2);
+            Assert.Equal("Request the deletion of this account? Confirm Cancel", string.Join(" ", Shown("UIWindowDialog").GetComponentsInChildren<Text>().Select(t => t.text)).Trim());
             Assert.Empty(Server.DeletionRequests);
             Shown("UIWindowDialog").GetComponent<UIWindowDialog>().AgreeBtn.onClick.Invoke();
             Assert.True(_game.Until(() => Server.DeletionRequests.Contains(Guest) && !Scenes.CampReady(), 600), "requested; back to the entrance");

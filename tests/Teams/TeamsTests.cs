@@ -92,6 +92,37 @@ public class TeamsTests
         Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
     }
 
+    // Another team's card and skill tell what they are: in a battle with the mist shadow, its assassins' barracks taken
+    // from the card giver and its fog cover, long-pressed, show their names and infos (DetailViewAssets maps their icons).
+    [Fact]
+    public void AnotherTeamsCardAndSkillShowTheirNamesAndInfosOnALongPress()
+    {
+        var errors = _game.Errors.Count;
+        Gift(_game, "MIST", new[] { ETeamId.mistShadow });
+        try
+        {
+            CampPanels.ChooseMission(0, ETeamId.mistShadow);
+            Assert.True(_game.Until(Scenes.BattleReady, 1500), "in the battle with the mist shadow");
+            CardsTests.PressNextWave();
+            Assert.True(_game.Until(() => !CardsTests.PickCurse() && Object.FindObjectOfType<CardGiving>()), "the card giver came with the first wave's land");
+            new CardsTests(_game).Take(Object.FindObjectOfType<CardGiving>(), EPropId.pi_assemblyAssassin_i);
+            var detail = new BattleHudDetailTests(_game);
+            foreach (var (target, name, info) in new[] {
+                (CardsTests.CardButton(EPropId.pi_assemblyAssassin_i).gameObject, "Assassins' barracks", "Keeps two assassins"),
+                (UIManager.Instance.UISkillPanel.GetComponentInChildren<SkillBtn>().gameObject, "Fog cover", "Hides every building") })
+            {
+                detail.Press(target, 40);
+                Assert.True(DetailController.IsShowDetail());
+                var view = DetailController.instance.detailViews[0];
+                Assert.Equal(name, view.layoutTitleTxt.text);
+                Assert.StartsWith(info, view.layoutInfoTxt.text);
+                detail.Lift(target);
+            }
+        }
+        finally { _game.ToCamp(); }
+        Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
+    }
+
     /// <summary>Gives the teams' contracts and two cards of each (a deal needs two held) by a gift code typed in the
     /// settings, the rewards pop-up tapped away and the settings closed.</summary>
     internal static void Gift(Game game, string code, ETeamId[] teams)
