@@ -61,7 +61,8 @@ public class BattleTests
         var land = BuildLand();
         var ai = DragCard(EPropId.bd_arrowTower_i, land.CenterPos + new Vector3(-1, 0)).GetComponent<AIController>();
         var away = 0; // arrows leaving away from their target (their aim bone missing, towards the world's origin)
-        ((AIActionSpineAttack)ai.GetActionOfType<AIActionSpineAttack>()).OnSpawnAtkProp += p => away += Vector2.Dot(p.GetComponent<Rigidbody2D>().velocity, ai.aiInfo.target.transform.position - p.transform.position) < 0 ? 1 : 0;
+        ((AIActionSpineAttack)ai.GetActionOfType<AIActionSpineAttack>()).OnSpawnAtkProp += p => away += ai.aiInfo.target // (none when it fell as the arrow left)
+            && Vector2.Dot(p.GetComponent<Rigidbody2D>().velocity, ai.aiInfo.target.transform.position - p.transform.position) < 0 ? 1 : 0;
         DragCard(EPropId.bd_artillery_i, land.CenterPos + new Vector3(1, 0));
         var scene = GameManager.Instance.SceneManager_TD;
         var wm = WaveManager.Instance;
@@ -231,10 +232,12 @@ public class BattleTests
         AstarPath.StartPath(path);
         path.BlockUntilCalculated();
         var way = path.vectorPath.Select(p => new Vector3(Mathf.Floor(p.x) + 0.5f, Mathf.Floor(p.y) + 0.5f)).Distinct().ToList();
-        var barracks = way.Skip(1).SelectMany(c => new[] { Vector3.up, Vector3.down, Vector3.left, Vector3.right }.Select(d => c + d)) // beside the crabs' way out (ahead of them, not behind their spawner),
-            .Where(c => !way.Contains(c) && LandManager.Instance.GetCellTag(c) == (int)ELayer.Land                                        // away from the installations
-                && Object.FindObjectsOfType<Interactable>().All(i => Vector2.Distance(i.transform.position, c) > 1.6f))
-            .Select(c => DragCard(BattleLevel.Barracks, c)).First(built => built).GetComponent<CraftBarrack>();
+        var lm = LandManager.Instance;
+        var barracks = way.Skip(1).SelectMany(w => new[] { Vector3.up, Vector3.down, Vector3.left, Vector3.right }.SelectMany(d => new[] { w + d, w + 2 * d }) // beside the crabs' way out (ahead of them, not behind their spawner),
+                .Where(c => lm.GetLandByPos(c) is { id: not 0 } land && land == lm.GetLandByPos(w)).Select(c => (w, c)))                    // on its land (not the home land)
+            .Where(p => !way.Contains(p.c) && lm.GetCellTag(p.c) == (int)ELayer.Land                                                         // away from the installations
+                && Object.FindObjectsOfType<Interactable>().All(i => Vector2.Distance(i.transform.position, p.c) > 1.6f))
+            .OrderBy(p => Vector2.Distance(p.w, p.c)).Select(p => DragCard(BattleLevel.Barracks, p.c)).First(built => built).GetComponent<CraftBarrack>();
         Assert.Equal(2, barracks.containServants.Count);
         var ai = barracks.containServants[0].GetComponent<AIController>();
         Assert.True(_game.Until(() => Vector2.Distance(ai.transform.position, ai.GetRallyPoint()) < 0.6f), "the warrior rallied");
