@@ -249,16 +249,18 @@ public class BattleTests
         var hp = warrior.GetComponent<HPComponent>();
         Assert.Equal(hp.MaxHP, hp.HP);
         var window = UIManager.Instance.UIInteractiveWindowPanel;
+        var spot = new[] { 0, 0.5f, 0.9f }.Select(y => barracks.transform.position + new Vector3(0, y)) // on its part farthest from a war banner risen beside it since
+            .OrderByDescending(p => Object.FindObjectsOfType<Interactable>().Where(i => i != barracks).Select(i => Vector2.Distance(i.transform.position, p)).DefaultIfEmpty(9).Min()).First();
         Assert.True(_game.Until(() => // a tap opens its window (tapped again once a curse offered meanwhile is taken)
         {
             if (PickCurse()) return false;
-            Touch(EasyTouch.EvtType.On_TouchStart, barracks.transform.position);
+            Touch(EasyTouch.EvtType.On_TouchStart, spot);
             _game.Step(3);
-            Touch(EasyTouch.EvtType.On_TouchUp, barracks.transform.position);
+            Touch(EasyTouch.EvtType.On_TouchUp, spot);
             return window.bActive;
         }, 30), "its window opens: " + State());
         Assert.True(_game.Until(() => window.transform.GetChild(2).GetChild(0).GetComponentInChildren<InteractiveBtn>()?.id == BattleLevel.Warrior, 30),
-            "its window shows its warrior");
+            "its window shows its warrior: " + window.transform.GetChild(1).GetChild(0).GetComponent<Text>().text);
         _game.NoNewErrors();
         _game.ToCamp();
     }
