@@ -324,7 +324,7 @@ public static class BattleFx
         var detector = Child(banner.gameObject, "detector", typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(LandBuffDetector));
         detector.GetComponent<BoxCollider2D>().isTrigger = detector.GetComponent<Rigidbody2D>().isKinematic = true;
         template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict[EPropId.ist_landBuff_incDmg] =
-            new LandBuffInstallationData { buffInfo = new FBuffOvrdInfo { id = EBuffId.basebf_atkMod, ovrdVal = 1.5f, ovrdDuration = 999 } };
+            new LandBuffInstallationData { buffInfo = new FBuffOvrdInfo { id = EBuffId.basebf_atkMod, ovrdVal = 1.5f, ovrdDuration = 999 }, stage = EStage.sea }; // the sea's land buff
 
         template("CurseManager").GetComponent<CurseManager>().curseDatas = Curses;
 

@@ -953,8 +953,8 @@ public static class CampPanels
     /// <summary>
     /// What the library's encyclopedia reads from the managers' prefabs: StageManager's stages (each its picture; the
     /// sea, the first stage, open from the start), the camp's assistant (NpcManager's NPC every camp holds) as a prop
-    /// prefab, and the installations' rows (BattleFx.cs, Cards.cs) with their stage: the war banner the sea's own (the
-    /// sea's land buff), the others found in every stage.
+    /// prefab, and the installations' rows (BattleFx.cs, Cards.cs) as found in every stage, unless their row names its
+    /// stage (the war banner, the sea's).
     /// </summary>
     private static void Encyclopedia(Func<string, GameObject> template, PropManager props)
     {
@@ -963,8 +963,8 @@ public static class CampPanels
             stages.StageInfoDict[stage] = new EStageInfo { img = Art<Sprite>("stage_" + stage), bgImg = Art<Sprite>("stage_bg_" + stage) };
         stages.UnlockedStage = new List<EStage> { EStage.sea };
         PlainProp(props, EPropId.npc_assistant, "Npc");
-        foreach (var (id, data) in template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict.Where(d => d.Value.stage == EStage.none))
-            data.stage = id == EPropId.ist_landBuff_incDmg ? EStage.sea : EStage.all;
+        foreach (var data in template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict.Values.Where(d => d.stage == EStage.none))
+            data.stage = EStage.all;
     }
 
     /// <summary>A plain prop prefab (its icon, no price) registered at its path in PropManager's folder.</summary>
