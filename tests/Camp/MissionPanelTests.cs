@@ -51,6 +51,9 @@ public class MissionPanelTests
         }
         var scene = BattleTests.ToInfinityBattle(_game, 8);
         Assert.Equal(8, scene.currentMission.advance);
+        var announced = UnityEngine.Object.FindObjectsOfType<UIAnnouncePanel>(true).Single().level; // its announcement names it
+        Assert.True(_game.Until(() => announced.text != ""), announced.text);
+        Assert.Equal("Infinity 8", announced.text);
         Assert.True(_game.Until(() => scene.nextWaveBtn.gameObject.activeInHierarchy, 120));
         _game.Step(100); // the button takes one tap in 1.5 s
         scene.nextWaveBtn.onClick.Invoke(); // then the waves come on their own: the curses offered taken, the revive declined
