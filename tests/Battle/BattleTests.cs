@@ -244,7 +244,8 @@ public class BattleTests
         Servant warrior = null;
         foreach (var w in barracks.containServants)
             w.GetComponent<HPComponent>().OnDie += hit => warrior ??= hit.sender && hit.sender.GetComponent<Enemy>() ? w : null;
-        Assert.True(_game.Until(() => !PickCurse() && warrior && !warrior.gameObject.activeSelf, 60 * 30), "a warrior fell to a crab: " + State());
+        Assert.True(_game.Until(() => !PickCurse() && (FindEnemies().Length > 0 || !PressNextWave()) && warrior && !warrior.gameObject.activeSelf, 60 * 60), // the next wave called once the field is clear
+            "a warrior fell to a crab: " + State());
         Assert.True(_game.Until(() => !PickCurse() && warrior.gameObject.activeSelf, 60 * 8), "and was revived");
         var hp = warrior.GetComponent<HPComponent>();
         Assert.Equal(hp.MaxHP, hp.HP);
