@@ -250,18 +250,18 @@ public class BattleTests
         var hp = warrior.GetComponent<HPComponent>();
         Assert.Equal(hp.MaxHP, hp.HP);
         var window = UIManager.Instance.UIInteractiveWindowPanel;
-        var spot = new[] { 0, 0.5f, 0.9f }.Select(y => barracks.transform.position + new Vector3(0, y)) // on its part farthest from a war banner risen beside it since
-            .OrderByDescending(p => Object.FindObjectsOfType<Interactable>().Where(i => i != barracks).Select(i => Vector2.Distance(i.transform.position, p)).DefaultIfEmpty(9).Min()).First();
-        Assert.True(_game.Until(() => // a tap opens its window (tapped again once a curse offered meanwhile is taken)
+        var spot = new[] { 0, 0.5f, 0.9f }.Select(y => barracks.transform.position + new Vector3(0, y)) // where it is the nearest installation (a tap takes the nearest)
+            .OrderBy(p => Vector2.Distance(barracks.transform.position, p) - Object.FindObjectsOfType<Interactable>().Where(i => i != barracks).Select(i => Vector2.Distance(i.transform.position, p)).DefaultIfEmpty(9).Min()).First();
+        bool ShowsWarrior() => window.bActive && window.transform.GetChild(2).GetChild(0).GetComponentInChildren<InteractiveBtn>()?.id == BattleLevel.Warrior;
+        Assert.True(_game.Until(() => // a tap opens its window showing its warrior (tapped again once a curse offered meanwhile is taken, or another's window closed)
         {
             if (PickCurse()) return false;
+            if (window.bActive) { PlayerController.Instance.Interact(); _game.Step(30); }
             Touch(EasyTouch.EvtType.On_TouchStart, spot);
             _game.Step(3);
             Touch(EasyTouch.EvtType.On_TouchUp, spot);
-            return window.bActive;
-        }, 30), "its window opens: " + State());
-        Assert.True(_game.Until(() => window.transform.GetChild(2).GetChild(0).GetComponentInChildren<InteractiveBtn>()?.id == BattleLevel.Warrior, 30),
-            "its window shows its warrior: " + window.transform.GetChild(1).GetChild(0).GetComponent<Text>().text);
+            return _game.Until(ShowsWarrior, 30);
+        }, 30), "its window shows its warrior: " + window.transform.GetChild(1).GetChild(0).GetComponent<Text>().text + " " + State());
         _game.NoNewErrors();
         _game.ToCamp();
     }
