@@ -250,13 +250,15 @@ public class BattleTests
         var hp = warrior.GetComponent<HPComponent>();
         Assert.Equal(hp.MaxHP, hp.HP);
         var window = UIManager.Instance.UIInteractiveWindowPanel;
-        var spot = new[] { 0, 0.5f, 0.9f }.Select(y => barracks.transform.position + new Vector3(0, y)) // where it is the nearest installation (a tap takes the nearest)
-            .OrderBy(p => Vector2.Distance(barracks.transform.position, p) - Object.FindObjectsOfType<Interactable>().Where(i => i != barracks).Select(i => Vector2.Distance(i.transform.position, p)).DefaultIfEmpty(9).Min()).First();
+        var spots = new[] { 0, 0.5f, 0.9f }.Select(y => barracks.transform.position + new Vector3(0, y)) // its parts, farthest from a war banner risen beside it since first
+            .OrderByDescending(p => Object.FindObjectsOfType<Interactable>().Where(i => i != barracks).Select(i => Vector2.Distance(i.transform.position, p)).DefaultIfEmpty(9).Min()).ToList();
+        var taps = 0;
         bool ShowsWarrior() => window.bActive && window.transform.GetChild(2).GetChild(0).GetComponentInChildren<InteractiveBtn>()?.id == BattleLevel.Warrior;
-        Assert.True(_game.Until(() => // a tap opens its window showing its warrior (tapped again once a curse offered meanwhile is taken, or another's window closed)
+        Assert.True(_game.Until(() => // a tap opens its window showing its warrior (tapped again once a curse offered meanwhile is taken; another's window closed, on its next part)
         {
             if (PickCurse()) return false;
             if (window.bActive) { PlayerController.Instance.Interact(); _game.Step(30); }
+            var spot = spots[taps++ % spots.Count];
             Touch(EasyTouch.EvtType.On_TouchStart, spot);
             _game.Step(3);
             Touch(EasyTouch.EvtType.On_TouchUp, spot);
