@@ -226,7 +226,8 @@ public static class BattleLevel
         var bar = Child(btn, "time").AddComponent<Image>();
         btn.AddComponent<InfPickEnemyBtn>();
         var manager = ManagerOn(prefab, "SceneManagerInfinity", InfinityPreset(), ("nextWaveBtn", button), ("spawnEnemyTimeBar", bar),
-            ("spawnRewardCurve", Flat(0)), ("spawnBossRewardCurve", Flat(0)), ("spawnerCountWaveCurve", Flat(1)));
+            ("spawnRewardCurve", Flat(0)), ("spawnBossRewardCurve", Flat(0)), ("spawnerCountWaveCurve", Flat(1)),
+            ("ovrdInitCard", new List<EPropId>())); // no fixed hand: the chosen team's cards dealt by the code (a pick of two)
         typeof(SceneManagerTowerDefense).GetField("missionType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
             .SetValue(manager, EMissionType.infinity); // its serialized mission type (a private field of the base class)
         var boat = prefab.AddComponent<SpawnPirateBoat>(); // a pirate boat comes as the first wave begins
@@ -424,12 +425,14 @@ public static class BattleLevel
         return go.GetComponent<Building>();
     }
 
-    /// <summary>A 1×1 building card at its price in coins, one copy in a deck, with HP, buffs and a skeleton.</summary>
+    /// <summary>A 1×1 building card at its price in coins, one copy in a deck, with HP, buffs and a skeleton (its collider on
+    /// its cell, half a cell above its foot, where Building.GetBound and BuildManager.IsAvailBuildPos look for it).</summary>
     static GameObject Building(EPropId id, int price)
     {
         var go = Engine.Prefab(id.ToString());
         go.layer = BuildingLayer;
-        go.AddComponent<BoxCollider2D>().size = new Vector2(0.9f, 0.9f);
+        var box = go.AddComponent<BoxCollider2D>();
+        (box.size, box.offset) = (new Vector2(0.9f, 0.9f), new Vector2(0, 0.5f));
         var building = go.AddComponent<Building>();
         building.id = id;
         building.space = ESpace.oneOne;

@@ -297,6 +297,8 @@ public static class BattleFx
         var majorShop = Interactable<MajorShop>(props, EPropId.itr_majorBdShop_infinite); // the team's cards, one to take
         majorShop.choiceNum = 3;
         majorShop.pssbleList.AddRange(BattleLevel.FirstTeamCards);
+        // The card shop the code opens as a battle begins with the chosen team's cards to pick from (its name the panel's title).
+        Interactable<MajorShop>(props, EPropId.itr_majorBdShop);
         // The card remover: a card's copies in the deck (found by the prop table's baseId) go, with their placed buildings.
         Interactable<MajorMinorRemover>(props, EPropId.itr_majorMinorRemover);
 
@@ -344,11 +346,16 @@ public static class BattleFx
         boat.AddComponent<BoxCollider2D>().isTrigger = true;
         boat.AddComponent<Rigidbody2D>().isKinematic = true;
         props.idPropDict[EPropId.mt_pirateBoat] = boat.AddComponent<Prop>();
-        props.idPropDict[EPropId.mt_pirateBoat].id = EPropId.mt_pirateBoat;
+        (props.idPropDict[EPropId.mt_pirateBoat].id, props.idPropDict[EPropId.mt_pirateBoat].contains) = (EPropId.mt_pirateBoat, new FPropNum[0]); // nothing aboard to drop when sunk
         var boatHp = boat.AddComponent<HPComponent>();
         (boatHp.MaxHP, boatHp.isEnemy) = (300, true);
         boat.AddComponent<BuffComponent>();
-        boat.AddComponent<PirateBoat>();
+        // A tap on it opens its window: a bribe (20 coins: it turns to the player's side) or a bet (5 coins: the same by
+        // chance); a mark and its effect show by its fire point, the deal's or the refusal's.
+        var pirate = boat.AddComponent<PirateBoat>();
+        GameObject Mark(string name) { var mark = Engine.Prefab(name); mark.AddComponent<Animation>(); return mark; }
+        (pirate.confirmVfx, pirate.confirmIcon, pirate.denyVfx, pirate.denyIcon) = (Mark("vfx_pirateConfirm"), Mark("pirateConfirm"), Mark("vfx_pirateDeny"), Mark("pirateDeny"));
+        pirate.betBribePsbltCurve = new AnimationCurve(new Keyframe(0, 0.9f), new Keyframe(1, 0.3f)); // the bet's chance: 30% at full HP, more as it sinks
         Child(boat, "firePoint");
         Child(boat, "ikTarget"); // where its summon aims
         props.idPropDict[EPropId.mt_pirateBoat].skeleAnim = BattleLevel.Skeleton(boat); // its body, which a frog spell's end puts back
@@ -478,8 +485,10 @@ public static class BattleFx
         // The player's own attacker: the owner of skill strikes, hitting the enemies' layer.
         var player = GameObject.Find("PlayerController");
         player.AddComponent<AIController>().HitLayers = GameManager.Instance.EnemyLayers;
-        // A tap picks the installations and the towers that are Interactables (the sentry tower: layer 13, 22 turned to a trap).
-        player.GetComponent<PlayerController>().InteractLayer = (1 << (int)ELayer.PlayerInteract) | (1 << BattleLevel.BuildingLayer) | (1 << 22);
+        // A tap picks the installations, the towers that are Interactables (the sentry tower: layer 13, 22 turned to a trap)
+        // and the enemies that are (the pirate boat, its bribe and bet).
+        player.GetComponent<PlayerController>().InteractLayer = (1 << (int)ELayer.PlayerInteract) | (1 << BattleLevel.BuildingLayer) | (1 << 22)
+            | (1 << BattleLevel.EnemyLayer);
 
         // The weather: a sand storm sweeping over the map (scaled to its bound) 20 s into the first level and every 20 s
         // after, wearing down the placed buildings it passes over (5 magic damage).
@@ -537,7 +546,7 @@ public static class BattleFx
         prefab.layer = (int)ELayer.PlayerInteract;
         prefab.AddComponent<BoxCollider2D>().size = new Vector2(2, 2);
         var building = prefab.AddComponent<Building>();
-        building.id = id;
+        (building.id, building.contains) = (id, new FPropNum[0]); // no price (the encyclopedia reads it once met)
         props.idPropDict[id] = building;
         Body(prefab);
         var shop = prefab.AddComponent<T>();

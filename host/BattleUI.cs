@@ -382,22 +382,31 @@ public static class BattleHud
         foreach (var part in new[] { "name", "info", "tag", "numTxt" }) Ui(card, part, typeof(Text));
         Ui(Ui(card, "space"), "Image", typeof(Image));
         Ui(Ui(card, "cost"), "Text", typeof(Text));
-        Ui(Ui(card, "enchants", typeof(Text)), "Image", typeof(Image));
+        Ui(Ui(Ui(card, "enchants"), "enchant", typeof(Text)), "Image", typeof(Image));
         Ui(card, "properties");
         Ui<Image>(card, "spaceImg").sprite = Blank("space");
-        PrepBtn(card, "BuildPrepBtn");
+        ((BuildPrepBtn)PrepBtn(card, "BuildPrepBtn")).remainText.gameObject.SetActive(false); // the card's picture, no count
         return (CardDetail)Scenes.Add(card, "CardDetail");
     }
 
     /// <summary>
-    /// The detail view of a card (the pause panel's status page): the card itself (name, info, tag, count, space, cost,
-    /// enchants, properties), the card type bar, data and dps pages, and the capacity, intensify and unlock tabs.
+    /// The detail view of a card (the pause panel's status page, the mission panel's team choice), in its card detail
+    /// style: the card itself (name, info, tag, count, space, cost, enchants, properties), the other detail of a skill,
+    /// team or treasure (name, info, icon, skill upgrades, treasure set), the card type bar, data and dps pages, and the
+    /// capacity, intensify and unlock tabs.
     /// </summary>
-    static DetailInfo DetailInfo(GameObject parent)
+    public static DetailInfo DetailInfo(GameObject parent)
     {
         var go = Ui(parent, "detailInfo");
         var card = CardDetail(go).gameObject;
         var other = Ui(go, "otherDetail");
+        foreach (var part in new[] { "name", "info" }) Ui(other, part, typeof(Text));
+        Ui(other, "btnImg", typeof(Image));
+        Ui(other, "propertyPanel");
+        Ui(Ui(Ui(other, "skillUpgradePart"), "upgrades"), "upgrade", typeof(Text));
+        var set = Ui(other, "set");
+        Ui(set, "Text", typeof(Text));
+        PrepBtn(set, "SetInfoBtn");
         Scenes.Add(other, "OtherDetail");
         var cardType = Ui(go, "cardType", typeof(Image));
         Ui(cardType, "CardType", typeof(Text));
@@ -407,7 +416,7 @@ public static class BattleHud
         foreach (var prop in new[] { "hp", "atkSpd", "dmg", "def", "range", "heal" })
             Ui(Ui(Ui(properties, prop + "Row"), prop), "val", typeof(Text));
         RectTransform Rect(string name) => Ui(go, name).GetComponent<RectTransform>();
-        return (DetailInfo)Scenes.Add(go, "DetailInfo", ("capacityBtn", Btn(go, "capacityBtn")), ("intensifyBtn", Btn(go, "intensifyBtn")),
+        return (DetailInfo)Scenes.Add(go, "DetailInfo", ("style", DetailInfoStyle.CardDetail), ("capacityBtn", Btn(go, "capacityBtn")), ("intensifyBtn", Btn(go, "intensifyBtn")),
             ("unlockBtn", Btn(go, "unlockBtn")), ("layoutLeftBtn", Btn(go, "layoutLeftBtn")), ("layoutRightBtn", Btn(go, "layoutRightBtn")),
             ("cardDetail", card.transform), ("otherDetail", other.transform), ("detailPanel", Ui(go, "detailPanel").transform),
             ("birdSign", Rect("birdSign")), ("towerSign", Rect("towerSign")), ("otherSign", Rect("otherSign")),
@@ -450,7 +459,14 @@ public static class BattleHud
     }
 
     /// <summary>What the camp scene holds besides the common set (window is its UIWindowCanvas).</summary>
-    public static void Camp(GameObject window) { }
+    public static void Camp(GameObject window) => Spaces(); // a card's detail in the team choice shows its space
+
+    /// <summary>The spaces a card can take on the scene's build manager, each with its footprint sprite (blank art).</summary>
+    static void Spaces()
+    {
+        var spaces = GameObject.Find("BuildManager").GetComponent<BuildManager>().SpaceSpriteDict;
+        foreach (ESpace space in Enum.GetValues(typeof(ESpace))) spaces[space] = Blank("space_" + space);
+    }
 
     /// <summary>
     /// The battle HUD on the window canvas: top bar, skill bar (one slot), the hand (three card buttons, the refresh
@@ -554,9 +570,7 @@ public static class BattleHud
             ("UIBuildPanel", buildPanel), ("BuildRemoveBtn", remove.GetComponent<BuildRemoveBtn>()),
             ("UIPauseBtn", pause.GetComponent<Button>()));
 
-        // The spaces a card can take, each with its footprint sprite (blank art).
-        var spaces = GameObject.Find("BuildManager").GetComponent<BuildManager>().SpaceSpriteDict;
-        foreach (ESpace space in Enum.GetValues(typeof(ESpace))) spaces[space] = Blank("space_" + space);
+        Spaces();
 
         // The long-press detail controller drawing on the window canvas, and the red screen-edge flash it holds.
         // Its detail view: a tap-to-close frame with the title, info and the property rows.

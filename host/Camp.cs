@@ -104,6 +104,12 @@ public static class CampPanels
         // requirement on a level.
         teams.lvUpgradeCost = new[] { 1, 2, 3 }.Select(n => new List<FPropNum> { new FPropNum { id = EPropId.misc_scroll_s, num = n } }).ToList();
         teams.lvSprites = Enumerable.Range(0, teams.lvUpgradeCost.Count + 1).Select(l => Art<Sprite>("card_lv" + l)).ToList();
+        // The enchants training unlocks (BuffManager's CardBuffDatas, by the card's level): the war master's warrior
+        // barracks attacks faster from level 2 and reaches farther from level 3 (the train camp's detail pages them).
+        var cardBuffs = (CardBuffDatas)Engine.LoadAsset("Assets/Prefabs/Res/ScriptableObject/CardData/CardBuffDatas.asset", typeof(CardBuffDatas));
+        cardBuffs.cardBuffDataDict[EPropId.pi_assemblyWarrior_i] = new[] { (2, EBuffId.bdgbf_atkSpd, 0.2f), (3, EBuffId.bdgbf_atkRange, 1f) }
+            .Select(e => new CardBuffDatas.FCardBuffData { unlockLv = e.Item1, weight = 1, ugWeight = 1, maxStack = -1,
+                buffOvrdInfo = new FBuffOvrdInfo { id = e.Item2, ovrdVal = e.Item3 }, ugBuffOvrdInfo = new FBuffOvrdInfo { id = e.Item2, ovrdVal = e.Item3 * 2 } }).ToList();
         var requirements = typeof(TeamManager).GetField("ugRqrAdvData", BindingFlags.NonPublic | BindingFlags.Instance);
         requirements.SetValue(teams, Activator.CreateInstance(requirements.FieldType));
         Encyclopedia(template, props);
@@ -389,6 +395,7 @@ public static class CampPanels
         Fill((SkillPrepBtn)Selectable(skill, typeof(SkillPrepBtn)));
         var random = Node(t, "RandomCardPanel");
         CardButton(random.transform, "randomCard");
+        var detail = Btn(t, "selectPanelDetail").transform; // a tapped card's or skill's detail, the pause panel's view
 
         var panel = Fill((UIMissionPanel)root.AddComponent(typeof(UIMissionPanel)),
             ("advanceSwitchBtn", switches.Find("advanceSwitchBtn").GetComponent<Button>()),
@@ -396,7 +403,7 @@ public static class CampPanels
             ("switchPanelInfinitySwitchBtn", Btn(switches, "infinitySwitchBtn", 1)),
             ("switchPanelSimulateTrainingSwitchBtn", Btn(switches, "simulateTrainingSwitchBtn", 1)),
             ("skinLftBtn", Btn(t, "skinLftBtn", 1)), ("skinRtBtn", Btn(t, "skinRtBtn", 1)),
-            ("selectPanelDetail", Btn(t, "selectPanelDetail").transform),
+            ("selectPanelDetail", detail), ("detailDetailInfo", BattleHud.DetailInfo(detail.gameObject)),
             ("storyListCurveLayout", story.GetComponent<CurveLayout>()),
             ("advanceOptionsList", options.transform), ("advanceOptionsListCurveLayout", options.GetComponent<CurveLayout>()),
             ("mainPanelTeamList", teams.transform), ("teamList", teamList.transform),
@@ -543,7 +550,8 @@ public static class CampPanels
 
     /// <summary>
     /// The research house's panel (UIResearchPanel): its two page buttons, the player upgrade page (a scroll list: a
-    /// hint line and an upgrade row as templates), the installation page and the resource bar.
+    /// hint line and an upgrade row as templates), the installation page (its list: an installation row as template)
+    /// and the resource bar.
     /// </summary>
     private static UIResearchPanel ResearchPanel(GameObject window)
     {
@@ -569,9 +577,23 @@ public static class CampPanels
         for (var i = 0; i < 2; i++) Node(Selectable(Node(materials, "material", typeof(Image)), typeof(ItemBtn)).transform, "num", typeof(Text));
         Btn(row, "ugBtn");
         Node(Node(row, "hightlight", typeof(CanvasGroup)).transform, "light");
+        var installations = Node(t, "installationUpgradePage");
+        var list = Node(installations.transform, "list").transform;
+        var installation = Node(list, "row", typeof(Image)).transform; // an installation's row: its level steps, card, name, info and upgrade
+        Node(Node(Node(installation, "bar").transform, "level").transform, "step", typeof(Image));
+        CardButton(installation, "installation");
+        Node(installation, "name", typeof(Text));
+        Btn(installation, "indicator");
+        Node(Node(installation, "infoParent").transform, "info", typeof(Text));
+        var costs = Node(installation, "materials").transform;
+        for (var i = 0; i < 2; i++) Node(Selectable(Node(costs, "material", typeof(Image)), typeof(ItemBtn)).transform, "num", typeof(Text));
+        Btn(installation, "ugBtn");
+        Node(installation, "newIndicator");
+        Node(Node(installation, "hightlight", typeof(CanvasGroup)).transform, "light");
         var resources = Node(t, "resourcePage").transform;
         for (var i = 0; i < 3; i++) Node(Selectable(Node(resources, "resource", typeof(Image)), typeof(ItemBtn)).transform, "num", typeof(Text));
-        return Shown<UIResearchPanel>(t, ("pageSelectTf", pages.transform), ("playerUpgradePage", page.transform), ("resourcePage", resources));
+        return Shown<UIResearchPanel>(t, ("pageSelectTf", pages.transform), ("playerUpgradePage", page.transform),
+            ("installationUpgradePage", installations.transform), ("list", list), ("resourcePage", resources));
     }
 
     // ------------------------------------------------------------------ market panel
@@ -984,8 +1006,9 @@ public static class CampPanels
     {
         var t = Hidden(window, "UIEncyclopediaPanel");
         var pick = Node(t, "pickPanel");
-        Node(pick.transform, "title", typeof(Text));
-        foreach (var page in new[] { "cardsBtn", "enemiesBtn", "installationsBtn", "npcsBtn" }) Node(Btn(pick.transform, page).transform, "text", typeof(Text));
+        Node(pick.transform, "title", typeof(Text)).AddComponent<I2.Loc.Localize>().Term = "UI/Encyclopedia/Title";
+        foreach (var (page, term) in new[] { ("cardsBtn", "Cards"), ("enemiesBtn", "Enemy"), ("installationsBtn", "Installation"), ("npcsBtn", "Npc") })
+            Node(Btn(pick.transform, page).transform, "text", typeof(Text)).AddComponent<I2.Loc.Localize>().Term = "UI/Encyclopedia/" + term;
         var fields = new List<(string, object)> { ("pickPanel", pick.transform), ("listenEscapeBtnEvent", true) };
         foreach (var (page, types, items) in new[] { ("card", "team", "card"), ("enemy", "stage", "enemy"), ("installation", "stage", "installation"), ("npc", null, "npc") })
         {

@@ -38,12 +38,13 @@ public static class CampEvents
         return button;
     }
 
-    /// <summary>A settings toggle: its first child shows when off, its second when on; in a group.</summary>
+    /// <summary>A settings toggle: its first child shows when off, its second when on, its label after them in both; in a group.</summary>
     static Toggle Choice(GameObject parent, string name, ToggleGroup group, string term = null)
     {
         var toggle = Ui<Toggle>(parent, name);
         Ui(toggle.gameObject, "off", typeof(Image));
-        Label(Ui(toggle.gameObject, "on", typeof(Image)), "Text", term);
+        Ui(toggle.gameObject, "on", typeof(Image));
+        Label(toggle.gameObject, "Text", term);
         toggle.group = group;
         return toggle;
     }
@@ -205,8 +206,8 @@ public static class CampEvents
         graphy.graphyToggle1 = Choice(graphy.graphyToggleGrp.gameObject, "graphyToggle1", graphy.graphyToggleGrp, "UI/Setting/GraphyLow");
         graphy.graphyToggle2 = Choice(graphy.graphyToggleGrp.gameObject, "graphyToggle2", graphy.graphyToggleGrp, "UI/Setting/GraphyHigh");
         graphy.fpsToggleGrp = Ui<ToggleGroup>(graphy.gameObject, "fpsGroup");
-        graphy.fpsToggle1 = Choice(graphy.fpsToggleGrp.gameObject, "fpsToggle1", graphy.fpsToggleGrp);
-        graphy.fpsToggle2 = Choice(graphy.fpsToggleGrp.gameObject, "fpsToggle2", graphy.fpsToggleGrp);
+        graphy.fpsToggle1 = Choice(graphy.fpsToggleGrp.gameObject, "fpsToggle1", graphy.fpsToggleGrp, "UI/Setting/Fps30");
+        graphy.fpsToggle2 = Choice(graphy.fpsToggleGrp.gameObject, "fpsToggle2", graphy.fpsToggleGrp, "UI/Setting/Fps60");
         setting.graphyPanel = graphy.transform;
 
         // Game: placing mode and scale, camera mode, drag offset.
@@ -217,17 +218,17 @@ public static class CampEvents
         game.placeModeToggleGrp = game.placeMode.gameObject.AddComponent<ToggleGroup>();
         game.placeScaleToggleGrp = game.placeScale.gameObject.AddComponent<ToggleGroup>();
         game.cameraModeToggleGrp = game.cameraModePanel.gameObject.AddComponent<ToggleGroup>();
-        game.modeToggle1 = Choice(game.placeMode.gameObject, "modeToggle1", game.placeModeToggleGrp);
-        game.modeToggle2 = Choice(game.placeMode.gameObject, "modeToggle2", game.placeModeToggleGrp);
-        game.modeToggle3 = Choice(game.placeMode.gameObject, "modeToggle3", game.placeModeToggleGrp);
-        game.scaleToggle1 = Choice(game.placeScale.gameObject, "scaleToggle1", game.placeScaleToggleGrp);
-        game.scaleToggle2 = Choice(game.placeScale.gameObject, "scaleToggle2", game.placeScaleToggleGrp);
-        game.scaleToggle3 = Choice(game.placeScale.gameObject, "scaleToggle3", game.placeScaleToggleGrp);
-        game.cameraModeToggle1 = Choice(game.cameraModePanel.gameObject, "cameraModeToggle1", game.cameraModeToggleGrp);
-        game.cameraModeToggle2 = Choice(game.cameraModePanel.gameObject, "cameraModeToggle2", game.cameraModeToggleGrp);
+        game.modeToggle1 = Choice(game.placeMode.gameObject, "modeToggle1", game.placeModeToggleGrp, "UI/Setting/PlaceTap");
+        game.modeToggle2 = Choice(game.placeMode.gameObject, "modeToggle2", game.placeModeToggleGrp, "UI/Setting/PlaceDrag");
+        game.modeToggle3 = Choice(game.placeMode.gameObject, "modeToggle3", game.placeModeToggleGrp, "UI/Setting/PlaceDragDrop");
+        game.scaleToggle1 = Choice(game.placeScale.gameObject, "scaleToggle1", game.placeScaleToggleGrp, "Common/Close");
+        game.scaleToggle2 = Choice(game.placeScale.gameObject, "scaleToggle2", game.placeScaleToggleGrp, "UI/Setting/ScaleWide");
+        game.scaleToggle3 = Choice(game.placeScale.gameObject, "scaleToggle3", game.placeScaleToggleGrp, "UI/Setting/ScaleNarrow");
+        game.cameraModeToggle1 = Choice(game.cameraModePanel.gameObject, "cameraModeToggle1", game.cameraModeToggleGrp, "UI/Setting/CameraFollow");
+        game.cameraModeToggle2 = Choice(game.cameraModePanel.gameObject, "cameraModeToggle2", game.cameraModeToggleGrp, "UI/Setting/CameraFixed");
         var drag = Ui<ToggleGroup>(game.gameObject, "dragOffset");
-        game.dragOffsetToggle1 = Choice(drag.gameObject, "dragOffsetToggle1", drag);
-        game.dragOffsetToggle2 = Choice(drag.gameObject, "dragOffsetToggle2", drag);
+        game.dragOffsetToggle1 = Choice(drag.gameObject, "dragOffsetToggle1", drag, "Common/Open");
+        game.dragOffsetToggle2 = Choice(drag.gameObject, "dragOffsetToggle2", drag, "Common/Close");
         Label(Ui<TutoToggle>(game.gameObject, "tutoToggle").gameObject, "Text", "UI/Setting/SkipTutorial"); // on: tutorials off
         setting.gamePanel = game.transform;
 
@@ -247,11 +248,11 @@ public static class CampEvents
         other.inputField = Ui<InputField>(gift, "giftCodeInput");
         other.keyBtn = Btn(gift, "giftCodeBtn", "UI/OtherPanel/Exchange");
         other.protPanel = Ui(other.gameObject, "protPanel").transform;
-        other.userProtBtn = Btn(other.protPanel.gameObject, "userProtBtn");
-        other.privateProtBtn = Btn(other.protPanel.gameObject, "privateProtBtn");
+        other.userProtBtn = Btn(other.protPanel.gameObject, "userProtBtn", "UI/OtherPanel/UserProt");
+        other.privateProtBtn = Btn(other.protPanel.gameObject, "privateProtBtn", "UI/OtherPanel/PrivateProt");
         other.otherPanel = Ui(other.gameObject, "accountPanel").transform;
         other.adPersonalizedBtn = Btn(other.otherPanel.gameObject, "adPersonalizedBtn");
-        other.serviceBtn = Btn(other.otherPanel.gameObject, "serviceBtn");
+        other.serviceBtn = Btn(other.otherPanel.gameObject, "serviceBtn", "UI/OtherPanel/Service");
         other.logOutBtn = Btn(other.otherPanel.gameObject, "logOutBtn", "UI/OtherPanel/LogOut");
         other.cancellationBtn = Btn(Ui(other.otherPanel.gameObject, "cancellation"), "cancellationBtn", "UI/OtherPanel/Cancellation");
         other.guestBindBtn = Btn(other.otherPanel.gameObject, "guestBindBtn", "UI/OtherPanel/GuestBind");

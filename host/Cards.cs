@@ -132,7 +132,8 @@ public static class BattleCards
         var giver = Engine.Prefab(Giver.ToString());
         giver.layer = (int)ELayer.PlayerInteract;
         giver.AddComponent<BoxCollider2D>().size = Vector2.one;
-        giver.AddComponent<Building>().id = Giver;
+        var building = giver.AddComponent<Building>();
+        (building.id, building.contains) = (Giver, new FPropNum[0]); // no price (the encyclopedia reads it once met)
         Body(giver, "{\"animations\":{\"idle\":{},\"click\":{},\"turnoff\":{}}}");
         var cards = giver.AddComponent<CardGiving>();
         cards.availCardList = Cards.ToList();
@@ -1104,7 +1105,8 @@ public static class BattleCards
     {
         var go = Engine.Prefab(id.ToString());
         go.layer = BattleLevel.BuildingLayer;
-        go.AddComponent<BoxCollider2D>().size = new Vector2(0.9f, 0.9f);
+        var box = go.AddComponent<BoxCollider2D>();
+        (box.size, box.offset) = (new Vector2(0.9f, 0.9f), new Vector2(0, 0.5f));
         var building = go.AddComponent<Building>();
         building.id = id;
         building.space = ESpace.oneOne;

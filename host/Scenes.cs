@@ -166,10 +166,8 @@ public static class Scenes
             new GameObject(part, typeof(RectTransform), typeof(Image)).transform.SetParent(hit.transform, false);
         ui.UIHomebaseHitIndicatorPrefab = hit.AddComponent<UIHomebaseHitIndicator>();
 
-        // AdvanceManager's star requirements per encounter (encounter 0 asks for none here), and what opens each
-        // encounter: the first is open, the next opens once the first is cleared (no stars asked).
+        // AdvanceManager's star requirements per encounter (encounter 0 asks for none here).
         Template("AdvanceManager").GetComponent<AdvanceManager>().encounterStarRequirementList.Add(new List<StarRequirement>());
-        Template("AdvanceManager").GetComponent<AdvanceManager>().encounterUnlockRequireList.AddRange(new[] { new AdvanceManager.EncounterUnlockRequirement(), new AdvanceManager.EncounterUnlockRequirement() });
 
         // AdvanceManager's encounter list (encounter 0: one battle manager prefab) and TeamManager's team presets
         // (the first team: its skill and cards).
@@ -186,6 +184,10 @@ public static class Scenes
         CampPanels.Managers(Template);
         CampEvents.Managers(Template);
         SdkViews.Managers(Template);
+        // What opens each encounter the areas hold: the first is open, each next once the one before is cleared (no stars asked).
+        var advance = Template("AdvanceManager").GetComponent<AdvanceManager>();
+        while (advance.encounterUnlockRequireList.Count < advance.encounterAdvanceSceneManagerPathDict.Count)
+            advance.encounterUnlockRequireList.Add(new AdvanceManager.EncounterUnlockRequirement());
 
         return templates;
     }

@@ -43,7 +43,7 @@ public static class SdkViews
         view.EmailInputField.gameObject.AddComponent<DropdownComponent>();
         View<AccountInformationView>("AccountInformationView");
         View<CloudSaveInfoView>("CloudSaveInfoView");
-        View<AccountChangePasswordView>(nameof(AccountViewName.ChangePasswordView));
+        View<AccountChangePasswordView>(nameof(AccountViewName.ChangePasswordView)).AddComponent<PhoneCodeSelectorComponent>(); // a typed phone's code
         View<ChangeEmailView>(nameof(AccountViewName.ChangeEmailView));
         var dialog = View<UIWindowDialog>("UIWindowDialog").GetComponent<UIWindowDialog>();
         foreach (var (button, term) in new[] { (dialog.AgreeBtn, "Common/Confirm"), (dialog.DisAgreeBtn, "Common/Cancel") })

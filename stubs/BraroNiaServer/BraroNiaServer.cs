@@ -6,7 +6,8 @@
 // holds the StartingItems the host gives it.
 // Verification codes: auth/sms/send issues one per account (SentCodes); password reset and e-mail change need it.
 // Item operations the game computes itself (ValueDebug.clientServer) come replayed with their result (request.resp):
-// the stand-in takes that state as it is. KeepIn(file) keeps accounts, items, saves and mails across starts.
+// the stand-in takes that state as it is. KeepIn(file) keeps accounts, items, saves and mails across starts
+// (Restart() reloads them as a start does).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -156,6 +157,9 @@ namespace BraroNiaServer
                 foreach (var a in state["accounts"].ToObject<List<Account>>())
                     if (a.Credential != null) _byCredential[a.Credential] = a;
                     else _byName[a.Name] = a;
+                // every name an account signs in by (a guest's bound e-mail and phone too)
+                foreach (var (name, user) in state["names"]?.ToObject<Dictionary<string, long>>() ?? new Dictionary<string, long>())
+                    _byName[name] = AccountOf(user);
                 foreach (var (token, user) in state["sessions"].ToObject<Dictionary<string, long>>())
                     _byToken[token] = AccountOf(user);
             }
@@ -170,9 +174,22 @@ namespace BraroNiaServer
                 File.WriteAllText(_file, new JObject
                 {
                     ["nextUserId"] = _nextUserId,
-                    ["accounts"] = JArray.FromObject(_byName.Values.Concat(_byCredential.Values)),
+                    ["accounts"] = JArray.FromObject(_byName.Values.Concat(_byCredential.Values).Distinct()),
+                    ["names"] = JObject.FromObject(_byName.ToDictionary(n => n.Key, n => n.Value.UserId)),
                     ["sessions"] = JObject.FromObject(_byToken.ToDictionary(t => t.Key, t => t.Value.UserId))
                 }.ToString());
+            }
+        }
+
+        /// <summary>The server closed and started again: of its players it holds what its file kept (as a test plays it).</summary>
+        public void Restart()
+        {
+            lock (_lock)
+            {
+                _byName.Clear();
+                _byCredential.Clear();
+                _byToken.Clear();
+                KeepIn(_file);
             }
         }
 

@@ -20,9 +20,10 @@ public class BattleTests
         _game.ToBattle();
         var bm = BuildManager.Instance;
         Assert.All(bm.InHandCards, c => Assert.Contains(c.id, Scenes.FirstTeamCards));
+        var nothing = 0;
         foreach (var refused in new[] { new Vector3(1, 1), new Vector3(30, 30) }) // the home land (the player's own ground), the sea
         {
-            DragCard(EPropId.bd_arrowTower_i, refused, out var nothing);
+            DragCard(EPropId.bd_arrowTower_i, refused, out nothing);
             Assert.Empty(bm.PlacedBuildingsList);
             Assert.Equal(0, nothing);
         }
@@ -31,6 +32,10 @@ public class BattleTests
         Assert.Equal(EPropId.bd_arrowTower_i, tower.id);
         Assert.Equal(5, paid);
         Assert.True(tower.bEstablished);
+        // B4: another card dropped on the tower is refused for nothing; beside it, it is built
+        Assert.Null(DragCard(EPropId.bd_artillery_i, BuildLand().CenterPos, out nothing));
+        Assert.Equal(0, nothing);
+        Assert.Equal(EPropId.bd_artillery_i, DragCard(EPropId.bd_artillery_i, BuildLand().CenterPos + Vector3.right).id);
         _game.ToCamp();
     }
 
@@ -134,9 +139,10 @@ public class BattleTests
 
     /// <summary>
     /// From the camp into the infinity mode's battle (of its first advance unless told), as a player gets there: the mode on the mission panel's
-    /// switch, locked until held (its mode and first advance mailed and claimed), Infinity 0 with the war masters.
+    /// switch, locked until held (its mode and first advance mailed and claimed), Infinity 0 with the war masters (or the team told),
+    /// its deal taken.
     /// </summary>
-    internal static SceneManagerInfinity ToInfinityBattle(Game game, int advance = 0)
+    internal static SceneManagerInfinity ToInfinityBattle(Game game, int advance = 0, ETeamId team = ETeamId.warMaster)
     {
         game.ToCamp();
         var panel = UIMissionPanel.instance;
@@ -154,37 +160,54 @@ public class BattleTests
         if (!SdkManager.Player.Exist(EMissionType.infinity))
         {
             OpenMissions(); // locked: a tip names the encounter that unlocks it (the server table's advance reward)
-            Assert.Contains(Object.FindObjectsOfType<UITips>(), t => t.bActive && t.infoTxt.text.StartsWith("Clear encounter 2 to unlock"));
+            Assert.Contains(Object.FindObjectsOfType<UITips>(), t => t.bActive && t.infoTxt.text.StartsWith("Clear encounter ") && t.infoTxt.text.Contains("to unlock"));
             Assert.True(CampPanels.Press(panel.backBtn));
             game.Step(30);
             var mode = EnumDataTable.GetServerItem(EMissionType.infinity);
             var first = EnumDataTable.GetServerItem(EInfinityAdvanceLv.Lv0);
-            game.Server.AddMail(SdkManager.userState.User.Id, "Infinity", ($"{mode.Tid}_{mode.Key}", 1), ($"{first.Tid}_{first.Key}", 1));
-            CampPanels.Tap(game.Find("CampMail"));
-            var mails = game.Find("UIMailPanel").GetComponent<UIMailPanel>();
-            MailCell Mail() => mails.contentEmailsMailTableView.GetComponentsInChildren<MailCell>().FirstOrDefault(c => c.bgTitleTxt.text == "Infinity");
-            Assert.True(game.Until(() => Mail()));
-            Assert.True(CampPanels.Press(Mail().bgBtn));
-            game.Step(30);
-            Assert.True(CampPanels.Press(mails.showClaimBtn));
-            Assert.True(game.Until(() => SdkManager.Player.Exist(EMissionType.infinity)));
-            game.Step(60);
-            Assert.True(CampPanels.Press(mails.transform.Find("backBtn").GetComponent<Button>()));
-            game.Step(30);
+            ClaimMail(game, "Infinity", EMissionType.infinity, ($"{mode.Tid}_{mode.Key}", 1), ($"{first.Tid}_{first.Key}", 1));
         }
         OpenMissions();
         Assert.True(CampPanels.Press(panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().First(o => o.nameMaskNameTxt.text == $"Infinity {advance}").GetComponent<Button>()));
         Settle();
         Assert.True(CampPanels.Press(panel.bottomChangeTeamBtn));
         game.Step(10);
-        Assert.True(CampPanels.Press(panel.teamList.GetComponentsInChildren<MissionTeamContainer>().First(c => c.teamId == ETeamId.warMaster).actualContent));
+        Assert.True(CampPanels.Press(panel.teamList.GetComponentsInChildren<MissionTeamContainer>().First(c => c.teamId == team).actualContent));
         game.Step(10);
+        Assert.StartsWith("Contract level ", panel.titleLevelText.text); // the team's level reads its term
         Assert.True(CampPanels.Press(panel.bottomSelectedBtn));
         Settle();
         Assert.True(CampPanels.Press(panel.confirmBtn));
-        Assert.True(game.Until(Scenes.BattleReady, 1500), "in the infinity battle");
+        TakeDeal(game);
         return Assert.IsType<SceneManagerInfinity>(GameManager.Instance.SceneManager_TD);
+    }
 
+    /// <summary>Into an infinity battle confirmed on the mission panel: of the two of the team's cards the code deals to pick
+    /// from, a tower taken when offered, into the hand.</summary>
+    internal static void TakeDeal(Game game)
+    {
+        Assert.True(game.Until(() => GameManager.Instance.SceneManager_TD is SceneManagerInfinity && UIManager.Instance.UIMajorShopPanel.bActive, 1500), "the team's cards offered");
+        var deal = UIManager.Instance.UIMajorShopPanel;
+        deal.transform.GetChild(2).Cast<Transform>().Where(o => o.gameObject.activeSelf).OrderBy(o => !o.GetComponentInChildren<BuildPrepBtn>().id.ToString().StartsWith("bd_"))
+            .First().GetChild(8).GetComponent<Button>().onClick.Invoke();
+        Assert.True(game.Until(Scenes.BattleReady, 600), "one taken into the hand");
+    }
+
+    /// <summary>The operator's mail of the items opened in the camp's mail box and claimed (held once the given one is).</summary>
+    internal static void ClaimMail(Game game, string title, System.Enum held, params (string, long)[] items)
+    {
+        game.Server.AddMail(SdkManager.userState.User.Id, title, items);
+        CampPanels.Tap(game.Find("CampMail"));
+        var mails = game.Find("UIMailPanel").GetComponent<UIMailPanel>();
+        MailCell Mail() => mails.contentEmailsMailTableView.GetComponentsInChildren<MailCell>().FirstOrDefault(c => c.bgTitleTxt.text == title);
+        Assert.True(game.Until(() => Mail()));
+        Assert.True(CampPanels.Press(Mail().bgBtn));
+        game.Step(30);
+        Assert.True(CampPanels.Press(mails.showClaimBtn));
+        Assert.True(game.Until(() => SdkManager.Player.Exist(held)));
+        game.Step(60);
+        Assert.True(CampPanels.Press(mails.transform.Find("backBtn").GetComponent<Button>()));
+        game.Step(30);
     }
 
     /// <summary>The infinity run given up through the pause panel and its confirm dialog, back to the camp.</summary>
@@ -192,6 +215,7 @@ public class BattleTests
     {
         Assert.True(game.Press("UIPauseBtn") && game.Press("giveupBtn"));
         game.Step(10);
+        Assert.Equal("Leave the battle", Object.FindObjectOfType<DialogView>().topTitleTxt.text); // the give-up dialog reads its terms
         Assert.True(game.Press("ConfirmBtn")); // the infinity run's "give up" dialog
         Assert.True(game.Until(Scenes.CampReady, 1500));
     }

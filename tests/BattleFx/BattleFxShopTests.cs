@@ -121,8 +121,9 @@ public class BattleFxShopTests
         Assert.DoesNotContain(picked, CurseManager.Instance.currentCurses);   // not before the next wave
         BattleFxPlay.CloseRewards(_game);
 
-        BattleFxPlay.NextWave(_game);                                     // the level's own curse offer taken too
+        BattleFxPlay.NextWave(_game);                                     // the level's own curse offer taken too:
         Assert.Contains(picked, CurseManager.Instance.currentCurses);
+        Assert.Equal(2, CurseManager.Instance.currentCurses.Count);       // its curse added beside the shop's
         Assert.True(_game.Until(() => WaveManager.Instance.WaveEnemyDict.TryGetValue(2, out var l) && l.Count > 0, 900));
         var crab = WaveManager.Instance.WaveEnemyDict[2][0];
         if (picked.curseMods[0] is EnemySpdMod) Assert.True(crab.GetComponent<AIController>().MoveSpeedMod >= 1.499f);

@@ -1,11 +1,13 @@
 using System.Linq;
 using HedgehogTeam.EasyTouch;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // M25 detail pop-ups in the host's battle: a long press on the top bar's coin icon, a card or the skill button shows its
 // name and info (DetailViewAssets maps the icon to its prop or skill) until the finger lifts; a short press, or one on an
-// icon the assets don't map (the pause button), shows nothing.
+// icon the assets don't map (the pause button), shows nothing. A tap on a card or the skill of the team choice (the
+// mission panel's) and of the pause panel's status page shows its name and info in the detail beside it.
 [Collection("Game 6 battle HUD")]
 public class BattleHudDetailTests
 {
@@ -67,6 +69,45 @@ public class BattleHudDetailTests
         Assert.True(DetailController.instance.lastDetail.nothingToShow);
         Lift(pause);
         _game.NoNewErrors();
+        _game.ToCamp();
+    }
+
+    void TapShowsDetail(DetailInfo detail, Button card, Button skill)
+    {
+        foreach (var (button, part, name, info) in new[] { (card, detail.cardDetail, "Arrow tower", "Shoots arrows"), (skill, detail.otherDetail, "Thunder strike", "Strikes and shocks") })
+        {
+            Assert.True(CampPanels.Press(button));
+            _game.Step(10);
+            Assert.True(part.gameObject.activeInHierarchy);
+            Assert.Equal(name, part.Find("name").GetComponent<Text>().text);
+            Assert.StartsWith(info, part.Find("info").GetComponent<Text>().text);
+        }
+    }
+
+    [Fact]
+    public void M26_ATapOnACardOrTheSkillOfTheTeamChoiceAndOfThePausePanelShowsItsDetail()
+    {
+        _game.ToCamp();
+        var errors = _game.Errors.Count;
+        CampPanels.Tap(_game.Find("MissionHub"));
+        _game.Step(30);
+        var panel = UIMissionPanel.instance;
+        Assert.True(CampPanels.Press(panel.bottomChangeTeamBtn));
+        _game.Step(10);
+        Assert.True(CampPanels.Press(panel.teamList.GetComponentsInChildren<MissionTeamContainer>().First(c => c.teamId == ETeamId.warMaster).actualContent));
+        _game.Step(10);
+        TapShowsDetail(panel.detailDetailInfo, panel.scrollCardPanel.GetChild(0).GetComponent<Button>(), panel.scrollCardPanel.GetComponentInChildren<SkillPrepBtn>());
+        Assert.True(CampPanels.Press(panel.bottomSelectedBtn));
+        _game.Step(30);
+        Assert.True(CampPanels.Press(panel.backBtn));
+        _game.Step(30);
+
+        _game.ToBattle();
+        Assert.True(_game.Press("UIPauseBtn"));
+        _game.Step(30);
+        var status = Object.FindObjectOfType<UIPauseStatus>();
+        TapShowsDetail(status.detailInfo, status.cardPanel.GetComponentsInChildren<BuildPrepBtn>().First(b => b.id == EPropId.bd_arrowTower_i), status.skillPanel.GetComponentInChildren<SkillPrepBtn>());
+        Assert.Empty(_game.Errors.Skip(errors));
         _game.ToCamp();
     }
 }

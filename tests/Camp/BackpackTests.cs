@@ -16,8 +16,8 @@ public class BackpackTests
     public void TabsListTheirItemsAndAHeldSkinIsChosen()
     {
         _game.ToCamp();
+        ProgressTests.PastThePrologue(_game);
         var errors = _game.Errors.Count;
-        for (var i = 0; i < 11 && !MissionStoryManager.IsProloguePassed(); i++) Proxima.ProximaConsole.Run("passadv");
         Assert.True(_game.Until(() => _game.Find("UIBackpackBtn").activeInHierarchy, 300));
         var dailyPanel = Object.FindObjectOfType<UIDailyRewardPanel>(); // the check-in may pop up first
         if (dailyPanel) CampPanels.Press(dailyPanel.topBackBtn);

@@ -64,6 +64,7 @@ public class ChallengeTests
         Assert.True(panel.inChallenge);
         Assert.True(ClearAWave(panel));
         Assert.Equal(0, Time.timeScale); // the battle waits on the panel
+        Assert.Matches(@"^Wave \d+ cleared$", panel.continueTitle.text);
         Assert.True(panel.rewardList.GetChild(0).GetComponent<UIChallengeReward>().finishIcon.gameObject.activeSelf);
         Assert.True(CampPanels.Press(panel.continueChallengeBtn));
         _game.Step(10);

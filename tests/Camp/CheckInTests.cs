@@ -6,7 +6,7 @@ using Xunit;
 // Past the prologue for good: this runs after every other booted-game collection.
 [CollectionDefinition("Game 9 camp past the prologue")] public class GameCampPastPrologue : ICollectionFixture<Game> { }
 
-/// <summary>M8, M27, M32: a player brought past the prologue by the debug console's "passadv" gets the check-in button;
+/// <summary>M8, M32: a player past the prologue by play (ProgressTests.PastThePrologue) gets the check-in button;
 /// the check-in panel pops up with the day to claim, which a tap claims; the first encounter is still chosen by taps.</summary>
 [Collection("Game 9 camp past the prologue")]
 public class CheckInTests
@@ -18,8 +18,8 @@ public class CheckInTests
     public void PastThePrologueADayIsCheckedInAndTheFirstEncounterStillChosen()
     {
         _game.ToCamp();
+        ProgressTests.PastThePrologue(_game);
         var errors = _game.Errors.Count;
-        for (var i = 0; i < 11 && !MissionStoryManager.IsProloguePassed(); i++) Assert.Equal("passadv done", Proxima.ProximaConsole.Run("passadv"));
         Assert.True(_game.Until(() => _game.Find("UIDailyRewardBtn").activeInHierarchy, 300));
         if (!_game.Until(() => Object.FindObjectOfType<UIDailyRewardPanel>(), 120)) // it pops up with the day to claim
             Assert.True(_game.Press("UIDailyRewardBtn")); // (closed by an earlier test: its button opens it)

@@ -3,9 +3,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>M5: past the prologue, with the daily tasks open (their item, from the debug console), the task center's
-/// daily list rolls the day's task; its refresh button swaps it once for a task of another kind. The task's kind is
-/// played in a battle (its shop taken after the first wave, or the encounter won) and its reward claimed on its row.</summary>
+/// <summary>M5: past the prologue, with the daily tasks open (since encounter 2), the task center's daily list rolls the
+/// day's task; its refresh button swaps it once for a task of another kind (unless the battles before did it already).
+/// The task's kind is played in a battle (its shop taken after the first wave, or the encounter won) and its reward
+/// claimed on its row.</summary>
 [Collection("Game 9 camp past the prologue")]
 public class DailyTaskTests
 {
@@ -16,24 +17,27 @@ public class DailyTaskTests
     public void TheDaysTaskIsRolledRefreshedOnceForAnotherKindPlayedAndClaimed()
     {
         _game.ToCamp();
+        ProgressTests.PastThePrologue(_game);
         var errors = _game.Errors.Count;
-        for (var i = 0; i < 11 && !MissionStoryManager.IsProloguePassed(); i++) Proxima.ProximaConsole.Run("passadv");
-        var item = EnumDataTable.GetServerItem(ETaskType.DailyTask);
-        if (!SdkManager.Player.Exist(ETaskType.DailyTask)) Assert.Equal("AddItem done", Proxima.ProximaConsole.Run($"AddItem {item.Tid}_{item.Key}"));
         _game.Step(30);
         var daily = Object.FindObjectOfType<UIDailyRewardPanel>(); // the check-in may pop up first
         if (daily) CampPanels.Press(daily.topBackBtn);
         var panel = OpenDaily();
-        var kind = Assert.Single(TaskManager.Instance.assignedDailyTaskList).dailyTaskId;
-        var refresh = panel.dailyTaskList.GetChild(0).Find("refreshBtn").GetComponent<Button>();
-        Assert.True(CampPanels.Press(refresh));
-        _game.Step(30);
         var task = Assert.Single(TaskManager.Instance.assignedDailyTaskList);
-        Assert.NotEqual(kind, task.dailyTaskId);
-        Assert.False(refresh.gameObject.activeSelf); // once a day
+        var refresh = panel.dailyTaskList.GetChild(0).Find("refreshBtn").GetComponent<Button>();
+        Assert.Equal(!task.bAchieved, refresh.gameObject.activeSelf); // (a task done by the battles before, e.g. an encounter won, is only claimed)
+        if (!task.bAchieved)
+        {
+            var kind = task.dailyTaskId;
+            Assert.True(CampPanels.Press(refresh));
+            _game.Step(30);
+            task = Assert.Single(TaskManager.Instance.assignedDailyTaskList);
+            Assert.NotEqual(kind, task.dailyTaskId);
+            Assert.False(refresh.gameObject.activeSelf); // once a day
+        }
         CampPlay.Close(_game, panel, panel.backBtnImage.GetComponent<Button>());
 
-        if (task.dailyTaskId == EDailyTaskId.expedition) // the encounter's one level won
+        if (!task.bAchieved && task.dailyTaskId == EDailyTaskId.expedition) // the encounter's one level won
         {
             _game.ToBattle();
             Assert.Equal("GameClear done", Proxima.ProximaConsole.Run("GameClear"));
@@ -41,7 +45,7 @@ public class DailyTaskTests
             if (_game.Until(() => display.bActive, 300)) Assert.True(_game.Until(() => { CampPanels.Press(display.GetComponent<Button>()); return !display.bActive; }, 300));
             _game.ToCamp();
         }
-        else // its shop among the first wave's rewards, its offer taken
+        else if (!task.bAchieved) // its shop among the first wave's rewards, its offer taken
         {
             var battle = BattleFxPlay.FirstWaveRewards(_game);
             BattleFxPlay.TapReward(_game, task.dailyTaskId switch

@@ -63,6 +63,7 @@ public class MailPanelTests
         Assert.True(CampPanels.Press(table.GetComponentsInChildren<MailCell>().First(c => c.bgTitleTxt.text == "Gift").bgBtn));
         _game.Step(30);
         Assert.Single(panel.showRewardLayout.GetComponentsInChildren<ObjectItem>()); // the attachment shown
+        Assert.Equal("Claim", panel.showClaimBtn.GetComponentInChildren<UnityEngine.UI.Text>().text);
         Assert.True(CampPanels.Press(panel.showClaimBtn));
         Assert.True(_game.Until(() => EnumDataTable.GetCntProperty(EPropId.misc_diamond).Value == diamonds + 7));
         Assert.True(_game.Until(() => UIManager.Instance.UIItemDisplayPanel.bActive)); // shown as a reward

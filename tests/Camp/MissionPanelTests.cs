@@ -2,7 +2,7 @@ using System.Linq;
 using Xunit;
 
 /// <summary>M32, M14: the mission hub's panel lists the first story's encounters and the team; taps choose and start one.
-/// K8: an infinity card of advance 8 on shows its team's leaderboard; a locked advance's confirm shows how it unlocks.</summary>
+/// K8: an infinity card of advance 8 on shows its team's leaderboard; a tap on an infinity card greys confirm unless its advance is held.</summary>
 [Collection("Game 2 camp")]
 public class MissionPanelTests
 {
@@ -21,6 +21,7 @@ public class MissionPanelTests
         var missions = panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().Select(o => o.nameMaskNameTxt.text);
         Assert.Equal(new[] { "Encounter 1", "Encounter 2", "Encounter 3", "Encounter 4" }, missions);
         Assert.Single(panel.mainPanelTeamList.GetComponentsInChildren<MissionTeamContainer>());
+        Assert.Equal(("Start", "Teams 1/1"), (panel.confirmBtnText.text, panel.teamRequireText.text));
         Assert.True(CampPanels.Press(panel.backBtn));
         _game.Step(30);
         Assert.False(panel.gameObject.activeSelf);
@@ -63,27 +64,37 @@ public class MissionPanelTests
         _game.ToCamp();
         Assert.True(_game.Until(() => _game.Server.Scores.Contains(("8#1", SdkManager.userState.User.Id, waves))));
 
-        var panel = UIMissionPanel.instance;
-        CampPanels.Tap(_game.Find("MissionHub"));
-        _game.Step(30);
-        Assert.True(CampPanels.Press(panel.advanceSwitchBtn) && CampPanels.Press(panel.switchPanelInfinitySwitchBtn));
-        _game.Step(30);
-        var card = panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().First(o => o.nameMaskNameTxt.text == "Infinity 8");
-        var record = card.recordPanelRecords.GetChild(0);
+        UIMissionPanel panel = null;
+        void OpenInfinity()
+        {
+            panel = UIMissionPanel.instance;
+            CampPanels.Tap(_game.Find("MissionHub"));
+            _game.Step(30);
+            Assert.True(CampPanels.Press(panel.advanceSwitchBtn) && CampPanels.Press(panel.switchPanelInfinitySwitchBtn));
+            _game.Step(30);
+        }
+        AdvanceOption Card(int advance) => panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().First(o => o.nameMaskNameTxt.text == $"Infinity {advance}");
+        OpenInfinity();
+        var record = Card(8).recordPanelRecords.GetChild(0);
         Assert.True(_game.Until(() => record.GetChild(1).GetChild(0).gameObject.activeSelf));
         Assert.Equal(waves.ToString(), record.GetChild(1).GetChild(0).GetComponent<UnityEngine.UI.Text>().text); // the board's top
         Assert.EndsWith("(1)</color>", record.GetChild(2).GetChild(0).GetComponent<UnityEngine.UI.Text>().text); // first on it
-        // Advance 9, not held: its card and confirm show its tip (the server table's row for it), no battle.
+        // A tap on a card sets confirm by its advance: 9, not held, greys it; 8, held, starts its battle; again after a give-up.
         void Settle() => _game.Until(() => !panel.advanceOptionsListCurveLayout.animating && panel.advanceOptionsListCurveLayout.interactable, 600);
-        Settle();
-        Assert.True(CampPanels.Press(panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().First(o => o.nameMaskNameTxt.text == "Infinity 9").GetComponent<UnityEngine.UI.Button>()));
-        Settle();
-        Assert.True(CampPanels.Press(panel.confirmBtn));
-        Assert.Contains(UnityEngine.Object.FindObjectsOfType<UITips>(), t => t.bActive && t.infoTxt.text == "Clear encounter 12 to unlock");
-        Assert.True(CampPanels.Press(panel.advanceSwitchBtn) && CampPanels.Press(panel.switchPanelEnocunterSwitchBtn)); // as it was
-        _game.Step(60);
-        Assert.True(CampPanels.Press(panel.backBtn));
-        _game.Step(30);
+        for (var run = 0; run < 2; run++)
+        {
+            if (run == 1) OpenInfinity();
+            Settle();
+            Assert.True(CampPanels.Press(Card(9).GetComponent<UnityEngine.UI.Button>()));
+            Settle();
+            Assert.False(panel.confirmBtn.interactable);
+            Assert.True(CampPanels.Press(Card(8).GetComponent<UnityEngine.UI.Button>()));
+            Settle();
+            Assert.True(CampPanels.Press(panel.confirmBtn));
+            BattleTests.TakeDeal(_game);
+            Assert.Equal(8, Assert.IsType<SceneManagerInfinity>(GameManager.Instance.SceneManager_TD).currentMission.advance);
+            BattleTests.GiveUpInfinity(_game);
+        }
         Assert.Empty(_game.Errors.Skip(errors));
     }
 }

@@ -5,7 +5,8 @@ using Xunit;
 
 /// <summary>M33: the train camp's panel lists the shared cards (the "no team" preset) first; the team switch shows the
 /// war master's cards, whose warrior barracks takes no upgrade while its price in scrolls is lacking, then is trained a
-/// level by holding the upgrade button. (In the last collection: a trained warrior hits harder in later battles.)</summary>
+/// level by holding the upgrade button; the arrows beside its detail page the enchants training unlocks. (In the last
+/// collection: a trained warrior hits harder in later battles.)</summary>
 [Collection("Game 9 camp past the prologue")]
 public class TrainCampTests
 {
@@ -30,6 +31,12 @@ public class TrainCampTests
         var warrior = Cards(panel).Single(c => c.id == EPropId.pi_assemblyWarrior_i);
         Assert.True(CampPanels.Press(warrior));
         _game.Step(10);
+        var enchant = panel.rightDetailInfo.levelDescText; // the detail's arrows page the enchants training unlocks
+        Assert.Equal("Buildings attack faster", enchant.text);
+        Assert.True(CampPanels.Press(panel.layoutRightBtn));
+        Assert.Equal("Buildings reach farther", enchant.text);
+        Assert.True(CampPanels.Press(panel.layoutLeftBtn));
+        Assert.Equal("Buildings attack faster", enchant.text);
         var level = SdkManager.Player.GetItem(EPropId.pi_assemblyWarrior_i).Level;
         var price = TeamManager.Instance.lvUpgradeCost[level].Single();
         Assert.Equal(EPropId.misc_scroll_s, price.id);

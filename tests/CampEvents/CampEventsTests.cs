@@ -160,6 +160,7 @@ public class CampEventsTests
         Assert.Equal(("音效", "Chinese"), (label.text, PlayerPrefs.GetString("I2 Language")));
         Part<Toggle>("languageToggle2").isOn = true;
         Assert.Equal(("Audio", "English"), (label.text, I2.Loc.LocalizationManager.CurrentLanguage));
+        Assert.Equal("简体中文", Part<Toggle>("languageToggle1").GetComponentInChildren<Text>().text); // an off toggle shows its name
         CloseSettings(pause);
         NoErrorsSinceMark();
     }

@@ -32,10 +32,14 @@ public class CardsTests
             typeof(FireTower), typeof(DanceTower), typeof(PhoenixTower), typeof(GolemTower) };
 
         static bool Fires(EPropId card) => card is not (EPropId.bd_rocketTower_i or EPropId.bd_mineTower_i or EPropId.pi_assemblyBishop_i or EPropId.pi_assemblySRobot_iii or EPropId.bd_trapTower_i or EPropId.bd_stoneGolemTower_i);
-        foreach (var part in BattleCards.Towers.Zip(classes).Chunk(6).Take(3).Concat(BattleCards.Towers.Zip(classes).Skip(18).Chunk(4))) // a battle's coins pay for six of them and the teslas, or four of the later (with the fort's archers, the circles' other towers)
+        foreach (var part in BattleCards.Towers.Zip(classes).Chunk(6).Take(3).Concat(BattleCards.Towers.Zip(classes).Skip(18).Chunk(5))) // a battle's coins pay for six of them and the teslas, or five of the later (with the fort's archers, the circles' other towers); a circle has a battle's crabs with one other circle at most
         OverBattles(() =>
         {
             var errors = ToCardGiver();
+            BattleHudTest.Tap(_game.Find("SpeedUpBtn")); // at the battle's faster speed
+            // with magic circles, played as a player who lets the towers work: the waves after the circles' drawing, called one by one, give them their shots
+            // (the other parts call each wave at once, so its land comes before the robots: a road block it removes later would raise them a level)
+            Pace = part.Any(p => BattleCards.Circles.Contains(p.First)) ? Calm : Play;
             var fired = new HashSet<EPropId>();
             var built = new List<Building>();
             List<Servant> archers = null;
@@ -75,53 +79,55 @@ public class CardsTests
                 Assert.True(teslas[0].cnntTeslaDict.TryGetValue(teslas[1], out var link) && teslas[1].cnntTeslaDict.ContainsKey(teslas[0]));
                 Assert.Equal(3, link.childCount); // its ends and its beam, kept in the link
             }
-            Assert.True(_game.Until(() => Play() && part.All(p => !Fires(p.First) || fired.Contains(p.First)), 60 * 120), "fired: " + string.Join(",", fired));
+            Assert.True(_game.Until(() => Pace() && part.All(p => !Fires(p.First) || fired.Contains(p.First)), 60 * 120), "fired: " + string.Join(",", fired));
             Assert.All(built.Zip(part), t => Assert.True(t.First.GetComponent(t.Second.Second) || t.First.GetComponent<CraftBarrack>().containServants.Any(s => s.GetComponent(t.Second.Second))));
             if (built.SingleOrDefault(b => b.GetComponent<ElectricTower>()) is { } electric)
                 Assert.True(electric.transform.Find("elecPoint").childCount > 0, "the electric tower's spark at its elecPoint");
             if (built.SingleOrDefault(b => b.GetComponent<RocketTower>()) is { } rocket)
             {
                 Assert.Contains(SkillManager.Instance.SkillDict[ESkillId.its_rocketBomb], SkillManager.Instance.SkillList);
-                Assert.True(_game.Until(() => Play() && SkillManager.Instance.ReadyRocketTowerList.Contains(rocket.GetComponent<RocketTower>()), 60 * 30),
+                Assert.True(_game.Until(() => Pace() && SkillManager.Instance.ReadyRocketTowerList.Contains(rocket.GetComponent<RocketTower>()), 60 * 30),
                     $"the rocket tower ready ({rocket.GetComponent<RocketTower>().lastUseTime} s, fired {SkillManager.Instance.FiredRocketTowerList.Count})");
             }
             if (built.SingleOrDefault(b => b.GetComponent<MineTower>()) is { } mines)
-                Assert.True(_game.Until(() => Play() && mines.GetComponent<MineTower>().sservants.Count > 0, 60 * 10), "the mine tower's mines on the free cells of its reach");
+                Assert.True(_game.Until(() => Pace() && mines.GetComponent<MineTower>().sservants.Count > 0, 60 * 10), "the mine tower's mines on the free cells of its reach");
             if (built.SingleOrDefault(b => b.id == EPropId.pi_assemblyBishop_i) is { } bishops)
             {
                 var barrack = bishops.GetComponent<CraftBarrack>();
-                Assert.True(_game.Until(() => Play() && barrack.containServants.Any(s => s.id == EPropId.ssv_bishopDecoy_i), 60 * 120), "a bishop's decoy");
+                Assert.True(_game.Until(() => Pace() && barrack.containServants.Any(s => s.id == EPropId.ssv_bishopDecoy_i), 60 * 120), "a bishop's decoy");
                 Assert.Contains(barrack.containServants.First(s => s.id == EPropId.ssv_bishopDecoy_i).GetComponent<HPComponent>().OnDie.GetInvocationList(), d => d.Target is Bishop);
             }
             if (built.SingleOrDefault(b => b.id == EPropId.pi_assemblySRobot_iii) is { } robots)
             {
-                Assert.True(_game.Until(() => Play() && robots.GetComponent<CraftBarrack>().containServants.All(s => s.GetComponent<HPComponent>().IsAlive()), 60 * 30), "the robots up"); // a fallen one gets nothing
+                Assert.True(_game.Until(() => Pace() && robots.GetComponent<CraftBarrack>().containServants.All(s => s.GetComponent<HPComponent>().IsAlive()), 60 * 30), "the robots up"); // a fallen one gets nothing
                 Remove(built.First(b => !b.GetComponent<CraftBarrack>() && !b.GetComponent<TrapTower>()));
-                Assert.True(_game.Until(() => Play() && robots.GetComponent<CraftBarrack>().containServants.Count(s => s.id == EPropId.sv_sRobot_ii) == 2, 60), "the robots swapped");
+                Assert.True(_game.Until(() => Pace() && robots.GetComponent<CraftBarrack>().containServants.Count(s => s.id == EPropId.sv_sRobot_ii) == 2, 60), "the robots swapped");
                 if (built.Any(b => b.id == EPropId.bd_trapTower_i)) // their swaps' energy fill the trap tower's
-                    Assert.True(_game.Until(() => Play() && fired.Contains(EPropId.bd_trapTower_i) || built.First(b => b.id == EPropId.bd_trapTower_i).GetComponent<EnergyComponent>().Energy > 0, 60 * 10), "the trap tower's energy");
+                    Assert.True(_game.Until(() => Pace() && fired.Contains(EPropId.bd_trapTower_i) || built.First(b => b.id == EPropId.bd_trapTower_i).GetComponent<EnergyComponent>().Energy > 0, 60 * 10), "the trap tower's energy");
             }
             if (built.SingleOrDefault(b => b.GetComponent<Fort>()) is { } fort)
-                Assert.True(_game.Until(() => Play() && archers.Any(a => !a.gameObject.activeSelf) && fort.GetComponent<BuffComponent>().InBuff.Any(b => b.id == EBuffId.basebf_maxHpOffset), 60 * 30), "an archer in the fort");
+                Assert.True(_game.Until(() => Pace() && archers.Any(a => !a.gameObject.activeSelf) && fort.GetComponent<BuffComponent>().InBuff.Any(b => b.id == EBuffId.basebf_maxHpOffset), 60 * 30), "an archer in the fort");
             if (built.SingleOrDefault(b => b.GetComponent<SentryTower>()) is { } sentry) // a tap turns it into a trap (its SentryTower)
             {
-                Touch(EasyTouch.EvtType.On_TouchStart, sentry.transform.position);
+                var body = sentry.transform.position + Vector3.up * 0.5f; // on its cell, above its foot
+                Touch(EasyTouch.EvtType.On_TouchStart, body);
                 _game.Step(2);
-                Touch(EasyTouch.EvtType.On_TouchUp, sentry.transform.position);
-                Assert.True(_game.Until(() => Play() && sentry.gameObject.layer == 22, 60 * 5), "the sentry tower turned to a trap");
+                Touch(EasyTouch.EvtType.On_TouchUp, body);
+                Assert.True(_game.Until(() => Pace() && sentry.gameObject.layer == 22, 60 * 5), "the sentry tower turned to a trap");
             }
             Assert.All(circles.Values, c => Assert.True(c.All(d => d.activatingDot.Count == 3 && d.magicCircle), "the magic circle of " + c[0].name));
-            // each circle's energy, filled by its shots (the next wave called once the crabs before it are gone: sooner, they pile up on these weak towers): the fire towers burn tiles, the dance towers strike the circle, the phoenix towers call a phoenix
+            // each circle's energy, filled by ten a shot of its towers once drawn (the waves after its drawing called one by one: their crabs give it its shots), full, the
+            // lead's next row takes its special: the fire towers burn tiles, the dance towers strike the circle, the phoenix towers call a phoenix
             var struck = !circles.ContainsKey(EPropId.bd_danceTower_i);
             foreach (var d in circles.GetValueOrDefault(EPropId.bd_danceTower_i, new()))
                 ((AIActionBaseAttack)d.GetComponent<AIController>().GetActionById(0)).OnSpawnAtkProp += p => struck |= p.transform.position == d.magicCircle.position;
             bool burnt = !circles.ContainsKey(EPropId.bd_fireTower_i), phoenix = !circles.ContainsKey(EPropId.bd_phoenixTower_i);
             Assert.True(_game.Until(() => Calm() & (burnt |= Object.FindObjectsOfType<AttackProp>().Any(p => p.name.StartsWith("burnTile")))
-                & (phoenix |= Object.FindObjectsOfType<Servant>().Any(s => s.id == EPropId.sv_phoenix_i)) && struck, 60 * 60), $"burnt {burnt}, struck {struck}, phoenix {phoenix}, game over {GameManager.Instance.SceneManager_TD.bGameOver}");
+                & (phoenix |= Object.FindObjectsOfType<Servant>().Any(s => s.id == EPropId.sv_phoenix_i)) && struck, 60 * 60), $"burnt {burnt}, struck {struck}, phoenix {phoenix}, game over {GameManager.Instance.SceneManager_TD.bGameOver}, hearts {HomeBaseController.Instance.Heart}");
             if (built.SingleOrDefault(b => b.GetComponent<GolemTower>()) is { } golem)
             {
                 Assert.Contains(SkillManager.Instance.SkillDict[ESkillId.ps_summonGolem], SkillManager.Instance.SkillList);
-                Assert.True(_game.Until(() => Play() && SkillManager.Instance.ReadyGolemTowerList.Contains(golem.GetComponent<GolemTower>()), 60 * 30), "the golem tower ready");
+                Assert.True(_game.Until(() => Pace() && SkillManager.Instance.ReadyGolemTowerList.Contains(golem.GetComponent<GolemTower>()), 60 * 30), "the golem tower ready");
             }
             Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         });
@@ -315,8 +321,9 @@ public class CardsTests
     /// <summary>Plays on: a curse taken when offered, the next wave called as soon as its button shows; false while either shows.</summary>
     internal static bool Play() => !PickCurse() && !PressNextWave();
 
-    /// <summary>Plays on as Play does, but calls the next wave only once the crabs before it are gone.</summary>
-    internal static bool Calm() => !PickCurse() && (Object.FindObjectOfType<Enemy>() || !PressNextWave());
+    /// <summary>Plays on as Play does, but calls the next wave only once the crabs before it are gone and the towers whose energy fills with time have it full.</summary>
+    internal static bool Calm() => !PickCurse() && (Object.FindObjectOfType<Enemy>()
+        || BuildManager.Instance.PlacedBuildingsList.Any(b => b.GetComponent<EnergyComponent>() is { EnergyRecoverSpeed: > 0 } e && e.Energy < e.MaxEnergy) || !PressNextWave());
 
     /// <summary>Takes the first curse when the level offers one before a wave; true when one was offered.</summary>
     internal static bool PickCurse()

@@ -65,6 +65,7 @@ public class Game
     public void ToCamp()
     {
         if (Scenes.CampReady()) return;
+        if (UnityEngine.Object.FindObjectOfType<UIInteractiveWindowPanel>() is { bActive: true }) { PlayerController.Instance.Interact(); Step(30); } // a window a tap opened, closed by a tap beside it
         // a battle over (its pause button may still show): its rewards pop-up closed, back to town by its next-level
         // panel's button (a give-up would leave the level's end to open that panel as the camp loads)
         if (UIManager.Instance is { } ui && GameManager.Instance?.SceneManager_TD is { bGameOver: true })

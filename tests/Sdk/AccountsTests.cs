@@ -102,6 +102,15 @@ public class AccountsTests
             Assert.True(_game.Until(() => Shown("BindView") == null, 300), "the bind view closes");
             Assert.Contains((Guest, "Phone", "+8613800000005"), Server.Bindings);
             Assert.True(SdkManager.IsBindPhone());
+
+            var encounter = AdvanceManager.maxEncounterAdvanceLv.Value;
+            Server.Restart();                                            // the server closed and started again
+            SignInWithEmail(_game, "k5@example.com", "secret5");         // the same user and progress by the e-mail
+            Assert.True(_game.Until(() => StartShows() && SdkManager.userState?.User.Id == Guest, 900), "signed in as the bound guest");
+            Assert.True(_game.Press("GameStartBtn"));
+            Assert.True(_game.Until(() => Scenes.CampReady() || Scenes.BattleReady(), 1500));
+            Assert.True(Scenes.CampReady(), "the camp directly");
+            Assert.Equal(encounter, AdvanceManager.maxEncounterAdvanceLv.Value);
         }
         finally
         {

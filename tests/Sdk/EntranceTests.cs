@@ -83,10 +83,10 @@ public class EntranceTests : BattleHudTest
         game.ToCamp();
     }
 
-    /// <summary>From the camp to the entrance, signed out there and in again with an e-mail account, the consent ticked.</summary>
+    /// <summary>From the camp (or the entrance's Start) to the entrance, signed out there and in again with an e-mail account, the consent ticked.</summary>
     internal static void SignInWithEmail(Game game, string email, string password)
     {
-        ToEntrance(game);
+        if (!StartShows()) ToEntrance(game);
         Assert.True(game.Until(() => game.Press("AccountButton"), 600), "the account button shows");
         game.Step(2);
         Tap("AccountInformationView", "LogOutBtn");
@@ -309,7 +309,19 @@ public class EntranceTests : BattleHudTest
             Tap("AccountLoginView", "LoginBtn");
             Assert.True(_game.Until(() => Messages().Contains("wrong account or password"), 300), "the refusal shows");
             Assert.Null(SdkManager.userState);
-            Type("AccountLoginView", "PasswordInputField", "secret1");
+            Tap("AccountLoginView", "GotoChangePasswordViewBtn");         // forgot password: a code to the typed e-mail
+            Type("ChangePasswordView", "AccountInputField", "k2@example.com");
+            Tap("ChangePasswordView", "SendSmsBtn");
+            Assert.True(_game.Until(() => Server.SentCodes.ContainsKey("k2@example.com"), 300), "the code is sent");
+            var code = Server.SentCodes["k2@example.com"];
+            Type("ChangePasswordView", "PasswordInputField", "secret2");
+            Type("ChangePasswordView", "ConfirmPasswordInputField", "secret2");
+            Type("ChangePasswordView", "SendSmsInputField", code);
+            Tap("ChangePasswordView", "ConfirmChangePasswordBtn");
+            Assert.True(_game.Until(() => Shown("ChangePasswordView") == null, 300), "the view closes");
+            Assert.True(_game.Press("SdkLogin"));                            // the entrance's sign-in, with the new password
+            Assert.True(_game.Until(() => Shown("AccountLoginView") != null, 100));
+            Type("AccountLoginView", "PasswordInputField", "secret2");
             Tap("AccountLoginView", "LoginBtn");
             Assert.True(_game.Until(() => SdkManager.userState != null, 600), "signed in");
             Assert.Equal(email.UserId, SdkManager.userState.User.Id);

@@ -123,6 +123,26 @@ public class TeamsTests
         Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
     }
 
+    // B1: a battle with the magician chosen (mailed by the operator with two of its cards, chosen in the infinity run's
+    // team choice) deals the magician's cards as the code deals them (a pick of two), not the war masters'.
+    [Fact]
+    public void AChosenTeamsCardsAreDealtInItsBattle()
+    {
+        _game.ToCamp();
+        var errors = _game.Errors.Count;
+        var cards = TeamManager.Instance.TeamPresetDict[ETeamId.magician].cards;
+        var items = new[] { ETeamId.magician.ToServer(1) }.Concat(cards.Take(2).Select(c => c.ToServer(1))).Select(i => ($"{i.Tid}_{i.Key}", 1L)).ToArray();
+        BattleTests.ClaimMail(_game, "Magician", ETeamId.magician, items);
+        try
+        {
+            BattleTests.ToInfinityBattle(_game, 0, ETeamId.magician);
+            Assert.NotEmpty(BuildManager.Instance.InHandCards);
+            Assert.All(BuildManager.Instance.InHandCards, c => Assert.Contains(c.id, cards));
+        }
+        finally { BattleTests.GiveUpInfinity(_game); }
+        Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
+    }
+
     /// <summary>Gives the teams' contracts and two cards of each (a deal needs two held) by a gift code typed in the
     /// settings, the rewards pop-up tapped away and the settings closed.</summary>
     internal static void Gift(Game game, string code, ETeamId[] teams)

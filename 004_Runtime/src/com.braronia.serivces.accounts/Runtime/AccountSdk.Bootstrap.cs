@@ -396,9 +396,22 @@ namespace BraroNia.Services.Accounts
 
             public static void GoToLoginView() => GotoLoginView();
 
+            /// <summary>从登录界面打开时(无参数)：验证码发往玩家在界面里输入的账号</summary>
+            static readonly AccountChangePasswordOptions TypedAccount = new AccountChangePasswordOptions();
+
+            static void OnAccountTyped(string account)
+            {
+                TypedAccount.Account = account;
+                TypedAccount.AccountType = (UniversalSdkType)AccountHelper.GetAccountType(account);
+                TypedAccount.PhoneCode = AccountHelper.GetPhoneNumberCode(account);
+            }
+
             public static void GoToChangePasswordView(AccountChangePasswordOptions options = null)
             {
-                AccountSdkController.ShowView(AccountViewName.ChangePasswordView.ToString(), options);
+                if (options == null) OnAccountTyped("");
+                var view = (AccountChangePasswordView)AccountSdkController.ShowView(AccountViewName.ChangePasswordView.ToString(), options ?? TypedAccount);
+                view.AccountInputField.onValueChanged.RemoveListener(OnAccountTyped);
+                if (options == null) view.AccountInputField.onValueChanged.AddListener(OnAccountTyped);
             }
 
             public static void GoToChangeEmailView()

@@ -7,10 +7,10 @@ public static class AdvanceExtensions
 
     public static int ToAdv(this Vector2Int advance) => advance.x * 10 + advance.y;
 
-    /// 达到该进度需要通关的遭遇：进度 (x, 0) 在通关遭遇 x - 1 时解锁
+    /// 达到该进度需要通关的遭遇，按卡片的编号（遭遇 n 的卡片名为“遭遇 n+1”）：进度 (x, 0) 在通关卡片“遭遇 x”时解锁
     public static int ToUnlockAdv(this int value)
     {
         var advance = value.ToAdv();
-        return advance.y == 0 ? advance.x - 1 : advance.x;
+        return advance.y == 0 ? advance.x : advance.x + 1;
     }
 }

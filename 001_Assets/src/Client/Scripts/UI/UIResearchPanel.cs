@@ -93,7 +93,7 @@ public class UIResearchPanel : UIInteractivePanel
 
     public override void OnDeactivate(params object[] objs)
     {
-        playerUpgradePage.GetComponentInChildren<ScrollRect>().enabled = false;
+        playerUpgradePage.GetComponentInChildren<ScrollRect>(true).enabled = false;
 
         base.OnDeactivate(objs);
     }

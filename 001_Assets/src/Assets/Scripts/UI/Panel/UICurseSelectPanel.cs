@@ -24,6 +24,7 @@ public class UICurseSelectPanel : UIPanel
 
         // 参数是pickList or a list of curse and reward
         if (objs == null || objs.Length < 1) return;
+        curseShop = null; // a wave's own choice: its pick goes to no shop
         if (objs[0] is CurseShop)
         {
             curseShop = objs[0] as CurseShop;

@@ -69,6 +69,7 @@ public class CurveLayout : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
             .OnComplete(() =>
             {
                 _scrolling = false;
+                indexCallback?.Invoke(index); // a scroll (a tap or a drag) reports its index at its end; a jump without animation does not
                 callback?.Invoke();
             });
     }
@@ -130,8 +131,7 @@ public class CurveLayout : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
     public void OnEndDrag(PointerEventData eventData)
     {
         if (!interactable || children.Length == 0) return;
-        UpdateIndex();
-        ShowIndex(index);
+        ShowIndex(Mathf.RoundToInt(_position)); // its end calls indexCallback
     }
 
     private void UpdateIndex()

@@ -19,7 +19,7 @@ public class MissionInfoCmp : MonoBehaviour
     public void UpdateMissionInfo(int advance, EMissionType missionType)
     {
         if (missionTxt)
-            missionTxt.text = $"{missionType} {advance + 1}";
+            missionTxt.text = Framework.Language.Lang.T($"Advance/{missionType.ToString().FirstLetterToUpperCase()}{advance}/Name");
     }
 
     /// <summary> 展开/收起任务信息 </summary>

@@ -1,0 +1,69 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>M32, M14, M8: each open encounter won by play (two towers built from the hand, the waves called) opens the
+/// next, to the prologue's end; past it the HUD's backpack and check-in buttons show and the daily tasks are open; the
+/// mission hub's training switch shows its tip (the mode opens past the encounters held).</summary>
+[Collection("Game 9 camp past the prologue")]
+public class ProgressTests : BattleHudTest
+{
+    public ProgressTests(Game game) : base(game) { }
+
+    /// <summary>The player past the prologue by play (whichever of this collection's tests runs first plays it).</summary>
+    internal static void PastThePrologue(Game game) => new ProgressTests(game).WinToTheProloguesEnd();
+
+    void WinToTheProloguesEnd()
+    {
+        while (!MissionStoryManager.IsProloguePassed())
+        {
+            var encounter = AdvanceManager.maxEncounterAdvanceLv.Value.x;
+            _game.ToCamp();
+            CampPanels.ChooseMission(encounter, ETeamId.warMaster);
+            Assert.True(_game.Until(Scenes.BattleReady, 1500), "in the battle");
+            Assert.Equal(encounter, GameManager.Instance.SceneManager_TD.currentMission.advance);
+            DragCard(EPropId.bd_arrowTower_i, BuildLand() + Vector3.left);
+            DragCard(EPropId.bd_artillery_i, BuildLand() + Vector3.right);
+            NextWave();
+            Tap(_game.Find("SpeedUpBtn"));
+            var (scene, ui) = (GameManager.Instance.SceneManager_TD, UIManager.Instance);
+            bool Over() // the curse offered before a wave: the first taken
+            {
+                if (ui.UICurseSelectPanel is { bActive: true } curse && curse.gameObject.activeInHierarchy)
+                    curse.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke();
+                return scene.bGameOver && ui.UIItemDisplayPanel.bActive;
+            }
+            // the barracks as soon as the wave's coins pay for it
+            if (_game.Until(() => Over() || Object.FindObjectsOfType<BuildBtn>().Any(b => b.id == BattleLevel.Barracks && b.interactable), 60 * 60) && !Over())
+                DragCard(BattleLevel.Barracks, BuildLand() + Vector3.up);
+            Assert.True(_game.Until(Over, 60 * 150), $"encounter {encounter} over");
+            Assert.True(HomeBaseController.Instance.Heart > 0, $"encounter {encounter} won");
+            _game.ToCamp();
+            Assert.Equal(encounter + 1, AdvanceManager.maxEncounterAdvanceLv.Value.x); // the next one open
+        }
+    }
+
+    [Fact]
+    public void EachEncounterWonOpensTheNextAndPastThePrologueTheHudButtonsShow()
+    {
+        _game.ToCamp();
+        var errors = _game.Errors.Count;
+        PastThePrologue(_game);
+        Assert.Equal(4, AdvanceManager.maxEncounterAdvanceLv.Value.x);
+        Assert.True(_game.Until(() => _game.Find("UIBackpackBtn").activeInHierarchy && _game.Find("UIDailyRewardBtn").activeInHierarchy, 300));
+        Assert.True(SdkManager.Player.Exist(ETaskType.DailyTask)); // opened with encounter 2
+        var daily = Object.FindObjectOfType<UIDailyRewardPanel>(); // the check-in may pop up first
+        if (daily) CampPanels.Press(daily.topBackBtn);
+
+        var panel = UIMissionPanel.instance;
+        CampPanels.Tap(_game.Find("MissionHub"));
+        var cards = panel.advanceOptionsListCurveLayout;
+        Assert.True(_game.Until(() => !cards.animating && cards.interactable, 600));
+        Assert.True(CampPanels.Press(panel.advanceSwitchBtn) && CampPanels.Press(panel.switchPanelSimulateTrainingSwitchBtn));
+        Assert.Contains(Object.FindObjectsOfType<UITips>(), t => t.bActive && t.infoTxt.text.StartsWith("Clear encounter ")); // past the ones held
+        Assert.True(CampPanels.Press(panel.backBtn));
+        _game.Step(30);
+        Assert.DoesNotContain(_game.Errors.Skip(errors), e => !e.Contains("HomeBaseController.OnTriggerStay2D")); // (a leak's heart flash: the HUD's)
+    }
+}
