@@ -261,10 +261,11 @@ public class BattleTests
                 .Where(c => lm.GetLandByPos(c) is { id: not 0 } land && land == lm.GetLandByPos(w)).Select(c => (w, c)))                    // on its land (not the home land)
             .Where(p => !way.Contains(p.c) && lm.GetCellTag(p.c) == (int)ELayer.Land                                                         // away from the installations
                 && Object.FindObjectsOfType<Interactable>().All(i => Vector2.Distance(i.transform.position, p.c) > 1.6f))
-            .OrderBy(p => Vector2.Distance(p.w, p.c)).Select(p => DragCard(BattleLevel.Barracks, p.c)).First(built => built).GetComponent<CraftBarrack>();
+            // where a warrior rallies on the way past the spawner (its rally points: the cells above and right of it), then nearest
+            .OrderBy(p => !way.Skip(1).Any(w => w == p.c + Vector3.up || w == p.c + Vector3.right)).ThenBy(p => Vector2.Distance(p.w, p.c)).Select(p => DragCard(BattleLevel.Barracks, p.c)).First(built => built).GetComponent<CraftBarrack>();
         Assert.Equal(2, barracks.containServants.Count);
-        var ai = barracks.containServants[0].GetComponent<AIController>();
-        Assert.True(_game.Until(() => Vector2.Distance(ai.transform.position, ai.GetRallyPoint()) < 0.6f), "the warrior rallied");
+        Assert.True(_game.Until(() => !PickCurse() && barracks.containServants.Select(s => s.GetComponent<AIController>()) // (a crab met on the way fought first)
+            .Any(ai => Vector2.Distance(ai.transform.position, ai.GetRallyPoint()) < 0.6f), 60 * 30), "a warrior rallied");
         Servant warrior = null;
         foreach (var w in barracks.containServants)
             w.GetComponent<HPComponent>().OnDie += hit => warrior ??= hit.sender && hit.sender.GetComponent<Enemy>() ? w : null;
