@@ -46,11 +46,11 @@ public static class BattleFx
         var skillUg = Panel("UISkillUgPanel", UISkillUgPanel.path);
         var cards = Child(skillUg, "cards", typeof(RectTransform));
         var card = Child(cards, "card", typeof(RectTransform));
-        var pick = Button(card, "btn");
+        var pick = Button(card, "btn", Pick);
         var panel = skillUg.AddComponent<UISkillUgPanel>();
         panel.bWindowUI = panel.bIndie = true;
         panel.cards = (RectTransform)cards.transform;
-        panel.giveupBtn = Button(skillUg, "skipBtn"); // not "giveupBtn", the pause panel's give-up button
+        panel.giveupBtn = Button(skillUg, "skipBtn", Skip); // not "giveupBtn", the pause panel's give-up button
         UnityEditor.Events.UnityEventTools.AddPersistentListener(panel.giveupBtn.onClick, panel.GiveUp);
         UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(pick.onClick, panel.Interact, pick.transform);
         var info = card.AddComponent<SkillUgInfo>();
@@ -71,10 +71,10 @@ public static class BattleFx
         var enchantPanel = enchant.AddComponent<UIEnchantPanel>();
         enchantPanel.bWindowUI = enchantPanel.bIndie = true;
         enchantPanel.cards = (RectTransform)Child(enchant, "cards", typeof(RectTransform)).transform;
-        enchantPanel.giveupBtn = Button(enchant, "skipBtn");
+        enchantPanel.giveupBtn = Button(enchant, "skipBtn", Skip);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(enchantPanel.giveupBtn.onClick, enchantPanel.GiveUp);
         var enchantCard = Child(enchantPanel.cards.gameObject, "card", typeof(RectTransform)).AddComponent<EnchantCardInfo>();
-        enchantCard.btn = Button(enchantCard.gameObject, "btn");
+        enchantCard.btn = Button(enchantCard.gameObject, "btn", Pick);
         UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(enchantCard.btn.onClick, enchantPanel.Interact, enchantCard.btn.transform);
         enchantCard.refreshBtn = Button(enchantCard.gameObject, "refreshBtn");
         UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(enchantCard.refreshBtn.onClick, enchantPanel.RefreshCard, enchantCard.refreshBtn.transform);
@@ -106,7 +106,7 @@ public static class BattleFx
         Child(major, "bg", typeof(RectTransform), typeof(Image));
         Child(Child(major, "Title", typeof(RectTransform)), "Text", typeof(RectTransform), typeof(Text));
         var offers = Child(major, "cards", typeof(RectTransform));
-        var giveup = Button(major, "giveupBtn");
+        var giveup = Button(major, "giveupBtn", Skip);
         var offer = Child(offers, "card", typeof(RectTransform), typeof(Image));
         foreach (var part in new[] { "name", "num" }) Child(offer, part, typeof(RectTransform), typeof(Text));
         CardBtn(offer);
@@ -115,7 +115,7 @@ public static class BattleFx
         Child(offer, "frame", typeof(RectTransform));
         Child(offer, "space", typeof(RectTransform), typeof(Image));
         Child(Child(Child(offer, "sim", typeof(RectTransform)), "view", typeof(RectTransform), typeof(ContentSizeFitter)), "info", typeof(RectTransform), typeof(Text), typeof(ScrollableText));
-        var pickCard = Button(offer, "pick");
+        var pickCard = Button(offer, "pick", Pick);
         var refreshCard = Button(offer, "refreshBtn");
         foreach (var part in new[] { "bonusTag", "newMark" }) Child(offer, part, typeof(RectTransform));
         foreach (var part in new[] { "atk", "atkSpd", "hp", "range" }) Child(Child(offer, part, typeof(RectTransform)), "Text", typeof(RectTransform), typeof(Text));
@@ -127,11 +127,11 @@ public static class BattleFx
         UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(refreshCard.onClick, majorPanel.RefreshCard, refreshCard.transform);
 
         // The card remover's panel (UICardRemoverPanel): the deck's cards (a tap shows one in the detail), the card's
-        // detail with its use so far and the remove button (its price: the coins its placed buildings give back).
+        // detail with its use so far (labelled rows) and the remove button (its price: the coins its placed buildings give back).
         var remover = Panel("UICardRemoverPanel", UICardRemoverPanel.path);
         var deck = Child(remover, "cards", typeof(RectTransform));
         Child(CardBtn(deck).gameObject, "outline", typeof(RectTransform)).SetActive(false);
-        var removerGiveup = Button(remover, "giveupBtn");
+        var removerGiveup = Button(remover, "giveupBtn", Skip);
         var detail = Child(remover, "cardDetail", typeof(RectTransform));
         detail.AddComponent<CardDetail>();
         Child(detail, "name", typeof(RectTransform), typeof(Text));
@@ -140,9 +140,14 @@ public static class BattleFx
         Child(Child(detail, "cost", typeof(RectTransform)), "Text", typeof(RectTransform), typeof(Text));
         Child(Child(detail, "space", typeof(RectTransform)), "Image", typeof(RectTransform), typeof(Image));
         Child(Child(Child(detail, "enchants", typeof(RectTransform)), "enchant", typeof(RectTransform), typeof(Text)), "icon", typeof(RectTransform), typeof(Image));
-        var remove = Button(detail, "btn");
+        var remove = Button(detail, "btn", "UI/CardRemover/Remove");
         Child(Child(remove.gameObject, "coinIcon", typeof(RectTransform), typeof(Image)), "Text", typeof(RectTransform), typeof(Text));
-        Text Stat(string name) => Child(detail, name, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+        Text Stat(string name) // a stat row: its label (an I2 term) and its value
+        {
+            var row = Child(detail, name + "Row", typeof(RectTransform));
+            Child(row, "label", typeof(RectTransform), typeof(Text)).AddComponent<I2.Loc.Localize>().Term = "UI/CardRemover/" + name;
+            return Child(row, name, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+        }
         var removerPanel = remover.AddComponent<UICardRemoverPanel>();
         removerPanel.bWindowUI = removerPanel.bIndie = true;
         (removerPanel.cardContainer, removerPanel.cardDetail) = (deck.transform, detail.transform);
@@ -183,10 +188,14 @@ public static class BattleFx
         return btn;
     }
 
-    private static Button Button(GameObject parent, string name)
+    private const string Pick = "UI/Interactive/Pick", Skip = "UI/Interactive/Skip"; // the windows' pick and skip buttons' labels
+
+    /// <summary>A button with its label/Text (a term's, if one is given; the refresh buttons' show their price).</summary>
+    private static Button Button(GameObject parent, string name, string term = null)
     {
         var go = Child(parent, name, typeof(RectTransform), typeof(Image), typeof(Button));
-        Child(Child(go, "label", typeof(RectTransform)), "Text", typeof(RectTransform), typeof(Text));
+        var label = Child(Child(go, "label", typeof(RectTransform)), "Text", typeof(RectTransform), typeof(Text));
+        if (term != null) label.AddComponent<I2.Loc.Localize>().Term = term;
         var button = go.GetComponent<Button>();
         button.image = go.GetComponent<Image>();
         return button;

@@ -20,11 +20,12 @@ public static class BattleHud
 
     static T Ui<T>(GameObject parent, string name) where T : Component => Ui(parent, name, typeof(T)).GetComponent<T>();
 
-    /// <summary>A button with a label (its first child, a Text), as the panels' tabs and buttons are.</summary>
-    static Button Btn(GameObject parent, string name)
+    /// <summary>A button with a label (its first child, a Text, showing the term if one is given), as the panels' tabs and buttons are.</summary>
+    static Button Btn(GameObject parent, string name, string term = null)
     {
         var btn = Ui(parent, name, typeof(Image), typeof(Button));
-        Ui(btn, "Text", typeof(Text));
+        var label = Ui(btn, "Text", typeof(Text));
+        if (term != null) label.AddComponent<I2.Loc.Localize>().Term = term;
         var button = btn.GetComponent<Button>();
         button.image = btn.GetComponent<Image>();
         return button;
@@ -227,7 +228,7 @@ public static class BattleHud
         Ui(option, "picked");
         Reward(Ui(option, "icons"));
         Ui(option, "frame");
-        Btn(option, "pickBtn");
+        Btn(option, "pickBtn", "UI/Interactive/Pick");
         Scenes.Add(p, "UIRewardSelectPanel", ("bIndie", true));
     }
 
@@ -281,7 +282,7 @@ public static class BattleHud
         Ui(curse, "icon", typeof(Image));
         foreach (var part in new[] { "name", "wave", "info" }) Ui(curse, part, typeof(Text));
         Item(Ui(selection, "rewards"));
-        Btn(selection, "pickBtn");
+        Btn(selection, "pickBtn", "UI/Interactive/Pick");
         Scenes.Add(p, "UICurseSelectPanel", ("selectionContainer", selection.transform.parent), ("bIndie", true));
     }
 
@@ -291,11 +292,11 @@ public static class BattleHud
     /// </summary>
     static void PausePanel(GameObject p)
     {
-        var statusBtn = Btn(p, "statusBtn");
-        var settingBtn = Btn(p, "settingBtn");
+        var statusBtn = Btn(p, "statusBtn", "UI/GamePausePanel/Status");
+        var settingBtn = Btn(p, "settingBtn", "UI/GamePausePanel/Setting");
         var btns = Ui(p, "btns");
-        Btn(btns, "retryBtn");
-        var giveup = Btn(btns, "giveupBtn");
+        Btn(btns, "retryBtn", "UI/GamePausePanel/Retry");
+        var giveup = Btn(btns, "giveupBtn", "UI/GamePausePanel/Giveup");
         var save = Btn(btns, "saveBtn");
 
         var statusGo = PauseStatus(p).gameObject;
@@ -341,7 +342,7 @@ public static class BattleHud
         var mission = Ui(statusGo, "mission");
         var missionInfo = (MissionInfoCmp)Scenes.Add(mission, "MissionInfoCmp", ("missionTxt", Ui<Text>(mission, "missionTxt")),
             ("content", Ui(mission, "content").GetComponent<RectTransform>()));
-        return (UIPauseStatus)Scenes.Add(statusGo, "UIPauseStatus", ("cardBtn", Btn(statusGo, "cardBtn")), ("treasureBtn", Btn(statusGo, "treasureBtn")),
+        return (UIPauseStatus)Scenes.Add(statusGo, "UIPauseStatus", ("cardBtn", Btn(statusGo, "cardBtn", "UI/GamePausePanel/Cards")), ("treasureBtn", Btn(statusGo, "treasureBtn", "UI/GamePausePanel/Treasures")),
             ("cardPanel", cardPanel.transform), ("treasurePanel", treasurePanel.transform),
             ("selectedTeamsList", teams.transform), ("skillPanel", skillPanel.transform),
             ("teamTsf", teamTsf.GetComponent<RectTransform>()), ("teamBg", Ui<Image>(statusGo, "teamBg")),

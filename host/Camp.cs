@@ -43,24 +43,26 @@ public static class CampPanels
         ((SceneManagerTowerDefense)BattleLevel.BattleManagerOn(challenge)).extraWaveEnemyPreset = BattleLevel.Preset;
         Engine.RegisterAsset(ChallengeManager, challenge);
         advance.encounterAdvanceSceneManagerPathDict[1] = new List<string> { ChallengeManager };
-        for (var i = 0; i < 11; i++) // the stories' other encounters play on the first encounter's battle manager here
+        const int encounters = 51; // the stories' encounters (MissionStoryManager: the prologue to chapter five)
+        for (var i = 0; i < encounters; i++) // the stories' other encounters play on the first encounter's battle manager here
         {
             if (!advance.encounterAdvanceSceneManagerPathDict.ContainsKey(i))
                 advance.encounterAdvanceSceneManagerPathDict[i] = new List<string> { Scenes.BattleManager };
             if (!advance.encounterAdvanceSceneManagerDict.ContainsKey(i)) // loaded lazily from the paths
                 advance.encounterAdvanceSceneManagerDict[i] = new List<SceneManagerTowerDefense>();
         }
-        while (advance.encounterStarRequirementList.Count < 11) advance.encounterStarRequirementList.Add(new List<StarRequirement>());
-        while (advance.encounterClearRewardList.Count < 11) advance.encounterClearRewardList.Add(advance.encounterClearRewardList[0]); // as the first's
-        while (advance.encounterAllStarRewardList.Count < 11) advance.encounterAllStarRewardList.Add(advance.encounterAllStarRewardList[0]);
+        while (advance.encounterStarRequirementList.Count < encounters) advance.encounterStarRequirementList.Add(new List<StarRequirement>());
+        while (advance.encounterClearRewardList.Count < encounters) advance.encounterClearRewardList.Add(advance.encounterClearRewardList[0]); // as the first's
+        while (advance.encounterAllStarRewardList.Count < encounters) advance.encounterAllStarRewardList.Add(advance.encounterAllStarRewardList[0]);
         Tasks((s_Tasks = template("TaskManager")).GetComponent<TaskManager>());
         // DecorationManager's camp scenes: the default camp, open from the start (the only camp scene EScene names).
         template("DecorationManager").GetComponent<DecorationManager>().CampSceneList.Add(new DecorationManager.FCampScene
             { scene = EScene.camp_default, bUnlocked = true, img = Art<Sprite>("camp_default") });
-        // The research house's player upgrade: the home base's hearts, three levels at the server's research prices.
+        // The research house's player upgrade: the home base's hearts, three levels at the server's research prices, held
+        // once encounter 3 is cleared (the server's advance reward).
         template("CraftManager").GetComponent<CraftManager>().PlayerUpgradeDataDict[EPlayerUpgrade.homebaseHeart] = new PlayerUpgradeData
         {
-            id = EPlayerUpgrade.homebaseHeart,
+            id = EPlayerUpgrade.homebaseHeart, unlockAdvance = 3,
             upgradeInfoEachLv = new[] { 100, 200, 300 }.Select(price => new UpgradeInfo { price = price }).ToList(),
         };
         // The indicator over a building with something to claim (its hint image first).
@@ -120,7 +122,7 @@ public static class CampPanels
 
     /// <summary>
     /// TaskManager's tasks: the first chapter's main tasks (set out with the war master once, then twice; the first unlocked), the main
-    /// progress point after one task, and the daily task kinds of the first phases (clear encounters, hunt treasure,
+    /// progress point after one task, and the daily task kinds, the same in each phase (clear encounters, hunt treasure,
     /// enchant), each with its diamond reward from the server's task rows.
     /// </summary>
     private static void Tasks(TaskManager tasks)
@@ -141,7 +143,7 @@ public static class CampPanels
             },
         };
         TaskManager.DailyTask Daily(EDailyTaskId id, EDailyTask reward, TaskTarget target) => new TaskManager.DailyTask
-            { dailyTaskId = id, phase = new[] { 1, 2 }, targets = new[] { target }, itemReward = new ItemReward { serverId = reward, rewards = { [EPropId.misc_diamond] = 5 } } };
+            { dailyTaskId = id, phase = new[] { 1, 2, 3, 4 }, targets = new[] { target }, itemReward = new ItemReward { serverId = reward, rewards = { [EPropId.misc_diamond] = 5 } } };
         tasks.dailyTasksInfo = new Dictionary<EDailyTaskId, List<TaskManager.DailyTask>>
         {
             [EDailyTaskId.expedition] = new() { Daily(EDailyTaskId.expedition, EDailyTask.expedition_0, new ClearAllLevelTargetTimes { targetValue = 1 }) },
@@ -563,7 +565,9 @@ public static class CampPanels
         var scroll = Node(page.transform, "scroll", typeof(ScrollRect));
         var content = Node(scroll.transform, "content", typeof(VerticalLayoutGroup));
         scroll.GetComponent<ScrollRect>().content = content.GetComponent<RectTransform>();
-        Node(Node(content.transform, "hint", typeof(Image)).transform, "text", typeof(Text));
+        var hint = Node(content.transform, "hint", typeof(Image)); // a template: each hint shown is made active
+        Node(hint.transform, "text", typeof(Text));
+        hint.SetActive(false);
         var row = Node(content.transform, "row", typeof(Image)).transform;
         var bar = Node(row, "bar").transform;
         Node(bar, "icon");

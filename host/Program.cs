@@ -79,9 +79,9 @@ public static class Program
         Environment.SetEnvironmentVariable("BRARONIA_MSG_URL", server.MqttUrl);
         // the server keeps its players across starts, in a file beside the device's persistent data
         server.KeepIn(System.IO.Path.Combine(Application.persistentDataPath, "BraroNiaServer.json"));
-        // What a new player starts with: the first team and its cards, which the first encounter is played with, and
+        // What a new player starts with: the first team, its first skin and its cards, which the first encounter is played with, and
         // the default camp scene, where the player is.
-        server.StartingItems = new[] { Item(ETeamId.warMaster), Item(EScene.camp_default) }.Concat(Scenes.FirstTeamCards.Select(c => Item(c))).ToList();
+        server.StartingItems = new[] { Item(ETeamId.warMaster), Item(ETeamSkin.warMaster_i), Item(EScene.camp_default) }.Concat(Scenes.FirstTeamCards.Select(c => Item(c))).ToList();
         if (!newPlayer) HoldReturningPlayer(server);
         Scenes.Register();
         Scenes.Add(new GameObject("BuiltinEntry"), "NoHotfixEntry");

@@ -35,6 +35,7 @@ public class BattleFxInstallationTests
             _game.Step(2);
             Touch(EasyTouch.EvtType.On_TouchUp, slot.transform.position);
             Assert.True(_game.Until(() => window.bActive, 60));
+            Assert.Equal("Slot machine", window.transform.GetChild(1).GetComponentInChildren<Text>().text); // its name, not its term
             var price = window.transform.GetChild(2).GetChild(0).GetChild(4).GetComponent<Button>();
             Assert.Equal("5", price.GetComponentInChildren<Text>().text);
             Assert.True(price.interactable);

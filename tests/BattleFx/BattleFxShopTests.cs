@@ -198,6 +198,7 @@ public class BattleFxShopTests
 
         panel.cardContainer.GetChild(index).GetComponent<BuildPrepBtn>().onClick.Invoke();
         Assert.Equal(card.id, panel.cardDetail.GetComponent<CardDetail>().inCardTypeInfo.id);
+        Assert.Equal("Kills", panel.killTxt.transform.parent.Find("label").GetComponent<Text>().text); // a row's label reads its term
         panel.cardDetail.Find("btn").GetComponent<Button>().onClick.Invoke();
         Assert.True(_game.Until(() => !BuildManager.Instance.AllCardTypeInfo.ContainsKey(card.id), 300));
         Assert.DoesNotContain(copies, c => c.id == card.id);

@@ -5,7 +5,7 @@ using Xunit;
 
 /// <summary>M16, M3: past the prologue the backpack button opens the backpack: its tabs list the items of their kind in
 /// its grid; on the skin tab a skin the player holds is chosen for its team (M26: the new skin's red dot shows on the
-/// skin tab until the tab is seen).</summary>
+/// skin tab until it is seen).</summary>
 [Collection("Game 9 camp past the prologue")]
 public class BackpackTests
 {
@@ -44,9 +44,10 @@ public class BackpackTests
         Assert.True(SkinsDot());
         Assert.True(CampPanels.Press(tabs["Skins"].bgBtn));
         _game.Step(10);
-        Assert.False(SkinsDot()); // seen
         Assert.False(backpack.pagesStorePage.gameObject.activeSelf);
-        Assert.Equal("War master (veteran)", backpack.pagesShowPage.GetComponentInChildren<TeamPortrait>().nameTxt.text);
+        var veteran = backpack.pagesShowPage.GetComponentsInChildren<TeamPortrait>().Single(p => p.nameTxt.text == "War master (veteran)"); // beside the first skin
+        Assert.True(CampPanels.Press(veteran.maskImage.GetComponent<Button>()));
+        Assert.False(SkinsDot()); // seen
         Assert.True(CampPanels.Press(backpack.pagesShowPageUIBackpackShowPage.confirmBtn)); // use it
         Assert.Equal("ii", TeamManager.Instance.TeamInfoDict[ETeamId.warMaster].currentSkin);
         Assert.True(CampPanels.Press(backpack.transform.Find("backBtn").GetComponent<Button>()));

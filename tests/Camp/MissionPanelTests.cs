@@ -22,6 +22,11 @@ public class MissionPanelTests
         Assert.Equal(new[] { "Encounter 1", "Encounter 2", "Encounter 3", "Encounter 4" }, missions);
         Assert.Single(panel.mainPanelTeamList.GetComponentsInChildren<MissionTeamContainer>());
         Assert.Equal(("Start", "Teams 1/1"), (panel.confirmBtnText.text, panel.teamRequireText.text));
+        Assert.True(CampPanels.Press(panel.bottomChangeTeamBtn)); // the team choice: the team held, its first skin too
+        _game.Step(10);
+        Assert.Equal(("Contract level 1", "War master"), (panel.titleLevelText.text, panel.skinNameTxt.text));
+        Assert.True(CampPanels.Press(panel.bottomSelectedBtn));
+        _game.Step(30);
         Assert.True(CampPanels.Press(panel.backBtn));
         _game.Step(30);
         Assert.False(panel.gameObject.activeSelf);
@@ -75,6 +80,7 @@ public class MissionPanelTests
         }
         AdvanceOption Card(int advance) => panel.advanceOptionsList.GetComponentsInChildren<AdvanceOption>().First(o => o.nameMaskNameTxt.text == $"Infinity {advance}");
         OpenInfinity();
+        Assert.Equal("Clear encounter 5", Card(2).maskUnlockRequire.GetChild(0).GetComponentInChildren<UnityEngine.UI.Text>(true).text); // not held: what opens it
         var record = Card(8).recordPanelRecords.GetChild(0);
         Assert.True(_game.Until(() => record.GetChild(1).GetChild(0).gameObject.activeSelf));
         Assert.Equal(waves.ToString(), record.GetChild(1).GetChild(0).GetComponent<UnityEngine.UI.Text>().text); // the board's top

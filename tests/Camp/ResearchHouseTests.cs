@@ -29,6 +29,8 @@ public class ResearchHouseTests
         var errors = _game.Errors.Count;
         Assert.False(SdkManager.Player.Exist(EPlayerUpgrade.homebaseHeart));
         Assert.False(Hearts().Find("ugBtn").gameObject.activeSelf);
+        var content = UIResearchPanel.instance.playerUpgradePage.GetChild(0).GetChild(0);
+        Assert.Contains(Enumerable.Range(0, content.childCount).Select(content.GetChild), r => r.gameObject.activeSelf && r.GetComponentInChildren<Text>().text == "Unlocks after encounter 3");
         Close();
 
         var heart = EnumDataTable.GetServerItem(EPlayerUpgrade.homebaseHeart);
