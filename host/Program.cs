@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -82,6 +83,14 @@ public static class Program
         // What a new player starts with: the first team, its first skin and its cards, which the first encounter is played with, and
         // the default camp scene, where the player is.
         server.StartingItems = new[] { Item(ETeamId.warMaster), Item(ETeamSkin.warMaster_i), Item(EScene.camp_default) }.Concat(Scenes.FirstTeamCards.Select(c => Item(c))).ToList();
+        // A claim (mail, gift code, paid order) is paid by the game's server logic, as the backend pays it: the items as set after it.
+        server.ClaimRules = (held, ops) =>
+        {
+            var player = new ApiPlayerData { items = held.ToObject<List<ServerItem>>() };
+            var response = new ItemOperateResponse();
+            player.MailAnalysisRequest(new ItemOperateRequest("claim") { operates = ops.ToObject<List<ServerItemOperate>>() }, response);
+            return new JArray(response.items.Select(i => new JObject { ["item"] = new JObject { ["Tid"] = i.Tid, ["Key"] = i.Key, ["Cnt"] = i.Cnt }, ["op"] = (int)OperateType.Set }));
+        };
         if (!newPlayer) HoldReturningPlayer(server);
         Scenes.Register();
         Scenes.Add(new GameObject("BuiltinEntry"), "NoHotfixEntry");

@@ -196,6 +196,11 @@ namespace BraroNiaServer
         /// <summary>The items every new account holds from its creation (the backend's new-player items: Tid, Key, Cnt).</summary>
         public List<JObject> StartingItems = new List<JObject>();
 
+        /// <summary>The backend's own rules for what a claim hands over (held items, the claim's operations → the operations
+        /// to apply): the host gives it the game's server logic, as the backend runs it (a team's row in the server table
+        /// brings its cards). Unset, the claimed items are added as they are.</summary>
+        public Func<JArray, JArray, JArray> ClaimRules;
+
         private Dictionary<(int, int), JObject> StartingItemsOfANewAccount() =>
             StartingItems.ToDictionary(i => ((int)i["Tid"], (int)i["Key"]), i => (JObject)i.DeepClone());
 
@@ -434,7 +439,7 @@ namespace BraroNiaServer
                     var mailIds = new JArray(pending.Select(i => (string)i["mail"]).Where(m => m != null).Distinct());
                     var attachments = new JArray(pending.Select(i => new JObject { ["id"] = $"{i["Tid"]}_{i["Key"]}", ["count"] = i["Cnt"] }));
                     user.PendingItems.RemoveAll(pending.Contains);
-                    var claimed = (JObject)Operate(user, ops);
+                    var claimed = (JObject)Operate(user, ClaimRules?.Invoke(new JArray(user.Items.Values), ops) ?? ops);
                     claimed["mailBoxIds"] = mailIds;
                     claimed["attachments"] = attachments;
                     return claimed;

@@ -123,16 +123,17 @@ public class TeamsTests
         Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
     }
 
-    // B1: a battle with the magician chosen (mailed by the operator with two of its cards, chosen in the infinity run's
-    // team choice) deals the magician's cards as the code deals them (a pick of two), not the war masters'.
+    // B1: a battle with the magician chosen (mailed alone by the operator: the server table's TeamProp brings its cards;
+    // chosen in the infinity run's team choice) deals the magician's cards as the code deals them (a pick of two), not
+    // the war masters'.
     [Fact]
     public void AChosenTeamsCardsAreDealtInItsBattle()
     {
         _game.ToCamp();
         var errors = _game.Errors.Count;
         var cards = TeamManager.Instance.TeamPresetDict[ETeamId.magician].cards;
-        var items = new[] { ETeamId.magician.ToServer(1) }.Concat(cards.Take(2).Select(c => c.ToServer(1))).Select(i => ($"{i.Tid}_{i.Key}", 1L)).ToArray();
-        BattleTests.ClaimMail(_game, "Magician", ETeamId.magician, items);
+        var team = ETeamId.magician.ToServer(1);
+        BattleTests.ClaimMail(_game, "Magician", ETeamId.magician, ($"{team.Tid}_{team.Key}", 1L));
         try
         {
             BattleTests.ToInfinityBattle(_game, 0, ETeamId.magician);
