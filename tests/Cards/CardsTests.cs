@@ -116,19 +116,20 @@ public class CardsTests
                 Assert.True(_game.Until(() => Pace() && sentry.gameObject.layer == 22, 60 * 5), "the sentry tower turned to a trap");
             }
             Assert.All(circles.Values, c => Assert.True(c.All(d => d.activatingDot.Count == 3 && d.magicCircle), "the magic circle of " + c[0].name));
-            // each circle's energy, filled by ten a shot of its towers once drawn (the waves after its drawing called one by one: their crabs give it its shots), full, the
-            // lead's next row takes its special: the fire towers burn tiles, the dance towers strike the circle, the phoenix towers call a phoenix
+            if (built.SingleOrDefault(b => b.GetComponent<GolemTower>()) is { } golem) // ready (no wave called: its five seconds while the battle is on), its summon cast in the phoenix towers' circle fills their energy
+            {
+                Assert.Contains(SkillManager.Instance.SkillDict[ESkillId.ps_summonGolem], SkillManager.Instance.SkillList);
+                Assert.True(_game.Until(() => !PickCurse() && SkillManager.Instance.ReadyGolemTowerList.Contains(golem.GetComponent<GolemTower>()), 60 * 30), "the golem tower ready");
+                Cast(ESkillId.ps_summonGolem, circles[EPropId.bd_phoenixTower_i][0].magicCircle.position);
+            }
+            // each circle's energy, filled by ten a shot of its towers once drawn (the waves after its drawing called one by one: their crabs give it its shots) or by
+            // a skill cast in it, full, the lead's next row takes its special: the fire towers burn tiles, the dance towers strike the circle, the phoenix towers call a phoenix
             var struck = !circles.ContainsKey(EPropId.bd_danceTower_i);
             foreach (var d in circles.GetValueOrDefault(EPropId.bd_danceTower_i, new()))
                 ((AIActionBaseAttack)d.GetComponent<AIController>().GetActionById(0)).OnSpawnAtkProp += p => struck |= p.transform.position == d.magicCircle.position;
             bool burnt = !circles.ContainsKey(EPropId.bd_fireTower_i), phoenix = !circles.ContainsKey(EPropId.bd_phoenixTower_i);
             Assert.True(_game.Until(() => Calm() & (burnt |= Object.FindObjectsOfType<AttackProp>().Any(p => p.name.StartsWith("burnTile")))
                 & (phoenix |= Object.FindObjectsOfType<Servant>().Any(s => s.id == EPropId.sv_phoenix_i)) && struck, 60 * 60), $"burnt {burnt}, struck {struck}, phoenix {phoenix}, game over {GameManager.Instance.SceneManager_TD.bGameOver}, hearts {HomeBaseController.Instance.Heart}");
-            if (built.SingleOrDefault(b => b.GetComponent<GolemTower>()) is { } golem)
-            {
-                Assert.Contains(SkillManager.Instance.SkillDict[ESkillId.ps_summonGolem], SkillManager.Instance.SkillList);
-                Assert.True(_game.Until(() => Pace() && SkillManager.Instance.ReadyGolemTowerList.Contains(golem.GetComponent<GolemTower>()), 60 * 30), "the golem tower ready");
-            }
             Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
         });
         _game.ToCamp();
@@ -302,6 +303,18 @@ public class CardsTests
         BattleTests.Drag(_game, card, world);
         _game.Until(() => bm.PlacedBuildingsList.Count(b => b.id == id) > placed, 30);
         return bm.PlacedBuildingsList.LastOrDefault(b => b.id == id && bm.PlacedBuildingsList.Count(p => p.id == id) > placed);
+    }
+
+    /// <summary>Drags the skill's button of the skill bar onto the world point, as a finger would.</summary>
+    internal void Cast(ESkillId id, Vector3 world)
+    {
+        var button = UIManager.Instance.UISkillPanel.transform.GetChild(SkillManager.Instance.SkillList.IndexOf(SkillManager.Instance.SkillDict[id])).GetComponentInChildren<SkillBtn>();
+        var screen = (Vector2)Camera.main.WorldToScreenPoint(world);
+        button.OnDrag(new PointerEventData(EventSystem.current) { position = screen });
+        EasyTouch.Raise(EasyTouch.EvtType.On_TouchDown, new Gesture { fingerIndex = 0, position = screen });
+        _game.Step(3);
+        EasyTouch.Raise(EasyTouch.EvtType.On_TouchUp, new Gesture { fingerIndex = 0, position = screen });
+        _game.Step(5);
     }
 
     static void Touch(EasyTouch.EvtType evt, Vector3 world, GameObject ui = null) =>

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using HedgehogTeam.EasyTouch;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 // The magicians' wizard barracks and the stone golem's summon, taken from the card giver of the host's first battle (CardsTests' path).
@@ -73,13 +71,7 @@ public class WizardsTests
                 Assert.True(_game.Until(() => !CardsTests.PickCurse() && SkillManager.Instance.ReadyGolemTowerList.Contains(golem), 60 * 30), "the golem tower ready");
                 var skill = SkillManager.Instance.SkillDict[ESkillId.ps_summonGolem];
                 var at = LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0).CenterPos;
-                var button = UIManager.Instance.UISkillPanel.transform.GetChild(SkillManager.Instance.SkillList.IndexOf(skill)).GetComponentInChildren<SkillBtn>();
-                var screen = (Vector2)Camera.main.WorldToScreenPoint(at);
-                button.OnDrag(new PointerEventData(EventSystem.current) { position = screen });
-                EasyTouch.Raise(EasyTouch.EvtType.On_TouchDown, new Gesture { fingerIndex = 0, position = screen });
-                _game.Step(3);
-                EasyTouch.Raise(EasyTouch.EvtType.On_TouchUp, new Gesture { fingerIndex = 0, position = screen });
-                _game.Step(5);
+                _cards.Cast(ESkillId.ps_summonGolem, at);
                 Assert.Equal(1, SkillManager.Instance.skillUseCount.GetValueOrDefault(ESkillId.ps_summonGolem));
                 Assert.Contains(Object.FindObjectsOfType<Servant>(), s => s.id == EPropId.sv_stoneGolem_stone && Vector3.Distance(s.transform.position, at) < 1);
                 Assert.Contains(golem, SkillManager.Instance.FiredGolemTowerList);
