@@ -252,10 +252,7 @@ public class BattleTests
         _game.NoNewErrors();
         PressNextWave();
         Assert.True(_game.Until(() => !PickCurse() && WaveManager.Instance.WaveCount == 1), "wave 1 began");
-        var path = Pathfinding.ABPath.Construct(EnemySpawner.WaveSpawnerDict[1][0].transform.position, HomeBaseController.Instance.transform.position);
-        AstarPath.StartPath(path);
-        path.BlockUntilCalculated();
-        var way = path.vectorPath.Select(p => new Vector3(Mathf.Floor(p.x) + 0.5f, Mathf.Floor(p.y) + 0.5f)).Distinct().ToList();
+        var way = WayHome(EnemySpawner.WaveSpawnerDict[1][0].transform.position).Select(p => new Vector3(Mathf.Floor(p.x) + 0.5f, Mathf.Floor(p.y) + 0.5f)).Distinct().ToList();
         var lm = LandManager.Instance;
         var barracks = way.Skip(1).SelectMany(w => new[] { Vector3.up, Vector3.down, Vector3.left, Vector3.right }.SelectMany(d => new[] { w + d, w + 2 * d }) // beside the crabs' way out (ahead of them, not behind their spawner),
                 .Where(c => lm.GetLandByPos(c) is { id: not 0 } land && land == lm.GetLandByPos(w)).Select(c => (w, c)))                    // on its land (not the home land)
@@ -311,6 +308,15 @@ public class BattleTests
     }
 
     /// <summary>A finger takes the card out of the bar, moves it to the world point and lets go (beforeRelease runs just before).</summary>
+    /// <summary>The way a crab walks from the point to the home base (the level's path search).</summary>
+    internal static System.Collections.Generic.List<Vector3> WayHome(Vector3 from)
+    {
+        var path = Pathfinding.ABPath.Construct(from, HomeBaseController.Instance.transform.position);
+        AstarPath.StartPath(path);
+        path.BlockUntilCalculated();
+        return path.vectorPath;
+    }
+
     internal static void Drag(Game game, BuildBtn card, Vector3 world, System.Action beforeRelease = null)
     {
         var drag = new PointerEventData(EventSystem.current) { position = new Vector2(0, 100000) }; // out of the bar

@@ -264,12 +264,10 @@ public class CardsTests
             if (card == EPropId.bd_sentryTower21_i && _game.Until(() => Pace() && Object.FindObjectOfType<Enemy>(), 60 * 60)) // its SentryTower's short reach (9×9): the free cells by a crab's way in first, early on it
             {
                 var home = HomeBaseController.Instance.transform.position;
-                var path = Pathfinding.ABPath.Construct(Object.FindObjectsOfType<Enemy>().Select(e => e.transform.position).OrderBy(e => -Vector3.Distance(e, home)).First(), home);
-                AstarPath.StartPath(path);
-                path.BlockUntilCalculated();
+                var way = BattleTests.WayHome(Object.FindObjectsOfType<Enemy>().Select(e => e.transform.position).OrderBy(e => -Vector3.Distance(e, home)).First());
                 var lm = LandManager.Instance; // (off the way: its cells are a road's)
                 _spots = new Queue<Vector3>(_spots.OrderBy(s => lm.GetCellTag(s) != (int)ELayer.Land || lm.GetCellTag(s + Vector3.right) != (int)ELayer.Land)
-                    .ThenBy(s => path.vectorPath.FindIndex(w => Vector3.Distance(w, s) < 2) is var i and >= 0 ? i : int.MaxValue));
+                    .ThenBy(s => way.FindIndex(w => Vector3.Distance(w, s) < 2) is var i and >= 0 ? i : int.MaxValue));
             }
             building = DragCard(card, _spots.Dequeue());
         }

@@ -25,10 +25,7 @@ public class TrapsTests
                 var errors = cards.ToCardGiver();
                 var next = WaveManager.Instance.WaveCount + 1; // the next wave's crabs walk from its spawner to the home base
                 Assert.True(_game.Until(() => !CardsTests.PickCurse() && EnemySpawner.WaveSpawnerDict.ContainsKey(next), 60 * 30), "the next wave's spawner");
-                var path = Pathfinding.ABPath.Construct(EnemySpawner.WaveSpawnerDict[next][0].transform.position, HomeBaseController.Instance.transform.position);
-                AstarPath.StartPath(path);
-                path.BlockUntilCalculated();
-                var land = path.vectorPath.Select(p => new Vector3(Mathf.Floor(p.x) + 0.5f, Mathf.Floor(p.y) + 0.5f)).Distinct().Where(c => LandManager.Instance.GetCellTag(c) == (int)ELayer.Land).ToList();
+                var land = BattleTests.WayHome(EnemySpawner.WaveSpawnerDict[next][0].transform.position).Select(p => new Vector3(Mathf.Floor(p.x) + 0.5f, Mathf.Floor(p.y) + 0.5f)).Distinct().Where(c => LandManager.Instance.GetCellTag(c) == (int)ELayer.Land).ToList();
                 float Off(Vector3 s) => land.Min(w => Vector3.Distance(w, s));
                 cards._spots = new Queue<Vector3>(land.Concat(land.SelectMany(c => Enumerable.Range(0, 9).Select(i => c + new Vector3(i % 3 - 1, i / 3 - 1))))
                     .Distinct().Where(c => LandManager.Instance.GetCellTag(c) == (int)ELayer.Land).OrderBy(Off));
