@@ -73,7 +73,7 @@ public static class BattleLevel
         while (am.encounterStarRequirementList.Count < InfinityAdvances) am.encounterStarRequirementList.Add(new List<StarRequirement>());
     }
 
-    static void Prefab(PropManager props, string path, Prop prefab)
+    internal static void Prefab(PropManager props, string path, Prop prefab)
     {
         props.idPropPathDict[prefab.id] = path;
         Engine.RegisterAsset(path, prefab.gameObject);
@@ -145,7 +145,7 @@ public static class BattleLevel
     /// Three waves of crabs (4, 6, 8), each from a land that rises with it (one land to build on at the start), flat
     /// curves (×1 stats, one squad, 10 coins a wave), the card shop's rarity weights.
     /// </summary>
-    static LevelWaveEnemyPreset LevelPreset()
+    internal static LevelWaveEnemyPreset LevelPreset()
     {
         var preset = ScriptableObject.CreateInstance<LevelWaveEnemyPreset>();
         preset.hpMulCurve = preset.atkMulCurve = preset.spdMulCurve = preset.squadCountCurve = Flat(1);
@@ -238,7 +238,7 @@ public static class BattleLevel
     /// <summary>The encounter's battle manager fields: scene, level presets, lands and bridges, the enemy spawner.</summary>
     public static Component BattleManagerOn(GameObject go) => ManagerOn(go, "SceneManagerTowerDefense", Preset);
 
-    static Component ManagerOn(GameObject go, string type, LevelWaveEnemyPreset preset, params (string, object)[] more)
+    internal static Component ManagerOn(GameObject go, string type, LevelWaveEnemyPreset preset, params (string, object)[] more)
     {
         var transit = new GameObject("UITransitPanel", typeof(RectTransform));
         transit.transform.SetParent(go.transform, false);
@@ -334,7 +334,7 @@ public static class BattleLevel
     static GameObject NextWaveButton(string name)
     {
         var go = Engine.Prefab(name);
-        go.AddComponent<RectTransform>();
+        go.AddComponent<RectTransform>().sizeDelta = Vector2.one; // a cell on the world canvas, over its land
         var image = go.AddComponent<Image>();
         Child(go, "btnImg").AddComponent<Image>();
         Child(Child(go, "time"), "fill").AddComponent<Image>();
@@ -382,9 +382,9 @@ public static class BattleLevel
     /// fight each other in its reach; a servant out of its reach it leaves, a fallen one's crab walks on to the home base
     /// (its walk breaks off for that).
     /// </summary>
-    static Prop EnemyPrefab()
+    internal static Prop EnemyPrefab(EPropId id = Enemy)
     {
-        var go = Engine.Prefab(Enemy.ToString());
+        var go = Engine.Prefab(id.ToString());
         go.layer = EnemyLayer;
         go.AddComponent<Rigidbody2D>().drag = 10;
         var body = go.AddComponent<CircleCollider2D>();
@@ -392,7 +392,7 @@ public static class BattleLevel
         body.isTrigger = true; // it touches the home base's body (a leak) instead of being stopped by it
         go.AddComponent<Pathfinding.Seeker>();
         var enemy = go.AddComponent<Enemy>();
-        (enemy.id, enemy.contains) = (Enemy, new FPropNum[0]); // no price (the encyclopedia reads it once met)
+        (enemy.id, enemy.contains) = (id, new FPropNum[0]); // no price (the encyclopedia reads it once met)
         go.AddComponent<HPComponent>().MaxHP = 30;
         go.AddComponent<BuffComponent>();
         enemy.skeleAnim = Skeleton(go); // its body, which a frog spell's end puts back from the prefab's
@@ -491,6 +491,8 @@ public static class BattleLevel
         go.AddComponent<LevelComponent>(); // its card's level (the train camp sets it on the card's related props; AIController reads it)
         Skeleton(go);
         servant.skeleAnim = go.GetComponentInChildren<Spine.Unity.SkeletonAnimation>(true); // the body its barracks' card shows
+        var energy = go.AddComponent<EnergyComponent>(); // its energy (the tutorial fills it once the skill is cast)
+        (energy.MaxEnergy, energy.bHideSlider) = (100, true);
         var strike = new AIActionSpineAttack { AnimationName = "atk", AtkProp = Arrow(), AtkPrm = new FAtkParam(0), MDmgMod = 0 };
         var ai = AI(go, Row(new AIRequirement[] { new AIRequireNoTarget(), new AIRequireFarFromRally { range = 0.5f } }, new AIActionGoRally { refreashPathTime = 1 }),
             Row(new AIRequirement[] { new AIRequireNoTarget() }, new AIActionSearchTarget()),
@@ -508,8 +510,7 @@ public static class BattleLevel
         go.layer = BuildingLayer;
         go.AddComponent<BoxCollider2D>().size = new Vector2(0.9f, 0.9f);
         var building = go.AddComponent<Building>();
-        building.id = id;
-        building.space = space;
+        (building.id, building.space, building.contains) = (id, space, new FPropNum[0]); // no price (nothing back when it is removed)
         go.AddComponent<HPComponent>().MaxHP = 50;
         return building;
     }

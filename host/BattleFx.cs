@@ -549,7 +549,7 @@ public static class BattleFx
     }
 
     /// <summary>An interactable prop: a building on the interact layer with its shop component.</summary>
-    private static T Interactable<T>(PropManager props, EPropId id) where T : Interactable
+    internal static T Interactable<T>(PropManager props, EPropId id) where T : Interactable
     {
         var prefab = Engine.Prefab(id.ToString());
         prefab.layer = (int)ELayer.PlayerInteract;

@@ -482,7 +482,7 @@ public static class BattleHud
         Ui<Image>(topGo, "coinIcon").sprite = Blank("icon_coin"); // a long press on it shows the coin's detail
         var pause = Ui(topGo, "UIPauseBtn", typeof(Image), typeof(Button));
         Scenes.Add(pause, "UIPauseBtn");
-        var speed = Ui(topGo, "SpeedUpBtn", typeof(Image));
+        var speed = Ui(Ui(window, "UIRightPanel"), "SpeedUpBtn", typeof(Image)); // on the right panel
         Ui(speed, "Image", typeof(Image), typeof(UnityEngine.UI.Extensions.UIFlippable));
         ((Selectable)Scenes.Add(speed, "SpeedUpBtn")).image = speed.GetComponent<Image>();
 
@@ -530,6 +530,7 @@ public static class BattleHud
         // the servant and building indicators (each list's first child is the template it spawns), the rewards bar.
         var map = Ui(window, "UIMapPanel");
         var heart = Ui(Ui(map, "top"), "HeartText");
+        Ui<Image>(heart, "icon"); // the heart icon, then the count (the tutorial pulses map/top/HeartText's child 1)
         Scenes.Add(heart, "HeartText", ("text", Ui<Text>(heart, "Text")));
         var timer = Ui(map, "TimeText");
         Ui(timer, "Text", typeof(Text));

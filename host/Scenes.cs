@@ -18,7 +18,7 @@ public static class Scenes
     public const string Camp = "Assets/Scenes/Main/camp_default.unity";
     /// <summary>The battle scene of the first encounter (GameSceneManager loads "Assets/Scenes/Main/" + EScene + ".unity").</summary>
     public const string Battle = "Assets/Scenes/Main/sea_td.unity";
-    /// <summary>The first encounter's battle manager prefab (AdvanceManager's path list for encounter 0).</summary>
+    /// <summary>The encounters' plain battle manager prefab (AdvanceManager's path list for encounters 2 on).</summary>
     public const string PropTable = "Assets/Public/Data/PropInfo.asset";
     /// <summary>The first team's cards (first tier): the arrow tower and the artillery.</summary>
     public static readonly EPropId[] FirstTeamCards = BattleLevel.FirstTeamCards;
@@ -90,6 +90,7 @@ public static class Scenes
         CampPanels.Register();
         CampEvents.Register();
         SdkViews.Register();
+        Tutorial.Register();
     }
 
     /// <summary>
@@ -169,9 +170,9 @@ public static class Scenes
         // AdvanceManager's star requirements per encounter (encounter 0 asks for none here).
         Template("AdvanceManager").GetComponent<AdvanceManager>().encounterStarRequirementList.Add(new List<StarRequirement>());
 
-        // AdvanceManager's encounter list (encounter 0: one battle manager prefab) and TeamManager's team presets
-        // (the first team: its skill and cards).
-        Template("AdvanceManager").GetComponent<AdvanceManager>().encounterAdvanceSceneManagerPathDict[0] = new List<string> { BattleManager };
+        // AdvanceManager's encounter list (encounter 0: the tutorial's battle manager prefab) and TeamManager's team
+        // presets (the first team: its skill and cards).
+        Template("AdvanceManager").GetComponent<AdvanceManager>().encounterAdvanceSceneManagerPathDict[0] = new List<string> { Tutorial.Manager };
         Template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.warMaster] =
             new TeamManager.FTeamPreset { teamId = ETeamId.warMaster, skill = ESkillId.ps_plsThunder, cards = FirstTeamCards.ToList() };
 
@@ -184,6 +185,7 @@ public static class Scenes
         CampPanels.Managers(Template);
         CampEvents.Managers(Template);
         SdkViews.Managers(Template);
+        Tutorial.Managers(Template);
         // What opens each encounter the areas hold: the first is open, each next once the one before is cleared (no stars asked).
         var advance = Template("AdvanceManager").GetComponent<AdvanceManager>();
         while (advance.encounterUnlockRequireList.Count < advance.encounterAdvanceSceneManagerPathDict.Count)
