@@ -182,9 +182,9 @@ public static class BattleLevel
     static AnimationCurve Flat(float value) => new AnimationCurve(new Keyframe(0, value), new Keyframe(100, value));
 
     /// <summary>
-    /// The first infinity advance's level: endless waves made from one squad preset (crab squads of 3 to 6), no boss
-    /// wave, each next wave counting down 15 s after the last crab came out and then beginning on its own; one land to
-    /// build on, the spawner on it.
+    /// The first infinity advance's level: endless waves made from one squad preset (crab squads of 3 to 6), every tenth
+    /// a boss wave (a crab leading it, the boss the wave info's button names), each next wave counting down 15 s after
+    /// the last crab came out and then beginning on its own; one land to build on, the spawner on it.
     /// </summary>
     static LevelWaveEnemyPreset InfinityPreset()
     {
@@ -199,6 +199,8 @@ public static class BattleLevel
         for (var n = 3; n <= 6; n++)
             squads.enemySquadList.Add(new WaveManager.FEnemySquadInfo { enemies = Enumerable.Repeat(Enemy, n).ToList(), interval = 0.5f });
         preset.wavePssbleEnemyList[1] = new List<EnemySquadPreset> { squads };
+        preset.bossWaveInterval = 10;
+        preset.wavePssbleBossSpawnInfo[10] = new List<WaveManager.FSpawnInfo> { new() { spawnList = { new WaveManager.FEnemySquadInfo { enemies = new List<EPropId> { Enemy } } } } };
         preset.waveLandCountDict[0] = 1;
         preset.waveMajorShopRarity[0] = Preset.waveMajorShopRarity[0];
         preset.landGenerator = Engine.Prefab("LandGenerator").AddComponent<LandGenerator>();

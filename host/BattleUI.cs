@@ -535,6 +535,25 @@ public static class BattleHud
         Ui(timer, "Text", typeof(Text));
         Scenes.Add(timer, "TimerText");
         timer.SetActive(false); // shown with the first wave
+        // Its wave info (a tap turns it between the waves' progress and the enemies left): the wave text, the slider with
+        // its bar, text and boss mark (the template of the marks laid on it), and the next boss's button, whose tap shows
+        // its detail (the waves to it, the boss's body, name and info).
+        var waveInfo = Ui(map, "WaveInfo", typeof(Image));
+        var slider = Ui(waveInfo, "slider");
+        var hint = Ui(slider, "bossHint", typeof(Image));
+        hint.SetActive(false);
+        var boss = Ui(waveInfo, "BossIndicateBtn", typeof(Image));
+        Ui(boss, "btnImg", typeof(Image));
+        var bossDetail = Ui(boss, "detailPanel", typeof(VerticalLayoutGroup));
+        foreach (var (part, type) in new[] { ("wave", typeof(Text)), ("img", typeof(Spine.Unity.SkeletonGraphic)), ("name", typeof(Text)), ("info", typeof(Text)) })
+            Ui(bossDetail, part, type);
+        bossDetail.SetActive(false);
+        var bossBtn = (BossIndicateBtn)Scenes.Add(boss, "BossIndicateBtn", ("bClickShow", true));
+        bossBtn.image = boss.GetComponent<Image>();
+        boss.SetActive(false); // shown while a boss wave is ahead
+        Scenes.Add(waveInfo, "WaveInfo", ("waveText", Ui<Text>(waveInfo, "waveText")), ("slider", slider),
+            ("sliderBar", Ui(slider, "bar", typeof(Image)).GetComponent<RectTransform>()), ("sliderBarText", Ui<Text>(slider, "text")),
+            ("bossHint", hint.GetComponent<RectTransform>()), ("bossIndicator", bossBtn));
         var mapPanel = Scenes.Add(map, "UIMapPanel", ("bActive", true));
         var birdfood = Ui(window, "UIBirdfoodPanel");
         Ui(birdfood, "count", typeof(Text));

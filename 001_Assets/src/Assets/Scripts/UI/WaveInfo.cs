@@ -178,7 +178,7 @@ public class WaveInfo : MonoBehaviour, IPointerClickHandler
 
         totalEnemyNum = 0;
         killEnemyNum = 0;
-        for (int i = truelyCleared; i <= lastWave; i++)
+        for (int i = truelyCleared; i <= Mathf.Min(lastWave, mission.waveData.Count); i++)
         {
             totalEnemyNum += mission.waveData[i - 1].totalEnemyNum;
             int thisWaveDead = WaveManager.Instance.WaveDeadNumDict.TryGet(i);
