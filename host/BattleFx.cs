@@ -413,6 +413,7 @@ public static class BattleFx
             [EBuffId.skbf_ivsbByFog] = new FBuff { id = EBuffId.skbf_ivsbByFog, val = 1, duration = 5 },
             [EBuffId.dbf_poison] = new FBuff { id = EBuffId.dbf_poison, val = 0.5f, duration = 3, interval = 1, stackType = FBuff.StackType.keepLonger },
             [EBuffId.bf_invincible] = new FBuff { id = EBuffId.bf_invincible, duration = 1 },
+            [EBuffId.skdbf_freeze] = new FBuff { id = EBuffId.skdbf_freeze, duration = 3 }, // the freeze's: held still
             [EBuffId.dbf_homebaseRevive] = new FBuff { id = EBuffId.dbf_homebaseRevive, duration = 2 }, // a revived base pushes the enemies back
             [EBuffId.tcbf_decCD] = new FBuff { id = EBuffId.tcbf_decCD, val = 0.8f, duration = 999 },
             [EBuffId.tcbf_rcvHeart] = new FBuff { id = EBuffId.tcbf_rcvHeart, val = 1, duration = 999 },
@@ -422,7 +423,8 @@ public static class BattleFx
             [EBuffId.bdgbf_atkRange] = new FBuff { id = EBuffId.bdgbf_atkRange, val = 1, duration = 999 },
             [EBuffId.bf_commander] = new FBuff { id = EBuffId.bf_commander, val = 1, duration = 999 }, // a commander's on its rally flag's followers
         };
-        foreach (var buff in buffs.BuffDict.Values) buff.icon = (Sprite)Engine.Placeholder(typeof(Sprite), buff.id.ToString());
+        foreach (var buff in buffs.BuffDict.Values.Where(b => b.id != EBuffId.basebf_moveSpdMod)) // (a wave's speed multiplier shows none)
+            buff.icon = (Sprite)Engine.Placeholder(typeof(Sprite), buff.id.ToString());
 
         // The skills (SkillManager.SkillDict). The first team's skill: a thunder strike placed on the land, hitting and
         // shocking what stands in its 3×3 range (12 magic damage), then cooling down for 4 s of a wave; its upgrades shorten the
@@ -443,7 +445,7 @@ public static class BattleFx
 
         // The other skills the code names, each with its own class; a team, a tower or the debug console's AddSkill
         // gives them. The place skills strike where they are dragged like the thunder: the fire column burns, the
-        // freeze slows to a crawl, the star drop hits hardest; the orb lightning and the hurricane are what two
+        // freeze holds them still, the star drop hits hardest; the orb lightning and the hurricane are what two
         // strikes cast together merge into (SkillManager.SkillMerge), the vapor summons. The tapped ones act on all
         // placed buildings for 5 s (the war master's faster shots, the mist's fog cover, the eagle eyes' longer reach),
         // on the barracks (their fallen revived, reinforced, or fearless) or on the deck (a single-use trap card).
@@ -456,7 +458,7 @@ public static class BattleFx
             return skill;
         }
         skills[ESkillId.ps_plsFireColumn] = Place(new PlayerSkillPlaceSkill(), "ap_fireColumn", 8, new FBuffOvrdInfo { id = EBuffId.dbf_burn, ovrdVal = 0.2f, ovrdDuration = 3 }, 6);
-        skills[ESkillId.crs_plsFreeze] = Place(new PlayerSkillPlaceSkill(), "ap_freeze", 4, new FBuffOvrdInfo { id = EBuffId.basebf_moveSpdMod, ovrdVal = 0.2f, ovrdDuration = 3 }, 6);
+        skills[ESkillId.crs_plsFreeze] = Place(new PlayerSkillPlaceSkill(), "ap_freeze", 4, new FBuffOvrdInfo { id = EBuffId.skdbf_freeze, ovrdDuration = 3 }, 6);
         skills[ESkillId.ps_plsStarDrop] = Place(new PlayerSkillStarDrop(), "ap_starDrop", 20, Shock, 8);
         skills[ESkillId.crs_orbLightning] = Place(new PlayerSkillPlaceSkill(), "ap_orbLightning", 20, Shock, 6);
         skills[ESkillId.crs_hurricane] = Place(new PlayerSkillPlaceSkill(), "ap_hurricane", 10, Shock, 6);

@@ -445,6 +445,29 @@ public static class BattleHud
                 typeof(UnityEngine.Events.UnityAction), control, "On" + field.Substring(6, field.Length - 9) + "ButtonClick"));
         template("UIManager").GetComponent<UIManager>().controlIndicatorPrefab = control;
 
+        // The reach round a tower being placed or checked: its range and cross-range cells (blank art, a material its
+        // shader reads the tower's own cells from), tinted where the tower may stand and where it may not.
+        var range = Engine.Prefab("RangeIndicator");
+        foreach (var part in new[] { "atkRange", "atkRangeH" })
+        {
+            var cells = new GameObject(part, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+            cells.transform.SetParent(range.transform, false);
+            (cells.sprite, cells.sharedMaterial) = (Blank("range"), new Material((Shader)null));
+        }
+        var reach = range.AddComponent<RangeIndicator>();
+        (reach.atkRange, reach.atkRangeH) = (range.transform.GetChild(0), range.transform.GetChild(1));
+        (reach.availCol, reach.unavailCol) = (new Color(0, 1, 0, 0.3f), new Color(1, 0, 0, 0.3f));
+        template("UIManager").GetComponent<UIManager>().rangeIndicatorPrefab = reach;
+
+        // The buff icons over a unit: the icon cell (its count below it) that it copies for each buff shown.
+        var buffs = Engine.Prefab("UIBuffIndicator");
+        buffs.AddComponent<RectTransform>();
+        buffs.AddComponent<CanvasGroup>();
+        var icon = Ui(buffs, "icon", typeof(Image));
+        Ui(icon, "count", typeof(Text));
+        icon.SetActive(false);
+        template("UIManager").GetComponent<UIManager>().UIBuffIndicatorPrefab = buffs.AddComponent<UIBuffIndicator>();
+
         // The removal progress over a building held in remove mode (its time, bar, image and the card it gives back),
         // and the dust each of its cells raises when it comes down.
         var remove = Engine.Prefab("UIRemoveProgress");
@@ -585,7 +608,11 @@ public static class BattleHud
         Scenes.Add(vcam, "Cinemachine.CinemachineConfiner", ("m_BoundingShape2D", bound));
         Scenes.Add(look, "UILookAroundPanel", ("bActive", true));
 
-        Scenes.Add(window, "WindowCanvasRegister", ("UIMapPanel", mapPanel), ("UIBirdfoodPanel", birdfoodPanel),
+        // The cancel-drop zone, grown while a card or skill is dragged: a drop on it cancels the card or skill.
+        var cancel = Ui(window, "UICancelBuildBtn", typeof(Image));
+        Scenes.Add(cancel, "UICancelBuildBtn");
+
+        Scenes.Add(window, "WindowCanvasRegister", ("UICancelBuildBtn", cancel.transform), ("UIMapPanel", mapPanel), ("UIBirdfoodPanel", birdfoodPanel),
             ("UIRewardPanel", rewardPanel), ("UITopPanel", top), ("UISkillPanel", Scenes.Add(skills, "UISkillPanel")),
             ("UIBuildPanel", buildPanel), ("BuildRemoveBtn", remove.GetComponent<BuildRemoveBtn>()),
             ("UIPauseBtn", pause.GetComponent<Button>()));

@@ -27,8 +27,9 @@ public abstract class BattleHudTest
 
     protected static Vector2 OnScreen(Vector3 world) => Camera.main.WorldToScreenPoint(world);
 
-    /// <summary>The card id dragged from the card bar to a world point by the first finger, and let go there.</summary>
-    protected void DragCard(EPropId id, Vector3 world)
+    /// <summary>The card id dragged from the card bar to a world point by the first finger, and let go there (over the
+    /// ui element dropOn if given); during runs while the finger is down there.</summary>
+    protected void DragCard(EPropId id, Vector3 world, GameObject dropOn = null, System.Action during = null)
     {
         var card = UIManager.Instance.UIBuildPanel.GetComponentsInChildren<BuildBtn>().First(b => b.id == id && b.interactable);
         var drag = new PointerEventData(EventSystem.current) { position = new Vector2(0, 100000) }; // out of the bar
@@ -36,7 +37,8 @@ public abstract class BattleHudTest
         card.OnDrag(drag);
         Touch(EasyTouch.EvtType.On_TouchStart, card.transform.position, ui: card.gameObject);
         for (var f = 0; f <= 20; f++, _game.Step()) Touch(EasyTouch.EvtType.On_TouchDown, OnScreen(Vector3.Lerp(Vector3.zero, world, f / 20f)));
-        Touch(EasyTouch.EvtType.On_TouchUp, OnScreen(world));
+        during?.Invoke();
+        Touch(EasyTouch.EvtType.On_TouchUp, OnScreen(world), ui: dropOn);
         card.OnEndDrag(drag);
         _game.Step(10);
     }

@@ -83,7 +83,7 @@ public class RangeIndicator : MonoBehaviour {
         }
 
         rt.localScale = searchRange;
-        Material matComp = rt.GetComponentInChildren<SpriteRenderer>().material;
+        Material matComp = rt.GetComponentInChildren<SpriteRenderer>(true).material;
         matComp.SetFloat(InnerBorder, excludeRange);
         var excludeGridsModel = new Vector4[10];
         var gridCount = 0;
