@@ -200,7 +200,8 @@ public static class BattleLevel
             squads.enemySquadList.Add(new WaveManager.FEnemySquadInfo { enemies = Enumerable.Repeat(Enemy, n).ToList(), interval = 0.5f });
         preset.wavePssbleEnemyList[1] = new List<EnemySquadPreset> { squads };
         preset.bossWaveInterval = 10;
-        preset.wavePssbleBossSpawnInfo[10] = new List<WaveManager.FSpawnInfo> { new() { spawnList = { new WaveManager.FEnemySquadInfo { enemies = new List<EPropId> { Enemy } } } } };
+        for (var wave = 10; wave <= 60; wave += 10) // (infinity's 60 waves)
+            preset.wavePssbleBossSpawnInfo[wave] = new List<WaveManager.FSpawnInfo> { new() { spawnList = { new WaveManager.FEnemySquadInfo { enemies = new List<EPropId> { Enemy } } } } };
         preset.waveLandCountDict[0] = 1;
         preset.waveMajorShopRarity[0] = Preset.waveMajorShopRarity[0];
         preset.landGenerator = Engine.Prefab("LandGenerator").AddComponent<LandGenerator>();
