@@ -445,6 +445,29 @@ public static class BattleHud
                 typeof(UnityEngine.Events.UnityAction), control, "On" + field.Substring(6, field.Length - 9) + "ButtonClick"));
         template("UIManager").GetComponent<UIManager>().controlIndicatorPrefab = control;
 
+        // The reach round a tower being placed or checked: its range and cross-range cells (blank art, a material its
+        // shader reads the tower's own cells from), tinted where the tower may stand and where it may not.
+        var range = Engine.Prefab("RangeIndicator");
+        foreach (var part in new[] { "atkRange", "atkRangeH" })
+        {
+            var cells = new GameObject(part, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+            cells.transform.SetParent(range.transform, false);
+            (cells.sprite, cells.sharedMaterial) = (Blank("range"), new Material((Shader)null));
+        }
+        var reach = range.AddComponent<RangeIndicator>();
+        (reach.atkRange, reach.atkRangeH) = (range.transform.GetChild(0), range.transform.GetChild(1));
+        (reach.availCol, reach.unavailCol) = (new Color(0, 1, 0, 0.3f), new Color(1, 0, 0, 0.3f));
+        template("UIManager").GetComponent<UIManager>().rangeIndicatorPrefab = reach;
+
+        // The buff icons over a unit: the icon cell (its count below it) that it copies for each buff shown.
+        var buffs = Engine.Prefab("UIBuffIndicator");
+        buffs.AddComponent<RectTransform>();
+        buffs.AddComponent<CanvasGroup>();
+        var icon = Ui(buffs, "icon", typeof(Image));
+        Ui(icon, "count", typeof(Text));
+        icon.SetActive(false);
+        template("UIManager").GetComponent<UIManager>().UIBuffIndicatorPrefab = buffs.AddComponent<UIBuffIndicator>();
+
         // The removal progress over a building held in remove mode (its time, bar, image and the card it gives back),
         // and the dust each of its cells raises when it comes down.
         var remove = Engine.Prefab("UIRemoveProgress");
@@ -536,6 +559,25 @@ public static class BattleHud
         Ui(timer, "Text", typeof(Text));
         Scenes.Add(timer, "TimerText");
         timer.SetActive(false); // shown with the first wave
+        // Its wave info (a tap turns it between the waves' progress and the enemies left): the wave text, the slider with
+        // its bar, text and boss mark (the template of the marks laid on it), and the next boss's button, whose tap shows
+        // its detail (the waves to it, the boss's body, name and info).
+        var waveInfo = Ui(map, "WaveInfo", typeof(Image));
+        var slider = Ui(waveInfo, "slider");
+        var hint = Ui(slider, "bossHint", typeof(Image));
+        hint.SetActive(false);
+        var boss = Ui(waveInfo, "BossIndicateBtn", typeof(Image));
+        Ui(boss, "btnImg", typeof(Image));
+        var bossDetail = Ui(boss, "detailPanel", typeof(VerticalLayoutGroup));
+        foreach (var (part, type) in new[] { ("wave", typeof(Text)), ("img", typeof(Spine.Unity.SkeletonGraphic)), ("name", typeof(Text)), ("info", typeof(Text)) })
+            Ui(bossDetail, part, type);
+        bossDetail.SetActive(false);
+        var bossBtn = (BossIndicateBtn)Scenes.Add(boss, "BossIndicateBtn", ("bClickShow", true));
+        bossBtn.image = boss.GetComponent<Image>();
+        boss.SetActive(false); // shown while a boss wave is ahead
+        Scenes.Add(waveInfo, "WaveInfo", ("waveText", Ui<Text>(waveInfo, "waveText")), ("slider", slider),
+            ("sliderBar", Ui(slider, "bar", typeof(Image)).GetComponent<RectTransform>()), ("sliderBarText", Ui<Text>(slider, "text")),
+            ("bossHint", hint.GetComponent<RectTransform>()), ("bossIndicator", bossBtn));
         var mapPanel = Scenes.Add(map, "UIMapPanel", ("bActive", true));
         var birdfood = Ui(window, "UIBirdfoodPanel");
         Ui(birdfood, "count", typeof(Text));
@@ -567,7 +609,11 @@ public static class BattleHud
         Scenes.Add(vcam, "Cinemachine.CinemachineConfiner", ("m_BoundingShape2D", bound));
         Scenes.Add(look, "UILookAroundPanel", ("bActive", true));
 
-        Scenes.Add(window, "WindowCanvasRegister", ("UIMapPanel", mapPanel), ("UIBirdfoodPanel", birdfoodPanel),
+        // The cancel-drop zone, grown while a card or skill is dragged: a drop on it cancels the card or skill.
+        var cancel = Ui(window, "UICancelBuildBtn", typeof(Image));
+        Scenes.Add(cancel, "UICancelBuildBtn");
+
+        Scenes.Add(window, "WindowCanvasRegister", ("UICancelBuildBtn", cancel.transform), ("UIMapPanel", mapPanel), ("UIBirdfoodPanel", birdfoodPanel),
             ("UIRewardPanel", rewardPanel), ("UITopPanel", top), ("UISkillPanel", Scenes.Add(skills, "UISkillPanel")),
             ("UIBuildPanel", buildPanel), ("BuildRemoveBtn", remove.GetComponent<BuildRemoveBtn>()),
             ("UIPauseBtn", pause.GetComponent<Button>()));
