@@ -4,7 +4,8 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>M32, M14, M8: each open encounter won by play (two towers built from the hand, the waves called) opens the
-/// next, to the prologue's end; past it the HUD's backpack and check-in buttons show and the daily tasks are open; the
+/// next, to the prologue's end (the hub's first opening after it, sliding to chapter one, centres the card its confirm
+/// starts); past it the HUD's backpack and check-in buttons show and the daily tasks are open; the
 /// mission hub's training switch shows its tip (the mode opens past the encounters held).</summary>
 [Collection("Game 9 camp past the prologue")]
 public class ProgressTests : BattleHudTest
@@ -16,6 +17,7 @@ public class ProgressTests : BattleHudTest
 
     void WinToTheProloguesEnd()
     {
+        var playing = !MissionStoryManager.IsProloguePassed();
         while (!MissionStoryManager.IsProloguePassed())
         {
             var encounter = AdvanceManager.maxEncounterAdvanceLv.Value.x;
@@ -42,6 +44,27 @@ public class ProgressTests : BattleHudTest
             _game.ToCamp();
             Assert.Equal(encounter + 1, AdvanceManager.maxEncounterAdvanceLv.Value.x); // the next one open
         }
+        if (playing) ConfirmStartsTheCentredCard();
+    }
+
+    /// <summary>The hub's first opening past the prologue slides to chapter one: confirm starts the card it centres.</summary>
+    void ConfirmStartsTheCentredCard()
+    {
+        Assert.True(_game.Until(() => _game.Find("UIDailyRewardBtn").activeInHierarchy, 300));
+        _game.Step(30);
+        if (Object.FindObjectOfType<UIDailyRewardPanel>() is { } daily) CampPanels.Press(daily.topBackBtn); // the check-in pops up first
+        var panel = UIMissionPanel.instance;
+        var cards = panel.advanceOptionsListCurveLayout;
+        CampPanels.Tap(_game.Find("MissionHub"));
+        _game.Step(30);
+        Assert.True(_game.Until(() => !cards.animating && cards.interactable, 600));
+        _game.Step(30);
+        var centred = cards.children[cards.index].GetComponent<AdvanceOption>().nameMaskNameTxt.text;
+        Assert.True(CampPanels.Press(panel.confirmBtn));
+        Assert.True(_game.Until(Scenes.BattleReady, 1500), "in the battle");
+        var advance = GameManager.Instance.SceneManager_TD.currentMission.advance;
+        Assert.Equal((4, "Encounter 5"), (advance, centred));
+        _game.ToCamp();
     }
 
     [Fact]
@@ -61,7 +84,7 @@ public class ProgressTests : BattleHudTest
         var cards = panel.advanceOptionsListCurveLayout;
         Assert.True(_game.Until(() => !cards.animating && cards.interactable, 600));
         Assert.True(CampPanels.Press(panel.advanceSwitchBtn) && CampPanels.Press(panel.switchPanelSimulateTrainingSwitchBtn));
-        Assert.Contains(Object.FindObjectsOfType<UITips>(), t => t.bActive && t.infoTxt.text.StartsWith("Clear encounter ")); // past the ones held
+        Assert.True(_game.Until(() => Object.FindObjectsOfType<UITips>().Any(t => t.bActive && t.infoTxt.text.StartsWith("Clear encounter ")), 60)); // past the ones held (after the wait UIManager keeps for earlier tips)
         Assert.True(CampPanels.Press(panel.backBtn));
         _game.Step(30);
         Assert.DoesNotContain(_game.Errors.Skip(errors), e => !e.Contains("HomeBaseController.OnTriggerStay2D")); // (a leak's heart flash: the HUD's)

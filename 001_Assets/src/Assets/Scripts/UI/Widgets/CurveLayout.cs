@@ -95,7 +95,9 @@ public class CurveLayout : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
         var dir = toLeft ? -1 : 1;
         rect.DOAnchorPos(org + Vector2.right * (dir * slideDistance), sizeDuration).SetUpdate(true).OnComplete(() =>
         {
+            slideAnimating = false; // the content changed inside the slide may scroll to its selected card
             callback?.Invoke();
+            slideAnimating = true;
             rect.anchoredPosition = org - Vector2.right * (dir * slideDistance);
             rect.DOAnchorPos(org, sizeDuration).SetUpdate(true).OnComplete(() => slideAnimating = false);
         });
