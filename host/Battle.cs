@@ -84,9 +84,9 @@ public static class BattleLevel
 
     /// <summary>
     /// The screen tip the window canvas's register hands UIManager (ShowInfo spawns its copies on the canvas): its
-    /// text and icon; the camp and the battles both hold it.
+    /// text and icon; the camp, the battles and the entrance hold it.
     /// </summary>
-    static void Tips(GameObject window)
+    internal static void Tips(GameObject window)
     {
         var go = Child(window, "UITips");
         go.AddComponent<RectTransform>();

@@ -114,6 +114,17 @@ public static class Scenes
             templates.Add(prefab);
         }
 
+        // The entrance's screen tip (ShowInfo, e.g. an upgrade's unlock as the entrance replays the items held): made with the
+        // managers after UIManager (the entrance's own objects wake before it), a window canvas whose register hands UIManager
+        // the tip, with the event manager (no events) the register reads; the camp's or a battle's event manager replaces it.
+        var tips = Engine.Prefab("UIEntranceWindowCanvas");
+        tips.AddComponent<RectTransform>();
+        tips.AddComponent<Canvas>();
+        Add(tips, "InteractEventManager");
+        Add(tips, "WindowCanvasRegister");
+        BattleLevel.Tips(tips);
+        templates.Add(tips);
+
         // What the managers' prefabs hold besides the component: CutsceneManager's cutscene camera and target group,
         // AudioManager's mixer (TaskManager's tasks: host/Camp.cs; InteractEventManager is a scene object of the camp
         // and the battles: CampEvents).
@@ -297,6 +308,9 @@ public static class Scenes
         // hearts and level): disabled, as no level runs on the entrance.
         var homeBase = new GameObject("HomeBase").AddComponent<HomeBaseController>();
         homeBase.enabled = false;
+
+        // The object pool the entrance's screen tips are spawned from (GameManager.Spawn), as the camp's.
+        Add(new GameObject("Pool"), "PathologicalGames.SpawnPool", ("poolName", "Pool"));
 
         var persistence = new GameObject("PersistenceObjectManager");
         Add(persistence, "PersistenceObjectManager", ("persistenceObjs", PersistentTemplates()));

@@ -254,6 +254,35 @@ public class EntranceTests : BattleHudTest
         ForgetTheSignInAgainErrors(_game);
     }
 
+    /// <summary>
+    /// A returning player who holds the hearts upgrade (held past encounter 3; here the debug console's item) starts the
+    /// game again on this device: the entrance replays his items, the upgrade's tip among them, and no exception is logged.
+    /// </summary>
+    [Fact]
+    public void AReturningPlayerHoldingTheHeartsUpgradeStartsAgainWithNoException()
+    {
+        Begin(_game);
+        var heart = EnumDataTable.GetServerItem(EPlayerUpgrade.homebaseHeart);
+        if (!SdkManager.Player.Exist(EPlayerUpgrade.homebaseHeart)) Proxima.ProximaConsole.Run($"AddItem {heart.Tid}_{heart.Key}");
+        Assert.True(_game.Until(() => SdkManager.Player.Exist(EPlayerUpgrade.homebaseHeart)));
+        _game.Step(60);
+        var device = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "unity-persistent-restart-" + Environment.ProcessId); // this device as the game closes
+        foreach (var file in System.IO.Directory.GetFiles(Application.persistentDataPath, "*", System.IO.SearchOption.AllDirectories))
+        {
+            var copy = System.IO.Path.Combine(device, System.IO.Path.GetRelativePath(Application.persistentDataPath, file));
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(copy));
+            System.IO.File.Copy(file, copy, true);
+        }
+        var start = new System.Diagnostics.ProcessStartInfo("dotnet", $"\"{System.IO.Path.Combine(AppContext.BaseDirectory, "Host.dll")}\" --frames 600")
+            { RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = Engine.RepoRoot, Environment = { ["UNITY_PERSISTENT_DATA_PATH"] = device } };
+        using var host = System.Diagnostics.Process.Start(start); // the game started again there
+        host.StandardInput.Close();
+        var output = host.StandardOutput.ReadToEnd();
+        host.WaitForExit();
+        Assert.Contains("camp ready", output);
+        Assert.Contains("errors logged: 0", output);
+    }
+
     [Fact]
     public void ANewerVersionShowsItsDialogAndLaterTheEntranceGoesOn()
     {
