@@ -319,12 +319,12 @@ public static class BattleFx
         (slot.successAnim, slot.failAnim) = ("success", "fail");
         Child(slot.gameObject, "coins");
         template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict[EPropId.ist_slotMachine] =
-            new SlotMachineData { interactCount = 2, bonusPool = 14, possibility = 0.4f };
+            new SlotMachineData { id = EPropId.ist_slotMachine, interactCount = 2, bonusPool = 14, possibility = 0.4f };
 
         // The piggy bank: a deposit takes 8 coins and saves them with 2 more of interest, a withdrawal gives up to 12 back.
         Interactable<PiggyBank>(props, EPropId.ist_piggyBank).GetComponent<BoxCollider2D>().size = Vector2.one;
         template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict[EPropId.ist_piggyBank] =
-            new PiggyBankData { interactCount = 99, interest = 2 };
+            new PiggyBankData { id = EPropId.ist_piggyBank, interactCount = 99, interest = 2 };
 
         // The war banner (a land buff): while it stands, what is built on its land hits half as hard again (its detector
         // covers the land and buffs the buildings placed from cards that enter it, until they leave).
@@ -335,7 +335,7 @@ public static class BattleFx
         var detector = Child(banner.gameObject, "detector", typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(LandBuffDetector));
         detector.GetComponent<BoxCollider2D>().isTrigger = detector.GetComponent<Rigidbody2D>().isKinematic = true;
         template("CraftManager").GetComponent<CraftManager>().InstallationDatasDict[EPropId.ist_landBuff_incDmg] =
-            new LandBuffInstallationData { buffInfo = new FBuffOvrdInfo { id = EBuffId.basebf_atkMod, ovrdVal = 1.5f, ovrdDuration = 999 }, stage = EStage.sea }; // the sea's land buff
+            new LandBuffInstallationData { id = EPropId.ist_landBuff_incDmg, buffInfo = new FBuffOvrdInfo { id = EBuffId.basebf_atkMod, ovrdVal = 1.5f, ovrdDuration = 999 }, stage = EStage.sea }; // the sea's land buff
 
         template("CurseManager").GetComponent<CurseManager>().curseDatas = Curses;
 

@@ -381,6 +381,12 @@ public static class CampPanels
         }
 
         Node(Btn(switches, "advanceSwitchBtn").transform, "Text", typeof(Text));
+        Button Switch(string name, string term) // a mode's switch: its highlight (first child), its label
+        {
+            var b = Btn(switches, name, 1);
+            Node(b.transform, "Text", typeof(Text)).AddComponent<I2.Loc.Localize>().Term = term;
+            return b;
+        }
         var story = Node(t, "storyList", typeof(CurveLayout));
         Node(story.transform, "storyItem", typeof(Text));
         var options = Node(t, "advanceOptionsList", typeof(CurveLayout));
@@ -401,9 +407,9 @@ public static class CampPanels
 
         var panel = Fill((UIMissionPanel)root.AddComponent(typeof(UIMissionPanel)),
             ("advanceSwitchBtn", switches.Find("advanceSwitchBtn").GetComponent<Button>()),
-            ("switchPanelEnocunterSwitchBtn", Btn(switches, "encounterSwitchBtn", 1)),
-            ("switchPanelInfinitySwitchBtn", Btn(switches, "infinitySwitchBtn", 1)),
-            ("switchPanelSimulateTrainingSwitchBtn", Btn(switches, "simulateTrainingSwitchBtn", 1)),
+            ("switchPanelEnocunterSwitchBtn", Switch("encounterSwitchBtn", "Advance/EncounterMode")),
+            ("switchPanelInfinitySwitchBtn", Switch("infinitySwitchBtn", "Advance/InfinityMode")),
+            ("switchPanelSimulateTrainingSwitchBtn", Switch("simulateTrainingSwitchBtn", "Advance/SimulateTrainingMode")),
             ("skinLftBtn", Btn(t, "skinLftBtn", 1)), ("skinRtBtn", Btn(t, "skinRtBtn", 1)),
             ("selectPanelDetail", detail), ("detailDetailInfo", BattleHud.DetailInfo(detail.gameObject)),
             ("storyListCurveLayout", story.GetComponent<CurveLayout>()),
@@ -454,6 +460,7 @@ public static class CampPanels
         itemBtn.btnImage = button.transform.Find("btnImg").GetComponent<Image>();
         Node(item.transform, "redDot");
         Fill(item.AddComponent<MissionTeamContainer>(), ("actualContent", itemBtn));
+        item.SetActive(false); // the template the panel clones a slot from, not a team
     }
 
     /// <summary>A card button of the team detail (BuildPrepBtn with its outline).</summary>

@@ -7,7 +7,7 @@ using Xunit;
 /// the library opens the encyclopedia; each of its pages opens from the pick page with its rows (the shared cards, the
 /// sea's crab, the installations by their names, the camp's assistant), shows its team or stage list, and its top bar
 /// goes back to the pick page; the library opens again. The research house's installations page lists the met ones,
-/// the card giver on the page of all stages, the war banner on the sea's.</summary>
+/// the card giver on the page of all stages, the war banner on the sea's, each with what it does.</summary>
 [Collection("Game 2 camp")]
 public class LibraryTests
 {
@@ -47,14 +47,14 @@ public class LibraryTests
         CampPlay.Close(_game, CampPlay.Open(_game, "Library", () => panel), panel.transform.Find("backBtn").GetComponent<Button>());
 
         var research = CampPlay.Open(_game, "ResearchHouse", () => UIResearchPanel.instance);
-        string[] Installations() => Enumerable.Range(0, research.list.childCount).Select(research.list.GetChild)
-            .Where(r => r.gameObject.activeSelf).Select(r => r.Find("name").GetComponent<Text>().text).ToArray();
+        (string, string)[] Installations() => Enumerable.Range(0, research.list.childCount).Select(research.list.GetChild).Where(r => r.gameObject.activeSelf)
+            .Select(r => (r.Find("name").GetComponent<Text>().text, r.Find("infoParent/info").GetComponent<Text>().text)).ToArray(); // its name and what it does
         Assert.True(CampPanels.Press(research.pageSelectTf.GetChild(1).GetComponent<Button>()));
         _game.Step(30);
-        Assert.Contains("Card giver", Installations());
+        Assert.Contains(("Card giver", "Gives one of its cards for the hand on a tap"), Installations());
         research.stageDropDown.value = 1; // the sea
         _game.Step(30);
-        Assert.Contains("War banner", Installations());
+        Assert.Contains(("War banner", "The buildings on its land hit harder"), Installations());
         CampPlay.Close(_game, research, research.transform.Find("backBtn").GetComponent<Button>());
         Assert.Empty(_game.Errors.Skip(errors));
     }

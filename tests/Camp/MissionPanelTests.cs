@@ -22,8 +22,15 @@ public class MissionPanelTests
         Assert.Equal(new[] { "Encounter 1", "Encounter 2", "Encounter 3", "Encounter 4" }, missions);
         Assert.Single(panel.mainPanelTeamList.GetComponentsInChildren<MissionTeamContainer>());
         Assert.Equal(("Start", "Teams 1/1"), (panel.confirmBtnText.text, panel.teamRequireText.text));
+        Assert.True(CampPanels.Press(panel.advanceSwitchBtn)); // the modes' switches, each with its label
+        _game.Step(30);
+        Assert.Equal(new[] { "Encounters", "Infinity", "Simulated training" }, new[] { panel.switchPanelEnocunterSwitchBtn,
+            panel.switchPanelInfinitySwitchBtn, panel.switchPanelSimulateTrainingSwitchBtn }.Select(b => b.GetComponentInChildren<UnityEngine.UI.Text>().text));
+        Assert.True(CampPanels.Press(panel.advanceSwitchBtn));
+        _game.Step(30);
         Assert.True(CampPanels.Press(panel.bottomChangeTeamBtn)); // the team choice: the team held, its first skin too
         _game.Step(10);
+        Assert.DoesNotContain(ETeamId.none, panel.teamList.GetComponentsInChildren<MissionTeamContainer>().Select(c => c.teamId)); // the teams only
         Assert.Equal(("Contract level 1", "War master"), (panel.titleLevelText.text, panel.skinNameTxt.text));
         Assert.True(CampPanels.Press(panel.bottomSelectedBtn));
         _game.Step(30);
