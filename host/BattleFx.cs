@@ -518,6 +518,10 @@ public static class BattleFx
         typeof(WindowCanvasRegister).GetField("CoinPanel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
             .SetValue(window.GetComponent<WindowCanvasRegister>(), Child(window, "CoinPanel", typeof(RectTransform)).AddComponent<UIPanel>());
 
+        // The card shop's panel the deal opens as the battle begins, held by the window canvas as a scene's panel (closed by
+        // its Start at the load, as one the scene holds has started long before it opens) and handed to UIManager.
+        UIManager.Instance.UIMajorShopPanel = UnityEngine.Object.Instantiate((GameObject)Engine.LoadAsset(UIMajorShopPanel.path, typeof(GameObject)), window.transform).GetComponent<UIMajorShopPanel>();
+
         // The battle's item manager: coins and items thrown out of a source land and are collected.
         new GameObject("ItemManager").AddComponent<ItemManager>();
 

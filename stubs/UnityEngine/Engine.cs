@@ -242,12 +242,16 @@ namespace UnityEngine
             foreach (var c in batch)
             {
                 c.m_StartQueued = false;
-                if (c.m_Destroyed || c.m_Started || !c.m_EnabledCalled) continue;
+                if (c.m_Destroyed || c.m_Started || !c.m_EnabledCalled || DestroyDue(c)) continue;
                 c.m_Started = true;
                 var r = Call(c, Messages.Of(c.GetType()).Start);
                 if (r is IEnumerator e && c is MonoBehaviour mb) StartCoroutine(mb, e, "Start");
             }
         }
+
+        /// <summary>Destroyed at the frame's end (Destroy called before its Start): Unity starts no such behaviour.</summary>
+        static bool DestroyDue(Component c) => s_PendingDestroy.Any(p => p.time <= Time.s_Time + 1e-6f
+            && (p.obj == c || p.obj is GameObject g && c.transform.IsChildOf(g.transform)));
 
         static void RunPass(Func<Messages, MethodInfo> pick)
         {
