@@ -226,8 +226,7 @@ public static class BattleLevel
         var bar = Child(btn, "time").AddComponent<Image>();
         btn.AddComponent<InfPickEnemyBtn>();
         var manager = ManagerOn(prefab, "SceneManagerInfinity", InfinityPreset(), ("nextWaveBtn", button), ("spawnEnemyTimeBar", bar),
-            ("spawnRewardCurve", Flat(0)), ("spawnBossRewardCurve", Flat(0)), ("spawnerCountWaveCurve", Flat(1)),
-            ("ovrdInitCard", new List<EPropId>())); // no fixed hand: the chosen team's cards dealt by the code (a pick of two)
+            ("spawnRewardCurve", Flat(0)), ("spawnBossRewardCurve", Flat(0)), ("spawnerCountWaveCurve", Flat(1)));
         typeof(SceneManagerTowerDefense).GetField("missionType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
             .SetValue(manager, EMissionType.infinity); // its serialized mission type (a private field of the base class)
         var boat = prefab.AddComponent<SpawnPirateBoat>(); // a pirate boat comes as the first wave begins
@@ -235,8 +234,9 @@ public static class BattleLevel
         return prefab;
     }
 
-    /// <summary>The encounter's battle manager fields: scene, level presets, lands and bridges, the enemy spawner.</summary>
-    public static Component BattleManagerOn(GameObject go) => ManagerOn(go, "SceneManagerTowerDefense", Preset);
+    /// <summary>The encounter's battle manager fields: scene, level presets, lands and bridges, the enemy spawner; its
+    /// hand dealt as three picks of two of the chosen team's cards (as many as the team's first cards).</summary>
+    public static Component BattleManagerOn(GameObject go) => ManagerOn(go, "SceneManagerTowerDefense", Preset, ("InitMajorCardNum", 3));
 
     static Component ManagerOn(GameObject go, string type, LevelWaveEnemyPreset preset, params (string, object)[] more)
     {
@@ -245,8 +245,7 @@ public static class BattleLevel
         Scenes.Add(transit, "UITransitPanel");
         return Scenes.Add(go, type, new (string, object)[] { ("_thisScene", EScene.sea_td),
             ("LevelWaveEnemyDict", new Dictionary<int, List<LevelWaveEnemyPreset>> { [1] = new() { preset } }),
-            ("ovrdInitCard", FirstTeamCards.ToList()), ("randomCard", EPropId.none), // the team's cards, one of each
-            ("InitPublicCardNum", 0), // the first encounter deals the team's cards only
+            ("randomCard", EPropId.none), ("InitPublicCardNum", 0), // no fixed hand: the chosen team's cards dealt by the code (picks of two)
             ("bfRwdMultiplier", 1f), ("expectedClearMinutes", 5f), // a clear's bird food: 20 a minute of the five it is expected to take
             ("LandPrefabsList", new List<LandInfoBasic> { HomeLand(), Land("land_sea_1", true) }),
             ("BridgePrefabList", new List<BridgeInfoBasic> { Bridge("bridge_sea_h", false), Bridge("bridge_sea_v", true) }),

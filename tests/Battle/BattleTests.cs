@@ -139,10 +139,10 @@ public class BattleTests
 
     /// <summary>
     /// From the camp into the infinity mode's battle (of its first advance unless told), as a player gets there: the mode on the mission panel's
-    /// switch, locked until held (its mode and first advance mailed and claimed), Infinity 0 with the war masters (or the team told),
+    /// switch, locked until held (its mode and first advance mailed and claimed), Infinity 0 with the war masters,
     /// its deal taken.
     /// </summary>
-    internal static SceneManagerInfinity ToInfinityBattle(Game game, int advance = 0, ETeamId team = ETeamId.warMaster)
+    internal static SceneManagerInfinity ToInfinityBattle(Game game, int advance = 0)
     {
         game.ToCamp();
         var panel = UIMissionPanel.instance;
@@ -172,7 +172,7 @@ public class BattleTests
         Settle();
         Assert.True(CampPanels.Press(panel.bottomChangeTeamBtn));
         game.Step(10);
-        Assert.True(CampPanels.Press(panel.teamList.GetComponentsInChildren<MissionTeamContainer>().First(c => c.teamId == team).actualContent));
+        Assert.True(CampPanels.Press(panel.teamList.GetComponentsInChildren<MissionTeamContainer>().First(c => c.teamId == ETeamId.warMaster).actualContent));
         game.Step(10);
         Assert.StartsWith("Contract level ", panel.titleLevelText.text); // the team's level reads its term
         Assert.True(CampPanels.Press(panel.bottomSelectedBtn));
@@ -182,16 +182,27 @@ public class BattleTests
         return Assert.IsType<SceneManagerInfinity>(GameManager.Instance.SceneManager_TD);
     }
 
-    /// <summary>Into an infinity battle confirmed on the mission panel: of the two of the team's cards the code deals to pick
-    /// from, a tower taken when offered, into the hand.</summary>
-    internal static void TakeDeal(Game game)
+    /// <summary>Into a battle confirmed on the mission panel: the deal it opens as it begins (picks of two of the chosen
+    /// team's cards) taken as a player takes it, each pick tapped once it has shown 30 frames (a card wanted, else one not
+    /// yet taken, a tower first), until the hand is dealt.</summary>
+    internal static void TakeDeal(Game game, params EPropId[] wanted)
     {
-        Assert.True(game.Until(() => GameManager.Instance.SceneManager_TD is SceneManagerInfinity && UIManager.Instance.UIMajorShopPanel.bActive, 1500), "the team's cards offered");
-        var deal = UIManager.Instance.UIMajorShopPanel;
-        deal.transform.GetChild(2).Cast<Transform>().Where(o => o.gameObject.activeSelf).OrderBy(o => !o.GetComponentInChildren<BuildPrepBtn>().id.ToString().StartsWith("bd_"))
-            .First().GetChild(8).GetComponent<Button>().onClick.Invoke();
-        Assert.True(game.Until(Scenes.BattleReady, 600), "one taken into the hand");
+        while (game.Until(() => Scenes.BattleReady() || DealShows(), 1500) && !Scenes.BattleReady())
+        {
+            var deal = UIManager.Instance.UIMajorShopPanel;
+            game.Step(30); // the player reads the offers
+            Assert.True(deal.bActive, "the deal waits for the tap");
+            EPropId Id(Transform offer) => offer.GetComponentInChildren<BuildPrepBtn>().id;
+            var held = BuildManager.Instance.AllCards.Select(c => c.id).ToList();
+            var pick = deal.transform.GetChild(2).Cast<Transform>().Where(o => o.gameObject.activeSelf)
+                .OrderBy(o => held.Contains(Id(o)) ? 2 : wanted.Contains(Id(o)) ? 0 : 1).ThenBy(o => !Id(o).ToString().StartsWith("bd_")).First().GetChild(8).GetComponent<Button>();
+            pick.onClick.Invoke();
+            Assert.True(game.Until(() => !deal.bActive || pick.interactable, 300), "the pick taken"); // closed, or its next offers shown
+        }
+        Assert.True(game.Until(() => Scenes.BattleReady() && !UIManager.Instance.UIMajorShopPanel.gameObject.activeSelf, 120), "the deal taken into the hand"); // (gone: the game resumed)
     }
+
+    internal static bool DealShows() => GameManager.Instance is { SceneManager_TD: { } td, loading: false } && td && UIManager.Instance.UIMajorShopPanel.bActive;
 
     /// <summary>The operator's mail of the items opened in the camp's mail box and claimed (held once the given one is).</summary>
     internal static void ClaimMail(Game game, string title, System.Enum held, params (string, long)[] items)

@@ -64,7 +64,8 @@ public class BattleHudGameOverTests
         LoseByLeaks(_game);
         Assert.True(_game.Until(() => Bar().bActive, 600));
         Tap(Bar().retryBtn);
-        Assert.True(_game.Until(() => GameManager.Instance.SceneManager_TD != lost && Scenes.BattleReady(), 1500));
+        Assert.True(_game.Until(() => GameManager.Instance.SceneManager_TD != lost, 1500));
+        BattleTests.TakeDeal(_game);
         Assert.False(GameManager.Instance.SceneManager_TD.bGameOver);
         Assert.Equal(0, WaveManager.Instance.WaveCount);
 

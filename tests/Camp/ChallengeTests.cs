@@ -47,7 +47,7 @@ public class ChallengeTests
         _game.ToCamp();
         var errors = _game.Errors.Count;
         CampPanels.ChooseMission(1, ETeamId.warMaster);
-        Assert.True(_game.Until(Scenes.BattleReady, 1500));
+        BattleTests.TakeDeal(_game);
         Assert.Equal("GameClear done", Proxima.ProximaConsole.Run("GameClear"));
         var ui = UIManager.Instance;
         CloseRewards();

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>M32, M14, M8: each open encounter won by play (two towers built from the hand, the waves called) opens the
+/// <summary>M32, M14, M8: each open encounter won by play (its deal taken, two cards built from the hand, the waves called) opens the
 /// next, to the prologue's end; past it the HUD's backpack and check-in buttons show and the daily tasks are open; the
 /// mission hub's training switch shows its tip (the mode opens past the encounters held).</summary>
 [Collection("Game 9 camp past the prologue")]
@@ -21,10 +21,11 @@ public class ProgressTests : BattleHudTest
             var encounter = AdvanceManager.maxEncounterAdvanceLv.Value.x;
             _game.ToCamp();
             CampPanels.ChooseMission(encounter, ETeamId.warMaster);
-            Assert.True(_game.Until(Scenes.BattleReady, 1500), "in the battle");
+            BattleTests.TakeDeal(_game, Scenes.FirstTeamCards);
             Assert.Equal(encounter, GameManager.Instance.SceneManager_TD.currentMission.advance);
-            DragCard(EPropId.bd_arrowTower_i, BuildLand() + Vector3.left);
-            DragCard(EPropId.bd_artillery_i, BuildLand() + Vector3.right);
+            var hand = BuildManager.Instance.InHandCards.OrderBy(c => c.GetCardPrice()).Select(c => c.id).ToList(); // what the deal gave, the cheapest first
+            DragCard(hand[0], BuildLand() + Vector3.left);
+            DragCard(hand[1], BuildLand() + Vector3.right);
             NextWave();
             Tap(_game.Find("SpeedUpBtn"));
             var (scene, ui) = (GameManager.Instance.SceneManager_TD, UIManager.Instance);
@@ -34,9 +35,9 @@ public class ProgressTests : BattleHudTest
                     curse.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke();
                 return scene.bGameOver && ui.UIItemDisplayPanel.bActive;
             }
-            // the barracks as soon as the wave's coins pay for it
-            if (_game.Until(() => Over() || Object.FindObjectsOfType<BuildBtn>().Any(b => b.id == BattleLevel.Barracks && b.interactable), 60 * 60) && !Over())
-                DragCard(BattleLevel.Barracks, BuildLand() + Vector3.up);
+            // the third as soon as the wave's coins pay for it
+            if (_game.Until(() => Over() || Object.FindObjectsOfType<BuildBtn>().Any(b => b.id == hand[2] && b.interactable), 60 * 60) && !Over())
+                DragCard(hand[2], BuildLand() + Vector3.up);
             Assert.True(_game.Until(Over, 60 * 150), $"encounter {encounter} over");
             Assert.True(HomeBaseController.Instance.Heart > 0, $"encounter {encounter} won");
             _game.ToCamp();

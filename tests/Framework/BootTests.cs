@@ -24,13 +24,13 @@ public class BootTests
 
         // B1/M32: from the camp into the first encounter's battle through the mission panel's confirm.
         Scenes.ChooseFirstMission();
-        Assert.True(_game.Until(Scenes.BattleReady, 1200));
+        BattleTests.TakeDeal(_game);
         _game.NoNewErrors();
         var battle = Assert.IsType<SceneManagerTowerDefense>(GameManager.Instance.SceneManager_TD);
         Assert.Equal("sea_td", SceneManager.GetActiveScene().name);
         Assert.Equal(0, battle.currentMission.advance);
         Assert.Equal(new[] { ETeamId.warMaster }, TeamManager.Instance.SelectedTeams);
-        Assert.Contains(BuildManager.Instance.InHandCards, c => c.id == EPropId.bd_arrowTower_i);
+        Assert.All(BuildManager.Instance.InHandCards, c => Assert.Contains(c.id, Scenes.FirstTeamCards)); // dealt from the team's cards
         Assert.Contains(SkillManager.Instance.SkillList, s => s.id == ESkillId.ps_plsThunder);
 
         // and back to the camp by the pause panel's give-up.

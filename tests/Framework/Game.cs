@@ -65,6 +65,7 @@ public class Game
     public void ToCamp()
     {
         if (Scenes.CampReady()) return;
+        if (BattleTests.DealShows() && !Scenes.BattleReady()) BattleTests.TakeDeal(this); // a battle's deal, taken first
         if (UnityEngine.Object.FindObjectOfType<UIInteractiveWindowPanel>() is { bActive: true }) { PlayerController.Instance.Interact(); Step(30); } // a window a tap opened, closed by a tap beside it
         // a battle over (its pause button may still show): its rewards pop-up closed, back to town by its next-level
         // panel's button (a give-up would leave the level's end to open that panel as the camp loads)
@@ -78,12 +79,16 @@ public class Game
         Assert.True(Until(Scenes.CampReady, 1500), "back in the camp\n" + string.Join("\n", s_Errors.TakeLast(2)));
     }
 
-    /// <summary>In a fresh battle of the first encounter, chosen on the camp's mission panel.</summary>
+    /// <summary>In a fresh battle of the first encounter, chosen on the camp's mission panel, its deal taken with the
+    /// first team's three cards (left and entered again, as a player may, when its deal never offered one).</summary>
     public void ToBattle()
     {
-        ToCamp();
-        Scenes.ChooseFirstMission();
-        Assert.True(Until(Scenes.BattleReady, 1500), "in the battle");
+        for (var tries = 0; tries == 0 || tries < 8 && !Scenes.FirstTeamCards.All(id => BuildManager.Instance.InHandCards.Any(c => c.id == id)); tries++)
+        {
+            ToCamp();
+            Scenes.ChooseFirstMission();
+            BattleTests.TakeDeal(this, Scenes.FirstTeamCards);
+        }
     }
 
     /// <summary>The object named name, active or not.</summary>

@@ -78,7 +78,7 @@ public class EntranceTests : BattleHudTest
     internal static void StartToCamp(Game game)
     {
         Assert.True(game.Until(() => StartShows() && game.Press("GameStartBtn"), 900), "Start shows");
-        Assert.True(game.Until(() => Scenes.CampReady() || Scenes.BattleReady(), 1500),
+        Assert.True(game.Until(() => Scenes.CampReady() || Scenes.BattleReady() || BattleTests.DealShows(), 1500),
             "in the game: " + Scenes.Milestone() + " / " + string.Join("\n", game.Errors.TakeLast(3)));
         game.ToCamp();
     }
@@ -220,10 +220,11 @@ public class EntranceTests : BattleHudTest
             var story = Shown("Storyboard").GetComponent<CanvasGroup>();
             Assert.True(_game.Press("GameStartBtn"));
             Assert.True(_game.Until(() => story.alpha == 0, 300), "the story video plays to its end");
-            Assert.True(_game.Until(Scenes.BattleReady, 1500), "the first battle: " + Scenes.Milestone());
+            BattleTests.TakeDeal(_game, Scenes.FirstTeamCards);
             Assert.Equal(0, GameManager.Instance.SceneManager_TD.currentMission.advance);
-            DragCard(EPropId.bd_arrowTower_i, BuildLand() + Vector3.left);
-            DragCard(EPropId.bd_artillery_i, BuildLand() + Vector3.right);
+            var hand = BuildManager.Instance.InHandCards.OrderBy(c => c.GetCardPrice()).Select(c => c.id).ToList(); // the cheapest two the deal gave
+            DragCard(hand[0], BuildLand() + Vector3.left);
+            DragCard(hand[1], BuildLand() + Vector3.right);
             NextWave();
             Tap(_game.Find("SpeedUpBtn"));
             var ui = UIManager.Instance;

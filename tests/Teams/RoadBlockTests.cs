@@ -22,7 +22,7 @@ public class RoadBlockTests
         try
         {
             CampPanels.ChooseMission(0, team);
-            Assert.True(_game.Until(Scenes.BattleReady, 1500), "in the battle with the strange team");
+            BattleTests.TakeDeal(_game);
             var skill = (PlayerSkillPlaceRoadBlocks)SkillManager.Instance.SkillList.Single();
             var button = UIManager.Instance.UISkillPanel.GetComponentInChildren<SkillBtn>();
             var barrier = Barrier();

@@ -30,7 +30,7 @@ public class TeamsTests
             foreach (var id in teams)
             {
                 CampPanels.ChooseMission(0, id);
-                Assert.True(_game.Until(Scenes.BattleReady, 1500), $"in the battle with {id}");
+                BattleTests.TakeDeal(_game);
                 Assert.Equal(new[] { id }, TeamManager.Instance.SelectedTeams);
                 var skill = SkillManager.Instance.SkillList.Single();
                 Assert.Equal(TeamManager.Instance.TeamPresetDict[id].skill, skill.id);
@@ -58,7 +58,7 @@ public class TeamsTests
                         Assert.Contains(BuildManager.Instance.InHandCards, c => c.bSingleUse && drawer.pssbleTraps.Contains(c.id));
                         break;
                     default:                                                                           // the barracks' skills
-                        var barracks = BattleFxPlay.Build(_game, BattleLevel.Barracks, LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0).CenterPos).GetComponent<CraftBarrack>();
+                        var barracks = BattleFxPlay.Build(_game, BuildManager.Instance.InHandCards.First(c => c.id.ToString().StartsWith("pi_assembly")).id, LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0).CenterPos).GetComponent<CraftBarrack>();
                         var (warrior, other) = (barracks.containServants[0], barracks.containServants[1]);
                         var ai = warrior.GetComponent<AIController>();
                         Assert.True(_game.Until(() => Vector2.Distance(warrior.transform.position, ai.GetRallyPoint()) < 0.6f), "the warrior rallied");
@@ -102,7 +102,7 @@ public class TeamsTests
         try
         {
             CampPanels.ChooseMission(0, ETeamId.mistShadow);
-            Assert.True(_game.Until(Scenes.BattleReady, 1500), "in the battle with the mist shadow");
+            BattleTests.TakeDeal(_game);
             CardsTests.PressNextWave();
             Assert.True(_game.Until(() => !CardsTests.PickCurse() && Object.FindObjectOfType<CardGiving>()), "the card giver came with the first wave's land");
             new CardsTests(_game).Take(Object.FindObjectOfType<CardGiving>(), EPropId.pi_assemblyAssassin_i);
@@ -124,8 +124,8 @@ public class TeamsTests
     }
 
     // B1: a battle with the magician chosen (mailed alone by the operator: the server table's TeamProp brings its cards;
-    // chosen in the infinity run's team choice) deals the magician's cards as the code deals them (a pick of two), not
-    // the war masters'.
+    // chosen for the second encounter) deals the magician's cards as the code deals them (three picks of two), not the
+    // war masters'.
     [Fact]
     public void AChosenTeamsCardsAreDealtInItsBattle()
     {
@@ -136,11 +136,12 @@ public class TeamsTests
         BattleTests.ClaimMail(_game, "Magician", ETeamId.magician, ($"{team.Tid}_{team.Key}", 1L));
         try
         {
-            BattleTests.ToInfinityBattle(_game, 0, ETeamId.magician);
-            Assert.NotEmpty(BuildManager.Instance.InHandCards);
+            CampPanels.ChooseMission(1, ETeamId.magician);
+            BattleTests.TakeDeal(_game);
+            Assert.Equal(3, BuildManager.Instance.InHandCards.Count);
             Assert.All(BuildManager.Instance.InHandCards, c => Assert.Contains(c.id, cards));
         }
-        finally { BattleTests.GiveUpInfinity(_game); }
+        finally { _game.ToCamp(); }
         Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
     }
 
