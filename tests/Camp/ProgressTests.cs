@@ -62,7 +62,7 @@ public class ProgressTests : BattleHudTest
         _game.Step(30);
         var centred = cards.children[cards.index].GetComponent<AdvanceOption>().nameMaskNameTxt.text;
         Assert.True(CampPanels.Press(panel.confirmBtn));
-        Assert.True(_game.Until(Scenes.BattleReady, 1500), "in the battle");
+        BattleTests.TakeDeal(_game);
         var advance = GameManager.Instance.SceneManager_TD.currentMission.advance;
         Assert.Equal((4, "Encounter 5"), (advance, centred));
         _game.ToCamp();
