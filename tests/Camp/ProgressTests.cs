@@ -3,8 +3,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>M32, M14, M8: each open encounter won by play (two towers built from the hand, the waves called) opens the
-/// next, to the prologue's end; past it the HUD's backpack and check-in buttons show and the daily tasks are open; the
+/// <summary>M32, M14, M8: each open encounter won by play (its deal taken, two cards built from the hand, the waves called) opens the
+/// next, to the prologue's end (the hub's first opening after it, sliding to chapter one, centres the card its confirm
+/// starts); past it the HUD's backpack and check-in buttons show and the daily tasks are open; the
 /// mission hub's training switch shows its tip (the mode opens past the encounters held).</summary>
 [Collection("Game 9 camp past the prologue")]
 public class ProgressTests : BattleHudTest
@@ -16,15 +17,17 @@ public class ProgressTests : BattleHudTest
 
     void WinToTheProloguesEnd()
     {
+        var playing = !MissionStoryManager.IsProloguePassed();
         while (!MissionStoryManager.IsProloguePassed())
         {
             var encounter = AdvanceManager.maxEncounterAdvanceLv.Value.x;
             _game.ToCamp();
             CampPanels.ChooseMission(encounter, ETeamId.warMaster);
-            Assert.True(_game.Until(Scenes.BattleReady, 1500), "in the battle");
+            BattleTests.TakeDeal(_game, Scenes.FirstTeamCards);
             Assert.Equal(encounter, GameManager.Instance.SceneManager_TD.currentMission.advance);
-            DragCard(EPropId.bd_arrowTower_i, BuildLand() + Vector3.left);
-            DragCard(EPropId.bd_artillery_i, BuildLand() + Vector3.right);
+            var hand = BuildManager.Instance.InHandCards.OrderBy(c => c.GetCardPrice()).Select(c => c.id).ToList(); // what the deal gave, the cheapest first
+            DragCard(hand[0], BuildLand() + Vector3.left);
+            DragCard(hand[1], BuildLand() + Vector3.right);
             NextWave();
             Tap(_game.Find("SpeedUpBtn"));
             var (scene, ui) = (GameManager.Instance.SceneManager_TD, UIManager.Instance);
@@ -34,14 +37,35 @@ public class ProgressTests : BattleHudTest
                     curse.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke();
                 return scene.bGameOver && ui.UIItemDisplayPanel.bActive;
             }
-            // the barracks as soon as the wave's coins pay for it
-            if (_game.Until(() => Over() || Object.FindObjectsOfType<BuildBtn>().Any(b => b.id == BattleLevel.Barracks && b.interactable), 60 * 60) && !Over())
-                DragCard(BattleLevel.Barracks, BuildLand() + Vector3.up);
+            // the third as soon as the wave's coins pay for it
+            if (_game.Until(() => Over() || Object.FindObjectsOfType<BuildBtn>().Any(b => b.id == hand[2] && b.interactable), 60 * 60) && !Over())
+                DragCard(hand[2], BuildLand() + Vector3.up);
             Assert.True(_game.Until(Over, 60 * 150), $"encounter {encounter} over");
             Assert.True(HomeBaseController.Instance.Heart > 0, $"encounter {encounter} won");
             _game.ToCamp();
             Assert.Equal(encounter + 1, AdvanceManager.maxEncounterAdvanceLv.Value.x); // the next one open
         }
+        if (playing) ConfirmStartsTheCentredCard();
+    }
+
+    /// <summary>The hub's first opening past the prologue slides to chapter one: confirm starts the card it centres.</summary>
+    void ConfirmStartsTheCentredCard()
+    {
+        Assert.True(_game.Until(() => _game.Find("UIDailyRewardBtn").activeInHierarchy, 300));
+        _game.Step(30);
+        if (Object.FindObjectOfType<UIDailyRewardPanel>() is { } daily) CampPanels.Press(daily.topBackBtn); // the check-in pops up first
+        var panel = UIMissionPanel.instance;
+        var cards = panel.advanceOptionsListCurveLayout;
+        CampPanels.Tap(_game.Find("MissionHub"));
+        _game.Step(30);
+        Assert.True(_game.Until(() => !cards.animating && cards.interactable, 600));
+        _game.Step(30);
+        var centred = cards.children[cards.index].GetComponent<AdvanceOption>().nameMaskNameTxt.text;
+        Assert.True(CampPanels.Press(panel.confirmBtn));
+        BattleTests.TakeDeal(_game);
+        var advance = GameManager.Instance.SceneManager_TD.currentMission.advance;
+        Assert.Equal((4, "Encounter 5"), (advance, centred));
+        _game.ToCamp();
     }
 
     [Fact]
@@ -61,7 +85,7 @@ public class ProgressTests : BattleHudTest
         var cards = panel.advanceOptionsListCurveLayout;
         Assert.True(_game.Until(() => !cards.animating && cards.interactable, 600));
         Assert.True(CampPanels.Press(panel.advanceSwitchBtn) && CampPanels.Press(panel.switchPanelSimulateTrainingSwitchBtn));
-        Assert.Contains(Object.FindObjectsOfType<UITips>(), t => t.bActive && t.infoTxt.text.StartsWith("Clear encounter ")); // past the ones held
+        Assert.True(_game.Until(() => Object.FindObjectsOfType<UITips>().Any(t => t.bActive && t.infoTxt.text.StartsWith("Clear encounter ")), 60)); // past the ones held (after the wait UIManager keeps for earlier tips)
         Assert.True(CampPanels.Press(panel.backBtn));
         _game.Step(30);
         Assert.DoesNotContain(_game.Errors.Skip(errors), e => !e.Contains("HomeBaseController.OnTriggerStay2D")); // (a leak's heart flash: the HUD's)

@@ -78,7 +78,7 @@ public class EntranceTests : BattleHudTest
     internal static void StartToCamp(Game game)
     {
         Assert.True(game.Until(() => StartShows() && game.Press("GameStartBtn"), 900), "Start shows");
-        Assert.True(game.Until(() => Scenes.CampReady() || Scenes.BattleReady(), 1500),
+        Assert.True(game.Until(() => Scenes.CampReady() || Scenes.BattleReady() || BattleTests.DealShows(), 1500),
             "in the game: " + Scenes.Milestone() + " / " + string.Join("\n", game.Errors.TakeLast(3)));
         game.ToCamp();
     }
@@ -220,10 +220,11 @@ public class EntranceTests : BattleHudTest
             var story = Shown("Storyboard").GetComponent<CanvasGroup>();
             Assert.True(_game.Press("GameStartBtn"));
             Assert.True(_game.Until(() => story.alpha == 0, 300), "the story video plays to its end");
-            Assert.True(_game.Until(Scenes.BattleReady, 1500), "the first battle: " + Scenes.Milestone());
+            BattleTests.TakeDeal(_game, Scenes.FirstTeamCards);
             Assert.Equal(0, GameManager.Instance.SceneManager_TD.currentMission.advance);
-            DragCard(EPropId.bd_arrowTower_i, BuildLand() + Vector3.left);
-            DragCard(EPropId.bd_artillery_i, BuildLand() + Vector3.right);
+            var hand = BuildManager.Instance.InHandCards.OrderBy(c => c.GetCardPrice()).Select(c => c.id).ToList(); // the cheapest two the deal gave
+            DragCard(hand[0], BuildLand() + Vector3.left);
+            DragCard(hand[1], BuildLand() + Vector3.right);
             NextWave();
             Tap(_game.Find("SpeedUpBtn"));
             var ui = UIManager.Instance;
@@ -252,6 +253,35 @@ public class EntranceTests : BattleHudTest
             BackInTheCamp(_game);                                       // as the device's guest again
         }
         ForgetTheSignInAgainErrors(_game);
+    }
+
+    /// <summary>
+    /// A returning player who holds the hearts upgrade (held past encounter 3; here the debug console's item) starts the
+    /// game again on this device: the entrance replays his items, the upgrade's tip among them, and no exception is logged.
+    /// </summary>
+    [Fact]
+    public void AReturningPlayerHoldingTheHeartsUpgradeStartsAgainWithNoException()
+    {
+        Begin(_game);
+        var heart = EnumDataTable.GetServerItem(EPlayerUpgrade.homebaseHeart);
+        if (!SdkManager.Player.Exist(EPlayerUpgrade.homebaseHeart)) Proxima.ProximaConsole.Run($"AddItem {heart.Tid}_{heart.Key}");
+        Assert.True(_game.Until(() => SdkManager.Player.Exist(EPlayerUpgrade.homebaseHeart)));
+        _game.Step(60);
+        var device = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "unity-persistent-restart-" + Environment.ProcessId); // this device as the game closes
+        foreach (var file in System.IO.Directory.GetFiles(Application.persistentDataPath, "*", System.IO.SearchOption.AllDirectories))
+        {
+            var copy = System.IO.Path.Combine(device, System.IO.Path.GetRelativePath(Application.persistentDataPath, file));
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(copy));
+            System.IO.File.Copy(file, copy, true);
+        }
+        var start = new System.Diagnostics.ProcessStartInfo("dotnet", $"\"{System.IO.Path.Combine(AppContext.BaseDirectory, "Host.dll")}\" --frames 600")
+            { RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = Engine.RepoRoot, Environment = { ["UNITY_PERSISTENT_DATA_PATH"] = device } };
+        using var host = System.Diagnostics.Process.Start(start); // the game started again there
+        host.StandardInput.Close();
+        var output = host.StandardOutput.ReadToEnd();
+        host.WaitForExit();
+        Assert.Contains("camp ready", output);
+        Assert.Contains("errors logged: 0", output);
     }
 
     [Fact]
