@@ -342,10 +342,10 @@ public static class Scenes
     }
 
     /// <summary>
-    /// Acts as the player in the camp: taps the mission hub, then on its mission panel the first encounter and the
-    /// first team, then confirm.
+    /// Acts as the player in the camp: taps the mission hub, then on its mission panel the first plain battle (encounter
+    /// 1, open for the device's returning player; encounter 0 is the tutorial) and the first team, then confirm.
     /// </summary>
-    public static void ChooseFirstMission() => CampPanels.ChooseMission(0, ETeamId.warMaster);
+    public static void ChooseFirstMission() => CampPanels.ChooseMission(1, ETeamId.warMaster);
 
     /// <summary>The battle is up: its scene manager registered in GameManager, the transition over, cards dealt.</summary>
     public static bool BattleReady()

@@ -26,7 +26,7 @@ public static class Tutorial
         var prefab = Engine.Prefab("SceneManagerTutorial");
         var preset = BattleLevel.LevelPreset();
         var manager = (SceneManagerTowerDefense)BattleLevel.ManagerOn(prefab, "SceneManagerTutorial", preset,
-            ("ovrdInitCard", new List<EPropId>()), ("InitMajorCardNum", 0), ("InitPublicCardNum", 0));
+            ("InitMajorCardNum", 0));
         FLandInfo Land(int id, float x, float y, params Vector3[] roadBlocks) => new()
         {
             id = id, CenterPos = new Vector3(x, y), landPrefab = manager.LandPrefabsList[1], bNoBarrier = true,

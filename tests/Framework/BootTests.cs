@@ -4,7 +4,7 @@ using Xunit;
 // S1 start (and M1 title screen): the boot object runs the game's own chain as the host does it — AssetsLoader,
 // PatchManager, title, entrance (language, version check, announcements, consent, sign-in against the server
 // stand-in, cloud load, persistent managers), Start pressed, ChangeScene — to the camp, with no error logged.
-// B1/M32: then the camp's mission panel confirms encounter 0 with the first team, and ChangeScene carries the player
+// B1/M32: then the camp's mission panel confirms encounter 1 (the first plain battle) with the first team, and ChangeScene carries the player
 // into its battle: mission, team, deck (hand dealt) and skill set up, no error logged.
 [Collection("Game 1 start")]
 public class BootTests
@@ -22,13 +22,13 @@ public class BootTests
         Assert.Equal("camp_default", SceneManager.GetActiveScene().name);
         _game.NoNewErrors();
 
-        // B1/M32: from the camp into the first encounter's battle through the mission panel's confirm.
+        // B1/M32: from the camp into encounter 1's battle through the mission panel's confirm.
         Scenes.ChooseFirstMission();
         BattleTests.TakeDeal(_game);
         _game.NoNewErrors();
         var battle = Assert.IsType<SceneManagerTowerDefense>(GameManager.Instance.SceneManager_TD);
         Assert.Equal("sea_td", SceneManager.GetActiveScene().name);
-        Assert.Equal(0, battle.currentMission.advance);
+        Assert.Equal(1, battle.currentMission.advance);
         Assert.Equal(new[] { ETeamId.warMaster }, TeamManager.Instance.SelectedTeams);
         Assert.All(BuildManager.Instance.InHandCards, c => Assert.Contains(c.id, Scenes.FirstTeamCards)); // dealt from the team's cards
         Assert.Contains(SkillManager.Instance.SkillList, s => s.id == ESkillId.ps_plsThunder);

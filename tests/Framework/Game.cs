@@ -79,7 +79,7 @@ public class Game
         Assert.True(Until(Scenes.CampReady, 1500), "back in the camp\n" + string.Join("\n", s_Errors.TakeLast(2)));
     }
 
-    /// <summary>In a fresh battle of the first encounter, chosen on the camp's mission panel, its deal taken with the
+    /// <summary>In a fresh battle of encounter 1 (the first plain one), chosen on the camp's mission panel, its deal taken with the
     /// first team's three cards (left and entered again, as a player may, when its deal never offered one).</summary>
     public void ToBattle()
     {

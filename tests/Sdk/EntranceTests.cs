@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using BraroNia.Services.Accounts.Utils.UI;
 using UnityEngine;
@@ -203,8 +204,8 @@ public class EntranceTests : BattleHudTest
 
     /// <summary>
     /// S1, M14: a first-time player (a new account signed in on the entrance) presses Start: the story video plays to its
-    /// end and the first encounter's battle follows; he wins it (two towers dragged, the first wave called, the curses
-    /// offered picked) and goes back to the camp with the next encounter open. His next Start leads to the camp directly.
+    /// end and the first encounter's battle follows, the tutorial; he plays each of its lessons and wins (TutorialPlay), its
+    /// closing lines shown, and goes back to the camp with the next encounter open. His next Start leads to the camp directly.
     /// </summary>
     [Fact]
     public void AFirstTimePlayerSeesTheStoryVideoWinsTheFirstBattleAndNextStartsInTheCamp()
@@ -220,20 +221,11 @@ public class EntranceTests : BattleHudTest
             var story = Shown("Storyboard").GetComponent<CanvasGroup>();
             Assert.True(_game.Press("GameStartBtn"));
             Assert.True(_game.Until(() => story.alpha == 0, 300), "the story video plays to its end");
-            BattleTests.TakeDeal(_game, Scenes.FirstTeamCards);
+            Assert.True(_game.Until(() => GameManager.Instance.SceneManager_TD is SceneManagerTutorial && !GameManager.Instance.loading, 1500), "the tutorial");
             Assert.Equal(0, GameManager.Instance.SceneManager_TD.currentMission.advance);
-            var hand = BuildManager.Instance.InHandCards.OrderBy(c => c.GetCardPrice()).Select(c => c.id).ToList(); // the cheapest two the deal gave
-            DragCard(hand[0], BuildLand() + Vector3.left);
-            DragCard(hand[1], BuildLand() + Vector3.right);
-            NextWave();
-            Tap(_game.Find("SpeedUpBtn"));
-            var ui = UIManager.Instance;
-            Assert.True(_game.Until(() =>
-            {
-                if (ui.UICurseSelectPanel is { bActive: true } curse && curse.gameObject.activeInHierarchy)
-                    curse.selectionContainer.GetChild(0).GetChild(2).GetComponent<Button>().onClick.Invoke();
-                return GameManager.Instance.SceneManager_TD.bGameOver && ui.UIItemDisplayPanel.bActive;
-            }, 60 * 100), "the battle is over");
+            var (ui, seen) = (UIManager.Instance, new List<int>());
+            Assert.True(TutorialPlay.Play(_game, () => GameManager.Instance.SceneManager_TD.bGameOver && ui.UIItemDisplayPanel.bActive, seen), "the battle is over");
+            Assert.Equal(Enumerable.Range(0, 37), seen.Distinct().OrderBy(i => i));                   // every lesson and line, the closing ones too
             Assert.True(_game.Until(() => { ui.UIItemDisplayPanel.GetComponent<Button>().onClick.Invoke(); return ui.UIDataPanel.bActive; }, 300));
             Assert.True(ui.UIDataPanel.panelContentWinIcon.gameObject.activeSelf, "won");
             Assert.True(_game.Press("backCampBtn"));

@@ -21,7 +21,7 @@ public class RoadBlockTests
         TeamsTests.Gift(_game, "STRANGE", new[] { team });
         try
         {
-            CampPanels.ChooseMission(0, team);
+            CampPanels.ChooseMission(1, team);
             BattleTests.TakeDeal(_game);
             var skill = (PlayerSkillPlaceRoadBlocks)SkillManager.Instance.SkillList.Single();
             var button = UIManager.Instance.UISkillPanel.GetComponentInChildren<SkillBtn>();

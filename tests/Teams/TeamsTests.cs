@@ -29,7 +29,7 @@ public class TeamsTests
         {
             foreach (var id in teams)
             {
-                CampPanels.ChooseMission(0, id);
+                CampPanels.ChooseMission(1, id);
                 BattleTests.TakeDeal(_game);
                 Assert.Equal(new[] { id }, TeamManager.Instance.SelectedTeams);
                 var skill = SkillManager.Instance.SkillList.Single();
@@ -101,7 +101,7 @@ public class TeamsTests
         Gift(_game, "MIST", new[] { ETeamId.mistShadow });
         try
         {
-            CampPanels.ChooseMission(0, ETeamId.mistShadow);
+            CampPanels.ChooseMission(1, ETeamId.mistShadow);
             BattleTests.TakeDeal(_game);
             CardsTests.PressNextWave();
             Assert.True(_game.Until(() => !CardsTests.PickCurse() && Object.FindObjectOfType<CardGiving>()), "the card giver came with the first wave's land");
