@@ -40,7 +40,7 @@ public class BattleHudWinTests : BattleHudTest
         Assert.True(data.panelContentWinIcon.gameObject.activeSelf);
         var mission = GameManager.Instance.SceneManager_TD.currentMission;
         Assert.Equal($"{mission.TotalWaveCount}/{mission.TotalWaveCount}", data.waveTxtTxt1.text);
-        var stars = AdvanceManager.Instance.encounterStarRequirementList[0].Count(r => r.IsSatisfy()); // this clear's
+        var stars = AdvanceManager.Instance.encounterStarRequirementList[mission.advance].Count(r => r.IsSatisfy()); // this clear's
         Assert.True(data.titleStarPanel.gameObject.activeSelf);
         Assert.Equal(stars, data.titleStarPanel.Cast<Transform>().Count(s => s.GetChild(1).gameObject.activeSelf));
         Assert.Contains(data.itemPanelList.Cast<Transform>(), i => i.gameObject.activeSelf); // the clear's rewards

@@ -72,7 +72,7 @@ static class TutorialPlay
                 Hold(game, marked.transform.position, () => !bm.PlacedBuildingsList.Contains(marked));
                 break;
             case 31: BattleHudTest.Tap(game.Find("SpeedUpBtn")); Input.Click(0, Vector3.zero); break;
-            case -2: Pick(shop.OrderBy(o => o.GetComponentInChildren<BuildPrepBtn>().id != EPropId.bd_stoneArtillery_i).First()).onClick.Invoke(); break;
+            case -2 when shop.Count > 1: Pick(shop.OrderBy(o => o.GetComponentInChildren<BuildPrepBtn>().id != EPropId.bd_stoneArtillery_i).First()).onClick.Invoke(); break;
             case -1: break;
             default: Input.Click(0, Vector3.zero); break;
         }
