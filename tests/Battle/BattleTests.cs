@@ -83,7 +83,7 @@ public class BattleTests
         Assert.True(HomeBaseController.Instance.Heart > 0);
         Assert.Equal(3, wm.WaveCount);
         // its stars: cleared (the first), no crab leaked (the second) when none did
-        var stars = MissionManager.Instance.BestAdvanceClearInfoDict[0].Last().satisfiedStar;
+        var stars = MissionManager.Instance.BestAdvanceClearInfoDict[scene.currentMission.advance].Last().satisfiedStar;
         Assert.Contains(0, stars);
         if (HomeBaseController.Instance.LeakEnemy.Count == 0) Assert.Contains(1, stars);
         // M19: the clear's rewards (its time's bird food, by the team's card levels) pop up, then the level's end panels

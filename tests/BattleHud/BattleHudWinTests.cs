@@ -6,7 +6,7 @@ using Xunit;
 // B16/M19 a won battle played by presses, no error logged from its start to the return to the camp: two towers dragged
 // onto the building land, the first wave's button and the speed button pressed, each curse the level offers picked;
 // the clear's rewards pop up and close on a tap, then the result banner, the next-level bar and the data panel show the
-// win with its stars, waves and earned items; the data panel's back-to-camp takes the player to the camp.
+// win with its stars, waves and earned items; the challenge it offers opens, and its back-to-camp takes the player to the camp.
 [Collection("Game 6 battle HUD")]
 public class BattleHudWinTests : BattleHudTest
 {
@@ -45,6 +45,8 @@ public class BattleHudWinTests : BattleHudTest
         Assert.Equal(stars, data.titleStarPanel.Cast<Transform>().Count(s => s.GetChild(1).gameObject.activeSelf));
         Assert.Contains(data.itemPanelList.Cast<Transform>(), i => i.gameObject.activeSelf); // the clear's rewards
 
+        Assert.True(_game.Press("challengeBtn")); // encounter 2 won offers its challenge, whose panel leads back
+        _game.Step(30);
         Assert.True(_game.Press("backCampBtn"));
         Assert.True(_game.Until(Scenes.CampReady, 1500));
         Assert.Equal(1f, Time.timeScale);

@@ -7,7 +7,7 @@ using Xunit;
 [CollectionDefinition("Game 9 camp past the prologue")] public class GameCampPastPrologue : ICollectionFixture<Game> { }
 
 /// <summary>M8, M32: a player past the prologue by play (ProgressTests.PastThePrologue) gets the check-in button;
-/// the check-in panel pops up with the day to claim, which a tap claims; the first encounter is still chosen by taps.</summary>
+/// the check-in panel pops up with the day to claim, which a tap claims; the prologue's second encounter is still chosen by taps.</summary>
 [Collection("Game 9 camp past the prologue")]
 public class CheckInTests
 {
@@ -34,8 +34,8 @@ public class CheckInTests
         Assert.True(CampPanels.Press(Object.FindObjectOfType<UIDailyRewardPanel>().topBackBtn));
         _game.Step(30);
 
-        _game.ToBattle(); // the hub opens on chapter one: the story list pages back to the prologue
-        Assert.Equal(0, AdvanceManager.Instance.selectedEncounterAdvance.Value);
+        _game.ToBattle(); // the hub opens on chapter one: the story list pages back to the prologue (encounter 2)
+        Assert.Equal(1, AdvanceManager.Instance.selectedEncounterAdvance.Value);
         _game.ToCamp();
         Assert.Empty(_game.Errors.Skip(errors));
     }

@@ -41,7 +41,7 @@ public class LibraryTests
         }
         Assert.Equal("Assistant", panel.npcPanel.Find("namePanel/name").GetComponent<Text>().text);
         Assert.Equal("Landmine", panel.cardPanel.Find("namePanel/name").GetComponent<Text>().text);
-        Assert.Equal("Encounter 1", panel.installationPanel.Find("right/unlocks").GetChild(0).GetComponent<Text>().text);
+        Assert.Equal("Encounter 2", panel.installationPanel.Find("right/unlocks").GetChild(0).GetComponent<Text>().text);
         Assert.Equal("War banner", panel.installationPanel.Find("namePanel/name").GetComponent<Text>().text); // the sea's, picked last
         CampPlay.Close(_game, panel, panel.transform.Find("backBtn").GetComponent<Button>());
         CampPlay.Close(_game, CampPlay.Open(_game, "Library", () => panel), panel.transform.Find("backBtn").GetComponent<Button>());

@@ -44,7 +44,7 @@ public class MissionPanelTests
     public void TappingAnEncounterAndATeamStartsItsBattle()
     {
         _game.ToBattle();
-        Assert.Equal(0, AdvanceManager.Instance.selectedEncounterAdvance.Value);
+        Assert.Equal(1, AdvanceManager.Instance.selectedEncounterAdvance.Value);
         Assert.Equal(new[] { ETeamId.warMaster }, TeamManager.Instance.SelectedTeams);
         _game.ToCamp();
     }

@@ -79,17 +79,27 @@ public class TaskCenterTests
         CampPlay.TapAwayRewards(_game);
         Close(panel);
     }
+}
+
+/// <summary>M5: daily tasks locked, with the start's collection: before any test clears encounter 2 (index 1), the plain
+/// battle the other tests play.</summary>
+[Collection("Game 1 start")]
+public class DailyTaskLockTests
+{
+    readonly Game _game;
+    public DailyTaskLockTests(Game game) => _game = game;
 
     [Fact]
     public void DailyTasksStayLockedUntilTheirEncounterIsCleared()
     {
-        var panel = Open();
+        _game.ToCamp();
+        var panel = CampPlay.Open(_game, "TaskCenter", () => UIManager.Instance.UIMainTaskPanel);
         Assert.False(SdkManager.Player.Exist(ETaskType.DailyTask));
         Assert.True(panel.dailyTaskBtnMask.gameObject.activeSelf);
         Assert.Equal("Unlocks after encounter 2", panel.dailyTaskMaskText.text); // the advance reward that opens them
         CampPanels.Press(panel.dailyTaskBtn);
         _game.Step(20);
         Assert.False(panel.dailyTaskPanel.gameObject.activeSelf);
-        Close(panel);
+        CampPlay.Close(_game, panel, panel.backBtnImage.GetComponent<Button>());
     }
 }
