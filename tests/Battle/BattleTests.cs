@@ -82,10 +82,10 @@ public class BattleTests
         Assert.Equal(0, away);
         Assert.True(HomeBaseController.Instance.Heart > 0);
         Assert.Equal(3, wm.WaveCount);
-        // its stars: cleared (the first), no crab leaked (the second) when none did
-        var stars = MissionManager.Instance.BestAdvanceClearInfoDict[scene.currentMission.advance].Last().satisfiedStar;
-        Assert.Contains(0, stars);
-        if (HomeBaseController.Instance.LeakEnemy.Count == 0) Assert.Contains(1, stars);
+        // its stars: cleared (the first), no crab leaked (the second) when none did, as the level's star rules (encounter 0's) read this clear
+        var stars = AdvanceManager.Instance.encounterStarRequirementList[0];
+        Assert.True(stars[0].IsSatisfy());
+        Assert.Equal(HomeBaseController.Instance.LeakEnemy.Count == 0, stars[1].IsSatisfy());
         // M19: the clear's rewards (its time's bird food, by the team's card levels) pop up, then the level's end panels
         var ui = UIManager.Instance;
         Assert.True(_game.Until(() => ui.UIItemDisplayPanel.bActive, 600), State());

@@ -228,6 +228,7 @@ public class EntranceTests : BattleHudTest
             Assert.Equal(Enumerable.Range(0, 37), seen.Distinct().OrderBy(i => i));                   // every lesson and line, the closing ones too
             Assert.True(_game.Until(() => { ui.UIItemDisplayPanel.GetComponent<Button>().onClick.Invoke(); return ui.UIDataPanel.bActive; }, 300));
             Assert.True(ui.UIDataPanel.panelContentWinIcon.gameObject.activeSelf, "won");
+            Assert.Contains(0, MissionManager.Instance.BestAdvanceClearInfoDict[0].Last().satisfiedStar); // its first star: cleared
             Assert.True(_game.Press("backCampBtn"));
             Assert.True(_game.Until(Scenes.CampReady, 1500), "in the camp");
             Assert.Equal(1, AdvanceManager.maxEncounterAdvanceLv.Value.x);
