@@ -261,6 +261,7 @@ public class BattleTests
     {
         _game.ToBattle();
         _game.NoNewErrors();
+        DebugCommands.HomeHeartValue(99); // the crabs of the later waves' ways, which pass no warrior, leak without ending the level first
         PressNextWave();
         Assert.True(_game.Until(() => !PickCurse() && WaveManager.Instance.WaveCount == 1), "wave 1 began");
         var way = WayHome(EnemySpawner.WaveSpawnerDict[1][0].transform.position).Select(p => new Vector3(Mathf.Floor(p.x) + 0.5f, Mathf.Floor(p.y) + 0.5f)).Distinct().ToList();
@@ -278,8 +279,8 @@ public class BattleTests
         foreach (var w in barracks.containServants)
             w.GetComponent<HPComponent>().OnDie += hit => warrior ??= hit.sender && hit.sender.GetComponent<Enemy>() ? w : null;
         Assert.True(_game.Until(() => !PickCurse() && (FindEnemies().Length > 0 || !PressNextWave()) && warrior && !warrior.gameObject.activeSelf, 60 * 60), // the next wave called once the field is clear
-            "a warrior fell to a crab: " + State());
-        Assert.True(_game.Until(() => !PickCurse() && warrior.gameObject.activeSelf, 60 * 8), "and was revived");
+            "a warrior fell to a crab: " + State() + " leaks " + HomeBaseController.Instance.LeakEnemy.Count);
+        Assert.True(_game.Until(() => !PickCurse() && warrior.gameObject.activeSelf, 60 * 8), "and was revived: " + State());
         var hp = warrior.GetComponent<HPComponent>();
         Assert.Equal(hp.MaxHP, hp.HP);
         var window = UIManager.Instance.UIInteractiveWindowPanel;
