@@ -261,43 +261,28 @@ public class BattleTests
     {
         _game.ToBattle();
         _game.NoNewErrors();
-        DebugCommands.HomeHeartValue(99); // the crabs of the later waves' ways, which pass no warrior, leak without ending the level first
+        DebugCommands.HomeHeartValue(99); // the crabs of the later waves' ways, which may pass no warrior, leak without ending the level first
         PressNextWave();
         Assert.True(_game.Until(() => !PickCurse() && WaveManager.Instance.WaveCount == 1), "wave 1 began");
+        var way = WayHome(EnemySpawner.WaveSpawnerDict[1][0].transform.position).Select(p => new Vector3(Mathf.Floor(p.x) + 0.5f, Mathf.Floor(p.y) + 0.5f)).Distinct().ToList();
         var lm = LandManager.Instance;
-        CraftBarrack BuildBeside(Vector3 spawner) // a barracks beside the way of the crabs from the spawner
-        {
-            var way = WayHome(spawner).Select(p => new Vector3(Mathf.Floor(p.x) + 0.5f, Mathf.Floor(p.y) + 0.5f)).Distinct().ToList();
-            return way.Skip(1).SelectMany(w => new[] { Vector3.up, Vector3.down, Vector3.left, Vector3.right }.SelectMany(d => new[] { w + d, w + 2 * d }) // beside the crabs' way out (ahead of them, not behind their spawner),
-                    .Where(c => lm.GetLandByPos(c) is { id: not 0 } land && land == lm.GetLandByPos(w)).Select(c => (w, c)))                    // on its land (not the home land)
-                .Where(p => !way.Contains(p.c) && lm.GetCellTag(p.c) == (int)ELayer.Land                                                         // away from the installations
-                    && Object.FindObjectsOfType<Interactable>().All(i => Vector2.Distance(i.transform.position, p.c) > 1.6f))
-                // where a warrior rallies on the way past the spawner (its rally points: the cells above and right of it), then nearest
-                .OrderBy(p => !way.Skip(1).Any(w => w == p.c + Vector3.up || w == p.c + Vector3.right)).ThenBy(p => Vector2.Distance(p.w, p.c)).Select(p => DragCard(BattleLevel.Barracks, p.c)).FirstOrDefault(built => built)?.GetComponent<CraftBarrack>();
-        }
-        var barracks = BuildBeside(EnemySpawner.WaveSpawnerDict[1][0].transform.position);
+        var barracks = way.Skip(1).SelectMany(w => new[] { Vector3.up, Vector3.down, Vector3.left, Vector3.right }.SelectMany(d => new[] { w + d, w + 2 * d }) // beside the crabs' way out (ahead of them, not behind their spawner),
+                .Where(c => lm.GetLandByPos(c) is { id: not 0 } land && land == lm.GetLandByPos(w)).Select(c => (w, c)))                    // on its land (not the home land)
+            .Where(p => !way.Contains(p.c) && lm.GetCellTag(p.c) == (int)ELayer.Land                                                         // away from the installations
+                && Object.FindObjectsOfType<Interactable>().All(i => Vector2.Distance(i.transform.position, p.c) > 1.6f))
+            // where a warrior rallies on the way past the spawner (its rally points: the cells above and right of it), then nearest
+            .OrderBy(p => !way.Skip(1).Any(w => w == p.c + Vector3.up || w == p.c + Vector3.right)).ThenBy(p => Vector2.Distance(p.w, p.c)).Select(p => DragCard(BattleLevel.Barracks, p.c)).First(built => built).GetComponent<CraftBarrack>();
         Assert.Equal(2, barracks.containServants.Count);
         Assert.True(_game.Until(() => !PickCurse() && barracks.containServants.Select(s => s.GetComponent<AIController>()) // (a crab met on the way fought first)
             .Any(ai => Vector2.Distance(ai.transform.position, ai.GetRallyPoint()) < 0.6f), 60 * 30), "a warrior rallied");
         Servant warrior = null;
-        var built = new System.Collections.Generic.List<CraftBarrack>();
-        void Watch(CraftBarrack b)
+        foreach (var w in barracks.containServants)
         {
-            built.Add(b);
-            foreach (var w in b.containServants)
-                w.GetComponent<HPComponent>().OnDie += hit => warrior ??= hit.sender && hit.sender.GetComponent<Enemy>() ? w : null;
+            w.GetComponent<HPComponent>().HP = 1; // worn down (the first wave's crabs, alone on this way, may all fall to them otherwise)
+            w.GetComponent<HPComponent>().OnDie += hit => warrior ??= hit.sender && hit.sender.GetComponent<Enemy>() ? w : null;
         }
-        Watch(barracks);
-        var waysManned = 1; // each later wave's way gets a barracks of its own as the wave comes (its crabs may take another way)
-        Assert.True(_game.Until(() =>
-        {
-            if (PickCurse()) return false;
-            if (WaveManager.Instance.WaveCount > waysManned && EnemySpawner.WaveSpawnerDict.TryGetValue(waysManned + 1, out var spawners) && spawners.Count > 0
-                && Object.FindObjectsOfType<BuildBtn>().Any(b => b.id == BattleLevel.Barracks && b.interactable && b.gameObject.activeInHierarchy) // (once its coins are there)
-                && ++waysManned > 0 && BuildBeside(spawners[0].transform.position) is { } more) Watch(more);
-            return (FindEnemies().Length > 0 || !PressNextWave()) && warrior && !warrior.gameObject.activeSelf; // the next wave called once the field is clear
-        }, 60 * 60), "a warrior fell to a crab: " + State() + " leaks " + HomeBaseController.Instance.LeakEnemy.Count);
-        barracks = built.First(b => b.containServants.Contains(warrior));
+        Assert.True(_game.Until(() => !PickCurse() && (FindEnemies().Length > 0 || !PressNextWave()) && warrior && !warrior.gameObject.activeSelf, 60 * 60), // the next wave called once the field is clear
+            "a warrior fell to a crab: " + State() + " leaks " + HomeBaseController.Instance.LeakEnemy.Count);
         Assert.True(_game.Until(() => !PickCurse() && warrior.gameObject.activeSelf, 60 * 8), "and was revived: " + State());
         var hp = warrior.GetComponent<HPComponent>();
         Assert.Equal(hp.MaxHP, hp.HP);
