@@ -263,8 +263,8 @@ public class BattleTests
         _game.NoNewErrors();
         DebugCommands.HomeHeartValue(99); // the crabs of the later waves' ways, which may pass no warrior, leak without ending the level first
         PressNextWave();
-        Assert.True(_game.Until(() => !PickCurse() && WaveManager.Instance.WaveCount == 1), "wave 1 began");
-        var way = WayHome(EnemySpawner.WaveSpawnerDict[1][0].transform.position).Select(p => new Vector3(Mathf.Floor(p.x) + 0.5f, Mathf.Floor(p.y) + 0.5f)).Distinct().ToList();
+        Assert.True(_game.Until(() => !PickCurse() && WaveManager.Instance.WaveCount == 1 && FindEnemies().Length > 0), "wave 1 began"); // the way from where its first crab came out
+        var way = WayHome(FindEnemies()[0].transform.position).Select(p => new Vector3(Mathf.Floor(p.x) + 0.5f, Mathf.Floor(p.y) + 0.5f)).Distinct().ToList();
         var lm = LandManager.Instance;
         var barracks = way.Skip(1).SelectMany(w => new[] { Vector3.up, Vector3.down, Vector3.left, Vector3.right }.SelectMany(d => new[] { w + d, w + 2 * d }) // beside the crabs' way out (ahead of them, not behind their spawner),
                 .Where(c => lm.GetLandByPos(c) is { id: not 0 } land && land == lm.GetLandByPos(w)).Select(c => (w, c)))                    // on its land (not the home land)
