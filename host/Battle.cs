@@ -159,7 +159,7 @@ public static class BattleLevel
         preset.waveLandCountDict[0] = 1; // a land beside the home land to build on
         for (var wave = 1; wave <= 3; wave++)
         {
-            preset.waveEnemyInfoList.Add(new WaveManager.FEnemyWaveInfo());
+            preset.waveEnemyInfoList.Add(new WaveManager.FEnemyWaveInfo { squadCount = 1 }); // the level's one squad a wave
             preset.waveLandCountDict[wave] = 1; // the wave's spawner comes on its own land
             preset.waveSpawnInfoDict[squad].Add(new List<WaveManager.FSpawnInfo>
             {

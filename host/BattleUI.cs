@@ -417,6 +417,7 @@ public static class BattleHud
         foreach (var prop in new[] { "hp", "atkSpd", "dmg", "def", "range", "heal" })
             Ui(Ui(Ui(properties, prop + "Row"), prop), "val", typeof(Text));
         RectTransform Rect(string name) => Ui(go, name).GetComponent<RectTransform>();
+        var unlock = Ui(go, "unlockPanel"); // what unlocking a team not held takes, and where its cards come from
         return (DetailInfo)Scenes.Add(go, "DetailInfo", ("style", DetailInfoStyle.CardDetail), ("capacityBtn", Btn(go, "capacityBtn")), ("intensifyBtn", Btn(go, "intensifyBtn")),
             ("unlockBtn", Btn(go, "unlockBtn")), ("layoutLeftBtn", Btn(go, "layoutLeftBtn")), ("layoutRightBtn", Btn(go, "layoutRightBtn")),
             ("cardDetail", card.transform), ("otherDetail", other.transform), ("detailPanel", Ui(go, "detailPanel").transform),
@@ -425,9 +426,9 @@ public static class BattleHud
             ("levelShow", Ui<Image>(go, "levelShow")), ("dataPanel", Ui(go, "dataPanel").transform), ("dpsPanel", Ui(go, "dpsPanel").transform),
             ("damageTxt", Ui<Text>(go, "damageTxt")), ("dpsTxt", Ui<Text>(go, "dpsTxt")), ("killTxt", Ui<Text>(go, "killTxt")),
             ("numTxt", Ui<Text>(go, "useNumTxt")), ("cardTypeParent", cardType.transform),
-            ("trainCampDetail", Ui(go, "trainCampDetail").transform), ("unlockPanel", Ui(go, "unlockPanel").transform),
-            ("capacityPanel", Ui(go, "capacityPanel").transform), ("unlockContent", Ui<Text>(go, "unlockContent")),
-            ("unlockAccess", Ui<Text>(go, "unlockAccess")));
+            ("trainCampDetail", Ui(go, "trainCampDetail").transform), ("unlockPanel", unlock.transform),
+            ("capacityPanel", Ui(go, "capacityPanel").transform), ("unlockContent", Ui<Text>(unlock, "unlockContent")),
+            ("unlockAccess", Ui<Text>(unlock, "unlockAccess")));
     }
 
     /// <summary>What the persistent managers' prefabs hold (template(name) is the prefab of that manager).</summary>

@@ -185,7 +185,8 @@ public static class Scenes
         // presets (the first team: its skill and cards).
         Template("AdvanceManager").GetComponent<AdvanceManager>().encounterAdvanceSceneManagerPathDict[0] = new List<string> { Tutorial.Manager };
         Template("TeamManager").GetComponent<TeamManager>().TeamPresetDict[ETeamId.warMaster] =
-            new TeamManager.FTeamPreset { teamId = ETeamId.warMaster, skill = ESkillId.ps_plsThunder, cards = FirstTeamCards.ToList() };
+            new TeamManager.FTeamPreset { teamId = ETeamId.warMaster, skill = ESkillId.ps_plsThunder, cards = FirstTeamCards.ToList(),
+                img = (Sprite)Engine.Placeholder(typeof(Sprite), "team_" + ETeamId.warMaster) };
 
         // Each area's part of the managers' prefabs.
         BattleLevel.Managers(Template);
