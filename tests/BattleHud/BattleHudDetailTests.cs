@@ -7,7 +7,9 @@ using Xunit;
 // M25 detail pop-ups in the host's battle: a long press on the top bar's coin icon, a card or the skill button shows its
 // name and info (DetailViewAssets maps the icon to its prop or skill) until the finger lifts; a short press, or one on an
 // icon the assets don't map (the pause button), shows nothing. A tap on a card or the skill of the team choice (the
-// mission panel's) and of the pause panel's status page shows its name and info in the detail beside it.
+// mission panel's) and of the pause panel's status page shows its name and info in the detail beside it; a card of a
+// team not held, also what unlocking it takes and where its cards come from, lines a held team's card doesn't show;
+// the war master's row shows its picture.
 [Collection("Game 6 battle HUD")]
 public class BattleHudDetailTests
 {
@@ -81,6 +83,7 @@ public class BattleHudDetailTests
             Assert.True(part.gameObject.activeInHierarchy);
             Assert.Equal(name, part.Find("name").GetComponent<Text>().text);
             Assert.StartsWith(info, part.Find("info").GetComponent<Text>().text);
+            Assert.False(detail.unlockContent.gameObject.activeInHierarchy);             // a held team's: no unlock lines
         }
     }
 
@@ -94,7 +97,19 @@ public class BattleHudDetailTests
         var panel = UIMissionPanel.instance;
         Assert.True(CampPanels.Press(panel.bottomChangeTeamBtn));
         _game.Step(10);
-        Assert.True(CampPanels.Press(panel.teamList.GetComponentsInChildren<MissionTeamContainer>().First(c => c.teamId == ETeamId.warMaster).actualContent));
+        MissionTeamContainer Row(ETeamId team) => panel.teamList.GetComponentsInChildren<MissionTeamContainer>().First(c => c.teamId == team);
+        Assert.True(Row(ETeamId.warMaster).actualContent.btnImage.sprite);                     // its row shows the team's picture
+        // a team not held (the mist shadow): its card tells what unlocking it takes and where its cards come from
+        Assert.True(CampPanels.Press(Row(ETeamId.mistShadow).actualContent));
+        _game.Step(10);
+        Assert.True(CampPanels.Press(panel.scrollCardPanel.GetChild(0).GetComponent<Button>()));
+        _game.Step(10);
+        var detail = panel.detailDetailInfo;
+        Assert.True(detail.unlockContent.gameObject.activeInHierarchy && detail.unlockAccess.gameObject.activeInHierarchy);
+        Assert.Equal(("Unlocks at contract level 1", "This team's cards come with its contract, found in the market's chests"), (detail.unlockContent.text, detail.unlockAccess.text));
+        Assert.True(CampPanels.Press(panel.scrollCardPanel.GetComponentInChildren<SkillPrepBtn>())); // its skill (the card again would close the detail)
+        _game.Step(10);
+        Assert.True(CampPanels.Press(Row(ETeamId.warMaster).actualContent));
         _game.Step(10);
         TapShowsDetail(panel.detailDetailInfo, panel.scrollCardPanel.GetChild(0).GetComponent<Button>(), panel.scrollCardPanel.GetComponentInChildren<SkillPrepBtn>());
         Assert.True(CampPanels.Press(panel.bottomSelectedBtn));
