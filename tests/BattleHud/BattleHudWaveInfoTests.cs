@@ -5,8 +5,9 @@ using UnityEngine.UI;
 using Xunit;
 
 // B22 the map panel's wave info: in the first encounter (two towers on the building land) it reads the wave that runs
-// and its bar grows as the waves are cleared; in infinity, whose every tenth wave is a boss wave, its boss button
-// names the boss when tapped, and a tap beside the detail closes it.
+// and its bar reads a third, two thirds and full as its three waves are cleared, never going back while one runs; in
+// infinity, whose every tenth wave is a boss wave, its boss button names the boss when tapped, and a tap beside the
+// detail closes it.
 [Collection("Game 6 battle HUD")]
 public class BattleHudWaveInfoTests : BattleHudTest
 {
@@ -26,15 +27,23 @@ public class BattleHudWaveInfoTests : BattleHudTest
         var wm = WaveManager.Instance;
         Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && wm.ClearedWaveCount == 1, 60 * 60), "wave 1 cleared");
         _game.Step(40);
-        var bar = info.sliderBar.localScale.x;
-        Assert.True(bar > 0);
+        Assert.InRange(info.sliderBar.localScale.x, 0.3f, 0.37f); // a third
         _game.Step(30);
         NextWave();
         Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && wm.WaveCount == 2, 600), "wave 2 began");
         Assert.Equal("Wave 2/3", info.waveText.text);
         Assert.True(_game.Until(() => !BattleFxPlay.PickCurse(_game) && wm.ClearedWaveCount == 2, 60 * 60), "wave 2 cleared");
         _game.Step(40);
-        Assert.True(info.sliderBar.localScale.x > bar);
+        var bar = info.sliderBar.localScale.x;
+        Assert.InRange(bar, 0.63f, 0.7f); // two thirds
+        _game.Step(30);
+        NextWave(); // wave 3, played to the win: the bar never goes back while it runs, and is full
+        var low = bar;
+        Assert.True(_game.Until(() => { BattleFxPlay.PickCurse(_game); low = Mathf.Min(low, info.sliderBar.localScale.x); return GameManager.Instance.SceneManager_TD.bGameOver; }, 60 * 60), "wave 3 over");
+        Assert.Equal(3, wm.ClearedWaveCount);
+        Assert.Equal(bar, low);
+        _game.Step(40);
+        Assert.InRange(info.sliderBar.localScale.x, 0.99f, 1.01f); // full
         _game.NoNewErrors();
         _game.ToCamp();
     }
