@@ -150,6 +150,9 @@ public class CardsTests
         OverBattles(() =>
         {
             var errors = ToCardGiver();
+            Pace = Calm; // as a player who lets the barracks work: each next wave called once the crabs before it are gone
+            var home = HomeBaseController.Instance.transform.position; // the barracks on the land's cells nearest the home base, which every wave's crabs make for
+            _spots = new Queue<Vector3>(_spots.OrderBy(s => LandManager.Instance.GetLandByPos(s).id == 0).ThenBy(s => Vector3.Distance(s, home)));
             var built = new Dictionary<EPropId, Building>();
             foreach (var ((barracks, _), _) in half)
             {
