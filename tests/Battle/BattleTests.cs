@@ -257,7 +257,10 @@ public class BattleTests
     // their rally points beside it and fight the crabs; one that falls to a crab's bite is revived at the barracks once
     // its time has passed; a tap on the barracks opens its window with its warrior.
     [Fact]
-    public void TheBarracksSpawnsItsWarriorsWhoRallyAndRevivesOneThatFalls()
+    public void TheBarracksSpawnsItsWarriorsWhoRallyAndRevivesOneThatFalls() => new CardsTests(_game).OverBattles(BarracksBattle); // in a fresh battle again when no warrior fell: in
+    // some battles the warriors are still on their way to their rally points by the barracks, looking for no crab, as the first wave's crabs pass
+
+    void BarracksBattle()
     {
         _game.ToBattle();
         _game.NoNewErrors();
