@@ -121,6 +121,7 @@ public class EntranceTests : BattleHudTest
     {
         Record.Exception(game.NoNewErrors);
         if (Guest == 0) Guest = SdkManager.userState.User.Id;
+        if (!Scenes.CampReady() && !Scenes.BattleReady()) BackInTheCamp(game); // left on the entrance by the test before (a sign-in's answer came after its wait)
     }
 
     /// <summary>Taps the shown button at path under the shown view; false when none shows.</summary>
