@@ -994,7 +994,6 @@ public static class BattleCards
         {
             var block = RoadBlock(id, space);
             block.contains = new[] { new FPropNum { id = EPropId.misc_coin, num = 1 } };
-            Cells(block.gameObject);
             yield return block;
         }
         AttackProp Hit(string name, FBuffOvrdInfo buff = null)

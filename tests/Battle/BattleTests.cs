@@ -7,7 +7,7 @@ using Xunit;
 
 // The first battle as a player plays it from the camp: the team's cards dealt, a card dragged onto the land and built
 // at its price (a cell of the home land refused), the next-wave button, enemies walking from their land to the home
-// base, towers shooting them, leaks costing hearts, the level lost at no hearts and won (with its stars) when the last wave is cleared.
+// base past the road blocks their lands carry (no card built on them), towers shooting them, leaks costing hearts, the level lost at no hearts and won (with its stars) when the last wave is cleared.
 [Collection("Game 4 battle")]
 public class BattleTests
 {
@@ -55,8 +55,21 @@ public class BattleTests
         Assert.Equal(Enumerable.Repeat(BattleLevel.Enemy, 10 - hb.Heart), hb.LeakEnemy);
         Assert.True(_game.Until(() => wm.PortionOfWaveNow > 0, 600), "the next wave counts down");
         Assert.True(_game.Until(() => !PickCurse() && wm.WaveCount == 2, 1800), "and begins on its own");
+        // the road blocks the wave lands carry (the third wave's as it is called, when the first two carry none) hold all
+        // their cells: closed to the crabs' way, and a tower dropped on the last of the biggest one's cells is refused
+        if (!_game.Until(() => RoadBlocks().Any(), 60))
+            _game.Until(() => { if (!PickCurse() && wm.WaveCount < 3) PressNextWave(); return wm.WaveCount == 3; }, 1800);
+        Assert.True(_game.Until(() => RoadBlocks().Any(), 120), "a wave land's road block: " + State());
+        var block = RoadBlocks().OrderByDescending(b => b.GetGridsCount()).First();
+        var cells = block.GetGridsPosition().Select(c => (Vector3)c + new Vector3(0, 0.5f)).ToList();
+        Assert.All(cells, c => Assert.False(AstarPath.active.GetNearest(c).node.Walkable, $"{block.id}'s cell {c} open"));
+        DragCard(EPropId.bd_arrowTower_i, cells.Last());
+        Assert.DoesNotContain(BuildManager.Instance.PlacedBuildingsList, b => b.id == EPropId.bd_arrowTower_i);
         _game.ToCamp();
     }
+
+    static System.Collections.Generic.IEnumerable<Building> RoadBlocks() =>
+        BuildManager.Instance.PlacedBuildingsList.Where(b => b.id.ToString().StartsWith("pi_roadBlock") && b.bEstablished);
 
     [Fact]
     public void TowersShootTheEnemiesAndClearingTheLastWaveWinsTheLevel()
