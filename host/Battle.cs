@@ -505,19 +505,27 @@ public static class BattleLevel
         return servant;
     }
 
-    /// <summary>A road block: a building of its shape on the blocking layer, with its own HP (its collider over its cells,
-    /// from its foot at the bottom middle of the first, as Building.GetBound and BuildManager.IsAvailBuildPos look for it).</summary>
+    /// <summary>A road block: a building of its shape on the blocking layer, with its own HP.</summary>
     internal static Prop RoadBlock(EPropId id, ESpace space)
     {
         var go = Engine.Prefab(id.ToString());
         go.layer = BuildingLayer;
-        var box = go.AddComponent<BoxCollider2D>();
+        go.AddComponent<BoxCollider2D>();
         var building = go.AddComponent<Building>();
         (building.id, building.space, building.contains) = (id, space, new FPropNum[0]); // no price (nothing back when it is removed)
-        Vector2 size = building.GetWidthHeight();
-        (box.size, box.offset) = (size - new Vector2(0.1f, 0.1f), new Vector2(size.x - 1, size.y) / 2);
+        Cells(go);
         go.AddComponent<HPComponent>().MaxHP = 50;
         return building;
+    }
+
+    /// <summary>Sizes a building's collider over the cells of its shape, from its foot at the bottom middle of the first,
+    /// as Building.GetBound and BuildManager.IsAvailBuildPos look for them; answers their size.</summary>
+    internal static Vector2 Cells(GameObject go)
+    {
+        Vector2 size = go.GetComponent<Building>().GetWidthHeight();
+        var box = go.GetComponent<BoxCollider2D>();
+        (box.size, box.offset) = (size - new Vector2(0.1f, 0.1f), new Vector2(size.x - 1, size.y) / 2);
+        return size;
     }
 
     /// <summary>A projectile of the artillery's big stone (damage ×mul of what its owner gives it).</summary>

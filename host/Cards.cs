@@ -1035,16 +1035,6 @@ public static class BattleCards
         return go.GetComponent<Prop>();
     }
 
-    /// <summary>Sizes a building's collider over the cells of its shape, as BuildManager probes them (a 1×1 keeps its
-    /// own); answers their size.</summary>
-    static Vector2 Cells(GameObject go)
-    {
-        Vector2 size = go.GetComponent<Building>().GetWidthHeight();
-        var box = go.GetComponent<BoxCollider2D>();
-        if (size != Vector2.one) (box.size, box.offset) = (size - new Vector2(0.1f, 0.1f), new Vector2(size.x - 1, size.y) / 2);
-        return size;
-    }
-
     // ---------------------------------------------------------------- the magicians' wizard barracks
 
     /// <summary>Each wizard barracks' class and its wizards' spell: the frog wizards' frog (3 s), the freeze wizards' freeze (1.5 s), the time wizards' rewind (1 s).</summary>
