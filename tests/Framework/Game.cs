@@ -45,7 +45,9 @@ public class Game
         PlayerPrefs.DeleteAll();
         SaveEx.Logout();
         Program.Start(s_Server);
-        Until(Scenes.CampReady, 1500);
+        // the camp, its market's charge cards in (the store's SKU and order answers, late under load: answered after
+        // the camp is left, the market fills its cards in the next scene and throws)
+        Until(() => Scenes.CampReady() && UIManager.Instance.UIMarketPanel.scrollListTsfTsf1.childCount > 1, 1500);
     }
 
     /// <summary>Frames at Unity's pace, as the host runs them (the entrance's player part included).</summary>
@@ -74,7 +76,12 @@ public class Game
             Until(() => { if (ui.UIItemDisplayPanel.bActive) ui.UIItemDisplayPanel.ClosePanel(); return ui.UINextLevelPanel.bActive; }, 1500);
             ui.UINextLevelPanel.backTownBtn.GetComponent<Button>().onClick.Invoke();
         }
-        else if (GameObject.Find("giveupBtn") || Press("UIPauseBtn")) Press("giveupBtn");
+        else if (GameObject.Find("giveupBtn") || Press("UIPauseBtn"))
+        {
+            Press("giveupBtn");
+            Step(10);
+            if (UnityEngine.Object.FindObjectOfType<DialogView>()) Press("ConfirmBtn"); // an infinity run's give-up asks first
+        }
         else if (HomeBaseController.Instance) HomeBaseController.Instance.BackTown(true);
         Assert.True(Until(Scenes.CampReady, 1500), "back in the camp\n" + string.Join("\n", s_Errors.TakeLast(2)));
     }
