@@ -258,6 +258,9 @@ namespace BraroNiaServer
 
         private void Handle(HttpListenerContext ctx)
         {
+            // each answer closes its connection: the listener closes a kept-alive one once idle, and a request the
+            // client's pool sent on it as it closed failed ("Error while copying content to a stream")
+            ctx.Response.KeepAlive = false;
             if (Down)
             {
                 ctx.Response.StatusCode = 503;

@@ -22,10 +22,10 @@ public class MailPanelTests
         _game.Step(60);
         var panel = _game.Find("UIMailPanel").GetComponent<UIMailPanel>();
         var redDot = _game.Find("CampMail").GetComponentInChildren<NpcTitle>(true).redDot;
-        Assert.True(redDot.gameObject.activeSelf);
         var table = panel.contentEmailsMailTableView;
+        Assert.True(_game.Until(() => table.GetComponentsInChildren<MailCell>().FirstOrDefault()?.bgTitleTxt.text == "News 11"), "the mails listed"); // on the server's answer
+        Assert.True(redDot.gameObject.activeSelf);
         var cells = table.GetComponentsInChildren<MailCell>();
-        Assert.Equal("News 11", cells[0].bgTitleTxt.text);
         Assert.InRange(cells.Length, 1, 11); // only the cells in view are loaded
 
         var end = table.content.sizeDelta.y - table.scrollRect.viewport.rect.height;
@@ -41,18 +41,16 @@ public class MailPanelTests
         Assert.True(CampPanels.Press(mail.bgBtn));
         _game.Step(30);
         Assert.Equal("News 11", panel.showTitleTxt.text);
-        Assert.True(account.Mails.Single(m => m.Title == "News 11").Read);
+        Assert.True(_game.Until(() => account.Mails.Single(m => m.Title == "News 11").Read));
         Assert.True(CampPanels.Press(panel.showDeleteBtn));
         Assert.True(_game.Press("ConfirmBtn"));
-        _game.Step(60);
+        Assert.True(_game.Until(() => table.GetComponentsInChildren<MailCell>() is { Length: > 0 } listed && listed.All(c => c.bgTitleTxt.text != "News 11")), "the list reloaded without it");
         Assert.True(account.Mails.Single(m => m.Title == "News 11").Deleted);
-        Assert.DoesNotContain(table.GetComponentsInChildren<MailCell>(), c => c.bgTitleTxt.text == "News 11");
         Assert.True(CampPanels.Press(panel.bgReadBtn)); // read all
-        _game.Step(60);
-        Assert.All(account.Mails, m => Assert.True(m.Read || m.Deleted));
-        Assert.True(CampPanels.Press(panel.transform.Find("backBtn").GetComponent<UnityEngine.UI.Button>()));
+        Assert.True(_game.Until(() => account.Mails.All(m => m.Read || m.Deleted)));
         _game.Step(30);
-        Assert.False(redDot.gameObject.activeSelf);
+        Assert.True(CampPanels.Press(panel.transform.Find("backBtn").GetComponent<UnityEngine.UI.Button>()));
+        Assert.True(_game.Until(() => !redDot.gameObject.activeSelf));
 
         // then a mail's attachment (an item id as the client reads it, tid_key) claimed into the player's items
         var diamond = EnumDataTable.GetServerItem(EPropId.misc_diamond);

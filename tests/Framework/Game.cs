@@ -45,9 +45,8 @@ public class Game
         PlayerPrefs.DeleteAll();
         SaveEx.Logout();
         Program.Start(s_Server);
-        // the camp, its market's charge cards in (the store's SKU and order answers, late under load: answered after
-        // the camp is left, the market fills its cards in the next scene and throws)
-        Until(() => Scenes.CampReady() && UIManager.Instance.UIMarketPanel.scrollListTsfTsf1.childCount > 1, 1500);
+        Until(Scenes.CampReady, 1500);
+        MarketFilled();
     }
 
     /// <summary>Frames at Unity's pace, as the host runs them (the entrance's player part included).</summary>
@@ -63,10 +62,16 @@ public class Game
         return done();
     }
 
+    /// <summary>
+    /// The camp's market has its charge cards in, as a player finds them: the store's SKU and order answers (late under
+    /// load: answered once the camp was left, the market fills its cards in the next scene and throws).
+    /// </summary>
+    void MarketFilled() => Until(() => UIManager.Instance.UIMarketPanel?.scrollListTsfTsf1.childCount > 1, 600);
+
     /// <summary>Back in the camp: from a battle by the pause button and the pause panel's "give up".</summary>
     public void ToCamp()
     {
-        if (Scenes.CampReady()) return;
+        if (Scenes.CampReady()) { MarketFilled(); return; }
         if (BattleTests.DealShows() && !Scenes.BattleReady()) BattleTests.TakeDeal(this); // a battle's deal, taken first
         if (UnityEngine.Object.FindObjectOfType<UIInteractiveWindowPanel>() is { bActive: true }) { PlayerController.Instance.Interact(); Step(30); } // a window a tap opened, closed by a tap beside it
         // a battle over (its pause button may still show): its rewards pop-up closed, back to town by its next-level
@@ -84,6 +89,7 @@ public class Game
         }
         else if (HomeBaseController.Instance) HomeBaseController.Instance.BackTown(true);
         Assert.True(Until(Scenes.CampReady, 1500), "back in the camp\n" + string.Join("\n", s_Errors.TakeLast(2)));
+        MarketFilled();
     }
 
     /// <summary>In a fresh battle of encounter 1 (the first plain one), chosen on the camp's mission panel, its deal taken with the
