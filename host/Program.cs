@@ -97,16 +97,21 @@ public static class Program
     }
 
     /// <summary>
-    /// One frame at Unity's pace (one Engine.FrameTime of wall time each: the game awaits Task.Delay, which counts
-    /// real time, while the engine's clock counts frames), then the player's part on the entrance.
+    /// One frame at Unity's pace (one Engine.FrameTime of wall time after the one before: the game awaits Task.Delay,
+    /// which counts real time, while the engine's clock counts frames), then the player's part on the entrance. Time
+    /// the frames fell behind (a long frame, a pause between them) is not made up by frames at once, as Unity makes up
+    /// none: those would pass while a server's answer is on its way.
     /// </summary>
     public static void Frame(int frame, Stopwatch clock)
     {
-        var wait = (frame + 1) * Engine.FrameTime * 1000 - clock.Elapsed.TotalMilliseconds;
+        var wait = s_LastFrame + Engine.FrameTime * 1000 - clock.Elapsed.TotalMilliseconds;
         if (wait > 0) System.Threading.Thread.Sleep((int)wait);
+        s_LastFrame = clock.Elapsed.TotalMilliseconds;
         Engine.Step();
         Scenes.PlayEntrance();
     }
+
+    private static double s_LastFrame;
 
     /// <summary>
     /// The server holds this device's player as a returning one who has cleared the first encounter (the entrance

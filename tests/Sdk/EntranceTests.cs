@@ -65,6 +65,8 @@ public class EntranceTests : BattleHudTest
     /// </summary>
     internal static void ToEntrance(Game game)
     {
+        game.ToCamp();
+        game.Step(60); // as a player, not at once: a second after the camp shows its guide looks for its turn (after the sign-out it finds no events and throws)
         OtherSettings(game);
         Assert.True(game.Press("returnTitleBtn"));
         Assert.True(game.Until(() => !Scenes.CampReady() && Shown("EntranceCanvas") != null
