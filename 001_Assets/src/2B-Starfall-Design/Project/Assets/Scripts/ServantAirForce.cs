@@ -15,6 +15,7 @@ public class ServantAirforce : MonoBehaviour
     AIActionRecoverEnergy aiRcvAction;
     AIActionSpineAttack atkAction;
     float fearPossibility = 0;
+    float revEnergyClamped = 0;
     AttackProp lastAtkProp;
 
     private void Awake()
@@ -78,9 +79,11 @@ public class ServantAirforce : MonoBehaviour
     {
         if (buff.id == EBuffId.cardbf_airForceDecEnergyCost)
         {
-            aiRcvAction.revEnergy += buff.val;
+            aiRcvAction.revEnergy += buff.val + revEnergyClamped;
+            revEnergyClamped = 0;
             if (aiRcvAction.revEnergy > 0f)
             {
+                revEnergyClamped = aiRcvAction.revEnergy + 1;
                 aiRcvAction.revEnergy = -1;
             }
             float percent = -aiRcvAction.revEnergy / energyComp.MaxEnergy;
@@ -99,7 +102,13 @@ public class ServantAirforce : MonoBehaviour
     {
         if (buff.id == EBuffId.cardbf_airForceDecEnergyCost)
         {
-            aiRcvAction.revEnergy -= buff.val;
+            aiRcvAction.revEnergy -= buff.val - revEnergyClamped;
+            revEnergyClamped = 0;
+            if (aiRcvAction.revEnergy > 0f)
+            {
+                revEnergyClamped = aiRcvAction.revEnergy + 1;
+                aiRcvAction.revEnergy = -1;
+            }
             float percent = -aiRcvAction.revEnergy / energyComp.MaxEnergy;
             percent -= 0.001f;
             if (percent < 0.001f) {
