@@ -25,6 +25,8 @@ public class FlameTower: MonoBehaviour
 
     float atkUseSkillPssblt;
 
+    bool inAtkAction;
+
     FBuffOvrdInfo slowBf;
 
     void Awake()
@@ -106,6 +108,7 @@ public class FlameTower: MonoBehaviour
         if (aIAction == atkAction)
         {
             energyComp.energyRcvOffset += energyAutoRcv;
+            inAtkAction = false;
         }
     }
 
@@ -114,6 +117,7 @@ public class FlameTower: MonoBehaviour
         if (aIAction == atkAction)
         {
             energyComp.energyRcvOffset -= energyAutoRcv;
+            inAtkAction = true;
         }
         else if (aIAction == normalAtkAction)
         {
@@ -159,6 +163,10 @@ public class FlameTower: MonoBehaviour
         else if (buff.id == EBuffId.cardbf_autoEnergyRcvOffset)
         {
             this.energyAutoRcv += buff.val;
+            if (!inAtkAction)
+            {
+                energyComp.energyRcvOffset += buff.val;
+            }
         }
         else if (buff.id == EBuffId.cardbf_flameTowerSkillTimeOffset)
         {
@@ -201,6 +209,10 @@ public class FlameTower: MonoBehaviour
         else if (buff.id == EBuffId.cardbf_autoEnergyRcvOffset)
         {
             this.energyAutoRcv -= buff.val;
+            if (!inAtkAction)
+            {
+                energyComp.energyRcvOffset -= buff.val;
+            }
         }
         else if (buff.id == EBuffId.cardbf_flameTowerSkillTimeOffset)
         {
