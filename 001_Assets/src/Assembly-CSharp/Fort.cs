@@ -258,7 +258,7 @@ public class Fort : MonoBehaviour
         float timeStamp = Time.time;
         while (Time.time - timeStamp < maxTime)
         {
-            if (!this.gameObject.activeSelf && !building.established.Value)
+            if (!this.gameObject.activeSelf || !building.established.Value)
             {
                 svAi.SetCurrentAction(null);
                 yield break;
@@ -327,6 +327,7 @@ public class Fort : MonoBehaviour
                     {
                         buffComp.RemoveAll(EBuffId.dbf_taunt);
                     }
+                    tauntedTarget.RemoveAt(i);
                 }
             }
         }
@@ -469,7 +470,7 @@ public class Fort : MonoBehaviour
     {
         ai.BaseAtkPctgOffset += atkOffset;
         ai.BaseAtkSpdPctgOffset += atkSpdOffset;
-        ai.hpComp.MaxHpOffset += maxHpOffset;
+        ai.hpComp.MaxHpPctgOffset += maxHpOffset;
         ai.AtkRangeOffset += atkRangeOffset;
         buffComp.AddBuff(shieldBf);
     }
@@ -478,7 +479,7 @@ public class Fort : MonoBehaviour
     {
         ai.BaseAtkPctgOffset -= atkOffset;
         ai.BaseAtkSpdPctgOffset -= atkSpdOffset;
-        ai.hpComp.MaxHpOffset -= maxHpOffset;
+        ai.hpComp.MaxHpPctgOffset -= maxHpOffset;
         ai.AtkRangeOffset -= atkRangeOffset;
         buffComp.RemoveBuff(shieldBf);
 
