@@ -51,7 +51,7 @@ public class AssemblyHawk : SerializedMonoBehaviour
         bool bStrengthen = true;
         foreach (var collider in collider2Ds)
         {
-            if (collider && !collider.GetComponent<Collider2D>() && collider.GetComponent<Prop>() && PropManager.IsAssemblyItem(collider.GetComponent<Prop>().id))
+            if (collider && collider.gameObject != gameObject && collider.GetComponent<Prop>() && PropManager.IsAssemblyItem(collider.GetComponent<Prop>().id))
             {
                 bStrengthen = false;
             }
