@@ -138,7 +138,8 @@ public class Commander : MonoBehaviour
 
     public void OnAddRallyFlagFollower(Building building)
     {
-        AllRallyFlagFollowerAddBuff();
+        if (mBarrack.containServants.Where(s => s.gameObject.activeSelf).Count() > 0)
+            AllRallyFlagFollowerAddBuff();
     }
 
     private void OnRemoveRallyFlagFollower(Building buildComp)
