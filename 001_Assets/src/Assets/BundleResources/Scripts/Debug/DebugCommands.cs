@@ -492,10 +492,10 @@ public class DebugCommands
 
         foreach (var card in ServerDataTable.GetConfigs("TeamProp"))
         {
-            operateRequest.Set(card.trigger.e, 3);
+            operateRequest.Set(card.trigger.e, 0);
             foreach (var item in card.rewards)
             {
-                operateRequest.Set(item.e, 1);
+                operateRequest.Set(item.e, 0);
             }
         }
 
