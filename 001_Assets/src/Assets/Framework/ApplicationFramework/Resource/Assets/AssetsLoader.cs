@@ -149,14 +149,19 @@ namespace Framework.Resource
             string packageName = kDefaultPackageName, bool allowSceneActivation = true)
         {
             if (string.IsNullOrEmpty(keyPath)) return null;
-            await SceneManager.UnloadSceneAsync(SceneManager.GetActiveScene());
+            var unloadOperation = SceneManager.UnloadSceneAsync(SceneManager.GetActiveScene());
+            if (unloadOperation != null) await unloadOperation;
             var sceneName = PathToSceneName(keyPath);
             var package = PackageSync(packageName);
             var handle = package.LoadSceneAsync(keyPath, suspendLoad: !allowSceneActivation);
-            var scene = SceneManager.GetSceneByName(sceneName);
-            // 切换场景会触发各种生命周期函数, 这里强制保证在此之前设置激活场景
-            SceneManager.SetActiveScene(scene);
-            SceneManager.SetActiveScene(scene);
+            if (allowSceneActivation)
+            {
+                await handle.Task;
+                var scene = SceneManager.GetSceneByName(sceneName);
+                // 切换场景会触发各种生命周期函数, 这里强制保证在此之前设置激活场景
+                SceneManager.SetActiveScene(scene);
+                SceneManager.SetActiveScene(scene);
+            }
             var progressHandle = new ProgressHandle(handle);
             return await Task.FromResult(progressHandle);
         }
@@ -169,7 +174,8 @@ namespace Framework.Resource
         public static async Task SwitchSceneAsync(string keyPath,
             string packageName = kDefaultPackageName)
         {
-            await SceneManager.UnloadSceneAsync(SceneManager.GetActiveScene());
+            var unloadOperation = SceneManager.UnloadSceneAsync(SceneManager.GetActiveScene());
+            if (unloadOperation != null) await unloadOperation;
             // 修复 激活场景不符合预期
             // 切换完场景禁止使用DonDestroyOnLoad, 要不然激活场景可能还是基础包的场景
             var sceneName = PathToSceneName(keyPath);
@@ -177,8 +183,8 @@ namespace Framework.Resource
             if (preScene == default)
             {
                 await AddSceneAsync(keyPath, packageName);
-                SceneManager.SetActiveScene(preScene);
                 preScene = SceneManager.GetSceneByName(sceneName);
+                SceneManager.SetActiveScene(preScene);
             }
 
             SceneManager.SetActiveScene(preScene);
@@ -315,7 +321,7 @@ namespace Framework.Resource
             var handle = package.LoadAllAssetsSync<T>(keyPath);
             await handle.Task;
             if (typeof(Component).IsAssignableFrom(typeof(T)))
-                return handle.AllAssetObjects.Select(t => (t as GameObject)?.GetComponent<T>()).ToArray();
+                return handle.AllAssetObjects.Select(t => t as T ?? (t as GameObject)?.GetComponent<T>()).ToArray();
             else
             {
                 cacheObjs = handle.AllAssetObjects.Select(t => t as T).ToArray();
@@ -332,7 +338,7 @@ namespace Framework.Resource
             var package = PackageSync(packageName);
             var handle = package.LoadAllAssetsSync<T>(keyPath);
             if (typeof(Component).IsAssignableFrom(typeof(T)))
-                return handle.AllAssetObjects.Select(t => (t as GameObject)?.GetComponent<T>()).ToArray();
+                return handle.AllAssetObjects.Select(t => t as T ?? (t as GameObject)?.GetComponent<T>()).ToArray();
             else
             {
                 cacheObjs = handle.AllAssetObjects.Select(t => t as T).ToArray();
