@@ -158,7 +158,7 @@ public class Detail
                     }
                 }
 
-                if (level)
+                if (level && level.levelInfos.Count > 0)
                 {
                     props.Add("hp", level.levelInfos[level.currentLv].maxHp.ToString());
                     props.Add("atkSpd", level.levelInfos[level.currentLv].baseAtkSpd.ToString());

@@ -263,7 +263,7 @@ public class UIMajorShopPanel : UIInteractivePanel
                 string _hp = "-";
                 string _range = "-";
                 
-                if (lcomp)
+                if (lcomp && lcomp.levelInfos.Count > 0)
                 {
                     var _lv = Mathf.Max(lcomp.currentLv, 0);
                     _atk = lcomp.levelInfos[_lv].baseAtk.ToString();

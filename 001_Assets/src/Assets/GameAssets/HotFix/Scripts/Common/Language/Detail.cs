@@ -13,6 +13,8 @@ public static class DetailUtils
     {
         _names.Clear();
         _infos.Clear();
+        _dNames.Clear();
+        _dInfos.Clear();
     }
 
     public static string Name(Enum target)
