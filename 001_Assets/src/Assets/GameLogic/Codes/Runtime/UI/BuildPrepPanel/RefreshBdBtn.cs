@@ -77,6 +77,7 @@ public class RefreshBdBtn : PropBtn
 
     protected override void OnEnable()
     {
+        base.OnEnable();
         Timing.ResumeCoroutines(refreshCoroutinHandle);
     }
 
