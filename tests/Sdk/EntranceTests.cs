@@ -301,6 +301,30 @@ public class EntranceTests : BattleHudTest
         ForgetTheSignInAgainErrors(_game);
     }
 
+    /// <summary>
+    /// M1, K17: the server lists the current version and an older, forced one: the app is current, so no update dialog
+    /// shows and Start leads to the camp.
+    /// </summary>
+    [Fact]
+    public void AnOlderForcedVersionShowsNoDialogAndStartLeadsToTheCamp()
+    {
+        Begin(_game);
+        Server.DynamicConfig = "{\"Dynamic\":{\"appVersionInfos\":[{\"versionInfo\":\"" + Builtin.Common.Constants.builtinVersionName + "\",\"url\":\"https://store.example/bird-camp\"},"
+            + "{\"versionInfo\":\"0.9.0\",\"url\":\"https://store.example/bird-camp-old\",\"force\":true}]}}";
+        try
+        {
+            ToEntrance(_game);
+            Assert.False(_game.Until(() => Shown("DialogView") != null, 300), "no update dialog shows");
+            StartToCamp(_game);
+        }
+        finally
+        {
+            Server.DynamicConfig = "{}";
+            BackInTheCamp(_game);
+        }
+        ForgetTheSignInAgainErrors(_game);
+    }
+
     [Fact]
     public void GuestAndEmailSignInWorkAWrongPasswordIsRefusedAndTheAccountViewsOpen()
     {

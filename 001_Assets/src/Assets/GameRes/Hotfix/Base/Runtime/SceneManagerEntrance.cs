@@ -757,7 +757,9 @@ public class SceneManagerEntrance : GameSceneManager
         var updateVersionUrl = string.Empty;
         foreach (var info in dynamicConfig.appVersionInfos)
         {
-            if (Constants.builtinVersionName != info.versionInfo)
+            if (!string.IsNullOrEmpty(info.channelName) && info.channelName != SdkManager.service.config.Distro.Name)
+                continue;
+            if (IsNewerVersion(info.versionInfo, Constants.builtinVersionName))
             {
                 updateVersionUrl = info.url;
                 if (info.force) forceUpdateMode = true;
@@ -765,6 +767,13 @@ public class SceneManagerEntrance : GameSceneManager
         }
 
         return updateVersionUrl;
+    }
+
+    private static bool IsNewerVersion(string serverVersion, string localVersion)
+    {
+        if (Version.TryParse(serverVersion, out var server) && Version.TryParse(localVersion, out var local))
+            return server > local;
+        return serverVersion != localVersion;
     }
 
     private async Task<bool> CheckHotfixVersion()
@@ -869,6 +878,7 @@ public class SceneManagerEntrance : GameSceneManager
 
                 if (webRequest.result == UnityWebRequest.Result.ConnectionError || webRequest.result == UnityWebRequest.Result.ProtocolError)
                 {
+                    downloadState = false;
                     Debug.LogError("Error downloading file " + data.originName + ": " + webRequest.error);
                 }
                 else
