@@ -7,6 +7,7 @@ public class PlayerSkillAllEnemyDebuff : PlayerSkill
 {
     public List<FBuffOvrdInfo> buffList = new List<FBuffOvrdInfo>();
     protected Dictionary<Transform, FBuff> buffedEnemies = new Dictionary<Transform, FBuff>();
+    private List<KeyValuePair<Transform, FBuff>> extraBuffs = new List<KeyValuePair<Transform, FBuff>>();
 
     public override void BeginSkill()
     {
@@ -20,6 +21,7 @@ public class PlayerSkillAllEnemyDebuff : PlayerSkill
         if (!bActive)
         {
             base.TickSkill();
+            return;
         }
 
         foreach (var kv in WaveManager.Instance.WaveEnemyDict)
@@ -30,7 +32,11 @@ public class PlayerSkillAllEnemyDebuff : PlayerSkill
                 {
                     foreach (var buffInfo in buffList)
                     {
-                        buffedEnemies.Add(enemy, enemy.GetComponent<BuffComponent>().AddBuff(buffInfo.id, buffInfo.ovrdVal, buffInfo.ovrdDuration, buffInfo.ovrdPossibility));
+                        var buff = enemy.GetComponent<BuffComponent>().AddBuff(buffInfo.id, buffInfo.ovrdVal, buffInfo.ovrdDuration, buffInfo.ovrdPossibility);
+                        if (!buffedEnemies.ContainsKey(enemy))
+                            buffedEnemies.Add(enemy, buff);
+                        else
+                            extraBuffs.Add(new KeyValuePair<Transform, FBuff>(enemy, buff));
                     }
                 }
             }
@@ -46,6 +52,11 @@ public class PlayerSkillAllEnemyDebuff : PlayerSkill
             kv.Key.GetComponent<BuffComponent>().RemoveBuff(kv.Value);
         }
         buffedEnemies.Clear();
+        foreach (var kv in extraBuffs)
+        {
+            kv.Key.GetComponent<BuffComponent>().RemoveBuff(kv.Value);
+        }
+        extraBuffs.Clear();
 
         base.EndSkill();
     }
