@@ -88,7 +88,10 @@ public class PlayerSkillSuicide: PlayerSkillModAssembly
                 {
                     hp.OnPreGetDeadlyDamage += OnGetDeadlyDmg;
                 }
-                servant.GetComponent<HPComponent>().InstantKill();
+                if (hp != null)
+                {
+                    hp.InstantKill();
+                }
                 yield return Timing.WaitForSeconds(0.2f);
             }
         }
