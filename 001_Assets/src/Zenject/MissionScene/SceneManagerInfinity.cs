@@ -548,23 +548,7 @@ public class SceneManagerInfinity : SceneManagerTowerDefense
                 }
 
                 float hpMul = currentMission.selectedLevelPreset.GetHpMul(nextWave);
-                if (currentMission.selectedLevelPreset.extraHpCurve != null)
-                {
-                    if (currentMission.selectedLevelPreset.extraHpCurve.Evaluate(nextWave) > 0)
-                    {
-                        hpMul *= currentMission.selectedLevelPreset.extraHpCurve.Evaluate(nextWave);
-                    }
-                }
-
                 float atkMul = currentMission.selectedLevelPreset.GetAtkMul(nextWave);
-                if (currentMission.selectedLevelPreset.extraAtkCurve != null)
-                {
-                    if (currentMission.selectedLevelPreset.extraAtkCurve.Evaluate(nextWave) > 0)
-                    {
-                        atkMul *= currentMission.selectedLevelPreset.extraAtkCurve.Evaluate(nextWave);
-                    }
-                }
-
                 float spdMul = currentMission.selectedLevelPreset.GetSpdMul(nextWave);
                 enmWaveData.bossSpawnInfo.ovrdCurve = true;
                 enmWaveData.bossSpawnInfo.hpMul = hpMul;

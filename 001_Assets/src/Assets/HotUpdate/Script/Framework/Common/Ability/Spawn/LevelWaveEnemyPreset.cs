@@ -219,7 +219,7 @@ public class LevelWaveEnemyPreset : SerializedScriptableObject
             else
                 hpMul = hpMulCurve.Evaluate(wave);
         }
-        if (extraHpCurve != null && extraHpCurve.Evaluate(wave) > 0)
+        if (extraHpCurve != null && extraHpCurve.Evaluate(wave) > 0 && waveEnemyInfoList.Count >= wave && wave > 0)
             hpMul *= extraHpCurve.Evaluate(wave);
         return hpMul;
     }
@@ -237,7 +237,7 @@ public class LevelWaveEnemyPreset : SerializedScriptableObject
             else
                 atkMul = atkMulCurve.Evaluate(wave);
         }
-        if (extraAtkCurve != null && extraAtkCurve.Evaluate(wave) > 0)
+        if (extraAtkCurve != null && extraAtkCurve.Evaluate(wave) > 0 && waveEnemyInfoList.Count >= wave && wave > 0)
             atkMul *= extraAtkCurve.Evaluate(wave);
         return atkMul;
     }
@@ -283,7 +283,7 @@ public class LevelWaveEnemyPreset : SerializedScriptableObject
         }
         else
         {
-            float hpMul = hpMulCurve.Evaluate(wave);
+            float hpMul = lateGameWave > 0 && wave >= lateGameWave ? lateGameHpCurve.Evaluate(wave) : hpMulCurve.Evaluate(wave);
             bool bossWave = false;
             if (wave <= 0)
                 bossWave = false;
@@ -297,7 +297,7 @@ public class LevelWaveEnemyPreset : SerializedScriptableObject
 
             if (extraHpCurve != null && extraHpCurve.Evaluate(wave) > 0)
                 hpMul *= extraHpCurve.Evaluate(wave);
-            float atkMul = atkMulCurve.Evaluate(wave);
+            float atkMul = lateGameWave > 0 && wave >= lateGameWave ? lateGameAtkCurve.Evaluate(wave) : atkMulCurve.Evaluate(wave);
             if (extraAtkCurve != null && extraAtkCurve.Evaluate(wave) > 0)
                 atkMul *= extraAtkCurve.Evaluate(wave);
             float spdMul = spdMulCurve.Evaluate(wave);
