@@ -98,7 +98,12 @@ public class LandGenerator : SerializedMonoBehaviour
         int landCount = (savedLands != null && savedLands.Count>0) ? savedLands.Count : waveLandCountDict[0];
         for (int i = 1; i <= landCount && (savedLands == null || savedLands.Count == 0); i++)
         {
-            result.Add(GetAvailableLandInfo(result));
+            FLandInfo newLand = GetAvailableLandInfo(result);
+            if (newLand == null)
+            {
+                break;
+            }
+            result.Add(newLand);
             result[i].spawnWave = 0;
             result[i].bNoBarrier = true;
             if (GameManager.Instance.SceneManager_TD is not SceneManagerInfinity)
@@ -150,7 +155,12 @@ public class LandGenerator : SerializedMonoBehaviour
         List<FLandInfo> result = new List<FLandInfo>();
         for (int i = 0; i < waveLandCountDict[waveId]; i++)
         {
-            result.Add(GetAvailableLandInfo(fLandManager.posLandDict.Values.ToList()));
+            FLandInfo newLand = GetAvailableLandInfo(fLandManager.posLandDict.Values.ToList());
+            if (newLand == null)
+            {
+                break;
+            }
+            result.Add(newLand);
             result[i].spawnWave = waveId;
             if (GameManager.Instance.SceneManager_TD is not SceneManagerInfinity)
             {
@@ -421,7 +431,11 @@ public class LandGenerator : SerializedMonoBehaviour
 
         if (optionalsLandInfo.Count == 0)
         {
-            FLandInfo errorLand = robustLand.OrderByDescending(l => l.DistToCenter).First();
+            FLandInfo errorLand = robustLand.OrderByDescending(l => l.DistToCenter).FirstOrDefault();
+            if (errorLand == null)
+            {
+                return null;
+            }
             if (!LandManager.IsPosConnectableToLand(errorLand.parentLandInfo, errorLand.CenterPos))
             {
                 foreach (FLandInfo fLand in LandManager.Instance.posLandDict.Values)
