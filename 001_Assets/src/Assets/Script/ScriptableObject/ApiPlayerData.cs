@@ -389,6 +389,9 @@ public class ApiPlayerData
 
         public bool ServerItemModify(IServerItem input, OperateType operate, IITemResponse resp)
         {
+            if (input == null)
+                return false;
+
             var result = ModifyServerInternal(input, operate, resp);
             switch (operate)
             {
@@ -1025,7 +1028,7 @@ public class ApiPlayerData
                                     ServerItemModify(custom, custom.operateType, resp);
                             }
 
-                            if (config.guaranteeRewards.Any(t => t.EqualItem(reward)))
+                            if (reward != null && config.guaranteeRewards.Any(t => t.EqualItem(reward)))
                             {
                                 //如果是保底奖励，重置所有次数
                                 foreach (var custom in config.guaranteeConditionThenResets)
@@ -1086,7 +1089,7 @@ public class ApiPlayerData
                     return reward;
             }
 
-            return rewards.First();
+            return rewards.FirstOrDefault();
         }
 
         private static bool IsLimit(IServerItem reward)
