@@ -106,6 +106,8 @@ public class BouncyTower : SerializedMonoBehaviour {
     private void Update() {
         if (!aiCtrl.bAIEnable) {
             energyComp.bHideSlider = true;
+            energyComp.BAutoRecover = false;
+            return;
         }
         
         if(master.sservants.Count < maxDroneNum + droneNumOffset && energyComp.bHideSlider) {
