@@ -207,7 +207,7 @@ public class SceneManagerPathway : SceneManagerTowerDefense
                 {
                     AddCardToDeck(cardList[count], 0, cardList[count].GetMaxNum());
                     showCardList.GetChild(cardList.Count - 1 - count).gameObject.SetActive(false);
-                    if (count <= 0)
+                    if (count >= cardList.Count - 1)
                     {
                         showCardList.localScale = Vector3.zero;
                         DrawCards();
