@@ -20,7 +20,7 @@ public class DialogBehaviour : PlayableBehaviour
             var director = playerData as PlayableDirector;
             if (director != null)
             {
-                director.time = playable.GetDuration();
+                director.time = director.time + (playable.GetDuration() - playable.GetTime());
             }
         }
     }
