@@ -61,7 +61,7 @@ public class UILookAroundPanel : UIPanel
         if (safeZoneScale == default)
             safeZoneScale = Vector3.one;
         if (safeZoneOffsetPctg == default)
-            safeZoneOffsetPctg = Vector3.one;
+            safeZoneOffsetPctg = Vector3.zero;
         se.center += Vector3.Scale(safeZoneOffsetPctg, lookArea.size);
         se.size = Vector3.Scale(safeZoneScale, newCamSize);
 
