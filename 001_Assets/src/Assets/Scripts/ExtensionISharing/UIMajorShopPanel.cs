@@ -390,7 +390,12 @@ public class UIMajorShopPanel : UIInteractivePanel
 
     public void RefreshCard(Transform btn)
     {
-        if (isSelected) return;
+        if (isSelected || majorShop == null) return;
+
+        int MaxRefreshCount = GameManager.Instance.shopRefreshCount.Value;
+        int price = MaxRefreshCount > 0 && refreshCount < MaxRefreshCount
+            ? GameManager.Instance.shopRefreshPrice.Value
+            : (int)BuffManager.Instance.BuffDict[EBuffId.tcbf_allShopCoinRefresh].val;
 
         FCardInfo refreshedCard = pickList[btn.parent.GetSiblingIndex()];
         FCardInfo newCard = majorShop.GetCardsByWaveRarity(1).First();
@@ -401,7 +406,7 @@ public class UIMajorShopPanel : UIInteractivePanel
         pickList[btn.parent.GetSiblingIndex()] = newCard;
         refreshCount++;
         // 扣钱
-        PlayerController.Instance.CostCoin(GameManager.Instance.shopRefreshPrice.Value);
+        PlayerController.Instance.CostCoin(price);
         RefreshPanel(majorShop);
     }
 
