@@ -84,14 +84,16 @@ public class Warlock : MonoBehaviour
 
         var relativePos = hitInfo.reciever.position;
         var hits = EasyPhysics.OverlapBoxAll(relativePos, ai.GetSearchRange(), 0, (int)ai.HitLayers);
-        for (int i = 0; i < hits.Length && i < extraControlCount; ++i)
+        int controlled = 0;
+        for (int i = 0; i < hits.Length && controlled < extraControlCount; ++i)
         {
             var hit = hits[i];
             if (hit && hit.transform != hitInfo.reciever)
             {
                 if (hit.TryGetComponent<BuffComponent>(out var beCtrlBuff))
                 {
-                    beCtrlBuff.AddBuff(dbf);
+                    beCtrlBuff.AddBuff(dbf.Clone());
+                    ++controlled;
                 }
             }
         }
