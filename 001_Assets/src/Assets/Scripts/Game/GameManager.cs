@@ -734,7 +734,7 @@ public class GameManager : LogoutCallbackMono
         catch (Exception)
         {
             MissionManager.Instance.BestAdvanceClearInfoDict = new();
-            SaveBestAdvanceClearInfo();
+            Save("BestMissionInfoDict", MissionManager.Instance.BestAdvanceClearInfoDict);
         }
         try
         {
