@@ -132,6 +132,7 @@ public class SkillCircle : Prop
         {
             pssblePosList.Shuffle();
             int i = 0;
+            bool spawned = false;
             while (i < pssblePosList.Count)
             {
                 var landManager = LandManager.Instance;
@@ -170,6 +171,7 @@ public class SkillCircle : Prop
                     }
                 }
                 OnSpawnAtkProp?.Invoke(propGOClone, skill);
+                spawned = true;
 
                 if (skill.interval >= 999)
                 {
@@ -183,6 +185,11 @@ public class SkillCircle : Prop
                 }
 
                 i++;
+            }
+
+            if (!spawned)
+            {
+                yield return Timing.WaitForOneFrame;
             }
 
         } while (skill.interval < 999 && Time.time - beginTime < skill.duration);
