@@ -92,7 +92,7 @@ public class SwordsMan : SerializedMonoBehaviour
             var count = 0;
             foreach (var col in cols.Where(t=>t!=null))
             {
-                count++;
+                if (col.transform != transform) count++;
                 if (col.TryGetComponent<BuffComponent>(out var hpComp) && col.transform != transform && count <= extraUnitCount)
                 {
                     hpComp.AddBuff(recvHPBf.Clone());
