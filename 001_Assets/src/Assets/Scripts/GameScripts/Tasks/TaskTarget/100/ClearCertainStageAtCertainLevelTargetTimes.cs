@@ -24,7 +24,7 @@ public class ClearCertainStageAtCertainLevelTargetTimes : TaskTarget
         {
             if (GameManager.Instance.SceneManager_TD!=null) 
             {
-                if (GameManager.Instance.SceneManager_TD.currentMission.Lv == GameManager.Instance.SceneManager_TD.TotalLevel && GameManager.Instance.SceneManager_TD.currentMission.Stage == targetStage) 
+                if (GameManager.Instance.SceneManager_TD.currentMission.Lv == targetLevel && GameManager.Instance.SceneManager_TD.currentMission.Stage == targetStage) 
                 {
                     TargetProgress++;
                 }
