@@ -4,11 +4,13 @@ public class InteractWithNeutralNPCTargetTimes : TaskTarget
 {
     public override void AddDelegate()
     {
-        GameManager.Instance.SceneManager_TD.OnInteractWithNeutralNPC+=OnInteractWithNeutralNPC;
+        if (GameManager.Instance.SceneManager_TD != null)
+            GameManager.Instance.SceneManager_TD.OnInteractWithNeutralNPC+=OnInteractWithNeutralNPC;
     }
     public override void RemoveDelegate()
     {
-        GameManager.Instance.SceneManager_TD.OnInteractWithNeutralNPC -= OnInteractWithNeutralNPC;
+        if (GameManager.Instance.SceneManager_TD != null)
+            GameManager.Instance.SceneManager_TD.OnInteractWithNeutralNPC -= OnInteractWithNeutralNPC;
     }
     private void OnInteractWithNeutralNPC()
     {
