@@ -88,7 +88,7 @@ public class PropManager : SerializedMonoBehaviour {
     ///     初始化，获取所有prop的资源到字典中
     /// </summary>
     static void LoadAllPropToDict() {
-        foreach (var kv in Instance.idPropDict) GetProp(kv.Key);
+        foreach (var kv in Instance.idPropPathDict) GetProp(kv.Key);
     }
 
 
@@ -97,12 +97,12 @@ public class PropManager : SerializedMonoBehaviour {
     /// </summary>
     /// <returns></returns>
     public static List<Prop> GetPropList() {
-        LoadAllPropToDict();
-
         if (!Instance && Application.isPlaying) {
             var mgr = AssetsLoader.LoadAllAssetsSync<PropManager>("")[0];
             return mgr.idPropDict.Values.ToList();
         }
+
+        LoadAllPropToDict();
 
         return Instance.idPropDict.Values.ToList();
     }
