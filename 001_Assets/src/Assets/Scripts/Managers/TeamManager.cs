@@ -570,7 +570,10 @@ public class TeamManager : LogoutCallbackMono
 
         for (int retryLeft = 0; output.Count < count && retryLeft < count * 3; retryLeft++)
         {
-            var newCard = GetCardsByWeight(1, rarityWeight, new List<ETeamId> { teamId })[0];
+            var drawn = GetCardsByWeight(1, rarityWeight, new List<ETeamId> { teamId });
+            if (drawn.Count == 0)
+                continue;
+            var newCard = drawn[0];
             bool duplicated = false;
             foreach (var card in output)
                 if (PropManager.IsSameKind(newCard.id, card.id))
