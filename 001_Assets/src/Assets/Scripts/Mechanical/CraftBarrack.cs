@@ -138,7 +138,7 @@ public class CraftBarrack : CraftMachine
     }
     protected override void BeginCrafting()
     {
-        if (NewCraft != null && NewCraft.prop.TryGetComponent(out Servant sv))
+        if (NewCraft != null && NewCraft.prop && NewCraft.prop.TryGetComponent(out Servant sv))
         {
             OnBeginReviving?.Invoke(sv);
             OnBeginReviveStatic?.Invoke(sv);
@@ -230,12 +230,13 @@ public class CraftBarrack : CraftMachine
         }
         foreach (KeyValuePair<EPropId, FTimeNum> propTime in PropTimeNumDict)
         {
-            int count = containServants.Count(p => { return PropManager.IsSameKind(propTime.Key, p.id); });
+            List<Servant> sameKindServants = containServants.Where(p => { return PropManager.IsSameKind(propTime.Key, p.id); }).ToList();
+            int count = sameKindServants.Count;
             if (count > propTime.Value.num + ExtraServant)
             {
                 for (int j = count - 1; j >= propTime.Value.num + ExtraServant; j--)
                 {
-                    DespawnServant(containServants[j]);
+                    DespawnServant(sameKindServants[j]);
                 }
             }
             else
@@ -249,7 +250,7 @@ public class CraftBarrack : CraftMachine
     }
     public virtual void ReviveServant(Transform sv)
     {
-        if (NewCraft != null && NewCraft.prop.transform == sv)
+        if (NewCraft != null && NewCraft.prop && NewCraft.prop.transform == sv)
         {
             EndCraft();
         }
@@ -304,7 +305,11 @@ public class CraftBarrack : CraftMachine
         for (int i = 0; i < containServants.Count; i++)
         {
             Servant sv = containServants[i];
-            if (!sv || !sv.gameObject.activeSelf)
+            if (!sv)
+            {
+                continue;
+            }
+            if (!sv.gameObject.activeSelf)
             {
                 ReviveServant(sv.transform);
                 count++;
