@@ -61,7 +61,10 @@ public class RainSwallow : SerializedMonoBehaviour
             return;
         var cols = EasyPhysics.OverlapBoxAll(transform.position, aiCtrl.GetSearchRange(), 0f, aiCtrl.HealLayers);
         if (EasyPhysics.TryLength(cols) <= 1)
+        {
+            EasyPhysics.Release(cols);
             return;
+        }
         bool shouldRain = false;
         bool shouldCutEnergy = false;
         foreach (var item in cols)
@@ -81,9 +84,9 @@ public class RainSwallow : SerializedMonoBehaviour
                 }
             }
         }
+        EasyPhysics.Release(cols);
         if (!shouldRain && !shouldCutEnergy)
             return;
-        EasyPhysics.Release(cols);
         aiCtrl.SetTarget(null);
         aiCtrl.SetCurrentAction(rainAnimAction);
         SpawnRainAtkProp(rainDuration, 100f);
