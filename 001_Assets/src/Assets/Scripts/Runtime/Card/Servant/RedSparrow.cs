@@ -101,7 +101,6 @@ public class RedSparrow : MonoBehaviour
             if(Random.value < item)
             {
                 bufent.ovrdDuration += stunDuration;
-                energyComp.CostEnergy(invisibleEnergyCost);
             }
         }
         if(bufent.ovrdDuration > 0)
