@@ -315,7 +315,8 @@ public class WaveManager : SerializedMonoBehaviour
             if (currentMission.selectedLevelPreset.waveLandCountDict
                 .ContainsKey(beginWaveCount + i + 1))
             {
-                yield return BeginNextWave().WaitUntilDone();
+                beginNextWaveCoroutineHandler = Timing.RunCoroutine(BeginNextWave().CancelWith(gameObject), GetInstanceID());
+                yield return Timing.WaitUntilDone(beginNextWaveCoroutineHandler);
                 yield return Timing.WaitUntilTrue(() =>
                     beginWaveCount + i <= 0 ||
                     WaveSpawnerDict.ContainsKey(beginWaveCount + i)
@@ -394,6 +395,7 @@ public class WaveManager : SerializedMonoBehaviour
         FMission mission = GameManager.Instance.SceneManager_TD?.currentMission;
         if (mission == null || mission.waveData.Count > enemySetWave)
         {
+            beginNextWaveCoroutineHandler = default;
             yield break;
         }
 
