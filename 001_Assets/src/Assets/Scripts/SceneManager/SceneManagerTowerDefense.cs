@@ -322,7 +322,7 @@ public class SceneManagerTowerDefense : GameSceneManager, IMissionChooseConfig
         Physics2D.SetLayerCollisionMask(15, Physics2D.GetLayerCollisionMask(15) | 1);
 
         Physics2D.SetLayerCollisionMask(20, Physics2D.GetLayerCollisionMask(20) | 1);
-        Physics2D.SetLayerCollisionMask(20, Physics2D.GetLayerCollisionMask(19) | 1);
+        Physics2D.SetLayerCollisionMask(19, Physics2D.GetLayerCollisionMask(19) | 1);
 
         InitializeCurrentMission();
         GameTime = 0;
@@ -1002,6 +1002,7 @@ public class SceneManagerTowerDefense : GameSceneManager, IMissionChooseConfig
                 FCardInfo card = BuildManager.Instance.InPileCards.Find(c => PropManager.IsMajorBd(c.id));
                 if (card != null)
                 {
+                    BuildManager.Instance.InPileCards.Remove(card);
                     BuildManager.Instance.InPileCards.Add(newCards.RemoveRandom());
                     newCards.Add(card);
                 }
