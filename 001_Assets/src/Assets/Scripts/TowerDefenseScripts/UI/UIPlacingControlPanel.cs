@@ -244,6 +244,7 @@ public class UIPlacingControlPanel : UIPanel {
         rotatable = bm.newBuilding != null && bm.newBuilding.TryGetComponent(out Building bd) && bd.inCard.IsRotatable();
         rotateLeftBtn.gameObject.SetActive(rotatable);
         rotateRightBtn.gameObject.SetActive(rotatable);
+        skillCircleAvail = false;
         if (pc.skillCircle != null) {
             skillCircleAvail = pc.skillCircle.IsSkillAvail();
             DeactivateByIndie(UIManager.Instance.UIBuildPanel);
