@@ -170,8 +170,13 @@ public class UISkillUgPanel : UIInteractivePanel {
         }
 
         skillShopp.pickList[btn.parent.GetSiblingIndex()] = newUgSkill;
+        var useNormalRefresh = GameManager.Instance.shopRefreshCount.Value > 0 && refreshCount < GameManager.Instance.shopRefreshCount.Value;
         refreshCount++;
-        PlayerController.Instance.CostCoin(GameManager.Instance.shopRefreshPrice.Value);
+        if (useNormalRefresh) {
+            PlayerController.Instance.CostCoin(GameManager.Instance.shopRefreshPrice.Value);
+        } else {
+            PlayerController.Instance.CostCoin((int)BuffManager.Instance.BuffDict[EBuffId.tcbf_allShopCoinRefresh].val);
+        }
         RefreshPanel(skillShopp);
     }
 }

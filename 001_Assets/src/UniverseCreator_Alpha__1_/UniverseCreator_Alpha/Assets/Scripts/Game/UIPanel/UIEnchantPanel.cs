@@ -207,8 +207,9 @@ public class UIEnchantPanel : UIInteractivePanel
 
         enchantShop.pickList[btn.parent.GetSiblingIndex()] = newCardData;
 
+        var useNormalRefresh = GameManager.Instance.shopRefreshCount.Value > 0 && refreshCount < GameManager.Instance.shopRefreshCount.Value;
         refreshCount++;
-        PlayerController.Instance.CostCoin(GameManager.Instance.shopRefreshPrice.Value);
+        PlayerController.Instance.CostCoin(useNormalRefresh ? GameManager.Instance.shopRefreshPrice.Value : (int)BuffManager.Instance.BuffDict[EBuffId.tcbf_allShopCoinRefresh].val);
 
         RefreshPanel(enchantShop);
     }
