@@ -244,12 +244,16 @@ public class AIActionDieSummon : AIActionDie
                 go = GameManager.Instance.Spawn(PropManager.GetPropGO(propList[i]), pos);
             }
             var s = go?.GetComponent<Servant>();
-            if (s && aiInfo.ownerServant)
+            if (s && aiInfo.ownerServant && aiInfo.ownerServant.barrack)
             {
                 aiInfo.ownerServant.barrack.containServants.Add(s);
                 s.barrack = aiInfo.ownerServant.barrack;
             }
         }
+
+        if ((propList.Count == 0 || !PropManager.IsEnemy(propList[propList.Count - 1])) && WaveManager.Instance
+            && aiInfo.owner.TryGetComponent<Prop>(out var ownerProp) && PropManager.IsEnemy(ownerProp.id))
+            WaveManager.Instance.HandleEnemyDie(aiInfo.owner.transform);
 
         bSpawned = true;
     }
