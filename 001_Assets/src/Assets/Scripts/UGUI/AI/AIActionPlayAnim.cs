@@ -146,6 +146,7 @@ public class AIActionPlayAnimLoop : AIAction
         }
 
         animInterval= animDuration + Interval;
+        _loopTimes = 0;
         lastTime = Time.fixedTime;
         base.BeginAction();
     }
