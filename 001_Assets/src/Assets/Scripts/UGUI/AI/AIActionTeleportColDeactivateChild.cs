@@ -28,6 +28,7 @@ public class AIActionTeleportColDeactivateChild : AIAction
         
         list.Remove(aiInfo.owner.transform);
         var target=list.RandomItem();
+        if (!target) return;
         var cols = EasyPhysics.OverlapBoxAll(aiInfo.ownerCollider.bounds.center,aiInfo.ownerCollider.bounds.size, 0, aiInfo.owner.HitLayers);
         foreach (var col in cols)
         {
