@@ -572,6 +572,10 @@ public class UITrainCampPanel : UIInteractivePanel
                 TeamManager.Instance.TeamInfoDict[team].cardLvDict.AddOrEdit(selectingCard,
                     new IntNotifier($"{team}.{selectingCard}", item.Level));
                 Debug.LogWarning(selectingCard + ":lv is :" + curLv);
+                curLv = item.Level;
+                if (curLv >= TeamManager.Instance.lvUpgradeCost.Count || curLv < 0) {
+                    return;
+                }
             }
 
             var level = TeamManager.Instance.lvUpgradeCost[curLv];
