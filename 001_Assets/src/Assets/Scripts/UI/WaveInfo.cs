@@ -271,9 +271,10 @@ public class WaveInfo : MonoBehaviour, IPointerClickHandler
         float allEnemyHp = 0;
         float allBossHp = 0;
         int bossCount = wmgr.WaveBossBySpawnerDict.ContainsKey(wave) && wmgr.WaveBossBySpawnerDict[wave] != null ? wmgr.WaveBossBySpawnerDict[wave].Count : 0;
-        for (int i = 0; i < wmgr.WaveEnemyBySpawnerDict[wave].Count + bossCount; i++)
+        int enemyCount = wmgr.WaveEnemyBySpawnerDict.ContainsKey(wave) && wmgr.WaveEnemyBySpawnerDict[wave] != null ? wmgr.WaveEnemyBySpawnerDict[wave].Count : 0;
+        for (int i = 0; i < enemyCount + bossCount; i++)
         {
-            bool isEnemy = i < wmgr.WaveEnemyBySpawnerDict[wave].Count;
+            bool isEnemy = i < enemyCount;
             Transform enm = null;
             if (isEnemy)
             {
@@ -281,14 +282,14 @@ public class WaveInfo : MonoBehaviour, IPointerClickHandler
             }
             else
             {
-                enm = wmgr.WaveBossBySpawnerDict[wave][i - wmgr.WaveEnemyBySpawnerDict[wave].Count];
+                enm = wmgr.WaveBossBySpawnerDict[wave][i - enemyCount];
             }
 
 
             if (enm.TryGetComponent<HPComponent>(out var hpComp))
             {
                 bool unstoped = !enm.gameObject.activeInHierarchy || (wmgr.EnemyWaveDict.ContainsKey(enm) && wmgr.EnemyWaveDict[enm] != wave);
-                int sameCount = wmgr.WaveEnemyBySpawnerDict[wave].Count(e => e == enm);
+                int sameCount = enemyCount > 0 ? wmgr.WaveEnemyBySpawnerDict[wave].Count(e => e == enm) : 0;
                 if (unstoped)
                 {
                     if (isEnemy)
