@@ -56,6 +56,7 @@ public class CurveLayout : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
     {
         index = Mathf.Clamp(targetIndex, 0, Mathf.Max(0, children.Length - 1));
         _tween?.Kill();
+        _scrolling = false;
         if (!needAnimation)
         {
             _position = index;
