@@ -34,6 +34,7 @@ public class SkillBtn : PropBtn, IDragHandler
         base.OnDestroy();
         if (this.skill != null)
         {
+            this.skill.OnSkillCdEnd -= SweepLight;
             PlayerSkillPlaceItem skillPlaceItem = this.skill as PlayerSkillPlaceItem;
             if (skillPlaceItem != null)
             {
