@@ -245,11 +245,9 @@ public static class UnityExtension
             return false;
         for (int i = 0; i < v2.Length; i++)
         {
-            nxtV2[i].x = Mathf.Round(nxtV2[i].x * 100) / 100;
-            nxtV2[i].y = Mathf.Round(nxtV2[i].y * 100) / 100;
-            v2[i].x = Mathf.Round(v2[i].x * 100) / 100;
-            v2[i].y = Mathf.Round(v2[i].y * 100) / 100;
-            if (nxtV2[i] != v2[i])
+            var roundedNxt = new Vector2(Mathf.Round(nxtV2[i].x * 100) / 100, Mathf.Round(nxtV2[i].y * 100) / 100);
+            var roundedCur = new Vector2(Mathf.Round(v2[i].x * 100) / 100, Mathf.Round(v2[i].y * 100) / 100);
+            if (roundedNxt != roundedCur)
                 return false;
         }
 
@@ -377,7 +375,7 @@ public static class UnityExtension
         string[] sArray = sVector.Split(',');
 
         // store as a Vector3
-        Vector3 result = new Vector3(float.Parse(sArray[0]), float.Parse(sArray[1]), float.Parse(sArray[2]));
+        Vector3 result = new Vector3(float.Parse(sArray[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(sArray[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(sArray[2], System.Globalization.CultureInfo.InvariantCulture));
 
         return result;
     }
@@ -394,7 +392,7 @@ public static class UnityExtension
         string[] sArray = sVector.Split(',');
 
         // store as a Vector2
-        Vector2 result = new Vector2(float.Parse(sArray[0]), float.Parse(sArray[1]));
+        Vector2 result = new Vector2(float.Parse(sArray[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(sArray[1], System.Globalization.CultureInfo.InvariantCulture));
 
         return result;
     }
