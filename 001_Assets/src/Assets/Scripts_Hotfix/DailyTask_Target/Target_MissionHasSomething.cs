@@ -288,7 +288,7 @@ public class ClearTargetDiffStageCertainTimes : TaskTarget
 
     void GameOverListener(bool gameClear)
     {
-        if (GameManager.Instance.SceneManager_TD != null)
+        if (gameClear && GameManager.Instance.SceneManager_TD != null)
         {
             stageCompleteCountDict ??= new Dictionary<EStage, int>();
             var stage = GameManager.Instance.SceneManager_TD.currentMission.Stage;
