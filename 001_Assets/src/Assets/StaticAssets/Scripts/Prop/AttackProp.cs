@@ -655,7 +655,7 @@ public class AttackProp : SerializedMonoBehaviour
             g_delta = 0f;
         }
         
-        if (distanceX < 0.5f * distanceXCur && target)
+        if (distanceXCur < 0.5f * distanceX && target)
         {
             targetPos = target.GetCenter();
         }
@@ -1398,11 +1398,11 @@ public class AttackProp : SerializedMonoBehaviour
                     int num = AtkPropNum + extraCount;
                     if (spawnBySpAct)
                     {
-                        num = AtkPropNum + ownerAI.ExtraSpecialAtkProp;
+                        num = AtkPropNum + (ignoreExtraAtkProp ? 0 : ownerAI.ExtraSpecialAtkProp);
                     }
                     else
                     {
-                        num = AtkPropNum + ownerAI.ExtraNormalAtkProp;
+                        num = AtkPropNum + (ignoreExtraAtkProp ? 0 : ownerAI.ExtraNormalAtkProp);
                     }
 
                     if (Random.value < ownerAI.ExtraAtkProp - extraCount && !ignoreExtraAtkProp)
@@ -1543,9 +1543,9 @@ public class AttackProp : SerializedMonoBehaviour
                         var bp = this.reflectedAtkProp;
                         bp.OnDespawn += () =>
                         {
-                            if (this.reflectedAtkProp)
+                            if (bp)
                             {
-                                this.reflectedAtkProp.bAtkPropChild = true;
+                                bp.bAtkPropChild = true;
                             }
                         };
                         this.reflectedAtkProp.SetupAllProp(this.owner, this.ownerAtkPrm, nextCol.transform,
