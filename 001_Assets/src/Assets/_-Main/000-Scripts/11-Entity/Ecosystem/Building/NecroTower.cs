@@ -198,10 +198,11 @@ public class NecroTower : Interactable
 
         canInteract = false;
         searchAction.targetNum -= num - returnNum;
-        for (int i = soulObjs.Count - 1; i >= 0; i--)
+        int start = soulObjs.Count - num;
+        for (int i = soulObjs.Count - 1; i >= start; i--)
         {
             var soulObj = soulObjs[i];
-            if (i < returnNum)
+            if (i < start + returnNum)
             {
                 soulObj.SetActive(false);
             }
@@ -212,7 +213,7 @@ public class NecroTower : Interactable
             }
         }
 
-        soulCount = returnNum;
+        soulCount -= num - returnNum;
 
         for (int i = 0; i < num; i++)
         {
