@@ -289,7 +289,7 @@ public class SkillManager : SerializedMonoBehaviour
             foreach (InteractableSkill interTS in inSkThunder)
             {
                 Bounds TSBounds = new Bounds(interTS.position, interTS.range);
-                if (FSBounds.Intersects(TSBounds))
+                if (FSBounds.Intersects(TSBounds) && (interFS == castingInteractableSkills.Last() || interTS == castingInteractableSkills.Last()))
                 {
                     PlayerSkillPlaceSkill orbLightning = GetSkillById(ESkillId.crs_orbLightning) as PlayerSkillPlaceSkill;
                     Transform orbTrans = GameManager.Instance.Spawn(orbLightning.GetAtkProp(0), (interTS.position + interFS.position) * 0.5f);
@@ -316,7 +316,7 @@ public class SkillManager : SerializedMonoBehaviour
             foreach (InteractableSkill interFreeze in inSkFreeze)
             {
                 Bounds FreezeBounds = new Bounds(interFreeze.position, interFreeze.range);
-                if (FreezeBounds.Intersects(FSBounds))
+                if (FreezeBounds.Intersects(FSBounds) && (interFS == castingInteractableSkills.Last() || interFreeze == castingInteractableSkills.Last()))
                 {
                     PlayerSkillPlaceSummon Vapor = GetSkillById(ESkillId.crs_vapor) as PlayerSkillPlaceSummon;
                     Transform vaporTrans = GameManager.Instance.Spawn(Vapor.GetAtkProp(0), (interFreeze.position + interFS.position) * 0.5f);
@@ -342,7 +342,7 @@ public class SkillManager : SerializedMonoBehaviour
             foreach (InteractableSkill interFreeze in inSkFreeze)
             {
                 Bounds FreezeBounds = new Bounds(interFreeze.position, interFreeze.range);
-                if (FreezeBounds.Intersects(TSBounds))
+                if (FreezeBounds.Intersects(TSBounds) && (interTS == castingInteractableSkills.Last() || interFreeze == castingInteractableSkills.Last()))
                 {
                     PlayerSkillPlaceSkill Hurricane = GetSkillById(ESkillId.crs_hurricane) as PlayerSkillPlaceSkill;
                     Transform hurricaneTrans = GameManager.Instance.Spawn(Hurricane.GetAtkProp(0), (interFreeze.position + interTS.position) * 0.5f);
