@@ -960,6 +960,7 @@ public partial class PlayerController : SerializedMonoBehaviour
                 um?.UIBuildPanel?.RefreshPanel();
             }
         }
+        if (!gm.SceneManager_TD) return;
 
         if (silently && amount > 0) 
             gm.SceneManager_TD.InitCoin.Value += amount;
