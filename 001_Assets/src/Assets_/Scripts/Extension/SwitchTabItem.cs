@@ -106,7 +106,7 @@ public class SwitchTabItem : MonoBehaviour
         }
         else
         {
-            if (selected)
+            if (!selected)
                 Expand();
             else
                 Contract();
