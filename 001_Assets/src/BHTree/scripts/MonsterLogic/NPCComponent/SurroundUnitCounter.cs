@@ -30,7 +30,9 @@ public class SurroundUnitCounter : MonoBehaviour
 
         //add a child to host a trigger
         var child = new GameObject("CounterRange");
-        child.layer = (int)detectorLayer;
+        var layerIndex = 0;
+        while (((uint)detectorLayer.value >> layerIndex) > 1) layerIndex++;
+        child.layer = layerIndex;
         child.transform.parent = transform;
         child.transform.localPosition = Vector3.up * 0.5F;
         var rb = child.AddComponent<Rigidbody2D>();
