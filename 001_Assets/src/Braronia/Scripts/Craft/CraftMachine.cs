@@ -235,6 +235,10 @@ public class CraftMachine : Interactable
             craftProp.totalTime += reviveOffset;
             craftProp.totalTime = Mathf.Max(6, craftProp.totalTime);
         }
+        else if (PropTimeNumDict.TryGetValue(inProp.id, out timeNum))
+        {
+            craftProp.totalTime = timeNum.time;
+        }
         else if (UpgradeTimeDict.TryGetValue(inProp.id, out float f)) 
         {
             craftProp.totalTime = f;
@@ -341,7 +345,7 @@ public class CraftMachine : Interactable
         {
             return PropManager.GetProp(upgradeTimeDictKeys[i]).Image;
         }
-        return PropManager.GetProp(propTimeNumDictKeys[i - UpgradeTimeDict.Count]).Image;
+        return PropManager.GetProp(propTimeNumDictKeys[(i - UpgradeTimeDict.Count) % PropTimeNumDict.Count]).Image;
     }
     public override void OnInteract(Transform btn = null)
     {
@@ -352,7 +356,7 @@ public class CraftMachine : Interactable
         }
         else
         {
-            RequestCraftProp(propTimeNumDictKeys[i - UpgradeTimeDict.Count]);
+            RequestCraftProp(propTimeNumDictKeys[(i - UpgradeTimeDict.Count) % PropTimeNumDict.Count]);
         }
         PlayerController.Instance.Interact(null);
     }
