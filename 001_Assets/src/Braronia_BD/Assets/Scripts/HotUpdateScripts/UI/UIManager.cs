@@ -543,7 +543,7 @@ public class UIManager : MonoBehaviour
             controlIndicator.onControl += OnControlCallback;
         }
 
-        if (controlBuilding)
+        if (controlBuilding && controlBuilding != inBd)
         {
             controlBuilding.buildingDir = null;
         }
@@ -710,7 +710,7 @@ public class UIManager : MonoBehaviour
         if (landManager.BlockMoveLayer.Contains(newBd.GetOrgBdLayer()) || newBd.GetOrgBdLayer() == 9)
         {
             var bounds = newBd.GetBound();
-            bounds.center = bound.center - newBd.transform.position + playerController.placingPosPivot;
+            bounds.center = bounds.center - newBd.transform.position + playerController.placingPosPivot;
             landManager.UpdateGraphs(bounds);
         }
 
