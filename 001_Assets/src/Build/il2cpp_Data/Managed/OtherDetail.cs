@@ -16,7 +16,7 @@ public class OtherDetail : CardDetail
             }
             else
             {
-                unlocked = MissionManager.Instance.UnlockedEnemyList.Contains(prop.id);
+                unlocked = unlocked || MissionManager.Instance.UnlockedEnemyList.Contains(prop.id);
             }
             
             transform.FindDeepChild("name").GetComponent<Text>().text = unlocked ? prop.GetTranslatedName() : "?";
