@@ -337,6 +337,8 @@ public static class ShuffleListExtensions
 
 		for (var i = 0; i < num; i++)
 		{
+			if (weightss.Count == 0)
+				break;
 			var tempSum = 0f;
 			var index = 0;
 			float randomRate = 0;
