@@ -77,7 +77,9 @@ namespace Builtin.Common.UI
             canvas = go.AddComponent<Canvas>();
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
             canvas.sortingOrder = 1000 + (int)type * 100;
+            go.SetActive(false);
             go.AddComponent<SingletonCanvas>().canvasType = type;
+            go.SetActive(true);
             Canvases[type] = canvas;
             return canvas;
         }
@@ -184,6 +186,12 @@ public class ServerTimePoller
 public class Loom : ISingleton
 {
     private static readonly Queue<Action> Actions = new Queue<Action>();
+
+    [RuntimeInitializeOnLoadMethod]
+    private static void CreateOnMainThread()
+    {
+        var _ = SingletonClass<Loom>.instance;
+    }
 
     public static void QueueOnMainThread(Action action)
     {
