@@ -84,6 +84,11 @@ public class HotfixEntry
             yield break;
         }
         
+        if (request.error!=null)
+        {
+            Debug.LogError($"LoadAssembly {dllName} error:{request.error}");
+            yield break;
+        }
         var assembly= System.Reflection.Assembly.Load(request.downloadHandler.data);
         var type = assembly.GetType("Sirenix.Serialization.AOTGenerated.PreventCodeStrippingViaReferences");
         var constructor= type.TypeInitializer;
