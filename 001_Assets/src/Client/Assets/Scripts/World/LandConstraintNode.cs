@@ -8,6 +8,7 @@ public class LandConstraintNode
 
 public class LandConstraintInvertNode : LandConstraintNode
 {
+    [SerializeField]
     private LandConstraintNode conditionNode;
 
     public override bool IsLandSatisfied(FLandInfo landInfo)
