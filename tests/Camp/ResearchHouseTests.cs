@@ -39,6 +39,7 @@ public class ResearchHouseTests
         _game.Step(30);
         var food = ItemManager.birdFood.Value;
         var button = Hearts().Find("ugBtn").GetComponent<Button>();
+        Assert.Single(Enumerable.Range(0, content.childCount).Select(content.GetChild), r => r.gameObject.activeSelf); // reopened: the held upgrade's row alone, no row of the locked list left shown
         Assert.True(CampPanels.Press(button));
         Assert.True(_game.Until(() => CraftManager.Instance.PlayerUpgradeDataDict[EPlayerUpgrade.homebaseHeart].lv == 1, 120));
         Assert.Equal(food - 100, ItemManager.birdFood.Value);

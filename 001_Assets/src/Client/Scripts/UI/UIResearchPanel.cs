@@ -140,7 +140,7 @@ public class UIResearchPanel : UIInteractivePanel
             {
                 addedAdvanceRow.Add(ug.unlockAdvance);
 
-                if (content.childCount <= trueContentIdx)
+                if (content.childCount <= trueContentIdx || content.GetChild(trueContentIdx).FindDeepChild("name"))
                 {
                     var span = GameManager.Instance.Spawn(content.GetChild(0).gameObject, content);
                     span.SetSiblingIndex(trueContentIdx);
@@ -166,13 +166,14 @@ public class UIResearchPanel : UIInteractivePanel
 
             var bAnyNextLv = ug.lv < ug.upgradeInfoEachLv.Count;
 
-            if (content.childCount <= trueContentIdx)
+            if (content.childCount <= trueContentIdx || !content.GetChild(trueContentIdx).FindDeepChild("name"))
             {
-                var upgradeRow = GameManager.Instance.Spawn(content.GetChild(1).gameObject, content);
+                var upgradeRow = GameManager.Instance.Spawn(FindUpgradeRowTemplate(content).gameObject, content);
                 upgradeRow.SetSiblingIndex(trueContentIdx);
             }
 
             var child = content.GetChild(trueContentIdx);
+            child.gameObject.SetActive(true);
 
             child.FindDeepChild("name").GetComponent<Text>().text = ug.name;
             child.FindDeepChild("info").GetComponent<Text>().text = $"{(bAnyNextLv ? Framework.Language.Lang.T("UI/Research/NextLevelDesc", "下一级：") : "")}{ug.info}";
@@ -336,7 +337,21 @@ public class UIResearchPanel : UIInteractivePanel
             }
         }
 
+        for (int i = trueContentIdx + 1; i < content.childCount; i++)
+        {
+            content.GetChild(i).gameObject.SetActive(false);
+        }
+
         RefreshResource();
+    }
+
+    private Transform FindUpgradeRowTemplate(Transform content)
+    {
+        for (int i = 1; i < content.childCount; i++)
+        {
+            if (content.GetChild(i).FindDeepChild("name")) return content.GetChild(i);
+        }
+        return content.GetChild(1);
     }
 
     private void OpenInstallationUpgradePage()
