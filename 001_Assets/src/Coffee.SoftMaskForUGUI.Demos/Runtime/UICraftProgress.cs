@@ -51,6 +51,12 @@ public class UICraftProgress : MonoBehaviour
         PlayerController playerController = PlayerController.Instance;
         playerController.OnChangeDetailLayer += ChangeDetailLayer;
     }
+    private void OnDestroy()
+    {
+        PlayerController playerController = PlayerController.Instance;
+        if (playerController != null)
+            playerController.OnChangeDetailLayer -= ChangeDetailLayer;
+    }
     private void OnEnable()
     {
         ChangeDetailLayer(PlayerController.detailLayer);
