@@ -70,6 +70,9 @@ public class UIInteractiveIndicator : MonoBehaviour
             }
         }
 
+        if (!interactable)
+            return;
+
         if (InScreen() && bIndicateWhenOffscreenOnlyFirstTime)
         {
             bIndicateWhenOffscreen = false;
