@@ -236,6 +236,7 @@ namespace UnityEngine
     public static class Graphics
     {
         public static void SetRenderTarget(RenderBuffer colorBuffer, RenderBuffer depthBuffer) { }
+        public static void Blit(Texture source, RenderTexture dest) { }
     }
 
     public sealed class ComputeShader : Object
