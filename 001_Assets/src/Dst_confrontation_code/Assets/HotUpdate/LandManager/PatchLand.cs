@@ -126,7 +126,7 @@ public class PatchLand:MonoBehaviour
                     int tag = LandManager.Instance.GetCellTag(checkPos);
                     if (tag != -1
                         && tag != (int)ECardTag.chasm
-                        && i != 1 && j != 1
+                        && (i != 1 || j != 1)
                         && checkPos != lastCellPos)
                     {
                         hasOtherBuilding = true;
