@@ -228,6 +228,7 @@ public class Prop : MonoBehaviour
             }
            
             uptimeAdd = Time.time - uptimeTimestamp;
+            uptimeTimestamp = Time.time;
         }
         var mgr = BuildManager.Instance;
         FCardTypeInfo typeInfo = GetCardType();
