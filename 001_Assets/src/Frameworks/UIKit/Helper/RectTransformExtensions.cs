@@ -12,7 +12,7 @@ namespace UIKit.Helper
         public static Rect WorldRect(this RectTransform rectTransform)
         {
             //获取本体尺寸和缩放
-            var size = rectTransform.sizeDelta;
+            var size = rectTransform.rect.size;
             var lossyScale = rectTransform.lossyScale;
             
             // 计算缩放后的宽度和高度
