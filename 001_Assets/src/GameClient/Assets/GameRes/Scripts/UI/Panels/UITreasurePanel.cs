@@ -207,8 +207,11 @@ public class UITreasurePanel : UIInteractivePanel
         var num = SdkManager.Player.GetValue(EPropId.misc_ticket);
         rollBtn.gameObject.SetActive(BuffManager.Instance.TreasureUnlockDict.ContainsValue(false) && !(num < requireTicketNum));
         rollTicket.gameObject.SetActive(true);
-        rollTicket.DOScale(1.05f, 1f).SetLoops(-1, LoopType.Yoyo).SetUpdate(true);
-        rollTicket.DOAnchorPosY(0, 1f).SetLoops(-1, LoopType.Yoyo).SetUpdate(true);
+        if (!DOTween.IsTweening(rollTicket))
+        {
+            rollTicket.DOScale(1.05f, 1f).SetLoops(-1, LoopType.Yoyo).SetUpdate(true);
+            rollTicket.DOAnchorPosY(0, 1f).SetLoops(-1, LoopType.Yoyo).SetUpdate(true);
+        }
         ticketNumTxt.text = num + "/" + requireTicketNum;
         ticketNumTxt.color = num >= requireTicketNum ? Color.white : Color.red;
         uIPanelTopPropComponent.ItemLockHandle(EPropId.misc_ticket);
@@ -801,7 +804,12 @@ public class UITreasurePanel : UIInteractivePanel
     private void ScrollTarget(EBuffId result, Action callback)
     {
         if (result == EBuffId.none) return;
-        var set = SelectedSet(result);
+        var set = BuffManager.Instance.TreasureSets.FirstOrDefault(t => t.contains.Contains(result));
+        if (set == null && !treasuresScrollScrollRect.gameObject.activeInHierarchy)
+        {
+            callback?.Invoke();
+            return;
+        }
         var childRectTransform = treasuresScrollScrollRect.gameObject.activeInHierarchy
             ? _buffContainers[result].transform.rectTransform()
             : _treasureSetItems[set].transform.rectTransform();
