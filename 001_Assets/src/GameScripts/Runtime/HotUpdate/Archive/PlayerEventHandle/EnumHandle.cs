@@ -346,7 +346,7 @@ public class EnumHandle : PlayerEventHandle.EventGroupContainer<Enum>
     private void UnlockTeamCard(EPropId card, int value)
     {
         var teamIdNullable = PropManager.GetTeamByCard(card);
-        if (teamIdNullable == null)
+        if (teamIdNullable == null || TeamManager.Instance == null)
         {
             return;
         }
