@@ -6,6 +6,7 @@ public class AIRequireMoreThanTwoTelportSpot : AIRequirement
     protected override bool IsSatisfied()
     {
         var count = 0;
+        val = false;
         foreach (var build in BuildManager.Instance.PlacedBuildingsList)
         {
             if (build.id == EPropId.pi_teleportSpot)
