@@ -22,10 +22,7 @@ public class AIRequireValidUnit : AIRequirement
             useAtkRange ? (aiInfo.owner.ModedAtkRange.x + aiInfo.owner.ModedAtkRange.y) * 0.5f : range;
         var units = EasyPhysics.OverlapBoxAll(
             aiInfo.owner.transform.position, Vector2.one * validAtkRange, 0, validMask);
-        if (units.TryLength() > 0)
-        {
-            val = true;
-        }
+        val = units.TryLength() > 0;
 
         EasyPhysics.Release(units);
         return base.IsSatisfied();
