@@ -102,7 +102,7 @@ public class InteractiveBtn : PropBtn
         //设置材料的图片
         btnImage.sprite = interactive.GetImg(transform);
         //设置皮肤的图片
-        if (!btnImage.sprite && prop.skeleAnim)
+        if (!btnImage.sprite && prop && prop.skeleAnim)
         {
             skeleImgSkeletonGraphic.gameObject.SetActive(true);
             btnImage.gameObject.SetActive(false);
