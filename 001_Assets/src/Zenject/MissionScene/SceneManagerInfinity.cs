@@ -164,10 +164,11 @@ public class SceneManagerInfinity : SceneManagerTowerDefense
         lastBtnClickTime = Time.unscaledTime;
         if(currentMission.selectedLevelPreset.GetEnmWaveInfo(wm.WaveCount).bossWave && !bAutoNextWave)
         {
-            if (UIManager.Instance.UIRewardPanel.AllActiveReward.Count > 0)
+            var unclaimed = UIManager.Instance.UIRewardPanel.AllActiveReward.FirstOrDefault(rwd => rwd.interactCount < rwd.MaxInteractNum + rwd.MaxInteractNumOffset);
+            if (unclaimed != null)
             {
                 nextWaveBtn.GetComponent<InfPickEnemyBtn>().ShowTxt();
-                PlayerController.Instance.Interact(UIManager.Instance.UIRewardPanel.AllActiveReward.First());
+                PlayerController.Instance.Interact(unclaimed);
                 return;
             }
             else

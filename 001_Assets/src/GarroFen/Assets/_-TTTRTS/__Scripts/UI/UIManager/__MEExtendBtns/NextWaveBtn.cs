@@ -136,10 +136,11 @@ public class NextWaveBtn : PropBtn
     {
         if (bSpecial&&!GameManager.Instance.SceneManager_TD.bAutoNextWave)
         {
-            if (UIManager.Instance.UIRewardPanel.AllActiveReward.Count > 0)
+            var unclaimed = UIManager.Instance.UIRewardPanel.AllActiveReward.FirstOrDefault(rwd => rwd.interactCount < rwd.MaxInteractNum + rwd.MaxInteractNumOffset);
+            if (unclaimed != null)
             {
                 ShowTxt();
-                PlayerController.Instance.Interact(UIManager.Instance.UIRewardPanel.AllActiveReward.First());
+                PlayerController.Instance.Interact(unclaimed);
                 return;
             }
 
