@@ -34,7 +34,7 @@ public class PassMask : MonoBehaviour, IPointerClickHandler, IPointerDownHandler
         rectTransform.SetAsLastSibling();
         rectTransform.sizeDelta = canvas.GetComponent<RectTransform>().sizeDelta;
 
-        CanvasPassMasks.Add(canvas, passMask);
+        CanvasPassMasks[canvas] = passMask;
 
         return passMask;
     }
