@@ -241,6 +241,7 @@ public class FFrogBuff : FBuff
             lastEffTime = this.lastEffTime,
             lastEffPos = this.lastEffPos,
             possibility = this.possibility,
+            tags = this.tags?.ToList(),
             val = this.val,
             modifyType = this.modifyType,
 
