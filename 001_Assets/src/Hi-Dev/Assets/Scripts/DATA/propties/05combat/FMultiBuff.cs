@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using I2.Loc;
@@ -29,6 +30,7 @@ public class FMultiBuff : FBuff
         newBf.lastEffPos = this.lastEffPos;
 
         newBf.possibility = this.possibility;
+        newBf.tags = this.tags?.ToList();
         newBf.val = this.val;
         newBf.modifyType = this.modifyType;
 
@@ -53,6 +55,7 @@ public class FMultiBuff : FBuff
 
         newBf.hitInfo = this.hitInfo;
         newBf.bExistAfterDie = this.bExistAfterDie;
+        newBf.subBuffPassValueOnly = this.subBuffPassValueOnly;
 
         foreach (var bf in this.subBuffs)
         {
