@@ -156,9 +156,10 @@ public class DialogController : SingletonClass<DialogController>, ISingleton
 
     private void OnConfirm(DialogType dialogType)
     {
-        _dialogInfos[dialogType].confirmCallback?.Invoke();
+        var confirmCallback = _dialogInfos[dialogType].confirmCallback;
         _dialogInfos[dialogType].confirmCallback = null;
         _dialogInfos[dialogType].dialogView.SetActive(false);
+        confirmCallback?.Invoke();
     }
 
     private void OnClose(DialogType dialogType)
