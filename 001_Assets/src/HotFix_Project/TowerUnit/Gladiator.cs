@@ -69,6 +69,7 @@ public class Gladiator : MonoBehaviour
         duringSpecialAtk = true;
 
         buffComp.AddBuff(hpRcvBuff.Clone());
+        resistBuff.duration = specialAtkDuration;
         buffComp.AddBuff(resistBuff.Clone());
         UpdateEx.DelayRun(specialAtkDuration, () =>
         {
