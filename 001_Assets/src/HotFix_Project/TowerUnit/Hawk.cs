@@ -68,6 +68,8 @@ public class Hawk : MonoBehaviour
         if (buff.id == EBuffId.cardbf_hawkSphereAttract)
         {
             abstractForce += buff.val;
+            if (addedForce)
+                invisibleAtkAction.AtkPrm.Force -= buff.val;
 
             if (buffComp.InBuff.Any(b => b.id == EBuffId.basebf_hawkSoloMark) && !addedForce)
             {
@@ -104,8 +106,7 @@ public class Hawk : MonoBehaviour
             abstractForce -= buff.val;
             if (buffComp.InBuff.Any(b => b.id == EBuffId.basebf_hawkSoloMark) && addedForce)
             {
-                invisibleAtkAction.AtkPrm.Force += abstractForce;
-                addedForce = false;
+                invisibleAtkAction.AtkPrm.Force += buff.val;
             }            
         }
         else if (buff.id == EBuffId.cardbf_hawkSphereSizeOffset)
