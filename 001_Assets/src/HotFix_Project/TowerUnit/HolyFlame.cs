@@ -37,11 +37,11 @@ public class HolyFlame : MonoBehaviour
             atkProp = reflectLaser
         };
 
-        intensifyBf = BuffManager.Instance.BuffDict[EBuffId.cardbf_bdIntensify] as FMultiBuff;
+        intensifyBf = (BuffManager.Instance.BuffDict[EBuffId.cardbf_bdIntensify] as FMultiBuff).Clone() as FMultiBuff;
         intensifyBf.subBuffs[0].val = 0;
         intensifyBf.subBuffs[1].val = 0;
 
-        overloadBf = BuffManager.Instance.BuffDict[EBuffId.cardbf_bdOverload] as FMultiBuff;
+        overloadBf = (BuffManager.Instance.BuffDict[EBuffId.cardbf_bdOverload] as FMultiBuff).Clone() as FMultiBuff;
         overloadBf.subBuffs[0].val = 0;
         overloadBf.subBuffs[1].val = 0;
 
