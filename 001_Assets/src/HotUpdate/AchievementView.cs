@@ -235,7 +235,7 @@ public class Achievement : UITableViewCell
     {
         var claimSequence = DOTween.Sequence();
         var anyClaimable = _nodes.Any((t) => t.model.IsClaimable());
-        if (anyClaimable && !isExpanded)
+        if (anyClaimable)
         {
             StopLightAnimation();
             claimSequence.Append(axisStyleLightImg.Visible(true, 0.2f, false))
