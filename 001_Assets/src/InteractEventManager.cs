@@ -291,6 +291,13 @@ public class InteractEventManager : SerializedMonoBehaviour
             }
         }
 
+        if (targetRect == null)
+        {
+            blackBgMask.gameObject.SetActive(false);
+            blackBackground.gameObject.SetActive(false);
+            yield break;
+        }
+
         Vector2 center = Vector2.one * 0.5f;
         Vector3 tgtRtCenterPos = targetRect.TransformPoint(targetRect.rect.center);
         var parentRt = blackBgMaskVfx.parent.GetComponent<RectTransform>();
