@@ -19,6 +19,8 @@ public class PhoenixTower : MonoBehaviour
 
     int spineAtkId = 2;
 
+    Vector3 appliedSliderOffset;
+
     void Awake()
     {
         magicCircleDot = GetComponent<MagicCircleDot>();
@@ -94,7 +96,9 @@ public class PhoenixTower : MonoBehaviour
     {
         if (dot.leadActivateDot == magicCircleDot)
         {
-            energyComp.SliderOffset += magicCircleDot.magicCircle.position - transform.position + Vector3.down;
+            energyComp.SliderOffset -= appliedSliderOffset;
+            appliedSliderOffset = magicCircleDot.magicCircle.position - transform.position + Vector3.down;
+            energyComp.SliderOffset += appliedSliderOffset;
             energyComp.enabled = true;
         }
     }

@@ -13,6 +13,8 @@ public class FireTower : MonoBehaviour
 
     float burnDurationOffset;
 
+    Vector3 appliedSliderOffset;
+
     float beginBurnTime;
 
     [HideInInspector]
@@ -105,7 +107,9 @@ public class FireTower : MonoBehaviour
     {
         if(dot.leadActivateDot == magicCircleDot)
         {
-            energyComp.SliderOffset += magicCircleDot.magicCircle.position - transform.position + Vector3.down; ;
+            energyComp.SliderOffset -= appliedSliderOffset;
+            appliedSliderOffset = magicCircleDot.magicCircle.position - transform.position + Vector3.down;
+            energyComp.SliderOffset += appliedSliderOffset;
             energyComp.enabled = true;
         }
     }
