@@ -65,6 +65,17 @@ public class UIMapPanel : UIPanel
     {
         bool TimerTextState = true;
 
+        if (GameManager.Instance.SceneManager_TD.currentMission.Lv > 1)
+        {
+            foreach (var item in MissionManager.Instance.AvailMissionList)
+            {
+                if (item.Lv < GameManager.Instance.SceneManager_TD.currentMission.Lv && item.selectedEliteWave < item.TotalWaveCount)
+                {
+                    TimerTextState = false;
+                }
+            }
+        }
+
         if (TimerTextState && !timerTxt.gameObject.activeSelf)
         {
             timerTxt.gameObject.SetActive(true);
