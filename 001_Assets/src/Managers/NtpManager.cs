@@ -14,7 +14,7 @@ public static class NtpEx
         get
         {
             if (!dateSynchronized) return DateTime.Now;
-            return _ntpDate.AddSeconds(Time.realtimeSinceStartup - _responseReceivedTime);
+            return _ntpDate.AddSeconds(Time.realtimeSinceStartup - _responseReceivedTime).ToLocalTime();
         }
     }
 
