@@ -125,7 +125,7 @@ public class LandBuffBoard : Interactable
         {
             if (affectingDict.Count >= affectNum) return;
         }
-        if (!collision.GetComponent<BuffComponent>() || AffectLayers.Contains(collision.gameObject.layer) || affectingDict.ContainsKey(collision.transform))
+        if (collision.GetComponent<BuffComponent>() && AffectLayers.Contains(collision.gameObject.layer) && !affectingDict.ContainsKey(collision.transform))
         {
             if (collision.GetComponent<Building>() && collision.GetComponent<Building>().inCard == null)
             {
@@ -152,6 +152,10 @@ public class LandBuffBoard : Interactable
                         if (pBuff.Key == collision.transform)
                         {
                             iKeyAddTime = affectingDict.Count - 1;
+                        }
+                        else
+                        {
+                            iKeyAddTime = 1;
                         }
                         for (int i = 0; i < iKeyAddTime; i++)
                         {
@@ -222,6 +226,7 @@ public class LandBuffBoard : Interactable
             {
                 key.GetComponent<BuffComponent>().RemoveBuff(bf);
             }
+            affectingDict[key].Clear();
             FHitInfo hitInfo = new FHitInfo() { sender = transform };
             var bff = key.GetComponent<BuffComponent>()?.AddBuff(ovrdInfo, hitInfo);
             if (bff != null)
