@@ -704,12 +704,13 @@ public class UIMissionPanel : UIInteractivePanel {
                     }
 
                     var configList = list.Select(item => item).ToList();
+                    list = list.ToList();
 
                     list.Sort((a, b) => {
-                        var containsA = bestStarInfo.satisfiedStar.Contains(list.IndexOf(a));
-                        var containsB = bestStarInfo.satisfiedStar.Contains(list.IndexOf(b));
+                        var containsA = bestStarInfo.satisfiedStar.Contains(configList.IndexOf(a));
+                        var containsB = bestStarInfo.satisfiedStar.Contains(configList.IndexOf(b));
                         if (containsA && containsB) {
-                            return -1;
+                            return configList.IndexOf(a).CompareTo(configList.IndexOf(b));
                         }
                         else if (containsA && !containsB) {
                             return -1;
@@ -718,7 +719,7 @@ public class UIMissionPanel : UIInteractivePanel {
                             return 1;
                         }
                         else {
-                            return -1;
+                            return configList.IndexOf(a).CompareTo(configList.IndexOf(b));
                         }
                     });
 
