@@ -84,16 +84,16 @@ public class AIActionAttack : AIActionBaseAttack
         if ((prop.id == EPropId.istlit_landmine || PropManager.IsSameKind(prop.id, EPropId.pi_landmine_i) || prop.id == EPropId.pi_stickyBomb_i
         || PropManager.IsSameKind(prop.id, EPropId.pi_towerMine_i)))
         {
-            foreach (var buff in buffMgr.OwnedTreasureBuff)
+            foreach (var buff in buffMgr.OwnedTreasureBuff.OrderBy(b => b.id != EBuffId.tcbf_powerfulLandMine))
             {
                 if (buff.id == EBuffId.tcbf_powerfulLandMine)
                 {
                     GameObject go = buffMgr.GetBuffById(EBuffId.tcbf_powerfulLandMine).atkProp.gameObject;
-                    attackProp = GameManager.Instance.Spawn(go, spwanPos).GetComponent<AttackProp>();
+                    if (!attackProp) attackProp = GameManager.Instance.Spawn(go, spwanPos).GetComponent<AttackProp>();
                 }
                 else if (buff.id == EBuffId.tcbf_burnLandmine)
                 {
-                    attackProp = GameManager.Instance.Spawn(AtkProp, spwanPos).GetComponent<AttackProp>();
+                    if (!attackProp) attackProp = GameManager.Instance.Spawn(AtkProp, spwanPos).GetComponent<AttackProp>();
                     if (attackProp.AtkPropBuffInfoList.Find(l => l.id == EBuffId.dbf_burn) == null)
                     {
                         attackProp.AtkPropBuffInfoList.Add(new FBuffOvrdInfo() { id = EBuffId.dbf_burn });
@@ -101,7 +101,7 @@ public class AIActionAttack : AIActionBaseAttack
                 }
                 else if (buff.id == EBuffId.tcbf_slowLandmine)
                 {
-                    attackProp = GameManager.Instance.Spawn(AtkProp, spwanPos).GetComponent<AttackProp>();
+                    if (!attackProp) attackProp = GameManager.Instance.Spawn(AtkProp, spwanPos).GetComponent<AttackProp>();
                     if (attackProp.AtkPropBuffInfoList.Find(l => l.id == EBuffId.dbf_slow50) == null)
                     {
                         attackProp.AtkPropBuffInfoList.Add(new FBuffOvrdInfo() { id = EBuffId.dbf_slow50, ovrdDuration = 3f });
