@@ -187,6 +187,7 @@ namespace Extensions
             return target.Timeout(TimeSpan.FromSeconds(timeout ?? Constants.requestTimeout))
                 .DoOnSubscribe(() => { ShowAutoLoading(tag); })
                 .DoOnCompleted(() => { HideLoading(tag, false); })
+                .DoOnError(_ => { HideLoading(tag, false); })
                 .MapErr(ex =>
                 {
                     UnityEngine.Debug.Log($"Switch 有报错：{ex.Exception} {ex.Description}");
@@ -205,7 +206,8 @@ namespace Extensions
             _autoLoading[tag] = enableLoading;
             return target.Timeout(TimeSpan.FromSeconds(timeout ?? Constants.requestTimeout))
                 .DoOnSubscribe(() => { ShowAutoLoading(tag); })
-                .DoOnCompleted(() => { HideLoading(tag, false); });
+                .DoOnCompleted(() => { HideLoading(tag, false); })
+                .DoOnError(_ => { HideLoading(tag, false); });
         }
 
         private static IObservable<IResult<T, Err>> OnError<T>(Exception ex, string tag, bool warning = false, bool warningToggle = false)
