@@ -118,6 +118,10 @@ namespace Extensions
                     callback?.Invoke();
                 });
             }
+            else
+            {
+                tweener.OnComplete(() => callback?.Invoke());
+            }
         }
         
         /// <summary>
