@@ -1158,7 +1158,7 @@ public class BuffManager : SerializedMonoBehaviour
     private void LowHeartAddIncAtk(int heart) {
         FBuff fBuff;
         if(BuffDict.TryGetValue(EBuffId.tcbf_homebaseHeartLowIncAtk, out fBuff)) {
-            if(HomeBaseController.Instance.Heart / (float)HomeBaseController.Instance.MaxHeart <= fBuff.val && fBuff.activeCount < 0) {
+            if(HomeBaseController.Instance.Heart / (float)HomeBaseController.Instance.MaxHeart <= fBuff.val && fBuff.activeCount <= 0) {
                 foreach (var bd in BuildManager.Instance.PlacedBuildingsList) {
                     if(bd.TryGetComponent<BuffComponent>(out BuffComponent buffComp)) {
                         foreach (var subBuff in (fBuff as FMultiBuff).subBuffs) {
