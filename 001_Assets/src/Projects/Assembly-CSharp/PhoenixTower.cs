@@ -149,7 +149,8 @@ public class PhoenixTower : MonoBehaviour
         {
             if (buff.id == EBuffId.cardbf_atkDmgOffset ||
                 buff.id == EBuffId.cardbf_atkSpdOffset ||
-                buff.id == EBuffId.cafdbf_phoenixSurviveTime)
+                buff.id == EBuffId.cafdbf_phoenixSurviveTime ||
+                buff.id == EBuffId.cardbf_atkOrSearchRangeOffset)
             {
                 buffComp.AddBuff(buff);
             }
