@@ -51,12 +51,18 @@ public class EnergyComponent : MonoBehaviour
     public UnityAction OnEnergyFull;
     public UnityAction OnEnergyEmpty;
     public static UnityAction<EnergyComponent> OnEnergyEmptyStatic; 
+    private static int liveCount;
     public UnityAction OnModEnergy;
     public UnityAction OnCostEnergy;
 
     [SerializeField] private UISlider Slider;
     public Vector3 SliderScale = Vector3.one;
     private Transform root;
+
+    private void Awake()
+    {
+        liveCount++;
+    }
 
     private void OnEnable()
     {
@@ -88,7 +94,9 @@ public class EnergyComponent : MonoBehaviour
 
     private void OnDestroy()
     {
-        OnEnergyEmptyStatic = null;
+        liveCount--;
+        if (liveCount <= 0)
+            OnEnergyEmptyStatic = null;
     }
 
     private void OnDisable()
