@@ -146,6 +146,7 @@ public class AudioManager : SerializedMonoBehaviour {
 
         DOTween.Kill(name, true);
         mixer.GetFloat(_musicDesc, out float cache);
+        cache = Mathf.Pow(10f, cache / 20f);
         DOTween.To(() => cache, (t) => cache = t, volume, 1f)
             .OnUpdate(() => {
                 mixer.SetFloat(_musicDesc, Mathf.Log10(cache) * 20);
