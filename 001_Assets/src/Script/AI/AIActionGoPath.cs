@@ -131,7 +131,7 @@ public class AIActionGoPath : AIAction
     protected bool UpdatePathBySpawn()
     {
         var enemy = this.enemy;
-        var bOnWire = enemy.gameObject.layer != 12
+        var bOnWire = enemy && enemy.gameObject.layer != 12
             && enemy.gameObject.layer != 19;
         if(enemy && enemy.spawner && !bOnWire)
         {
