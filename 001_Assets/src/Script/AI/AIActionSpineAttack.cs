@@ -229,7 +229,7 @@ public class AIActionSpineAttack : AIActionBaseAttack
                         aiInfo.ownerRigid.AddForce(targetDir * runForce);
                         aiInfo.owner.SetFacing(aiInfo.owner.transform.position.x + targetDir.x);
                     }
-                    else
+                    else if (aiInfo.fPTarget)
                     {
                         aiInfo.ownerRigid.AddForce((aiInfo.fPTarget.position - aiInfo.owner.transform.position).normalized * runForce);
                     }
@@ -396,8 +396,11 @@ public class AIActionSpineAttack : AIActionBaseAttack
             //投射物 
             var propTm = GameManager.Instance.Spawn(AtkProp, startPos);
             var atkPropCmp = propTm?.GetComponent<AttackProp>();
-            atkPropCmp.ignoreExtraAtkProp = ignoreExtraAtkProp;
-            atkPropCmp.spawnBySpAct = bSpecialAtk; //視為技能攻擊
+            if (atkPropCmp != null)
+            {
+                atkPropCmp.ignoreExtraAtkProp = ignoreExtraAtkProp;
+                atkPropCmp.spawnBySpAct = bSpecialAtk; //視為技能攻擊
+            }
             FAtkParam exAtkPrm = new FAtkParam(0);
             if (atkPropCmp != null) //AtkProp有AttackProp才需要執行
             {
@@ -433,7 +436,8 @@ public class AIActionSpineAttack : AIActionBaseAttack
                 if (aiInfo.firePoint)
                 {
                     fx = GameManager.Instance.Spawn(beginFX, aiInfo.firePoint.position, aiInfo.firePoint);
-                    fx.right = aiInfo.fPTarget.position - aiInfo.firePoint.position;
+                    if (aiInfo.fPTarget)
+                        fx.right = aiInfo.fPTarget.position - aiInfo.firePoint.position;
                 }
                 else
                 {
