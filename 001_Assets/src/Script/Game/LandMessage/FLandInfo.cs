@@ -129,10 +129,10 @@ public class FLandInfo
             }
         }
         fLandInfo.DistToCenter = DistToCenter;
-        AvailEmptyDir = landPrefab?.AvailEmptyDir.ToList();
-        if (AvailEmptyDir != null)
+        var availEmptyDir = landPrefab?.AvailEmptyDir.ToList();
+        if (availEmptyDir != null)
         {
-            fLandInfo.AvailEmptyDir = AvailEmptyDir.ToList();
+            fLandInfo.AvailEmptyDir = availEmptyDir;
         }
         return fLandInfo;
     }
