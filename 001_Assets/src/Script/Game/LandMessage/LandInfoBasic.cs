@@ -140,7 +140,7 @@ public class LandInfoBasic : SerializedMonoBehaviour
         {
             for (int y = 50; y > -50; y--)
             {
-                Vector3Int pos = new Vector3Int(x, y, 0);
+                Vector3Int pos = new Vector3Int(centrePos.x < 0 ? 1 - x : x, centrePos.y < 0 ? 1 - y : y, 0);
                 Vector3Int targetPos = new Vector3Int((int)(pos.x + centrePos.x), (int)(pos.y + centrePos.y), 0);
                 if (mTileMap.HasTile(pos) && pos != targetPos)
                 {
