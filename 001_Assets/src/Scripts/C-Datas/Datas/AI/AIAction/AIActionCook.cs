@@ -32,7 +32,7 @@ public class AIActionCook : AIActionPlayAnim
 
     protected override void AnimationState_Event(TrackEntry trackEntry, Spine.Event e)
     {
-        if (e.Data.Name == "shoot")
+        if (e.Data.Name == "shoot" && partner)
         {
             partner.SetCurrentAction(partner.ActionRequirementList.Last().actions.First());
         }
