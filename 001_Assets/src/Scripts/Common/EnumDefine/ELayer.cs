@@ -25,7 +25,7 @@ public static class ELayerExtension
 // Cell tags of the land grid: the layer of what covers the cell.
 public enum ETilemapTag
 {
-    land = ELayer.Land,
+    land = (int)ELayer.Land,
     barrier = 11,
 }
 
