@@ -380,7 +380,7 @@ public class BuffComponent : SerializedMonoBehaviour, ISpawnable
                     }
                     if (info.atkParam.MDamage > 0)
                     {
-                        info.atkParam.Damage += hpComp.HP * val;
+                        info.atkParam.MDamage += hpComp.HP * val;
                     }
                 }
 
@@ -1193,29 +1193,7 @@ public class BuffComponent : SerializedMonoBehaviour, ISpawnable
                     rigid.DOMove(move_pos, buff.duration / rigid.mass).
                         OnComplete(() =>
                         {
-                            if (rnder)
-                            {
-                                rnder.sortingLayerName = "Default";
-                                rnder.sortingOrder = orgSortOder;
-                            }
-
-                            if (col)
-                            {
-                                col.enabled = true;
-                            }
-
-                            if (evade)
-                            {
-                                evade.gameObject.SetActive(true);
-                            }
-
-                            if (hpComp)
-                            {
-                                hpComp.enabled = true;
-                                hpComp.bNoRecover = false;
-                            }
-
-                            AICtrl?.AIResume();
+                            EndBlowAway();
 
                             if (this.transform)
                             {
@@ -1223,6 +1201,33 @@ public class BuffComponent : SerializedMonoBehaviour, ISpawnable
                             }
                         }).SetId(transform).
                         SetLink(gameObject);
+                }
+                else
+                {
+                    EndBlowAway();
+                }
+
+                void EndBlowAway()
+                {
+                    if (rnder)
+                    {
+                        rnder.sortingLayerName = "Default";
+                        rnder.sortingOrder = orgSortOder;
+                    }
+                    if (col)
+                    {
+                        col.enabled = true;
+                    }
+                    if (evade)
+                    {
+                        evade.gameObject.SetActive(true);
+                    }
+                    if (hpComp)
+                    {
+                        hpComp.enabled = true;
+                        hpComp.bNoRecover = false;
+                    }
+                    AICtrl?.AIResume();
                 }
             }
         }
@@ -2897,6 +2902,7 @@ public class BuffComponent : SerializedMonoBehaviour, ISpawnable
                     {
                         if (requirement is AIRequirePassTime reqPassTime && reqPassTime.triggerBuff == buff.id)
                         {
+                            reqPassTime.Interval -= buff.val;
                             reqPassTime.IntervalRange -= Vector2.one * buff.val;
                         }
                     }
@@ -3099,7 +3105,7 @@ public class BuffComponent : SerializedMonoBehaviour, ISpawnable
                     if (!barrackSvRelatedBf.ContainsKey(svBfComp))
                     {
                         barrackSvRelatedBf[svBfComp] = new();
-                        break;
+                        continue;
                     }
 
                     if (barrackSvRelatedBf[svBfComp].ContainsKey(buff))
