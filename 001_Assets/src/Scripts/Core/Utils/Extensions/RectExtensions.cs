@@ -31,16 +31,17 @@ namespace Extensions
             // 赋值Rect
             for (int i = 0; i < widths.Length; i++)
             {
-                if (widths[i] < 0)
+                float width = widths[i];
+                if (width < 0)
                 {
-                    widths[i] = remainWidth * widths[i] / allPercentWidth;
+                    width = remainWidth * width / allPercentWidth;
                 }
                 
                 rects[i] = rect;
                 rects[i].x = offsetX;
-                rects[i].width = widths[i];
+                rects[i].width = width;
                 
-                offsetX += widths[i];
+                offsetX += width;
             }
 
             return rects;
@@ -74,16 +75,17 @@ namespace Extensions
             // 赋值Rect
             for (int i = 0; i < heights.Length; i++)
             {
-                if (heights[i] < 0)
+                float height = heights[i];
+                if (height < 0)
                 {
-                    heights[i] = remainHeight * heights[i] / allPercentHeight;
+                    height = remainHeight * height / allPercentHeight;
                 }
                 
                 rects[i] = rect;
                 rects[i].y = offsetY;
-                rects[i].height = heights[i];
+                rects[i].height = height;
                 
-                offsetY += heights[i];
+                offsetY += height;
             }
 
             return rects;
