@@ -16,8 +16,8 @@ namespace Extensions
 
         public static Rect GetScreenSpaceNormalizedRect(this RectTransform rt, Camera camera)
         {
-            Vector2 min = rt.TransformPoint(rt.rect.min);
-            Vector2 max = rt.TransformPoint(rt.rect.max);
+            Vector2 min = RectTransformUtility.WorldToScreenPoint(camera, rt.TransformPoint(rt.rect.min));
+            Vector2 max = RectTransformUtility.WorldToScreenPoint(camera, rt.TransformPoint(rt.rect.max));
 
             min.x /= Screen.width;
             max.x /= Screen.width;
