@@ -35,7 +35,15 @@ public class InstantlySaveLoadCollection<T>
         }
         set
         {
+            if (collection != null)
+            {
+                collection.CollectionChanged -= OnCollectionChanged;
+            }
             collection = value;
+            if (collection != null)
+            {
+                collection.CollectionChanged += OnCollectionChanged;
+            }
             if (!string.IsNullOrEmpty(saveId))
             {
                 GameManager.Save( saveId, value.ToList());
