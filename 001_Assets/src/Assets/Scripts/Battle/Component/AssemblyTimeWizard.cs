@@ -10,6 +10,7 @@ public class AssemblyTimeWizard: MonoBehaviour
     [HideInInspector] public MagicCircleDot magicCircleDot;
 
     private float decReviveTimeOffset;
+    private float rewindDurationOffset;
 
     private EnergyComponent energyComp;
 
@@ -64,6 +65,7 @@ public class AssemblyTimeWizard: MonoBehaviour
     {
         var atkAction1 = sv.GetComponent<AIController>().GetActionById(svSpineAtkId1) as AIActionSpineAttack;
         atkAction1.OnSpawnAtkProp += OnSpineAttack;
+        atkAction1.AtkPrm.buffDuration += rewindDurationOffset;
 
         var atkAction2 = sv.GetComponent<AIController>().GetActionById(svSpineAtkId2) as AIActionSpineAttack;
         atkAction2.OnSpawnAtkProp += OnSpineAttack;
@@ -72,6 +74,7 @@ public class AssemblyTimeWizard: MonoBehaviour
     {
         var atkAction1 = sv.GetComponent<AIController>().GetActionById(svSpineAtkId1) as AIActionSpineAttack;
         atkAction1.OnSpawnAtkProp -= OnSpineAttack;
+        atkAction1.AtkPrm.buffDuration -= rewindDurationOffset;
 
         var atkAction2 = sv.GetComponent<AIController>().GetActionById(svSpineAtkId2) as AIActionSpineAttack;
         atkAction2.OnSpawnAtkProp -= OnSpineAttack;
@@ -102,6 +105,7 @@ public class AssemblyTimeWizard: MonoBehaviour
                     atkAction1.AtkPrm.buffDuration += buff.val;
                 }
             }
+            rewindDurationOffset += buff.val;
         }
     }
     private void OnRemoveBuff(FBuff buff, BuffComponent buffComp)
@@ -124,6 +128,7 @@ public class AssemblyTimeWizard: MonoBehaviour
                     atkAction1.AtkPrm.buffDuration -= buff.val;
                 }
             }
+            rewindDurationOffset -= buff.val;
         }
     }
 

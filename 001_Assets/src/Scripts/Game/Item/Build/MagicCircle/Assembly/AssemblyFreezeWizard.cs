@@ -55,6 +55,7 @@ public class AssemblyFreezeWizard : MonoBehaviour
     {
         AIActionSpineAttack action1 = sv.GetComponent<AIController>().GetActionById(svSpineAtkId1) as AIActionSpineAttack;
         action1.OnSpawnAtkProp += OnSpineAttack;
+        action1.AtkPrm.buffDuration += freezeDurationOffset;
         AIActionSpineAttack action2 = sv.GetComponent<AIController>().GetActionById(svSpineAtkId2) as AIActionSpineAttack;
         action2.OnSpawnAtkProp += OnSpineAttack;
     }
@@ -63,6 +64,7 @@ public class AssemblyFreezeWizard : MonoBehaviour
     {
         AIActionSpineAttack action1 = sv.GetComponent<AIController>().GetActionById(svSpineAtkId1) as AIActionSpineAttack;
         action1.OnSpawnAtkProp -= OnSpineAttack;
+        action1.AtkPrm.buffDuration -= freezeDurationOffset;
         AIActionSpineAttack action2 = sv.GetComponent<AIController>().GetActionById(svSpineAtkId2) as AIActionSpineAttack;
         action2.OnSpawnAtkProp -= OnSpineAttack;
     }
