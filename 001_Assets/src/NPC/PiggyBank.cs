@@ -58,6 +58,11 @@ public class PiggyBank : InteractiveMachine
 
     public override string GetInfo(Transform btn = null)
     {
+        if (!btn)
+        {
+            return base.GetInfo(btn);
+        }
+
         string info = "";
         if (btn.parent.GetSiblingIndex() == 0)
         {

@@ -74,6 +74,11 @@ public class PirateBoat : Interactable
 
     public override string GetInfo(Transform btn = null)
     {
+        if (!btn)
+        {
+            return base.GetInfo(btn);
+        }
+
         string info = "";
         if (btn.parent.GetSiblingIndex() == 0)
         {

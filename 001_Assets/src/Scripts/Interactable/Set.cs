@@ -52,6 +52,11 @@ public class Set : Interactable
 
     public override string GetInfo(Transform btn = null)
     {
+        if (!btn)
+        {
+            return I2.Loc.LocalizationManager.GetTranslation(ETranslateType.Prop.ToString() + "/" + GetComponent<Prop>().id.ToString()
+                        + "/" + (4).ToString() + "/" + ETranslateType.PropInteractiveInfo.ToString());
+        }
         if (btn.parent.GetSiblingIndex() == 0)
         {
             return I2.Loc.LocalizationManager.GetTranslation(ETranslateType.Prop.ToString() + "/" + GetComponent<Prop>().id.ToString()

@@ -67,6 +67,11 @@ public class HomebaseRepairShop : RewardShop
 
     public override string GetInfo(Transform btn = null)
     {
+        if (!btn)
+        {
+            return base.GetInfo(btn);
+        }
+
         if (btn.parent.GetSiblingIndex() == 0)
         {
             return string.Format((LocalizationManager.GetTermTranslation($"{ETranslateType.Prop}/{GetComponent<Prop>().id}/0/{ETranslateType.PropInteractiveInfo}")), rcvHeart);
