@@ -85,6 +85,8 @@ public class AIActionMimicSkill : AIActionPlayAnim
             }
         }
 
+        atkPrm.buffDuration *= 0.5f;
+        atkPrm.autoDespawnTime *= 0.5f;
         float beginTime = Timing.LocalTime;
         while (Timing.LocalTime - beginTime < duration)
         {
@@ -101,14 +103,13 @@ public class AIActionMimicSkill : AIActionPlayAnim
                     {
                         fx.transform.localScale = range;
                     }
-                    atkPrm.buffDuration *= 0.5f;
-                    atkPrm.autoDespawnTime *= 0.5f;
                     fx.GetComponent<AttackProp>()?.SetupAllProp(PlayerController.Instance.transform, atkPrm);
 
                     yield return Timing.WaitForSeconds(interval);
                 }
 
             }
+            yield return Timing.WaitForOneFrame;
         }
     }
 
