@@ -32,6 +32,7 @@ public class AIActionRecoverEnergy : AIAction
 
     public override void TickAction(float tick)
     {
+        float tickRcvEnergy = extraRcvEnergy;
         foreach (var bf in aiInfo.ownerBuff.InBuff)
         {
             if (relatedBuff == null || relatedBuff.Contains(bf.id))
@@ -41,13 +42,13 @@ public class AIActionRecoverEnergy : AIAction
                     case EBuffId.cardbf_atkRcvEnergyOffset:
                     case EBuffId.cardbf_enmDieEnergyRcvOffset:
                     case EBuffId.cardbf_dmgRcvEnergyOffset:
-                    case EBuffId.cardbf_atkCostEnergyOffset: extraRcvEnergy += bf.val; break;
+                    case EBuffId.cardbf_atkCostEnergyOffset: tickRcvEnergy += bf.val; break;
 
                 }
             }
         }
 
-        engyComp.ModEnergy(revEnergy + extraRcvEnergy);
+        engyComp.ModEnergy(revEnergy + tickRcvEnergy);
         base.TickAction(tick);
     }
     public List<EBuffId> relatedBuff = new List<EBuffId>();
