@@ -61,7 +61,8 @@ public class AIActionSpineAttackModByCertainBuff:AIActionSpineAttack
                         }
                         if(!already_have_buff)
                         {
-                            var scObf = BuffManager.Instance.BuffDict[EBuffId.cardbf_mDmgOffsetBySplit];
+                            var scObf = BuffManager.Instance.BuffDict[EBuffId.cardbf_mDmgOffsetBySplit].Clone();
+                            scObf.val = otBf.val;
                             atkProp.AtkPropModBuffList.Add(scObf);
                         }
 
@@ -103,7 +104,7 @@ public class AIActionSpineAttackModByCertainBuff:AIActionSpineAttack
         if (!already_have_buff)
         {
             var scObf = BuffManager.Instance.BuffDict[buffId].Clone();
-            (scObf as FMultiBuff).subBuffs = (buff as FMultiBuff).subBuffs;
+            (scObf as FMultiBuff).subBuffs = (buff as FMultiBuff).subBuffs.Select(s => s.Clone()).ToList();
             atkProp.AtkPropModBuffList.Add(scObf);
         }
         return;
