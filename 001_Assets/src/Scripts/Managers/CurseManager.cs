@@ -168,6 +168,7 @@ public class CurseManager : LogoutCallbackMono
             
             for (int j = 0; j < curseCount; j++)
             {
+                if (temp.Count == 0) break;
                 int randomIndex = Random.Range(0, temp.Count);
                 
                 _curseSets.Last().Add(temp[randomIndex]);
