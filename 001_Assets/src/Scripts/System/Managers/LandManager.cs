@@ -1001,7 +1001,7 @@ public class LandManager : SerializedMonoBehaviour
     /// <returns></returns>
     public Vector3 GetClosestAvailLandPos(Vector3 checkPos, bool bTotalEmpty = false , bool bIgnoreCenterLand = true) 
     {
-        if (bTotalEmpty && IsAvailEmptyPos(checkPos) || IsAvailWalkPos(checkPos))
+        if (bTotalEmpty ? IsAvailEmptyPos(checkPos) : IsAvailWalkPos(checkPos))
         {
             return checkPos;
         }
@@ -1124,7 +1124,7 @@ public class LandManager : SerializedMonoBehaviour
             return false;
         }
         
-        if (bTotalEmpty && IsAvailEmptyPos(pos) || IsAvailWalkPos(pos))
+        if (bTotalEmpty ? IsAvailEmptyPos(pos) : IsAvailWalkPos(pos))
         {
             return true;
         }
