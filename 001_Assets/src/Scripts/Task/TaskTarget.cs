@@ -524,6 +524,7 @@ public class ClearNumInfinityTargetWaves : TaskTarget
             TargetProgress = sum;
             return;
         }
+        sum = 0;
         foreach (var pair in AdvanceManager.Instance.InfinityAdvanceSceneManagerDict)
         {
             var data = GameManager.Instance.LoadInfinityData(pair.Key);
