@@ -441,8 +441,7 @@ public class TaskManager : SerializedMonoBehaviour
                 return t;
             }
         }
-        //无法索引的话，遍历任务
-        else
+        //索引不一致或无法索引的话，遍历任务
         {
             foreach (Task[] lvTasks in allTasks)
             {
@@ -603,6 +602,10 @@ public class TaskManager : SerializedMonoBehaviour
             {
                 break;
             }
+        }
+        if (newTask == null)
+        {
+            return;
         }
         //首发作弊 
             if (newTask.dailyTaskId == EDailyTaskId.closeToTeam)
