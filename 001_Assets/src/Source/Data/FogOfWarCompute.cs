@@ -44,6 +44,7 @@ public class FogOfWarCompute : MonoBehaviour
             if (_fogRT)
             {
                 RenderTexture.ReleaseTemporary(_fogRT);
+                _fogRT = null;
             }
             if (_fogRT == null || _fogRT.width != _resolution.x || _fogRT.height != _resolution.y)
             {
