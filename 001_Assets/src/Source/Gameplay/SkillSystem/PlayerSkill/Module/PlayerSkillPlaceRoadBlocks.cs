@@ -132,6 +132,7 @@ public class PlayerSkillPlaceRoadBlocks : PlayerSkillPlaceItem, IStackableSkill
         BuildManager.Instance.OnDragBuildingToNewGrid -= DragAdditionalBdToNewGrid;
 
         int bSet = buildComp ? 1 : 0;
+        bool bCancel = bSet == 0; //放置被撤回
         for (int i = 0; i < bdList.Count; i++)
         {
             //成功放置并绑定路障
@@ -174,7 +175,7 @@ public class PlayerSkillPlaceRoadBlocks : PlayerSkillPlaceItem, IStackableSkill
             else //增加建造位置
             {
                 bdTsf.SetParent(null);
-                if (BuildManager.Instance.IsAvailBuildPos(bd, bdTsf.position))
+                if (!bCancel && BuildManager.Instance.IsAvailBuildPos(bd, bdTsf.position))
                 {
                     bd.inSkill = this;
                     // 临时建筑位置添加到列表末
