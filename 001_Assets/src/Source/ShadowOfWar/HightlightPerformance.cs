@@ -86,6 +86,10 @@ public class HightlightPerformance : MonoBehaviour
     
     private void OnEnable()
     {
+        if (_instance == this)
+        {
+            CreateHightPerformanceImage();
+        }
         UpdateCommandBuff();
     }
 
@@ -96,6 +100,7 @@ public class HightlightPerformance : MonoBehaviour
         if (_performance)
         {
             Destroy(_performance);
+            _performance = null;
         }
     }
 
