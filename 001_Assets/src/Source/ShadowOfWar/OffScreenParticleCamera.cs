@@ -32,11 +32,28 @@ public class OffScreenParticleCamera : MonoBehaviour
         
     }
 
+    private bool _ownsRenderTexture;
+
     private void Start()
     {
         if (renderTexture == null)
         {
             renderTexture = RenderTexture.GetTemporary(Screen.width / 4, Screen.height / 4, 0, RenderTextureFormat.ARGB32);
+            _ownsRenderTexture = true;
+        }
+    }
+
+    private void OnDestroy()
+    {
+        if (_ownsRenderTexture && renderTexture != null)
+        {
+            if (particleCamera != null && particleCamera.targetTexture == renderTexture)
+            {
+                particleCamera.targetTexture = null;
+            }
+            RenderTexture.ReleaseTemporary(renderTexture);
+            renderTexture = null;
+            _ownsRenderTexture = false;
         }
     }
 
