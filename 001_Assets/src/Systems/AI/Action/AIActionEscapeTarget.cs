@@ -46,7 +46,7 @@ public class AIActionEscapeTarget : AIActionGoPath
         {
             aiInfo.path = FleePath.Construct(aiInfo.ownerCenter, targetPos, SearchLength);
 
-            Vector3 aim = (Vector3)Random.insideUnitCircle * 5f;
+            Vector3 aim = aiInfo.ownerCenter + (Vector3)Random.insideUnitCircle * 5f;
             HomeBaseController controller = HomeBaseController.Instance;
             float distToHomebase = (controller.transform.position - aiInfo.ownerCenter).magnitude;
             Vector3 away = aiInfo.ownerCenter + (aiInfo.ownerCenter - controller.transform.position).normalized * 5f;
