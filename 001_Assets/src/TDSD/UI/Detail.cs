@@ -224,7 +224,7 @@ public class Detail
             }
         }
 
-        if (level)
+        if (level && level.levelInfos.Count > 0)
         {
             int index = Mathf.Max(level.currentLv, 0);
             props.Add("hp", level.levelInfos[index].maxHp.ToString());
