@@ -46,6 +46,7 @@ namespace UnityEngine.EventSystems
         public GameObject pointerDrag { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public Vector2 position { get; set; }
+        public Camera pressEventCamera { get; set; }
         public Vector2 delta { get; set; }
         public bool dragging { get; set; }
         public InputButton button { get; set; }

@@ -11,6 +11,12 @@ namespace UnityEngine
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
             if (rect == null) return false;
+            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var localPoint);
+            return rect.rect.Contains(localPoint);
+        }
+
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
             Vector3 world;
             if (cam == null) world = new Vector3(screenPoint.x, screenPoint.y, rect.position.z);
             else
@@ -19,7 +25,8 @@ namespace UnityEngine
                 float depth = Vector3.Dot(rect.position - ct.position, ct.forward);
                 world = cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, depth));
             }
-            return rect.rect.Contains(rect.InverseTransformPoint(world));
+            localPoint = rect.InverseTransformPoint(world);
+            return true;
         }
     }
 }

@@ -49,8 +49,10 @@ public class BraroNiaHyperlinkText : Text, IPointerClickHandler
         if (links.Count == 0 || length == 0) return;
         var corners = new Vector3[4];
         rectTransform.GetWorldCorners(corners);
-        var width = corners[3].x - corners[0].x;
-        var fraction = width > 0 ? Mathf.Clamp01((eventData.position.x - corners[0].x) / width) : 0f;
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, eventData.position, eventData.pressEventCamera, out var localPoint);
+        var left = rectTransform.InverseTransformPoint(corners[0]).x;
+        var width = rectTransform.InverseTransformPoint(corners[3]).x - left;
+        var fraction = width > 0 ? Mathf.Clamp01((localPoint.x - left) / width) : 0f;
         var index = Mathf.Min(length - 1, (int)(fraction * length));
         foreach (var link in links)
         {
