@@ -9,6 +9,7 @@ public class MultipleCmp : MonoBehaviour
     public Button subBtn;
     public Slider slider;
     public Action onSliderChangeCallBack;
+    private bool listenersAdded;
 
     public int value
     {
@@ -20,32 +21,41 @@ public class MultipleCmp : MonoBehaviour
         if (!addBtn)
         {
             addBtn = transform.Find("AddBtn").GetComponent<Button>();
-            addBtn.onClick.AddListener(() =>
-            {
-                slider.value += 1;
-                onSliderChangeCallBack?.Invoke();
-            });
         }
 
         if (!subBtn)
         {
             subBtn = transform.Find("SubBtn").GetComponent<Button>();
-            subBtn.onClick.AddListener(() =>
-            {
-                slider.value -= 1;
-                onSliderChangeCallBack?.Invoke();
-            });
         }
 
         if (!slider)
         {
             slider = transform.Find("Slider").GetComponent<Slider>();
-            slider.onValueChanged.AddListener((_) =>
-            {
-                slider.value = Mathf.Clamp(slider.value, 1, slider.maxValue);
-                onSliderChangeCallBack?.Invoke();
-            });
         }
+
+        if (listenersAdded)
+        {
+            return;
+        }
+        listenersAdded = true;
+
+        addBtn.onClick.AddListener(() =>
+        {
+            slider.value += 1;
+            onSliderChangeCallBack?.Invoke();
+        });
+
+        subBtn.onClick.AddListener(() =>
+        {
+            slider.value -= 1;
+            onSliderChangeCallBack?.Invoke();
+        });
+
+        slider.onValueChanged.AddListener((_) =>
+        {
+            slider.value = Mathf.Clamp(slider.value, 1, slider.maxValue);
+            onSliderChangeCallBack?.Invoke();
+        });
     }
 
     public void Init(int maxExchang, Action callBack)
