@@ -22,6 +22,7 @@ public class PropComponent : MonoBehaviour
     private List<ReactiveProperty<int>> _props = new List<ReactiveProperty<int>>();
     private List<ItemExtendBtn> _itemBtns = new List<ItemExtendBtn>();
     private List<PropData> _propIdList = new List<PropData>();
+    private CompositeDisposable _subs = new CompositeDisposable();
 
     public void Init(List<PropData> propList, GameObject appointPrefab = null)
     {
@@ -39,6 +40,7 @@ public class PropComponent : MonoBehaviour
         _propIdList = propList;
         _itemBtns.Clear();
         _props.Clear();
+        _subs.Clear();
         root.DeactivateAllChild();
 
         for (var i = 0; i < propList.Count; i++)
@@ -59,7 +61,7 @@ public class PropComponent : MonoBehaviour
             var itemBg = item.GetComponent<ItemExtendBtn>();
             if (itemBg != null)
             {
-                cntProperty.SubscribeToText(itemBg.vNumText).AddTo(this);
+                cntProperty.SubscribeToText(itemBg.vNumText).AddTo(_subs);
             }
      
             var fStatus = new FItemStatus()
@@ -106,6 +108,7 @@ public class PropComponent : MonoBehaviour
 
     private void OnDestroy()
     {
+        _subs.Clear();
         _props.Clear();
         _itemBtns.Clear();
         _propIdList.Clear();
