@@ -39,6 +39,9 @@ public class UIBdWorldPanel : UIPanel
                 AddIndicator(building, ref num, PropManager.IsSameKind(building.id, EPropId.pi_assemblyHawk_i));
             }
         }
+
+        for (int i = num; i < transform.childCount; i++)
+            transform.GetChild(i).gameObject.SetActive(false);
     }
 
     public void AddIndicator(Prop prop, ref int count, bool showRange = false)
