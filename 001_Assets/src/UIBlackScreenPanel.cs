@@ -15,7 +15,7 @@ public class UIBlackScreenPanel : UIPanel
         if (!infoText) infoText = transform.GetChild(0).GetComponent<Text>();
         if (!content) content = transform.GetChild(1);
         if (!okBtn) okBtn = transform.GetChild(2);
-        if (objs.Length > 0) interactable = objs[0] as Interactable;
+        interactable = objs.Length > 0 ? objs[0] as Interactable : null;
         base.OnActivate(objs);
         GameManager.Instance.GamePause("indiePanel");
         RefreshPanel(objs);
