@@ -80,8 +80,8 @@ namespace UIKit
                 {
                     var empty = columns - (end - index);
                     var alignment = grid.AlignmentOfCellsAtLastRow(this);
-                    firstColumn = alignment == UITableViewAlignment.RightOrTop ? empty
-                        : alignment == UITableViewAlignment.Center ? empty / 2 : 0;
+                    firstColumn = alignment == UITableViewAlignment.Center ? empty / 2
+                        : (alignment == UITableViewAlignment.RightOrTop) == direction.IsVertical() ? empty : 0;
                 }
                 for (var i = index; i < end; i++)
                 {
