@@ -201,7 +201,7 @@ public class CutsceneManager : SerializedMonoBehaviour
         OnCutsceneBegin?.Invoke();
 
         directorCtrl.Director.stopped += (EndCutscene);
-        UpdateEx.NextFrameRun(delegate { PlayerController.Instance.canInteract = false; });
+        UpdateEx.NextFrameRun(delegate { if (PlayerController.Instance) PlayerController.Instance.canInteract = false; });
     }
     
      
@@ -210,6 +210,7 @@ public class CutsceneManager : SerializedMonoBehaviour
         bOnCutscene = false;
 
         TargetGroup.RemoveMember(playableDirector.transform);
+        TargetGroup.m_Targets = null;
         if (directorCtrl!=null && playableDirector.transform==directorCtrl.transform)
         {
             directorCtrl = null;
@@ -234,7 +235,8 @@ public class CutsceneManager : SerializedMonoBehaviour
         beginCutsceneGameScale = 1.0f;
 
         OnCutsceneEnd?.Invoke();
-        PlayerController.Instance.canInteract = true;
+        if (PlayerController.Instance)
+            PlayerController.Instance.canInteract = true;
     }
 
 
