@@ -62,6 +62,15 @@ public class Thief : MonoBehaviour
         }
         if (ivsbAtkAction != null)
             ivsbAtkAction.OnSpawnAtkProp -= OnSpawnIvsbAtkProp;
+        if (hitEnemy != null)
+        {
+            foreach (var e in hitEnemy)
+            {
+                if (e != null && e.TryGetComponent<HPComponent>(out var hp))
+                    hp.OnDie -= OnHitEnemyDie;
+            }
+            hitEnemy.Clear();
+        }
     }
     #endregion
 
@@ -159,7 +168,7 @@ public class Thief : MonoBehaviour
         // 污毒扩散
         var diffusionProp = GameManager.Instance.Spawn(diffusionAtkProp.gameObject, hpComp.transform.position)
             .GetComponent<AttackProp>();
-        foreach (var b in buffComp.InBuff)
+        foreach (var b in buffComp.InBuff.Where(x => x.id == EBuffId.dbf_thiefPoison || x.id == EBuffId.dbf_poison))
         {
             var poisonBf = new FBuffOvrdInfo()
             {
