@@ -89,7 +89,7 @@ public class TrapTower : MonoBehaviour
         if (specialCount > 0)
         {
             FAtkParam extraAtkParam = new FAtkParam(0);
-            extraAtkParam.buffDuration = specialAtkAction.AtkPrm.buffDuration * (specialCount - 2);
+            extraAtkParam.buffDuration = specialAtkAction.AtkPrm.buffDuration * (specialCount - 1);
             FAIInfo aiInfo = aiCtrl.aiInfo;
             var specialProp = GameManager.Instance.Spawn(specialAtkAction.AtkProp, aiInfo.firePoint && !specialAtkAction.AtkProp.GetComponent<AttackProp>().bNoChildOfFP ? aiInfo.firePoint.position : aiInfo.owner.transform.position).GetComponent<AttackProp>();
             InitSpecialAtkProp(specialProp);
