@@ -660,6 +660,7 @@ public class AIController : SerializedMonoBehaviour, ISpawnable
                 var bMeetAllRequire = ActionRequirementList[i].MeetAllRequirements(aiInfo);
                 if ((currentAction == null || currentAction.canBreak) && bMeetAllRequire)
                 {
+                    actionQueue.Clear();
                     foreach (var item in ActionRequirementList[i].actions)
                     {
                         actionQueue.Enqueue(item);
