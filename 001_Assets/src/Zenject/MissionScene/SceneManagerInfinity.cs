@@ -395,7 +395,7 @@ public class SceneManagerInfinity : SceneManagerTowerDefense
         {
             if (i >= barrack.containServants.Count)
                 break;
-            foreach (var sv in barrack.containServants)
+            var sv = barrack.containServants[i];
             {
                 if(sv.isDuplication)
                     continue;
@@ -460,6 +460,7 @@ public class SceneManagerInfinity : SceneManagerTowerDefense
         var mission = GameManager.Instance.SceneManager_TD?.currentMission;
         if(mission == null || mission.waveData.Count > wm.WaveCount)
         {
+            beginNextWaveCoroutineHandler = default;
             yield break;
         }
         
@@ -802,6 +803,8 @@ public class SceneManagerInfinity : SceneManagerTowerDefense
         if(InfinityData == null)
             InfinityData = new InfinitySaveData();
         
+        InfinityData.landData.Clear();
+        InfinityData.bridgeData.Clear();
         if (InfinityData.landData.Count <= 0)
         {
             foreach (var land in LandManager.Instance.posLandDict)
