@@ -9,9 +9,9 @@ using UnityEngine.UI;
 
 public class UIPanelTop : BaseMonoBehaviour
 {
-    [ValueDropdown("TargetTypes")] public Transform targetPanel;
+    public Transform targetPanel;
     public I2Term labelTerm;
-    public EPropId[] propIds;
+    [ValueDropdown("TargetTypes")] public EPropId[] propIds;
     public Sprite exitSprite;
     public Sprite returnSprite;
 
