@@ -74,7 +74,7 @@ namespace CoreKit.Agent
                         price = price3 * 100;
                 }
 
-                string priceDisplay = price + " " + AgentUtil.CurrencyUnit;
+                string priceDisplay = (price / 100m).ToString("0.##") + " " + AgentUtil.CurrencyUnit;
                 if (info.PriceDisplay != null)
                     priceDisplay = info.PriceDisplay;
                 
