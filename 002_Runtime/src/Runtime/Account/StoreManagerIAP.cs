@@ -26,7 +26,7 @@ namespace CoreKit.Config
         }
         #endregion
 
-        public List<ProductInfoIAP> products; //所有商品
+        public List<ProductInfoIAP> products = new List<ProductInfoIAP>(); //所有商品
 
         public ProductInfoIAP GetProduct(string id)
         {
