@@ -68,7 +68,7 @@ namespace CoreKit.Config
 
         public override int GetHashCode()
         {
-            return base.GetHashCode()+UnityPackageNameWithVersion.GetHashCode();
+            return sdkType.GetHashCode()+UnityPackageNameWithVersion.GetHashCode();
         }
     }    
 }
