@@ -69,7 +69,7 @@ namespace CoreKit.Agent
                         price = price3 * 100;
                 }
 
-                string priceDisplay = price + " " + AgentUtil.CurrencyUnit;
+                string priceDisplay = (price / 100m) + " " + AgentUtil.CurrencyUnit;
                 if (info.PriceDisplay != null)
                     priceDisplay = info.PriceDisplay;
                 
