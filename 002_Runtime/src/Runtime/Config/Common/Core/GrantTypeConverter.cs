@@ -42,10 +42,12 @@ namespace CoreKit.Config
             if (value is NativeAuthGrantType)
             {
                 writer.WriteValue(UniversalSdkType.NativeAccount.ToString());
+                return;
             }
             else if (value is PasswordAuthGrantType)
             {
                 writer.WriteValue(UniversalSdkType.PasswordAccount.ToString());
+                return;
             }
 
             var list = ConfigSchemaHelper.GetGrantTypes();
