@@ -49,7 +49,7 @@ namespace CoreKit.Config
 
         public bool IsValid
         {
-            get { return (id != null) && (id != "" && displayName == "" && count == 0); }
+            get { return (id != null) && (id != "" && (displayName != "" || count != 0)); }
         }
 
         //美分，洲际的ios支付定义为美分
