@@ -150,7 +150,7 @@ namespace CoreKit.Module
                 }
                 else
                 {
-                    Debug.Log("PayWay === GP pay canceled ===="+t.Result);
+                    Debug.Log("PayWay === GP pay canceled ====");
                     _task.TrySetException(new ChannelPayTaskException(PayErrorCode.PayGPCancelError, jb.ToString()));
                 }
             });
@@ -193,7 +193,7 @@ namespace CoreKit.Module
                 }
                 else
                 {
-                    Debug.Log("PayWay === GP pay canceled ===="+t.Result);
+                    Debug.Log("PayWay === GP pay canceled ====");
                     _task.TrySetException(new ChannelPayTaskException(PayErrorCode.PayGPCancelError, jb.ToString()));
                 }
             });
