@@ -51,8 +51,8 @@ namespace CoreKit.Module
 
         public static DateTime GetTime(long timeStamp)
         {
-            var start = TimeZoneInfo.ConvertTime(new DateTime(1970, 1, 1), TimeZoneInfo.Utc);
-            var time = start.Add(TimeSpan.FromSeconds(timeStamp).Add(new TimeSpan(8,0,0)));
+            var start = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            var time = start.Add(TimeSpan.FromSeconds(timeStamp)).ToLocalTime();
             return time;
         }
     }
