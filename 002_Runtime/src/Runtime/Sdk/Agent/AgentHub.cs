@@ -136,6 +136,10 @@ namespace CoreKit.Agent
             {
                 return Error(FetchAnnouncementsErrorKind.NetworkNotReachable, e, e.Message);
             }
+            catch (OperationCanceledException e)
+            {
+                return Error(FetchAnnouncementsErrorKind.NetworkNotReachable, e, e.Message);
+            }
         }
 
         private static IResult<List<AnnouncementOpenAPIModel>, Failure<FetchAnnouncementsErrorKind>> Error(
