@@ -32,6 +32,8 @@ namespace UniRx
 
         /// <summary>Runs work in the Update of a hidden dispatcher object (scaled time for delays), as UniRx does.</summary>
         public static IScheduler MainThread { get { MainThreadDispatcher.Ensure(); return MainThreadDispatcher.Scheduler; } }
+        /// <summary>The same, its delays counted in real time (Time.timeScale aside).</summary>
+        public static IScheduler MainThreadIgnoreTimeScale { get { MainThreadDispatcher.Ensure(); return MainThreadDispatcher.IgnoreTimeScaleScheduler; } }
         public static IScheduler CurrentThread => currentThread;
         internal static IScheduler ThreadPool => threadPool;
 
@@ -49,12 +51,13 @@ namespace UniRx
     /// <summary>Hidden object whose Update runs the work posted to the main thread (queue safe from any thread).</summary>
     public class MainThreadDispatcher : UnityEngine.MonoBehaviour
     {
-        sealed class Item { public float remaining; public Action action; public bool cancelled; }
+        sealed class Item { public float remaining; public Action action; public bool cancelled; public bool unscaled; }
 
         static readonly object gate = new object();
         static readonly List<Item> items = new List<Item>();
         static MainThreadDispatcher instance;
-        internal static readonly IScheduler Scheduler = new MainThreadScheduler();
+        internal static readonly IScheduler Scheduler = new MainThreadScheduler(false);
+        internal static readonly IScheduler IgnoreTimeScaleScheduler = new MainThreadScheduler(true);
 
         internal static void Ensure()
         {
@@ -64,9 +67,9 @@ namespace UniRx
             UnityEngine.Object.DontDestroyOnLoad(go);
         }
 
-        internal static IDisposable Post(Action action, float delaySeconds)
+        internal static IDisposable Post(Action action, float delaySeconds, bool unscaled = false)
         {
-            var item = new Item { remaining = delaySeconds, action = action };
+            var item = new Item { remaining = delaySeconds, action = action, unscaled = unscaled };
             lock (gate) items.Add(item);
             return RxDisposables.Disposable.Create(() => item.cancelled = true);
         }
@@ -87,7 +90,7 @@ namespace UniRx
                 {
                     var it = items[i];
                     if (it.cancelled) { items.RemoveAt(i--); continue; }
-                    it.remaining -= dt;
+                    it.remaining -= it.unscaled ? UnityEngine.Time.unscaledDeltaTime : dt;
                     if (it.remaining > 1e-5f) continue;
                     (due ??= new List<Item>()).Add(it);
                     items.RemoveAt(i--);
@@ -104,6 +107,8 @@ namespace UniRx
 
         sealed class MainThreadScheduler : IScheduler
         {
+            readonly bool unscaled;
+            public MainThreadScheduler(bool unscaled) { this.unscaled = unscaled; }
             public DateTimeOffset Now => RxConcurrency.Scheduler.Now;
             public IDisposable Schedule<TState>(TState state, Func<RxConcurrency.IScheduler, TState, IDisposable> action)
                 => Schedule(state, TimeSpan.Zero, action);
@@ -113,7 +118,7 @@ namespace UniRx
             {
                 var inner = new RxDisposables.SingleAssignmentDisposable();
                 var posted = Post(() => { if (!inner.IsDisposed) inner.Disposable = action(this, state); },
-                    (float)Math.Max(0, dueTime.TotalSeconds));
+                    (float)Math.Max(0, dueTime.TotalSeconds), unscaled);
                 return RxDisposables.StableCompositeDisposable.Create(posted, inner);
             }
         }

@@ -49,7 +49,7 @@ namespace CoreKit.Agent
             var due = TimeSpan.FromMilliseconds(milliseconds);
             // ignoring time scale: a real-time timer brought back to the main thread
             var source = ignoreTimeScale
-                ? Observable.Timer(due).ObserveOnMainThread()
+                ? Observable.Timer(due, Scheduler.MainThreadIgnoreTimeScale)
                 : Observable.Timer(due, Scheduler.MainThread);
             timer._subscription = source.Subscribe(_ => onDone?.Invoke(timer));
             return timer;
