@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using UnityEngine;
 
 namespace CoreKit.Sdk.Agent
@@ -14,10 +15,11 @@ namespace CoreKit.Sdk.Agent
         private static List<Action>        UpdateQueue2 = new List<Action>();
         private static List<Action>        CurrentQueue = null;
         private static List<Action>        ExecutionQueue = new List<Action>();
+        private static int                 MainThreadId = -1;
 
         public void ExecuteUpdate(Action action)
         {
-            if (NoUpdate) Update();
+            if (NoUpdate && Thread.CurrentThread.ManagedThreadId == MainThreadId) Update();
 
             if (CurrentQueue == null) CurrentQueue = UpdateQueue1;
 
@@ -31,6 +33,7 @@ namespace CoreKit.Sdk.Agent
         private void Update()
         {
             NoUpdate = true;
+            MainThreadId = Thread.CurrentThread.ManagedThreadId;
 
             if (CurrentQueue == null) return;
 
@@ -65,12 +68,20 @@ namespace CoreKit.Sdk.Agent
 
             if (ExecutionQueue.Count > 0)
             {
-                foreach (var action in ExecutionQueue)
-                {
-                    action();
-                }
-
+                var actions = ExecutionQueue.ToArray();
                 ExecutionQueue.Clear();
+
+                foreach (var action in actions)
+                {
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
+                }
             }
         }
     }
