@@ -350,7 +350,7 @@ namespace BraroNia.Privacy
             if (FindObjectOfType<PrivacyView>() != null)
             {
                 PrivacyView.State = PrivacyState.PRIVACY_NONE;
-                gameObject.AddComponent<PrivacyView>();
+                FindObjectOfType<PrivacyPopWindow>()?.gameObject.SetActive(false);
             }
         }
 
