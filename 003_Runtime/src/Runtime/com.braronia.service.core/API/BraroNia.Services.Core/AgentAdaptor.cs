@@ -17,7 +17,7 @@ namespace BraroNia.Services.Core
 
         public IObservable<bool> EnsureInitialized()
         {
-            return this.AgentHub != null ? Observable.Return(true) : this.CheckInitialized()
+            return (this.AgentHub != null ? Observable.Return(true) : this.CheckInitialized())
               .Select((_) =>
               {
                   if (this.AgentHub == null)
