@@ -27,7 +27,7 @@ namespace BraroNia.Services.Core.Libs
 
         public override string ToString()
         {
-            var date = UnixTime.CurrentTime;
+            var date = new DateTime(UnixTick);
             return $"[{logType}] (Tag: {Tag1}) - (Tag: {Tag2}) : ({date}) {data}\n";
         }
     }
