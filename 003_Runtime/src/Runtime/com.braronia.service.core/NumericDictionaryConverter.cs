@@ -35,7 +35,8 @@ namespace BraroNia.Services.Core
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            if (objectType == typeof(IntValueTypeDictionary))
+            if (objectType == typeof(IntValueTypeDictionary)
+                || (objectType.IsGenericType && objectType.GetGenericArguments()[1] == typeof(int)))
             {
                 var retval = new IntValueTypeDictionary();
                 if (reader.TokenType != JsonToken.StartObject)
