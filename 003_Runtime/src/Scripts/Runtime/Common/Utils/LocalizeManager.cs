@@ -72,7 +72,7 @@ namespace BraroNia.Common.Utils
                     return (string)text;
                 }
             }
-            return node.zh;
+            return node.en ?? node.zh;
         }
 
         public string GetLocalArea()
