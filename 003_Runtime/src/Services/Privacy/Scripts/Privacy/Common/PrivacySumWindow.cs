@@ -237,6 +237,9 @@ namespace BraroNia.Privacy
 
             // 协议信息
             agreementsList = (first.Value as JObject)["agreements"];
+            isAuthorizedList.Clear();
+            if (agreementsList != null)
+                isAuthorizedList.AddRange(agreementsList);
         }
 
         // Update is called once per frame
