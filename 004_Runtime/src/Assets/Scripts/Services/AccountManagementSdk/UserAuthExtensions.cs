@@ -76,6 +76,10 @@ namespace BraroNia.Services.Accounts
                 {
                     BraroNia.Services.Accounts.Sdk.User user = CreateUserFromLoginReply(type, x);
                     user.HandleBanInfo(x.Details);
+                    if (x.Details.TryGetBanInfo(out string _))
+                    {
+                        return user.ReactiveGetInternalRateReply().Take(0);
+                    }
                     return user.ReactiveGetInternalRateReply();
                 }).Switch()
                 .Select<object, IResult<SdkState, Core.Failure<LoginErrorCode>>>(x => x switch
