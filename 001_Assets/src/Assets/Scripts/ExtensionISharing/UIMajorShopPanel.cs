@@ -392,10 +392,7 @@ public class UIMajorShopPanel : UIInteractivePanel
     {
         if (isSelected || majorShop == null) return;
 
-        int MaxRefreshCount = GameManager.Instance.shopRefreshCount.Value;
-        int price = MaxRefreshCount > 0 && refreshCount < MaxRefreshCount
-            ? GameManager.Instance.shopRefreshPrice.Value
-            : (int)BuffManager.Instance.BuffDict[EBuffId.tcbf_allShopCoinRefresh].val;
+        int price = GameManager.Instance.ShopRefreshPriceAfter(refreshCount);
 
         FCardInfo refreshedCard = pickList[btn.parent.GetSiblingIndex()];
         FCardInfo newCard = majorShop.GetCardsByWaveRarity(1).First();

@@ -201,6 +201,12 @@ public class GameManager : LogoutCallbackMono
     public InstantlySaveLoadValue<int> extraInitPublicCard;//额外初始公共卡数量
     public InstantlySaveLoadValue<int> shopRefreshPrice;//商店刷新价格
     public InstantlySaveLoadValue<int> shopRefreshCount;//商店刷新次数
+
+    /// <summary>What a shop's next refresh costs after refreshCount of them: the refresh price while the refresh count lasts,
+    /// then the coin-refresh treasure's price.</summary>
+    public int ShopRefreshPriceAfter(int refreshCount) => shopRefreshCount.Value > 0 && refreshCount < shopRefreshCount.Value
+        ? shopRefreshPrice.Value
+        : (int)BuffManager.Instance.BuffDict[EBuffId.tcbf_allShopCoinRefresh].val;
     public InstantlySaveLoadValue<int> curseWaveOffset;//诅咒波数额外延长
     public InstantlySaveLoadValue<float> installationPssbltyOffset;//装置低概率加成
     public InstantlySaveLoadValue<bool> unlockInstallationUpgrade;//解锁装置升级功能

@@ -170,13 +170,9 @@ public class UISkillUgPanel : UIInteractivePanel {
         }
 
         skillShopp.pickList[btn.parent.GetSiblingIndex()] = newUgSkill;
-        var useNormalRefresh = GameManager.Instance.shopRefreshCount.Value > 0 && refreshCount < GameManager.Instance.shopRefreshCount.Value;
+        var price = GameManager.Instance.ShopRefreshPriceAfter(refreshCount);
         refreshCount++;
-        if (useNormalRefresh) {
-            PlayerController.Instance.CostCoin(GameManager.Instance.shopRefreshPrice.Value);
-        } else {
-            PlayerController.Instance.CostCoin((int)BuffManager.Instance.BuffDict[EBuffId.tcbf_allShopCoinRefresh].val);
-        }
+        PlayerController.Instance.CostCoin(price);
         RefreshPanel(skillShopp);
     }
 }

@@ -207,9 +207,9 @@ public class UIEnchantPanel : UIInteractivePanel
 
         enchantShop.pickList[btn.parent.GetSiblingIndex()] = newCardData;
 
-        var useNormalRefresh = GameManager.Instance.shopRefreshCount.Value > 0 && refreshCount < GameManager.Instance.shopRefreshCount.Value;
+        var price = GameManager.Instance.ShopRefreshPriceAfter(refreshCount);
         refreshCount++;
-        PlayerController.Instance.CostCoin(useNormalRefresh ? GameManager.Instance.shopRefreshPrice.Value : (int)BuffManager.Instance.BuffDict[EBuffId.tcbf_allShopCoinRefresh].val);
+        PlayerController.Instance.CostCoin(price);
 
         RefreshPanel(enchantShop);
     }
