@@ -47,12 +47,9 @@ public class BraroNiaHyperlinkText : Text, IPointerClickHandler
     {
         var links = Parse(out var length);
         if (links.Count == 0 || length == 0) return;
-        var corners = new Vector3[4];
-        rectTransform.GetWorldCorners(corners);
         RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, eventData.position, eventData.pressEventCamera, out var localPoint);
-        var left = rectTransform.InverseTransformPoint(corners[0]).x;
-        var width = rectTransform.InverseTransformPoint(corners[3]).x - left;
-        var fraction = width > 0 ? Mathf.Clamp01((localPoint.x - left) / width) : 0f;
+        var rect = rectTransform.rect;
+        var fraction = rect.width > 0 ? Mathf.Clamp01((localPoint.x - rect.xMin) / rect.width) : 0f;
         var index = Mathf.Min(length - 1, (int)(fraction * length));
         foreach (var link in links)
         {
