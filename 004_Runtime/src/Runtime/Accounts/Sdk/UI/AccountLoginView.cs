@@ -84,7 +84,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
                     }
                     if (loginType == LoginType.Email)
                     {
-                        gameObject.GetComponent<AccountDropdown>().RefreshOptions();
+                        this.emailAccountDropdown.RefreshOptions();
                     }
                 }
                 else
@@ -331,13 +331,14 @@ namespace BraroNia.Services.Accounts.Sdk.UI
                 {
                     account = AccountHelper.CheckAndCorrectAccountFormat(PhoneAccountInputField.text);
                 }
-                else if (UnityEngine.RectTransformUtility.RectangleContainsScreenPoint(EmailInputField.transform as UnityEngine.RectTransform, UnityEngine.Input.mousePosition)
-                     )
+                else if (GlobalHandles.LoginType == LoginType.Email)
                 {
                     account = AccountHelper.CheckAndCorrectAccountFormat(EmailInputField.text);
                 }
                 else
                 {
+                    if (phoneCodeSelector == null)
+                        phoneCodeSelector = GetComponentInChildren<PhoneCodeSelectorComponent>(true);
                     account = AccountHelper.CheckAndCorrectAccountFormat($"{phoneCodeSelector.GetSelectPhoneCode()}{PhoneAccountInputField.text}");
                 }
             }
