@@ -21,18 +21,24 @@ namespace BraroNia.Services.Accounts.Utils.UI
 
         public static void HideLoadingWindow(Transform parent)
         {
-            Transform child = parent.Find(uiLoadingPath);
+            Transform child = FindLoadingWindow(parent);
             int deleteDisable = 5;
             while (parent != null && child != null && deleteDisable >0)
             { 
                 deleteDisable--;
                 GameObject.Destroy(child.gameObject);
-                if (!parent.Find(uiLoadingPath))
+                if (!FindLoadingWindow(parent))
                 {
                     break;
                 }
             }
             
+        }
+
+        private static Transform FindLoadingWindow(Transform parent)
+        {
+            UIWindowLoading loading = parent.GetComponentInChildren<UIWindowLoading>(true);
+            return loading != null ? loading.transform : null;
         }
 
         public static UIWindowDialog ShowDialogWindow(Transform parent,string title,string content,Action onConfirm, Action onCancel, CommonUiUtil.DialogOption hideConfirmOrCancel = CommonUiUtil.DialogOption.Both)
