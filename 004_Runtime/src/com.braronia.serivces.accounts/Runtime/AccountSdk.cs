@@ -701,10 +701,10 @@ namespace BraroNia.Services.Accounts
                         if (_.Match(ok => true, _1 => false))
                         {
                             return AccountAnalysis.SaveAccountState(StateManager)
-                                .Select(__ => result);
+                                .Select(__ => _);
                         }
 
-                        return UniRx.Observable.Return(result);
+                        return UniRx.Observable.Return(_);
                     })
                     .Subscribe(observer)
             );
@@ -824,7 +824,7 @@ namespace BraroNia.Services.Accounts
 
                 if (options.DisableLoadingScreen == false)
                 {
-                    if (!result.Match(ok => false, err => err.Type != LoginErrorCode.Cancelled))
+                    if (!result.Match(ok => true, err => err.Type != LoginErrorCode.Cancelled))
                     {
                         AccountSdkController.ShowLoginWindow(sdk.Root);
                     }
