@@ -21,7 +21,7 @@ namespace BraroNia.Services.Accounts.Utils
 			{
 				rsaCryptoServiceProvider.FromXmlString(xmlPublicKey);
 				byte[] bytes = utf8Encoding.GetBytes(content);
-				int num = rsaCryptoServiceProvider.KeySize / 8 - 11;
+				int num = rsaCryptoServiceProvider.KeySize / 8 - 42;
 				List<byte> list = new List<byte>();
 				int srcOffset = 0;
 				while (srcOffset < bytes.Length)
