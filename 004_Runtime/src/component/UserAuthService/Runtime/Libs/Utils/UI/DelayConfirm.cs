@@ -25,6 +25,8 @@ namespace BraroNia.Services.Accounts.Utils.UI
 
         private int _checkTime;
         private Coroutine coroutine;
+        private UnityAction _agreeListener;
+        private UnityAction _disagreeListener;
 
         void Start()
         { }
@@ -157,8 +159,16 @@ namespace BraroNia.Services.Accounts.Utils.UI
                 confirmContent = string.Empty;
                 UnityEx.SetActive(DisagreeButton, false);
             }
-            afterAgreeClick.AddListener(() => agreeAct());
-            afterDisagreeClick.AddListener(() => disagreeAct());
+            else
+            {
+                UnityEx.SetActive(DisagreeButton, true);
+            }
+            if (_agreeListener != null) afterAgreeClick.RemoveListener(_agreeListener);
+            if (_disagreeListener != null) afterDisagreeClick.RemoveListener(_disagreeListener);
+            _agreeListener = () => agreeAct();
+            _disagreeListener = () => disagreeAct();
+            afterAgreeClick.AddListener(_agreeListener);
+            afterDisagreeClick.AddListener(_disagreeListener);
 
             DelayTime = delaySeconds;
             _checkTime = delaySeconds;
