@@ -337,6 +337,16 @@ public class EntranceTests : BattleHudTest
             Assert.True(_game.Until(() => _game.Press("AccountButton"), 600), "the account button shows");
             _game.Step(2);
             Assert.Equal(Guest.ToString(), Shown("AccountInformationView").transform.Find("PlayerIdInputField").GetComponent<InputField>().text);
+            // held, the player id's explanation shows; let go, it hides and stays hidden
+            var explain = Shown("AccountInformationView").transform.Find("ExplainText").gameObject;
+            var hold = Shown("AccountInformationView").transform.Find("PlayerIdExplainLongTouch").gameObject;
+            _game.Step(30);
+            ExecuteEvents.Execute(hold, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+            _game.Step(5);
+            Assert.True(explain.activeSelf);
+            ExecuteEvents.Execute(hold, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+            _game.Step(5);
+            Assert.False(explain.activeSelf);
             SdkManager.accountSdk.ShowCloudSaveInfo();                      // as the SDK's cloud-save entry opens it
             _game.Step(2);
             Tap("CloudSaveInfoView", "ExitBtn");

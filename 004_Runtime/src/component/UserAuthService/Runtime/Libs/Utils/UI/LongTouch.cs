@@ -50,6 +50,12 @@ namespace BraroNia.Services.Accounts.Utils.UI
             longTouchTime = 0;
             longTouched = false;
             
+            if(touching != null)
+            {
+                StopCoroutine(touching);
+                touching = null;
+            }
+            
             if(onLongTouch != null)
             {
                 onLongTouch(false);
