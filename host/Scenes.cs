@@ -252,7 +252,7 @@ public static class Scenes
     /// <summary>Entrance: SceneManagerEntrance with its UI and transit panel, PersistenceObjectManager.</summary>
     private static void BuildEntrance()
     {
-        var canvas = new GameObject("EntranceCanvas", typeof(RectTransform), typeof(Canvas));
+        var canvas = new GameObject("EntranceCanvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
         GameObject Ui(string name, params Type[] types)
         {
             var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(types).ToArray());
@@ -260,7 +260,7 @@ public static class Scenes
             return go;
         }
 
-        var loginCanvas = new GameObject("LoginCanvas", typeof(RectTransform), typeof(Canvas));
+        var loginCanvas = new GameObject("LoginCanvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
         var sdkLogin = new GameObject("SdkLogin", typeof(RectTransform), typeof(Button));
         sdkLogin.transform.SetParent(loginCanvas.transform, false);
         var guestLogin = new GameObject("GuestLogin", typeof(RectTransform), typeof(Button));

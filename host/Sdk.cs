@@ -54,6 +54,7 @@ public static class SdkViews
         var pop = Engine.Prefab("PrivacyPopWindow");
         pop.AddComponent<RectTransform>();
         pop.AddComponent<Canvas>();
+        pop.AddComponent<GraphicRaycaster>();
         var root = Ui(pop, "Root");
         foreach (var name in new[] { "ButtonRefuse", "ButtonAgree" }) Ui(root, name, typeof(Image), typeof(Button));
         var top = Ui(root, "TopBar");
@@ -84,6 +85,7 @@ public static class SdkViews
         var payWay = Engine.Prefab("GlobalAggregationPayWayPanel");
         payWay.AddComponent<RectTransform>();
         payWay.AddComponent<Canvas>();
+        payWay.AddComponent<GraphicRaycaster>();
         var center = Ui(Ui(payWay, "PayPanel"), "Center");
         Ui(center, "CancelBtn", typeof(Image), typeof(Button));
         var ways = Ui(center, "content");
@@ -157,7 +159,7 @@ public static class SdkViews
     /// <summary>What the entrance scene holds besides the common set (canvas is its EntranceCanvas).</summary>
     public static void Entrance(GameObject canvas)
     {
-        new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+        new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(UnityEngine.EventSystems.StandaloneInputModule));
         // The account button's persistent listener (the SDK canvas lives across scenes; the listener is set once).
         var accountButton = BraroNia.Services.Accounts.AccountSdkUIFacade.GetCloudSaveCanvas().transform.Find("AccountButton").GetComponent<Button>();
         accountButton.onClick.RemoveAllListeners();
