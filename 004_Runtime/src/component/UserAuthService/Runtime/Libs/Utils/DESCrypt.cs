@@ -31,13 +31,13 @@ namespace BraroNia.Services.Accounts.Utils
 			byte[] data = Convert.FromBase64String(ciphertext);
 			byte[] key = Encoding.UTF8.GetBytes(password);
 			byte[] iv = string.IsNullOrEmpty(password2) ? key : Encoding.UTF8.GetBytes(password2);
-			string @string;
+			string cleartext;
 			using (var symmetricAlgorithm = new DESCryptoServiceProvider())
 			{
 				ICryptoTransform transform = symmetricAlgorithm.CreateDecryptor(key, iv);
-				@string = Encoding.UTF8.GetString(transform.TransformFinalBlock(data, 0, data.Length));
+				cleartext = Encoding.UTF8.GetString(transform.TransformFinalBlock(data, 0, data.Length));
 			}
-			return @string;
+			return cleartext;
 		}
 	}
 }

@@ -21,17 +21,17 @@ namespace BraroNia.Services.Accounts.Utils
 			{
 				rsaCryptoServiceProvider.FromXmlString(xmlPublicKey);
 				byte[] bytes = utf8Encoding.GetBytes(content);
-				int num = rsaCryptoServiceProvider.KeySize / 8 - 42;
+				int maxBlockLength = rsaCryptoServiceProvider.KeySize / 8 - 42;
 				List<byte> list = new List<byte>();
 				int srcOffset = 0;
 				while (srcOffset < bytes.Length)
 				{
-					int num2 = Math.Min(num, bytes.Length - srcOffset);
-					byte[] block = new byte[num2];
-					Buffer.BlockCopy(bytes, srcOffset, block, 0, num2);
-					byte[] array = rsaCryptoServiceProvider.Encrypt(block, true);
-					list.AddRange(array);
-					srcOffset += num2;
+					int blockLength = Math.Min(maxBlockLength, bytes.Length - srcOffset);
+					byte[] block = new byte[blockLength];
+					Buffer.BlockCopy(bytes, srcOffset, block, 0, blockLength);
+					byte[] encryptedBlock = rsaCryptoServiceProvider.Encrypt(block, true);
+					list.AddRange(encryptedBlock);
+					srcOffset += blockLength;
 				}
 				result = Convert.ToBase64String(list.ToArray());
 			}
@@ -40,32 +40,32 @@ namespace BraroNia.Services.Accounts.Utils
 
 		public string Decrypt(string content, string xmlPrivateKey, string password2 = "")
 		{
-			string @string;
+			string plainText;
 			using (var rsaCryptoServiceProvider = new RSACryptoServiceProvider())
 			{
 				rsaCryptoServiceProvider.FromXmlString(xmlPrivateKey);
-				byte[] array = Convert.FromBase64String(content);
-				int num = rsaCryptoServiceProvider.KeySize / 8;
-				int num2 = array.Length;
-				if (num2 == 0)
+				byte[] cipherBytes = Convert.FromBase64String(content);
+				int blockLength = rsaCryptoServiceProvider.KeySize / 8;
+				int cipherLength = cipherBytes.Length;
+				if (cipherLength == 0)
 				{
-					@string = "";
+					plainText = "";
 				}
 				else
 				{
-					int num3 = num2 / num;
+					int blockCount = cipherLength / blockLength;
 					List<byte> list = new List<byte>();
-					for (int i = 0; i < num3; i++)
+					for (int i = 0; i < blockCount; i++)
 					{
-						byte[] array2 = new byte[num];
-						Array.Copy(array, num * i, array2, 0, num);
-						byte[] array3 = rsaCryptoServiceProvider.Decrypt(array2, true);
-						list.AddRange(array3);
+						byte[] block = new byte[blockLength];
+						Array.Copy(cipherBytes, blockLength * i, block, 0, blockLength);
+						byte[] decryptedBlock = rsaCryptoServiceProvider.Decrypt(block, true);
+						list.AddRange(decryptedBlock);
 					}
-					@string = Encoding.UTF8.GetString(list.ToArray());
+					plainText = Encoding.UTF8.GetString(list.ToArray());
 				}
 			}
-			return @string;
+			return plainText;
 		}
 	}
 }
