@@ -16,10 +16,10 @@ namespace BraroNia.Services.Accounts.Utils.UI
 
 		public static void PushView(IView view)
 		{
-			IView iView = PeekView();
-			if (iView != null)
+			IView topView = PeekView();
+			if (topView != null)
 			{
-				iView.Active = false;
+				topView.Active = false;
 			}
 			ShowingViews.Push(view);
 			view.Active = true;
@@ -31,14 +31,14 @@ namespace BraroNia.Services.Accounts.Utils.UI
 			{
 				return null;
 			}
-			IView iView = ShowingViews.Pop();
-			iView.Active = false;
-			IView iView2 = PeekView();
-			if (iView2 != null)
+			IView poppedView = ShowingViews.Pop();
+			poppedView.Active = false;
+			IView topView = PeekView();
+			if (topView != null)
 			{
-				iView2.Active = true;
+				topView.Active = true;
 			}
-			return iView;
+			return poppedView;
 		}
 
 		public static IView PeekView()
@@ -54,22 +54,22 @@ namespace BraroNia.Services.Accounts.Utils.UI
 		{
 			if (ShowingViews.Count != 0)
 			{
-				Stack<IView> stack = new Stack<IView>(ShowingViews.Count);
+				Stack<IView> keptViews = new Stack<IView>(ShowingViews.Count);
 				while (ShowingViews.Count > 0)
 				{
-					IView iView = ShowingViews.Pop();
-					if (iView == view)
+					IView shownView = ShowingViews.Pop();
+					if (shownView == view)
 					{
-						iView.Active = false;
+						shownView.Active = false;
 					}
 					else
 					{
-						stack.Push(iView);
+						keptViews.Push(shownView);
 					}
 				}
-				while (stack.Count > 0)
+				while (keptViews.Count > 0)
 				{
-					ShowingViews.Push(stack.Pop());
+					ShowingViews.Push(keptViews.Pop());
 				}
 			}
 		}
@@ -106,8 +106,8 @@ namespace BraroNia.Services.Accounts.Utils.UI
 			{
 				while (enumerator.MoveNext())
 				{
-					IView iView = enumerator.Current;
-					if (iView.OnEvent(navigationEvent))
+					IView persistView = enumerator.Current;
+					if (persistView.OnEvent(navigationEvent))
 					{
 						return true;
 					}
