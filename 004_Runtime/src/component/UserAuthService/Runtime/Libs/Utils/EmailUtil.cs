@@ -36,13 +36,13 @@ namespace BraroNia.Services.Accounts.Utils
 
 		public static string GetEmailMainUrl(string confirmEmail)
 		{
-			string text = confirmEmail.Split(Convert.ToChar("@"))[1];
-			if (emailUrlData.ContainsKey(text))
+			string domain = confirmEmail.Split(Convert.ToChar("@"))[1];
+			if (emailUrlData.ContainsKey(domain))
 			{
-				return emailUrlData[text];
+				return emailUrlData[domain];
 			}
 
-			return searchUrl + text;
+			return searchUrl + domain;
 		}
 	}
 }
