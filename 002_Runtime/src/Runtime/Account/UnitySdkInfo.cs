@@ -60,9 +60,9 @@ namespace CoreKit.Config
         
         public override bool Equals(object obj)
         {
-            var b1 = obj is UnitySdkInfo info &&
-                     sdkType == info.sdkType;
-            return b1 && this.UnityPackageNameWithVersion != null && ((UnitySdkInfo)obj).UnityPackageNameWithVersion != null &&
+            var sameSdkType = obj is UnitySdkInfo info &&
+                              sdkType == info.sdkType;
+            return sameSdkType && this.UnityPackageNameWithVersion != null && ((UnitySdkInfo)obj).UnityPackageNameWithVersion != null &&
                    this.UnityPackageNameWithVersion.Equals(((UnitySdkInfo)obj).UnityPackageNameWithVersion);
         }
 
