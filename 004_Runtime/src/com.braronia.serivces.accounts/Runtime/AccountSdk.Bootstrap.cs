@@ -132,11 +132,11 @@ namespace BraroNia.Services.Accounts
                 callback.onLoginFail -= onFail;
                 if (credential == null)
                 {
-                    var result0 = Result<SdkState, Failure<LoginErrorCode>>.Err(
+                    var failedResult = Result<SdkState, Failure<LoginErrorCode>>.Err(
                         new Failure<LoginErrorCode>(LoginErrorCode.NativeClientError, null, false, failure));
-                    observer.OnNext(result0);
+                    observer.OnNext(failedResult);
                     observer.OnCompleted();
-                    AccountAnalysis.NotifyLoginResult(type, options.AutoRenew == true, result0);
+                    AccountAnalysis.NotifyLoginResult(type, options.AutoRenew == true, failedResult);
                     yield break;
                 }
                 login = client.LoginByCredential(type, credential);
