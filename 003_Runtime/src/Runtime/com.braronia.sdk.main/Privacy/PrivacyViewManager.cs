@@ -171,8 +171,8 @@ namespace BraroNia.Privacy
         {
             try
             {
-                var obj = await Dns.GetHostAddressesAsync(CoreKit.Asset.AssetKit.Instance.QueryStringSetting(CommonSettingKeys.PDNS_HOST));
-                var ret = obj.Select(a => a.ToString()).ToList();
+                var addresses = await Dns.GetHostAddressesAsync(CoreKit.Asset.AssetKit.Instance.QueryStringSetting(CommonSettingKeys.PDNS_HOST));
+                var ret = addresses.Select(a => a.ToString()).ToList();
                 return ret;
             }
             catch (Exception)
@@ -422,8 +422,8 @@ namespace BraroNia.Privacy
                 UnityEngine.Debug.Log("JSONO对象为空");
                 return;
             }
-            string str = m_privacyJObject.ToString();
-            AndroidFetchDataSync(Instance.m_distroId, Convert.ToBase64String(Encoding.UTF8.GetBytes(str)));
+            string privacyJson = m_privacyJObject.ToString();
+            AndroidFetchDataSync(Instance.m_distroId, Convert.ToBase64String(Encoding.UTF8.GetBytes(privacyJson)));
         }
         bool CheckIsInited()
         {
