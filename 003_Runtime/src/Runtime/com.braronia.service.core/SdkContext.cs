@@ -151,18 +151,18 @@ namespace BraroNia.Services.Core
 
         public static string ConvertSystemLanguageToGameLanguage(string value)
         {
-            bool flag = true;
+            bool unknownLanguage = true;
             if (value == SystemLanguage.ChineseSimplified.ToString())
             {
                 value = "zh_hans";
-                flag = false;
+                unknownLanguage = false;
             }
             if (value == SystemLanguage.English.ToString())
             {
                 value = "en_us";
-                flag = false;
+                unknownLanguage = false;
             }
-            return flag ? "zh_hans" : value;
+            return unknownLanguage ? "zh_hans" : value;
         }
 
         public static SdkContext From(string distroId, string gameLang, string version, string gameId, string deliveryPlatform)
