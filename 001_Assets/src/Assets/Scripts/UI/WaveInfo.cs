@@ -211,9 +211,9 @@ public class WaveInfo : MonoBehaviour, IPointerClickHandler
             sliderBarText.gameObject.SetActive(false);
             killEnemyNum = totalEnemyNum;
             // 尚未开始下一波
-            var tmp0 = sliderBar.localScale;
-            tmp0.x = 0;
-            sliderBar.localScale = tmp0;
+            var emptyScale = sliderBar.localScale;
+            emptyScale.x = 0;
+            sliderBar.localScale = emptyScale;
             UpdateEnemyText();
             return;
         }
@@ -242,12 +242,12 @@ public class WaveInfo : MonoBehaviour, IPointerClickHandler
         killedEnemyHp = Mathf.Clamp(killedEnemyHp, 0, totalEnemyHp);
 
         killEnemyNum = Mathf.Clamp(killEnemyNum, 0, totalEnemyNum);
-        var tmp1 = sliderBar.localScale;
+        var barScale = sliderBar.localScale;
         if (totalEnemyHp > 0)
         {
-            tmp1.x = (totalEnemyHp - killedEnemyHp) / totalEnemyHp;
+            barScale.x = (totalEnemyHp - killedEnemyHp) / totalEnemyHp;
         }
-        sliderBar.localScale = tmp1;
+        sliderBar.localScale = barScale;
         UpdateEnemyText();
     }
     private void UpdateEnemyText()
@@ -351,10 +351,8 @@ public class WaveInfo : MonoBehaviour, IPointerClickHandler
             FMission currentMission = GameManager.Instance.SceneManager_TD.currentMission;
             if (currentMission != null && currentMission.TotalWaveCount < 999f)
             {
-                int val2 = LastWave;
-                string text0 = null;
-                text0 = $"{val2}/{currentMission.TotalWaveCount}";
-                keyText = string.Format(keyText, text0);
+                string waveProgress = $"{LastWave}/{currentMission.TotalWaveCount}";
+                keyText = string.Format(keyText, waveProgress);
             }
             else
             {
