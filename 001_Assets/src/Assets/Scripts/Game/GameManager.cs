@@ -287,7 +287,7 @@ public class GameManager : LogoutCallbackMono
         ValueListener.RemoveDelegate();
     }
 
-    void OnSceneLoaded(Scene arg0, LoadSceneMode arg1)
+    void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
         VirtualCamBrain = Camera.main.GetComponent<CinemachineBrain>();
         MainCamera = Camera.main;

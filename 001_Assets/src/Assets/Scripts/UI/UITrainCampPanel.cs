@@ -639,8 +639,8 @@ public class UITrainCampPanel : UIInteractivePanel
                 });
         } else {
             progressBgProgressBarImg.fillAmount = progress;
-            var vector3 = Vector3.Lerp(Vector3.zero, Vector3.right * 285, progress);
-            progressBgMaskParent.DOLocalMove(vector3, Time.deltaTime);
+            var maskPos = Vector3.Lerp(Vector3.zero, Vector3.right * 285, progress);
+            progressBgMaskParent.DOLocalMove(maskPos, Time.deltaTime);
         }
     }
 

@@ -765,10 +765,10 @@ public class DebugCommands
     public static void SpawnEnemy(EPropId id)
     {
         Vector3 posv = Vector3.zero;
-        GameObject tmp1 = GameObject.Find("enemySpawner");
-        if (tmp1)
+        GameObject enemySpawner = GameObject.Find("enemySpawner");
+        if (enemySpawner)
         {
-            posv = tmp1.transform.position;
+            posv = enemySpawner.transform.position;
         }
         WaveManager.Instance.WaveEnemyDict.AddOrDiscard(0, new List<Transform>());
         GameManager.Instance.SceneManager_TD.currentMission.waveData[0] = new FMission.WaveEnemyData();

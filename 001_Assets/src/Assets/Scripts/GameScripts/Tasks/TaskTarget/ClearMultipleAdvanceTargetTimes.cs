@@ -56,8 +56,8 @@ public class ClearMultipleAdvanceTargetTimes : TaskTarget
     }
     public override string GetTargetInfo(Vector2Int taskID, int targetIndex)
     {
-        var str = LocalizationManager.GetTranslation("Advance/Encounter"+targetAdvances.First()+"/Name", true, 0, true, false, null, null, true);
-        var str2 = LocalizationManager.GetTranslation("Advance/Encounter"+targetAdvances.Last()+"/Name", true, 0, true, false, null, null, true);
-        return string.Format(LocalizationManager.GetTranslation(ETranslateType.Task.ToString()+"/"+string.Format("Task{0}-{1}",taskID.x,taskID.y)+"/"+ETranslateType.TaskTargetInfo.ToString()+"/"+(targetIndex+1)),str,str2);
+        var firstEncounterName = LocalizationManager.GetTranslation("Advance/Encounter"+targetAdvances.First()+"/Name", true, 0, true, false, null, null, true);
+        var lastEncounterName = LocalizationManager.GetTranslation("Advance/Encounter"+targetAdvances.Last()+"/Name", true, 0, true, false, null, null, true);
+        return string.Format(LocalizationManager.GetTranslation(ETranslateType.Task.ToString()+"/"+string.Format("Task{0}-{1}",taskID.x,taskID.y)+"/"+ETranslateType.TaskTargetInfo.ToString()+"/"+(targetIndex+1)),firstEncounterName,lastEncounterName);
     }
 }
