@@ -240,8 +240,7 @@ public class UIPlacingControlPanel : UIPanel {
 
     public override void OnActivate(params object[] objs) {
         base.OnActivate(objs);
-        bool rotatable;
-        rotatable = bm.newBuilding != null && bm.newBuilding.TryGetComponent(out Building bd) && bd.inCard.IsRotatable();
+        bool rotatable = bm.newBuilding != null && bm.newBuilding.TryGetComponent(out Building bd) && bd.inCard.IsRotatable();
         rotateLeftBtn.gameObject.SetActive(rotatable);
         rotateRightBtn.gameObject.SetActive(rotatable);
         skillCircleAvail = false;

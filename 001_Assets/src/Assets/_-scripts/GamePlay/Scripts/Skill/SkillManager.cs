@@ -127,8 +127,7 @@ public class SkillManager : SerializedMonoBehaviour
 
     public bool AddSkill(ESkillId skillId) //AddSkill
     {
-        PlayerSkill skill;
-        skill = GetSkillById(skillId);
+        PlayerSkill skill = GetSkillById(skillId);
         if (skillId == ESkillId.none || skill == null)
         {
             return false;
