@@ -22,7 +22,7 @@ public class TimerText : MonoBehaviour
         {
             foreach (var mission in MissionManager.Instance.AvailMissionList)
             {
-                previousMissionTime += (float)mission.gameTime;
+                previousMissionTime += mission.gameTime;
             }
         }
     }

@@ -851,9 +851,9 @@ public class AttackProp : SerializedMonoBehaviour
             {
                 if (!bSubAtkOnCritical || info.bCritical)
                 {
-                    AttackProp subAtkProp = ((AttackProp)GameManager.Instance.Spawn(SubAttackProp,
+                    AttackProp subAtkProp = GameManager.Instance.Spawn(SubAttackProp,
                         (col.transform.GetCenter()))
-                        .GetComponent<AttackProp>());
+                        .GetComponent<AttackProp>();
                     subAtkProp?.SetupAllProp(owner, ownerAtkPrm, col.transform, new Vector3());
                     
                     if (subAtkProp != null && bPassBuffToSubProp)
@@ -1006,7 +1006,7 @@ public class AttackProp : SerializedMonoBehaviour
         {
             GameManager.Instance.Spawn(HitWaterEffect, transform.position);
         }
-        else if (LandModAtkProp && LandManager.Instance.GetCellTag(transform.position) == 9 && Random.value < LandModPossibility)
+        else if (LandModAtkProp && LandManager.Instance.GetCellTag(transform.position) == (int)ETilemapTag.land && Random.value < LandModPossibility)
         {
             var comp = GameManager.Instance.Spawn(LandModAtkProp, transform.position).GetComponent<AttackProp>();
             comp?.SetupAllProp(owner, ownerAtkPrm, target);
@@ -1085,7 +1085,7 @@ public class AttackProp : SerializedMonoBehaviour
         {
             yield return Timing.WaitForSeconds((i % 2 == 0 && i > 1) ? spawnDelay : 0);
             initDir = -initDir;
-            var splitAtkProp = ((AttackProp)GameManager.Instance.Spawn(this.gameObject, pos).GetComponent<AttackProp>());
+            var splitAtkProp = GameManager.Instance.Spawn(this.gameObject, pos).GetComponent<AttackProp>();
             splitAtkProp.bOutRangeExplode = false;
             splitAtkProp.maxRange = Mathf.Max(ownerAI.AtkRange.x, ownerAI.AtkRange.y);
             splitAtkProp.AtkPropModBuffList.RemoveAll(b => b.id == EBuffId.atkprpbf_splitByBarrier);
@@ -1745,8 +1745,8 @@ public class AttackProp : SerializedMonoBehaviour
             {
                 if (i > 0)
                 {
-                    ((AttackProp)GameManager.Instance.Spawn(gameObject, transform.position)
-                            .GetComponent<AttackProp>())
+                    GameManager.Instance.Spawn(gameObject, transform.position)
+                            .GetComponent<AttackProp>()
                         ?.SetupAllProp(inOwner, inAtkPrm, null,
                             Quaternion.AngleAxis(val * DeltaSpreadAngle, Vector3.forward) * copydir, this);
                 }
@@ -1761,7 +1761,7 @@ public class AttackProp : SerializedMonoBehaviour
                 {
                     Vector3 tmp = Quaternion.FromToRotation(Vector3.right, newDir) * new Vector3(0, val, 0);
                     Transform atkProp = GameManager.Instance.Spawn(gameObject, transform.position);
-                    ((AttackProp)atkProp.GetComponent<AttackProp>())?.SetupAllProp(inOwner, inAtkPrm, null, newDir,
+                    atkProp.GetComponent<AttackProp>()?.SetupAllProp(inOwner, inAtkPrm, null, newDir,
                         this);
                     Timing.RunCoroutine(EaseForParallelExtraProp(atkProp, tmp));
                 }

@@ -195,7 +195,7 @@ public class FeedbackFormController : MonoBehaviour
 
         FeedbackForm feedbackForm = GetComponent<FeedbackForm>();
         feedbackForm.hasId = !string.IsNullOrEmpty(userId.text) && userId.text!="0";
-        GetScreenShot((feedbackForm).ScreenshotPath);
+        GetScreenShot(feedbackForm.ScreenshotPath);
 
         feedbackBtn.SetActive(false);
     }
