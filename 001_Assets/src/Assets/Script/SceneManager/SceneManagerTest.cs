@@ -24,7 +24,7 @@ public class SceneManagerTest : SceneManagerTowerDefense {
         for (int i = 0; i < LandManager.Instance.transform.childCount; ++i) {
             var tf = LandManager.Instance.transform.GetChild(i);
             if (tf.gameObject.activeSelf) {
-                if (tf.gameObject.layer == 9)
+                if (tf.gameObject.layer == (int)ELayer.Land)
                 {
                     LandManager.Instance.SetupLandCellTag(tf.GetComponent<Tilemap>(), tf.Find("wall").GetComponent<Tilemap>(), CenterLandPos);
                     tf.Find("wall").gameObject.SetActive(false);

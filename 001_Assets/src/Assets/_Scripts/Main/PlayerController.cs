@@ -637,7 +637,7 @@ public partial class PlayerController : SerializedMonoBehaviour
         var arr2 = EasyPhysics.OverlapBoxAll(mousePos, Vector2.one, 0f, lm.PlacedBuildLayer);
         var touchUpTarget = arr2
             ?.Where((t) => t != null)
-            .OrderBy((h) => h.gameObject.layer == 9)
+            .OrderBy((h) => h.gameObject.layer == (int)ELayer.Land)
             .FirstOrDefault((h) => {
                 return h.TryGetComponent(out Building bd) && (PropManager.IsBuilding(bd.id) || PropManager.IsAssemblyItem(bd.id));
             });

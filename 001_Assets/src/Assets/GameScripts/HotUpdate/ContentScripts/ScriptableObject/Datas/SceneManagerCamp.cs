@@ -49,7 +49,7 @@ public class SceneManagerCamp : GameSceneManager {
 
         for (var i = 0; i < LandManager.Instance.transform.childCount; i++) {
             var child = LandManager.Instance.transform.GetChild(i);
-            if (child.gameObject.activeSelf && child.gameObject.layer == 9) {
+            if (child.gameObject.activeSelf && child.gameObject.layer == (int)ELayer.Land) {
                 LandManager.Instance.SetupLandCellTag(child.GetComponent<UnityEngine.Tilemaps.Tilemap>(),
                     child.Find("wall").GetComponent<UnityEngine.Tilemaps.Tilemap>(),
                     CenterLandPos);
