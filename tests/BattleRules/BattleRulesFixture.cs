@@ -1,8 +1,8 @@
 using UnityEngine;
 
-// Shared setup for the BattleB tests: a clean engine with the managers a battle scene holds (built from the real
+// Shared setup for the battle rule tests: a clean engine with the managers a battle scene holds (built from the real
 // classes as the persistent prefabs would hold them), and props made as their prefabs would be (fields set before Awake).
-public static class BattleBFixture
+public static class BattleRulesFixture
 {
     public static GameManager Managers()
     {

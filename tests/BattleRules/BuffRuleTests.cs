@@ -1,16 +1,16 @@
 using UnityEngine;
 using Xunit;
 
-// B12 buff rules: which of two same buffs stays (a buff landing, acting and ending, and the sand storm wearing down a
+// Buff rules: which of two same buffs stays (a buff landing, acting and ending, and the sand storm wearing down a
 // tower, are tested through the host's battle in BattleFxSkillTests).
 [Collection("Engine")]
-public class BattleBBuffTests
+public class BuffRuleTests
 {
     [Fact]
     public void StackRulesDecideWhichOfTwoSameBuffsStays()
     {
-        BattleBFixture.Managers();
-        var bc = BattleBFixture.Unit("unit", 100).GetComponent<BuffComponent>();
+        BattleRulesFixture.Managers();
+        var bc = BattleRulesFixture.Unit("unit", 100).GetComponent<BuffComponent>();
         FBuff Slow(float val, float dur, FBuff.StackType st) => new() { id = EBuffId.dbf_assasinSlow, val = val, duration = dur, stackType = st };
 
         bc.AddBuff(Slow(0.5f, 2, FBuff.StackType.keepLonger));
