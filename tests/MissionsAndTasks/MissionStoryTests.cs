@@ -1,18 +1,18 @@
 using UnityEngine;
 using Xunit;
 
-// M14 mission story: the prologue counts as passed once the encounter after its last mission opens; the mission
+// Mission story: the prologue counts as passed once the encounter after its last mission opens; the mission
 // panel jumps to the newest open mission and shows the "passed" animation from the last cleared one only once.
 [Collection("Engine")]
-public class MetaJobsMissionStoryTests
+public class MissionStoryTests
 {
     [Fact]
     public void M14_StoryProgressFollowsTheFurthestEncounterAndShowsEachPassOnce()
     {
-        MetaJobsWorld.Reset();
+        MissionsAndTasksWorld.Reset();
         SaveEx.Save(nameof(MissionStoryManager), (MissionStoryManager)null);   // a new player: the stories from code
         MissionStoryManager.instance = null;
-        var advance = MetaJobsWorld.Make<AdvanceManager>();
+        var advance = MissionsAndTasksWorld.Make<AdvanceManager>();
         for (var i = 0; i < 40; i++) advance.encounterAdvanceSceneManagerDict[i] = new();
         var stories = MissionStoryManager.instance;
 
@@ -33,6 +33,6 @@ public class MetaJobsMissionStoryTests
         Assert.Equal(4, shown.curInfo.index);
         shown.preInfo.showPassed = true;                      // the panel played it
         Assert.Null(stories.CheckShowPassed(EMissionType.encounter));
-        MetaJobsWorld.Reset(); // a new player again (the booted game reads the local save)
+        MissionsAndTasksWorld.Reset(); // a new player again (the booted game reads the local save)
     }
 }

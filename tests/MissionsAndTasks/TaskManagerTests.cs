@@ -2,9 +2,9 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// M5 daily tasks through TaskManager (main tasks run through the camp's task center: tests/Camp/TaskCenterTests).
+// Daily tasks through TaskManager (main tasks run through the camp's task center: tests/Camp/TaskCenterTests).
 [Collection("Engine")]
-public class MetaJobsTaskTests
+public class TaskManagerTests
 {
     static TaskManager.DailyTask Daily(EDailyTaskId id, EDailyTask reward) => new TaskManager.DailyTask
     {
@@ -13,14 +13,14 @@ public class MetaJobsTaskTests
         itemReward = new ItemReward { serverId = reward },
     };
 
-    // M5 (and M27 "AddItem", "redailytask"): daily tasks open with the DailyTask item; a refresh rolls a kind not held
+    // With the debug console's "AddItem" and "redailytask": daily tasks open with the DailyTask item; a refresh rolls a kind not held
     // yet, one task can be swapped for another kind, a claimed task is dropped on the next roll.
     [Fact]
     public void M5_DailyTasksRollOncePerKindSwapOneAndDropClaimedOnes()
     {
-        MetaJobsWorld.Reset();
-        MetaJobsWorld.Game();
-        var tasks = MetaJobsWorld.Make<TaskManager>();
+        MissionsAndTasksWorld.Reset();
+        MissionsAndTasksWorld.Game();
+        var tasks = MissionsAndTasksWorld.Make<TaskManager>();
         tasks.phaseOfEncounterAdv = new System.Collections.Generic.List<int> { 5, 10 };
         AdvanceManager.maxEncounterAdvanceLv.Value = Vector2Int.zero; // a new player: first daily-task phase
         tasks.dailyTasksInfo[EDailyTaskId.expedition] = new() { Daily(EDailyTaskId.expedition, EDailyTask.expedition_0) };

@@ -9,9 +9,9 @@ using CoreKit.Platform;
 using Generated.BraroNiaSdkClient;
 using UnityEngine;
 
-// Shared setup of the MetaJobs tests: a clean engine, the config tables loaded as the title does, a fresh local player
-// (SdkManager answers through ApiPlayerData when no PlayerData server is wired) and the managers the meta jobs go through.
-static class MetaJobsWorld
+// Shared setup of the mission and task tests: a clean engine, the config tables loaded as the title does, a fresh local player
+// (SdkManager answers through ApiPlayerData when no PlayerData server is wired) and the managers the tests go through.
+static class MissionsAndTasksWorld
 {
     public static void Reset()
     {
