@@ -2,10 +2,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// M33 research: the player-upgrade levels come back from the player's server items at load and every earned level's
+// Research: the player-upgrade levels come back from the player's server items at load and every earned level's
 // effect is applied in order; the console's level-up stops at the last level.
 [Collection("Engine")]
-public class MetaJobs2ResearchTests
+public class PlayerUpgradeTests
 {
     static UpgradeInfo Level(int hearts) => new UpgradeInfo
     {
@@ -15,7 +15,7 @@ public class MetaJobs2ResearchTests
     [Fact]
     public void UpgradeLevelsAreRestoredFromThePlayerAndTheirEffectsApplied()
     {
-        var game = MetaJobs2Fixture.Managers();
+        var game = PlayerUpgradeFixture.Managers();
         game.homeBaseInitHeart = new InstantlySaveLoadValue<int>("homeBaseInitHeart", 3); // set on the manager prefab
         var craft = new GameObject("CraftManager").AddComponent<CraftManager>();
         var heart = new PlayerUpgradeData { id = EPlayerUpgrade.homebaseHeart };

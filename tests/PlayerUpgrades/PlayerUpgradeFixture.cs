@@ -1,8 +1,8 @@
 using UnityEngine;
 
-// Shared setup of the MetaJobs2 tests: a clean engine, the tables loaded as the title does, a fresh local player and
+// Shared setup of the player-upgrade tests: a clean engine, the tables loaded as the title does, a fresh local player and
 // the managers the persistent-manager prefab holds.
-public static class MetaJobs2Fixture
+public static class PlayerUpgradeFixture
 {
     public static GameManager Managers()
     {
