@@ -4,9 +4,9 @@ using System.Threading.Tasks;
 using UniRx;
 using UnityEngine;
 
-// Shared setup of the MetaJobs3 tests: a clean engine, the config tables loaded as the title does and a fresh local
+// Shared setup of the server config tests: a clean engine, the config tables loaded as the title does and a fresh local
 // player answered by the local server (ApiPlayerData and the server config table) while no PlayerData service is wired.
-static class MetaJobs3World
+static class ServerConfigWorld
 {
     public static void Reset()
     {

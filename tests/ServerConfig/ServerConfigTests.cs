@@ -1,13 +1,13 @@
 using System.Linq;
 using Xunit;
-using static MetaJobs3World;
+using static ServerConfigWorld;
 
-// M6 achievements and M8 7-day check-in through SdkManager, answered by the local server from the server config table
+// Achievements and the 7-day check-in through SdkManager, answered by the local server from the server config table
 // (serverdatatable.bytes) as the panels ask it (a chest bought and opened in the market: tests/Camp/MarketTests).
 [Collection("Engine")]
-public class MetaJobs3ServerConfigTests
+public class ServerConfigTests
 {
-    // M6: an achievement becomes claimable when its counter reaches the target, pays its reward once and then reads
+    // An achievement becomes claimable when its counter reaches the target, pays its reward once and then reads
     // as claimed; the quick claim takes every claimable one in one request.
     [Fact]
     public void M6_AchievementIsClaimedOnceAtItsTargetAndQuickClaimTakesTheRest()
@@ -31,7 +31,7 @@ public class MetaJobs3ServerConfigTests
         Assert.True(ServerDataTable.GetConfigs("Achievement").All(t => t.IsClaimed()));
     }
 
-    // M8: the day's refresh opens day 1; day 2 opens only after day 1 is claimed; a claim pays the day's diamonds once.
+    // The day's refresh opens day 1; day 2 opens only after day 1 is claimed; a claim pays the day's diamonds once.
     [Fact]
     public void M8_CheckInDaysOpenInTurnAndEachIsClaimedOnce()
     {
