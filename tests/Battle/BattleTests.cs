@@ -32,7 +32,7 @@ public class BattleTests
         Assert.Equal(EPropId.bd_arrowTower_i, tower.id);
         Assert.Equal(5, paid);
         Assert.True(tower.bEstablished);
-        // B4: another card dropped on the tower is refused for nothing; beside it, it is built
+        // Another card dropped on the tower is refused for nothing; beside it, it is built
         Assert.Null(DragCard(EPropId.bd_artillery_i, BuildLand().CenterPos, out nothing));
         Assert.Equal(0, nothing);
         Assert.Equal(EPropId.bd_artillery_i, DragCard(EPropId.bd_artillery_i, BuildLand().CenterPos + Vector3.right).id);
@@ -99,7 +99,7 @@ public class BattleTests
         var stars = AdvanceManager.Instance.encounterStarRequirementList[0];
         Assert.True(stars[0].IsSatisfy());
         Assert.Equal(HomeBaseController.Instance.LeakEnemy.Count == 0, stars[1].IsSatisfy());
-        // M19: the clear's rewards (its time's bird food, by the team's card levels) pop up, then the level's end panels
+        // The clear's rewards (its time's bird food, by the team's card levels) pop up, then the level's end panels
         var ui = UIManager.Instance;
         Assert.True(_game.Until(() => ui.UIItemDisplayPanel.bActive, 600), State());
         // what its tap should call (the pop-up prefab's button calls UIPanel.Close, which is empty), once it has shown
@@ -131,7 +131,7 @@ public class BattleTests
         _game.ToCamp();
     }
 
-    // B5 auto-next: the infinity mode on the mission panel's mode switch, locked (a tip names the encounter that unlocks
+    // Auto-next: the infinity mode on the mission panel's mode switch, locked (a tip names the encounter that unlocks
     // it) until the player holds it (its mode and first advance sent by mail and claimed in the mail panel); its first wave starts on its own button, the next
     // counts down and begins by itself. Given up through the pause panel and its confirm dialog.
     [Fact]
@@ -251,7 +251,7 @@ public class BattleTests
     /// <summary>The land beside the home land the level starts with, to build on.</summary>
     static FLandInfo BuildLand() => LandManager.Instance.posLandDict.Values.First(l => l.id != 0 && l.spawnWave == 0);
 
-    // B8: the artillery's own behaviour (its Artillery class) hooks its special attack: with full energy the stone it
+    // The artillery's own behaviour (its Artillery class) hooks its special attack: with full energy the stone it
     // fires sends a rock push of the artillery's along its way.
     [Fact]
     public void TheArtillerysBehaviourSendsARockPushWithItsSpecialStone()
@@ -266,7 +266,7 @@ public class BattleTests
         _game.ToCamp();
     }
 
-    // B9: the barracks card built (by the first wave's crabs' way out) keeps its two warriors, who walk to
+    // The barracks card built (by the first wave's crabs' way out) keeps its two warriors, who walk to
     // their rally points beside it and fight the crabs; one that falls to a crab's bite is revived at the barracks once
     // its time has passed; a tap on the barracks opens its window with its warrior.
     [Fact]

@@ -8,14 +8,14 @@ using Xunit;
 
 // The battle's other cards as a player gets them in the host's first battle: the card giver on the first wave's land
 // (it rises with the first wave; a tap opens its window, a card's row puts the card in the hand), the card dragged
-// onto the land and built; with the waves' crabs each tower's class acts (B8), each barracks keeps its servants (B9).
+// onto the land and built; with the waves' crabs each tower's class acts, each barracks keeps its servants.
 [Collection("Game")]
 public class CardsTests
 {
     readonly Game _game;
     public CardsTests(Game game) => _game = game;
 
-    // B8: each tower's class hooked to its attack: the energy towers' special attacks (the machine gun's bullets get
+    // Each tower's class hooked to its attack: the energy towers' special attacks (the machine gun's bullets get
     // their splash from its class), the other towers' shots (the colossus's narrowed by its class) (the electric tower's field kept at its elecPoint besides);
     // the rocket tower, built, gives the player the rocket bomb skill and is ready to fire it;
     // the tesla towers, the second built in reach of the first, linked by their TeslaTowers with a beam (over two battles: a battle's coins pay for about half).
@@ -135,7 +135,7 @@ public class CardsTests
         _game.ToCamp();
     }
 
-    // B9: each barracks keeps its two servants, with their classes (or its own: sentries, commanders, archimages); the ninjas' gives its card attack for good, the
+    // Each barracks keeps its two servants, with their classes (or its own: sentries, commanders, archimages); the ninjas' gives its card attack for good, the
     // hawks' (no other barracks near) gives itself attack; with the waves' crabs the snipers fear, the airforces bomb, the blast wizards blast, the
     // slingshooters sling, the pigeon stars summon their fans and the rain swallows call their rain.
     [Fact]
@@ -185,7 +185,7 @@ public class CardsTests
         _game.ToCamp();
     }
 
-    // B4 rotate: the crossbow tower's card (2×1, facing right) tapped in the hand turns a quarter clockwise, to the
+    // Rotate: the crossbow tower's card (2×1, facing right) tapped in the hand turns a quarter clockwise, to the
     // prop table's next of its ring (1×2, facing down); dragged onto the land, the turned tower stands there.
     [Fact]
     public void TheCrossbowsCardTurnsAtATapAndItsTurnedTowerStands()

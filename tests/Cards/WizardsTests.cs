@@ -11,7 +11,7 @@ public class WizardsTests
     readonly CardsTests _cards;
     public WizardsTests(Game game) => (_game, _cards) = (game, new CardsTests(game));
 
-    // B9: three of each wizard barracks draw their magic circle; their wizards' spells frog (biting nothing), freeze and rewind the crabs, their
+    // Three of each wizard barracks draw their magic circle; their wizards' spells frog (biting nothing), freeze and rewind the crabs, their
     // strikes fill the circle's energy, full, the lead barracks lays its circle strike over the circle (the freezes' for four seconds).
     [Fact]
     public void TheWizardsCirclesStrikeAndTheirSpellsLand()

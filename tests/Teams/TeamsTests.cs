@@ -123,7 +123,7 @@ public class TeamsTests
         Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
     }
 
-    // B1: a battle with the magician chosen (mailed alone by the operator: the server table's TeamProp brings its cards;
+    // A battle with the magician chosen (mailed alone by the operator: the server table's TeamProp brings its cards;
     // chosen for the second encounter) deals the magician's cards as the code deals them (three picks of two), not the
     // war masters'.
     [Fact]
