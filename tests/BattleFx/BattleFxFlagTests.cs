@@ -15,7 +15,7 @@ public class BattleFxFlagTests
     readonly Game _game;
     public BattleFxFlagTests(Game game) => _game = game;
 
-    // B9, B13: the archers walk to the flag where it is placed, and follow it where it is moved.
+    // The archers walk to the flag where it is placed, and follow it where it is moved.
     [Fact]
     public void ACommandersNeighbourRalliesToTheFlagItsSkillPlacesAndFollowsItMoved()
     {

@@ -20,7 +20,7 @@ public class BattleFxGullTests
         Assert.True(_game.Until(() => Object.FindObjectOfType<PirateBoat>()), "the boat came with the first wave");
     }
 
-    // B17: a gull flies to the home base and steals 5 coins (AIActionStealCoin), flies back to where it reached land;
+    // A gull flies to the home base and steals 5 coins (AIActionStealCoin), flies back to where it reached land;
     // a tower then built shoots it down and it drops the stolen coins (Gull.HpComp_OnDie). Given up back to camp.
     [Fact]
     public void B17_APirateBoatsGullStealsCoinsAndDropsThemShotDown()
@@ -58,7 +58,7 @@ public class BattleFxGullTests
             BattleTests.GiveUpInfinity(_game);
         }
     }
-    // B18: a tap on the pirate boat (an Interactable on the enemies' layer) opens its window; its bribe row's price paid,
+    // A tap on the pirate boat (an Interactable on the enemies' layer) opens its window; its bribe row's price paid,
     // the boat turns to the player's side (the servants' layer, no enemy).
     [Fact]
     public void B18_ATapOnThePirateBoatOpensItsWindowAndABribeTurnsIt()

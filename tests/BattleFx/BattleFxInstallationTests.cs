@@ -12,7 +12,7 @@ public class BattleFxInstallationTests
     readonly Game _game;
     public BattleFxInstallationTests(Game game) => _game = game;
 
-    // B18: the second wave's land carries a slot machine (it rises as the first wave is under way); its window offers a pull for 5 coins. Each pull takes the
+    // The second wave's land carries a slot machine (it rises as the first wave is under way); its window offers a pull for 5 coins. Each pull takes the
     // coins and, won, pays the bonus pool out as coins that are collected; after its two pulls it goes.
     [Fact]
     public void B18_TheSlotMachineOnALandTakesCoinsAndPaysOut()
@@ -52,7 +52,7 @@ public class BattleFxInstallationTests
         _game.ToCamp();
     }
 
-    // B17: the third wave's land carries a piggy bank (it rises with the third wave). Its window offers a
+    // The third wave's land carries a piggy bank (it rises with the third wave). Its window offers a
     // deposit (8 coins, saved with 2 of interest) and a withdrawal (free, up to 12 of the coins saved).
     [Fact]
     public void B17_ThePiggyBankSavesCoinsWithInterestAndGivesThemBack()
@@ -78,7 +78,7 @@ public class BattleFxInstallationTests
         _game.ToCamp();
     }
 
-    // B17/B18: a trade is refused without its coins: once the player holds less than the piggy bank's deposit, its price
+    // A trade is refused without its coins: once the player holds less than the piggy bank's deposit, its price
     // button and card are shut and a tap on them takes nothing; a free trade (the withdrawal) still goes.
     [Fact]
     public void B18_ATradeIsRefusedWithoutItsCoins()

@@ -12,7 +12,7 @@ public class BattleFxShopTests
     readonly Game _game;
     public BattleFxShopTests(Game game) => _game = game;
 
-    // B14: the skill shelf's panel offers the team skill's three SU options (the game paused); the card picked (the
+    // The skill shelf's panel offers the team skill's three SU options (the game paused); the card picked (the
     // range's) upgrades the skill with its option (3×3 -> 4×4 the first time), and the panel closes.
     [Fact]
     public void B14_TheSkillShelfOffersTheSkillsUpgradesAndTheOnePickedUpgradesIt()
@@ -39,7 +39,7 @@ public class BattleFxShopTests
         Done();
     }
 
-    // B14: the skill keeps its upgrades into the next battle, as the manager's skill (SkillManager.SkillDict) holds them:
+    // The skill keeps its upgrades into the next battle, as the manager's skill (SkillManager.SkillDict) holds them:
     // the range taken in one battle is the skill's range in the next.
     [Fact]
     public void B14_ASkillKeepsItsUpgradesIntoTheNextBattle()
@@ -61,7 +61,7 @@ public class BattleFxShopTests
         _game.ToCamp();
     }
 
-    // B18: the repair shop's window offers its repair (free); a tap gives the leaked hearts back (4), the shop's one use
+    // The repair shop's window offers its repair (free); a tap gives the leaked hearts back (4), the shop's one use
     // is spent and the window closes; the next reward's panel opens.
     [Fact]
     public void B18_TheRepairShopsWindowGivesHeartsBack()
@@ -85,7 +85,7 @@ public class BattleFxShopTests
         Done();
     }
 
-    // B19: between waves the treasure supply's panel offers three treasures; the one taken is owned (BuffManager's
+    // Between waves the treasure supply's panel offers three treasures; the one taken is owned (BuffManager's
     // treasure buffs), the others go, and the panel closes.
     [Fact]
     public void B19_ATreasureIsTakenBetweenWavesFromTheTreasureSupply()
@@ -106,7 +106,7 @@ public class BattleFxShopTests
         Done();
     }
 
-    // B19: the curse shop given after the first wave offers two curses (UICurseSelectPanel); the one picked is added as
+    // The curse shop given after the first wave offers two curses (UICurseSelectPanel); the one picked is added as
     // the second wave begins (CurseShop.AddRemoveCursePreNextWaveBegin) and acts on its crabs.
     [Fact]
     public void B19_TheCurseShopsPickedCurseActsOnTheNextWave()
@@ -131,7 +131,7 @@ public class BattleFxShopTests
         Done();
     }
 
-    // B18: the enchant shop's panel offers three enchants of the team's cards (the game paused); the one picked is added
+    // The enchant shop's panel offers three enchants of the team's cards (the game paused); the one picked is added
     // to its card (the card's enchants, BuildManager's card type info), the shop's one use is spent and the panel closes.
     [Fact]
     public void B18_TheEnchantShopsPickedEnchantGoesOnItsCard()
@@ -157,7 +157,7 @@ public class BattleFxShopTests
         Done();
     }
 
-    // B18: the card shop's panel offers the team's three cards (the game paused); the one picked goes into the deck (as
+    // The card shop's panel offers the team's three cards (the game paused); the one picked goes into the deck (as
     // many copies as a deck holds), the shop's one use is spent and the panel closes.
     [Fact]
     public void B18_TheCardShopsPickedCardGoesIntoTheDeck()
@@ -181,7 +181,7 @@ public class BattleFxShopTests
         Done();
     }
 
-    // B18: the card remover's panel lists the deck's cards; a card tapped shows in the detail, and the remove button takes
+    // The card remover's panel lists the deck's cards; a card tapped shows in the detail, and the remove button takes
     // all its copies out of the deck (hand, pile and discards, by the prop table's baseId) and the card out of the deck's list.
     [Fact]
     public void B18_TheCardRemoverTakesTheCardsCopiesOutOfTheDeck()

@@ -14,7 +14,7 @@ public class BattleFxSkillTests
     readonly Game _game;
     public BattleFxSkillTests(Game game) => _game = game;
 
-    // B13, B12, B17: the strike hits the crab (12 magic damage) and shocks it: a slow (×0.5) that halves its speed for
+    // The strike hits the crab (12 magic damage) and shocks it: a slow (×0.5) that halves its speed for
     // 2 s, then ends. The button refuses a second drag during the cooldown, which runs while the wave runs (4 s); then
     // the strikes that follow kill the crab, which drops its coins: they land and are collected.
     [Fact]
@@ -48,7 +48,7 @@ public class BattleFxSkillTests
         Done();
     }
 
-    // B19: before the second wave the level's wave selection offers two curses (UICurseSelectPanel, the game paused);
+    // Before the second wave the level's wave selection offers two curses (UICurseSelectPanel, the game paused);
     // the one picked is added and acts on the wave's spawn (faster crabs, or sturdier ones), then the game goes on.
     [Fact]
     public void B19_ACurseChosenBeforeTheSecondWaveActsOnItsCrabs()
@@ -72,7 +72,7 @@ public class BattleFxSkillTests
         Done();
     }
 
-    // B12 land buff and weather: each land rising with a wave comes with a war banner on it (the level's enemy
+    // Land buff and weather: each land rising with a wave comes with a war banner on it (the level's enemy
     // installation, a land buff: LandBuffInstallation, its LandBuffDetector covering the land); the artillery built on
     // the first wave's land hits half as hard again, the arrow tower built on the land beside the home land does not.
     // 20 s into the level the sand storm sweeps over the map (SpawnStorm -> SandStorm.Fire) and hits both (5 magic
@@ -121,7 +121,7 @@ public class BattleFxSkillTests
         Done();
     }
 
-    // B13, B12: the other skills, each its own class, given in the battle by the debug console's AddSkill (as a team
+    // The other skills, each its own class, given in the battle by the debug console's AddSkill (as a team
     // preset or a tower would): each gets its button on the skill bar. The fire column dragged onto a crab strikes it (8
     // magic damage) and sets it burning; the war master's tapped skill makes an arrow tower built shoot faster for its
     // 5 s and cools down (a second tap is refused), then the buff ends.
