@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// B22 the battle HUD's aids in the host's battle: a tower card dragged shows the tower's reach round it and grows the
+// The battle HUD's aids in the host's battle: a tower card dragged shows the tower's reach round it and grows the
 // cancel-drop zone; placed, the reach goes and a tap on the tower shows it again; a card let go over the cancel zone is
 // not built and costs nothing. A freeze cast on a crab shows its icon over the crab until the spell ends.
 [Collection("Game 6 battle HUD")]

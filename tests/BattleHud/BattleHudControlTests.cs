@@ -3,7 +3,7 @@ using HedgehogTeam.EasyTouch;
 using UnityEngine;
 using Xunit;
 
-// B4 (and B3's discard) the drag-click placing mode and the remove controls in the host's battle: a card dragged onto
+// The drag-click placing mode, the played card's discard and the remove controls in the host's battle: a card dragged onto
 // a building land waits there with the control indicator (confirm, cancel); a finger holding the tower moves it a cell,
 // the indicator's confirm builds it at its price and discards its card; with the remove button on, a finger held on the
 // tower fills the removal progress and tears it down, its card back in the pile and its refund paid (none before the
@@ -42,7 +42,7 @@ public class BattleHudControlTests : BattleHudTest
         var built = Assert.Single(bm.PlacedBuildingsList);
         Assert.Equal(at + Vector3.right, built.transform.position);
         Assert.Equal(coins - 5, PlayerController.Instance.Coin.Value);
-        Assert.Equal(EPropId.bd_arrowTower_i, Assert.Single(bm.DiscardCards).id);         // B3: the played card discarded
+        Assert.Equal(EPropId.bd_arrowTower_i, Assert.Single(bm.DiscardCards).id);         // the played card discarded
         Assert.Equal($"1|{bm.InPileCards.Count}", Remain());
 
         // the remove button on, a finger held on the tower: the progress fills and the tower comes down

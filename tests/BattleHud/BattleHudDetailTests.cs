@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// M25 detail pop-ups in the host's battle: a long press on the top bar's coin icon, a card or the skill button shows its
+// Detail pop-ups in the host's battle: a long press on the top bar's coin icon, a card or the skill button shows its
 // name and info (DetailViewAssets maps the icon to its prop or skill) until the finger lifts; a short press, or one on an
 // icon the assets don't map (the pause button), shows nothing. A tap on a card or the skill of the team choice (the
 // mission panel's) and of the pause panel's status page shows its name and info in the detail beside it; a card of a

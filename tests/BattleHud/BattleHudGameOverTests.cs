@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// B16 a battle lost by leaks (the home base's breakdown played): the result banner, the next-level bar and the data
+// A battle lost by leaks (the home base's breakdown played): the result banner, the next-level bar and the data
 // panel open with the battle's waves and leaked enemies; the data panel's back-to-camp takes the player to the camp,
 // no error logged.
 [Collection("Game 6 battle HUD")]
@@ -53,7 +53,7 @@ public class BattleHudGameOverTests
         btn.GetComponent<Button>().onClick.Invoke();
     }
 
-    // B16 the next-level bar after a loss: retry replays the level in a fresh battle, back to town returns to the camp.
+    // The next-level bar after a loss: retry replays the level in a fresh battle, back to town returns to the camp.
     [Fact]
     public void B16_ALostBattlesNextLevelBarRetriesTheLevelAndGoesBackToTown()
     {

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine.UI;
 using Xunit;
 
-// B3 the hand: in the host's battle the build panel shows a card button per dealt card, the coins, the refresh
+// The hand: in the host's battle the build panel shows a card button per dealt card, the coins, the refresh
 // button with its free redraw; a tap on it redraws the hand, spends the free redraw and shows the discard|pile count.
 [Collection("Game 6 battle HUD")]
 public class BattleHudHandTests : BattleHudTest

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine.UI;
 using Xunit;
 
-// M34 the map panel in the host's battle: its timer is hidden until the player starts the first wave, then shows the
+// The map panel in the host's battle: its timer is hidden until the player starts the first wave, then shows the
 // battle's time (minutes:seconds) as it runs.
 [Collection("Game 6 battle HUD")]
 public class BattleHudMapTests : BattleHudTest
@@ -21,7 +21,7 @@ public class BattleHudMapTests : BattleHudTest
         NextWave();
         Assert.True(_game.Until(() => timer.activeSelf && GameManager.Instance.SceneManager_TD.GameTime > 2, 600));
         _game.Step();
-        var time = TimeSpan.FromSeconds(MissionManager.Instance.AvailMissionList.Sum(m => (float)m.gameTime) + GameManager.Instance.SceneManager_TD.GameTime);
+        var time = TimeSpan.FromSeconds(MissionManager.Instance.AvailMissionList.Sum(m => m.gameTime) + GameManager.Instance.SceneManager_TD.GameTime);
         var shown = TimeSpan.ParseExact(timer.GetComponentInChildren<Text>().text, @"mm\:ss", null);
         Assert.InRange((time - shown).TotalSeconds, 0, 1); // shown as of its last frame, in whole seconds
         _game.NoNewErrors();

@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// B20/M21 speed and pause in the host's battle: the speed button cycles fast, slow, normal; the pause button opens the
+// Speed and pause in the host's battle: the speed button cycles fast, slow, normal; the pause button opens the
 // pause panel on its status page with the battle's waves, holding time still over the chosen speed; its back button
 // resumes at that speed, and its give-up button takes the player back to the camp.
 [Collection("Game 6 battle HUD")]

@@ -3,7 +3,7 @@ using HedgehogTeam.EasyTouch;
 using UnityEngine;
 using Xunit;
 
-// B4 click-mode placing in the host's battle: the player picks "click" on the pause panel's game settings; a tap on a
+// Click-mode placing in the host's battle: the player picks "click" on the pause panel's game settings; a tap on a
 // card puts its tower at the view's centre (the home land, where nothing is built) with the placing panel, whose
 // confirm is off there; the finger drags the view onto a building land, the tower moves with it, and confirm builds it
 // at its price.

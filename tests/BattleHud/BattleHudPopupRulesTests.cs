@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Rules of the pop-ups the HUD's jobs rest on, on the program's own panels (M19, M34): rewards that arrive while the
+// Rules of the pop-ups the HUD's jobs rest on, on the program's own panels: rewards that arrive while the
 // item pop-up is held back (a cutscene plays) wait and are shown when it is released, and a close right after it shows
 // is ignored; the bird-food pop-up shows the player's count and hides after its delay in real time, even while paused.
 [Collection("Game 6 battle HUD")]

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// B22 the map panel's wave info: in the first encounter (two towers on the building land) it reads the wave that runs
+// The map panel's wave info: in the first encounter (two towers on the building land) it reads the wave that runs
 // and its bar reads a third, two thirds and full as its three waves are cleared, never going back while one runs; in
 // infinity, whose every tenth wave is a boss wave, its boss button names the boss when tapped, and a tap beside the
 // detail closes it.

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// B16/M19 a won battle played by presses, no error logged from its start to the return to the camp: two towers dragged
+// A won battle played by presses, no error logged from its start to the return to the camp: two towers dragged
 // onto the building land, the first wave's button and the speed button pressed, each curse the level offers picked;
 // the clear's rewards pop up and close on a tap, then the result banner, the next-level bar and the data panel show the
 // win with its stars, waves and earned items; the challenge it offers opens, and its back-to-camp takes the player to the camp.
