@@ -3,8 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>M16, M3: past the prologue the backpack button opens the backpack: its tabs list the items of their kind in
-/// its grid; on the skin tab a skin the player holds is chosen for its team (M26: the new skin's red dot shows on the
+/// <summary>Past the prologue the backpack button opens the backpack: its tabs list the items of their kind in
+/// its grid; on the skin tab a skin the player holds is chosen for its team (the new skin's red dot shows on the
 /// skin tab until it is seen).</summary>
 [Collection("Game 9 camp past the prologue")]
 public class BackpackTests

@@ -1,6 +1,6 @@
 using Xunit;
 
-/// <summary>M8, M16: the camp's HUD windows hold the check-in and backpack buttons, shown once the prologue is passed.</summary>
+/// <summary>The camp's HUD windows hold the check-in and backpack buttons, shown once the prologue is passed.</summary>
 [Collection("Game 2 camp")]
 public class CampHudTests
 {

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>M7: encounter 1 won (the debug console's "GameClear"), its data panel offers the challenge: the challenge
+/// <summary>Encounter 1 won (the debug console's "GameClear"), its data panel offers the challenge: the challenge
 /// panel lists the waves' rewards; started, its first wave cleared brings the panel back to continue, the second to give
 /// up, which pays the two cleared waves' rewards.</summary>
 [Collection("Game 2 camp")]

@@ -6,7 +6,7 @@ using Xunit;
 // Past the prologue for good: this runs after every other booted-game collection.
 [CollectionDefinition("Game 9 camp past the prologue")] public class GameCampPastPrologue : ICollectionFixture<Game> { }
 
-/// <summary>M8, M32: a player past the prologue by play (ProgressTests.PastThePrologue) gets the check-in button;
+/// <summary>A player past the prologue by play (ProgressTests.PastThePrologue) gets the check-in button;
 /// the check-in panel pops up with the day to claim, which a tap claims; the prologue's second encounter is still chosen by taps.</summary>
 [Collection("Game 9 camp past the prologue")]
 public class CheckInTests

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>M5: past the prologue, with the daily tasks open (since encounter 2), the task center's daily list rolls the
+/// <summary>Past the prologue, with the daily tasks open (since encounter 2), the task center's daily list rolls the
 /// day's task; its refresh button swaps it once for a task of another kind (unless the battles before did it already).
 /// The task's kind is played in a battle (its shop taken after the first wave, or the encounter won) and its reward
 /// claimed on its row.</summary>

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>M20: the decoration board lists the camp scenes (EScene names one camp, the default, where the player is:
+/// <summary>The decoration board lists the camp scenes (EScene names one camp, the default, where the player is:
 /// no travel offered: there is no second camp scene) and its back button closes it.</summary>
 [Collection("Game 2 camp")]
 public class DecorationTests

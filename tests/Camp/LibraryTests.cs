@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>M33: after a battle that met the card giver and the war banner (encounter 1's first wave, then given up),
+/// <summary>After a battle that met the card giver and the war banner (encounter 1's first wave, then given up),
 /// the library opens the encyclopedia; each of its pages opens from the pick page with its rows (the shared cards, the
 /// sea's crab, the installations by their names, the camp's assistant), shows its team or stage list, and its top bar
 /// goes back to the pick page; the library opens again. The research house's installations page lists the met ones,

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// M15, M3, M26: the mail building's panel: its list scrolls with reused cells; a mail is read, then deleted; the
+/// The mail building's panel: its list scrolls with reused cells; a mail is read, then deleted; the
 /// building's red dot shows while mails are unread and clears once all are read; then an attachment is claimed.
 /// </summary>
 [Collection("Game 2 camp")]

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 using static CampPlay;
 
-/// <summary>M17: the market building's panel: a chest bought with diamonds (refused without them) and opened; a diamond
+/// <summary>The market building's panel: a chest bought with diamonds (refused without them) and opened; a diamond
 /// pack on the charge page left unpaid (billing answers unpaid), the built-in list shown before the SKU list comes; the
 /// token shop, the bird food shop, the diamond exchange and the recovery with their rows.</summary>
 [Collection("Game 2 camp")]

@@ -1,8 +1,8 @@
 using System.Linq;
 using Xunit;
 
-/// <summary>M32, M14: the mission hub's panel lists the first story's encounters and the team; taps choose and start one.
-/// K8: an infinity card of advance 8 on shows its team's leaderboard; a tap on an infinity card greys confirm unless its advance is held.</summary>
+/// <summary>The mission hub's panel lists the first story's encounters and the team; taps choose and start one.
+/// An infinity card of advance 8 on shows its team's leaderboard; a tap on an infinity card greys confirm unless its advance is held.</summary>
 [Collection("Game 2 camp")]
 public class MissionPanelTests
 {
@@ -49,7 +49,7 @@ public class MissionPanelTests
         _game.ToCamp();
     }
 
-    // K8: a run of infinity advance 8 (unlocked from the debug console) ends when the base falls (no ad to revive by:
+    // A run of infinity advance 8 (unlocked from the debug console) ends when the base falls (no ad to revive by:
     // declined); its cleared waves go to its team's board, which the mission panel's card shows with the player's rank.
     [Fact]
     public void AnInfinityRunOfAdvance8ReportsItsScoreAndItsCardShowsTheBoard()

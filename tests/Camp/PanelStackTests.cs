@@ -2,7 +2,7 @@ using Framework.UIKit;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>M2: a panel opened over another (the HUD's settings over the market, both indie) hides it and gives it back
+/// <summary>A panel opened over another (the HUD's settings over the market, both indie) hides it and gives it back
 /// when it closes. (Escape, which closes the top panel, is sent by InputManager on Android only, as in the game.)</summary>
 [Collection("Game 2 camp")]
 public class PanelStackTests

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>M32, M14, M8: each open encounter won by play (its deal taken, two cards built from the hand, the waves called) opens the
+/// <summary>Each open encounter won by play (its deal taken, two cards built from the hand, the waves called) opens the
 /// next, to the prologue's end (the hub's first opening after it, sliding to chapter one, centres the card its confirm
 /// starts); past it the HUD's backpack and check-in buttons show and the daily tasks are open; the
 /// mission hub's training switch shows its tip (the mode opens past the encounters held).</summary>

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>M33: the research house's panel lists the player upgrades; one the player doesn't hold shows no upgrade
+/// <summary>The research house's panel lists the player upgrades; one the player doesn't hold shows no upgrade
 /// button; once held (the debug console's item) it is upgraded at its price in bird food, and the next level's button
 /// takes no press while the bird food left doesn't pay for it.</summary>
 [Collection("Game 2 camp")]

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>M4–M6: the task center's panel: main tasks, daily tasks and achievements by their own buttons.</summary>
+/// <summary>The task center's panel: main tasks, daily tasks and achievements by their own buttons.</summary>
 [Collection("Game 2 camp")]
 public class TaskCenterTests
 {
@@ -64,7 +64,7 @@ public class TaskCenterTests
         CampPlay.TapAwayRewards(_game);
         Close(panel);
 
-        // M6 quick claim: the boss beaten three times (set up by the debug console), the tab opened again claims it at once
+        // Quick claim: the boss beaten three times (set up by the debug console), the tab opened again claims it at once
         Assert.Equal("AddItem done", Proxima.ProximaConsole.Run("AddItem 2_3 3"));
         var other = configs.Single(c => c.trigger.e.Equals(EAchievement.DefeatBossTimes));
         Assert.True(_game.Until(other.IsClaimable, 60));
@@ -81,7 +81,7 @@ public class TaskCenterTests
     }
 }
 
-/// <summary>M5: daily tasks locked, with the start's collection: before any test clears encounter 2 (index 1), the plain
+/// <summary>Daily tasks locked, with the start's collection: before any test clears encounter 2 (index 1), the plain
 /// battle the other tests play.</summary>
 [Collection("Game 1 start")]
 public class DailyTaskLockTests

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>M33: the train camp's panel lists the shared cards (the "no team" preset) first; the team switch shows the
+/// <summary>The train camp's panel lists the shared cards (the "no team" preset) first; the team switch shows the
 /// war master's cards, whose warrior barracks takes no upgrade while its price in scrolls is lacking, then is trained a
 /// level by holding the upgrade button; the arrows beside its detail page the enchants training unlocks. (In the last
 /// collection: a trained warrior hits harder in later battles.)</summary>

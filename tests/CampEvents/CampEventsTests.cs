@@ -39,7 +39,7 @@ public class CampEventsTests
         Assert.True(_game.Until(() => !pause.gameObject.activeSelf, 60)); // closed once its closing tween is over
     }
 
-    // M12, K13: a refused gift code answers with a dialog saying why (a wrong code, a code used already), closed by its confirm.
+    // A refused gift code answers with a dialog saying why (a wrong code, a code used already), closed by its confirm.
     [Fact]
     public void M12_ARefusedGiftCodeAnswersWithADialog()
     {
@@ -77,7 +77,7 @@ public class CampEventsTests
         NoErrorsSinceMark();
     }
 
-    // M21, M29: the audio page's sliders and mute toggles set the mixer and are saved (a slider moved while muted only
+    // The audio page's sliders and mute toggles set the mixer and are saved (a slider moved while muted only
     // keeps its volume for the unmute), a toggle's tap plays the click effect; the camp plays its music; the graphics
     // page (quality, frame rate) and the game page (placing mode and scale, camera, drag offset, tutorials) save their choices.
     [Fact]
@@ -148,7 +148,7 @@ public class CampEventsTests
         NoErrorsSinceMark();
     }
 
-    // M22: a language toggle switches the shown texts and the choice is kept.
+    // A language toggle switches the shown texts and the choice is kept.
     [Fact]
     public void M22_LanguageToggleChangesTheShownTexts()
     {
@@ -165,7 +165,7 @@ public class CampEventsTests
         NoErrorsSinceMark();
     }
 
-    // M9, M10: in the click placing mode (the settings' game page), a tap on a card the coins don't cover fires
+    // In the click placing mode (the settings' game page), a tap on a card the coins don't cover fires
     // the coin tip, whose lines wait for the player's taps; back in the camp the guide due after that tip plays its
     // timeline, whose step waits for the click; both are saved as fired and play once only.
     [Fact]
@@ -219,7 +219,7 @@ public class CampEventsTests
         CloseSettings(pause);
     }
 
-    // M11: claimed in the task center, the main task progress point's reward plays the story cutscene: its timeline
+    // Claimed in the task center, the main task progress point's reward plays the story cutscene: its timeline
     // takes the camera in (its director beside its speaker) and shows the speaker's line, with the UI put away; it is
     // saved as seen; at its end the camera and UI come back, and the claimed point doesn't play it again.
     [Fact]
@@ -274,7 +274,7 @@ public class CampEventsTests
         NoErrorsSinceMark();
     }
 
-    // M12, M13: back at the title (the settings' "return to title") as the connection drops, the announcements' fetch
+    // Back at the title (the settings' "return to title") as the connection drops, the announcements' fetch
     // fails and a retry dialog holds the entrance (no close, a tap beside it doesn't dismiss it); once the connection
     // is back, Retry fetches them and the notice board lists them; a link announcement's tab opens its address;
     // hidden, the entrance goes on to the camp. However it ends, the player is taken back to the camp.
@@ -325,7 +325,7 @@ public class CampEventsTests
         Record.Exception(_game.NoNewErrors);                      // signing in again logs the SDK's own errors
     }
 
-    // M31: the feedback button opens the form (the game pauses), submitting sends the report (its title the typed one) with the save attached
+    // The feedback button opens the form (the game pauses), submitting sends the report (its title the typed one) with the save attached
     // and closes it; the rate-the-game prompt opened from the console stays away without a store to rate in.
     [Fact]
     public void M31_FeedbackFormAndRatePromptOpen()
@@ -373,7 +373,7 @@ public class CampEventsTests
         NoErrorsSinceMark();
     }
 
-    // M27: typed debug commands run in a battle; an unknown one is refused.
+    // Typed debug commands run in a battle; an unknown one is refused.
     [Fact]
     public void M27_DebugCommandsRunByNameAndUnknownIsRefused()
     {
