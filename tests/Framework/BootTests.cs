@@ -1,10 +1,10 @@
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// S1 start (and M1 title screen): the boot object runs the game's own chain as the host does it — AssetsLoader,
+// Start (and the title screen): the boot object runs the game's own chain as the host does it — AssetsLoader,
 // PatchManager, title, entrance (language, version check, announcements, consent, sign-in against the server
 // stand-in, cloud load, persistent managers), Start pressed, ChangeScene — to the camp, with no error logged.
-// B1/M32: then the camp's mission panel confirms encounter 1 (the first plain battle) with the first team, and ChangeScene carries the player
+// Then the camp's mission panel confirms encounter 1 (the first plain battle) with the first team, and ChangeScene carries the player
 // into its battle: mission, team, deck (hand dealt) and skill set up, no error logged.
 [Collection("Game 1 start")]
 public class BootTests
@@ -22,7 +22,7 @@ public class BootTests
         Assert.Equal("camp_default", SceneManager.GetActiveScene().name);
         _game.NoNewErrors();
 
-        // B1/M32: from the camp into encounter 1's battle through the mission panel's confirm.
+        // From the camp into encounter 1's battle through the mission panel's confirm.
         Scenes.ChooseFirstMission();
         BattleTests.TakeDeal(_game);
         _game.NoNewErrors();

@@ -2,7 +2,7 @@ using Builtin.Common.Framework;
 using UnityEngine;
 using Xunit;
 
-// M30 game-wide events: typed messages (EventMessage / AsyncResultMessage) reaching the game's listeners.
+// Game-wide events: typed messages (EventMessage / AsyncResultMessage) reaching the game's listeners.
 [Collection("Engine")]
 public class EventTests
 {

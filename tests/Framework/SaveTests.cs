@@ -1,7 +1,7 @@
 using System.Reflection;
 using Xunit;
 
-// M23 save and load: instant-save values and the versioned ES3 singletons go through SaveEx into the ES3 store.
+// Save and load: instant-save values and the versioned ES3 singletons go through SaveEx into the ES3 store.
 [Collection("Engine")]
 public class SaveTests
 {

@@ -1,6 +1,6 @@
 using Xunit;
 
-// M30 / M4: a task target counts the game-wide claim message while its delegates are registered.
+// A task target counts the game-wide claim message while its delegates are registered.
 [Collection("Engine")]
 public class TaskEventTests
 {

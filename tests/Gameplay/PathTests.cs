@@ -2,7 +2,7 @@ using Pathfinding;
 using UnityEngine;
 using Xunit;
 
-// B6/B10 walking: enemies and rally checks ask PathFindingUtility whether a walkable route exists and where around a target to end.
+// Walking: enemies and rally checks ask PathFindingUtility whether a walkable route exists and where around a target to end.
 [Collection("Engine")]
 public class PathTests
 {

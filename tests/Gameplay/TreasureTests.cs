@@ -2,7 +2,7 @@ using Extensions;
 using UnityEngine;
 using Xunit;
 
-// B19 treasure between waves: the treasure panel equips owned treasure into the selected slot plan; a full set shows its effect.
+// Treasure between waves: the treasure panel equips owned treasure into the selected slot plan; a full set shows its effect.
 [Collection("Engine")]
 public class TreasureTests
 {

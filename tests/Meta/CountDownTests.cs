@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// M32 camp mission panel: the simulate-training countdown restarts for the next week once the current one ends.
+// Camp mission panel: the simulate-training countdown restarts for the next week once the current one ends.
 [Collection("Engine")]
 public class CountDownTests
 {

@@ -4,8 +4,8 @@ using BraroNia.Announcement.V1;
 using UnityEngine;
 using Xunit;
 
-// M26 red dots: RedNoteMgr's key tree, the badges that follow it and the notice handle that remembers what was read;
-// M27 the debug console's clearreddot command.
+// Red dots: RedNoteMgr's key tree, the badges that follow it and the notice handle that remembers what was read;
+// the debug console's clearreddot command.
 [Collection("Engine")]
 public class RedDotTests
 {
@@ -46,7 +46,7 @@ public class RedDotTests
         NoticeRedNoteHandle.instance.RegisterAllAnnouncement(list);
         Assert.False(button.state);
 
-        DebugCommands.RemoveAllRedDot(); // M27: the "clearreddot" console command forgets what was read
+        DebugCommands.RemoveAllRedDot(); // the "clearreddot" console command forgets what was read
         Assert.True(button.state);
     }
 

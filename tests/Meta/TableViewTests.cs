@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// M3 scroll lists (the list with reused cells runs through the camp in tests/Camp/MailPanelTests): the grid layout and scrolling to a cell.
+// Scroll lists (the list with reused cells runs through the camp in tests/Camp/MailPanelTests): the grid layout and scrolling to a cell.
 [Collection("Engine")]
 public class TableViewTests
 {
@@ -42,7 +42,7 @@ public class TableViewTests
         root.AddComponent<ScrollRect>().content = content;
         var table = root.AddComponent<UITableView>();
         var template = Engine.Prefab("cell");
-        ((RectTransform)template.AddComponent<RectTransform>()).sizeDelta = new Vector2(80, 50);
+        template.AddComponent<RectTransform>().sizeDelta = new Vector2(80, 50);
         source.prefab = template.AddComponent<TestCell>();
         table.dataSource = source;
         table.@delegate = source;

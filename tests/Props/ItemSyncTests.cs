@@ -5,9 +5,9 @@ using BraroNia.BirdCamp.Common.API.V1;
 using UniRx;
 using Xunit;
 
-// K7/M24 item operations in the booted game: the game answers each one itself, queues it, and the request queue
+// Item operations in the booted game: the game answers each one itself, queues it, and the request queue
 // replays it with its result to the host's server stand-in, which keeps that state; the result stays in the game.
-// K8: the leaderboards answer the best score of each board and the player's rank.
+// The leaderboards answer the best score of each board and the player's rank.
 [Collection("Game 3 items")]
 public class ItemSyncTests
 {
