@@ -10,8 +10,8 @@ using Xunit;
 using static EntranceTests;
 
 // The account jobs a player reaches through the account view on the entrance and the camp's settings (other page):
-// password and e-mail change with the sent code (K4), binding an e-mail and a phone, deletion (K5), the privacy page
-// (K14), the order history and the claim of a paid order (K9), the gift code (K13) and the signed-in-elsewhere notice (K11).
+// password and e-mail change with the sent code, binding an e-mail and a phone, deletion, the privacy page,
+// the order history and the claim of a paid order, the gift code and the signed-in-elsewhere notice.
 [Collection("Game 8 accounts")]
 public class AccountsTests
 {
@@ -168,7 +168,7 @@ public class AccountsTests
     static BraroNia.Services.Accounts.Features.Payment Payment =>
         SdkManager.service.GetIntegration<BraroNia.Services.Accounts.Features.Payment>("Payment");
 
-    /// <summary>K9: a purchase the player leaves at the cashier ends unpaid; the order history lists it, pending; it is claimed only once paid.</summary>
+    /// <summary>A purchase the player leaves at the cashier ends unpaid; the order history lists it, pending; it is claimed only once paid.</summary>
     [Fact]
     public void AnUnpaidOrderIsListedInTheHistoryAndClaimedOnlyOncePaid()
     {

@@ -8,8 +8,8 @@ using UnityEngine.UI;
 using Xunit;
 
 // The entrance as a player comes back to it from the camp's settings (other page, return to title): the version dialog
-// (M1, K17; the notice board is played in CampEventsTests' M12_M13), the sign-in kinds and the account views (K2, K3),
-// the real-name refusal (K19), and a first-time player's start (S1, M14: the story video and the first battle).
+// (the notice board is played in CampEventsTests), the sign-in kinds and the account views,
+// the real-name refusal, and a first-time player's start (the story video and the first battle).
 [Collection("Game 8 accounts")]
 public class EntranceTests : BattleHudTest
 {
@@ -206,7 +206,7 @@ public class EntranceTests : BattleHudTest
     }
 
     /// <summary>
-    /// S1, M14: a first-time player (a new account signed in on the entrance) presses Start: the story video plays to its
+    /// A first-time player (a new account signed in on the entrance) presses Start: the story video plays to its
     /// end and the first encounter's battle follows, the tutorial; he plays each of its lessons and wins (TutorialPlay), its
     /// closing lines shown, and goes back to the camp with the next encounter open. His next Start leads to the camp directly.
     /// </summary>
@@ -302,7 +302,7 @@ public class EntranceTests : BattleHudTest
     }
 
     /// <summary>
-    /// M1, K17: the server lists the current version and an older, forced one: the app is current, so no update dialog
+    /// The server lists the current version and an older, forced one: the app is current, so no update dialog
     /// shows and Start leads to the camp.
     /// </summary>
     [Fact]

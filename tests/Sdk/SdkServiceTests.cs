@@ -12,8 +12,7 @@ using UnityEngine;
 using Xunit;
 
 // The SDK's services as the booted game holds them (the title's container, signed in as the device's guest), against
-// the server stand-in the host starts: K1, K6–K8, K10, K13's refusals, K15, K16, K18, K20–K22. The jobs with views
-// (K2–K5, K9, K11, K12, K14, K17, K19) are played in EntranceTests and AccountsTests.
+// the server stand-in the host starts. The ones with views are played in EntranceTests and AccountsTests.
 [Collection("Game 8 accounts")]
 public class SdkServiceTests
 {
@@ -132,7 +131,7 @@ public class SdkServiceTests
         Assert.Empty(Engine.OpenedUrls);
     }
 
-    /// <summary>K21: the shipped channel config offers sign-in with e-mail and password first, and as a guest.</summary>
+    /// <summary>The shipped channel config offers sign-in with e-mail and password first, and as a guest.</summary>
     [Fact]
     public void K21_ChannelConfigurationOffersEmailPasswordAndGuestSignIn()
     {
