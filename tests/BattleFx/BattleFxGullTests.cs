@@ -23,7 +23,7 @@ public class BattleFxGullTests
     // A gull flies to the home base and steals 5 coins (AIActionStealCoin), flies back to where it reached land;
     // a tower then built shoots it down and it drops the stolen coins (Gull.HpComp_OnDie). Given up back to camp.
     [Fact]
-    public void B17_APirateBoatsGullStealsCoinsAndDropsThemShotDown()
+    public void APirateBoatsGullStealsCoinsAndDropsThemShotDown()
     {
         var scene = BattleTests.ToInfinityBattle(_game);
         var errors = _game.Errors.Count;
@@ -61,7 +61,7 @@ public class BattleFxGullTests
     // A tap on the pirate boat (an Interactable on the enemies' layer) opens its window; its bribe row's price paid,
     // the boat turns to the player's side (the servants' layer, no enemy).
     [Fact]
-    public void B18_ATapOnThePirateBoatOpensItsWindowAndABribeTurnsIt()
+    public void ATapOnThePirateBoatOpensItsWindowAndABribeTurnsIt()
     {
         var scene = BattleTests.ToInfinityBattle(_game);
         var errors = _game.Errors.Count;

@@ -15,7 +15,7 @@ public class BattleFxInstallationTests
     // The second wave's land carries a slot machine (it rises as the first wave is under way); its window offers a pull for 5 coins. Each pull takes the
     // coins and, won, pays the bonus pool out as coins that are collected; after its two pulls it goes.
     [Fact]
-    public void B18_TheSlotMachineOnALandTakesCoinsAndPaysOut()
+    public void TheSlotMachineOnALandTakesCoinsAndPaysOut()
     {
         _game.ToBattle();
         var errors = _game.Errors.Count;
@@ -55,7 +55,7 @@ public class BattleFxInstallationTests
     // The third wave's land carries a piggy bank (it rises with the third wave). Its window offers a
     // deposit (8 coins, saved with 2 of interest) and a withdrawal (free, up to 12 of the coins saved).
     [Fact]
-    public void B17_ThePiggyBankSavesCoinsWithInterestAndGivesThemBack()
+    public void ThePiggyBankSavesCoinsWithInterestAndGivesThemBack()
     {
         var (bank, errors) = PiggyBank();
         var coin = PlayerController.Instance.Coin;
@@ -81,7 +81,7 @@ public class BattleFxInstallationTests
     // A trade is refused without its coins: once the player holds less than the piggy bank's deposit, its price
     // button and card are shut and a tap on them takes nothing; a free trade (the withdrawal) still goes.
     [Fact]
-    public void B18_ATradeIsRefusedWithoutItsCoins()
+    public void ATradeIsRefusedWithoutItsCoins()
     {
         var (bank, errors) = PiggyBank();
         var coin = PlayerController.Instance.Coin;

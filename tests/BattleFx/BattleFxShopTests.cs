@@ -15,7 +15,7 @@ public class BattleFxShopTests
     // The skill shelf's panel offers the team skill's three SU options (the game paused); the card picked (the
     // range's) upgrades the skill with its option (3×3 -> 4×4 the first time), and the panel closes.
     [Fact]
-    public void B14_TheSkillShelfOffersTheSkillsUpgradesAndTheOnePickedUpgradesIt()
+    public void TheSkillShelfOffersTheSkillsUpgradesAndTheOnePickedUpgradesIt()
     {
         FirstWaveRewards();
         var shelf = (InfntSkillShelf)TapReward(EPropId.itr_infntSkillShop);
@@ -42,7 +42,7 @@ public class BattleFxShopTests
     // The skill keeps its upgrades into the next battle, as the manager's skill (SkillManager.SkillDict) holds them:
     // the range taken in one battle is the skill's range in the next.
     [Fact]
-    public void B14_ASkillKeepsItsUpgradesIntoTheNextBattle()
+    public void ASkillKeepsItsUpgradesIntoTheNextBattle()
     {
         FirstWaveRewards();
         var shelf = (InfntSkillShelf)TapReward(EPropId.itr_infntSkillShop);
@@ -64,7 +64,7 @@ public class BattleFxShopTests
     // The repair shop's window offers its repair (free); a tap gives the leaked hearts back (4), the shop's one use
     // is spent and the window closes; the next reward's panel opens.
     [Fact]
-    public void B18_TheRepairShopsWindowGivesHeartsBack()
+    public void TheRepairShopsWindowGivesHeartsBack()
     {
         FirstWaveRewards();
         var home = HomeBaseController.Instance;
@@ -88,7 +88,7 @@ public class BattleFxShopTests
     // Between waves the treasure supply's panel offers three treasures; the one taken is owned (BuffManager's
     // treasure buffs), the others go, and the panel closes.
     [Fact]
-    public void B19_ATreasureIsTakenBetweenWavesFromTheTreasureSupply()
+    public void ATreasureIsTakenBetweenWavesFromTheTreasureSupply()
     {
         FirstWaveRewards();
         var shop = (TreasureBuffShop)TapReward(EPropId.itr_treasureSupply_infinite);
@@ -109,7 +109,7 @@ public class BattleFxShopTests
     // The curse shop given after the first wave offers two curses (UICurseSelectPanel); the one picked is added as
     // the second wave begins (CurseShop.AddRemoveCursePreNextWaveBegin) and acts on its crabs.
     [Fact]
-    public void B19_TheCurseShopsPickedCurseActsOnTheNextWave()
+    public void TheCurseShopsPickedCurseActsOnTheNextWave()
     {
         FirstWaveRewards();
         var shop = (CurseShop)TapReward(EPropId.itr_curseShop);
@@ -134,7 +134,7 @@ public class BattleFxShopTests
     // The enchant shop's panel offers three enchants of the team's cards (the game paused); the one picked is added
     // to its card (the card's enchants, BuildManager's card type info), the shop's one use is spent and the panel closes.
     [Fact]
-    public void B18_TheEnchantShopsPickedEnchantGoesOnItsCard()
+    public void TheEnchantShopsPickedEnchantGoesOnItsCard()
     {
         FirstWaveRewards();
         var shop = (EnchantShop)TapReward(EPropId.itr_enchantShop_infinite);
@@ -160,7 +160,7 @@ public class BattleFxShopTests
     // The card shop's panel offers the team's three cards (the game paused); the one picked goes into the deck (as
     // many copies as a deck holds), the shop's one use is spent and the panel closes.
     [Fact]
-    public void B18_TheCardShopsPickedCardGoesIntoTheDeck()
+    public void TheCardShopsPickedCardGoesIntoTheDeck()
     {
         FirstWaveRewards();
         var shop = (MajorShop)TapReward(EPropId.itr_majorBdShop_infinite);
@@ -184,7 +184,7 @@ public class BattleFxShopTests
     // The card remover's panel lists the deck's cards; a card tapped shows in the detail, and the remove button takes
     // all its copies out of the deck (hand, pile and discards, by the prop table's baseId) and the card out of the deck's list.
     [Fact]
-    public void B18_TheCardRemoverTakesTheCardsCopiesOutOfTheDeck()
+    public void TheCardRemoverTakesTheCardsCopiesOutOfTheDeck()
     {
         FirstWaveRewards();
         var shop = (MajorMinorRemover)TapReward(EPropId.itr_majorMinorRemover);

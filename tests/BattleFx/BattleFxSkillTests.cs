@@ -18,7 +18,7 @@ public class BattleFxSkillTests
     // 2 s, then ends. The button refuses a second drag during the cooldown, which runs while the wave runs (4 s); then
     // the strikes that follow kill the crab, which drops its coins: they land and are collected.
     [Fact]
-    public void B13_ThunderDraggedOntoACrabHitsAndSlowsItCoolsDownAndItsKillDropsCoins()
+    public void ThunderDraggedOntoACrabHitsAndSlowsItCoolsDownAndItsKillDropsCoins()
     {
         var crab = FirstCrab();
         var skill = Assert.IsType<PlayerSkillPlaceSkill>(SkillManager.Instance.SkillList.Single());
@@ -51,7 +51,7 @@ public class BattleFxSkillTests
     // Before the second wave the level's wave selection offers two curses (UICurseSelectPanel, the game paused);
     // the one picked is added and acts on the wave's spawn (faster crabs, or sturdier ones), then the game goes on.
     [Fact]
-    public void B19_ACurseChosenBeforeTheSecondWaveActsOnItsCrabs()
+    public void ACurseChosenBeforeTheSecondWaveActsOnItsCrabs()
     {
         FirstCrab();
         BattleHudHandTests.Tap(Object.FindObjectsOfType<NextWaveBtn>().First(b => b.gameObject.activeInHierarchy).gameObject);
@@ -78,7 +78,7 @@ public class BattleFxSkillTests
     // 20 s into the level the sand storm sweeps over the map (SpawnStorm -> SandStorm.Fire) and hits both (5 magic
     // damage), wearing them with its buff, which ends after its 3 s. Tapped, the banner's window tells its buff (×1.5).
     [Fact]
-    public void B12_AWarBannerBuffsWhatIsBuiltOnItsLandAndTheSandStormWearsItDown()
+    public void AWarBannerBuffsWhatIsBuiltOnItsLandAndTheSandStormWearsItDown()
     {
         _game.ToBattle();
         _errors = _game.Errors.Count;
@@ -126,7 +126,7 @@ public class BattleFxSkillTests
     // magic damage) and sets it burning; the war master's tapped skill makes an arrow tower built shoot faster for its
     // 5 s and cools down (a second tap is refused), then the buff ends.
     [Fact]
-    public void B13_TheOtherSkillsGetTheirButtonsAndAreCast()
+    public void TheOtherSkillsGetTheirButtonsAndAreCast()
     {
         var crab = FirstCrab();
         foreach (var id in new[] { ESkillId.ps_plsFireColumn, ESkillId.crs_increaseSpdRange })

@@ -14,7 +14,7 @@ public class BattleHudAidsTests : BattleHudTest
     public BattleHudAidsTests(Game game) : base(game) { }
 
     [Fact]
-    public void B22_ADraggedOrTappedTowerShowsItsReachAndACardDroppedOnTheCancelZoneIsNotBuilt()
+    public void ADraggedOrTappedTowerShowsItsReachAndACardDroppedOnTheCancelZoneIsNotBuilt()
     {
         _game.ToBattle();
         _game.NoNewErrors();
@@ -49,7 +49,7 @@ public class BattleHudAidsTests : BattleHudTest
     }
 
     [Fact]
-    public void B22_AFrozenCrabShowsTheFreezeIconUntilTheSpellEnds()
+    public void AFrozenCrabShowsTheFreezeIconUntilTheSpellEnds()
     {
         _game.ToBattle();
         _game.NoNewErrors();

@@ -14,7 +14,7 @@ public class BattleHudControlTests : BattleHudTest
     public BattleHudControlTests(Game game) : base(game) { }
 
     [Fact]
-    public void B4_TheControlIndicatorMovesConfirmsAndDeletesATowerAndAHeldTouchInRemoveModeTearsItDown()
+    public void TheControlIndicatorMovesConfirmsAndDeletesATowerAndAHeldTouchInRemoveModeTearsItDown()
     {
         _game.ToBattle();
         var mode = GameManager.Instance.placingMode.Value;

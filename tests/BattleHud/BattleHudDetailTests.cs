@@ -35,7 +35,7 @@ public class BattleHudDetailTests
     }
 
     [Fact]
-    public void M25_ALongPressOnTheCoinIconShowsItsDetailUntilTheFingerLifts()
+    public void ALongPressOnTheCoinIconShowsItsDetailUntilTheFingerLifts()
     {
         _game.ToBattle();
         _game.NoNewErrors();
@@ -88,7 +88,7 @@ public class BattleHudDetailTests
     }
 
     [Fact]
-    public void M26_ATapOnACardOrTheSkillOfTheTeamChoiceAndOfThePausePanelShowsItsDetail()
+    public void ATapOnACardOrTheSkillOfTheTeamChoiceAndOfThePausePanelShowsItsDetail()
     {
         _game.ToCamp();
         var errors = _game.Errors.Count;

@@ -12,7 +12,7 @@ public class BattleHudGameOverTests
     public BattleHudGameOverTests(Game game) => _game = game;
 
     [Fact]
-    public void B16_ALostBattleShowsItsPanelsAndTheDataPanelGoesBackToTheCamp()
+    public void ALostBattleShowsItsPanelsAndTheDataPanelGoesBackToTheCamp()
     {
         _game.ToBattle();
         _game.NoNewErrors();
@@ -55,7 +55,7 @@ public class BattleHudGameOverTests
 
     // The next-level bar after a loss: retry replays the level in a fresh battle, back to town returns to the camp.
     [Fact]
-    public void B16_ALostBattlesNextLevelBarRetriesTheLevelAndGoesBackToTown()
+    public void ALostBattlesNextLevelBarRetriesTheLevelAndGoesBackToTown()
     {
         _game.ToBattle();
         _game.NoNewErrors();

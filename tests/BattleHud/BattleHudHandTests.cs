@@ -10,7 +10,7 @@ public class BattleHudHandTests : BattleHudTest
     public BattleHudHandTests(Game game) : base(game) { }
 
     [Fact]
-    public void B3_TheHandShowsTheDealtCardsAndATapOnRefreshSpendsTheFreeRedraw()
+    public void TheHandShowsTheDealtCardsAndATapOnRefreshSpendsTheFreeRedraw()
     {
         _game.ToBattle();
         _game.Step(30);

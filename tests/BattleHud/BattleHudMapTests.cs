@@ -11,7 +11,7 @@ public class BattleHudMapTests : BattleHudTest
     public BattleHudMapTests(Game game) : base(game) { }
 
     [Fact]
-    public void M34_TheMapPanelsTimerShowsWithTheFirstWaveAndCountsTheBattlesTime()
+    public void TheMapPanelsTimerShowsWithTheFirstWaveAndCountsTheBattlesTime()
     {
         _game.ToBattle();
         _game.NoNewErrors();

@@ -13,7 +13,7 @@ public class BattleHudPauseTests
     public BattleHudPauseTests(Game game) => _game = game;
 
     [Fact]
-    public void B20_SpeedCyclesAndThePausePanelHoldsTimeResumesAndGivesUp()
+    public void SpeedCyclesAndThePausePanelHoldsTimeResumesAndGivesUp()
     {
         _game.ToBattle();
         var speed = _game.Find("SpeedUpBtn");

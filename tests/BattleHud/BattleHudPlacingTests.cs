@@ -13,7 +13,7 @@ public class BattleHudPlacingTests : BattleHudTest
     public BattleHudPlacingTests(Game game) : base(game) { }
 
     [Fact]
-    public void B4_InClickModeATappedCardMovesWithTheViewAndThePlacingPanelsConfirmBuildsIt()
+    public void InClickModeATappedCardMovesWithTheViewAndThePlacingPanelsConfirmBuildsIt()
     {
         _game.ToBattle();
         var mode = GameManager.Instance.placingMode.Value;

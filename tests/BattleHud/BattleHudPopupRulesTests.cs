@@ -13,7 +13,7 @@ public class BattleHudPopupRulesTests
     public BattleHudPopupRulesTests(Game game) => _game = game;
 
     [Fact]
-    public void M19_HeldRewardsAreShownOnReleaseAndThePopupClosesOnlyAfterItsWait()
+    public void HeldRewardsAreShownOnReleaseAndThePopupClosesOnlyAfterItsWait()
     {
         _game.ToCamp();
         var panel = UIManager.Instance.UIItemDisplayPanel;
@@ -42,7 +42,7 @@ public class BattleHudPopupRulesTests
     }
 
     [Fact]
-    public void M34_TheBirdfoodPopupShowsTheCountAndHidesAfterItsDelayWhilePaused()
+    public void TheBirdfoodPopupShowsTheCountAndHidesAfterItsDelayWhilePaused()
     {
         _game.ToBattle();
         Assert.True(_game.Press("UIPauseBtn"));

@@ -14,7 +14,7 @@ public class BattleHudWaveInfoTests : BattleHudTest
     public BattleHudWaveInfoTests(Game game) : base(game) { }
 
     [Fact]
-    public void B22_TheWaveInfoReadsTheWaveAndItsProgressAsWavesAreCleared()
+    public void TheWaveInfoReadsTheWaveAndItsProgressAsWavesAreCleared()
     {
         _game.ToBattle();
         _game.NoNewErrors();
@@ -49,7 +49,7 @@ public class BattleHudWaveInfoTests : BattleHudTest
     }
 
     [Fact]
-    public void B22_InInfinityTheWaveInfosBossButtonNamesTheBossWhenTapped()
+    public void InInfinityTheWaveInfosBossButtonNamesTheBossWhenTapped()
     {
         BattleTests.ToInfinityBattle(_game);
         try

@@ -13,7 +13,7 @@ public class BattleHudWinTests : BattleHudTest
     public BattleHudWinTests(Game game) : base(game) { }
 
     [Fact]
-    public void B16_AWonBattleShowsTheLevelClearPanelsAndGoesBackToTheCampWithNoErrorLogged()
+    public void AWonBattleShowsTheLevelClearPanelsAndGoesBackToTheCampWithNoErrorLogged()
     {
         _game.ToBattle();
         _game.NoNewErrors();

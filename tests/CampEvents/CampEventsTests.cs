@@ -41,7 +41,7 @@ public class CampEventsTests
 
     // A refused gift code answers with a dialog saying why (a wrong code, a code used already), closed by its confirm.
     [Fact]
-    public void M12_ARefusedGiftCodeAnswersWithADialog()
+    public void ARefusedGiftCodeAnswersWithADialog()
     {
         var pause = OpenSettings();
         Assert.True(_game.Press("otherBtn"));
@@ -81,7 +81,7 @@ public class CampEventsTests
     // keeps its volume for the unmute), a toggle's tap plays the click effect; the camp plays its music; the graphics
     // page (quality, frame rate) and the game page (placing mode and scale, camera, drag offset, tutorials) save their choices.
     [Fact]
-    public void M21_M29_SettingsChangeAndAreSaved()
+    public void SettingsChangeAndAreSaved()
     {
         var pause = OpenSettings();
         var audio = AudioManager.Instance;
@@ -150,7 +150,7 @@ public class CampEventsTests
 
     // A language toggle switches the shown texts and the choice is kept.
     [Fact]
-    public void M22_LanguageToggleChangesTheShownTexts()
+    public void LanguageToggleChangesTheShownTexts()
     {
         var pause = OpenSettings();
         Assert.True(_game.Press("languageBtn"));
@@ -169,7 +169,7 @@ public class CampEventsTests
     // the coin tip, whose lines wait for the player's taps; back in the camp the guide due after that tip plays its
     // timeline, whose step waits for the click; both are saved as fired and play once only.
     [Fact]
-    public void M9_M10_TipFiresOnItsConditionAndTheGuideWaitsForTheClickOnce()
+    public void TipFiresOnItsConditionAndTheGuideWaitsForTheClickOnce()
     {
         _game.ToBattle();
         _mark = _game.Errors.Count;
@@ -223,7 +223,7 @@ public class CampEventsTests
     // takes the camera in (its director beside its speaker) and shows the speaker's line, with the UI put away; it is
     // saved as seen; at its end the camera and UI come back, and the claimed point doesn't play it again.
     [Fact]
-    public void M11_ATaskRewardPlaysItsCutsceneOnceAndItIsSavedAsSeen()
+    public void ATaskRewardPlaysItsCutsceneOnceAndItIsSavedAsSeen()
     {
         var first = TaskManager.Instance.allTasks[0][0];
         if (!first.bGotRewards) _game.ToBattle();                 // the first main task: set out with the war masters
@@ -279,7 +279,7 @@ public class CampEventsTests
     // is back, Retry fetches them and the notice board lists them; a link announcement's tab opens its address;
     // hidden, the entrance goes on to the camp. However it ends, the player is taken back to the camp.
     [Fact]
-    public void M12_M13_RetryDialogOnALostConnectionThenTheNoticeBoard()
+    public void RetryDialogOnALostConnectionThenTheNoticeBoard()
     {
         _game.ToCamp();
         foreach (var (title, kind, payload) in new[] { ("News", 0, "A new camp"), ("Event", 2, _game.Server.Url + "event") })
@@ -328,7 +328,7 @@ public class CampEventsTests
     // The feedback button opens the form (the game pauses), submitting sends the report (its title the typed one) with the save attached
     // and closes it; the rate-the-game prompt opened from the console stays away without a store to rate in.
     [Fact]
-    public void M31_FeedbackFormAndRatePromptOpen()
+    public void FeedbackFormAndRatePromptOpen()
     {
         _game.ToCamp();
         _mark = _game.Errors.Count;
@@ -375,7 +375,7 @@ public class CampEventsTests
 
     // Typed debug commands run in a battle; an unknown one is refused.
     [Fact]
-    public void M27_DebugCommandsRunByNameAndUnknownIsRefused()
+    public void DebugCommandsRunByNameAndUnknownIsRefused()
     {
         _game.ToBattle();
         var coins = PlayerController.Instance.Coin.Value;

@@ -7,7 +7,7 @@ using Xunit;
 public class MissionStoryTests
 {
     [Fact]
-    public void M14_StoryProgressFollowsTheFurthestEncounterAndShowsEachPassOnce()
+    public void StoryProgressFollowsTheFurthestEncounterAndShowsEachPassOnce()
     {
         MissionsAndTasksWorld.Reset();
         SaveEx.Save(nameof(MissionStoryManager), (MissionStoryManager)null);   // a new player: the stories from code

@@ -16,7 +16,7 @@ public class TaskManagerTests
     // With the debug console's "AddItem" and "redailytask": daily tasks open with the DailyTask item; a refresh rolls a kind not held
     // yet, one task can be swapped for another kind, a claimed task is dropped on the next roll.
     [Fact]
-    public void M5_DailyTasksRollOncePerKindSwapOneAndDropClaimedOnes()
+    public void DailyTasksRollOncePerKindSwapOneAndDropClaimedOnes()
     {
         MissionsAndTasksWorld.Reset();
         MissionsAndTasksWorld.Game();

@@ -29,7 +29,7 @@ public class SdkServiceTests
     }
 
     [Fact]
-    public void K1_TitleRegistersTheIntegrationsOnTheServiceContainer()
+    public void TitleRegistersTheIntegrationsOnTheServiceContainer()
     {
         Assert.Same(SdkManager.service, BraroNiaService.GetSdk());
         Assert.Equal(new[] { "Account", "Agreement", "AntiAddiction", "InternalDebug", "KVSave", "LeaderBoard", "Mail", "Messaging", "Payment", "PlayerData", "RealName" },
@@ -38,7 +38,7 @@ public class SdkServiceTests
     }
 
     [Fact]
-    public void K6_CloudSaveIsWrittenAndReadBackThroughSdkManager()
+    public void CloudSaveIsWrittenAndReadBackThroughSdkManager()
     {
         const string key = "SdkServiceTests.K6";
         Assert.False(Run(SdkManager.HasKey(key).ToTask()).Unwrap());
@@ -49,7 +49,7 @@ public class SdkServiceTests
     }
 
     [Fact]
-    public void K7_ItemOperationsChangeTheServerHeldItemsAndARefusalComesBackAsAnError()
+    public void ItemOperationsChangeTheServerHeldItemsAndARefusalComesBackAsAnError()
     {
         _game.NoNewErrors();
         var item = new ServerItem { Tid = 3, Key = 1 };
@@ -66,7 +66,7 @@ public class SdkServiceTests
     }
 
     [Fact]
-    public void K8_ReportedScoreIsOnTheBoardThroughSdkManager()
+    public void ReportedScoreIsOnTheBoardThroughSdkManager()
     {
         Assert.True(Run(SdkManager.ReportScore(new ReportRequest { Scene = "sdk-test", Score = 42 }).ToTask()).IsOk());
         var board = Run(SdkManager.GetLeaderBoard(new SceneRequest { Scene = "sdk-test" }).ToTask()).Unwrap();
@@ -75,7 +75,7 @@ public class SdkServiceTests
     }
 
     [Fact]
-    public void K10_MailIsListedReadClaimedOnceAndDeletedThroughSdkManager()
+    public void MailIsListedReadClaimedOnceAndDeletedThroughSdkManager()
     {
         var mailId = Server.AddMail(UserId, "gift", ("3:1", 2));
         var ids = new List<Guid> { mailId };
@@ -88,7 +88,7 @@ public class SdkServiceTests
     }
 
     [Fact]
-    public void K13_GiftCodeExchangesOnceAndUnknownCodesAreRefused()
+    public void GiftCodeExchangesOnceAndUnknownCodesAreRefused()
     {
         Server.GiftCodes["SDKTEST"] = "gems";
         var first = Run(SdkManager.ExchangeGiftCode("SDKTEST").ToTask());
@@ -98,7 +98,7 @@ public class SdkServiceTests
     }
 
     [Fact]
-    public void K15_QuestionnaireIsAnsweredOnlyOnceTheServerHasTheAnswer()
+    public void QuestionnaireIsAnsweredOnlyOnceTheServerHasTheAnswer()
     {
         Assert.False(Run(SdkManager.service.core.IsAnswered("https://survey/sdk-test")));
         Server.AnsweredQuestionnaires.Add("https://survey/sdk-test");
@@ -106,14 +106,14 @@ public class SdkServiceTests
     }
 
     [Fact]
-    public void K16_ServerTimeComesFromTheServer()
+    public void ServerTimeComesFromTheServer()
     {
         var now = Run(SdkManager.service.core.GetUtcDateTimeFromRemoteServer().ToTask());
         Assert.True(Math.Abs((now - DateTimeOffset.UtcNow).TotalSeconds) < 30);
     }
 
     [Fact]
-    public void K18_NoAdIsReadyOnThisDeviceSoShowingOneFails()
+    public void NoAdIsReadyOnThisDeviceSoShowingOneFails()
     {
         Assert.False(SdkManager.agentHub.Ad.callIsAdReady("RewardVideo"));
         var failed = false;
@@ -122,7 +122,7 @@ public class SdkServiceTests
     }
 
     [Fact]
-    public void K20_SpecialFunctionsLeaveTheGamesOwnPromptsInChargeOnThisDevice()
+    public void SpecialFunctionsLeaveTheGamesOwnPromptsInChargeOnThisDevice()
     {
         Engine.OpenedUrls.Clear();
         Assert.False(AgentHub.Instance.callCanShowExitDialog()); // the game shows its own exit dialog
@@ -133,7 +133,7 @@ public class SdkServiceTests
 
     /// <summary>The shipped channel config offers sign-in with e-mail and password first, and as a guest.</summary>
     [Fact]
-    public void K21_ChannelConfigurationOffersEmailPasswordAndGuestSignIn()
+    public void ChannelConfigurationOffersEmailPasswordAndGuestSignIn()
     {
         Assert.Equal(UniversalSdkType.PasswordAccount, SdkManager.GetLoginType());
         Assert.True(SdkManager.CanGuestLogin());
@@ -141,7 +141,7 @@ public class SdkServiceTests
     }
 
     [Fact]
-    public void K22_LanguageAndDeviceGoIntoTheRequestHeaders()
+    public void LanguageAndDeviceGoIntoTheRequestHeaders()
     {
         Run(SdkManager.service.core.IsAnswered("x"));
         var headers = Server.Requests.Last(r => r.route == "questionnaire/answered").headers;

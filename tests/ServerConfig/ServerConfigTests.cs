@@ -10,7 +10,7 @@ public class ServerConfigTests
     // An achievement becomes claimable when its counter reaches the target, pays its reward once and then reads
     // as claimed; the quick claim takes every claimable one in one request.
     [Fact]
-    public void M6_AchievementIsClaimedOnceAtItsTargetAndQuickClaimTakesTheRest()
+    public void AchievementIsClaimedOnceAtItsTargetAndQuickClaimTakesTheRest()
     {
         Reset();
         var boss = ServerDataTable.GetConfigs("Achievement").Single(t => t.trigger.e.Equals(EAchievement.DefeatBossTimes));
@@ -33,7 +33,7 @@ public class ServerConfigTests
 
     // The day's refresh opens day 1; day 2 opens only after day 1 is claimed; a claim pays the day's diamonds once.
     [Fact]
-    public void M8_CheckInDaysOpenInTurnAndEachIsClaimedOnce()
+    public void CheckInDaysOpenInTurnAndEachIsClaimedOnce()
     {
         Reset();
         var days = ServerDataTable.GetConfigs(nameof(DailyCheckIn));
