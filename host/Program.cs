@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The start: does Unity's part and no more. It registers the scenes the boot chain loads by path (their objects are
-/// made from the game's real classes, start.md §5), creates the boot object with the real NoHotfixEntry, steps frames
+/// made from the game's real classes), creates the boot object with the real NoHotfixEntry, steps frames
 /// and prints every scene load, the signed-in account and every error Unity would log. It starts the BraroNia server
 /// stand-in on loopback first and points the game's server settings at it. From there the game's own code runs:
 /// NoHotfixEntry → AssetsLoader.InitializeThenPatch → PatchManager → Title → Entrance → Start → camp.

@@ -47,7 +47,7 @@ public static class Scenes
         Add(syncTips, "SyncTips");
         Engine.RegisterAsset("Assets/Prefabs/Others/SyncTips.prefab", syncTips);
 
-        // BuffManager's card buff table (a ScriptableObject; no card has a buff until a job adds one).
+        // BuffManager's card buff table (a ScriptableObject; no card has a buff until the camp or a battle adds one).
         var cardBuffs = Game.GetType("CardBuffDatas");
         if (cardBuffs != null)
             Engine.RegisterAsset("Assets/Prefabs/Res/ScriptableObject/CardData/CardBuffDatas.asset",
@@ -321,7 +321,7 @@ public static class Scenes
     }
 
     /// <summary>
-    /// Camp (start.md §5): main camera with CinemachineBrain and UI camera child, LandManager with its named children,
+    /// Camp: main camera with CinemachineBrain and UI camera child, LandManager with its named children,
     /// grid and path graph, UI canvases, PlayerController, BuildManager and SceneManagerCamp with its transit panel.
     /// </summary>
     private static void BuildCamp()
@@ -420,7 +420,7 @@ public static class Scenes
     private static Component BattleManagerOn(GameObject go) => BattleLevel.BattleManagerOn(go);
 
     /// <summary>
-    /// Battle (start.md §5): the camp set (camera, land, grid, path graph, canvases, player, build manager) with the
+    /// Battle: the camp set (camera, land, grid, path graph, canvases, player, build manager) with the
     /// wave manager, home base, land generator and the battle's scene manager with its transit panel.
     /// </summary>
     private static void BuildBattle()
