@@ -1,5 +1,5 @@
-// Stand-in for outside namespaces the code imports with `using` and never uses (outside-libraries.md §2
-// row 43): each gets one internal marker type so that the namespace exists.
+// Stand-in for outside namespaces the code imports with `using` and never uses: each gets one internal marker
+// type so that the namespace exists.
 namespace AYellowpaper.SerializedCollections { internal static class UnusedNamespaceMarker { } }
 namespace SimpleJSON { internal static class UnusedNamespaceMarker { } }
 namespace Unity.Mathematics { internal static class UnusedNamespaceMarker { } }
