@@ -433,7 +433,7 @@ public static class BattleFx
         skills[ESkillId.ps_plsThunder] = new PlayerSkillPlaceSkill
         {
             coolDown = new ModableValue { baseValue = 4 }, duration = 1, range = new Vector2(3, 3), interval = 999, bCenterOnly = true,
-            activeLayer = 1 << 9, // the land tilemaps
+            activeLayer = 1 << (int)ELayer.Land, // the land tilemaps
             SkillEffects = { new PlayerSkill.PropParamPair { atkProp = Strike("ap_thunder", Shock), atkParam = new FAtkParam { MDamage = 12 } } },
             pssblUpgrades =
             {
@@ -453,7 +453,7 @@ public static class BattleFx
         PlayerSkillPlaceSkill Place(PlayerSkillPlaceSkill skill, string strike, float damage, FBuffOvrdInfo buff, float cd)
         {
             (skill.coolDown, skill.duration, skill.range, skill.interval, skill.bCenterOnly, skill.activeLayer) =
-                (new ModableValue { baseValue = cd }, 1, new Vector2(3, 3), 999, true, 1 << 9);
+                (new ModableValue { baseValue = cd }, 1, new Vector2(3, 3), 999, true, 1 << (int)ELayer.Land);
             skill.SkillEffects.Add(new PlayerSkill.PropParamPair { atkProp = Strike(strike, buff), atkParam = new FAtkParam { MDamage = damage } });
             return skill;
         }
@@ -468,8 +468,8 @@ public static class BattleFx
         skills[ESkillId.crs_foggyCover] = All(EBuffId.skbf_ivsbByFog, 1);
         skills[ESkillId.crs_increaseAtkRng] = All(EBuffId.bdgbf_atkRange, 1);
         skills[ESkillId.ps_rcvHp] = new PlayerSkillAllRevive { coolDown = new ModableValue { baseValue = 10 } };
-        skills[ESkillId.crs_reinforcement] = new PlayerSkillReinforcement { coolDown = new ModableValue { baseValue = 10 }, range = new Vector2(3, 3), activeLayer = 1 << 9, maxCount = 1 };
-        skills[ESkillId.crs_fearlessSuicide] = new PlayerSkillSuicide { coolDown = new ModableValue { baseValue = 10 }, range = new Vector2(3, 3), activeLayer = 1 << 9 };
+        skills[ESkillId.crs_reinforcement] = new PlayerSkillReinforcement { coolDown = new ModableValue { baseValue = 10 }, range = new Vector2(3, 3), activeLayer = 1 << (int)ELayer.Land, maxCount = 1 };
+        skills[ESkillId.crs_fearlessSuicide] = new PlayerSkillSuicide { coolDown = new ModableValue { baseValue = 10 }, range = new Vector2(3, 3), activeLayer = 1 << (int)ELayer.Land };
         skills[ESkillId.crs_trapDrawer] = new PlayerSkillTrapDrawer { coolDown = new ModableValue { baseValue = 10 }, pssbleTraps = { EPropId.pi_trapClip_i, EPropId.pi_spike21_i } };
         PlayerSkill Item(PlayerSkillPlaceItem skill, EPropId item)
         {
@@ -483,7 +483,7 @@ public static class BattleFx
         skills[ESkillId.ps_torch] = Item(new PlayerSkillPlaceTorch(), EPropId.pi_torch_relay);
         skills[ESkillId.ps_roadBlock] = Item(new PlayerSkillPlaceRoadBlocks(), EPropId.pi_roadBlock_i);
         skills[ESkillId.its_rocketBomb] = new PlayerSkillRocketBomb { coolDown = new ModableValue { baseValue = 10 } };
-        skills[ESkillId.ps_summonGolem] = new PlayerSkillSummonGolem { coolDown = new ModableValue { baseValue = 10 }, range = Vector2.one, activeLayer = 1 << 9, bCenterOnly = true, interval = 999 }; // its golems stand where it is cast on the land
+        skills[ESkillId.ps_summonGolem] = new PlayerSkillSummonGolem { coolDown = new ModableValue { baseValue = 10 }, range = Vector2.one, activeLayer = 1 << (int)ELayer.Land, bCenterOnly = true, interval = 999 }; // its golems stand where it is cast on the land
         foreach (var (id, skill) in skills) skill.img = (Sprite)Engine.Placeholder(typeof(Sprite), id.ToString()); // each skill's icon (blank art)
     }
 
