@@ -239,7 +239,7 @@ public static class CampPanels
         var store = Node(t, "storePage");
         var grid = Table<UIKit.UITableView>(store.transform, "grid");
         var cell = Engine.Prefab("BackpackItem");
-        ((RectTransform)cell.AddComponent<RectTransform>().transform).sizeDelta = new Vector2(80, 80);
+        cell.AddComponent<RectTransform>().sizeDelta = new Vector2(80, 80);
         Fill(cell.AddComponent<BackpackItem>(), ("objectItem", Fill((ObjectItem)Selectable(Node(cell.transform, "item"), typeof(Button)).gameObject.AddComponent(typeof(ObjectItem)))),
             ("redDotRedNoteBehaviour", Node(cell.transform, "redDot").AddComponent<RedNoteBehaviour>()));
 

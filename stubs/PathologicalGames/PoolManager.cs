@@ -59,7 +59,7 @@ namespace PathologicalGames
                 }
             if (inst == null)
             {
-                var go = (GameObject)Instantiate(prefab, pos, rot);
+                var go = Instantiate(prefab, pos, rot);
                 inst = go.transform;
                 prefabOf[inst] = prefab;
             }
