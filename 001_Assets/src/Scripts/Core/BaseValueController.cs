@@ -48,8 +48,7 @@ public class BaseValueController : MonoBehaviour
 			CalculateBuffValue();
 			GetComponent<BuffComponent>()?.AddBuff(maxHpBf);
 			GetComponent<BuffComponent>()?.AddBuff(atkDmgBf);
-			WaveManager instance = WaveManager.Instance;
-			instance.OnBeginNextWave = (UnityAction)System.Delegate.Combine(instance.OnBeginNextWave, new UnityAction(OnBeginWave));
+			WaveManager.Instance.OnBeginNextWave += OnBeginWave;
 		}
 	}
 
@@ -57,8 +56,7 @@ public class BaseValueController : MonoBehaviour
 	{
 		GetComponent<BuffComponent>()?.RemoveBuff(maxHpBf);
 		GetComponent<BuffComponent>()?.RemoveBuff(atkDmgBf);
-		WaveManager instance = WaveManager.Instance;
-		instance.OnBeginNextWave = (UnityAction)System.Delegate.Remove(instance.OnBeginNextWave, new UnityAction(OnBeginWave));
+		WaveManager.Instance.OnBeginNextWave -= OnBeginWave;
 	}
 
 	private void OnBeginWave()
@@ -83,10 +81,8 @@ public class BaseValueController : MonoBehaviour
 		AdvanceManager instance = AdvanceManager.Instance;
 		if (useTdMod && instance != null)
 		{
-			FBuff obj = maxHpBf;
-			obj.val *= ((sceneManager_TD.ovrdHpMod <= 0f) ? instance.encounterHpCurve.Evaluate(sceneManager_TD.currentMission.advance) : sceneManager_TD.ovrdHpMod);
-			FBuff obj2 = atkDmgBf;
-			obj2.val *= ((sceneManager_TD.ovrdAtkMod <= 0f) ? instance.encounterAtkCurve.Evaluate(sceneManager_TD.currentMission.advance) : sceneManager_TD.ovrdAtkMod);
+			maxHpBf.val *= ((sceneManager_TD.ovrdHpMod <= 0f) ? instance.encounterHpCurve.Evaluate(sceneManager_TD.currentMission.advance) : sceneManager_TD.ovrdHpMod);
+			atkDmgBf.val *= ((sceneManager_TD.ovrdAtkMod <= 0f) ? instance.encounterAtkCurve.Evaluate(sceneManager_TD.currentMission.advance) : sceneManager_TD.ovrdAtkMod);
 		}
 		else
 		{
@@ -104,9 +100,7 @@ public class BaseValueController : MonoBehaviour
 			atkDmgBf.val *= ovrdWaveAtkModCurve.Evaluate(waveCount);
 			return;
 		}
-		FBuff obj3 = maxHpBf;
-		obj3.val *= sceneManager_TD.currentMission.selectedLevelPreset.GetHpMul(waveCount);
-		FBuff obj4 = atkDmgBf;
-		obj4.val *= sceneManager_TD.currentMission.selectedLevelPreset.GetAtkMul(waveCount);
+		maxHpBf.val *= sceneManager_TD.currentMission.selectedLevelPreset.GetHpMul(waveCount);
+		atkDmgBf.val *= sceneManager_TD.currentMission.selectedLevelPreset.GetAtkMul(waveCount);
 	}
 }

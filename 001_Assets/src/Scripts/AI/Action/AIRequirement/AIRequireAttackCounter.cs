@@ -14,8 +14,7 @@ public class AIRequireAttackCounter : AIRequirement
 	{
 		if (!bRegisted && aiInfo != null)
 		{
-			AIController owner = aiInfo.owner;
-			owner.OnSetNewAction = (UnityAction<AIAction>)System.Delegate.Combine(owner.OnSetNewAction, new UnityAction<AIAction>(SetAction));
+			aiInfo.owner.OnSetNewAction += SetAction;
 			bRegisted = true;
 		}
 		if (bRegisted)
@@ -29,8 +28,7 @@ public class AIRequireAttackCounter : AIRequirement
 	{
 		if (!bRegisted && aiInfo != null)
 		{
-			AIController owner = aiInfo.owner;
-			owner.OnSetNewAction = (UnityAction<AIAction>)System.Delegate.Combine(owner.OnSetNewAction, new UnityAction<AIAction>(SetAction));
+			aiInfo.owner.OnSetNewAction += SetAction;
 			bRegisted = true;
 			counter = 0;
 		}
@@ -41,8 +39,7 @@ public class AIRequireAttackCounter : AIRequirement
 	{
 		if (bRegisted)
 		{
-			AIController owner = aiInfo.owner;
-			owner.OnSetNewAction = (UnityAction<AIAction>)System.Delegate.Remove(owner.OnSetNewAction, new UnityAction<AIAction>(SetAction));
+			aiInfo.owner.OnSetNewAction -= SetAction;
 			bRegisted = false;
 			counter = 0;
 		}

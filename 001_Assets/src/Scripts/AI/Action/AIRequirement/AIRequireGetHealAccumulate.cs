@@ -15,8 +15,7 @@ public class AIRequireGetHealAccumulate : AIRequirement
 	{
 		if (!bListening)
 		{
-			HPComponent component = aiInfo.owner.GetComponent<HPComponent>();
-			component.OnModHP = (UnityAction<float>)System.Delegate.Combine(component.OnModHP, new UnityAction<float>(OnModHP));
+			aiInfo.owner.GetComponent<HPComponent>().OnModHP += OnModHP;
 			bListening = true;
 		}
 		if (val)
@@ -49,8 +48,7 @@ public class AIRequireGetHealAccumulate : AIRequirement
 	{
 		if (bListening)
 		{
-			HPComponent component = aiInfo.owner.GetComponent<HPComponent>();
-			component.OnModHP = (UnityAction<float>)System.Delegate.Remove(component.OnModHP, new UnityAction<float>(OnModHP));
+			aiInfo.owner.GetComponent<HPComponent>().OnModHP -= OnModHP;
 			bListening = false;
 		}
 		base.HardReset();

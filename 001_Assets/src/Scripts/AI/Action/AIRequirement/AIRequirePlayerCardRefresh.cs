@@ -8,7 +8,7 @@ public class AIRequirePlayerCardRefresh : AIRequirement
 	{
 		if (!bRegisted)
 		{
-			RefreshBdBtn.OnRefreshCards = (UnityAction)System.Delegate.Combine(RefreshBdBtn.OnRefreshCards, new UnityAction(RefreshCard));
+			RefreshBdBtn.OnRefreshCards += RefreshCard;
 			bRegisted = true;
 		}
 		return base.IsSatisfied();
@@ -18,7 +18,7 @@ public class AIRequirePlayerCardRefresh : AIRequirement
 	{
 		if (!bRegisted)
 		{
-			RefreshBdBtn.OnRefreshCards = (UnityAction)System.Delegate.Combine(RefreshBdBtn.OnRefreshCards, new UnityAction(RefreshCard));
+			RefreshBdBtn.OnRefreshCards += RefreshCard;
 			bRegisted = true;
 		}
 		val = false;
@@ -29,7 +29,7 @@ public class AIRequirePlayerCardRefresh : AIRequirement
 	{
 		if (bRegisted)
 		{
-			RefreshBdBtn.OnRefreshCards = (UnityAction)System.Delegate.Remove(RefreshBdBtn.OnRefreshCards, new UnityAction(RefreshCard));
+			RefreshBdBtn.OnRefreshCards -= RefreshCard;
 			bRegisted = false;
 		}
 		base.Pause();
