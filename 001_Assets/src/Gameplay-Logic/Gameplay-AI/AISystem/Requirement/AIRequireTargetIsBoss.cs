@@ -7,14 +7,14 @@ public class AIRequireTargetIsBoss : AIRequirement
 {
     protected override bool IsSatisfied()
     {
-        var val2 = false;
+        var isBoss = false;
         var enemyComp = aiInfo?.target?.GetComponent<Enemy>();
         if (enemyComp != null)
         {
-            val2 = PropManager.IsBoss(enemyComp.id);
+            isBoss = PropManager.IsBoss(enemyComp.id);
         }
 
-        val = aiInfo.target && aiInfo.target.IsAlive() && val2;
+        val = aiInfo.target && aiInfo.target.IsAlive() && isBoss;
         return base.IsSatisfied();
     }
 }

@@ -30,7 +30,7 @@ public class AIRequireDebuffCount : AIRequirement
 			_timestamp = Time.time;
 			_debuffIds.Clear();
 		}
-		int count = _debuffIds.Count;
+		int prevDebuffCount = _debuffIds.Count;
 		foreach (FBuff item in aiInfo.ownerBuff.InBuff)
 		{
 			if (!_debuffIds.Contains(item.id) && item.tags.Contains(FBuff.Tag.debuff))
@@ -40,7 +40,7 @@ public class AIRequireDebuffCount : AIRequirement
 		}
 		if (requireNewDbf)
 		{
-			_deltaDbfCount += _debuffIds.Count - count;
+			_deltaDbfCount += _debuffIds.Count - prevDebuffCount;
 			if (_deltaDbfCount > 0)
 			{
 				val = true;

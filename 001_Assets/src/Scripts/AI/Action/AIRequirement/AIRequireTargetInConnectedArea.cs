@@ -7,8 +7,8 @@ public class AIRequireTargetInConnectedArea : AIRequirement
 		val = true;
 		if (aiInfo.owner.bIgnoreTargetInDisconnectArea && aiInfo.target != null)
 		{
-			Vector2 other = LandManager.Instance.SnapToGridPos(aiInfo.target.transform.position);
-			if (!aiInfo.owner.connectedPosInRange.Contains(other))
+			Vector2 targetGridPos = LandManager.Instance.SnapToGridPos(aiInfo.target.transform.position);
+			if (!aiInfo.owner.connectedPosInRange.Contains(targetGridPos))
 			{
 				val = false;
 			}

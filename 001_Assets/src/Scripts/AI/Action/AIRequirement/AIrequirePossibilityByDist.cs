@@ -12,8 +12,8 @@ public class AIrequirePossibilityByDist : AIRequirement
 		val = false;
 		if (aiInfo != null && aiInfo.target != null)
 		{
-			float num = Vector3.SqrMagnitude(aiInfo.targetCenter - aiInfo.ownerCenter);
-			val = Random.value < num / (maxDist * maxDist) + possibilityOffset;
+			float sqrDist = Vector3.SqrMagnitude(aiInfo.targetCenter - aiInfo.ownerCenter);
+			val = Random.value < sqrDist / (maxDist * maxDist) + possibilityOffset;
 		}
 		return base.IsSatisfied();
 	}
