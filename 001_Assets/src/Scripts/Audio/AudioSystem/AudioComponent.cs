@@ -27,11 +27,11 @@ public class AudioComponent : SerializedMonoBehaviour, IPointerClickHandler, IEv
 
 	public void PlayAudio(AudioManager.AudioType audioType)
 	{
-		int num = audioConfigs.FindIndex((AudioConfig t) => t.audioType == audioType);
+		int configIndex = audioConfigs.FindIndex((AudioConfig t) => t.audioType == audioType);
 		AudioClip clip = null;
-		if (num != -1)
+		if (configIndex != -1)
 		{
-			clip = audioConfigs[num].clip;
+			clip = audioConfigs[configIndex].clip;
 		}
 		if (audioType == AudioManager.AudioType.st_music)
 		{
@@ -45,12 +45,12 @@ public class AudioComponent : SerializedMonoBehaviour, IPointerClickHandler, IEv
 
 	public void PlayClick()
 	{
-		int num = audioConfigs.FindIndex((AudioConfig t) => t.audioType == AudioManager.AudioType.sfx_ui_simple_click || t.audioType == AudioManager.AudioType.sfx_ui_click);
+		int configIndex = audioConfigs.FindIndex((AudioConfig t) => t.audioType == AudioManager.AudioType.sfx_ui_simple_click || t.audioType == AudioManager.AudioType.sfx_ui_click);
 		AudioClip audioClip = null;
 		AudioConfig audioConfig = null;
-		if (num != -1)
+		if (configIndex != -1)
 		{
-			audioConfig = audioConfigs[num];
+			audioConfig = audioConfigs[configIndex];
 			audioClip = audioConfig.clip;
 		}
 		if (audioClip == null)
