@@ -42,7 +42,7 @@ public class CurseManager : LogoutCallbackMono
         SceneManager.sceneUnloaded -= OnSceneUnload;
     }
 
-    private void OnSceneLoaded(Scene arg0, LoadSceneMode arg1)
+    private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
         if (WaveManager.Instance)
         {
@@ -50,7 +50,7 @@ public class CurseManager : LogoutCallbackMono
         } 
     }
 
-    private void OnSceneUnload(Scene arg0)
+    private void OnSceneUnload(Scene scene)
     {
         currentCurses.Clear();
 

@@ -60,25 +60,25 @@ public class AnalyzeManager {
         TDAnalytics.Track("installation_upgrade", properties);
     }
 
-    public static void MainTaskGetRewardListener(Vector2Int arg0) {
+    public static void MainTaskGetRewardListener(Vector2Int taskId) {
         var properties = new Dictionary<string, object>() {
-            { "task_id", arg0.ToString() },
+            { "task_id", taskId.ToString() },
             { "task_type", "main" }
         };
         TDAnalytics.Track("task_get_reward", properties);
     }
 
-    public static void DailyTaskGetRewardListener(EDailyTaskId arg0) {
+    public static void DailyTaskGetRewardListener(EDailyTaskId taskId) {
         var properties = new Dictionary<string, object>() {
-            { "task_id", arg0.ToString() },
+            { "task_id", taskId.ToString() },
             { "task_type", "daily" }
         };
         TDAnalytics.Track("task_get_reward", properties);
     }
 
-    public static void MainTaskProgressListener(int arg0) {
+    public static void MainTaskProgressListener(int progressIndex) {
         var properties = new Dictionary<string, object>() {
-            { "progress_index", arg0.ToString() },
+            { "progress_index", progressIndex.ToString() },
         };
         TDAnalytics.Track("progress_get_reward", properties);
     }

@@ -19,7 +19,7 @@ public class InfPickEnemyBtn : MonoBehaviour
         Interactable.OnInteractableEnd -= CheckHideTxt;
     }
 
-    private void CheckHideTxt(GameObject arg0)
+    private void CheckHideTxt(GameObject interactable)
     {
         if (UIManager.Instance.UIRewardPanel.AllActiveReward.Count(rwd => rwd.interactCount < (rwd.MaxInteractNum + rwd.MaxInteractNumOffset)) <= 0)
         {
