@@ -350,13 +350,13 @@ public static class ValueListener
         {
             foreach (var info in infos)
             {
-                if (info.clearedWave < 50)
+                if (info.clearedWave < AdvanceManager.kInfinityUnlockWave)
                 {
                     continue;
                 }
 
                 var unlockLv = (EInfinityAdvanceLv)(level + 4);
-                if ((int)unlockLv <= 11 && !SdkManager.Player.Exist(unlockLv))
+                if (unlockLv <= EInfinityAdvanceLv.Lv11 && !SdkManager.Player.Exist(unlockLv))
                 {
                     UnlockInfinityAdvance(unlockLv);
                 }

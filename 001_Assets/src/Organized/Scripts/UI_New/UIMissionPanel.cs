@@ -497,22 +497,22 @@ public class UIMissionPanel : UIInteractivePanel {
                     child.maskImage.sprite = moment.cover;
                 }
                 else {
-                    Dictionary<EStage, int> ret1 = new Dictionary<EStage, int>();
-                    foreach (var VARIABLE in moment.missions) {
+                    Dictionary<EStage, int> stageCounts = new Dictionary<EStage, int>();
+                    foreach (var mission in moment.missions) {
                         var stage = AdvanceManager.Instance.EncounterAdvanceSceneManagerDict
-                            .LazyGet(VARIABLE.index, AdvanceManager.Instance.encounterAdvanceSceneManagerPathDict[VARIABLE.index]).First().thisStage;
-                        if (ret1.TryGetValue(stage, out var cnt)) {
-                            ret1[stage] = cnt + 1;
+                            .LazyGet(mission.index, AdvanceManager.Instance.encounterAdvanceSceneManagerPathDict[mission.index]).First().thisStage;
+                        if (stageCounts.TryGetValue(stage, out var cnt)) {
+                            stageCounts[stage] = cnt + 1;
                         }
                         else {
-                            ret1[stage] = 1;
+                            stageCounts[stage] = 1;
                         }
                     }
 
-                    var maxStageCount = ret1.Max(t => t.Value);
+                    var maxStageCount = stageCounts.Max(t => t.Value);
 
-                    var stage1 = ret1.First(t => t.Value == maxStageCount).Key;
-                    if (_sprites[missionType].TryGetValue(stage1, out var sprite)) {
+                    var mostCommonStage = stageCounts.First(t => t.Value == maxStageCount).Key;
+                    if (_sprites[missionType].TryGetValue(mostCommonStage, out var sprite)) {
                         child.maskImage.sprite = sprite;
                     }
                     else {
@@ -912,8 +912,8 @@ public class UIMissionPanel : UIInteractivePanel {
                     }
                     else {
                         var advanceLvEnum = (EInfinityAdvanceLv)((int)advanceLv - 4);
-                        string text1 = Lang.T(string.Format("Advance/Infinity{0}/Name", (int)advanceLvEnum));
-                        string text = Lang.TF("UI/Mission/InfinityRequireWave", "需{0}\n\n通过{1}波解锁", text1, 50);
+                        string infinityName = Lang.T(string.Format("Advance/Infinity{0}/Name", (int)advanceLvEnum));
+                        string text = Lang.TF("UI/Mission/InfinityRequireWave", "需{0}\n\n通过{1}波解锁", infinityName, AdvanceManager.kInfinityUnlockWave);
                         child.maskUnlockRequire.GetChild(0).GetComponentInChildren<Text>(true).text = text;
                         child.maskUnlockRequire.GetChild(1).gameObject.SetActive(false);
                     }
