@@ -97,7 +97,7 @@ public class SpawnThunder : MonoBehaviour
 
                     if (!bOk) continue;
                     posAvail.AddNew(v3Pos);
-                    if (LandManager.Instance.GetCellTag(v3Pos) != 9 && LandManager.Instance.GetCellTag(v3Pos) != 14 && LandManager.Instance.GetCellTag(v3Pos) != -1 && v3Pos != landCenterPos)
+                    if (LandManager.Instance.GetCellTag(v3Pos) != (int)ELayer.Land && LandManager.Instance.GetCellTag(v3Pos) != (int)ELayer.Snow && LandManager.Instance.GetCellTag(v3Pos) != -1 && v3Pos != landCenterPos)
                     {
                         posDry.AddNew(v3Pos);
                     }

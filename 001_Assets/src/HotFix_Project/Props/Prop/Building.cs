@@ -416,7 +416,7 @@ public class Building : Prop
 
 		if (LandManager.Instance.BlockMoveLayer.Contains(gameObject.layer))
 		{
-			gameObject.layer = 25;
+			gameObject.layer = (int)ELayerEnum.PlacedBuildingLayer;
 		}
 		else
 		{
@@ -431,7 +431,7 @@ public class Building : Prop
 
 	public void ToOrgLayer()
 	{
-		if (gameObject.layer == 25)
+		if (gameObject.layer == (int)ELayerEnum.PlacedBuildingLayer)
 		{
 			gameObject.layer = orgBdLayer;
 		}

@@ -96,7 +96,7 @@ public class MineTower : Master
 
 
                 var prop = Framework.Physics.EasyPhysics.OverlapPoint(pos + Vector3.up * 0.5f, 1 << 22)?.GetComponent<Prop>();
-                if (LandManager.Instance.GetCellTag(pos + Vector3.up * 0.5f) == 9 || (prop && PropManager.IsAssemblyItem(prop.id)))
+                if (LandManager.Instance.GetCellTag(pos + Vector3.up * 0.5f) == (int)ELayer.Land || (prop && PropManager.IsAssemblyItem(prop.id)))
                 {
                     if (sservants.Find(m => Vector2.SqrMagnitude( m.transform.position - pos) <= 0.1f ) == null)
                     {

@@ -93,7 +93,7 @@ public class PatchLand:MonoBehaviour
             RecoverLastChangedTile();
         }
 
-        if (bdComp == buildComp && gameObject.layer ==9 && LandManager.Instance.GetCellTag(gridPos) == (int)ECardTag.chasm)
+        if (bdComp == buildComp && gameObject.layer == (int)ELayer.Land && LandManager.Instance.GetCellTag(gridPos) == (int)ECardTag.chasm)
         {
             RefreshSurroundingTile(true);
         }
@@ -180,7 +180,7 @@ public class PatchLand:MonoBehaviour
                     changedCellPosList.AddNew(currentCellPos);
                 }
                 else
-                if (i == 1 && j == 1 && gameObject.layer ==9)
+                if (i == 1 && j == 1 && gameObject.layer == (int)ELayer.Land)
                 {
                     if (!bConstructOnly || tag == (int)ECardTag.chasm)
                     {

@@ -13,7 +13,7 @@ public class PlaceInOutToggle : MonoBehaviour
 
         buildComp.dir = EDir.UP;
         // 切换回place in
-        buildComp.gameObject.layer = 25;
+        buildComp.gameObject.layer = (int)ELayerEnum.PlacedBuildingLayer;
         buildComp.GetComponent<Collider2D>().enabled = true;
         buildComp.GetComponent<Collider2D>().isTrigger = false;
         buildComp.GetComponent<SpriteRenderer>().enabled = true;
@@ -22,7 +22,7 @@ public class PlaceInOutToggle : MonoBehaviour
 
     public void OnConfirmBuild(Building building)
     {
-        if (building == buildComp && buildComp.gameObject.layer == 25)
+        if (building == buildComp && buildComp.gameObject.layer == (int)ELayerEnum.PlacedBuildingLayer)
         {
             buildComp.gameObject.layer = 23;
         }
@@ -35,7 +35,7 @@ public class PlaceInOutToggle : MonoBehaviour
             buildComp = GetComponent<Building>();
         }
 
-        buildComp.gameObject.layer = 9;
+        buildComp.gameObject.layer = (int)ELayer.Land;
         buildComp.GetComponent<Collider2D>().isTrigger = true;
         buildComp.GetComponent<SpriteRenderer>().enabled = false;
         // 显示土地候选框

@@ -94,7 +94,7 @@ public class AIActionMimicSkill : AIActionPlayAnim
             for (int i = 0; i < pssblePosList.Count; i++)
             {
                 var atkPropPos = center + pssblePosList[i] + Random.insideUnitCircle * 0.15f;
-                if (LandManager.Instance.GetCellTag(atkPropPos) != -1 && LandManager.Instance.GetCellTag(atkPropPos) != 14)
+                if (LandManager.Instance.GetCellTag(atkPropPos) != -1 && LandManager.Instance.GetCellTag(atkPropPos) != (int)ELayer.Snow)
                 {
                     if (bCenterOnly) atkPropPos = center;
 

@@ -676,11 +676,11 @@ public class UIManager : MonoBehaviour
         if (buildManager.newBuilding == null)
             return;
         var preBuilding = buildManager.newBuilding.GetComponent<Building>();
-        var unityAction = preBuilding.OnDragToAvailPos;
-        var unityAction2 = preBuilding.OnDragToUnavailPos;
+        var onDragToAvailPos = preBuilding.OnDragToAvailPos;
+        var onDragToUnavailPos = preBuilding.OnDragToUnavailPos;
         var bound = preBuilding.GetBound();
         bound.center = bound.center - preBuilding.transform.position + playerController.placingPosPivot;
-        if (landManager.BlockMoveLayer.Contains(preBuilding.GetOrgBdLayer()) || preBuilding.GetOrgBdLayer() == 9)
+        if (landManager.BlockMoveLayer.Contains(preBuilding.GetOrgBdLayer()) || preBuilding.GetOrgBdLayer() == (int)ELayer.Land)
             landManager.UpdateGraphs(bound);
         preBuilding.ToOrgLayer();
         GameManager.Instance.Despawn(preBuilding.transform);
@@ -707,7 +707,7 @@ public class UIManager : MonoBehaviour
             ai.SetBodyState(AIController.EAIBodyState.idle);
         }
 
-        if (landManager.BlockMoveLayer.Contains(newBd.GetOrgBdLayer()) || newBd.GetOrgBdLayer() == 9)
+        if (landManager.BlockMoveLayer.Contains(newBd.GetOrgBdLayer()) || newBd.GetOrgBdLayer() == (int)ELayer.Land)
         {
             var bounds = newBd.GetBound();
             bounds.center = bounds.center - newBd.transform.position + playerController.placingPosPivot;
@@ -716,8 +716,8 @@ public class UIManager : MonoBehaviour
 
         newBd.inCard = card;
         buildManager.newBuildingId = rotateBd.id;
-        newBd.OnDragToAvailPos += unityAction;
-        newBd.OnDragToUnavailPos += unityAction2;
+        newBd.OnDragToAvailPos += onDragToAvailPos;
+        newBd.OnDragToUnavailPos += onDragToUnavailPos;
         preBuilding.OnDragToAvailPos = null;
         preBuilding.OnDragToUnavailPos = null;
         CreateRangeIndicator(newBd);

@@ -151,7 +151,7 @@ public class FireTower : MonoBehaviour
             var targetPos = magicCircleDot.magicCircle.position + (Vector3)UnityEngine.Random.insideUnitCircle * 
                 (magicCircleDot.magicCircle.localScale.x * 0.4f) - Vector3.up * 0.5f;
             var tileCellTag = LandManager.Instance.GetCellTag(targetPos);
-            if (tileCellTag != 9)
+            if (tileCellTag != (int)ELayer.Land)
             {
                 return;
             }
