@@ -423,7 +423,7 @@ public class AIController : SerializedMonoBehaviour, ISpawnable
             SetBodyState(EAIBodyState.none);
             aiInfo.ownerSkeleAnim.Update(0);
         }
-        if (aiInfo.ownerSkeleAnim && ((Component)aiInfo.ownerSkeleAnim).transform != transform) ((Component)aiInfo.ownerSkeleAnim).transform.localScale = sizeScale * Vector3.one;
+        if (aiInfo.ownerSkeleAnim && aiInfo.ownerSkeleAnim.transform != transform) aiInfo.ownerSkeleAnim.transform.localScale = sizeScale * Vector3.one;
         if (!aiInfo.ownerNPC) aiInfo.ownerNPC = GetComponent<NPC>();
         if (!aiInfo.ownerSSv) aiInfo.ownerSSv = GetComponent<SServant>();
         if (!aiInfo.ownerMaster) aiInfo.ownerMaster = GetComponent<Master>();

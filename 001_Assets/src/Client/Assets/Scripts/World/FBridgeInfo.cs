@@ -15,7 +15,7 @@ public class FBridgeInfo
     {
         get {
             if (!_transform)
-                _transform = (Transform)LandManager.Instance.transform.Find(id.ToString());
+                _transform = LandManager.Instance.transform.Find(id.ToString());
             return _transform;
         }
         set => _transform = value; 

@@ -125,7 +125,7 @@ public class UIBackpackShowPage : MonoBehaviour
         
         var skin = skinId.ToSkinString();
 
-        if((bool)teamInfo.TryGetValue(teamId, out var info) == true && 
+        if(teamInfo.TryGetValue(teamId, out var info) == true && 
             info.skinList.Contains(skin) == true)
         {
             info.currentSkin = skin;
@@ -142,7 +142,7 @@ public class UIBackpackShowPage : MonoBehaviour
     {
         ETeamId teamId = skinId.ToTeamId();
 
-        if ((bool)TeamManager.Instance.TeamInfoDict.ContainsKey(teamId) == false)
+        if (TeamManager.Instance.TeamInfoDict.ContainsKey(teamId) == false)
         {
             return;
         }

@@ -33,14 +33,13 @@ public class UINextWavePanel : UIPanel
         var btns = GetComponentsInChildren<NextWaveBtn>(true);
         foreach (var btn in btns)
         {
-            var cp = (Component)btn;
             DOTween.Kill(transform, true);
             
             btn.transform.DOPunchRotation(Vector3.forward * 360f, ActiveTime, 10, 1f)
                 .SetUpdate(true)
                 .SetId(transform);
             
-            cp.transform.DOScale(0f, ActiveTime).SetUpdate(true).SetId(transform);
+            btn.transform.DOScale(0f, ActiveTime).SetUpdate(true).SetId(transform);
         }
     }
 
