@@ -264,8 +264,7 @@ public class CraftMachine : Interactable
     }
     public int GetCraftingPropNum(EPropId id)
     {
-        int num = 0;
-        num = CraftingPropQueue.Count(p => { return p.id == id; });
+        int num = CraftingPropQueue.Count(p => { return p.id == id; });
         if (NewCraft?.id == id)
         {
             num++;

@@ -107,11 +107,11 @@ public class DrawShadow : MonoBehaviour
         _commandBuffer.SetRenderTarget(_rtId);
         _commandBuffer.ClearRenderTarget(true, true, Color.clear);
 
-        foreach (var VARIABLE in _rendererList)
+        foreach (var renderer in _rendererList)
         {
-            if (VARIABLE)
+            if (renderer)
             {
-                _commandBuffer.DrawRenderer(VARIABLE, VARIABLE.material);
+                _commandBuffer.DrawRenderer(renderer, renderer.material);
             }
         }
         
