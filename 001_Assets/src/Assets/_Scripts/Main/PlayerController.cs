@@ -353,10 +353,10 @@ public partial class PlayerController : SerializedMonoBehaviour
         placingPosPivot = placingTargetPosPivot;
         bm.OnDragBuilding?.Invoke(bd);
 
-        if (lm.BlockMoveLayer.Contains(bd.GetOrgBdLayer()) || bd.GetOrgBdLayer() == 9) {
+        if (lm.BlockMoveLayer.Contains(bd.GetOrgBdLayer()) || bd.GetOrgBdLayer() == (int)ELayer.Land) {
             lm.UpdateGraphs(orgBound);
         }
-        if (lm.BlockMoveLayer.Contains(bd.GetOrgBdLayer()) || bd.GetOrgBdLayer() == 9) {
+        if (lm.BlockMoveLayer.Contains(bd.GetOrgBdLayer()) || bd.GetOrgBdLayer() == (int)ELayer.Land) {
             lm.UpdateGraphs(bd.GetBound());
         }
         bm.OnDragBuildingToNewGrid?.Invoke(bd, placingTargetPosPivot + Vector3.up * 0.5f);

@@ -78,7 +78,7 @@ public class AIActionSwimToCloserLand : AIActionGoPath
                 if (i > 1 && i < 7 && j > 0 && j < 7)
                     continue;
                 var pos = landCenter - Vector3.one * 3 + new Vector3(i, j);
-                if (LandManager.Instance.GetCellTag(pos) == 14 || LandManager.Instance.GetCellTag(pos) == -1)
+                if (LandManager.Instance.GetCellTag(pos) == (int)ELayer.Snow || LandManager.Instance.GetCellTag(pos) == -1)
                 {
                     poss.AddNew(pos);
                 }

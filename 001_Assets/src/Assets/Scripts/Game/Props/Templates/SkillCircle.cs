@@ -140,7 +140,7 @@ public class SkillCircle : Prop
 
                 if (skill.bLandOnly &&
                     (landManager.GetCellTag(realPos) == -1 ||
-                    landManager.GetCellTag(realPos) == 14))
+                    landManager.GetCellTag(realPos) == (int)ELayer.Snow))
                 {
                     i++;
                     continue;
