@@ -536,26 +536,26 @@ public class AttackProp : SerializedMonoBehaviour
                 float hitDistance = ((Vector2)this.transform.position - hitPoint).magnitude;
                 if (remainRange > hitDistance && laserChildList.Count <= 0)
                 {
-                    Vector3 tmp0 = Vector3.Cross(this.newDir, Vector3.forward).normalized;
-                    RaycastHit2D hitcross0 = EasyPhysics.Raycast(hitPoint,tmp0, 1, ownerAI.BlockLayers);
+                    Vector3 crossDir = Vector3.Cross(this.newDir, Vector3.forward).normalized;
+                    RaycastHit2D hitcross0 = EasyPhysics.Raycast(hitPoint,crossDir, 1, ownerAI.BlockLayers);
                     if (hitcross0.collider == null)
                     {
-                        AttackProp ap0 = (AttackProp)GameManager.Instance.Spawn(this.gameObject, hitPoint)
+                        AttackProp ap0 = GameManager.Instance.Spawn(this.gameObject, hitPoint)
                             .GetComponent<AttackProp>();
                         ap0.remainRange = this.remainRange - hitDistance;
-                        ap0.SetupAllProp(this.owner, ownerAtkPrm + param, null, tmp0, this);
-                        ap0.newDir = tmp0;
+                        ap0.SetupAllProp(this.owner, ownerAtkPrm + param, null, crossDir, this);
+                        ap0.newDir = crossDir;
                         laserChildList.Add(ap0);
                     }
 
-                    RaycastHit2D hitcross1 = EasyPhysics.Raycast(hitPoint,-tmp0, 1, ownerAI.BlockLayers);
+                    RaycastHit2D hitcross1 = EasyPhysics.Raycast(hitPoint,-crossDir, 1, ownerAI.BlockLayers);
                     if (hitcross1.collider == null)
                     {
-                        AttackProp ap1 = (AttackProp)GameManager.Instance.Spawn(this.gameObject, hitPoint)
+                        AttackProp ap1 = GameManager.Instance.Spawn(this.gameObject, hitPoint)
                             .GetComponent<AttackProp>();
                         ap1.remainRange = this.remainRange - hitDistance;
-                        ap1.SetupAllProp(this.owner, ownerAtkPrm + param, null, -tmp0, this);
-                        ap1.newDir = -tmp0;
+                        ap1.SetupAllProp(this.owner, ownerAtkPrm + param, null, -crossDir, this);
+                        ap1.newDir = -crossDir;
                         laserChildList.Add(ap1);
                     }
                 }
@@ -1291,7 +1291,7 @@ public class AttackProp : SerializedMonoBehaviour
         {
             this.OnPreDespawn += () =>
             {
-                var respawnAtkPorp = (AttackProp) GameManager.Instance.Spawn(gameObject, beginPos, transform.parent).GetComponent<AttackProp>();
+                var respawnAtkPorp = GameManager.Instance.Spawn(gameObject, beginPos, transform.parent).GetComponent<AttackProp>();
                 respawnAtkPorp.respawnTimesRemain = respawnTimesRemain - 1;
                 respawnAtkPorp.orgScale = orgScale;
                 foreach (var buff in AtkPropModBuffList)
@@ -1527,7 +1527,7 @@ public class AttackProp : SerializedMonoBehaviour
                             return;
                         }
 
-                        this.reflectedAtkProp = (AttackProp) GameManager.Instance
+                        this.reflectedAtkProp = GameManager.Instance
                             .Spawn(this.orgAtkProp, this.target.position, this.target)
                             .GetComponent<AttackProp>();
                         this.reflectedAtkProp.reflectList.Clear();
