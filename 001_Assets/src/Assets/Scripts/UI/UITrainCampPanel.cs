@@ -147,7 +147,7 @@ public class UITrainCampPanel : UIInteractivePanel
     private void ShowSelectedTeamOutline()
     {
         foreach (var (id, transform) in _teamTransforms) {
-            var e = (ETeamId)id;
+            var e = id;
             transform.Find("image").GetComponent<Outline>().OutlineWidth = e == selectingTeam ? 3 : 0;
         }
     }
@@ -554,7 +554,7 @@ public class UITrainCampPanel : UIInteractivePanel
     public void SetPropertyItems()
     {
         foreach (var (id, text) in _propertyTexts) {
-            text.text = SdkManager.Player.GetValue(((EPropId)id)).ToString();
+            text.text = SdkManager.Player.GetValue(id).ToString();
         }
     }
 

@@ -20,7 +20,7 @@ public class AIRequireNoBlockBetweenTarget : AIRequirement
                 aiInfo.ownerCenter + distance * 0.5f,
                 new Vector2(0.5f, distance.magnitude),
                 Vector2.SignedAngle(Vector3.up, distance.normalized),
-                (LayerMask)LandManager.Instance.BlockMoveLayer);
+                LandManager.Instance.BlockMoveLayer);
             foreach (var col in results)
             {
                 if (col != null && col.transform != HomeBaseController.Instance.transform &&

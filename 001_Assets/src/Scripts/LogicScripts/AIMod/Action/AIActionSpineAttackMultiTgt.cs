@@ -35,7 +35,7 @@ public class AIActionSpineAttackMultiTgt : AIActionSpineAttack
                 var atkProp = GameManager.Instance.Spawn(AtkProp,fpGOPos).GetComponent<AttackProp>();
 
                 SetAtkPrm();
-                atkProp?.SetupAllProp(aiInfo.owner.transform, (FAtkParam)(AtkPrm), aiInfo.additionalTargets[idx].transform);
+                atkProp?.SetupAllProp(aiInfo.owner.transform, AtkPrm, aiInfo.additionalTargets[idx].transform);
 
                 aiInfo.hitCount++;
                 OnSpawnAtkProp?.Invoke(atkProp);

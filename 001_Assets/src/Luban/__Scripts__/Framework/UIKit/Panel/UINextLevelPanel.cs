@@ -57,7 +57,7 @@ public class UINextLevelPanel : UIPanel
 
                 nextLvBtn.GetComponentInChildren<UnityEngine.UI.Text>().text =
                     LocalizationManager.GetTermTranslation(ETranslateType.Prop + "/" + EPropId.itr_homebase + "/" +
-                                                            (int)3 + "/" + ETranslateType.PropInteractiveInfo);
+                                                            3 + "/" + ETranslateType.PropInteractiveInfo);
             }
             else
             {
@@ -80,7 +80,7 @@ public class UINextLevelPanel : UIPanel
                 var cost = HomeBaseController.Instance.RetryCost();
                 retryBtn.GetComponentInChildren<UnityEngine.UI.Text>().text =
                     LocalizationManager.GetTermTranslation(ETranslateType.Prop + "/" + EPropId.itr_homebase + "/" +
-                                                            (int)1 + "/" + ETranslateType.PropInteractiveInfo);
+                                                            1 + "/" + ETranslateType.PropInteractiveInfo);
                 retryBtn.Find("text").GetComponent<RectTransform>().anchoredPosition = Vector2.up * 5f;
                 retryBtn.GetComponent<UnityEngine.UI.Button>().interactable = ItemManager.birdFood.Value >= cost;
                 retryBtn.Find("birdfood").GetComponentInChildren<UnityEngine.UI.Text>().text = cost.ToString();
@@ -92,7 +92,7 @@ public class UINextLevelPanel : UIPanel
                 retryBtn.Find("text").GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
                 retryBtn.GetComponentInChildren<UnityEngine.UI.Text>().text =
                     LocalizationManager.GetTermTranslation(ETranslateType.Prop + "/" + EPropId.itr_homebase + "/" +
-                                                            (int)1 + "/" + ETranslateType.PropInteractiveInfo);
+                                                            1 + "/" + ETranslateType.PropInteractiveInfo);
             }
             
         }
@@ -158,7 +158,7 @@ public class UINextLevelPanel : UIPanel
                 UIManager.Instance.UIRewardPanel.HintAllBtn();
                 lastLvBtn.GetComponentInChildren<UnityEngine.UI.Text>().text =
                     LocalizationManager.GetTermTranslation(ETranslateType.Prop + "/" + EPropId.itr_homebase + "/" +
-                                                            (int)2 + "/" + ETranslateType.PropInteractiveInfo);
+                                                            2 + "/" + ETranslateType.PropInteractiveInfo);
                 return;
             }
         }

@@ -40,7 +40,7 @@ public class InteractiveBtn : PropBtn
         if (!uiPanel)
         {
             uiPanel = GetComponentsInParent<UIPanel>(true).Length > 0
-                ? (UIPanel)GetComponentsInParent<UIPanel>(true)[0]
+                ? GetComponentsInParent<UIPanel>(true)[0]
                 : null;
         }
 
