@@ -105,7 +105,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
 
         void ShowSmsIntervalText(float seconds)
         {
-            (SendSmsBtn.gameObject.GetComponent<SmsIntervalText>() as SmsIntervalText).SmsInterval(seconds);
+            SendSmsBtn.gameObject.GetComponent<SmsIntervalText>().SmsInterval(seconds);
         }
 
         void PasswordDiffAction()

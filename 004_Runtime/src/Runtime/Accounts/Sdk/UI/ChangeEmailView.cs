@@ -33,7 +33,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
         void ShowVerificationCodeIntervalText(float seconds)
         {
 
-            (SendVerificationCodeBtn.gameObject.GetComponent<SmsIntervalText>() as SmsIntervalText).SmsInterval(seconds);
+            SendVerificationCodeBtn.gameObject.GetComponent<SmsIntervalText>().SmsInterval(seconds);
         }
 
         #region 交互逻辑
