@@ -19,8 +19,8 @@ public class BuffPrepBtn : PropBtn
             if(obj is FBuffOvrdInfo)
             {
                 buffInfo = (FBuffOvrdInfo)obj;
-                buff = BuffManager.Instance.GetBuffById(buffId);
                 Enum.TryParse(buffInfo.id.ToString(), out buffId);
+                buff = BuffManager.Instance.GetBuffById(buffId);
             }
             else if(obj is FBuff)
             {
