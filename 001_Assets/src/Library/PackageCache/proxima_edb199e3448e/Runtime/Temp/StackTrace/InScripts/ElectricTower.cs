@@ -53,9 +53,9 @@ public class ElectricTower : MonoBehaviour
         AttackProp prop = atkPropEntity.GetComponent<AttackProp>();
         Collider2D[] _cols = EasyPhysics.OverlapBoxAll(ai.GetAtkBound().center,
             ai.GetAtkBound().size, 0, layerMask);
+        prop.Cols.Clear();
         if (_cols.TryLength() > 0)
         {
-            prop.Cols.Clear();
             for (int i = 0; i < _cols.Length; ++i)
             {
                 if (_cols[i])
