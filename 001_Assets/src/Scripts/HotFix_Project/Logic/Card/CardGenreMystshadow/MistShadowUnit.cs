@@ -116,10 +116,10 @@ public class MistShadowUnit : SerializedMonoBehaviour
             
             GameManager.Instance.Spawn(enterIvsbFx, transform.position + enterIvsbFx.transform.position, transform);
 
-            if (baseAtkSpdPctgOffsetByIvsb > 0)
+            if (spdBf.val > 0)
                 BuffComp.AddBuff(spdBf);
 
-            if (baseAtkDmgPctgOffsetByIvsb > 0)
+            if (dmgBf.val > 0)
                 BuffComp.AddBuff(dmgBf);
 
         }
@@ -153,10 +153,10 @@ public class MistShadowUnit : SerializedMonoBehaviour
             EnergyComp.EnergyRecoverSpeed += energyChargeSpd;
             isInvisible = false;
 
-            if (baseAtkSpdPctgOffsetByIvsb > 0)
+            if (spdBf.val > 0)
                 BuffComp.RemoveBuff(spdBf);
 
-            if (baseAtkDmgPctgOffsetByIvsb > 0)
+            if (dmgBf.val > 0)
                 BuffComp.RemoveBuff(dmgBf);
         }
         else if (buff.id == EBuffId.cardbf_invisibleRcvEnergyOffset)
@@ -168,14 +168,14 @@ public class MistShadowUnit : SerializedMonoBehaviour
         {
             BuffComp.RemoveBuff(dmgBf);
             dmgBf.val -= buff.val;
-            if (dmgBf.val > 0)
+            if (IsInvisible && dmgBf.val > 0)
                 BuffComp.AddBuff(dmgBf);
         }
         else if (buff.id == EBuffId.cardbf_atkSpdOffsetByIvsb)
         {
             BuffComp.RemoveBuff(spdBf);
             spdBf.val -= buff.val;
-            if (spdBf.val > 0)
+            if (IsInvisible && spdBf.val > 0)
                 BuffComp.AddBuff(spdBf);
         }
     }
