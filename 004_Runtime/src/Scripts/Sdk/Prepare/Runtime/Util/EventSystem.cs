@@ -32,14 +32,14 @@ namespace BraroNia.Services.Accounts.Utils
             }
         }
 
-        private static ConcurrentDictionary<uint, Delegate> mEventTable = new ConcurrentDictionary<uint, Delegate>();
+        private static ConcurrentDictionary<Enum, Delegate> mEventTable = new ConcurrentDictionary<Enum, Delegate>();
 
-        private static BroadcastException CreateBroadcastSignatureException(uint eventType)
+        private static BroadcastException CreateBroadcastSignatureException(Enum eventType)
         {
             return new BroadcastException(string.Format("EventSystem, type <{0}>,", eventType));
         }
 
-        private static void OnListenerAdding(uint eventType, Delegate listenerBeingAdded)
+        private static void OnListenerAdding(Enum eventType, Delegate listenerBeingAdded)
         {
             if (!mEventTable.ContainsKey(eventType))
             {
@@ -54,7 +54,7 @@ namespace BraroNia.Services.Accounts.Utils
             }
         }
 
-        private static void OnListenerRemoving(uint eventType, Delegate listenerBeingRemoved)
+        private static void OnListenerRemoving(Enum eventType, Delegate listenerBeingRemoved)
         {
             if (mEventTable.ContainsKey(eventType))
             {
@@ -74,7 +74,7 @@ namespace BraroNia.Services.Accounts.Utils
             }
         }
 
-        private static void OnListenerRemoved(uint eventType)
+        private static void OnListenerRemoved(Enum eventType)
         {
             if (mEventTable.ContainsKey(eventType) && mEventTable[eventType] == null)
             {
@@ -82,62 +82,62 @@ namespace BraroNia.Services.Accounts.Utils
             }
         }
 
-        private static void OnBroadcasting(uint eventType)
+        private static void OnBroadcasting(Enum eventType)
         {
         }
 
         public static void AddListener(Enum eventType, Action handler)
         {
-            uint handleType = (uint)eventType.GetHashCode();
+            Enum handleType = eventType;
             OnListenerAdding(handleType, handler);
             mEventTable[handleType] = (Action)mEventTable[handleType] + handler;
         }
 
         public static void AddListener<T>(Enum eventType, Action<T> handler)
         {
-            uint handleType = (uint)eventType.GetHashCode();
+            Enum handleType = eventType;
             OnListenerAdding(handleType, handler);
             mEventTable[handleType] = (Action<T>)mEventTable[handleType] + handler;
         }
 
         public static void AddListener<T, U>(Enum eventType, Action<T, U> handler)
         {
-            uint handleType = (uint)eventType.GetHashCode();
+            Enum handleType = eventType;
             OnListenerAdding(handleType, handler);
             mEventTable[handleType] = (Action<T, U>)mEventTable[handleType] + handler;
         }
 
         public static void AddListener<T, U, V>(Enum eventType, Action<T, U, V> handler)
         {
-            uint handleType = (uint)eventType.GetHashCode();
+            Enum handleType = eventType;
             OnListenerAdding(handleType, handler);
             mEventTable[handleType] = (Action<T, U, V>)mEventTable[handleType] + handler;
         }
 
         public static void AddListener<T, U, V, X>(Enum eventType, Action<T, U, V, X> handler)
         {
-            uint handleType = (uint)eventType.GetHashCode();
+            Enum handleType = eventType;
             OnListenerAdding(handleType, handler);
             mEventTable[handleType] = (Action<T, U, V, X>)mEventTable[handleType] + handler;
         }
 
         public static void AddListener<T, U, V, X, Y>(Enum eventType, Action<T, U, V, X, Y> handler)
         {
-            uint handleType = (uint)eventType.GetHashCode();
+            Enum handleType = eventType;
             OnListenerAdding(handleType, handler);
             mEventTable[handleType] = (Action<T, U, V, X, Y>)mEventTable[handleType] + handler;
         }
 
         public static void AddListener<T, U, V, X, Y, Z>(Enum eventType, Action<T, U, V, X, Y, Z> handler)
         {
-            uint handleType = (uint)eventType.GetHashCode();
+            Enum handleType = eventType;
             OnListenerAdding(handleType, handler);
             mEventTable[handleType] = (Action<T, U, V, X, Y, Z>)mEventTable[handleType] + handler;
         }
 
         public static void RemoveListener(Enum eventType, Action handler)
         {
-            uint removeType = (uint)eventType.GetHashCode();
+            Enum removeType = eventType;
             OnListenerRemoving(removeType, handler);
             mEventTable[removeType] = (Action)mEventTable[removeType] - handler;
             OnListenerRemoved(removeType);
@@ -145,7 +145,7 @@ namespace BraroNia.Services.Accounts.Utils
 
         public static void RemoveListener<T>(Enum eventType, Action<T> handler)
         {
-            uint removeType = (uint)eventType.GetHashCode();
+            Enum removeType = eventType;
             OnListenerRemoving(removeType, handler);
             mEventTable[removeType] = (Action<T>)mEventTable[removeType] - handler;
             OnListenerRemoved(removeType);
@@ -153,7 +153,7 @@ namespace BraroNia.Services.Accounts.Utils
 
         public static void RemoveListener<T, U>(Enum eventType, Action<T, U> handler)
         {
-            uint removeType = (uint)eventType.GetHashCode();
+            Enum removeType = eventType;
             OnListenerRemoving(removeType, handler);
             mEventTable[removeType] = (Action<T, U>)mEventTable[removeType] - handler;
             OnListenerRemoved(removeType);
@@ -161,7 +161,7 @@ namespace BraroNia.Services.Accounts.Utils
 
         public static void RemoveListener<T, U, V>(Enum eventType, Action<T, U, V> handler)
         {
-            uint removeType = (uint)eventType.GetHashCode();
+            Enum removeType = eventType;
             OnListenerRemoving(removeType, handler);
             mEventTable[removeType] = (Action<T, U, V>)mEventTable[removeType] - handler;
             OnListenerRemoved(removeType);
@@ -169,7 +169,7 @@ namespace BraroNia.Services.Accounts.Utils
 
         public static void RemoveListener<T, U, V, X>(Enum eventType, Action<T, U, V, X> handler)
         {
-            uint removeType = (uint)eventType.GetHashCode();
+            Enum removeType = eventType;
             OnListenerRemoving(removeType, handler);
             mEventTable[removeType] = (Action<T, U, V, X>)mEventTable[removeType] - handler;
             OnListenerRemoved(removeType);
@@ -177,7 +177,7 @@ namespace BraroNia.Services.Accounts.Utils
 
         public static void RemoveListener<T, U, V, X, Y>(Enum eventType, Action<T, U, V, X, Y> handler)
         {
-            uint removeType = (uint)eventType.GetHashCode();
+            Enum removeType = eventType;
             OnListenerRemoving(removeType, handler);
             mEventTable[removeType] = (Action<T, U, V, X, Y>)mEventTable[removeType] - handler;
             OnListenerRemoved(removeType);
@@ -185,7 +185,7 @@ namespace BraroNia.Services.Accounts.Utils
 
         public static void RemoveListener<T, U, V, X, Y, Z>(Enum eventType, Action<T, U, V, X, Y, Z> handler)
         {
-            uint removeType = (uint)eventType.GetHashCode();
+            Enum removeType = eventType;
             OnListenerRemoving(removeType, handler);
             mEventTable[removeType] = (Action<T, U, V, X, Y, Z>)mEventTable[removeType] - handler;
             OnListenerRemoved(removeType);
@@ -193,7 +193,7 @@ namespace BraroNia.Services.Accounts.Utils
 
         public static void Broadcast(Enum eventType, bool onMainThread = false)
         {
-            uint handleType = (uint)eventType.GetHashCode();
+            Enum handleType = eventType;
             OnBroadcasting(handleType);
             Delegate d;
             if (mEventTable.TryGetValue(handleType, out d))
@@ -223,7 +223,7 @@ namespace BraroNia.Services.Accounts.Utils
 
         public static void Broadcast<T>(Enum eventType, T arg1, bool onMainThread = false)
         {
-            uint handleType = (uint)eventType.GetHashCode();
+            Enum handleType = eventType;
             OnBroadcasting(handleType);
             Delegate d;
             if (mEventTable.TryGetValue(handleType, out d))
@@ -253,7 +253,7 @@ namespace BraroNia.Services.Accounts.Utils
 
         public static void Broadcast<T, U>(Enum eventType, T arg1, U arg2, bool onMainThread = false)
         {
-            uint handleType = (uint)eventType.GetHashCode();
+            Enum handleType = eventType;
             OnBroadcasting(handleType);
             Delegate d;
             if (mEventTable.TryGetValue(handleType, out d))
@@ -283,7 +283,7 @@ namespace BraroNia.Services.Accounts.Utils
 
         public static void Broadcast<T, U, V>(Enum eventType, T arg1, U arg2, V arg3, bool onMainThread = false)
         {
-            uint handleType = (uint)eventType.GetHashCode();
+            Enum handleType = eventType;
             OnBroadcasting(handleType);
             Delegate d;
             if (mEventTable.TryGetValue(handleType, out d))
@@ -314,7 +314,7 @@ namespace BraroNia.Services.Accounts.Utils
         public static void Broadcast<T, U, V, X>(Enum eventType, T arg1, U arg2, V arg3, X arg4,
             bool onMainThread = false)
         {
-            uint handleType = (uint)eventType.GetHashCode();
+            Enum handleType = eventType;
             OnBroadcasting(handleType);
             Delegate d;
             if (mEventTable.TryGetValue(handleType, out d))
@@ -345,7 +345,7 @@ namespace BraroNia.Services.Accounts.Utils
         public static void Broadcast<T, U, V, X, Y>(Enum eventType, T arg1, U arg2, V arg3, X arg4, Y arg5,
             bool onMainThread = false)
         {
-            uint handleType = (uint)eventType.GetHashCode();
+            Enum handleType = eventType;
             OnBroadcasting(handleType);
             Delegate d;
             if (mEventTable.TryGetValue(handleType, out d))
@@ -376,7 +376,7 @@ namespace BraroNia.Services.Accounts.Utils
         public static void Broadcast<T, U, V, X, Y, Z>(Enum eventType, T arg1, U arg2, V arg3, X arg4, Y arg5, Z arg6,
             bool onMainThread = false)
         {
-            uint handleType = (uint)eventType.GetHashCode();
+            Enum handleType = eventType;
             OnBroadcasting(handleType);
             Delegate d;
             if (mEventTable.TryGetValue(handleType, out d))
