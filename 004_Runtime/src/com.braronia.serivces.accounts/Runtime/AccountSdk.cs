@@ -756,7 +756,7 @@ namespace BraroNia.Services.Accounts
                         if (e.Type == LoginErrorCode.ServiceUnavailable)
                         {
                             AccountLog.Error("自动续登失败，继续续登");
-                            return sdk.Renew(type);
+                            return sdk.Login(new LoginOptions { Type = type, AutoRenew = true, DisableAutoLoginAfterAutoRenew = true });
                         }
 
                         if (e.Type == LoginErrorCode.NativeClientError)
