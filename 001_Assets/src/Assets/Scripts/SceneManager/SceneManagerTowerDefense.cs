@@ -1938,6 +1938,7 @@ public class SceneManagerTowerDefense : GameSceneManager, IMissionChooseConfig
                         var card = TeamManager.Instance.CreateCard(id);
                         AddCardToDeck(card, 0, card.GetMaxNum());
                     }
+                    break;
                 }
                 else if (bInitCardRandom)
                 {
