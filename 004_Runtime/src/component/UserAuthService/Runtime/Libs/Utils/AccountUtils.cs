@@ -57,7 +57,7 @@ namespace BraroNia.Services.Accounts.Utils
 
         public static string GetPhoneNumberCode(string account)
         {
-            var match = Regex.Match(account ?? "", @"^\+\d{1,3}");
+            var match = Regex.Match(account ?? "", @"^\+(1|7|2[07]|3[0-469]|4[013-9]|5[1-8]|6[0-6]|8[1246]|9[0-58]|\d{3})");
             return match.Success ? match.Value : DefaultPhoneCode;
         }
     }
