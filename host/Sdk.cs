@@ -160,7 +160,7 @@ public static class SdkViews
     public static void Entrance(GameObject canvas)
     {
         new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(UnityEngine.EventSystems.StandaloneInputModule));
-        // The account button's persistent listener (the SDK canvas lives across scenes; the listener is set once).
+        // The account button's listener (the SDK canvas lives across scenes, so an earlier entrance's listener is removed first).
         var accountButton = BraroNia.Services.Accounts.AccountSdkUIFacade.GetCloudSaveCanvas().transform.Find("AccountButton").GetComponent<Button>();
         accountButton.onClick.RemoveAllListeners();
         accountButton.onClick.AddListener(() => SdkManager.accountSdk.ShowAccountData());
