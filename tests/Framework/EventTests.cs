@@ -1,8 +1,10 @@
 using Builtin.Common.Framework;
+using BraroNia.Services.Accounts.Utils;
 using UnityEngine;
 using Xunit;
 
-// Game-wide events: typed messages (EventMessage / AsyncResultMessage) reaching the game's listeners.
+// Game-wide events: typed messages (EventMessage / AsyncResultMessage) reaching the game's listeners, and the SDK's
+// account events (EventSystem) reaching theirs.
 [Collection("Engine")]
 public class EventTests
 {
@@ -38,5 +40,21 @@ public class EventTests
         pending.SetResult(true);
         Assert.True(answer);
         group.Dispose();
+    }
+
+    enum AccountViewEvent { Refreshed }
+
+    [Fact]
+    public void AccountEventsOfTwoEnumsWithTheSameValueKeepTheirOwnListeners()
+    {
+        var heard = "";
+        System.Action onLogout = () => heard += "logout";
+        System.Action<int> onRefreshed = n => heard += "refreshed " + n;
+        EventSystem.AddListener(NewUIEventEnum.LogoutSuccess, onLogout);
+        EventSystem.AddListener(AccountViewEvent.Refreshed, onRefreshed);  // the same value, 0, with another signature
+        EventSystem.Broadcast(AccountViewEvent.Refreshed, 3);
+        EventSystem.RemoveListener(AccountViewEvent.Refreshed, onRefreshed);
+        EventSystem.RemoveListener(NewUIEventEnum.LogoutSuccess, onLogout);
+        Assert.Equal("refreshed 3", heard);
     }
 }
