@@ -37,6 +37,16 @@ public class BattleTests
         Assert.Equal(0, nothing);
         Assert.Equal(EPropId.bd_artillery_i, DragCard(EPropId.bd_artillery_i, BuildLand().CenterPos + Vector3.right).id);
         _game.ToCamp();
+
+        // A level whose scene names its starting cards puts each of them in the deck once, not once per starting pick
+        var left = GameManager.Instance.SceneManager_TD;
+        Scenes.ChooseFirstMission();
+        Assert.True(_game.Until(() => GameManager.Instance is { loading: true, SceneManager_TD: { } td } && td != left), "the level loads");
+        var level = GameManager.Instance.SceneManager_TD;
+        level.ovrdInitCard = Scenes.FirstTeamCards.ToList();
+        TakeDeal(_game);
+        Assert.All(level.ovrdInitCard, id => Assert.Equal(1, BuildManager.Instance.AllCardTypeInfo[id].getTimes));
+        _game.ToCamp();
     }
 
     [Fact]
