@@ -389,6 +389,30 @@ public class CardRuleTests
         _game.ToCamp();
     }
 
+    // ElectricTower: a paralysed crab in its field lights its spark; the tower's reach boost over, the crab (no other near)
+    // is out of its field: the field lets go of it at the next steps and the spark goes out, not kept till the field is renewed.
+    [Fact]
+    public void TheElectricTowersSparkGoesOutOnceItsCrabIsOutOfItsField()
+    {
+        _game.ToBattle();
+        var errors = _game.Errors.Count;
+        var tower = GameManager.Instance.Spawn(PropManager.GetPropGO(EPropId.bd_electricTower_i), new Vector3(60, 60)).GetComponent<AIController>();
+        _game.Step();
+        tower.GetComponent<BuffComponent>().AddBuff(new FBuff { id = EBuffId.basebf_atkRangeOffset, val = 2, duration = 2 }); // its field 2 wider each side for two seconds
+        var crab = GameManager.Instance.Spawn(PropManager.GetPropGO(BattleLevel.Enemy), tower.GetAtkBound().center + new Vector3(11, 0)).GetComponent<HPComponent>();
+        crab.MaxHP = crab.HP = 10000; // lives through the tower's shots
+        crab.GetComponent<BuffComponent>().AddBuff(new FBuff { id = EBuffId.dbf_paralysis01, duration = 999 });
+        var spark = tower.transform.Find("elecPoint").GetChild(0).gameObject;
+        Assert.True(_game.Until(() => spark.activeSelf, 60 * 2), "the spark on the paralysed crab");
+        Assert.True(_game.Until(() => tower.AtkRangeOffset == 0, 60 * 3), "the reach boost over");
+        _game.Step(2);
+        Assert.False(spark.activeSelf, "the spark out once its crab is out of the field");
+        GameManager.Instance.Despawn(crab.transform, 0);
+        GameManager.Instance.Despawn(tower.transform, 0);
+        Assert.True(_game.Errors.Count == errors, string.Join("\n", _game.Errors.Skip(errors)));
+        _game.ToCamp();
+    }
+
     // The crab's AI rows: frogged (a frog's body, which has no bite), a warrior's strikes turn it on no one; the spell
     // over, the next strike turns it on that warrior.
     [Fact]
