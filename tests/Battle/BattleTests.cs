@@ -65,11 +65,16 @@ public class BattleTests
         Assert.Equal(Enumerable.Repeat(BattleLevel.Enemy, 10 - hb.Heart), hb.LeakEnemy);
         Assert.True(_game.Until(() => wm.PortionOfWaveNow > 0, 600), "the next wave counts down");
         Assert.True(_game.Until(() => !PickCurse() && wm.WaveCount == 2, 1800), "and begins on its own");
-        // the road blocks the wave lands carry (the third wave's as it is called, when the first two carry none) hold all
-        // their cells: closed to the crabs' way, and a tower dropped on the last of the biggest one's cells is refused
-        if (!_game.Until(() => RoadBlocks().Any(), 60))
-            _game.Until(() => { if (!PickCurse() && wm.WaveCount < 3) PressNextWave(); return wm.WaveCount == 3; }, 1800);
-        Assert.True(_game.Until(() => RoadBlocks().Any(), 120), "a wave land's road block: " + State());
+        // the road blocks the wave lands carry (the third wave's as it is called, when the first two carry none; placed at
+        // random, so a level whose lands hold none is left for another) hold all their cells: closed to the crabs' way,
+        // and a tower dropped on the last of the biggest one's cells is refused
+        bool Blocked() => _game.Until(() => RoadBlocks().Any(), 60) || _game.Until(() =>
+        {
+            if (!PickCurse() && WaveManager.Instance.WaveCount < 3) PressNextWave();
+            return WaveManager.Instance.WaveCount == 3;
+        }, 1800) && _game.Until(() => RoadBlocks().Any(), 120);
+        for (var tries = 1; !Blocked() && tries < 4; tries++) _game.ToBattle();
+        Assert.True(RoadBlocks().Any(), "a wave land's road block: " + State());
         var block = RoadBlocks().OrderByDescending(b => b.GetGridsCount()).First();
         var cells = block.GetGridsPosition().Select(c => (Vector3)c + new Vector3(0, 0.5f)).ToList();
         Assert.All(cells, c => Assert.False(AstarPath.active.GetNearest(c).node.Walkable, $"{block.id}'s cell {c} open"));
